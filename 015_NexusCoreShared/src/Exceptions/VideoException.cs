@@ -1,0 +1,14 @@
+using System;
+
+namespace Nexus.Core.Shared.Exceptions
+{
+    /// <summary>
+    /// Message only, with no inner exception. Identifying detail must go into the text.
+    /// </summary>
+    public class VideoException : Exception
+    {
+        public VideoException(string message) : base(message)
+        {
+        }
+    }
+}

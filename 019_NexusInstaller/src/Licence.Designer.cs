@@ -1,0 +1,47 @@
+namespace NexusInstaller
+{
+    partial class Licence
+    {
+        private System.ComponentModel.IContainer components = null;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Licence));
+            txtxLicence = new System.Windows.Forms.RichTextBox();
+            SuspendLayout();
+            // 
+            // txtxLicence
+            // 
+            txtxLicence.Dock = System.Windows.Forms.DockStyle.Fill;
+            txtxLicence.Location = new System.Drawing.Point(0, 0);
+            txtxLicence.Name = "txtxLicence";
+            txtxLicence.ReadOnly = true;
+            txtxLicence.Size = new System.Drawing.Size(800, 450);
+            txtxLicence.TabIndex = 0;
+            txtxLicence.Text = "";
+            // 
+            // Licence
+            // 
+            AutoScaleDimensions = new System.Drawing.SizeF(7F, 15F);
+            AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            ClientSize = new System.Drawing.Size(800, 450);
+            Controls.Add(txtxLicence);
+            Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
+            Name = "Licence";
+            Text = "Licence agreement";
+            Load += Licence_Load;
+            ResumeLayout(false);
+        }
+
+        private System.Windows.Forms.RichTextBox txtxLicence;
+    }
+}

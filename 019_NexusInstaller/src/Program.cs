@@ -1,0 +1,26 @@
+using System.Windows.Forms;
+
+namespace NexusInstaller
+{
+    /// <summary>
+    /// Patch for Issue #3267
+    /// .NET Core (but not Application Framework) projects do not enable VisualStyles by default.
+    /// See discussion of this bug at
+    /// https://github.com/dotnet/winforms/issues/3127
+    /// and
+    /// https://github.com/dotnet/winforms/discussions/3160
+    /// This is required to display in color, not just in monochrome.
+    /// </summary>
+    internal static class ApplicationConfiguration
+    {
+        /// <summary>
+        /// These settings must run before the first window is created, or WinForms throws.
+        /// </summary>
+        public static void Initialize()
+        {
+            Application.EnableVisualStyles();
+            Application.SetCompatibleTextRenderingDefault(false);
+            Application.SetHighDpiMode(HighDpiMode.SystemAware);
+        }
+    }
+}

@@ -1,0 +1,50 @@
+using System;
+
+namespace CalnoRen.Annotations
+{
+	public enum AssertionConditionType
+	{
+		IS_TRUE = 0,
+		IS_FALSE = 1,
+		IS_NULL = 2,
+		IS_NOT_NULL = 3,
+	}
+
+	/// <summary>
+	/// Bit flags; UpdatedContent, 6, also includes ModifyExistingContent, 2.
+	/// </summary>
+	[Flags]
+	public enum CollectionAccessType
+	{
+		None = 0,
+		Read = 1,
+		ModifyExistingContent = 2,
+		UpdatedContent = 6,
+	}
+
+	[Flags]
+	public enum ImplicitUseKindFlags
+	{
+		/// <summary>
+		/// Default, 7, is the union of Access, Assign and
+		/// InstantiatedWithFixedConstructorSignature.
+		/// </summary>
+		Default = 7,
+		Access = 1,
+		Assign = 2,
+		InstantiatedWithFixedConstructorSignature = 4,
+		InstantiatedNoFixedConstructorSignature = 8,
+	}
+
+	[Flags]
+	public enum ImplicitUseTargetFlags
+	{
+		/// <summary>
+		/// Default and Itself share the value 1; WithMembers, 3, is Itself plus Members.
+		/// </summary>
+		Default = 1,
+		Itself = 1,
+		Members = 2,
+		WithMembers = 3,
+	}
+}

@@ -1,0 +1,75 @@
+using System;
+using System.ComponentModel;
+using System.Threading.Tasks;
+namespace CalnoRen.Comm
+{
+    public partial class ClientConnection : INotifyPropertyChanged
+    {
+        protected async Task RaiseMeasurementAsync(ActiveMeasurement measurement)
+        {
+            // Checked for null first so that starting a measurement with no listeners attached
+            // does nothing instead of failing.
+            if (MeasurementStarted != null)
+                await MeasurementStarted.InvokeAsync(this, measurement);
+        }
+        public async Task RemoteControlAsync(char controlCode)
+        {
+            await RemoteControlAsync(controlCode, 0, 0);
+        }
+        public async Task SendCommandAsync(string command)
+        {
+            // Write failures are passed to OnCommError and not rethrown, so callers cannot tell
+            // from this task alone whether the command was sent.
+            try
+            {
+                await SerialWriteAsync(command, _writeSettings);
+            }
+            catch (Exception ex)
+            {
+                OnCommError(ex);
+            }
+        }
+        public async Task<string> ReadResponseAsync(char code, int channel, int count)
+        {
+            // The code is written first and then its reply is read, so the reply is matched to the
+            // code just sent.
+            await SerialWriteAsync(code.ToString());
+            return await ReadResponseStringAsync(code, channel, count, true, null);
+        }
+        public async Task<uint> QueryStatusAsync()
+        {
+            return 0;
+        }
+        public async Task<string> ReadStringAsync(char startCode, char endCode, bool includeTerminator)
+        {
+            return await ReadDelimitedStringAsync(startCode, endCode, _timeOutInMilliSeconds, true, null, includeTerminator);
+        }
+        public async Task PollUntilIdleAsync()
+        {
+            // Loops until PollAsync returns false.
+            while (await PollAsync(null))
+            {
+            }
+        }
+        public async Task DisableBipotAsync()
+        {
+            await RemoteControlAsync('W', 188);
+            // The flag is cleared only after the command completes, so if the command throws,
+            // IsBipotOn keeps its previous value.
+            IsBipotOn = false;
+        }
+        public async Task<float> QueryAUXInputAsync(int channel)
+        {
+            long rawValue = await ReadChannelRawAsync(Capabilities.ChannelAUX);
+            return (int)rawValue;
+        }
+        public async Task SetDigitalOutputAsync(int value)
+        {
+            _digitalOutput = value;
+            if (Capabilities.MuxType != MuxType.None)
+                await RemoteControlAsync('m', value);
+            else
+                await SetDigitalOutputAsync(value);
+        }
+    }
+}

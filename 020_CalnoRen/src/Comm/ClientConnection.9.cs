@@ -1,0 +1,121 @@
+using System;
+using System.Threading.Tasks;
+using System.ComponentModel;
+using CalnoRen.Devices;
+
+namespace CalnoRen.Comm
+{
+    public partial class ClientConnection : INotifyPropertyChanged
+    {
+        /// <summary>
+        /// Returns the measurement techniques the device supports, cached in cps after the first
+        /// successful lookup so later calls skip device traffic.
+        /// </summary>
+        public async Task<int[]> GetSupportedTechniquesASync()
+        {
+            if (this.cps != null)
+                return this.cps;
+
+            if (this.Capabilities.DeviceType == enumDeviceType.CalnoRen)
+            {
+                this.cps = this.Capabilities.SupportedMethods;
+                return this.cps;
+            }
+
+            // PS4 connections report techniques through their own query, whose text is parsed by
+            // cqy like the generic configuration reply.
+            if (this is ClientConnectionPS4)
+            {
+                string techniques = await (this as ClientConnectionPS4).GetSupportedTechniquesAsync();
+                this.cps = this.cqy(techniques);
+                return this.cps;
+            }
+
+            // This remote-control command is sent before the configuration query, which depends on
+            // that order.
+            await this.RemoteControlAsync('C', 0x74, 0);
+
+            try
+            {
+                string configuration = await this.cqr('C', (char)0x2A, true);
+                this.cps = this.cqy(configuration);
+            }
+            catch (UnknownCommandException)
+            {
+                // Devices that reject the configuration query fall back to this fixed technique
+                // list, which is also cached.
+                this.cps = new int[] { 0, 1, 2, 5, 7, 8, 12 };
+            }
+
+            return this.cps;
+        }
+
+        public async Task<ActiveMeasurement> MeasureAsync()
+        {
+            return await this.MeasureAsync((Method)null);
+        }
+
+        private async Task<string> ReadKeyAsync()
+        {
+            await this.cqh(StringTable.awe(-932514321));
+
+            return await this.cqr('K', '*', true);
+        }
+
+        private async Task<bool> WaitResponseAsync(char commandCode, Buffer replyBuffer)
+        {
+            return await this.cql(commandCode, this._timeOutInMilliSeconds, true, replyBuffer);
+        }
+
+        private async Task RunActionAsync(System.Action action)
+        {
+            // The task is created unstarted; RunAsync is responsible for starting it.
+            await this.RunAsync(new Task(action));
+        }
+
+        public static async Task<ClientConnection> ConnectAsync(bool autoDetect, Device device, string portName)
+        {
+            ClientConnection connection = new ClientConnection();
+
+            await connection.InitClientConnectionAsync(autoDetect, device, portName);
+
+            return connection;
+        }
+
+        public async Task SetBipotModeAsync(Method.EnumCalnoRenBipotMode mode)
+        {
+            byte modeCode = 0;
+            switch (mode)
+            {
+                case Method.EnumCalnoRenBipotMode.constant:
+                    modeCode = 224;
+                    break;
+
+                case Method.EnumCalnoRenBipotMode.offset:
+                    modeCode = 96;
+                    break;
+
+                default:
+                    // Only constant and offset map to a device code; any other mode value throws
+                    // before anything is sent.
+                    throw new ArgumentOutOfRangeException(StringTable.awe(-932514814));
+            }
+
+            await this.RemoteControlAsync('W', modeCode);
+            // The current range is re-applied after the mode change, and BipotMode is updated only
+            // once both commands complete.
+            await this.SetBiPotOnAndCRAsync(this.BiPotCurrentRange);
+
+            this.BipotMode = mode;
+        }
+
+        private async Task SetBipotDacPotentialAsync(float potential)
+        {
+            int rawValue = this.Capabilities.DACPotential.ToRawBiPolar(potential);
+
+            // The raw DAC value is sent as two bytes, low first: 0x1234 goes out as 0x34, then
+            // 0x12.
+            await this.RemoteControlAsync('o', rawValue & 0xFF, (rawValue & 0xFF00) >> 8);
+        }
+    }
+}

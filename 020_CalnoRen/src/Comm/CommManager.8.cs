@@ -1,0 +1,174 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+
+
+namespace CalnoRen.Comm
+{
+	public partial class CommManager : IDisposable
+	{
+		public async Task<string> RunMeasurementAsync(Method method, MeasType measType, int channel, TaskBarrier barrier)
+		{
+			if (method.MuxMethod == MuxMethod.Sequentially)
+			{
+				// Starts from -1 so that the first selected channel is used and the channel
+				// argument is ignored.
+				return await DoMeasAsync(method, method.GetNextSelectedMuxChannel(-1), measType, barrier);
+			}
+			else
+			{
+				return await DoMeasAsync(method, channel, measType, barrier);
+			}
+		}
+
+		/// <summary>
+		/// Sets a digital output.
+		/// </summary>
+		/// <param name="index">The zero-based index of the output.</param>
+		/// <param name="value">The value to set.</param>
+		/// <param name="duration">For a blinking output, specifies the on time in milliseconds.</param>
+		public async Task SetDigitalOutputAsync(byte index, byte value, byte duration)
+		{
+			if (ClientConnection is ClientConnectionMS msCon)
+				await msCon.SetDigitalOutputAsync(index, value, duration);
+			else throw new NotSupportedException("SetDigitalOutput is not supported by this model.");
+		}
+
+		/// <summary>
+		/// Update the cell relais to the given current range when it differs from the connection's current range.
+		/// </summary>
+		/// <param name="range">The desired current range.</param>
+		public async Task UpdateCellAsync(CurrentRange range)
+		{
+			// The relais are switched only when the range changes, so an unchanged range sends
+			// nothing and raises no event.
+			if (range != ClientConnection.CurrentRange)
+			{
+				await SendModeCRAsync(Mode, CellOn, range);
+				OnCellChanged(EventArgs.Empty);
+			}
+		}
+
+		/// <summary>
+		/// Gets the result of a calibration
+		/// </summary>
+		public async Task<double[]> CalibrateResultAsync()
+		{
+			return await ClientConnection.CalibrateResultAsync();
+		}
+
+		async Task StartCellOffTimerAsync(int delaySeconds)
+		{
+			// Fires once, as the period is Timeout.Infinite. For example, 30 seconds gives a due
+			// time of 30000 ms.
+			cellOffTimer = new Timer(OnCellOffTimer, null, (int)(delaySeconds * 1000d), Timeout.Infinite);
+		}
+
+		/// <summary>
+		/// Sets the external output state
+		/// </summary>
+		/// <param name="state">The state value.</param>
+		public async Task SetExternalOutputAsync(float state)
+		{
+			await ClientConnection.SetExternalOutputAsync(state);
+		}
+
+		/// <summary>
+		/// Sets the bipot output state.
+		/// </summary>
+		/// <param name="voltage">The bipot potential.</param>
+		public async Task SetBiPotPotentialAsync(float voltage)
+		{
+			await ClientConnection.SetBiPotPotentialAsync(voltage);
+		}
+
+		/// <summary>
+		/// Runs at most once at a time: a call made while another is in progress sets wasSkipped
+		/// and releases nothing. The semaphore is released and disposed only by the call that did
+		/// the work.
+		/// </summary>
+		async Task DisconnectAsync(bool suppressClosedEvent, bool keepConnected)
+		{
+			bool wasSkipped = false;
+			try
+			{
+				if (!isDisconnecting)
+				{
+					isDisconnecting = true;
+
+					if (deviceReader != null)
+					{
+						PauseParsing();
+						deviceReader.Dispose();
+						deviceReader = null;
+
+						if (ClientConnection != null && !keepConnected)
+						{
+							// With keepConnected the semaphore is not awaited here, but the
+							// finally block still releases it.
+							await ClientConnection.Semaphore.WaitAsync();
+						}
+						try
+						{
+							// Close errors are swallowed so that the closed events still fire and
+							// the finally block still runs.
+							Device.Close();
+						}
+						catch { }
+
+						if (!suppressClosedEvent && Disconnected != null)
+						{
+							Disconnected(this, EventArgs.Empty);
+							Closed?.Invoke(this, EventArgs.Empty);
+						}
+					}
+				}
+				else wasSkipped = true;
+			}
+			finally
+			{
+				if (!wasSkipped)
+				{
+					ClientConnection.Semaphore.Release();
+					ClientConnection.Semaphore.Dispose();
+				}
+			}
+		}
+
+		async Task OnPretreatmentRequested(object sender, EventArgs e)
+		{
+			await ChangeStateAsync(DeviceState.Pretreatment);
+		}
+
+		async void OnCellOffTimer(object sender)
+		{
+			DeviceState state;
+			// Holds the connection semaphore so the state query and the cell switching cannot
+			// interleave with other commands on the connection.
+			await ClientConnection.Semaphore.WaitAsync();
+			try
+			{
+				state = await GetStateAsync();
+				// The cell is switched off only when the device is idle; in any other state the
+				// timer is simply dropped.
+				if (state == DeviceState.Idle)
+				{
+					try
+					{
+						// The bipot is switched off before the cell itself.
+						if (IsBipotOn) await SetBipotOffAsync();
+						await SetCellOnAsync(false);
+					}
+					catch (Exception e) { }
+				}
+				if (cellOffTimer != null)
+				{
+					cellOffTimer.Dispose();
+					cellOffTimer = null;
+				}
+			}
+			finally
+			{ ClientConnection.Semaphore.Release(); }
+		}
+	}
+}

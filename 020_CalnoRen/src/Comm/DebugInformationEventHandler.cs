@@ -1,0 +1,4 @@
+namespace CalnoRen.Comm
+{
+    public delegate void DebugInformationEventHandler(object sender, DebugInformationEventArgs e);
+}

@@ -1,0 +1,8 @@
+namespace CalnoRen.Comm
+{
+	public enum MuxType
+	{
+		AuxAddress = 0,
+		Protocol = 1,
+    }
+}

@@ -1,0 +1,18 @@
+namespace CalnoRen.Data
+{
+    /// <summary>
+    /// Datastructure holding a charge signal and underlying signal (e.g. currents)
+    /// </summary>
+    public class DataArrayCharge : DataArrayIntegrate
+    {
+        /// <summary>
+        /// The underlying current array
+        /// </summary>
+        public DataArrayCurrents CurrentArray
+        {
+            // The cast yields null when the integrated array is not a DataArrayCurrents, so
+            // callers must handle a null result.
+            get { return _arrayY as DataArrayCurrents; }
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace CalnoRen.Data
+{
+	public enum DeviceFileType
+	{
+		Measurement = 0,
+		Folder = 1,
+	}
+}

@@ -1,0 +1,9 @@
+namespace CalnoRen.Data
+{
+	public enum EnumAxes
+	{
+		Xaxis = 0,
+		Yaxis = 1,
+		Zaxis = 2,
+	}
+}

@@ -1,0 +1,17 @@
+using System;
+
+namespace CalnoRen.Devices
+{
+
+	/// <summary>
+	/// Bit flags, so licenses can be combined.
+	/// </summary>
+	[Flags]
+	[Obsolete]
+	public enum DeviceLicenseInfo
+	{
+		SDK = 0x1,
+		AnalyticalMode = 0x02,
+	}
+
+}

@@ -1,0 +1,9 @@
+using CalnoRen.Techniques.Impedance;
+
+namespace CalnoRen.Devices
+{
+	public interface IDualEISCapabilities
+	{
+		DualEISModes SupportedDualEisModes { get; }
+    }
+}

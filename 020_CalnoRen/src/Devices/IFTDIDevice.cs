@@ -1,0 +1,7 @@
+namespace CalnoRen.Devices
+{
+    public interface IFTDIDevice
+    {
+        string Description { get; }
+    }
+}

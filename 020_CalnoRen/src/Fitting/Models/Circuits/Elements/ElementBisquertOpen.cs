@@ -1,0 +1,35 @@
+using CalnoRen.Fitting.Models.Circuits.Elements;
+using CalnoRen.Fitting.Models.Circuits.Elements.Properties;
+namespace CalnoRen.Fitting.Models.Circuits.Elements
+{
+    public class ElementBisquertOpen : ElementBase
+    {
+        /// <summary>
+        /// This form sets only name and symbol. GroupParent stays null and ElementStatus keeps the
+        /// enum's default value.
+        /// </summary>
+        public ElementBisquertOpen() : base()
+        {
+            
+            name = Resources.BisquertO;
+            symbol = Resources.BisquertOSym;
+        }
+
+        /// <summary>
+        /// This form attaches the element to parent and marks it Connected with ID 0.
+        /// </summary>
+        public ElementBisquertOpen(ISubGroup parent) : base()
+        {
+            groupParent = parent;
+            ID = 0;
+            ElementStatus = ElementStat.Connected;
+            name = Resources.BisquertO;
+            symbol = Resources.BisquertOSym;
+        }
+
+        public override ElementTypes ElementType
+        {
+            get { return ElementTypes.BisquertOpen; }
+        }
+    }
+}

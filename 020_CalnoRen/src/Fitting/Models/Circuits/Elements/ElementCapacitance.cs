@@ -1,0 +1,34 @@
+using CalnoRen.Fitting.Models.Circuits.Elements;
+using CalnoRen.Fitting.Models.Circuits.Elements.Properties;
+namespace CalnoRen.Fitting.Models.Circuits.Elements
+{
+    public class ElementCapacitance : ElementBase
+    {
+        /// <summary>
+        /// This form sets only name and symbol. GroupParent stays null and ElementStatus keeps the
+        /// enum's default value.
+        /// </summary>
+        public ElementCapacitance() : base() 
+        {
+            name = Resources.Capacitance;
+            symbol = Resources.CapacitanceSym;
+        }
+
+        /// <summary>
+        /// This form attaches the element to parent and marks it Connected with ID 0.
+        /// </summary>
+        public ElementCapacitance(ISubGroup parent) : base()
+        {
+            groupParent = parent;
+            ID = 0;
+            ElementStatus = ElementStat.Connected;
+            name = Resources.Capacitance;
+            symbol = Resources.CapacitanceSym;
+        }
+
+        public override ElementTypes ElementType
+        {
+            get { return ElementTypes.Capacitance; }
+        }
+    }
+}

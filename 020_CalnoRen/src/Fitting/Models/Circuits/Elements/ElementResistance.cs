@@ -1,0 +1,34 @@
+using CalnoRen.Fitting.Models.Circuits.Elements;
+using CalnoRen.Fitting.Models.Circuits.Elements.Properties;
+namespace CalnoRen.Fitting.Models.Circuits.Elements
+{
+    public class ElementResistance : ElementBase
+    {
+        /// <summary>
+        /// This form sets only name and symbol. GroupParent stays null and ElementStatus keeps the
+        /// enum's default value.
+        /// </summary>
+        public ElementResistance() : base()
+        {
+            name = Resources.Resistance;
+            symbol = Resources.ResistanceSym;
+        }
+
+        /// <summary>
+        /// This form attaches the element to parent and marks it Connected with ID 0.
+        /// </summary>
+        public ElementResistance(ISubGroup parent) : base()
+        {
+            groupParent = parent;
+            ID = 0;
+            ElementStatus = ElementStat.Connected;
+            name = Resources.Resistance;
+            symbol = Resources.ResistanceSym;
+        }
+
+        public override ElementTypes ElementType
+        {
+            get { return ElementTypes.Resistance; }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace CalnoRen
+{
+	public interface ILevelPeakSignal
+	{
+		enumSignal Signal { get; set; } 
+	}
+}

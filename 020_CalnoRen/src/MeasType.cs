@@ -1,0 +1,14 @@
+namespace CalnoRen
+{
+	public enum MeasType
+	{
+		New = 0,
+		Overlay = 1,
+		Blank = 2,
+		Sample = 3,
+		Standard_1 = 4,
+		Standard_2 = 5,
+		Standard_3 = 6,
+		Standard_4 = 7
+	}
+}

@@ -1,0 +1,38 @@
+using CalnoRen.Devices;
+using CalnoRen.Techniques;
+
+namespace CalnoRen
+{
+    /// <summary>
+    /// Command generation for LSV 
+    /// </summary>
+    public class MethodScriptLSV : MethodScriptPotentialScanMethod
+    {
+        private LinearSweep LsvMethod() => Method as LinearSweep;
+
+        protected override void SetMethodLoop()
+        {
+            string begin = IsVersusOCP && LsvMethod().OCPUseIndexedPar((int)LinearSweep.OCPIndexedPars.BeginPotential)
+                                        ? ForEditor ? Parameters.VsOCPVariables[(int)LinearSweep.OCPIndexedPars.BeginPotential] : ConvertValue(LsvMethod().VersusOCPBeginPotential)
+                                        : ConvertValue(LsvMethod().BeginPotential);
+            string end = IsVersusOCP && LsvMethod().OCPUseIndexedPar((int)LinearSweep.OCPIndexedPars.EndPotential)
+                                        ? ForEditor ? Parameters.VsOCPVariables[(int)LinearSweep.OCPIndexedPars.EndPotential] : ConvertValue(LsvMethod().VersusOCPEndPotential)
+                                        : ConvertValue(LsvMethod().EndPotential);
+
+            SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.LinearSweepVoltammetry, new string[] {
+                Parameters.PotentialVariable,
+                Parameters.CurrentVariable,
+                begin,
+                end,
+                ConvertValue(LsvMethod().StepPotential),
+                ConvertValue(LsvMethod().Scanrate)
+            });
+        }
+
+        protected override void SetLimits(bool inMeasurement)
+        {
+            _limitFactor = 1e-6f;
+            SetLimits(Parameters.CurrentVariable,MethodScript.LimitAction.Abort);
+        }
+    }
+}

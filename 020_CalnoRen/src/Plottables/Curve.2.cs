@@ -1,0 +1,7 @@
+namespace CalnoRen.Plottables
+{
+    /// <summary>
+    /// Curve event handler.
+    /// </summary>
+    public delegate void CurveEventHandler(object sender, CurveEventArgs e);
+}

@@ -1,0 +1,8 @@
+namespace CalnoRen
+{
+	public enum enumDetermination
+	{
+		StandardAddition = 1,
+		Calibration = 2
+	}
+}

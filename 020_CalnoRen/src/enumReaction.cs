@@ -1,0 +1,8 @@
+namespace CalnoRen
+{
+	public enum enumReaction
+	{
+		Reduction = 1,
+		Oxidation = 2
+	}
+}

@@ -1,0 +1,8 @@
+namespace CalnoRen
+{
+	public enum enumStandardsValues
+	{
+		ConcentrationsAddedToSample = 1,
+		VolumesAddedToCell = 2
+	}
+}

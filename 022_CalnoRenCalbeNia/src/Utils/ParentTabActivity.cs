@@ -1,0 +1,166 @@
+using Android.App;
+using Android.Content;
+using Android.OS;
+using Android.Views;
+using System.Collections.Generic;
+
+namespace CalnoRen.CalbeNia.Utils
+{
+    /// <summary>
+    /// Used to extend the underlying TabActivity class with the feature to attach children to this activity.
+    /// This is the basis behind the fragments as tabs framework.
+    ///
+    /// The following code can not be overriden because it is part of the implementation of the parnt and child
+    /// OnCreate
+    /// OnCreateOptionsMenu
+    /// 
+    /// The functionality can be exteneded by making use of accesor functions.
+    /// For more details: http://developer.android.com/guide/components/activities.html
+    /// 
+    /// </summary>
+    public class ParentTabActivity : TabActivity, IParentActivity
+    {
+        /// <summary>
+        /// Adds a child activity which will receive all lifecycle events that occur on the parent.
+        /// </summary>
+        /// <param name="childActivity">The child activity to add.</param>
+        public void AddBackGroundActivity(ChildActivity childActivity)
+        {
+            // The parent must be set first, because the child's OnCreate may already use
+            // ParentActivity.
+            childActivity.ParentActivity = this;
+            Children.Add(childActivity);
+            // A child added after OnCreate still gets created, with the saved bundle. A child
+            // added before it gets OnCreate twice: first with null, then from the parent.
+            childActivity.OnCreate(bundle);
+        }
+
+        /// <summary>
+        /// List of all children attached to this activity.
+        /// </summary>
+        private List<ChildActivity> Children = new List<ChildActivity>();
+
+        /// <summary>
+        /// Kept so that children added after OnCreate receive the saved state.
+        /// </summary>
+        private Bundle bundle;
+
+        protected override void OnCreate(Bundle bundle)
+        {
+            // The base method always runs before the children, the same order as in
+            // ParentActivity.
+            base.OnCreate(bundle);
+            this.bundle = bundle;
+            foreach (ChildActivity child in Children)
+            {
+                child.OnCreate(bundle);
+            }
+        }
+
+        protected override void OnStart()
+        {
+            base.OnStart();
+            foreach (ChildActivity child in Children)
+            {
+                child.OnStart();
+            }
+        }
+
+        protected override void OnResume()
+        {
+            base.OnResume();
+            foreach (ChildActivity child in Children)
+            {
+                child.OnResume();
+            }
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            foreach (ChildActivity child in Children)
+            {
+                child.OnPause();
+            }
+        }
+
+        protected override void OnStop()
+        {
+            base.OnStop();
+            foreach (ChildActivity child in Children)
+            {
+                child.OnStop();
+            }
+        }
+
+        protected override void OnDestroy()
+        {
+            base.OnDestroy();
+            foreach (ChildActivity child in Children)
+            {
+                child.OnDestroy();
+            }
+        }
+
+        protected override void OnActivityResult(int requestCode, Result resultCode, Intent data)
+        {
+            base.OnActivityResult(requestCode, resultCode, data);
+            foreach (ChildActivity child in Children)
+            {
+                child.OnActivityResult(requestCode, resultCode, data);
+            }
+        }
+
+        /// <summary>
+        /// All children may add items, but only the base result is returned.
+        /// </summary>
+        public override bool OnCreateOptionsMenu(IMenu menu)
+        {
+            var result = base.OnCreateOptionsMenu(menu);
+            foreach (ChildActivity child in Children)
+            {
+                child.OnCreateOptionsMenu(menu);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Children are asked only when the tab activity itself did not handle the item.
+        /// </summary>
+        public override bool OnOptionsItemSelected(IMenuItem item)
+        {
+            var result = base.OnOptionsItemSelected(item);
+            if (!result)
+            {
+                result = HandleMenuItemClick(item);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// The first child in order of adding that returns true ends the search.
+        /// </summary>
+        private bool HandleMenuItemClick(IMenuItem item)
+        {
+            bool result = false;
+            foreach (ChildActivity child in Children)
+            {
+                bool res = child.OnOptionsItemSelected(item);
+                result = res;
+                if (result == true)
+                {
+                    break;
+                }
+            }
+            return result;
+        }
+        protected override void OnNewIntent(Intent intent)
+        {
+            base.OnNewIntent(intent);
+            foreach (ChildActivity child in Children)
+            {
+                child.OnNewIntent(intent);
+            }
+        }
+    }
+}

@@ -1,0 +1,24 @@
+namespace CalnoRen.CalbeNia.Plot
+{
+    /// <summary>
+    /// The kinds of actions that can be queued on the plot thread.
+    /// </summary>
+    public enum enumThreadType
+    {
+        /// <summary>
+        /// Kinds of work queued with RunOnPlotThread. Miscellaneous is the default kind.
+        /// </summary>
+        Miscellaneous,
+        Rescale,
+        ChangePlotMode,
+        ShowAll,
+        HideAll,
+        DrawCurvePoints,
+        Redraw,
+        SetSmartScaling,
+        SetSelectedCurve,
+        SetOnlySelectedCurveVisible,
+        SetCurveVisibility,
+        ChangeCanvasSize
+    }
+}
