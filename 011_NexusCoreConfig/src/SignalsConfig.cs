@@ -59,7 +59,7 @@ namespace Nexus.Core.Config
         /// <summary>
         /// Gets the type of cache being used.
         /// </summary>
-        public CacheType CacheType { get => CacheType.Disk; }
+        public CacheType CacheType { get => CacheType.File; }
 
         /// <summary>
         /// Singleton instance.
