@@ -57,7 +57,7 @@ namespace Nexus.Core.Shared
         public static void ShiftRight(this Nexus.Core.Shared.Data.ExperimentDataSet dataset, TimeSpan offsetTime)
         {
             // shift floats as double
-            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.single).ToList().ForEach(x =>
+            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.sig0Dt).ToList().ForEach(x =>
             {
                 // A "single" signal matching neither pattern is skipped silently.
                 if (x.Signal is Sig0Dt<float?> single)
@@ -71,7 +71,7 @@ namespace Nexus.Core.Shared
             });
 
             // shift ISigDt<IList<float?>>
-            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.x__single).ToList().ForEach(x =>
+            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.sig0Dts).ToList().ForEach(x =>
             {
                 if (x.Signal is Sig0Dts<float?> singleArrayValues)
                 {
@@ -84,19 +84,19 @@ namespace Nexus.Core.Shared
             });
 
             // shift strings
-            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.charvector).ToList().ForEach(x =>
+            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.Notes).ToList().ForEach(x =>
             {
                 ((SigNotes<string>)x.Signal).ShiftRight(offsetTime.TotalMilliseconds);
             });
 
             // shift 2DImages
-            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.generic2DImage).ToList().ForEach(x =>
+            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.sig2Dt).ToList().ForEach(x =>
             {
                 ((Sig2Dt<Nexus.Core.Signals.Generic2DImage>)x.Signal).ShiftRight(offsetTime.TotalMilliseconds);
             });
 
             // shift arrays of 2d images
-            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.x__generic2DImage).ToList().ForEach(x =>
+            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.sig2Dts).ToList().ForEach(x =>
             {
                 ((Sig2Dts<Nexus.Core.Signals.Generic2DImage>)x.Signal).ShiftRight(offsetTime.TotalMilliseconds);
             });
@@ -109,7 +109,7 @@ namespace Nexus.Core.Shared
         public static void ShiftLeft(this Nexus.Core.Shared.Data.ExperimentDataSet dataset, TimeSpan offsetTime)
         {
             // shift floats as double
-            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.single).ToList().ForEach(x =>
+            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.sig0Dt).ToList().ForEach(x =>
             {
                 if (x.Signal is Sig0Dt<float?> single)
                 {
@@ -122,7 +122,7 @@ namespace Nexus.Core.Shared
             });
 
             // shift ISigDt<IList<float?>>
-            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.x__single).ToList().ForEach(x =>
+            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.sig0Dts).ToList().ForEach(x =>
             {
                 if (x.Signal is Sig0Dts<float?> singleArrayValues)
                 {
@@ -135,19 +135,19 @@ namespace Nexus.Core.Shared
             });
 
             // shift strings
-            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.charvector).ToList().ForEach(x =>
+            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.Notes).ToList().ForEach(x =>
             {
                 ((SigNotes<string>)x.Signal).ShiftLeft(offsetTime.TotalMilliseconds);
             });
 
             // shift 2DImages
-            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.generic2DImage).ToList().ForEach(x =>
+            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.sig2Dt).ToList().ForEach(x =>
             {
                 ((Sig2Dt<Nexus.Core.Signals.Generic2DImage>)x.Signal).ShiftLeft(offsetTime.TotalMilliseconds);
             });
 
             // shift arrays of 2d images
-            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.x__generic2DImage).ToList().ForEach(x =>
+            dataset.Data.Where(x => x.Signal.TypeName == Nexus.Core.Signals.Types.SignalType.sig2Dts).ToList().ForEach(x =>
             {
                 ((Sig2Dts<Nexus.Core.Signals.Generic2DImage>)x.Signal).ShiftLeft(offsetTime.TotalMilliseconds);
             });

@@ -19,68 +19,67 @@ namespace CalnoRen
         {
             switch(methodID)
             {
-                case "LSV":
+                case CalnoRen.Techniques.LinearSweep.MethodID:
                     return new CalnoRen.Techniques.LinearSweep();
-                case "DPV":
+                case CalnoRen.Techniques.DifferentialPulse.MethodID:
                     return new CalnoRen.Techniques.DifferentialPulse();
-                case "SWV":
+                case CalnoRen.Techniques.SquareWave.MethodID:
                     return new CalnoRen.Techniques.SquareWave();
-                case "NPV":
+                case CalnoRen.Techniques.NormalPulse.MethodID:
                     return new CalnoRen.Techniques.NormalPulse();
-                case "ACV":
+                case CalnoRen.Techniques.ACVoltammetry.MethodID:
                     return new CalnoRen.Techniques.ACVoltammetry();
-                case "CV":
+                case CalnoRen.Techniques.CyclicVoltammetry.MethodID:
                     return new CalnoRen.Techniques.CyclicVoltammetry();
-                case "SCP":
+                case CalnoRen.Techniques.ChronoPotStripping.MethodID:
                     return new CalnoRen.Techniques.ChronoPotStripping();
-                case "AMP":
+                case CalnoRen.Techniques.AmperometricDetection.MethodID:
                     return new CalnoRen.Techniques.AmperometricDetection();
-                case "PAD":
+                case CalnoRen.Techniques.PulsedAmpDetection.MethodID:
                     return new CalnoRen.Techniques.PulsedAmpDetection();
-                case "Amp":
+                case CalnoRen.Techniques.FastAmperometry.MethodID:
                     return new CalnoRen.Techniques.FastAmperometry();
-                case "Pot":
+                case CalnoRen.Techniques.Potentiometry.MethodID:
                     return new CalnoRen.Techniques.Potentiometry();
-                case "OCP":
+                case CalnoRen.Techniques.OpenCircuitPotentiometry.MethodID:
                     return new CalnoRen.Techniques.OpenCircuitPotentiometry();
-                case "MUA":
+                case CalnoRen.Techniques.MultiplePulseAmperometry.MethodID:
                     return new CalnoRen.Techniques.MultiplePulseAmperometry();
-                case "MUP":
+                case CalnoRen.Techniques.MultistepAmperometry.MethodID:
                     return new CalnoRen.Techniques.MultistepAmperometry();
-                case "MUPot":
+                case CalnoRen.Techniques.MultistepPotentiometry.MethodID:
                     return new CalnoRen.Techniques.MultistepPotentiometry();
-                case "EIS":
+                case CalnoRen.Techniques.ImpedimetricMethod.MethodID:
                     return new CalnoRen.Techniques.ImpedimetricMethod();
-                case "Gst":
+                case CalnoRen.Techniques.ImpedimetricGstatMethod.MethodID:
                     return new CalnoRen.Techniques.ImpedimetricGstatMethod();
-                case "MMD":
+                case CalnoRen.Techniques.MixedMode.MethodID:
                     return new CalnoRen.Techniques.MixedMode();
-                case "LSP":
+                case CalnoRen.Techniques.LinearSweepPotentiometry.MethodID:
                     return new CalnoRen.Techniques.LinearSweepPotentiometry();
-                case "CDS":
+                case CalnoRen.Techniques.Chronocoulometry.MethodID:
                     return new CalnoRen.Techniques.Chronocoulometry();
-                case "MethodSCRIPT":
+                case CalnoRen.Techniques.MethodScriptSandbox.MethodID:
                     return new CalnoRen.Techniques.MethodScriptSandbox();
-                case "FEIS":
+                case CalnoRen.Core.Techniques.FastImpedance.MethodID:
                     return new CalnoRen.Core.Techniques.FastImpedance();
-                case "FGst":
+                case CalnoRen.Core.Techniques.FastImpedanceGstat.MethodID:
                     return new CalnoRen.Core.Techniques.FastImpedanceGstat();
-                case "CP":
+                case CalnoRen.CorrosionTechniques.CorrosionPotential.MethodID:
                     return new CalnoRen.CorrosionTechniques.CorrosionPotential();
-                case "CPP":
+                case CalnoRen.CorrosionTechniques.CyclicPolarization.MethodID:
                     return new CalnoRen.CorrosionTechniques.CyclicPolarization();
-                case "GAL":
+                case CalnoRen.CorrosionTechniques.Galvanostatic.MethodID:
                     return new CalnoRen.CorrosionTechniques.Galvanostatic();
-                case "LP":
+                case CalnoRen.CorrosionTechniques.LinearPolarization.MethodID:
                     return new CalnoRen.CorrosionTechniques.LinearPolarization();
-                case "POT":
+                case CalnoRen.CorrosionTechniques.Potentiostatic.MethodID:
                     return new CalnoRen.CorrosionTechniques.Potentiostatic();
                 default:
                     // Identifiers without a literal case are matched by their FNV-1a hash, so
                     // these three are recognized only through ComputeMethodIdHash. Changing that
                     // hash changes which strings reach them. A null ID also lands here and ends in
-                    // the exception below. Matching is case-sensitive, so "Amp" and "AMP", and
-                    // "Pot" and "POT", create different techniques.
+                    // the exception below. Matching is case-sensitive.
                     switch (ComputeMethodIdHash(methodID))
                     {
                         case 3237884008u:

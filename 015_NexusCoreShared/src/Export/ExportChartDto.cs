@@ -1,4 +1,5 @@
 using Nexus.Core.Shared.ViewersSettings;
+using Nexus.Core.Shared.ViewersSettings.GraphViewerSettins;
 
 namespace Nexus.Core.Shared.Export
 {
@@ -8,7 +9,7 @@ namespace Nexus.Core.Shared.Export
     /// </summary>
     public class ExportChartDto
     {
-        public ChartSettings ChartSettings { get; set; }
+        public PanelSettings ChartSettings { get; set; }
         public string FolderPath { get; set; }
         public string FileName { get; set; }
         public ChartQualityEnum Quality { get; set; }

@@ -209,14 +209,14 @@ namespace Nexus.Core.Shared.Interfaces
 		{
 			foreach (var signal in experimentDataset.Data)
 			{
-				if (signal.Signal.TypeName == SignalType.Sig2Dt)
+				if (signal.Signal.TypeName == SignalType.sig2Dt)
 				{
 					var imageTime = ((Sig2Dt<Generic2DImage>)signal.Signal).Time;
 					double offset = timeZoneInfo.GetUtcOffset(imageTime).TotalMilliseconds;
 					SignalsCore.SwitchToTimeZone (signal, timeZoneInfo);
 
 				}
-				else if (signal.Signal.TypeName == SignalType.Sig2Dts)
+				else if (signal.Signal.TypeName == SignalType.sig2Dts)
 				{
 					var imageTime = ((Sig2Dts<Generic2DImage>)signal.Signal).Value.Min(x => x.Time);
 					double offset = timeZoneInfo.GetUtcOffset(imageTime).TotalMilliseconds;
@@ -238,16 +238,16 @@ namespace Nexus.Core.Shared.Interfaces
 		{
 			return experimentDataset.Data.Select(x => x.Signal).Min(x =>
 			{
-				if(x.TypeName == SignalType.Sig2Dt)
+				if(x.TypeName == SignalType.sig2Dt)
 					return (DateTime?)((Sig2Dt<Generic2DImage>)x).Time;
-				if(x.TypeName == SignalType.Sig2Dts)
+				if(x.TypeName == SignalType.sig2Dts)
 				{
 					if (((Sig2Dts<Generic2DImage>)x).Value.Count () == 0)
 						return null;
 					else
 						return ((Sig2Dts<Generic2DImage>)x).Value.Min(y => y.Time);
 				}
-				if (x.TypeName == SignalType.Sig0Dts)
+				if (x.TypeName == SignalType.sig0Dts)
 				{
 					var castedSigDouble = x as Sig0Dts<double>;
 					if (castedSigDouble != null)
@@ -286,7 +286,7 @@ namespace Nexus.Core.Shared.Interfaces
 					}
 					throw new NotImplementedException($"Signals of type {x.GetType().FullName} can not be handled.");
 				}
-				if (x.TypeName == SignalType.SigString)
+				if (x.TypeName == SignalType.Notes)
 				{
 					if (((SigNotes<string>)x).Value.Count () == 0)
 						return null;

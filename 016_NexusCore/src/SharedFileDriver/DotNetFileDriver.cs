@@ -536,7 +536,7 @@ namespace Nexus.Core.SharedFileDriver
 
 
                             return result;
-                        }).ToList()
+                        }).ToList<ISigDt<float?>>()
                     };
                 case FValueType.Float32:
                     return new Sig0Dts<float>
@@ -549,7 +549,7 @@ namespace Nexus.Core.SharedFileDriver
                             Id = Guid.NewGuid(),
                             PrecisionsDigits = (byte) sig.PrecisionsDigits,
                             Value = x.Float
-                        }).ToList()
+                        }).ToList<ISigDt<float>>()
                     };
                 case FValueType.NullableFloat64:
                     return new Sig0Dts<double?>
@@ -574,7 +574,7 @@ namespace Nexus.Core.SharedFileDriver
 
 
                             return result;
-                        }).ToList()
+                        }).ToList<ISigDt<double?>>()
                     };
                 case FValueType.Float64:
                     return new Sig0Dts<double>
@@ -587,7 +587,7 @@ namespace Nexus.Core.SharedFileDriver
                             Id = Guid.NewGuid(),
                             PrecisionsDigits = (byte) sig.PrecisionsDigits,
                             Value = x.Double
-                        }).ToList()
+                        }).ToList<ISigDt<double>>()
                     };
                 case FValueType.Bool:
                 case FValueType.String:
@@ -668,7 +668,7 @@ namespace Nexus.Core.SharedFileDriver
                             PixelSizeUnitY = x.Image.PixelSizeUnitY,
                             DurationMs = x.Image.DurationMs
                         }
-                    }).ToList();
+                    }).ToList<ISigDt<Generic2DImage>>();
                     return res;
 
                 default:

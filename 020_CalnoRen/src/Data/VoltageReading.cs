@@ -1,7 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
-using CalnoRen.Common;
 using CalnoRen.Comm;
 using CalnoRen.DataFiles;
 using System;

@@ -2,7 +2,6 @@ namespace CalnoRen.DataFiles
 {
     using CalnoRen;
     using CalnoRen.Techniques;
-    using CalnoRen.Techniques.PulsedAmpDetection;
     using CalnoRen.Units;
     using System;
     using System.ComponentModel;

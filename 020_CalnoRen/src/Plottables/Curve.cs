@@ -7,7 +7,6 @@ using CalnoRen.Analysis;
 using CalnoRen.Calculations;
 using CalnoRen.Data;
 using CalnoRen.DataFiles;
-using CalnoRen.Plottables.PlotFunctions;
 using CalnoRen.Techniques;
 using CalnoRen.Techniques.Impedance;
 using CalnoRen.Units;

@@ -252,7 +252,7 @@ namespace CalnoRen.Techniques
         /// <returns>String containing method id.</returns>
         public override string GetMethodID()
         {
-            return "pck";
+            return MethodID;
         }
 
         #endregion

@@ -88,7 +88,7 @@ namespace CalnoRen.Techniques
 
         public override string GetMethodID()
         {
-            return "multistep-potentiometry";
+            return MethodID;
         }
 
         public override MethodScript ToMethodScript(MethodScriptDeviceCapabilities capabilities, bool forEditor, ClientConnectionMS connMS = null)

@@ -31,7 +31,7 @@ namespace CalnoRen.Techniques
             set => this.SetField<MethodScript.PGStatModes>(ref this._pgStatMode, value, (System.Linq.Expressions.Expression<Func<MethodScript.PGStatModes>>)(() => this.PGStatMode));
         }
 
-        public override string GetMethodID() => "open-circuit-potentiometry";
+        public override string GetMethodID() => MethodID;
 
         public override string ToString() => "Open Circuit Potentiometry";
 

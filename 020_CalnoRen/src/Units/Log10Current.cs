@@ -1,5 +1,4 @@
 using System;
-using CalnoRen.Data.Advanced.SI;
 using CalnoRen.DataFiles;
 using Newtonsoft.Json;
 using System.Threading.Tasks;

@@ -66,7 +66,7 @@ namespace CalnoRen.Units
             return "Log10 " + Symbol + "";
         }
 
-        public override string ToLongString(CalnoRen.Prefix pf)
+        public override string ToLongString(Prefix pf)
         {
             if (!string.IsNullOrEmpty(Quantity))
             {

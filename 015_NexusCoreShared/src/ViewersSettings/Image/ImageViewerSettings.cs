@@ -104,7 +104,7 @@ namespace Nexus.Core.Shared.ViewersSettings.Image
         {
             // The time-sync annotation is built from the series timestamps, so it is removed along
             // with the series.
-            if(signal.TypeName == SignalType.Sig2DimageSeries)
+            if(signal.TypeName == SignalType.sig2Dts)
             {
                 DeleteSig2DtsTimestampIfExist();
             }
@@ -141,7 +141,7 @@ namespace Nexus.Core.Shared.ViewersSettings.Image
 
             var nes = new ExperimentSignal()
             {
-                ParameterName = SignalType.Sig2DimageTimeSync.ToDescriptionString(),
+                ParameterName = SignalType.sigTimestamp.ToDescriptionString(),
                 UnitOfMeasurement = "s",
                 Signal = new SigTimestamp<float>
                 {
@@ -162,9 +162,9 @@ namespace Nexus.Core.Shared.ViewersSettings.Image
 
             // Annotations must be non-null here. Replacing keeps the user's Checked, Hide, Id,
             // Name and Color, so toggles and colour survive a series change.
-            if (Annotations.Any(x => x.Data.Signal.TypeName == SignalType.Sig2DimageTimeSync))
+            if (Annotations.Any(x => x.Data.Signal.TypeName == SignalType.sigTimestamp))
             {
-                var a = Annotations.First(x => x.Data.Signal.TypeName == SignalType.Sig2DimageTimeSync);
+                var a = Annotations.First(x => x.Data.Signal.TypeName == SignalType.sigTimestamp);
                 
                 ps = new SettingsPlotParametersObject
                 {
@@ -201,7 +201,7 @@ namespace Nexus.Core.Shared.ViewersSettings.Image
         public void DeleteSig2DtsTimestampIfExist()
         {
             // Only the first time-sync entry is removed.
-            var a = Annotations.FirstOrDefault(x => x.Data.Signal.TypeName == SignalType.Sig2DimageTimeSync);
+            var a = Annotations.FirstOrDefault(x => x.Data.Signal.TypeName == SignalType.sigTimestamp);
             if(a is not null)
             {
                 Annotations.Remove(a);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using CalnoRen.Fitting.Enums;
 using CalnoRen.Fitting.Models.Circuits.Elements;
 using MathNet.Numerics;
 using Newtonsoft.Json;

@@ -1,0 +1,12 @@
+namespace Nexus.Components
+{
+    /// <summary>
+    /// Background of the InsDropdown's value button.
+    /// </summary>
+    public enum DropdownValueStyle
+    {
+        Text,
+        Warning,
+        Error,
+    }
+}

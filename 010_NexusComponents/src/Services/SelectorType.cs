@@ -1,0 +1,8 @@
+namespace Nexus.Services
+{
+    public enum SelectorType
+    {
+        File,
+        Folder,
+    }
+}
