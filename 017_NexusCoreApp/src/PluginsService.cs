@@ -5,7 +5,6 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using Nexus.Core.Scripts.Shared;
-using ImageUtils;
 using Nexus.Core.Shared;
 using Nexus.Core.Shared.Interfaces;
 using Nexus.Core.Shared.Interfaces.Plugins;

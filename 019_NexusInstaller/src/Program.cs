@@ -1,7 +1,18 @@
+using System;
 using System.Windows.Forms;
 
 namespace NexusInstaller
 {
+    internal static class Program
+    {
+        [STAThread]
+        static void Main()
+        {
+            ApplicationConfiguration.Initialize();
+            Application.Run(new MainForm());
+        }
+    }
+
     /// <summary>
     /// Patch for Issue #3267
     /// .NET Core (but not Application Framework) projects do not enable VisualStyles by default.
@@ -20,7 +31,10 @@ namespace NexusInstaller
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+#if NETCOREAPP
+            // .NET Framework 4.8 (and Mono) has no SetHighDpiMode.
             Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
         }
     }
 }

@@ -26,10 +26,10 @@ namespace CalnoRen
 				case ExtraValueMask.PotentialExtraRE:
 					break;
 				case ExtraValueMask.BipotWE:
-					m[47] = (byte)m.jxf.ChannelWE2;
+					m[47] = (byte)m.Capabilities.ChannelWE2;
 					break;
 				case ExtraValueMask.AuxInput:
-					m[47] = (byte)m.jxf.ChannelAUX;
+					m[47] = (byte)m.Capabilities.ChannelAUX;
 					break;
 				case ExtraValueMask.Reverse:
 					m[47] = 9;
@@ -84,11 +84,11 @@ namespace CalnoRen
 			if ((ExtraValueMsk & ExtraValueMask.BipotWE) == ExtraValueMask.BipotWE)
 			{
 				float num = BiPotPotential;
-				if (m.jxf.BiPotCalibration != null)
+				if (m.Capabilities.BiPotCalibration != null)
 				{
 					// The calibration correction is applied before negation. Without calibration
 					// data the raw potential is used.
-					num = m.jxf.BiPotCalibration.GetCorrectedPSBiPotPotential(num);
+					num = m.Capabilities.BiPotCalibration.GetCorrectedPSBiPotPotential(num);
 				}
 				m.SetAnalog(18, 0f - num);
 				// Byte 9 holds the bipot current range as a single set bit. CRbyte must be under 8
@@ -155,7 +155,7 @@ namespace CalnoRen
 		{
 			// CalnoRen3 and CalnoRen4 take a time constant; every other device takes an ADC cycle
 			// count.
-			if (m.jxf is CalnoRen4Capabilities || m.jxf is CalnoRen3Capabilities)
+			if (m.Capabilities is CalnoRen4Capabilities || m.Capabilities is CalnoRen3Capabilities)
 			{
 				SetTimeConstant(ref tmeas, ref m);
 			}
@@ -169,7 +169,7 @@ namespace CalnoRen
 		{
 			// Only CalnoRen4 changes tmeas and m here. For any other device both are left
 			// untouched.
-			if (m.jxf is CalnoRen4Capabilities)
+			if (m.Capabilities is CalnoRen4Capabilities)
 			{
 				SetTimeConstant(ref tmeas, ref m);
 			}

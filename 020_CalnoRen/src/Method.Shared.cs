@@ -410,14 +410,14 @@ namespace CalnoRen
 
             // Potential range bytes are written only when the device has more than one potential
             // range. Potentiostatic methods always send 1 for all three.
-            if (m.jxf.SupportedPotentialRanges.Count > 1)
+            if (m.Capabilities.SupportedPotentialRanges.Count > 1)
             {
                 var isGalvanostatic = this.MethodIsGalvanostatic;
                 if (isGalvanostatic)
                 {
-                    m.SetInt8("PRstart", (byte)m.jxf.PotentialRangeToGainSetting(this.RangingPotential.StartPotentialRange.PR));
-                    m.SetInt8("PRmin", (byte)m.jxf.PotentialRangeToGainSetting(this.RangingPotential.MinimumPotentialRange.PR));
-                    m.SetInt8("PRmax", (byte)m.jxf.PotentialRangeToGainSetting(this.RangingPotential.MaximumPotentialRange.PR));
+                    m.SetInt8("PRstart", (byte)m.Capabilities.PotentialRangeToGainSetting(this.RangingPotential.StartPotentialRange.PR));
+                    m.SetInt8("PRmin", (byte)m.Capabilities.PotentialRangeToGainSetting(this.RangingPotential.MinimumPotentialRange.PR));
+                    m.SetInt8("PRmax", (byte)m.Capabilities.PotentialRangeToGainSetting(this.RangingPotential.MaximumPotentialRange.PR));
 
                 }
                 else
@@ -429,7 +429,7 @@ namespace CalnoRen
 
             }
 
-            if (this.UseIRDropComp && m.jxf.SupportsIRDropComp)
+            if (this.UseIRDropComp && m.Capabilities.SupportsIRDropComp)
             {
                 // Bit 0x8000 of options marks iR drop compensation as active.
                 m.options |= 0x8000;
@@ -437,22 +437,22 @@ namespace CalnoRen
                 // then by IRDropCompMaxValue. For example, Factor 1000 gives 1000; 250 ohm is then
                 // 0.25 of that, and with a maximum value of 4095 it encodes as 1024 (1023.75
                 // rounded). The result is cast to UInt16, so it must stay below 65536.
-                m.SetInt16("IRDropR", (UInt16)Math.Round(this.IRDropCompRes / (1000000 / this.Ranging.StartCurrentRange.Factor) * m.jxf.IRDropCompMaxValue));
+                m.SetInt16("IRDropR", (UInt16)Math.Round(this.IRDropCompRes / (1000000 / this.Ranging.StartCurrentRange.Factor) * m.Capabilities.IRDropCompMaxValue));
             }
 
-            if (m.jxf.DeviceType == enumDeviceType.CalnoRen4)
+            if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen4)
             {
                 m.SetInt8("i_rangeEquil", 0);
-                m.SetInt8("SlaveChannel", m.jxf.IsSlaveChannel ? (byte)1 : (byte)0);
+                m.SetInt8("SlaveChannel", m.Capabilities.IsSlaveChannel ? (byte)1 : (byte)0);
             }
 
-            if (m.jxf.SupportsStorage && this.SaveOnDevice && SupportsDeviceStorage(m.jxf))
+            if (m.Capabilities.SupportsStorage && this.SaveOnDevice && SupportsDeviceStorage(m.Capabilities))
             {
                 DateTime t = DateTime.Now;
                 // Firmware 1.6 and later gets a dated title; older firmware gets a shorter title
                 // with a .pssession extension. Incrementing muxChannelCode on each encode keeps
                 // successive titles distinct. DateTime.Now is local time.
-                if (m.jxf.FirmwareVersion >= 1.6)
+                if (m.Capabilities.FirmwareVersion >= 1.6)
                 {
                     m.Set("ResultTitle", String.Format("{0}-{1}-{2}-{3}", t.ToString("dd-MM-yyyy"), this.ToShortString(), t.ToString("hh-mm-ss"), muxChannelCode++));
                 }
@@ -468,7 +468,7 @@ namespace CalnoRen
 
         internal void ApplyAdvancedTriggering(EncodedMethodV1 m)
         {
-            if (m.jxf.SupportsAdvancedTriggering)
+            if (m.Capabilities.SupportsAdvancedTriggering)
             {
                 if (this.UseTriggerOnEquil)
                 {
@@ -507,7 +507,7 @@ namespace CalnoRen
         {
             // On a bipot board both EDC and EO carry the bipot potential instead of the
             // conditioning and deposition potentials.
-            if (m.jxf.IsEmStatBipotBoard)
+            if (m.Capabilities.IsEmStatBipotBoard)
             {
                 m.SetAnalog("EDC", this.BiPotPotential);
                 m.SetAnalog("EO", this.BiPotPotential);
@@ -542,7 +542,7 @@ namespace CalnoRen
                 // Bit 0x0004 keeps the cell on after the measurement. The standby potential is
                 // written only when device capabilities are present.
                 m.options |= 0x0004;
-                if (m.jxf != null)
+                if (m.Capabilities != null)
                 {
                     m.SetAnalog("Estby", this.StandbyPotential);
                 }
@@ -555,29 +555,29 @@ namespace CalnoRen
 
             if (ExtraValueMsk != 0)
             {
-                ExtraValueMask supportedMask = m.jxf.GetSupportedExtraValues(this);
+                ExtraValueMask supportedMask = m.Capabilities.GetSupportedExtraValues(this);
 
                 // Devices that accept several extra values get the requested mask ANDed with the
                 // supported one. Other devices set bit 0x0040 and a channel index only when
                 // exactly one of AuxInput, CEPotential or BipotWE is requested and supported.
-                if (m.jxf.SupportsMultipleExtraValues)
+                if (m.Capabilities.SupportsMultipleExtraValues)
                 {
                     m.SetUInt32("EXTRAVALUE", (uint)this.ExtraValueMsk & (uint)supportedMask);
                 }
                 else if (ExtraValueMsk == ExtraValueMask.AuxInput && (supportedMask & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput)
                 {
                     m.options |= 0x0040;
-                    m.SetInt8("ChannelIndex", (byte)m.jxf.ChannelAUX);
+                    m.SetInt8("ChannelIndex", (byte)m.Capabilities.ChannelAUX);
                 }
                 else if (ExtraValueMsk == ExtraValueMask.CEPotential && (supportedMask & ExtraValueMask.CEPotential) == ExtraValueMask.CEPotential)
                 {
                     m.options |= 0x0040;
-                    m.SetInt8("ChannelIndex", (byte)m.jxf.ChannelCE);
+                    m.SetInt8("ChannelIndex", (byte)m.Capabilities.ChannelCE);
                 }
                 else if (ExtraValueMsk == ExtraValueMask.BipotWE && (supportedMask & ExtraValueMask.BipotWE) == ExtraValueMask.BipotWE)
                 {
                     m.options |= 0x0040;
-                    m.SetInt8("ChannelIndex", (byte)m.jxf.ChannelWE2);
+                    m.SetInt8("ChannelIndex", (byte)m.Capabilities.ChannelWE2);
                 }
 
                 // Bipot settings are written whenever BipotWE is requested and supported,
@@ -587,25 +587,25 @@ namespace CalnoRen
                     float correctedBipotPotential = this.BiPotPotential;
 
                     // Without calibration data, the uncorrected bipot potential is sent.
-                    if (m.jxf.BiPotCalibration != null)
+                    if (m.Capabilities.BiPotCalibration != null)
                     {
                         //Select the proper corrected entry from the Bipot calibration
-                        correctedBipotPotential = m.jxf.BiPotCalibration.GetCorrectedPSBiPotPotential(correctedBipotPotential);
+                        correctedBipotPotential = m.Capabilities.BiPotCalibration.GetCorrectedPSBiPotPotential(correctedBipotPotential);
                     }
 
-                    if (m.jxf.SupportsBipotSoftwareMode)
+                    if (m.Capabilities.SupportsBipotSoftwareMode)
                     {
                         m.SetInt8("BiPotMode", (byte)this.BipotModePS);
                     }
 
                     // CalnoRen and CalnoRen3 take the bipot potential with inverted sign.
-                    if (m.jxf.DeviceType == enumDeviceType.CalnoRen || m.jxf.DeviceType == enumDeviceType.CalnoRen3)
+                    if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen || m.Capabilities.DeviceType == enumDeviceType.CalnoRen3)
                     {
-                        m.SetUInt32("iBiPot", (UInt32)m.jxf.DACBiPot.ToRaw(-correctedBipotPotential, true)); // allow bipot to be out of DAC range
+                        m.SetUInt32("iBiPot", (UInt32)m.Capabilities.DACBiPot.ToRaw(-correctedBipotPotential, true)); // allow bipot to be out of DAC range
                     }
                     else
                     {
-                        m.SetUInt32("iBiPot", (UInt32)m.jxf.DACBiPot.ToRaw(correctedBipotPotential, true)); // allow bipot to be out of DAC range
+                        m.SetUInt32("iBiPot", (UInt32)m.Capabilities.DACBiPot.ToRaw(correctedBipotPotential, true)); // allow bipot to be out of DAC range
                     }
 
                     m.SetInt8("CRBiPot", (byte)this.BiPotCR.CRbyte);
@@ -615,7 +615,7 @@ namespace CalnoRen
             {
                 // Devices that accept several extra values get an explicit zero mask when none are
                 // requested.
-                if (m.jxf.SupportsMultipleExtraValues)
+                if (m.Capabilities.SupportsMultipleExtraValues)
                 {
                     m.SetUInt32("EXTRAVALUE", 0);
                 }
@@ -625,15 +625,15 @@ namespace CalnoRen
             {
                 // Bit 1 marks a fast measurement, and only on devices that support offline
                 // measurements.
-                if (m.jxf.SupportsOfflineMeasurements && ((IFastMeasurement)this).IsFastMeasurement(m.jxf))
+                if (m.Capabilities.SupportsOfflineMeasurements && ((IFastMeasurement)this).IsFastMeasurement(m.Capabilities))
                     m.options |= 1;
             }
 
             if (this.UseLimitMinValue)
-                SetLimitValue(m, this, m.jxf, LimitMinValue, true);
+                SetLimitValue(m, this, m.Capabilities, LimitMinValue, true);
 
             if (this.UseLimitMaxValue)
-                SetLimitValue(m, this, m.jxf, LimitMaxValue, false);
+                SetLimitValue(m, this, m.Capabilities, LimitMaxValue, false);
 
             // Overrides are applied after all technique settings.
             m.SetOverrides(this.Overrides);
@@ -695,7 +695,7 @@ namespace CalnoRen
                 if (method.MethodIsGalvanostatic == false)
                     m.SetInt8("CROCPalarm", (byte)tmpCurrentRange.CRbyte);
                 else if (c is CalnoRen4Capabilities)
-                    m.SetInt8("CROCPalarm", (byte)m.jxf.PotentialRangeToGainSetting(potentialRangeMax.PR));
+                    m.SetInt8("CROCPalarm", (byte)m.Capabilities.PotentialRangeToGainSetting(potentialRangeMax.PR));
             }
             else
             {
@@ -705,7 +705,7 @@ namespace CalnoRen
                 if (method.MethodIsGalvanostatic == false)
                     m.SetInt8("CROVERALARM", (byte)tmpCurrentRange.CRbyte);
                 else if (c is CalnoRen4Capabilities)
-                    m.SetInt8("CROVERALARM", (byte)m.jxf.PotentialRangeToGainSetting(potentialRangeMax.PR));
+                    m.SetInt8("CROVERALARM", (byte)m.Capabilities.PotentialRangeToGainSetting(potentialRangeMax.PR));
             }
         }
 

@@ -475,16 +475,16 @@ namespace CalnoRen
             tmeas = (IntervalTime - MUX_DELAY) / MaxMuxChannelSelected - MUX_DELAY;
             
             m.SetInt8("nMUX", MaxMuxChannelSelected);
-            if (m.jxf is Devices.CalnoRen3Capabilities)
+            if (m.Capabilities is Devices.CalnoRen3Capabilities)
             {
                 m.SetTimeCon("tMuxOvh", MUX_DELAY);
-                m.SetInt8("MUXWait", m.jxf.ConvertPotentialToDacCode(0.0009999999f));
+                m.SetInt8("MUXWait", m.Capabilities.ConvertPotentialToDacCode(0.0009999999f));
             }
-            else if (m.jxf is Devices.CalnoRen4Capabilities)
+            else if (m.Capabilities is Devices.CalnoRen4Capabilities)
             {
                 m.SetTimeCon("tMuxOvh", MUX_DELAY);
-                m.SetInt8("MUXWait", m.jxf.ConvertPotentialToDacCode(0.0009999999f));
-                m.SetInt8("MUXPretreatWait", m.jxf.ConvertPotentialToDacCode(0.0009999999f));
+                m.SetInt8("MUXWait", m.Capabilities.ConvertPotentialToDacCode(0.0009999999f));
+                m.SetInt8("MUXPretreatWait", m.Capabilities.ConvertPotentialToDacCode(0.0009999999f));
             }
             else
             {

@@ -6,11 +6,14 @@ namespace CalnoRen.Fitting
 	public enum ExitCodes 
 	{ 
 		/// <summary>
-		/// Numbered from 1, so zero is not a named exit code.
+		/// Zero means the fit goes on; the stop reasons are numbered from 1.
 		/// </summary>
+		NotYetConverged = 0,
 		MinimumDeltaErrorTerm = 1, 
 		MinimumDeltaParameters = 2, 
 		MaxIterations = 3 ,
-		HessianNonPositive = 4 
+		HessianNonPositive = 4,
+		IllConditioned = HessianNonPositive,
+		UserCancelled = 5
 	};
 }

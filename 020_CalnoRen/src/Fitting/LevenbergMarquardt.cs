@@ -8,6 +8,10 @@ namespace CalnoRen.Fitting
 {
     public class LevenbergMarquardt : FitAlgorithm
     {
+        public LevenbergMarquardt(FitOptions fitOptions) : base(fitOptions) { }
+
+        public LevenbergMarquardt(FitOptionsCircuit fitOptions) : base(fitOptions) { }
+
         /// <summary>
         /// Apply circuit Fit.
         /// </summary>
@@ -18,7 +22,7 @@ namespace CalnoRen.Fitting
             if (!this._rawData.ValidHash)
             {
                 //invalid fit hash, no fit possible.
-                _fitEvents?.OnFitCancelled(this.FitResult);
+                Progress?.ReportCancelled(this.FitResult);
                 return;
             }
 
@@ -63,9 +67,9 @@ namespace CalnoRen.Fitting
             this.FitResult = new FitResult(this._initCircuitParameters, this.Iterations, result.Item1, result.Item3, this._ndata, result.Item2);
 
             if (_cancellationToken.IsCancellationRequested)
-                _fitEvents?.OnFitCancelled(this.FitResult);
+                Progress?.ReportCancelled(this.FitResult);
             else
-                _fitEvents?.OnFitEnd(this.FitResult);
+                Progress?.ReportFinished(this.FitResult);
         }
 
         /// <summary>
@@ -196,7 +200,7 @@ namespace CalnoRen.Fitting
                 // against MaxIterations counts trials.
                 _iterations.Add(this._initCircuitParameters.NextFitValues);
 
-                _fitEvents?.OnFitProgress();
+                Progress?.ReportIteration();
 
                 int ec = checkfinish(prevChiSq, newChiSq, _iterations.Count, _initCircuitParameters);
 

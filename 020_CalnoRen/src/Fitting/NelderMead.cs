@@ -73,7 +73,7 @@ namespace CalnoRen.Fitting
             // reported as aborted.
             if(_rawData.ValidHash == false)
             {
-                Progress?.ReportAborted(FitResult);
+                Progress?.ReportCancelled(FitResult);
                 return;
             }
 
@@ -115,11 +115,11 @@ namespace CalnoRen.Fitting
             // This method checks cancellation only after FindMinimum returns.
             if (_cancellationToken.IsCancellationRequested)
             {
-                Progress?.ReportAborted(FitResult); //abort
+                Progress?.ReportCancelled(FitResult); //abort
                 return;
             }
 
-            Progress?.Report(FitResult);
+            Progress?.ReportFinished(FitResult);
         }
 
         /// <summary>

@@ -342,7 +342,7 @@ namespace CalnoRen.Techniques
             float nptsf;
             ushort amplitudeAD;
 
-            nptsf = Scanrate > 0 ? GetRealStepPotential(m.dev) / Scanrate : 0;
+            nptsf = Scanrate > 0 ? GetRealStepPotential(m.Capabilities) / Scanrate : 0;
             nptsf = nptsf / (float)1.50;
 
             float amplitude = SineWaveAmplitude;
@@ -350,20 +350,20 @@ namespace CalnoRen.Techniques
             float BiasPot = IsVersusOCP && OCPUseIndexedPar(0) && !float.IsNaN(VersusOCPBeginPotential) ? VersusOCPBeginPotential : BeginPotential;
             float EndBiasPot = IsVersusOCP && OCPUseIndexedPar(1) && !float.IsNaN(VersusOCPEndPotential) ? VersusOCPEndPotential : EndPotential;
 
-            if (m.dev.EmStatBiPotMode == DeviceCapabilities.EnumEmStatBipotMode.offset || m.dev.EmStatBiPotMode == DeviceCapabilities.EnumEmStatBipotMode.constant)
+            if (m.Capabilities.EmStatBiPotMode == DeviceCapabilities.EnumEmStatBipotMode.offset || m.Capabilities.EmStatBiPotMode == DeviceCapabilities.EnumEmStatBipotMode.constant)
                 m.SetAnalog(0x00, BiasPot);
             else
                 m.SetAnalog(0x00, BiasPot);
             
-            m.SetAnalogDiff(0x02, GetRealStepPotential(m.dev) * Math.Sign(EndBiasPot - BiasPot));
+            m.SetAnalogDiff(0x02, GetRealStepPotential(m.Capabilities) * Math.Sign(EndBiasPot - BiasPot));
             m.SetAnalogDiff(0x1b, amplitude);
 
-            m.SetInt32(0x04, GetRealNPoints(m.dev));
+            m.SetInt32(0x04, GetRealNPoints(m.Capabilities));
 
-            if (m.dev is CalnoRen3Capabilities)
+            if (m.Capabilities is CalnoRen3Capabilities)
             {
-                var eis = m.dev.EISsettings as EISSettingsPS3;
-                ushort nPeriods = (ushort)ImpedimetricIterationMethodBase.GetNPoints(eis.MaxRateAD16, Frequency, m.dev.EISsettings.MinPointsac,m.dev.EISsettings.MaxPointsac);
+                var eis = m.Capabilities.EISsettings as EISSettingsPS3;
+                ushort nPeriods = (ushort)ImpedimetricIterationMethodBase.GetNPoints(eis.MaxRateAD16, Frequency, m.Capabilities.EISsettings.MinPointsac,m.Capabilities.EISsettings.MaxPointsac);
                 m.SetInt16(0x12, nPeriods);
                 float tadc = Frequency > 0 && nPeriods > 0 ? (1 / Frequency) / nPeriods : 0;
                 m.SetTimeCon(0x0E, tadc);
@@ -386,7 +386,7 @@ namespace CalnoRen.Techniques
                 m.SetInt16(0x1c, (ushort)(muntsin - count));
                 m.SetInt8(0x1c + 25, 0); //extra 1 byte
             }
-            else if (m.dev is CalnoRen4Capabilities)
+            else if (m.Capabilities is CalnoRen4Capabilities)
             {
                 count = ImpedimetricIterationMethodBase.GetNumMeasurementSines(nptsf / 4, Frequency);
                 m.SetInt16(0x16, (ushort)count);
@@ -401,24 +401,24 @@ namespace CalnoRen.Techniques
                 m.SetInt16(0x1c + 34, (ushort)(relativeFrequency * 65535));
                 // The exponent is stored offset by 128, so 3 is written as 131.
                 m.SetInt8(0x1c + 10, (byte)((exRes - (-128)))); //exponent char
-                m.SetInt8(0x1c + 23, m.dev.ConvertCurrentToDacCode(GetResponseTime(m.dev)));
+                m.SetInt8(0x1c + 23, m.Capabilities.ConvertCurrentToDacCode(GetResponseTime(m.Capabilities)));
                 m.SetTimeCon(0x30 + 11 + 4 + 8 + 4, nptsf);
 
-                m.SetInt8(0x1c + 47, m.dev.EISsettings.GetFilterCFByte(Frequency, 0, false));
-                m.SetInt8(0x1c + 66, m.dev.EISsettings.GetFilterCFByte(Frequency, 0, false));
+                m.SetInt8(0x1c + 47, m.Capabilities.EISsettings.GetFilterCFByte(Frequency, 0, false));
+                m.SetInt8(0x1c + 66, m.Capabilities.EISsettings.GetFilterCFByte(Frequency, 0, false));
             }
 
-            m.SetTimeCon(0x1e, Scanrate > 0 ? GetRealStepPotential(m.dev) / Scanrate : 0);
+            m.SetTimeCon(0x1e, Scanrate > 0 ? GetRealStepPotential(m.Capabilities) / Scanrate : 0);
 
             // Scaled so that an amplitude equal to MaxAmpMDAC maps to 16383, the largest value
             // written.
-            amplitudeAD = (ushort)(amplitude / m.dev.EISsettings.MaxAmpMDAC * 16383);
+            amplitudeAD = (ushort)(amplitude / m.Capabilities.EISsettings.MaxAmpMDAC * 16383);
 
             if (amplitudeAD > 16383) //not allowed to be higher
                 amplitudeAD = 16383;
 
             m.SetInt16(0x1c + 31, amplitudeAD);
-            m.SetInt8(0x1c + 36, (byte)m.dev.ChannelCurrent);
+            m.SetInt8(0x1c + 36, (byte)m.Capabilities.ChannelCurrent);
         }
 
         public override float GetMinimumEstimatedMeasurementDuration(DeviceCapabilities capab)

@@ -274,7 +274,7 @@ namespace CalnoRen.Techniques
             base.ToHex1TechniqueSpecific(m);
 
             // Bipot boards take BiPotPotential here instead of the working potential.
-            if (m.jxf.IsEmStatBipotBoard)
+            if (m.Capabilities.IsEmStatBipotBoard)
                 m.SetAnalog(StringTable.awe(-932531022), this.BiPotPotential); // CA setpotential BiPot
             else
                 m.SetAnalog(StringTable.awe(-932531022), IsVersusOCP && !float.IsNaN(VersusOCPPotential) ? this.VersusOCPPotential : this.BeginPotential); // CA setpotential
@@ -282,19 +282,19 @@ namespace CalnoRen.Techniques
             m.SetInt32(StringTable.awe(-932531025), nPoints); // CA nr of pnts
             m.SetTimeCon(StringTable.awe(-932533415), IntervalTime); // CA interval 
 
-            if (m.jxf.DeviceType == enumDeviceType.CalnoRen3)
+            if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen3)
             {
-                m.SetInt8(StringTable.awe(-932552012), m.jxf.ConvertPotentialToDacCode(GetResponseTime(m.jxf))); // CA Cr
-                m.SetInt8(StringTable.awe(-932552404), (byte)m.jxf.ChannelCurrent); // CA Cr Bipot
+                m.SetInt8(StringTable.awe(-932552012), m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities))); // CA Cr
+                m.SetInt8(StringTable.awe(-932552404), (byte)m.Capabilities.ChannelCurrent); // CA Cr Bipot
             }
-            if (m.jxf.DeviceType == enumDeviceType.CalnoRen4)
+            if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen4)
             {
-                m.SetInt8(StringTable.awe(-932552345), m.jxf.ConvertCurrentToDacCode(GetResponseTime(m.jxf))); // CA eq
-                m.SetInt8(StringTable.awe(-932552429), m.jxf.ConvertPotentialToDacCode(GetResponseTime(m.jxf))); // CA Cr2
+                m.SetInt8(StringTable.awe(-932552345), m.Capabilities.ConvertCurrentToDacCode(GetResponseTime(m.Capabilities))); // CA eq
+                m.SetInt8(StringTable.awe(-932552429), m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities))); // CA Cr2
                 // When the mask holds any or more PStat extra values this field is fixed at 5
                 // rather than derived from the response time.
-                m.SetInt8(StringTable.awe(-932552448), Method.ExtraValueMskContainsAnyOrMorePStat(this.ExtraValueMsk) ? (byte)5 : m.jxf.ConvertPotentialToDacCode(GetResponseTime(m.jxf))); // CA Cr
-                m.SetInt8(StringTable.awe(-932552404), (byte)m.jxf.ChannelCurrent); // CA Cr Bipot
+                m.SetInt8(StringTable.awe(-932552448), Method.ExtraValueMskContainsAnyOrMorePStat(this.ExtraValueMsk) ? (byte)5 : m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities))); // CA Cr
+                m.SetInt8(StringTable.awe(-932552404), (byte)m.Capabilities.ChannelCurrent); // CA Cr Bipot
             }
 
             // Despite the name this is a duration: for 1 s with two extra-value flags it is 1 / 4

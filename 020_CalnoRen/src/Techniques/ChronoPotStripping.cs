@@ -450,17 +450,17 @@ namespace CalnoRen.Techniques
       m.SetInt8("c10", (byte) this.MeasurementTime);
       // Same direction-signed current as in ToHex0.
       m.SetAnalog("Istrip", (float) Math.Sign(this.EndPotential - this.DepositionPotential) * this.Istrip);
-      if (m.jxf.DeviceType == enumDeviceType.CalnoRen3)
+      if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen3)
         m.SetInt8("t12", (byte) 48);
       // The settings below are only sent to CalnoRen4 devices.
-      if (m.jxf.DeviceType != enumDeviceType.CalnoRen4)
+      if (m.Capabilities.DeviceType != enumDeviceType.CalnoRen4)
         return;
       m.SetInt8("t2", (byte) 4);
       m.SetInt8("t3", (byte) 4);
       m.SetInt8("t18", (byte) 2);
-      m.SetInt8("r0", (byte) m.jxf.PotentialRangeToGainSetting(PotentialRanges.pr1V));
-      m.SetInt8("r4", (byte) m.jxf.PotentialRangeToGainSetting(PotentialRanges.pr1V));
-      m.SetInt8("r5", (byte) m.jxf.PotentialRangeToGainSetting(PotentialRanges.pr1V));
+      m.SetInt8("r0", (byte) m.Capabilities.PotentialRangeToGainSetting(PotentialRanges.pr1V));
+      m.SetInt8("r4", (byte) m.Capabilities.PotentialRangeToGainSetting(PotentialRanges.pr1V));
+      m.SetInt8("r5", (byte) m.Capabilities.PotentialRangeToGainSetting(PotentialRanges.pr1V));
     }
 
     public override float GetMinimumEstimatedMeasurementDuration(DeviceCapabilities capab)

@@ -461,7 +461,7 @@ namespace CalnoRen.Techniques
 
             m.SetAnalogDiff(20, (float)(StepPotential + safe_margin) * direction);
 
-            double num_actual = GetRealStepPotential(m.Parameters);
+            double num_actual = GetRealStepPotential(m.Capabilities);
 
             // Convert.ToUInt16 rounds to the nearest integer, with ties going to even, and throws
             // OverflowException above 65535. A step that does not encode as positive gives 0 for
@@ -538,11 +538,11 @@ namespace CalnoRen.Techniques
             float vtx1, vtx2;
             float t_interv;
             float direction;
-            float stepsize = GetRealStepPotential(m.Parameters);
+            float stepsize = GetRealStepPotential(m.Capabilities);
             float t_step = stepsize / Scanrate;
 
             //////////Validation/Conversion code///////////////
-            if (m.Parameters.IsEmStatBipotBoard)
+            if (m.Capabilities.IsEmStatBipotBoard)
             {
                 m.SetAnalog(EncodedMethodV1.POS_BIPOTPOTENTIAL_OFFSET, BiPotPotential);
             }
@@ -574,13 +574,13 @@ namespace CalnoRen.Techniques
 
             SetADTiming(ref t_interv, ref m);
 
-            if (m.Parameters.DeviceType == enumDeviceType.CalnoRen3 || m.Parameters.DeviceType == enumDeviceType.CalnoRen4)
+            if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen3 || m.Capabilities.DeviceType == enumDeviceType.CalnoRen4)
             {
-                if (IsFastMeasurement(m.Parameters) || this is FastCyclicVoltammetry)
+                if (IsFastMeasurement(m.Capabilities) || this is FastCyclicVoltammetry)
                 {
                     // The interval is a whole multiple of the minimum AD interval, truncated and
                     // never below 1.
-                    ushort fastInterval = (ushort)(t_interv / m.Parameters.MinADIntervalTime);
+                    ushort fastInterval = (ushort)(t_interv / m.Capabilities.MinADIntervalTime);
                     if (fastInterval < 1)
                     {
                         fastInterval = 1;
@@ -590,18 +590,18 @@ namespace CalnoRen.Techniques
                     m.SetInt8(EncodedMethodV1.POS_SHORT_NCCyclesPreConditioning, (byte)nEqScans);
                     m.SetInt8(EncodedMethodV1.POS_SHORT_DACAVERAGED, (byte)(nAvgScans));
                 }
-                m.SetInt8(EncodedMethodV1.POS_ADCHANNEL, (byte)m.Parameters.ChannelCurrent);
+                m.SetInt8(EncodedMethodV1.POS_ADCHANNEL, (byte)m.Capabilities.ChannelCurrent);
             }
 
-            if (m.Parameters.DeviceType == enumDeviceType.CalnoRen3)
+            if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen3)
             {
-                m.SetInt8(EncodedMethodV1.POS_PS3_FILTER, m.Parameters.ConvertPotentialToDacCode(GetResponseTime(m.Parameters)));
+                m.SetInt8(EncodedMethodV1.POS_PS3_FILTER, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
             }
-            if (m.Parameters.DeviceType == enumDeviceType.CalnoRen4)
+            if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen4)
             {
-                m.SetInt8(EncodedMethodV1.POS_PG_ADJUST, m.Parameters.ConvertCurrentToDacCode(GetResponseTime(m.Parameters)));
-                m.SetInt8(EncodedMethodV1.POS_ADC_SINC_FILTER_LEVEL, m.Parameters.ConvertPotentialToDacCode(GetResponseTime(m.Parameters)));
-                m.SetInt8(EncodedMethodV1.POS_PS4_FLAGS, Method.ExtraValueMskContainsAnyOrMorePStat(ExtraValueMsk) ? (byte)5 : m.Parameters.ConvertPotentialToDacCode(GetResponseTime(m.Parameters)));
+                m.SetInt8(EncodedMethodV1.POS_PG_ADJUST, m.Capabilities.ConvertCurrentToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(EncodedMethodV1.POS_ADC_SINC_FILTER_LEVEL, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(EncodedMethodV1.POS_PS4_FLAGS, Method.ExtraValueMskContainsAnyOrMorePStat(ExtraValueMsk) ? (byte)5 : m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
             }
         }
         #endregion

@@ -263,7 +263,7 @@ namespace CalnoRen.Techniques
             base.ToHex1(m);
             // On a bipot board the prepotential slot carries BiPotPotential instead of the
             // equilibration potential.
-            if (m.Device.IsEmStatBipotBoard)
+            if (m.Capabilities.IsEmStatBipotBoard)
             {
                 m.SetAnalog(C_PV4_FA_PRED_POT, BiPotPotential);
             }
@@ -284,24 +284,24 @@ namespace CalnoRen.Techniques
 
             // Option bit 1 requests the buffered fast mode. It is set only for devices that
             // support offline measurements.
-            if (m.Device != null && m.Device.SupportsOfflineMeasurements && IsFastMeasurement(m.Device))
+            if (m.Capabilities != null && m.Capabilities.SupportsOfflineMeasurements && IsFastMeasurement(m.Capabilities))
             {
                 m.options |= 1;
             }
 
-            if (m.Device is CalnoRen3Capabilities || m.Device is CalnoRen4Capabilities)
+            if (m.Capabilities is CalnoRen3Capabilities || m.Capabilities is CalnoRen4Capabilities)
             {
                 //no autoranging
                 m.SetInt8(C_PV4_AUTORANGING_MASK, (byte)0);
 
-                m.SetInt8(C_PV4_CHANNEL, (byte)m.Device.ChannelCurrent);
+                m.SetInt8(C_PV4_CHANNEL, (byte)m.Capabilities.ChannelCurrent);
 
-                if (IsFastMeasurement(m.Device))
+                if (IsFastMeasurement(m.Capabilities))
                 {
                     ushort adinterval;
                     // adtime may have been changed by SetADTiming through ref. The division
                     // truncates and is clamped to at least 1, e.g. 0.0125 / 0.001 gives 12.
-                    adinterval = (ushort)(adtime / m.Device.MinADIntervalTime);
+                    adinterval = (ushort)(adtime / m.Capabilities.MinADIntervalTime);
                     if (adinterval < 1)
                     {
                         adinterval = (ushort)1;
@@ -310,17 +310,17 @@ namespace CalnoRen.Techniques
                 }
             }
 
-            if (m.Device is CalnoRen3Capabilities)
+            if (m.Capabilities is CalnoRen3Capabilities)
             {
-                m.SetInt8(C_PSI_RESPONSETIME_MASK, m.Device.ConvertPotentialToDacCode(GetResponseTime(m.Device)));
+                m.SetInt8(C_PSI_RESPONSETIME_MASK, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
             }
             // Generation 4 converts the response time with the current DAC conversion for its own
             // mask, and with the potential conversion for the pre- and post-potential fields.
-            if (m.Device is CalnoRen4Capabilities)
+            if (m.Capabilities is CalnoRen4Capabilities)
             {
-                m.SetInt8(C_PV4_RESPONSETIME_MASK, m.Device.ConvertCurrentToDacCode(GetResponseTime(m.Device)));
-                m.SetInt8(C_PV4_CELL_PREPOT_RT, m.Device.ConvertPotentialToDacCode(GetResponseTime(m.Device)));
-                m.SetInt8(C_PV4_CELL_POSTPOT_RT, m.Device.ConvertPotentialToDacCode(GetResponseTime(m.Device)));
+                m.SetInt8(C_PV4_RESPONSETIME_MASK, m.Capabilities.ConvertCurrentToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(C_PV4_CELL_PREPOT_RT, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(C_PV4_CELL_POSTPOT_RT, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
             }
         }
 

@@ -114,7 +114,7 @@ namespace CalnoRen.Techniques
         {
             // ToHexPS4 expects EISSettingsPS4. If the settings are of another type, dic is null,
             // and the non-overridden filter branches would throw.
-            EISSettingsPS4 dic = m.method.EISsettings as EISSettingsPS4;
+            EISSettingsPS4 dic = m.Capabilities.EISsettings as EISSettingsPS4;
 
             m.SetUInt32(MethodFieldName.EIS_Overrides, (uint)Overrides);
 
@@ -138,12 +138,12 @@ namespace CalnoRen.Techniques
                 m.SetInt8("FilterADC", dic.GetFilterCFByte(Frequency, 0, true));
             // Unless overridden, the channel follows the current channel of the encoded method.
             if (!IsOverridden(EnumOverrides.Channel))
-                m.SetInt8("Channel", (byte)m.method.ChannelCurrent);
+                m.SetInt8("Channel", (byte)m.Capabilities.ChannelCurrent);
             else
                 m.SetInt8("Channel", Channel);
             m.SetUInt32("MaxSamplingRate", MaxSamplingRate);
             if (!IsOverridden(EnumOverrides.HSTABByte))
-                HSTABByte = m.method.ConvertCurrentToCodeChecked(GetResponseTime(m.method), MethodIsGalvanostatic);
+                HSTABByte = m.Capabilities.ConvertCurrentToCodeChecked(GetResponseTime(m.Capabilities), MethodIsGalvanostatic);
             m.SetInt8("swcode", HSTABByte);
             if (!IsOverridden(EnumOverrides.Celltype))
                 m.SetInt8("cellcode", 0);
@@ -171,7 +171,7 @@ namespace CalnoRen.Techniques
         }
         protected override void ToHex1(EncodedMethodV1 m)
         {
-            EISSettings dc = m.method.EISsettings;
+            EISSettings dc = m.Capabilities.EISsettings;
             m.SetInt8("pstech", (byte)Technique);
             m.SetAnalog(MethodFieldName.EIS_ConditioningPotential, ConditioningPotential);
             m.SetInt16(MethodFieldName.EIS_ConditioningTime, (ushort)ConditioningTime);
@@ -193,14 +193,14 @@ namespace CalnoRen.Techniques
 
             // Potential range fields are written only when the device can switch between more than
             // one potential range.
-            if (m.method.SupportedPotentialRanges.Count > 1)
+            if (m.Capabilities.SupportedPotentialRanges.Count > 1)
             {
-                m.SetInt8(MethodFieldName.StartPotentialRange, (byte)m.method.PotentialRangeToGainSetting(RangingPotential.StartPotentialRange.PR));
-                m.SetInt8(MethodFieldName.MinLimitRange, (byte)m.method.PotentialRangeToGainSetting(RangingPotential.MinimumPotentialRange.PR));
-                m.SetInt8(MethodFieldName.MaxLimitRange, (byte)m.method.PotentialRangeToGainSetting(RangingPotential.MaximumPotentialRange.PR));
+                m.SetInt8(MethodFieldName.StartPotentialRange, (byte)m.Capabilities.PotentialRangeToGainSetting(RangingPotential.StartPotentialRange.PR));
+                m.SetInt8(MethodFieldName.MinLimitRange, (byte)m.Capabilities.PotentialRangeToGainSetting(RangingPotential.MinimumPotentialRange.PR));
+                m.SetInt8(MethodFieldName.MaxLimitRange, (byte)m.Capabilities.PotentialRangeToGainSetting(RangingPotential.MaximumPotentialRange.PR));
             }
 
-            if (m.method is CalnoRen4Capabilities)
+            if (m.Capabilities is CalnoRen4Capabilities)
             {
                 m.SetUInt32(MethodFieldName.EIS_extravalueMsk, (uint)ExtraValueMsk);
             }
@@ -223,11 +223,11 @@ namespace CalnoRen.Techniques
 
             // Device-specific fields are written after the equilibration sines and before MDAC and
             // PGA gain.
-            if (m.method.DeviceType == Comm.enumDeviceType.CalnoRen3)
+            if (m.Capabilities.DeviceType == Comm.enumDeviceType.CalnoRen3)
             {
                 ToHexPS3(m);
             }
-            if (m.method.DeviceType == Comm.enumDeviceType.CalnoRen4)
+            if (m.Capabilities.DeviceType == Comm.enumDeviceType.CalnoRen4)
             {
                 ToHexPS4(m);
             }

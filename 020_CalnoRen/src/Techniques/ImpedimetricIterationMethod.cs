@@ -70,7 +70,7 @@ namespace CalnoRen.Techniques
         {
             // This requires a PS3 calibration whose cfg is EISSettingsPS3. Either as-cast
             // otherwise yields null, and the first member access then throws.
-            EISCalibrationPS3 eISCalibration = m.jxf.EISCalibration as CalnoRen.Calibration.EISCalibrationPS3;
+            EISCalibrationPS3 eISCalibration = m.Capabilities.EISCalibration as CalnoRen.Calibration.EISCalibrationPS3;
             EISSettingsPS3 cfg = eISCalibration.cfg as EISSettingsPS3;
             if (!IsOverridden(EnumOverrides.tIntac))
             {
@@ -190,7 +190,7 @@ namespace CalnoRen.Techniques
 
         public void ToHexPS4(EncodedMethodV1 m)
         {
-            EISSettingsPS4 cfg = m.jxf.EISsettings as EISSettingsPS4;
+            EISSettingsPS4 cfg = m.Capabilities.EISsettings as EISSettingsPS4;
             // On PS4, NumMeasurementSines, nPointsac and Nadc are written only when overridden.
             // The full override mask is always sent.
             m.SetUInt32("Overrides", (uint)Overrides);
@@ -226,7 +226,7 @@ namespace CalnoRen.Techniques
             }
             if (!IsOverridden(EnumOverrides.Channel))
             {
-                m.SetInt8("Channel", (byte)m.jxf.ChannelCurrent);
+                m.SetInt8("Channel", (byte)m.Capabilities.ChannelCurrent);
             }
             else
             {
@@ -235,7 +235,7 @@ namespace CalnoRen.Techniques
             m.SetUInt32("MaxSamplingRate", MaxSamplingRate);
             if (!IsOverridden(EnumOverrides.HSTABByte))
             {
-                HSTABByte = m.jxf.GetHSTABByte(GetResponseTime(m.jxf), MethodIsGalvanostatic);
+                HSTABByte = m.Capabilities.GetHSTABByte(GetResponseTime(m.Capabilities), MethodIsGalvanostatic);
             }
             m.SetInt8("HSTABbyte", HSTABByte);
             if (!IsOverridden(EnumOverrides.Celltype))
@@ -261,7 +261,7 @@ namespace CalnoRen.Techniques
 
         protected override void ToHex1(EncodedMethodV1 m)
         {
-            EISSettings eISsettings = m.jxf.EISsettings;
+            EISSettings eISsettings = m.Capabilities.EISsettings;
             m.SetInt8("Tech", (byte)Technique);
             m.SetAnalog("E conditioning", ConditioningPotential);
             m.SetInt16("tcond", (ushort)ConditioningTime);
@@ -270,7 +270,7 @@ namespace CalnoRen.Techniques
             m.SetAnalog("E begin", BeginPotential);
             m.SetAnalog("E start", BeginPotential);
             // Begin and start currents are written for every device except CalnoRen3.
-            if (!(m.jxf is CalnoRen3Capabilities))
+            if (!(m.Capabilities is CalnoRen3Capabilities))
             {
                 m.SetAnalog("I begin", BeginCurrent);
                 m.SetAnalog("I start", BeginCurrent);
@@ -280,13 +280,13 @@ namespace CalnoRen.Techniques
             m.SetCurrentRange("Rcurr_max", Ranging.CurrentRange);
             m.SetCurrentRange("Rcurr_min", Ranging.CurrentRange);
             // Potential ranges are encoded only when the device offers more than one.
-            if (m.jxf.SupportedPotentialRanges.Count > 1)
+            if (m.Capabilities.SupportedPotentialRanges.Count > 1)
             {
-                m.SetInt8("Rpot", (byte)m.jxf.PotentialRangeToGainSetting(RangingPotential.StartPotentialRange.PR));
-                m.SetInt8("RpotMin", (byte)m.jxf.PotentialRangeToGainSetting(RangingPotential.MinimumPotentialRange.PR));
-                m.SetInt8("RpotMax", (byte)m.jxf.PotentialRangeToGainSetting(RangingPotential.MaximumPotentialRange.PR));
+                m.SetInt8("Rpot", (byte)m.Capabilities.PotentialRangeToGainSetting(RangingPotential.StartPotentialRange.PR));
+                m.SetInt8("RpotMin", (byte)m.Capabilities.PotentialRangeToGainSetting(RangingPotential.MinimumPotentialRange.PR));
+                m.SetInt8("RpotMax", (byte)m.Capabilities.PotentialRangeToGainSetting(RangingPotential.MaximumPotentialRange.PR));
             }
-            if (m.jxf is CalnoRen4Capabilities)
+            if (m.Capabilities is CalnoRen4Capabilities)
             {
                 m.SetUInt32("extended_settings_msk", (uint)ExtraValueMsk);
             }
@@ -309,11 +309,11 @@ namespace CalnoRen.Techniques
             m.SetInt16("NumEquilibrationSines", NumEquilibrationSines);
             // Exactly one of these runs for a known device type. Any other type gets only the
             // shared fields.
-            if (m.jxf.DeviceType == enumDeviceType.CalnoRen3)
+            if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen3)
             {
                 ToHexPS3(m);
             }
-            if (m.jxf.DeviceType == enumDeviceType.CalnoRen4)
+            if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen4)
             {
                 ToHexPS4(m);
             }
@@ -338,7 +338,7 @@ namespace CalnoRen.Techniques
             // Bit 512 is always set. Bit 4 (standby potential) is set only on CalnoRen4, and bit 8
             // only when the stirrer is used.
             m.options |= 512;
-            if (m.jxf is CalnoRen4Capabilities && CellOnAfterMeasurement)
+            if (m.Capabilities is CalnoRen4Capabilities && CellOnAfterMeasurement)
             {
                 m.options |= 4;
                 m.SetAnalog("E Standby", StandbyPotential);

@@ -300,7 +300,7 @@ namespace CalnoRen.Techniques
             m.SetTime(2, waitTime);
             m.SetTime(4, 0.001f);
             // The point count is cast to UInt16, so counts above 65535 wrap.
-            m.SetInt16(34, (UInt16)GetRealNPoints(m.device));
+            m.SetInt16(34, (UInt16)GetRealNPoints(m.Capabilities));
         }
 
         protected override float GetResponseTime(DeviceCapabilities capabilities)
@@ -328,12 +328,12 @@ namespace CalnoRen.Techniques
             base.ToHex1TechniqueSpecific(m);
             ushort i;
 
-            float scanTime = GetRealStepPotential(m.device) / Scanrate;
+            float scanTime = GetRealStepPotential(m.Capabilities) / Scanrate;
 
             float BP = IsVersusOCP && OCPUseIndexedPar(0) && !float.IsNaN(VersusOCPBeginPotential) ? VersusOCPBeginPotential : BeginPotential;
 
             // On a bipot board, the scan starts at BiPotPotential rather than the begin potential.
-            if (m.device.IsEmStatBipotBoard == true)
+            if (m.Capabilities.IsEmStatBipotBoard == true)
                 m.SetAnalog(Cmd.E_BEGIN, BiPotPotential);
             else
                 m.SetAnalog(Cmd.E_BEGIN, BP);
@@ -341,8 +341,8 @@ namespace CalnoRen.Techniques
             
             float EP = IsVersusOCP && OCPUseIndexedPar(1) && !float.IsNaN(VersusOCPEndPotential) ? VersusOCPEndPotential : EndPotential;
             m.SetAnalogDiff(Cmd.E_ONE_SCAN_INCR, (StepPotential) * Math.Sign(EP - BP));
-            m.SetInt32(Cmd.N_POINTS, GetRealNPoints(m.device));
-            if (m.device != null && m.device.SupportsOfflineMeasurements && IsFastMeasurement(m.device))
+            m.SetInt32(Cmd.N_POINTS, GetRealNPoints(m.Capabilities));
+            if (m.Capabilities != null && m.Capabilities.SupportsOfflineMeasurements && IsFastMeasurement(m.Capabilities))
                 m.options |= 1;
             m.SetTimeCon(Cmd.SCAN_TIME, scanTime);
 
@@ -351,29 +351,29 @@ namespace CalnoRen.Techniques
             SetADTiming(ref measTime, ref m);
 
             //these settings are determined and locked in by the device. These values can't be set by the user.
-            if (m.device.DeviceType == Comm.enumDeviceType.CalnoRen3 || m.device.DeviceType == Comm.enumDeviceType.CalnoRen4)
+            if (m.Capabilities.DeviceType == Comm.enumDeviceType.CalnoRen3 || m.Capabilities.DeviceType == Comm.enumDeviceType.CalnoRen4)
             {
                 //Set the AD sampling rate if the Method is a FastMeasurement
-                if (IsFastMeasurement(m.device))
+                if (IsFastMeasurement(m.Capabilities))
                 {
                     // The AD interval is counted in whole MinADIntervalTime units, truncated, with
                     // a minimum of 1.
-                    i = (ushort)(measTime / m.device.MinADIntervalTime);
+                    i = (ushort)(measTime / m.Capabilities.MinADIntervalTime);
                     if (i < 1) i = 1;
                     m.SetInt16(Cmd.AD_INTERVAL, i);
                 }
 
-                m.SetInt8(Cmd.SCALE_IE_OR_E, (byte)m.device.ChannelCurrent);
+                m.SetInt8(Cmd.SCALE_IE_OR_E, (byte)m.Capabilities.ChannelCurrent);
             }
 
             //"response time"
-            if (m.device.DeviceType == Comm.enumDeviceType.CalnoRen3)
-                m.SetInt8(Cmd.SAMP_FREQ_OR_FILTER_LIMIT, m.device.ConvertPotentialToDacCode(GetResponseTime(m.device)));
-            if (m.device.DeviceType == Comm.enumDeviceType.CalnoRen4)
+            if (m.Capabilities.DeviceType == Comm.enumDeviceType.CalnoRen3)
+                m.SetInt8(Cmd.SAMP_FREQ_OR_FILTER_LIMIT, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
+            if (m.Capabilities.DeviceType == Comm.enumDeviceType.CalnoRen4)
             {
-                m.SetInt8(Cmd.SAMP_FREQ_OR_FILTER_LIMIT, m.device.ConvertCurrentToDacCode(GetResponseTime(m.device)));
-                m.SetInt8(Cmd.SCALE_IE_OR_E, m.device.ConvertPotentialToDacCode(GetResponseTime(m.device)));
-                m.SetInt8(Cmd.IE_RANGE, ExtraValueMskContainsAnyOrMorePStat(ExtraValueMsk) ? (byte)5 : m.device.ConvertPotentialToDacCode(GetResponseTime(m.device))); //to ensure bandwidth of 200 kHz
+                m.SetInt8(Cmd.SAMP_FREQ_OR_FILTER_LIMIT, m.Capabilities.ConvertCurrentToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(Cmd.SCALE_IE_OR_E, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(Cmd.IE_RANGE, ExtraValueMskContainsAnyOrMorePStat(ExtraValueMsk) ? (byte)5 : m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities))); //to ensure bandwidth of 200 kHz
             }
         }
 

@@ -568,7 +568,7 @@ namespace CalnoRen.Techniques
 		{
 			base.ToHex1TechniqueSpecific(m);
 			// Seconds per step. For example, a 0.01 step at ScanrateG 1 gives 0.01 s.
-			float stepTime = GetRealStepCurrent(m.Device) / ScanrateG;
+			float stepTime = GetRealStepCurrent(m.Capabilities) / ScanrateG;
 
 			m.SetInt8("Bandwidth", (byte)AppliedCurrentRange.CRbyte);
 			// The currents go into the potential-named fields of the encoded method, in range
@@ -578,7 +578,7 @@ namespace CalnoRen.Techniques
 			// The step carries the sweep direction. For example, begin 1 and end -1 with step 0.01
 			// gives -0.01.
 			m.SetAnalogDiff("StepPotential", StepCurrent * Math.Sign(EndCurrent - BeginCurrent));
-			m.SetInt32("nPDPs", GetRealNPoints(m.Device));
+			m.SetInt32("nPDPs", GetRealNPoints(m.Capabilities));
 			m.SetTimeCon("Tpot", stepTime);
 
 			// A quarter of the step time, shared among the main channel and each extra value flag.
@@ -586,17 +586,17 @@ namespace CalnoRen.Techniques
 			var adintv = stepTime / 4 / (1 + ClientConnection.CountFlags(typeof(ExtraValueMask), ExtraValueMsk));
 			SetADTiming(ref adintv, ref m);
 
-			if (m.Device.DeviceType == Comm.enumDeviceType.CalnoRen3 || m.Device.DeviceType == Comm.enumDeviceType.CalnoRen4)
-				m.SetInt8("AD0mux", (byte)m.Device.ChannelPotential);
+			if (m.Capabilities.DeviceType == Comm.enumDeviceType.CalnoRen3 || m.Capabilities.DeviceType == Comm.enumDeviceType.CalnoRen4)
+				m.SetInt8("AD0mux", (byte)m.Capabilities.ChannelPotential);
 
-			if (m.Device.DeviceType == Comm.enumDeviceType.CalnoRen3)
-				m.SetInt8("AD0Filt", m.Device.ConvertPotentialToDacCode(GetResponseTime(m.Device)));
+			if (m.Capabilities.DeviceType == Comm.enumDeviceType.CalnoRen3)
+				m.SetInt8("AD0Filt", m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
 
-			if (m.Device.DeviceType == Comm.enumDeviceType.CalnoRen4)
+			if (m.Capabilities.DeviceType == Comm.enumDeviceType.CalnoRen4)
 			{
-				m.SetInt8("AD0Bits", m.Device.ConvertCurrentToDacCode(GetResponseTime(m.Device)));
-				m.SetInt8("AD0Filt", m.Device.ConvertPotentialToDacCode(GetResponseTime(m.Device)));
-				m.SetInt8("AD2Filt", ExtraValueMskContainsAnyOrMoreGStat(ExtraValueMsk) ? (byte)5 : m.Device.ConvertPotentialToDacCode(GetResponseTime(m.Device)));
+				m.SetInt8("AD0Bits", m.Capabilities.ConvertCurrentToDacCode(GetResponseTime(m.Capabilities)));
+				m.SetInt8("AD0Filt", m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
+				m.SetInt8("AD2Filt", ExtraValueMskContainsAnyOrMoreGStat(ExtraValueMsk) ? (byte)5 : m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
 			}
 
 		}

@@ -358,7 +358,7 @@ namespace  CalnoRen.Techniques
             base.ToHex1(m);
 
             // On a bipot board, all four potential slots carry BiPotPotential instead of E1 to E3.
-            if (m.Comm.Capabilities.IsEmStatBipotBoard)
+            if (m.Capabilities.IsEmStatBipotBoard)
             {
                 m.SetAnalog(MethodID_Paramater.E_CONT_POS, BiPotPotential);
                 m.SetAnalog(MethodID_Paramater.E_STEP_POS, BiPotPotential);
@@ -388,27 +388,27 @@ namespace  CalnoRen.Techniques
             SetADTiming(ref measurementTime, ref m);
 
             // write version specific parts:
-            if (m.Comm.Capabilities is CalnoRen3Capabilities)
+            if (m.Capabilities is CalnoRen3Capabilities)
             {
                 byte bTC = 0;
-                bTC = (byte)(m.Comm.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Comm.Capabilities)));
+                bTC = (byte)(m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
                 m.SetInt8(MethodID_Paramater.PSENS3_TCELL, bTC);    // fTcell                           
             }
 
-            if (m.Comm.Capabilities is CalnoRen4Capabilities)
+            if (m.Capabilities is CalnoRen4Capabilities)
             {
-                m.SetInt8(MethodID_Paramater.PSENS4_IDQ_DRIFT1, m.Comm.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Comm.Capabilities)));
-                m.SetInt8(MethodID_Paramater.PSENS4_ZGLOBAL_ACC, m.Comm.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Comm.Capabilities)));
+                m.SetInt8(MethodID_Paramater.PSENS4_IDQ_DRIFT1, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(MethodID_Paramater.PSENS4_ZGLOBAL_ACC, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
             }
 
             /* ncrunch: no coverage start */
-            if (m.Comm.Capabilities is CalnoRen3Capabilities || m.Comm.Capabilities is CalnoRen4Capabilities)
+            if (m.Capabilities is CalnoRen3Capabilities || m.Capabilities is CalnoRen4Capabilities)
             {
                 // These boards take t2 and t3 as time constants; all other boards get raw tick
                 // counts in the branch below.
                 m.SetTimeCon(MethodID_Paramater.E_STEP4_PERIOD, mCvt2);
                 m.SetTimeCon(MethodID_Paramater.E_DEC2_PERIOD, mCvt3);
-                m.SetInt8(MethodID_Paramater.AD_CHANNEL, (byte)m.Comm.Capabilities.ChannelCurrent);
+                m.SetInt8(MethodID_Paramater.AD_CHANNEL, (byte)m.Capabilities.ChannelCurrent);
             }
             else
             {

@@ -66,7 +66,7 @@ namespace CalnoRen.Techniques
                 num2 -= 0.003f;
             }
             m.SetTime((byte)2, num2);
-            m.SetInt16((byte)34, (ushort)this.GetRealNPoints(m.jxf));
+            m.SetInt16((byte)34, (ushort)this.GetRealNPoints(m.Capabilities));
         }
 
         protected override float GetResponseTime(DeviceCapabilities capabilities) => this.PulseTime / 7f;
@@ -81,32 +81,32 @@ namespace CalnoRen.Techniques
             float num = this.IsVersusOCP && this.OCPUseIndexedPar(0) && !float.IsNaN(this.VersusOCPBeginPotential) ? this.VersusOCPBeginPotential : this.BeginPotential;
             float v2 = this.IsVersusOCP && this.OCPUseIndexedPar(1) && !float.IsNaN(this.VersusOCPEndPotential) ? this.VersusOCPEndPotential : this.EndPotential;
             float v3 = (double)this.Scanrate > 0.0 ? this.StepPotential / this.Scanrate : 0.0f;
-            if (m.jxf.IsEmStatBipotBoard)
+            if (m.Capabilities.IsEmStatBipotBoard)
                 m.SetAnalog("Begin potential", this.BiPotPotential);
             else
                 m.SetAnalog("Begin potential", num);
             // The step takes the sign of the scan direction. Begin 0.5 V and end -0.5 V with a
             // 0.01 V step gives -0.01 V. Equal begin and end give 0.
             m.SetAnalogDiff(nameof(StepPotential), Math.Sign(v2 - num) * this.StepPotential);
-            m.SetInt32("Number of pulses", this.GetRealNPoints(m.jxf));
+            m.SetInt32("Number of pulses", this.GetRealNPoints(m.Capabilities));
             m.SetTimeCon("StepTime", v3);
             float v4 = this.PulseTime / 4f;
             // SetADTiming takes v4 by ref and may change it. The pulse width is whatever remains
             // of the pulse time.
             this.SetADTiming(ref v4, ref m);
-            if (m.jxf is CalnoRen3Capabilities)
+            if (m.Capabilities is CalnoRen3Capabilities)
             {
                 m.SetTimeCon("PulseWidth", this.PulseTime - v4);
-                m.SetInt8("Resistance Range", m.jxf.ConvertPotentialToDacCode(this.GetResponseTime(m.jxf)));
-                m.SetInt8("Analog bandwidth", (byte)m.jxf.ChannelCurrent);
+                m.SetInt8("Resistance Range", m.Capabilities.ConvertPotentialToDacCode(this.GetResponseTime(m.Capabilities)));
+                m.SetInt8("Analog bandwidth", (byte)m.Capabilities.ChannelCurrent);
             }
-            else if (m.jxf.DeviceType == enumDeviceType.CalnoRen4)
+            else if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen4)
             {
                 m.SetTimeCon("PulseWidth", this.PulseTime - v4);
-                m.SetInt8("Bandwidth", m.jxf.ConvertPotentialToDacCode(this.GetResponseTime(m.jxf)));
-                m.SetInt8("CR_Bandwidth", m.jxf.ConvertPotentialToDacCode(this.GetResponseTime(m.jxf)));
-                m.SetInt8("I_Range", m.jxf.ConvertCurrentToDacCode(this.GetResponseTime(m.jxf)));
-                m.SetInt8("Analog bandwidth", (byte)m.jxf.ChannelCurrent);
+                m.SetInt8("Bandwidth", m.Capabilities.ConvertPotentialToDacCode(this.GetResponseTime(m.Capabilities)));
+                m.SetInt8("CR_Bandwidth", m.Capabilities.ConvertPotentialToDacCode(this.GetResponseTime(m.Capabilities)));
+                m.SetInt8("I_Range", m.Capabilities.ConvertCurrentToDacCode(this.GetResponseTime(m.Capabilities)));
+                m.SetInt8("Analog bandwidth", (byte)m.Capabilities.ChannelCurrent);
             }
             else
                 m.SetInt16("PulseWidth", (double)(this.PulseTime - v4) / 1.5199999827419966E-05 > (double)ushort.MaxValue ? ushort.MaxValue : Convert.ToUInt16((double)(this.PulseTime - v4) / 1.5199999827419966E-05 <= 0.0 ? 0.0 : (double)(this.PulseTime - v4) / 1.5199999827419966E-05));

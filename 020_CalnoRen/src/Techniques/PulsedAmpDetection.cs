@@ -299,7 +299,7 @@ namespace CalnoRen.Techniques
 
             // On a bipotentiostat board, BiPotPotential is used for both the begin potential and
             // the amplitude.
-            if (m.jxf.IsEmStatBipotBoard)
+            if (m.Capabilities.IsEmStatBipotBoard)
             {
                 m.SetAnalog(nameof(MethodGroups.options32.eBegin), BiPotPotential);
                 m.SetAnalog(nameof(MethodGroups.options32.eAmplitude), BiPotPotential);
@@ -314,19 +314,19 @@ namespace CalnoRen.Techniques
 
             m.SetTimeCon(nameof(MethodGroups.options32.timePeriod), IntervalTime);
 
-            if (m.jxf is CalnoRen4Capabilities)
+            if (m.Capabilities is CalnoRen4Capabilities)
             {
-                m.SetInt8(nameof(MethodGroups.options32.current_ranges), m.jxf.ConvertCurrentToDacCode(GetResponseTime(m.jxf)));
-                m.SetInt8(nameof(MethodGroups.options32.cell_ranges), m.jxf.ConvertPotentialToDacCode(GetResponseTime(m.jxf)));
-                m.SetInt8("cell_range_h", m.jxf.ConvertPotentialToDacCode(GetResponseTime(m.jxf)));
+                m.SetInt8(nameof(MethodGroups.options32.current_ranges), m.Capabilities.ConvertCurrentToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(nameof(MethodGroups.options32.cell_ranges), m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8("cell_range_h", m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
             }
-            if (m.jxf is CalnoRen3Capabilities)
+            if (m.Capabilities is CalnoRen3Capabilities)
             {
-                m.SetInt8(nameof(MethodGroups.options32.current_range_h), m.jxf.ConvertPotentialToDacCode(GetResponseTime(m.jxf)));
+                m.SetInt8(nameof(MethodGroups.options32.current_range_h), m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
             }
-            if (m.jxf is CalnoRen3Capabilities || m.jxf is CalnoRen4Capabilities)
+            if (m.Capabilities is CalnoRen3Capabilities || m.Capabilities is CalnoRen4Capabilities)
             {
-                m.SetInt8(nameof(MethodGroups.options32.channel_i), (byte)m.jxf.ChannelCurrent);
+                m.SetInt8(nameof(MethodGroups.options32.channel_i), (byte)m.Capabilities.ChannelCurrent);
                 switch (tMode)
                 {
                     default: throw new Exception(strings.BadPadMode);

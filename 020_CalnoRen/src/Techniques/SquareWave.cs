@@ -391,7 +391,7 @@ namespace CalnoRen.Techniques
 
             if (MeasureIForwardReverse)
             {
-                if (m.jxf.SupportsMultipleExtraValues)
+                if (m.Capabilities.SupportsMultipleExtraValues)
                 {
                     m.SetUInt32(StatPar.ExtraValueMask, (uint)ExtraValueMsk);
                 }
@@ -406,7 +406,7 @@ namespace CalnoRen.Techniques
             float begin = IsVersusOCP && OCPUseIndexedPar(0) && !float.IsNaN(VersusOCPBeginPotential) ? VersusOCPBeginPotential : BeginPotential;
             float end = IsVersusOCP && OCPUseIndexedPar(1) && !float.IsNaN(VersusOCPEndPotential) ? VersusOCPEndPotential : EndPotential;
 
-            if (m.jxf.IsEmStatBipotBoard)
+            if (m.Capabilities.IsEmStatBipotBoard)
             {
                 m.SetAnalog(StatPar.InitialPotential, BiPotPotential);
             }
@@ -418,7 +418,7 @@ namespace CalnoRen.Techniques
             m.SetAnalogDiff(StatPar.FinalPotential, StepPotential * Math.Sign(end - begin));
             m.SetAnalogDiff(StatPar.SWV_PotAmplitude, PulseAmplitude * Math.Sign(end - begin));
 
-            m.SetInt32(StatPar.Nr_of_If_Samp, GetRealNPoints(m.jxf) + 1); //+1 last point
+            m.SetInt32(StatPar.Nr_of_If_Samp, GetRealNPoints(m.Capabilities) + 1); //+1 last point
 
             m.SetTimeCon(StatPar.SWV_Time, this.Frequency > 0 ? 1 / this.Frequency : 0);
 
@@ -426,19 +426,19 @@ namespace CalnoRen.Techniques
             var AD_tperiod = this.Frequency > 0 ? 1 / (6 * this.Frequency) : 0;
             SetADTiming(ref AD_tperiod, ref m);
 
-            if (m.jxf is CalnoRen3Capabilities)
+            if (m.Capabilities is CalnoRen3Capabilities)
             {
                 m.SetTimeCon(StatPar.Ton, (this.Frequency > 0 ? (0.5F / Frequency - AD_tperiod - 0.00012f) : 0)); // On - time SWV
-                m.SetInt8(StatPar.U_RespTime, m.jxf.ConvertPotentialToDacCode(GetResponseTime(m.jxf)));
-                m.SetInt8(StatPar.SWV_PulseMeasDelay, (byte)m.jxf.ChannelCurrent);
+                m.SetInt8(StatPar.U_RespTime, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(StatPar.SWV_PulseMeasDelay, (byte)m.Capabilities.ChannelCurrent);
             }
-            else if (m.jxf.DeviceType == CalnoRen.Comm.enumDeviceType.CalnoRen4)
+            else if (m.Capabilities.DeviceType == CalnoRen.Comm.enumDeviceType.CalnoRen4)
             {
                 m.SetTimeCon(StatPar.Ton, (this.Frequency > 0 ? (0.5F / Frequency - AD_tperiod - 0.00012f) : 0)); // On - time SWV
-                m.SetInt8(StatPar.LowSpeedResponseTime, m.jxf.ConvertPotentialToDacCode(GetResponseTime(m.jxf)));
-                m.SetInt8(StatPar.HighSpeedResponseTime, m.jxf.ConvertPotentialToDacCode(GetResponseTime(m.jxf)));
-                m.SetInt8(StatPar.HighSpeedResponseTimePoly, m.jxf.ConvertCurrentToDacCode(GetResponseTime(m.jxf)));
-                m.SetInt8(StatPar.SWV_PulseMeasDelay, (byte)m.jxf.ChannelCurrent);
+                m.SetInt8(StatPar.LowSpeedResponseTime, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(StatPar.HighSpeedResponseTime, m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(StatPar.HighSpeedResponseTimePoly, m.Capabilities.ConvertCurrentToDacCode(GetResponseTime(m.Capabilities)));
+                m.SetInt8(StatPar.SWV_PulseMeasDelay, (byte)m.Capabilities.ChannelCurrent);
             }
             else
             {

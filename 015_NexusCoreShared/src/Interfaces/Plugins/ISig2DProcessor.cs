@@ -74,7 +74,7 @@ namespace Nexus.Core.Shared.Interfaces.Plugins
 				IntPtr ptr = handle.AddrOfPinnedObject();
 
 				// Create the Mat object using the pointer
-				var _image = new Mat((int)rows, (int)cols, matType, ptr);
+				var _image = Mat.FromPixelData((int)rows, (int)cols, matType, ptr);
 
 				// Clone the Mat to make it safe for subsequent use after de-allocation
 				return _image.Clone();
@@ -169,7 +169,7 @@ namespace Nexus.Core.Shared.Interfaces.Plugins
 		{
 			Mat normalizedImage = new Mat(image.Rows, image.Cols, image.Type());
 
-			OpenCvSharp.Cv2.Normalize(image, normalizedImage, 0, 65535, OpenCvSharp.NormTypes.MinMax, MatType.CV_16UC1);
+			OpenCvSharp.Cv2.Normalize(image, normalizedImage, 0, 65535, OpenCvSharp.NormTypes.MinMax, (int)MatType.CV_16UC1);
 
 			return normalizedImage;
 		}
@@ -226,42 +226,42 @@ namespace Nexus.Core.Shared.Interfaces.Plugins
 					case MatType.CV_8S:
 						{
 							byte[] pixelValues = new byte[totalPixels];
-							flatImage.GetArray(0, 0, pixelValues);
+							flatImage.GetArray(out pixelValues);
 							Array.Sort(pixelValues);
 							return pixelValues;
 						}
 					case MatType.CV_16U:
 						{
 							ushort[] pixelValues = new ushort[totalPixels];
-							flatImage.GetArray(0, 0, pixelValues);
+							flatImage.GetArray(out pixelValues);
 							Array.Sort(pixelValues);
 							return pixelValues;
 						}
 					case MatType.CV_16S:
 						{
 							short[] pixelValues = new short[totalPixels];
-							flatImage.GetArray(0, 0, pixelValues);
+							flatImage.GetArray(out pixelValues);
 							Array.Sort(pixelValues);
 							return pixelValues;
 						}
 					case MatType.CV_32S:
 						{
 							int[] pixelValues = new int[totalPixels];
-							flatImage.GetArray(0, 0, pixelValues);
+							flatImage.GetArray(out pixelValues);
 							Array.Sort(pixelValues);
 							return pixelValues;
 						}
 					case MatType.CV_32F:
 						{
 							float[] pixelValues = new float[totalPixels];
-							flatImage.GetArray(0, 0, pixelValues);
+							flatImage.GetArray(out pixelValues);
 							Array.Sort(pixelValues);
 							return pixelValues;
 						}
 					case MatType.CV_64F:
 						{
 							double[] pixelValues = new double[totalPixels];
-							flatImage.GetArray(0, 0, pixelValues);
+							flatImage.GetArray(out pixelValues);
 							Array.Sort(pixelValues);
 							return pixelValues;
 						}

@@ -1,0 +1,62 @@
+namespace CalnoRen.Comm
+{
+    /// <summary>
+    /// Register and channel addresses of the CalnoRen4 register protocol; each is sent as two hex
+    /// digits after the register read/write command.
+    /// </summary>
+    public enum CommandCode : byte
+    {
+        AuxId = 0x01,
+        BIPOTCURRRANGE = 0x02,
+        BOOT_ID_1 = 0x03,
+        BOOT_ID_2 = 0x04,
+        BOOT_ID_3 = 0x05,
+        BOOT_ID_4 = 0x06,
+        BiPotPot = 0x07,
+        Bipot = 0x08,
+        BipotControl = 0x09,
+        BipotPotential = 0x0A,
+        BipotSettings = 0x0B,
+        BootloaderStatus = 0x0C,
+        CE = 0x0D,
+        ChannelWE1 = 0x0E,
+        ChannelWE17 = 0x0F,
+        ChannelWE21 = 0x10,
+        DIN = 0x11,
+        IBA_VERSION_ID = 0x12,
+        IDF_BIPOT_OPTIONS = 0x13,
+        IDF_MUX_CONTROL_LINE = 0x14,
+        IDF_SERIAL_NUMBER = 0x15,
+        InstalledModules = 0x16,
+        MDAC = 0x17,
+        MODE = 0x18,
+        MeasurementStatus = 0x19,
+        Mux = 0x1A,
+        PSTAT_I_SYNCH = 0x1B,
+        PstatCell = 0x1C,
+        READVALUE = 0x1D,
+        READ_INTERVAL = 0x1E,
+        REGPS4_AUX_0 = 0x1F,
+        REGPS4_CURRENT_RANGE = 0x20,
+        REGPS4_DIGITAL_IO = 0x21,
+        REGPS4_LICENSE = 0x22,
+        REGPS4_MODULETYPE = 0x23,
+        REGPS4_MUX_ID = 0x24,
+        REGPS4_MUX_SELECT = 0x25,
+        REGPS4_MUX_SETTINGS = 0x26,
+        REGPS4_NEW_POTENTIAL_0 = 0x27,
+        REGPS4_PCB_REV = 0x28,
+        REGPS4_SERIALNR = 0x29,
+        REGPS4_UNIQUEID_0 = 0x2A,
+        REGPS4_UNIQUEID_1 = 0x2B,
+        REGPS4_UNIQUEID_2 = 0x2C,
+        REGPS4_UNIQUEID_3 = 0x2D,
+        SETCELLSTIRSTART = 0x2E,
+        SETPOTENTIAL = 0x2F,
+        SINE_FREQ = 0x30,
+        SerNum = 0x31,
+        SetPotential = 0x32,
+        cmdAux = 0x33,
+        fjk = 0x34
+    }
+}
