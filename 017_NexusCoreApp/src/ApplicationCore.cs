@@ -139,7 +139,7 @@ namespace Nexus.CoreApp
                     return new SignalChangedDto()
                     {
                         Id = exData.Signal.Id,
-                        ActionType = ActionOnDataChangedType.Add,
+                        ActionType = ActionOnDataChangedType.Created,
                         InternalType = exData.Signal.TypeName
                     };
                 }).ToList();
@@ -214,7 +214,7 @@ namespace Nexus.CoreApp
                     return new SignalChangedDto()
                     {
                         Id = exData.Signal.Id,
-                        ActionType = ActionOnDataChangedType.CloseProject,
+                        ActionType = ActionOnDataChangedType.Deleted,
                         InternalType = exData.Signal.TypeName
                     };
                 }).ToList();
@@ -243,8 +243,8 @@ namespace Nexus.CoreApp
                 normalizedExpData.Add(new SignalChangedDto()
                 {
                     Id = id,
-                    InternalType = SignalType.Sig2Dts,
-                    ActionType = ActionOnDataChangedType.Change,
+                    InternalType = SignalType.sig2Dts,
+                    ActionType = ActionOnDataChangedType.Updated,
                 });
                 RaiseDataChanged(normalizedExpData);
                 CurrentProject.ChangeData(true);
@@ -259,7 +259,7 @@ namespace Nexus.CoreApp
                     {
                         Id = exData.Signal.Id,
                         InternalType = exData.Signal.TypeName,
-                        ActionType = ActionOnDataChangedType.Change,
+                        ActionType = ActionOnDataChangedType.Updated,
                     });
                 }
 
@@ -329,13 +329,13 @@ namespace Nexus.CoreApp
                 }
                 else if (((Sig2Dts<Generic2DImage>)sig2Dts.Signal.Signal).Value.Count > 1)
                 {
-                    // In a multi-frame group, each frame is reported with CloseProject because it
-                    // stops being a top-level signal. The new sequence is then reported as Add.
+                    // In a multi-frame group, each frame is reported with Deleted because it
+                    // stops being a top-level signal. The new sequence is then reported as Created.
                     foreach (var v in ((Sig2Dts<Generic2DImage>)sig2Dts.Signal.Signal).Value)
                     {
                         signalChangedIds.Add(new SignalChangedDto()
                         {
-                            ActionType = ActionOnDataChangedType.CloseProject,
+                            ActionType = ActionOnDataChangedType.Deleted,
                             InternalType = v.TypeName,
                             Id = v.Id
                         });
@@ -343,7 +343,7 @@ namespace Nexus.CoreApp
                     experimentSignalData.Add(sig2Dts.Signal);
                     signalChangedIds.Add(new SignalChangedDto()
                     {
-                        ActionType = ActionOnDataChangedType.Add,
+                        ActionType = ActionOnDataChangedType.Created,
                         InternalType = sig2Dts.Signal.Signal.TypeName,
                         Id = sig2Dts.Signal.Signal.Id
                     });
@@ -356,7 +356,7 @@ namespace Nexus.CoreApp
             var signalGroups = new List<SignalGroupDto>();
             // This is checked before any grouping, so a mixed dataset throws without building
             // partial groups.
-            if (dataset.Data.Any(x => x.Signal.TypeName != SignalType.Sig2Dt))
+            if (dataset.Data.Any(x => x.Signal.TypeName != SignalType.sig2Dt))
             {
                 throw new InvalidDatasetException("Not all signals in the dataset are images");
             }
@@ -511,15 +511,15 @@ namespace Nexus.CoreApp
                     if (sig2Dts != null)
                     {
                         // This matches on the image's own Id (x.Value.Id). It reports the
-                        // containing sequence as Change, not as a removal.
+                        // containing sequence as Updated, not as a removal.
                         if (sig2Dts.Value.Any(x => x.Value.Id == signal2DtId))
                         {
                             var sign2dt = sig2Dts.Value.First(x => x.Value.Id == signal2DtId);
                             removedItems.Add(new SignalChangedDto()
                             {
                                 Id = sig2Dts.Id,
-                                InternalType = SignalType.Sig2Dts,
-                                ActionType = ActionOnDataChangedType.Change,
+                                InternalType = SignalType.sig2Dts,
+                                ActionType = ActionOnDataChangedType.Updated,
                             });
                             wasDeleted = sig2Dts.Value.Remove(sign2dt);
                         }
@@ -541,13 +541,13 @@ namespace Nexus.CoreApp
                 if (dataset.Data.Any(x => x.Signal.Id == signalId))
                 {
                     var exSignal = dataset.Data.FirstOrDefault(x => x.Signal.Id == signalId);
-                    // The removal is reported with the CloseProject action, the same as for
+                    // The removal is reported with the Deleted action, the same as for
                     // datasets and closed projects.
                     removedItems.Add(new SignalChangedDto()
                     {
                         Id = signalId,
                         InternalType = exSignal.Signal.TypeName,
-                        ActionType = ActionOnDataChangedType.CloseProject,
+                        ActionType = ActionOnDataChangedType.Deleted,
                     });
                     wasDeleted = dataset.Data.Remove(exSignal);
                 }
@@ -569,7 +569,7 @@ namespace Nexus.CoreApp
                 {
                     Id = x.Signal.Id,
                     InternalType = x.Signal.TypeName,
-                    ActionType = ActionOnDataChangedType.CloseProject,
+                    ActionType = ActionOnDataChangedType.Deleted,
                 }).ToList());
                 wasDeleted = CurrentProject.Data.Remove(dataset);
             }

@@ -15,8 +15,6 @@ using Nexus.Core.Dto;
 using Nexus.Core.Shared;
 using Nexus.Core.Shared.Data;
 using Nexus.Core.Shared.Data.ApplicationState;
-using Nexus.Core.Shared.DataTypes._2DImage;
-using Nexus.Core.Shared.DataTypes._2DImage.Models;
 using Nexus.Core.Shared.Enums;
 using Nexus.Core.Shared.Exceptions;
 using Nexus.Core.Shared.Interfaces;
@@ -25,7 +23,6 @@ using Nexus.Core.Shared.ParserProgress;
 using Nexus.Core.SharedFileDriver;
 using Nexus.Core.Signals;
 using Nexus.Core.Signals.DataTypes.Base;
-using Nexus.Core.Signals.DataTypes.Signal2D;
 using Nexus.Core.Signals.Types;
 using Nexus.Core.Signals.Types.Base;
 using Serilog;
@@ -79,8 +76,8 @@ internal class ApplicationDataFileManager
         .ToDictionary(x =>
             x.Key switch
             {
-                NexusProjectExtensions.Hdf5Folder => ProjectSaveType.SplitHdfFiles,
-                NexusProjectExtensions.Hdf5 => ProjectSaveType.AllInOneHdfFile,
+                NexusProjectExtensions.Isg => ProjectSaveType.SplitFiles,
+                NexusProjectExtensions.IsgPack => ProjectSaveType.AllInOne,
                 _ => throw new NotSupportedException()
             },
             x => x.Key);
@@ -106,7 +103,7 @@ internal class ApplicationDataFileManager
 
         switch (saveType)
         {
-            case ProjectSaveType.SplitHdfFiles:
+            case ProjectSaveType.SplitFiles:
                 try
                 {
                     if (Directory.Exists(Path.Combine(saveDirectory, fileName)))
@@ -118,9 +115,9 @@ internal class ApplicationDataFileManager
                     // In split mode the companion file with the Hdf5Folder extension is backed up
                     // too. currentPathExist is set only when the folder existed, and the restore
                     // step moves back both the folder and the file.
-                    if (File.Exists(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Hdf5Folder.ToDescriptionString())))
+                    if (File.Exists(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Isg.ToDescriptionString())))
                     {
-                        File.Move(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Hdf5Folder.ToDescriptionString()), Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Hdf5Folder.ToDescriptionString() + "-aux"));
+                        File.Move(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Isg.ToDescriptionString()), Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Isg.ToDescriptionString() + "-aux"));
                     }
                 }
                 catch (Exception e)
@@ -135,7 +132,7 @@ internal class ApplicationDataFileManager
                 SaveStrategyData = new SplitFilesSaveStrategy(saveDirectory, fileName, _projectExtensions[saveType]);
                 Directory.CreateDirectory(((SplitFilesSaveStrategy)SaveStrategyData).RawSignalsPath);
                 break;
-            case ProjectSaveType.AllInOneHdfFile:
+            case ProjectSaveType.AllInOne:
                 var filePath = Path.Combine(saveDirectory, fileName + _projectExtensions[saveType].ToDescriptionString());
                 try
                 {
@@ -212,17 +209,17 @@ internal class ApplicationDataFileManager
             // moved back, the finally block finds no "-aux" entries to delete.
             switch (saveType)
             {
-                case ProjectSaveType.SplitHdfFiles:
+                case ProjectSaveType.SplitFiles:
                     Directory.Delete(Path.Combine(saveDirectory, fileName), true);
 
                     if (currentPathExist)
                     {
                         Directory.Move(Path.Combine(saveDirectory, fileName + "-aux"), Path.Combine(saveDirectory, fileName));
-                        File.Move(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Hdf5Folder.ToDescriptionString() + "-aux"), Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Hdf5Folder.ToDescriptionString()));
+                        File.Move(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Isg.ToDescriptionString() + "-aux"), Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Isg.ToDescriptionString()));
                     }
 
                     break;
-                case ProjectSaveType.AllInOneHdfFile:
+                case ProjectSaveType.AllInOne:
                     File.Delete(SaveStrategyData.GetHdf5File());
 
                     if (currentPathExist)
@@ -254,20 +251,20 @@ internal class ApplicationDataFileManager
             // gone.
             switch (saveType)
             {
-                case ProjectSaveType.SplitHdfFiles:
+                case ProjectSaveType.SplitFiles:
                     string tempDirectory = Path.Combine(saveDirectory, fileName + "-aux");
                     if (Directory.Exists(tempDirectory))
                     {
                         Directory.Delete(tempDirectory, true);
                     }
 
-                    if (File.Exists(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Hdf5Folder.ToDescriptionString()) + "-aux"))
+                    if (File.Exists(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Isg.ToDescriptionString()) + "-aux"))
                     {
-                        File.Delete(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Hdf5Folder.ToDescriptionString()) + "-aux");
+                        File.Delete(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Isg.ToDescriptionString()) + "-aux");
                     }
 
                     break;
-                case ProjectSaveType.AllInOneHdfFile:
+                case ProjectSaveType.AllInOne:
                     var tempFile = SaveStrategyData.GetHdf5File() + "-aux";
                     if (File.Exists(tempFile))
                     {
@@ -701,7 +698,7 @@ internal class ApplicationDataFileManager
 
         Hdf5.WriteAttribute(group.Id, nameof(ProjectData.Meta.Id), pd.Meta.Id.ToString());
         Hdf5.WriteAttribute(group.Id, "ApplicationVersion", pd.Meta.AppVersion);
-        Hdf5.WriteAttribute(group.Id, nameof(ProjectData.Meta.FileVersion), nameof(ProjectFileVersion.V1));
+        Hdf5.WriteAttribute(group.Id, nameof(ProjectData.Meta.FileVersion), nameof(ProjectFileVersion.v1));
 
         using Hdf5GroupScope metaGroup = new(group.Id, "Meta");
         {
@@ -1030,15 +1027,15 @@ internal class ApplicationDataFileManager
 
         switch (dataType)
         {
-            case SignalType.Signal2Dt:
+            case SignalType.sig2Dt:
                 await WriteSignal2Dt(experimentSignal, experimentSignalGroup.Id);
                 break;
-            case SignalType.Signal2DtS:
+            case SignalType.sig2Dts:
                 await WriteSignal2Dts(experimentSignal, experimentSignalGroup.Id);
                 break;
-            case SignalType.signalNotes:
-            case SignalType.signalTimestamp:
-            case SignalType.signal0DtS:
+            case SignalType.Notes:
+            case SignalType.sigTimestamp:
+            case SignalType.sig0Dts:
                 WriteSignal0Dts(experimentSignal.Signal.Id, experimentSignal, experimentSignalGroup.Id);
                 break;
             default:
@@ -1191,10 +1188,10 @@ internal class ApplicationDataFileManager
     {
         switch (SaveStrategyData.ProjectType)
         {
-            case ProjectSaveType.SplitHdfFiles:
+            case ProjectSaveType.SplitFiles:
                 SaveImageFromCache(experimentSignalId, genericImage);
                 break;
-            case ProjectSaveType.AllInOneHdfFile:
+            case ProjectSaveType.AllInOne:
                 WriteImageInHdf5(experimentSignalId, genericImage, genericImageGroupId, signal2DtId);
                 break;
             default:
@@ -1274,13 +1271,13 @@ internal class ApplicationDataFileManager
             var projectSaveType = (ProjectSaveType)savedProjectType;
             switch (projectSaveType)
             {
-                case ProjectSaveType.SplitHdfFiles:
+                case ProjectSaveType.SplitFiles:
                     SaveStrategyData = new SplitFilesSaveStrategy(Path.GetDirectoryName(projectFilePath),
-                        Path.GetFileNameWithoutExtension(projectFilePath), NexusProjectExtensions.Hdf5Folder);
+                        Path.GetFileNameWithoutExtension(projectFilePath), NexusProjectExtensions.Isg);
                     break;
-                case ProjectSaveType.AllInOneHdfFile:
+                case ProjectSaveType.AllInOne:
                     SaveStrategyData = new AllInOneSaveStrategy(Path.GetDirectoryName(projectFilePath),
-                        Path.GetFileNameWithoutExtension(projectFilePath), NexusProjectExtensions.Hdf5);
+                        Path.GetFileNameWithoutExtension(projectFilePath), NexusProjectExtensions.IsgPack);
                     break;
                 default:
                     throw new NotSupportedException();
@@ -1341,10 +1338,10 @@ internal class ApplicationDataFileManager
 
                     switch (signalType)
                     {
-                        case SignalType.Signal2Dt:
+                        case SignalType.sig2Dt:
                             count++;
                             break;
-                        case SignalType.Signal2DtS:
+                        case SignalType.sig2Dts:
                             count += child.Children.Count;
                             break;
                     }
@@ -1467,17 +1464,17 @@ internal class ApplicationDataFileManager
 
         switch (signalType)
         {
-            case SignalType.Signal2Dt:
+            case SignalType.sig2Dt:
                 Sig2Dt<Generic2DImage> signal2D = await ReadSignal2DtFromHdf5(fileId, childTree, signalProcessor);
                 experimentData.Signal = signal2D;
                 break;
-            case SignalType.Signal2DtS:
+            case SignalType.sig2Dts:
                 Sig2Dts<Generic2DImage> signals2Dts = await ReadSignal2DtsFromHdf5(fileId, childTree, signalProcessor);
                 experimentData.Signal = signals2Dts;
                 break;
-            case SignalType.signalNotes:
-            case SignalType.signalTimestamp:
-            case SignalType.signal0DtS:
+            case SignalType.Notes:
+            case SignalType.sigTimestamp:
+            case SignalType.sig0Dts:
                 experimentData.Signal = ReadSignal0DtsFromHdf5(fileId, childTree);
                 break;
             default:
@@ -1702,10 +1699,10 @@ internal class ApplicationDataFileManager
         {
             throw new Exception("The project file you are trying to open was saved in an older format that is no longer supported. Unfortunately, this file cannot be updated or used with the current version. We apologize for the inconvenience.");
         }
-        gi.DataType = Convert.ToUInt32(GetAtributeValue<string>(groupElement, nameof(Generic2DImage.DataType)));
+        gi.DataType = System.Convert.ToUInt32(GetAtributeValue<string>(groupElement, nameof(Generic2DImage.DataType)));
         gi.Name = GetAtributeValue<string>(groupElement, nameof(Generic2DImage.Name));
-        gi.XDimension = Convert.ToUInt64(GetAtributeValue<string>(groupElement, nameof(Generic2DImage.XDimension)));
-        gi.YDimension = Convert.ToUInt64(GetAtributeValue<string>(groupElement, nameof(Generic2DImage.YDimension)));
+        gi.XDimension = System.Convert.ToUInt64(GetAtributeValue<string>(groupElement, nameof(Generic2DImage.XDimension)));
+        gi.YDimension = System.Convert.ToUInt64(GetAtributeValue<string>(groupElement, nameof(Generic2DImage.YDimension)));
         gi.PixelSizeX = GetAtributeValue<string>(groupElement, nameof(Generic2DImage.PixelSizeX)).ToDouble();
         gi.PixelSizeY = GetAtributeValue<string>(groupElement, nameof(Generic2DImage.PixelSizeY)).ToDouble();
         gi.PixelSizeUnitX = GetAtributeValue<string>(groupElement, nameof(Generic2DImage.PixelSizeUnitX));
@@ -1728,10 +1725,10 @@ internal class ApplicationDataFileManager
     {
         switch (SaveStrategyData.ProjectType)
         {
-            case ProjectSaveType.SplitHdfFiles:
+            case ProjectSaveType.SplitFiles:
                 genericImage.ImageBytes = ReadImageBytesFromRawSignalsDirectory(signal2DId, genericImage);
                 break;
-            case ProjectSaveType.AllInOneHdfFile:
+            case ProjectSaveType.AllInOne:
                 genericImage.ImageBytes = ReadImageBytesFromHdf5(fileId, groupElement, genericImage);
                 break;
             default:
@@ -1792,7 +1789,7 @@ internal class ApplicationDataFileManager
                     new()
                     {
                         Info = infoText ?? "",
-                        PercentageStep = Convert.ToByte(Math.Round(_prcntReadProjectData))
+                        PercentageStep = System.Convert.ToByte(Math.Round(_prcntReadProjectData))
                     }
                 }
             });
@@ -1817,7 +1814,7 @@ internal class ApplicationDataFileManager
                     new()
                     {
                         Info = infoText ?? "",
-                        PercentageStep = Convert.ToByte(Math.Round(_prcntSaveProjectFile))
+                        PercentageStep = System.Convert.ToByte(Math.Round(_prcntSaveProjectFile))
                     }
                 }
             });
@@ -1836,13 +1833,13 @@ internal class ApplicationDataFileManager
         int totalSignal2DtCount = CurrentProject.Data
             .SelectMany(x => x.Data)
             .Count(x =>
-                x.Signal.TypeName == SignalType.Signal2Dt);
+                x.Signal.TypeName == SignalType.sig2Dt);
 
         //Signal2Dts
         int totalSignal2DtsCount = CurrentProject.Data
             .SelectMany(x => x.Data)
             .Where(x =>
-                x.Signal.TypeName == SignalType.Signal2DtS)
+                x.Signal.TypeName == SignalType.sig2Dts)
             .Select(x => x.Signal as Sig2Dts<Generic2DImage>)
             .Sum(x => x.Value.Count);
 

@@ -67,7 +67,7 @@ namespace Nexus.CoreApp
 
         #region Properties
 
-        public override ProjectSaveType ProjectType => ProjectSaveType.Split;
+        public override ProjectSaveType ProjectType => ProjectSaveType.SplitFiles;
 
         public string RawSignalsPath { get; }
 

@@ -20,8 +20,9 @@ namespace NexusInstaller
 
         public MainForm()
         {
-            // The extraction folder is placed next to this executable.
-            exePath = Process.GetCurrentProcess().MainModule!.FileName;
+            // The extraction folder is placed next to this executable (the assembly: under Mono the
+            // process's main module is the mono runtime).
+            exePath = Assembly.GetExecutingAssembly().Location;
             InitializeComponent();
             btnStart.Text = "Please wait ...";
             btnStart.Enabled = false;

@@ -2,7 +2,7 @@ namespace CalnoRen
 {
     public sealed class AutoRanging : Ranging
     {
-        internal override void ApplyRangeSettings(EncodedMethodV0 emData)
+        internal override void SendEncodedMethod(EncodedMethodV0 emData)
         {
             emData.SetCurrentRange(38, this.MinimumCurrentRange);
             emData.SetCurrentRange(39, this.MaximumCurrentRange);

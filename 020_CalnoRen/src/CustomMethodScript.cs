@@ -21,6 +21,20 @@ namespace CalnoRen
             }
         }
 
+        // A custom script is made of the lines given to it; it has no method whose loop,
+        // extra variables, equilibration or ranges would be added.
+        protected override void SetMethodLoop() { }
+
+        protected override string[] MeasureExtraVariable(out System.Collections.Generic.List<ScriptLine> scriptLines)
+        {
+            scriptLines = new System.Collections.Generic.List<ScriptLine>();
+            return new string[0];
+        }
+
+        protected override void SetEquilabration() { }
+
+        protected override void SetInputRange(Ranging iRanging, RangingPotential eRanging, bool isPretreatment = false, bool isVsOCP = false) { }
+
         /// <summary>
         /// Merges two MethodScripts together.
         /// </summary>

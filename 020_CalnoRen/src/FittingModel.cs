@@ -166,4 +166,15 @@ internal class FittingModel : IModelBase
                 yResidual[i] = 0.0;
         return yResidual;
     }
+
+    /// <summary>The model holds no measured data, so it has no point error of its own; fits use the residuals.</summary>
+    public double EvaluatePointError(double[] parameters)
+    {
+        throw new NotSupportedException();
+    }
+
+    public double EvaluatePointError(double[] parameters, FitOptionsCircuit fitOptionsCircuit)
+    {
+        throw new NotSupportedException();
+    }
 }

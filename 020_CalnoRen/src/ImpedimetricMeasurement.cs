@@ -25,7 +25,7 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 		SetFinished(false);
 	}
 
-	internal override async Task StartAsync()
+	public override async Task StartAsync()
 	{
 		await base.StartAsync();
 		// The flag is cleared again after the base start, so an instance that is reused does not

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using CalnoRen.Devices;
 using CalnoRen.Techniques;
 using System.ComponentModel;
-using MethodScript;
-using CalnoRen.Serializing;
 
 namespace CalnoRen
 {

@@ -1,16 +1,12 @@
 using Newtonsoft.Json;
 using CalnoRen.Comm;
 using CalnoRen.Devices;
-using CalnoRen.Main;
-using CalnoRen.Methods;
-using CalnoRen.Serialization;
 using CalnoRen.Techniques;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
 using System.Xml.Serialization;
-using MethodScript = CalnoRen.Techniques.MethodScript;
 
 namespace CalnoRen
 {

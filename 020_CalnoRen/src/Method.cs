@@ -624,7 +624,7 @@ namespace CalnoRen
         public abstract float GetMinimumEstimatedMeasurementDuration(Devices.DeviceCapabilities capab);
 
         public abstract float GetPointsPerSecond(Devices.DeviceCapabilities capabilities = null);
-        protected abstract IEnumerable<(string name, bool isReadable, int firstIndex, int secondIndex)> DefaultMSVars(MethodScriptParameters parameters);
+        protected abstract IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters);
 
         public abstract MethodScript ToMethodScript(Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, ClientConnectionMS connMS = null);
 

@@ -1638,7 +1638,7 @@ namespace CalnoRen
                         strScript += " " + arg;
                 }
 
-                strScript += ")";
+                strScript += string.IsNullOrEmpty(scriptLine.Function) ? "\n" : ")\n";
             }
 
             return strScript;

@@ -53,7 +53,7 @@ namespace CalnoRen
         /// Returns list of matrix variables that will be used.
         /// </summary>
         /// <returns>The matrix variables.</returns>
-        protected override List<(string name, int length)> TechniqueSpecificArrays()
+        protected override List<(string, int)> TechniqueSpecificArrays()
         {
             List<(string name, int length)> matrixVariables = base.TechniqueSpecificArrays();
 

@@ -1,4 +1,3 @@
-using CalnoRen.Core.Interfaces;
 using CalnoRen.Core.Techniques;
 using CalnoRen.Devices;
 using System.Collections.Generic;

@@ -1,5 +1,4 @@
 using CalnoRen.Devices;
-using CalnoRen.Displays;
 using CalnoRen.Techniques;
 using CalnoRen.Techniques.Impedance;
 using System;
@@ -253,7 +252,7 @@ namespace CalnoRen
             return varNames;
         }
 
-        protected override List<(string name, int valuesPerScan)> TechniqueSpecificArrays()
+        protected override List<(string, int)> TechniqueSpecificArrays()
         {
             var varNames = base.TechniqueSpecificArrays();
 

@@ -4,9 +4,6 @@ using CalnoRen.Plottables;
 using CalnoRen.Data;
 using CalnoRen.Analysis;
 using CalnoRen.Devices;
-using CalnoRen.Params;
-using CalnoRen.Core.Simplified;
-using CalnoRen.Analysis.Modifications;
 using static CalnoRen.Devices.MethodScriptDeviceCapabilities;
 
 namespace CalnoRen
@@ -39,7 +36,7 @@ namespace CalnoRen
         /// Allocates one current array sized to the point count the device capabilities allow, plus
         /// any optional extra value arrays of the same length.
         /// </summary>
-        protected override List<(string name, int length)> TechniqueSpecificArrays()
+        protected override List<(string, int)> TechniqueSpecificArrays()
         {
             int nPoints = _fastAmperometry.GetNPoints(Capabilities);
 

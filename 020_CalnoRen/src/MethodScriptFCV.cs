@@ -36,7 +36,7 @@ namespace CalnoRen
         /// </summary>
         private int _fcv_nPoints { get => _fastCyclicVoltammetry.GetRealNPoints(Capabilities) * _fastCyclicVoltammetry.nScans + _fastCyclicVoltammetry.nScans - 1; }
 
-        protected override List<(string name, int length)> TechniqueSpecificArrays()
+        protected override List<(string, int)> TechniqueSpecificArrays()
         {
             int nPoints = _fcv_nPoints;
 

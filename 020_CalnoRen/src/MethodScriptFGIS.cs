@@ -59,7 +59,7 @@ namespace CalnoRen
         /// All three arrays hold nPoints entries, one per impedance measurement at the fixed
         /// frequency.
         /// </summary>
-        protected override List<(string name, int length)> TechniqueSpecificArrays()
+        protected override List<(string, int)> TechniqueSpecificArrays()
         {
             List<(string name, int length)> arrays = new List<(string name, int length)>();
             arrays.Add((Parameters.PotentialArray, _fastImpedanceGstat.nPoints));

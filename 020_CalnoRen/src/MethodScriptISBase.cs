@@ -2,11 +2,8 @@ using CalnoRen.Devices;
 
 using CalnoRen.Data;
 using CalnoRen.DataFiles;
-using CalnoRen.Deconvolution;
 using CalnoRen.Devices;
 using CalnoRen.Techniques;
-using CalnoRen.Windows;
-using CalnoRen.Windows.Controls;
 
 using System.Collections.Generic;
 

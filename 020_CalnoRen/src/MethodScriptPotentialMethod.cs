@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace CalnoRen
 {
-    public class MethodScriptPotentialMethod : MethodScript
+    public abstract class MethodScriptPotentialMethod : MethodScript
     {
         public MethodScriptPotentialMethod(Method method, MethodScriptDeviceCapabilities capabilities, ClientConnectionMS connMS) : base(method, capabilities, connMS)
         {

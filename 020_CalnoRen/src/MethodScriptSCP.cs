@@ -28,7 +28,7 @@ namespace CalnoRen
             return variables;
         }
 
-        protected override List<(string id, int length)> TechniqueSpecificArrays()
+        protected override List<(string, int)> TechniqueSpecificArrays()
         {
             // Replaces the base arrays rather than adding to them. The stripping command fills
             // this 4096-entry array with its time-domain data.

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using CalnoRen.DataFiles;
 using CalnoRen.Plottables;
-using CalnoRen.Utils;
 
 namespace CalnoRen
 {

@@ -138,7 +138,7 @@ namespace CalnoRen
         /// Gets or sets the Potential.
         /// </summary>
         /// <value>In V.</value>
-        [ScriptOverridableAttribute("Potential", "V")]
+        [CalnoRen.Techniques.ScriptOverridable("Potential", "V")]
         [Description("Potential")]
         public float Potential
         {
@@ -150,7 +150,7 @@ namespace CalnoRen
         /// Gets or sets the Current.
         /// </summary>
         /// <value>In A.</value>
-        [ScriptOverridableAttribute("Current", "A")]
+        [CalnoRen.Techniques.ScriptOverridable("Current", "A")]
         [Description("Current")]
         public virtual float Current
         {
@@ -197,7 +197,7 @@ namespace CalnoRen
         /// Gets or sets the time interval between the samples.
         /// </summary>
         /// <value>In s.</value>
-        [ScriptOverridableAttribute("IntervalTime", "s")]
+        [CalnoRen.Techniques.ScriptOverridable("IntervalTime", "s")]
         public virtual float IntervalTime
         {
             get { return intervalTime; }
@@ -208,7 +208,7 @@ namespace CalnoRen
         /// Gets or sets the run time.
         /// </summary>
         /// <value>In s.</value>
-        [ScriptOverridableAttribute("RunTime", "s")]
+        [CalnoRen.Techniques.ScriptOverridable("RunTime", "s")]
         public virtual float RunTime
         {
             get { return runTime; }

@@ -183,7 +183,7 @@ namespace CalnoRen
         #endregion properties
 
         #region methodscript
-        protected override IEnumerable<(string varname, bool isdvar, int channel, int index)> DefaultMSVars(MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             List<(string varname, bool isdvar, int channel, int index)> varnames = new List<(string varname, bool isdvar, int channel, int index)>();
 

@@ -21,6 +21,7 @@ public class ImportPipelineTests
     private class TvParser : IDataParser, INexusDataPlugin
     {
         public readonly List<string> Parsed = new();
+        public Action<ParsingResult, IJobProgressHandler> After = (r, h) => { };
         public Guid Id() => new("6f1c7d0e-8c1e-4a51-9a59-3f7c3b1d2e11");
         public string Name() => "TV";
         public IDataParser Parser() => this;
@@ -54,6 +55,7 @@ public class ImportPipelineTests
                 result.ParsedFilesHashes.Add(new DatasetHash { DatasetId = ds.Id, Hash = ((IDataParser)this).GetFileHash(file), FilePath = file });
             }
             result.IsSuccess = true;
+            After(result, progressHandler);
             return Task.FromResult(result);
         }
     }
@@ -65,7 +67,8 @@ public class ImportPipelineTests
         public Task<bool> Confirm(string title, string message, string okButton, string cancelButton = "") => Task.FromResult(true);
         public Task<string> Prompt(string title, string message, string initialValue = "", bool requiredInput = false) => Task.FromResult("DS " + initialValue);
         public Task<Guid?> PromptForDateWithOptions(string message, Dictionary<Guid, DateTime> askOptions) => Task.FromResult<Guid?>(askOptions.Keys.First());
-        public Task<bool> PromptExceptions(string title, string okButton, string cancelButton, List<ParserErrorItem> errors) => Task.FromResult(true);
+        public List<ParserErrorItem> Shown = new();
+        public Task<bool> PromptExceptions(string title, string okButton, string cancelButton, List<ParserErrorItem> errors) { Shown.AddRange(errors); return Task.FromResult(true); }
         public Task<TimeZoneInfo> PromptForTimeZones(string message, DateTime datasetMinTime) => Task.FromResult(Zone);
         public Task<DateTime> PromptDate(string title, string message, DateTime defaultValue) => Task.FromResult(defaultValue);
     }
@@ -127,5 +130,34 @@ public class ImportPipelineTests
         Assert.Equal(new[] { "c.tv" }, ((TvParser)parser).Parsed);
         Assert.Equal(3, state.Sets.Count);
         Assert.Equal(2, cache.Commits);
+    }
+
+    [Fact]
+    public async Task CancelRollsBackAndFailureReportsErrorsWithoutAddingDatasets()
+    {
+        TestFolders.Init();
+        var file = Path.Combine(TestFolders.NewDir(), "a.tv");
+        File.WriteAllText(file, "2024-05-01 10:00:00;1\n");
+        var parser = new TvParser { After = (r, h) => h.CancelCts.Cancel() };
+        var (state, cache, jobs, ui) = (new State(), new Cache(), new Jobs(), new Ui());
+        var afterLoad = 0;
+
+        await ((IDataParser)parser).LoadDataFiles(new[] { file }, null, ui, jobs, state, cache, () => afterLoad++);
+        Assert.Equal((1, 0, 1), (cache.Rollbacks, cache.Commits, afterLoad));
+        Assert.Empty(state.Sets);
+
+        JobResult done = null;
+        parser.After = (r, h) =>
+        {
+            ((JobProgressHandlerParsers)h).JobCompleted += (id, res) => done = res;
+            r.IsSuccess = false;
+            r.Exceptions.Add(new() { Message = "bad line" });
+            r.Exceptions.Add(new() { Message = "bad time", InnerException = "inner" });
+        };
+        await ((IDataParser)parser).LoadDataFiles(new[] { file }, null, ui, jobs, state, cache, () => afterLoad++);
+        Assert.Equal((1, 1, 2), (cache.Rollbacks, cache.Commits, afterLoad));
+        Assert.Empty(state.Sets);
+        Assert.Equal(ResultType.Error, done.Type);
+        Assert.Equal(new[] { "bad line", "bad time" }, ui.Shown.Select(e => e.Message));
     }
 }

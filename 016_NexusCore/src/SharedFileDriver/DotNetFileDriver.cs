@@ -618,7 +618,7 @@ namespace Nexus.Core.SharedFileDriver
                     // The signal gets a fresh id on every load.
                     res.Id = Guid.NewGuid();
                     res.Time = SignalsTimeUtils.MsUnixTimeToDateTime(sig.Value.Time);
-                    res.Value = new Generic2DImage(Guid.Parse(sig.Id))
+                    res.Value = new Generic2DImage(Guid.Parse(sig.Value.Image.Id))
                     {
                         DataType = sig.Value.Image.DataType,
                         Name = sig.Value.Image.Name,

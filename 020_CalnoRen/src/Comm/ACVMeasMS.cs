@@ -1,5 +1,4 @@
 using CalnoRen.Data;
-using CalnoRen.Data.DataFiles;
 using CalnoRen.Devices;
 using CalnoRen.Plottables;
 using System;

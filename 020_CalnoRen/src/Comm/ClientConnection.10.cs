@@ -11,7 +11,7 @@ namespace CalnoRen.Comm
         /// Returns true when a reply was consumed and false when nothing is pending or a status
         /// report is incomplete.
         /// </summary>
-        private async Task<bool> ReceiveStatus(Buffer buffer)
+        private async Task<bool> ReceiveStatusPackageAsync(Buffer buffer)
         {
             // With no buffer given, a new connection buffer is created for this call.
             if (buffer is null)

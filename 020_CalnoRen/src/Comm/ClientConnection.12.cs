@@ -12,29 +12,6 @@ namespace CalnoRen.Comm
     {
         #region Methods
 
-        internal async Task SetCommModeAsync(CommMode mode)
-        {
-            CommMode currentMode = mode;
-            switch (currentMode)
-            {
-                case CommMode.MODE_DEBUG:
-                    // Debug mode is sent only when the device lists the command; otherwise the
-                    // call does nothing and does not throw.
-                    if (Capabilities.SupportedCommands.Contains(StringTable.awe(-932514461)))
-                    {
-                        await cqj('D');
-                    }
-                    break;
-                case CommMode.MODE_NORMAL:
-                    await cqj('j');
-                    break;
-                case CommMode.MODE_FAST:
-                    await cqj('J');
-                    break;
-                default:
-                    throw new ArgumentOutOfRangeException(StringTable.awe(-932514814));
-            }
-        }
 
         /// <summary>
         /// Reads consecutive items that each start with the delimiter and carry offset characters

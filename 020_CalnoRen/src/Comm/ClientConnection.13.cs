@@ -1,7 +1,4 @@
 using Newtonsoft.Json;
-using CalnoRen.Comm.DeviceLister;
-using CalnoRen.Core.Simplified.Comm;
-using CalnoRen.Core.Simplified.Data;
 using CalnoRen.Devices;
 using System;
 using System.ComponentModel;

@@ -29,13 +29,6 @@ namespace CalnoRen.Comm
                 OnCommError(ex);
             }
         }
-        public async Task<string> ReadResponseAsync(char code, int channel, int count)
-        {
-            // The code is written first and then its reply is read, so the reply is matched to the
-            // code just sent.
-            await SerialWriteAsync(code.ToString());
-            return await ReadResponseStringAsync(code, channel, count, true, null);
-        }
         public async Task<uint> QueryStatusAsync()
         {
             return 0;
@@ -62,14 +55,6 @@ namespace CalnoRen.Comm
         {
             long rawValue = await ReadChannelRawAsync(Capabilities.ChannelAUX);
             return (int)rawValue;
-        }
-        public async Task SetDigitalOutputAsync(int value)
-        {
-            _digitalOutput = value;
-            if (Capabilities.MuxType != MuxType.None)
-                await RemoteControlAsync('m', value);
-            else
-                await SetDigitalOutputAsync(value);
         }
     }
 }

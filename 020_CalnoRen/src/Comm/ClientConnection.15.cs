@@ -1,5 +1,3 @@
-using CalnoRen.Comm.ExceptionHandling;
-using CalnoRen.Core.Interfaces.SimpleIO;
 using System;
 using System.Buffers;
 using System.ComponentModel;
@@ -8,10 +6,7 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CalnoRen.Calibration;
-using CalnoRen.Data.DataBaseTypes.Notes;
 using CalnoRen.Devices;
-using CalnoRen.Shared.LowLevel.Methods;
-using CalnoRen.SimpleIO;
 
 namespace CalnoRen.Comm
 {

@@ -1,6 +1,5 @@
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Methods;
 using System;
 using System.ComponentModel;
 using System.Globalization;
@@ -138,10 +137,6 @@ namespace CalnoRen.Comm
 			return connection;
 		}
 
-		public async Task CalibrateAsync()
-		{
-			await this.CalibrateResultAsync();
-		}
 
 		private async Task<ushort> CalibrateResult_BinaryAsync(int remoteValue)
 		{

@@ -3,17 +3,14 @@ namespace CalnoRen.Comm
     using MathNet.Numerics;
     using Newtonsoft.Json;
     using CalnoRen.Comm;
-    using CalnoRen.Core.Shared;
     using CalnoRen.Data;
     using CalnoRen.Devices;
-    using CalnoRen.Utilities;
     using System;
     using System.Buffers;
     using System.ComponentModel;
     using System.Runtime.CompilerServices;
     using System.Security.Cryptography;
     using System.Threading.Tasks;
-    using static CalnoRen.Device;
 
     public partial class ClientConnection : INotifyPropertyChanged
     {

@@ -449,7 +449,7 @@ namespace CalnoRen.Comm
             return device.CreateClientConnectionAsync(empty, versionString);
         }
 
-        public async Task InitClientConnectionAsync(bool empty, Device device, string versionString)
+        public virtual async Task InitClientConnectionAsync(bool empty, Device device, string versionString)
         {
             // Order matters here. The connected device returned by ConnectAsync replaces Device,
             // and the buffer is built on it before the version, sampling and options are applied.
@@ -668,10 +668,6 @@ namespace CalnoRen.Comm
             return ReadPacketWithTimeout(cmd, length, _timeOutInMilliSeconds, true, null);
         }
 
-        internal Task<string> ReadResponseAsync(char cmd, int length)
-        {
-            return ReadResponseAsync(cmd, length, _timeOutInMilliSeconds);
-        }
 
         internal string ReadResponse(char Command, int length, long timeoutMilliSeconds)
         {

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Threading.Tasks;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Methods;
 using CalnoRen.Techniques;
 
 namespace CalnoRen.Comm

@@ -1,17 +1,8 @@
 using CalnoRen.Core;
-using CalnoRen.Core.Common.Utils;
-using CalnoRen.Core.Simplified.Data;
-using CalnoRen.Core.Utility;
 using CalnoRen.Data;
-using CalnoRen.Data.Legacy;
 using CalnoRen.Devices;
-using CalnoRen.Devices.Bluetooth;
-using CalnoRen.Devices.Communication;
-using CalnoRen.Devices.P45X;
-using CalnoRen.Devices.PPP;
 using CalnoRen.Plottables;
 using CalnoRen.Techniques;
-using CalnoRen.Windows;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -21,7 +12,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CalnoRen.Comm;
-using CalnoRen.Core.Utility.Extensions;
 
 
 

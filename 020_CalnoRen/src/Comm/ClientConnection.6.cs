@@ -15,21 +15,6 @@ namespace CalnoRen.Comm
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private int[] supportedTechniques = null;
 
-        /// <summary>
-        /// Get device type enumeration
-        /// </summary>
-        public enumDeviceType DeviceType
-        {
-            get { return Device.DeviceType; }
-        }
-
-        /// <summary>
-        /// Get a double. Version int.int.int
-        /// </summary>
-        public double FirmwareVersion
-        {
-            get { return this.Capabilities.FirmwareVersion; }
-        }
 
         /// <summary>
         /// Maximum value of an unsigned 24-bit integer.

@@ -11,29 +11,6 @@ namespace CalnoRen.Comm
 	/// </summary>
 	public partial class ClientConnection : INotifyPropertyChanged
 	{
-		/// <summary>
-		/// Sends the multiplexer settings to the device.
-		/// </summary>
-		public async Task SetMuxSettingsAsync(MuxType muxType, Method.MuxSettings muxSettings)
-		{
-			// Any failure while sending is swallowed, so callers cannot tell whether the device
-			// took the settings.
-			try
-			{
-				_muxSettings = muxSettings;
-				// Packs 12 setting bits below a 4-bit mux type, e.g. type 2 and settings 0x345
-				// give 0x2345; settings above 0xFFF are cut off.
-				uint bits = (uint)((int)muxSettings.GetBits(muxType) & 0xFFF | ((int)muxType & 0xF) << 12);
-				// The packed word goes out as two bytes, low byte first: 0x2345 is sent as 0x45
-				// then 0x23.
-				long firstValue = bits & 0xFF;
-				long highByte = bits >> 8 & 0xFF;
-				await RemoteControlAsync('s', firstValue, highByte);
-			}
-			catch
-			{
-			}
-		}
 
 		/// <summary>
 		/// Sets up the connection with the given device.
@@ -91,22 +68,7 @@ namespace CalnoRen.Comm
 			}
 		}
 
-		/// <summary>
-		/// Reads the corrected current of the second working electrode.
-		/// </summary>
-		public async Task<double> ReadBiPotCurrentAsync()
-		{
-			double rawCurrent = await ReadADChannelCurrentAsync(Capabilities.ChannelWE2);
-			return _biPotCurrent = Capabilities.BiPotCalibration.GetCorrectedPSBiPotCurrent(rawCurrent);
-		}
 
-		/// <summary>
-		/// Reads the current of the working electrode.
-		/// </summary>
-		public async Task<float> ReadCurrentAsync()
-		{
-			return await ReadADChannelCurrentAsync(Capabilities.ChannelCurrent);
-		}
 
 		/// <summary>
 		/// Prepares the multiplexer and the bipotentiostat and starts receiving a measurement.

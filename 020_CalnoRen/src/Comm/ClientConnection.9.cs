@@ -50,10 +50,6 @@ namespace CalnoRen.Comm
             return this.cps;
         }
 
-        public async Task<ActiveMeasurement> MeasureAsync()
-        {
-            return await this.MeasureAsync((Method)null);
-        }
 
         private async Task<string> ReadKeyAsync()
         {
@@ -73,14 +69,6 @@ namespace CalnoRen.Comm
             await this.RunAsync(new Task(action));
         }
 
-        public static async Task<ClientConnection> ConnectAsync(bool autoDetect, Device device, string portName)
-        {
-            ClientConnection connection = new ClientConnection();
-
-            await connection.InitClientConnectionAsync(autoDetect, device, portName);
-
-            return connection;
-        }
 
         public async Task SetBipotModeAsync(Method.EnumCalnoRenBipotMode mode)
         {

@@ -1,6 +1,5 @@
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Offline;
 using CalnoRen.Techniques;
 using System;
 using System.Linq;

@@ -7,17 +7,6 @@ namespace CalnoRen.Comm
     {
         #region Reading responses
 
-        /// <summary>
-        /// Receives a line of bytes ending with '\n' and returns text.
-        /// </summary>
-        /// <param name="command">Ascii command to request info.</param>
-        /// <returns></returns>
-        protected async Task<string> ReadResponseAsync(char command)
-        {
-            // Passes buffer size 0 to the three-argument overload together with the default
-            // timeout.
-            return await ReadResponseAsync(command, 0, _timeOutInMilliSeconds);
-        }
 
         /// <summary>
         /// Receives a certain number of bytes (given by bufsize) with '\n' and returns text.

@@ -1,10 +1,8 @@
 using CalnoRen.AuxInput;
 using CalnoRen.Calibration;
-using CalnoRen.CV;
 using CalnoRen.Devices;
 using CalnoRen.Plottables;
 using CalnoRen.Techniques;
-using CalnoRen.Zip;
 using System;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -13,7 +11,6 @@ using System.Runtime.Serialization.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using static CalnoRen.Method;
-using static CalnoRen.Store.DataArrayAsset;
 
 namespace CalnoRen.Comm
 {
@@ -63,18 +60,6 @@ namespace CalnoRen.Comm
         protected const uint MUX_PROTOCOL_V1_ID = 15291u;
         internal MuxSettings muxSettings;
         public const int UINT24_MIN = 0;
-        /// <summary>
-        /// Largest unsigned 24-bit value, 2^24 - 1.
-        /// </summary>
-        public const int UINT24_MAX = 16777215;
-        /// <summary>
-        /// Signed 24-bit range, -2^23 to 2^23 - 1.
-        /// </summary>
-        public const int INT24_MIN = -8388608;
-        public const int INT24_MAX = 8388607;
-        public const int INT8_MIN = -128;
-        public const int INT8_MAX = 127;
-        private int[] supportedTechniques;
         private CurrentRange biPotRange = new CurrentRange(CurrentRanges.cr1uA);
         private float bipotPotential = 0f;
         private EnumCalnoRenBipotMode bipotMode = EnumCalnoRenBipotMode.constant;
@@ -773,12 +758,6 @@ namespace CalnoRen.Comm
                 receiveStatusHandler(this, (StatusEventArgs)e);
         }
 
-        internal async Task RaiseStatusAsync(StatusEventArgs e)
-        {
-            // Awaits the subscribed handler, so the caller resumes only after it completes.
-            if(StatusChanged != null)
-                await StatusChanged(this, e);
-        }
 
         internal void RaiseMessageObject(object e)
         {

@@ -3,9 +3,7 @@ using System.Threading.Tasks;
 
 using CalnoRen;
 using CalnoRen.Comm;
-using CalnoRen.Methods;
 using CalnoRen.Data;
-using CalnoRen.Utils;
 
 namespace CalnoRen.Comm
 {

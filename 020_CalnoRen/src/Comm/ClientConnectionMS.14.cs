@@ -15,7 +15,7 @@ namespace CalnoRen.Comm
         /// Initializes a connection to the device.
         /// </summary>
         /// <param name="device">Device being connected.</param>
-        protected async override Task InitClientConnectionAsync(bool CheckFirmwareVersion = true, CalnoRen.Devices.Device device = null, string potentiostatFile = "") {
+        public async override Task InitClientConnectionAsync(bool CheckFirmwareVersion = true, CalnoRen.Devices.Device device = null, string potentiostatFile = "") {
             // The base initialization runs first, since the steps below read Capabilities and
             // VersionString, which it is expected to fill in.
             await base.InitClientConnectionAsync(CheckFirmwareVersion, device, potentiostatFile);
@@ -107,7 +107,7 @@ namespace CalnoRen.Comm
         /// Measures the channel termial potential and reads back the value.
         /// </summary>
         /// <returns>Channel terminal potential in V.</returns>
-        protected async override Task<float> ReadADChannelPotentialAsync()
+        public async override Task<float> ReadADChannelPotentialAsync()
         {
             return await this.ReadADChannelPotentialAsync(Capabilities.ChannelPotential);
         }

@@ -1,4 +1,3 @@
-using CalnoRen.Comm.ProtocolDefinitionsMS;
 using CalnoRen.Data;
 using CalnoRen.Devices;
 using System.Threading.Tasks;

@@ -1,5 +1,3 @@
-using CalnoRen.Comm.Interpreters;
-using CalnoRen.Comm.Operations;
 using CalnoRen.Data;
 using CalnoRen.Devices;
 using CalnoRen.Techniques;

@@ -3,6 +3,7 @@ using Newtonsoft.Json.Linq;
 using CalnoRen;
 using CalnoRen.Data;
 using CalnoRen.Devices;
+using static CalnoRen.MethodScript;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -11,7 +12,6 @@ using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using static CalnoRen.Comm.MethodScript;
 
 
 namespace CalnoRen.Comm

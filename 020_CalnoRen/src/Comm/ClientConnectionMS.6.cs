@@ -16,14 +16,6 @@ namespace CalnoRen.Comm
     /// </summary>
     public partial class ClientConnectionMS : ClientConnection
     {
-        private async Task OnTechniqueChangedAsync(MethodScriptDeviceCapabilities.DeviceCapabilityCode technique)
-        {
-            // Cell state is updated before the handlers run, so subscribers see the new state.
-            this.UpdateCellStateFromTechnique(technique);
-
-            if (techniqueChangedAsync != null)
-                await techniqueChangedAsync.InvokeAsync(this, technique);
-        }
 
         /// <summary>
         /// Reads a file from the instrument
@@ -94,13 +86,6 @@ namespace CalnoRen.Comm
         }
 
         #region Multiplexer settings
-        /// <summary>
-        /// Reads the multiplexer information from the instrument
-        /// </summary>
-        public async Task ReadMuxInfoAsync()
-        {
-            await this.ReadMuxInfoInternalAsync();
-        }
         #endregion
 
         #region MethodSCRIPT commands

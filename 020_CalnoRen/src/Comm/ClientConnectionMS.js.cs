@@ -8,14 +8,10 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using CalnoRen.Data;
-using CalnoRen.Data.DeviceFileUtility;
-using CalnoRen.Data.ScriptFileLib;
 using CalnoRen.Devices;
-using CalnoRen.DeviceSettings;
 using CalnoRen.Plottables;
 using CalnoRen.Techniques;
 using CalnoRen.Techniques.Impedance;
-using CalnoRen.Data.DeviceFileUtility.SettingsFormats;
 using CalnoRen.DataFiles;
 using System.Linq;
 

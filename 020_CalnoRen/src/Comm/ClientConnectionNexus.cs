@@ -1,9 +1,6 @@
-using MethodSCRIPT.Commands;
-using MethodSCRIPT.Scripting;
 using CalnoRen.Data;
 using CalnoRen.Devices;
 using CalnoRen.Techniques;
-using CalnoRen.Utils;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

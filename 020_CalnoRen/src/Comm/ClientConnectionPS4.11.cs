@@ -1,5 +1,4 @@
 using CalnoRen.Data;
-using CalnoRen.ExtensionMethods;
 using System;
 using System.Linq;
 using System.Threading.Tasks;

@@ -1,6 +1,5 @@
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Devices.PS4;
 using System;
 using System.IO;
 using System.Linq;

@@ -484,7 +484,7 @@ namespace CalnoRen.Comm
             return res;
         }
 
-        protected override (string fileContentsMethod, string fileContentsData) SplitDeviceFileContents(DeviceFile file)
+        protected override (string, string) SplitDeviceFileContents(DeviceFile file)
         {
             // Splits at the first '*'. The method text comes before it and the data after it, so
             // later '*' characters stay in the data.

@@ -3,15 +3,11 @@ using System.Linq;
 using System.Threading.Tasks;
 
 using CalnoRen.AuxInput;
-using CalnoRen.BackgroundSubtraction;
-using CalnoRen.Comm.ES;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Params;
 using CalnoRen.Plottables;
 using CalnoRen.Techniques;
 using CalnoRen.Techniques.Impedance;
-using CalnoRen.Windows;
 
 namespace CalnoRen.Comm
 {
@@ -25,14 +21,6 @@ namespace CalnoRen.Comm
             await DisconnectAsync(false, false);
         }
 
-        /// <summary>
-        /// Asynchronously gets the state of the device.
-        /// </summary>
-        public async Task<CommManager.DeviceState> GetStateAsync()
-        {
-            // Completes synchronously; it returns the cached State without querying the device.
-            return State;
-        }
 
         /// <summary>
         /// Asynchronously calibrates the device.

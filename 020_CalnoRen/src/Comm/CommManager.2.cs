@@ -597,7 +597,6 @@ namespace CalnoRen.Comm
         /// Sets the cell potential of the cell, this can be done through applied potential or when idle in open cell mode.
         /// </summary>
         /// <param name="potential">Potential in Volts to be set</param>
-        public async Task SetPotentialAsync(float potential) => await this.ClientConnection.SetPotentialAsync(potential);
 
         /// <summary>
         /// Calibrates the instrument (zero offsets, dac, etc). Cell needs to be open!
@@ -620,10 +619,6 @@ namespace CalnoRen.Comm
             Calibrate(out _);
         }
 
-        public async Task CalibrateAsync()
-        {
-            await ClientConnection.CalibrateAsync();
-        }
 
         /// <summary>
         /// Gets the current measured by the instrument
@@ -651,7 +646,6 @@ namespace CalnoRen.Comm
             return i;
         }
 
-        public async Task SetCurrentAsync(float current) => await ClientConnection.SetCurrentAsync(current);
 
         /// <summary>
         /// Gets or sets the current bipotential
@@ -680,10 +674,6 @@ namespace CalnoRen.Comm
             OnCellStateChanged();
         }
 
-        public async Task SetBipotOnAndCurrentRangeAsync(CurrentRange currentRange)
-        {
-            await ClientConnection.SetBiPotOnAndCRAsync(currentRange);
-        }
 
         public void SetBipotCurrentRange(CurrentRange currentRange)
         {

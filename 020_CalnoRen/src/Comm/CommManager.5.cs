@@ -3,7 +3,6 @@ using System.Runtime.ExceptionServices;
 using System.IO;
 using System.Threading;
 using System.Threading.Tasks;
-using CalnoRen.Comm.AdvertismentPackets;
 using CalnoRen.Devices;
 using CalnoRen.Techniques;
 
@@ -182,13 +181,6 @@ namespace CalnoRen.Comm
             await this.OnStateChangedAsync(DeviceState.Measurement);
         }
 
-        /// <summary>
-        /// Async Methods the current device mode.
-        /// </summary>
-        public async Task<EnumMode> GetModeAsync()
-        {
-            return Mode;
-        }
 
         /// <summary>
         /// Async method to Set Bipot On And CR

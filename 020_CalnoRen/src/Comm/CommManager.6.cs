@@ -1,4 +1,3 @@
-using CalnoRen.Comm.ExtensionMethods;
 using System;
 using System.Threading.Tasks;
 using CalnoRen;
@@ -7,17 +6,6 @@ namespace CalnoRen.Comm
 {
     public partial class CommManager : IDisposable
     {
-        public async Task SkipPretreatmentAsync()
-        {
-            // Skipping is accepted during pretreatment or while OCP is being measured; any other
-            // state throws.
-            if (State is not DeviceState.Pretreatment and not DeviceState.MeasOCP)
-            {
-                throw new Exception("not currently in pretreatment");
-            }
-
-            await ActiveMeasurement.SkipPretreatmentAsync();
-        }
 
         public async Task<bool> ReadDigitalD0LineAsync()
         {
@@ -51,10 +39,6 @@ namespace CalnoRen.Comm
             _ = OnCellStateChangedAsync();
         }
 
-        public async Task<DeviceSerial> GetDeviceSerialAsync()
-        {
-            return await ClientConnection.GetDeviceSerialAsync();
-        }
 
         public async Task<float> ReadPotentialAsync()
         {

@@ -30,37 +30,6 @@ namespace CalnoRen.Comm
             return deviceState != CommManager.DeviceState.Error;
         }
 
-        /// <summary>Disposes the device and releases its semaphore on the connection, so it can be used by another CommManager</summary>
-        public async void Dispose()
-        {
-            // Holds the connection semaphore so teardown cannot overlap a timer tick using the
-            // same connection.
-            await ClientConnection.Semaphore.WaitAsync();
-            try
-            {
-                // The cell is switched off only when idle, and any failure while doing so is
-                // ignored so disposal still goes on.
-                if (State == CommManager.DeviceState.Idle)
-                {
-                    try
-                    {
-                        if (IsBipotOn)
-                            SetBipotOff();
-                        CellOn = false;
-                    }
-                    catch { }
-                }
-                if (gdg != null)
-                {
-                    gdg.Dispose();
-                    gdg = null;
-                }
-            }
-            finally
-            {
-                ClientConnection.Semaphore.Release();
-            }
-        }
 
         /// <summary>Sets the current range of the bipotentiostat</summary>
         /// <param name="range">The current range.</param>

@@ -40,11 +40,6 @@ namespace CalnoRen.Comm
             OnCellStateChangedAsync();
         }
 
-        public async Task<double> ReadBiPotCurrentAsync()
-        {
-            double rcell = await ClientConnection.ReadBiPotCurrentAsync(); // Current Cell in ADC values
-            return rcell;
-        }
 
         public async Task<float> ReadCurrentAsync()
         {

@@ -3,7 +3,6 @@ using System.Threading;
 using System.Diagnostics;
 using CalnoRen.Data;
 using CalnoRen.Plottables;
-using CalnoRen.Emstat3.Communication;
 
 namespace CalnoRen.Comm
 {

@@ -80,6 +80,14 @@ namespace CalnoRen.Devices
             throw new NotSupportedException("This device does not support firmware uploads.");
         }
 
+        /// <summary>Opens the transport; returns whether it opened and the device itself.</summary>
+        public virtual async Task<(bool, Device)> ConnectAsync()
+        {
+            await OpenAsync().ConfigureAwait(false);
+            _isClosed = false;
+            return (true, this);
+        }
+
         public virtual void Reconnect(int timeout = -1)
         {
             Close();

@@ -1,6 +1,5 @@
 namespace CalnoRen.Comm
 {
-    using CalnoRen.Comm.Request;
     using CalnoRen.Devices;
     using System;
     using System.Globalization;

@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Devices.MethodScriptDeviceCapabilities;
+using static CalnoRen.Devices.MethodScriptDeviceCapabilities;
 using CalnoRen.Plottables;
 using CalnoRen.Techniques;
 using CalnoRen.Units;

@@ -4,7 +4,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Devices.MethodScriptDeviceCapabilities;
+using static CalnoRen.Devices.MethodScriptDeviceCapabilities;
 using CalnoRen.Plottables;
 using CalnoRen.Techniques;
 using CalnoRen.Units;

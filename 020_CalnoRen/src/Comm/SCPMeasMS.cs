@@ -3,7 +3,6 @@ using System.Diagnostics;
 using CalnoRen;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Devices.Modules;
 using CalnoRen.Plottables;
 using CalnoRen.Units;
 namespace CalnoRen.Comm

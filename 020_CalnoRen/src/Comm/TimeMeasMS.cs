@@ -2,7 +2,6 @@ using CalnoRen;
 using CalnoRen.Comm;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Devices.Modules;
 using CalnoRen.Plottables;
 using System;
 using System.Linq;

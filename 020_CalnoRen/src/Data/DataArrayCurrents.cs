@@ -27,17 +27,17 @@ namespace CalnoRen.Data
             {
                 // Each bag becomes a CurrentReading, so every later cast to CurrentReading in this
                 // class holds for imported data.
-                ibr.Add(new CurrentReading(bag, coreVersion));
+                Values.Add(new CurrentReading(bag, coreVersion));
             }
         }
 
-        internal override void ReplaceValues(List<IDataValue> values)
+        internal override void SetValues(List<IDataValue> values)
         {
             IDataValue dataValue;
 
             // A fresh list is built and each value goes through Add, but the three counters are
             // not reset here, so values already counted are counted again.
-            ibr = new List<IDataValue>();
+            Values = new List<IDataValue>();
             foreach (IDataValue dataValue2 in values)
             {
                 dataValue = dataValue2;
@@ -85,7 +85,7 @@ namespace CalnoRen.Data
         {
             // Throws on an index out of range, or an InvalidCastException if the stored value is
             // not a CurrentReading.
-            CurrentReading result = (CurrentReading)ibr[index];
+            CurrentReading result = (CurrentReading)Values[index];
             return result;
         }
 

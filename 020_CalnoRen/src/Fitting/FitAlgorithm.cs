@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Numerics;
+using Complex = System.Numerics.Complex;
 using System.Threading;
 using MathNet.Numerics.LinearAlgebra;
 using CalnoRen.Fitting.Models.Circuits;

@@ -4,11 +4,9 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading.Tasks;
 using CalnoRen.Comm;
-using CalnoRen.Core.Simplified.XamarinForms.String;
 using CalnoRen.Data;
 using CalnoRen.Devices;
 using CalnoRen.Plottables;
-using CalnoRen.Reporting;
 using Buffer = CalnoRen.Comm.Buffer;
 
 namespace CalnoRen.Techniques
@@ -516,7 +514,7 @@ namespace CalnoRen.Techniques
             return new MethodScriptACV(this, capabilities, forEditor, connMS);
         }
 
-        protected override IEnumerable<(string varName, bool alsoCurrentRange, int pos, int nComp)> DefaultMSVars(MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             var result = new List<(string, bool, int, int)>();
 

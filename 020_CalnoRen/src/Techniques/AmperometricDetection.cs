@@ -1,4 +1,3 @@
-using MethodSCRIPT.Command;
 using CalnoRen.Comm;
 using CalnoRen.Data;
 using CalnoRen.Devices;
@@ -121,7 +120,7 @@ namespace CalnoRen.Techniques
         }
 
         ///<inheritdoc/>
-        protected override IEnumerable<(string varName, bool writeCurrentValue, int matrixRow, int matrixColumn)> DefaultMSVars(MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             List<(string varName, bool writeCurrentValue, int matrixRow, int matrixColumn)> vars = new List<(string, bool, int, int)>();
             vars.Add((parameters.PotentialVariable, false, 0, 0));

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using CalnoRen.Comm;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Meta;
 using CalnoRen.Plottables;
 
 namespace CalnoRen.Techniques
@@ -114,7 +113,7 @@ namespace CalnoRen.Techniques
       return 0.0f;
     }
 
-    protected override IEnumerable<(string param, bool primaryArray, int scanArrayType, int plotArrayType)> DefaultMSVars(
+    protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(
       MethodScriptParameters parameters)
     {
       return (IEnumerable<(string param, bool primaryArray, int scanArrayType, int plotArrayType)>) new List<(string param, bool primaryArray, int scanArrayType, int plotArrayType)>()

@@ -1,5 +1,4 @@
 using CalnoRen.Comm;
-using CalnoRen.Core.Shared;
 using CalnoRen.Data;
 using CalnoRen.Devices;
 using System;
@@ -188,7 +187,7 @@ namespace CalnoRen.Techniques
 
         }
 
-        protected override IEnumerable<(string VariableName, bool DataVariable, int ScanNumber, int VariableSize)> DefaultMSVars(MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             List<(string VariableName, bool DataVariable, int ScanNumber, int VariableSize)> vars = new List<(string VariableName, bool DataVariable, int ScanNumber, int VariableSize)>();
             // Potential is not stored as data. Current is the data variable of scan 1.

@@ -209,7 +209,7 @@ namespace CalnoRen.Techniques
         /// <summary>
         /// Creates a new FCVMeasMS and receives the data.
         /// </summary>
-        public override ActiveMeasurement ReceiveMeasurementMS(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null)
+        public override ActiveMeasurement ReceiveMeasurementMS(ClientConnection c, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null)
         {
             return new FCVMeasMS(c, this, muxChannel, measType, measBuff);
         }
@@ -217,7 +217,7 @@ namespace CalnoRen.Techniques
         /// <summary>
         /// Creates a new FCVMeasMS and receives the data.
         /// </summary>
-        public async override Task<ActiveMeasurement> ReceiveMeasurementMSAsync(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null, TaskBarrier taskBarrier = null)
+        public async override Task<ActiveMeasurement> ReceiveMeasurementMSAsync(ClientConnection c, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null, TaskBarrier taskBarrier = null)
         {
             var meas = new FCVMeasMS(c, this, muxChannel, measType, measBuff, taskBarrier);
             // Unlike the synchronous overload, this one awaits the measurement task before

@@ -7,7 +7,6 @@ using CalnoRen;
 using CalnoRen.Comm;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Data.DataFileTypes;
 using System.Xml.Serialization;
 
 namespace CalnoRen.Techniques
@@ -88,13 +87,23 @@ namespace CalnoRen.Techniques
         /// </summary>
         public CurrentRanges? OriginalAppliedCurrentRange { get; set; } = null;
 
+        /// <summary>
+        /// Picks the applied current range that fits the applied and end currents.
+        /// </summary>
+        public void SetCompatibleAppliedRangeSilent(DeviceCapabilities capabilities)
+        {
+            appliedCurrentRange = this.DetermineOptimalAppliedCurrentRange(new float[] { EndCurrent }, capabilities);
+        }
+
+        public void SetCompatibleAppliedRange(DeviceCapabilities capabilities) => SetCompatibleAppliedRangeSilent(capabilities);
+
         #endregion
         #region Properties
         public float EndCurrent { get; internal set;}
         #endregion
         #region Methods
 
-        internal override SineCurve __n8127add28f130c174390c39f()
+        internal override SineCurve GetSineCurve()
         {
             DataArrayTime t = new DataArrayTime(STRING_TIME);
             DataArrayPotentials v = new DataArrayPotentials(STRING_VU, DataArrayType.Potential);

@@ -4,7 +4,6 @@ using CalnoRen.Comm;
 using System.Threading.Tasks;
 using System.Diagnostics.CodeAnalysis;
 using CalnoRen.Techniques.Impedance;
-using CalnoRen.Data.DataTypes;
 using CalnoRen.Plottables;
 using System.Diagnostics;
 using System.Runtime.CompilerServices;
@@ -42,6 +41,46 @@ namespace CalnoRen.Techniques
             // Equal begin and end currents give a direction of 1. For example, BeginCurrent 5,
             // EndCurrent 1 and StepCurrent 0.5 step the current 5, 4.5, 4 and so on.
             this._dir = getMethod().BeginCurrent > getMethod().EndCurrent ? -1 : 1;
+        }
+
+        // The applied current needs no potentials from the OCP step: the measurement starts with
+        // the OCP as its reference value, or ends when the OCP step was aborted.
+        protected override void VsOCP_VersusOCPEnded(object sender, VersusOCPResult vsOCPResult) => Conn.Run(() =>
+        {
+            if (!vsOCPResult.IsAborted && vsOCPResult.ProceedWithMeasurement)
+            {
+                SetReferenceValue(vsOCPResult.OCP);
+                StartMeasurement(true, true);
+            }
+            else
+            {
+                OnMeasurementEnded();
+            }
+            VsOCP.Dispose();
+            VsOCP = null;
+        });
+
+        protected override async Task VsOCP_VersusOCPEndedAsync(object sender, VersusOCPResult vsOCPResult)
+        {
+            await Conn.Semaphore.WaitAsync().ConfigureAwait(false);
+            try
+            {
+                if (!vsOCPResult.IsAborted && vsOCPResult.ProceedWithMeasurement)
+                {
+                    SetReferenceValue(vsOCPResult.OCP);
+                    await StartMeasurementAsync(true, true).ConfigureAwait(false);
+                }
+                else
+                {
+                    await OnMeasurementEndedAsync().ConfigureAwait(false);
+                }
+                VsOCP.Dispose();
+                VsOCP = null;
+            }
+            finally
+            {
+                Conn.Semaphore.Release();
+            }
         }
 
         protected override CurrentRange StartingCR

@@ -51,7 +51,7 @@ namespace CalnoRen.Techniques
         /// This builds a curve from SineTable, using the table entries as potentials against a time
         /// axis derived from Frequency.
         /// </summary>
-        internal override SineCurve SimulateMeasurementCore()
+        internal override SineCurve GetSineCurve()
         {
             DataArrayTime p = new DataArrayTime("Time");
             DataArrayPotentials p2 = new DataArrayPotentials("E DC", DataArrayType.Potential);

@@ -219,6 +219,17 @@ namespace CalnoRen.Techniques
 			return 1f / Frequency;
 		}
 
+		/// <summary>Points measured per second over the estimated duration.</summary>
+		public override float GetPointsPerSecond(DeviceCapabilities capabilities = null)
+		{
+			float duration = GetMinimumEstimatedMeasurementDuration(capabilities);
+			return duration > 0 ? nPoints / duration : 0f;
+		}
+
+		/// <summary>This technique is encoded as a parameter block only; MethodSCRIPT instruments do not run it.</summary>
+		public override MethodScript ToMethodScript(MethodScriptDeviceCapabilities capabilities, bool forEditor, ClientConnectionMS connMS = null) =>
+			throw new NotSupportedException(GetMethodID() + " cannot run as a MethodSCRIPT.");
+
 		public static int GetNPoints(float maxSamplingRate, float frequency, int minPoints, int maxPoints)
 		{
 			int num;
@@ -315,7 +326,7 @@ namespace CalnoRen.Techniques
 			return 1.0 / ((float)num2 / array[num]);
 		}
 
-		protected override IEnumerable<(string varName, bool readOnly, int signIndex, int exp)> DefaultMSVars(MethodScriptParameters parameters)
+		protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
 		{
 			return null;
 		}

@@ -1,9 +1,7 @@
 using CalnoRen.Comm;
 using CalnoRen.Data;
-using CalnoRen.Data.Generic;
 using CalnoRen.Plottables;
 using CalnoRen.Techniques.Impedance;
-using CalnoRen.Windows;
 using System;
 using System.Diagnostics;
 using System.Linq;

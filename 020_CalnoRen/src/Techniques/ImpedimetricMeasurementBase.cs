@@ -1010,7 +1010,7 @@ namespace CalnoRen.Techniques
             // On CalnoRen3 the potential curve comes from the iteration method; other devices take
             // the potential samples from the data set.
             if (Conn.Capabilities.DeviceType == enumDeviceType.CalnoRen3)
-                sineCurvei_pga = currentMeasurement.GetImpedimetricMethod().__n8127add28f130c174390c39f();
+                sineCurvei_pga = currentMeasurement.GetImpedimetricMethod().GetSineCurve();
             else
                 sineCurvei_pga = new SineCurve(currentMeasurement.GetImpedimetricMethod(), currentMeasurement.DataSet.GetLastTimeDataArray(), currentMeasurement.DataSet.GetLastPotentialDataArray());
 
@@ -1138,7 +1138,7 @@ namespace CalnoRen.Techniques
             SineCurve sineCurvei_pga;
 
             if (Conn.Capabilities.DeviceType == enumDeviceType.CalnoRen3)
-                sineCurvei_pga = currentMeasurement.GetImpedimetricMethod().__n8127add28f130c174390c39f();
+                sineCurvei_pga = currentMeasurement.GetImpedimetricMethod().GetSineCurve();
             else
                 sineCurvei_pga = new SineCurve(currentMeasurement.GetImpedimetricMethod(), currentMeasurement.DataSet.GetLastTimeDataArray(), currentMeasurement.DataSet.GetLastPotentialDataArray());
 

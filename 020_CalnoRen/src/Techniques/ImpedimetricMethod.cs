@@ -6,7 +6,6 @@ namespace CalnoRen.Techniques
     using CalnoRen.Data;
     using CalnoRen.Devices;
     using CalnoRen.Techniques.Impedance;
-    using CalnoRen.Windows;
     using System;
     using System.Collections;
     using System.Collections.Generic;
@@ -445,7 +444,7 @@ namespace CalnoRen.Techniques
             return args;
         }
 
-        protected override IEnumerable<(string Name, bool IsFloat, int FirstSample, int SampleIncr)> DefaultMSVars(MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             // FirstSample gives each variable's position in a data package. The time scan adds
             // ExtraVariable as a fourth value at position 3.

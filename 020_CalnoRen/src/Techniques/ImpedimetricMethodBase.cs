@@ -501,6 +501,17 @@ namespace CalnoRen.Techniques
         /// Hardware sync is never supported for impedance techniques.
         /// </summary>
         public override bool SupportsHWSync(DeviceCapabilities capabilities) => false;
+
+        /// <summary>Frequencies measured per second over the estimated duration.</summary>
+        public override float GetPointsPerSecond(DeviceCapabilities capabilities = null)
+        {
+            float duration = GetMinimumEstimatedMeasurementDuration(capabilities ?? GetDeviceCapabilities());
+            return duration > 0 ? nPoints / duration : 0f;
+        }
+
+        /// <summary>One period of the highest frequency applied.</summary>
+        protected override float GetResponseTime(DeviceCapabilities capabilities) =>
+            1f / (FreqType == enumFrequencyType.Scan ? MaxFrequency : FixedFrequency);
         #endregion
         #region Serialization
         public override void SerializeTechniqueSpecific(TextWriter tw)
@@ -921,7 +932,7 @@ namespace CalnoRen.Techniques
         /// </summary>
         protected override float DefaultBandwidth => (this.FreqType == enumFrequencyType.Scan) ? this.MaxFrequency * 10 : this.FixedFrequency * 10;
 
-        protected override IEnumerable<(string varname, bool useInOutputs, int signalType, int quantity)> DefaultMSVars(MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             // TimeScan adds the extra variable as a fourth output with signal type 3 after
             // frequency and the two impedance parts.

@@ -3,10 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq.Expressions;
 using CalnoRen.Comm;
-using CalnoRen.Compatibility;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Reps;
 
 namespace CalnoRen.Techniques
 {

@@ -513,7 +513,7 @@ namespace CalnoRen.Techniques
 		}
 
 		/// <exclude />
-		protected override IEnumerable<(string varname, bool towe, int pgstatparam, int digioutputmask)> DefaultMSVars(MethodScriptParameters parameters)
+		protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
 		{
 			// Tuple order is (varname, towe, pgstatparam, digioutputmask). Potential is listed
 			// first.
@@ -683,7 +683,7 @@ namespace CalnoRen.Techniques
 		/// <param name="measType">The type of measurement the new measurement should the start.</param>
 		/// <param name="measBuff">The data buffer for the measurement, or null to use a newly created one.</param>
 		/// <returns>An active measurement object.</returns>
-		public override ActiveMeasurement ReceiveMeasurementMS(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null) => new GalvScanMeasMS(c, this, muxChannel, measType, measBuff);
+		public override ActiveMeasurement ReceiveMeasurementMS(ClientConnection c, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null) => new GalvScanMeasMS(c, this, muxChannel, measType, measBuff);
 
 		/// <summary>
 		/// Receives the measurement asynchronous.
@@ -694,7 +694,7 @@ namespace CalnoRen.Techniques
 		/// <param name="measBuff">The meas buff.</param>
 		/// <param name="taskBarrier">The task barrier.</param>
 		/// <returns></returns>
-		public override async Task<ActiveMeasurement> ReceiveMeasurementMSAsync(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null, TaskBarrier taskBarrier = null)
+		public override async Task<ActiveMeasurement> ReceiveMeasurementMSAsync(ClientConnection c, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null, TaskBarrier taskBarrier = null)
 		{
 			var gscan = new GalvScanMeasMS(c, this, muxChannel, measType, measBuff, taskBarrier);
 			await gscan.RunMeasurementTaskAsync();

@@ -255,7 +255,7 @@ namespace CalnoRen.Techniques
 			return errors;
 			}
 
-		protected override IEnumerable<(string varname, bool decimals, int digits, int length)> DefaultMSVars(MethodScriptParameters parameters) => null!;
+		protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters) => null!;
 
 		protected override float GetSampleProcessingWindow() => 0f;
 

@@ -447,26 +447,26 @@ namespace CalnoRen.Techniques
 			}
 		}
 
-		public override ActiveMeasurement ReceiveMeasurement(ClientConnection conn, int muxChannel, MeasType measType, Buffer measBuff = null)
+		public override ActiveMeasurement ReceiveMeasurement(ClientConnection conn, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null)
 		{
 			ActiveMeasurement m = new MixedModeMeasurement(conn, this, muxChannel, measType);
 			return m;
 		}
 
-		public override async Task<ActiveMeasurement> ReceiveMeasurementAsync(ClientConnection conn, int muxChannel, MeasType measType, Buffer measBuff = null, TaskBarrier taskBarrier = null)
+		public override async Task<ActiveMeasurement> ReceiveMeasurementAsync(ClientConnection conn, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null, TaskBarrier taskBarrier = null)
 		{
 			ActiveMeasurement m = new MixedModeMeasurement(conn, this, muxChannel, measType, taskBarrier);
 			await m.RunMeasurementTaskAsync();
 			return m;
 		}
 
-		public override ActiveMeasurement ReceiveMeasurementMS(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null)
+		public override ActiveMeasurement ReceiveMeasurementMS(ClientConnection c, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null)
 		{
 			ActiveMeasurement m = new MixedModeMeasurementMS(c, this, muxChannel, measType, measBuff);
 			return m;
 		}
 
-		public override async Task<ActiveMeasurement> ReceiveMeasurementMSAsync(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null, TaskBarrier taskBarrier = null)
+		public override async Task<ActiveMeasurement> ReceiveMeasurementMSAsync(ClientConnection c, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null, TaskBarrier taskBarrier = null)
 		{
 			ActiveMeasurement m = new MixedModeMeasurementMS(c, this, muxChannel, measType, measBuff, taskBarrier);
 			await m.RunMeasurementTaskAsync();
@@ -662,7 +662,7 @@ namespace CalnoRen.Techniques
 			return ret;
 		}
 
-		protected override IEnumerable<(string variableName, bool autorange, int min, int max)> DefaultMSVars(MethodScriptParameters parameters)
+		protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
 		{
 			return new List<(string variableName, bool autorange, int min, int max)>();
 		}

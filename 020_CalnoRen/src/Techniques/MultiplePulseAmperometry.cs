@@ -5,16 +5,8 @@ using System.Runtime.CompilerServices;
 using System.Diagnostics;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.DataHandling;
-using CalnoRen.LargeAmplitude;
 using System.Xml.Serialization;
-using CalnoRen.Reporting;
-using CalnoRen.Utils;
-using CalnoRen.Windows;
 using CalnoRen.Comm;
-using CalnoRen.Runtime;
-using static CalnoRen.PalmScript.MetaCommand;
-using static CalnoRen.PalmScript.BaseCommand;
 
 namespace  CalnoRen.Techniques
 {
@@ -66,6 +58,10 @@ namespace  CalnoRen.Techniques
         public override bool SupportsHoldDuringMeasurement => true;
 
         public override bool SupportsHWSync(DeviceCapabilities capabilities) { return true; }
+
+        /// <summary>This technique is encoded as a parameter block only; MethodSCRIPT instruments do not run it.</summary>
+        public override MethodScript ToMethodScript(MethodScriptDeviceCapabilities capabilities, bool forEditor, ClientConnectionMS connMS = null) =>
+            throw new NotSupportedException(GetMethodID() + " cannot run as a MethodSCRIPT.");
 
         public override int OCPmode
         {
@@ -237,7 +233,7 @@ namespace  CalnoRen.Techniques
         /// Gets the default MethodSCript-parameters.
         /// </summary>
         /// <returns>2 Methodscript variables needed by Multiple pulse amperometry.</returns>
-        protected override IEnumerable<(string var, bool send, int valueType, int defaultValue)> DefaultMSVars(MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             List<(string var, bool send, int valueType, int defaultValue)> MSvars = new List<(string var, bool send, int valueType, int defaultValue)>();
             // The potential variable is declared but not sent; only the current is sent.

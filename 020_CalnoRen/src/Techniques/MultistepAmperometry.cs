@@ -209,7 +209,7 @@ namespace CalnoRen.Techniques
 
         #region MethodScript Methods
 
-        protected override IEnumerable<(string type, bool cell_on, int stdMsk, int fastMsk)> DefaultMSVars(MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             var vars = new List<(string type, bool cell_on, int stdMsk, int fastMsk)>();
             // Potential is read without the cell on and with no masks set. Current requires the

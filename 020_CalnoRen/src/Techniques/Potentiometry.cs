@@ -307,7 +307,7 @@ namespace CalnoRen.Techniques
             return errors;
         }
 
-        protected override IEnumerable<(string signalName, bool isToDevice, int dependsOn, int independentIndex)> DefaultMSVars(MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             var variables = new List<(string signalName, bool isToDevice, int dependsOn, int independentIndex)>();
             variables.Add((parameters.PotentialVariable, true, 0, 1));

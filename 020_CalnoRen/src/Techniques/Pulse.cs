@@ -155,7 +155,7 @@ namespace CalnoRen.Techniques
             base.ResolvePGStatMode(cap, ref PGStatMode, ignoreAutoMode);
         }
 
-        protected override IEnumerable<(string variable, bool isI, int StartArrayPar, int EndArrayPar)> DefaultMSVars(MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             var list = new List<(string variable, bool isI, int StartArrayPar, int EndArrayPar)>();
 

@@ -243,7 +243,7 @@ namespace CalnoRen.Techniques
             }
         }
 
-        protected override IEnumerable<(string variable, bool fPrintResults, int length, int total)> DefaultMSVars(Techniques.MethodScriptParameters parameters)
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters)
         {
             var vars = new List<(string, bool, int, int)>
             {
@@ -468,7 +468,7 @@ namespace CalnoRen.Techniques
         /// <param name="measType"></param>
         /// <param name="measBuff"></param>
         /// <returns>A </returns>
-        public override ActiveMeasurement ReceiveMeasurementMS(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null)
+        public override ActiveMeasurement ReceiveMeasurementMS(ClientConnection c, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null)
         {
             return new SWVMeasMS(c, this, muxChannel, measType, measBuff);
         }
@@ -484,7 +484,7 @@ namespace CalnoRen.Techniques
         /// <returns>
         /// task
         /// </returns>
-        public override async Task<ActiveMeasurement> ReceiveMeasurementMSAsync(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null, TaskBarrier taskBarrier = null)
+        public override async Task<ActiveMeasurement> ReceiveMeasurementMSAsync(ClientConnection c, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null, TaskBarrier taskBarrier = null)
         {
             var meas = new SWVMeasMS(c, this, muxChannel, measType, measBuff, taskBarrier);
             await meas.RunMeasurementTaskAsync();

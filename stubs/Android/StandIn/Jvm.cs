@@ -209,7 +209,7 @@ namespace Android.StandIn
             foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
             {
                 lock (gate) { if (!scanned.Add(asm)) continue; }
-                if (asm.IsDynamic || !asm.GetName().Name.EndsWith(".Jar")) continue;
+                if (asm.IsDynamic || (!asm.GetName().Name.EndsWith(".Jar") && asm != typeof(Jvm).Assembly)) continue;
                 foreach (var t in asm.GetTypes())
                 {
                     var a = t.GetCustomAttribute<JavaClassAttribute>();

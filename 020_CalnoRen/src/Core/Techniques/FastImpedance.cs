@@ -2,8 +2,6 @@ using CalnoRen.Comm;
 using CalnoRen.Data;
 using CalnoRen.Devices;
 using CalnoRen.Plottables;
-using CalnoRen.Plottables.Trees;
-using CalnoRen.Serialization;
 using CalnoRen.Techniques;
 using CalnoRen.Techniques.Impedance;
 using System;
@@ -150,7 +148,7 @@ namespace CalnoRen.Core.Techniques
         }
 
         /// <inheritdoc />
-        protected override IEnumerable<(string Name, bool IsInput, int Index, int Cell)> DefaultMSVars(MethodScriptParameters parameters) => new List<(string Name, bool IsInput, int Index, int Cell)>()
+        protected override IEnumerable<(string, bool, int, int)> DefaultMSVars(MethodScriptParameters parameters) => new List<(string Name, bool IsInput, int Index, int Cell)>()
         {
             (parameters.FrequencyVariable, true, 0, 0),
             (parameters.RealImpedanceVariable, true, 1, 0),

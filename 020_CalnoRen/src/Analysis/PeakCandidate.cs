@@ -1,0 +1,52 @@
+namespace CalnoRen.Analysis
+{
+    /// <summary>
+    /// A peak found in the semiderivative of a curve: its index in the data and the shape
+    /// parameters (position, amplitude, width, offset) that are estimated and then fitted.
+    /// </summary>
+    internal class PeakCandidate
+    {
+        private readonly int index;
+        private readonly double value;
+        private double position;
+        private double amplitude;
+        private double width;
+        private double offset = double.NaN;
+
+        /// <param name="index">Index of the peak in the data.</param>
+        /// <param name="x">Position of the peak.</param>
+        /// <param name="y">Value at the peak.</param>
+        public PeakCandidate(int index, double x, double y)
+        {
+            this.index = index;
+            position = x;
+            value = y;
+        }
+
+        /// <summary>Index of the peak in the data.</summary>
+        public int awy() => index;
+
+        /// <summary>Position of the peak.</summary>
+        public double awz() => position;
+
+        public void axa(double newPosition) => position = newPosition;
+
+        /// <summary>Amplitude of the peak above its offset.</summary>
+        public double axc() => amplitude;
+
+        public void axd(double newAmplitude) => amplitude = newAmplitude;
+
+        /// <summary>Width of the peak.</summary>
+        public double axe() => width;
+
+        public void axf(double newWidth) => width = newWidth;
+
+        /// <summary>Offset under the peak; until fitted, the peak value minus the amplitude.</summary>
+        public double axg() => double.IsNaN(offset) ? value - amplitude : offset;
+
+        public void axh(double newOffset) => offset = newOffset;
+
+        /// <summary>The shape parameters: position, amplitude, width and offset.</summary>
+        public double[] axj() => new double[] { awz(), axc(), axe(), axg() };
+    }
+}
