@@ -96,6 +96,10 @@ namespace CalnoRen.Data
             SetUnit(unit);
         }
 
+        public DataArray(string description, Unit unit, DataArrayType type) : this(description, unit, (int)type)
+        {
+        }
+
         public DataArray(string description, Unit unit, string dataValueTypeStr, int type)
             : this()
         {

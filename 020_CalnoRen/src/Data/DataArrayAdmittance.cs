@@ -13,6 +13,10 @@ namespace CalnoRen.Data;
 /// </summary>
 public class DataArrayAdmittance : DataArrayFunc
 {
+    internal DataArrayAdmittance(DataArrayInfo info) : base(info) { }
+
+    public DataArrayAdmittance(Bag bag, Version coreVersion) : base(bag, coreVersion) { }
+
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly DataArray _zRe;
 

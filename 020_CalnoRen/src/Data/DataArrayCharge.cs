@@ -5,6 +5,10 @@ namespace CalnoRen.Data
     /// </summary>
     public class DataArrayCharge : DataArrayIntegrate
     {
+        internal DataArrayCharge(DataArrayInfo info) : base(info) { }
+
+        public DataArrayCharge(CalnoRen.DataFiles.JsonBag bag, System.Version coreVersion) : base(bag, coreVersion) { }
+
         /// <summary>
         /// The underlying current array
         /// </summary>

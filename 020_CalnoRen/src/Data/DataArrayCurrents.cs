@@ -11,6 +11,12 @@ namespace CalnoRen.Data
     /// </summary>
     public class DataArrayCurrents : DataArray
     {
+        public DataArrayCurrents(string description, DataArrayType type) : base(description, new CalnoRen.Units.MicroAmpere(), typeof(CurrentReading).ToString(), (int)type) { }
+
+        internal DataArrayCurrents(DataArrayInfo info) : base(info) { }
+
+        public DataArrayCurrents(JsonBag bag, Version coreVersion) : base(bag, coreVersion) { }
+
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private int _nUnderloads;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -12,6 +12,8 @@ using Calculations;
 /// </summary>
 public class DataArrayDerivative :DataArrayFunc, IDisposable
 {
+    internal DataArrayDerivative(DataArrayInfo info) : base(info) { }
+
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly DataArray _xArray;
 

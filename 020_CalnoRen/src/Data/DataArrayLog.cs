@@ -9,6 +9,8 @@ namespace CalnoRen.Data;
 /// </summary>
 public class DataArrayLog : DataArrayFunc, IDisposable
 {
+    internal DataArrayLog(DataArrayInfo info) : base(info) { }
+
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private readonly DataArray _sourceArray;
 

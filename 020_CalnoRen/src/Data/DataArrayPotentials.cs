@@ -13,6 +13,12 @@ namespace CalnoRen.Data;
 /// </summary>
 public class DataArrayPotentials : DataArray
 {
+    public DataArrayPotentials(string description, DataArrayType type) : base(description, new CalnoRen.Units.Volt(), typeof(VoltageReading).ToString(), (int)type) { }
+
+    internal DataArrayPotentials(DataArrayInfo info) : base(info) { }
+
+    public DataArrayPotentials(Bag bag, Version coreVersion) : base(bag, coreVersion) { }
+
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private int _underloads;
 

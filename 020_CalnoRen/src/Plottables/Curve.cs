@@ -13,6 +13,7 @@ using CalnoRen.Units;
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using JsonToken = Newtonsoft.Json.JsonToken;
 
 namespace CalnoRen.Plottables;
 

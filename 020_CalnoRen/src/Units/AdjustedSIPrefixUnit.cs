@@ -14,21 +14,21 @@ namespace CalnoRen.Units
                 new Prefix(1e6, "")
             };
             foreach (Prefix pre in prefixList)
-                SIPrefixes.Add(pre);
+                Prefixes.Add(pre);
             // Index 1 is the factor-1 prefix, so values are shown unscaled unless another prefix
             // is chosen.
-            DefaultPrefix = SIPrefixes[1];
+            DefaultPrefix = Prefixes[1];
         }
 
         public AdjustedSIPrefixUnit(JsonBag bag, Version coreVersion) : base(bag, coreVersion)
         {
-            SIPrefixes.Add(new Prefix(1e-3, "m"));
-            SIPrefixes.Add(new Prefix(1, ""));
-            SIPrefixes.Add(new Prefix(1e3, "k"));
-            SIPrefixes.Add(new Prefix(1e6, ""));
+            Prefixes.Add(new Prefix(1e-3, "m"));
+            Prefixes.Add(new Prefix(1, ""));
+            Prefixes.Add(new Prefix(1e3, "k"));
+            Prefixes.Add(new Prefix(1e6, ""));
             // This keeps the same prefix order as the other constructor so that index 1 is still
             // the factor-1 prefix.
-            DefaultPrefix = SIPrefixes[1];
+            DefaultPrefix = Prefixes[1];
         }
 
         public override JsonBag ToJsonBag()

@@ -24,9 +24,9 @@ namespace CalnoRen.Units
 
         void initialize()
         {
-            SIPrefixes.Add(new Prefix(1, ""));
+            Prefixes.Add(new Prefix(1, ""));
             // Index 0 is valid because the only prefix was added on the line before.
-            DefaultPrefix = SIPrefixes[0];
+            DefaultPrefix = Prefixes[0];
         }
 
         public override JsonBag ToJsonBag()

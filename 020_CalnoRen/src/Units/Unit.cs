@@ -1,6 +1,7 @@
 namespace CalnoRen.Units
 {
     using Newtonsoft.Json;
+    using JsonToken = Newtonsoft.Json.JsonToken;
     using CalnoRen.DataFiles;
     using System;
     using System.Collections.Generic;

@@ -1,0 +1,366 @@
+// Stands in for the potentiostat hardware (a MethodSCRIPT instrument): a plain simulation whose
+// cell is a resistor. Every reply is computed from the commands received; it holds no licence key,
+// so the licence exchange is refused as on an unlicensed instrument.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using System.Text;
+using System.Threading;
+
+namespace Instrument
+{
+    public class SimulatedPotentiostat
+    {
+        private readonly object _lock = new object();
+        private readonly StringBuilder _in = new StringBuilder();
+        private readonly StringBuilder _out = new StringBuilder();
+        private Thread _runner;
+        private volatile bool _abort;
+
+        /// <summary>Resistance of the dummy cell in ohm.</summary>
+        public double Resistance { get; set; } = 10_000;
+        /// <summary>Version string sent for 't': six characters naming the instrument, then the version digits.</summary>
+        public string Version { get; set; } = "espico1601";
+        /// <summary>Technique ids (bits of the "L0" reply) the firmware offers.</summary>
+        public HashSet<int> SupportedTechniques { get; } = new HashSet<int> { 0, 1, 2, 3, 5, 7, 8, 10, 12, 14, 15, 19 };
+        /// <summary>Time one simulated interval takes in ms (0: as fast as possible).</summary>
+        public int MillisecondsPerInterval { get; set; } = 0;
+
+        public bool CellOn { get; private set; }
+        public double Potential { get; private set; }
+        public double Current => CellOn ? Potential / Resistance : 0.0;
+        public bool Running => _runner != null && _runner.IsAlive;
+
+        /// <summary>Bytes from the host.</summary>
+        public void Write(string s)
+        {
+            lock (_lock)
+            {
+                _in.Append(s);
+                Process();
+            }
+        }
+
+        /// <summary>Bytes for the host (empty when nothing waits).</summary>
+        public string Read()
+        {
+            lock (_lock)
+            {
+                string s = _out.ToString();
+                _out.Clear();
+                return s;
+            }
+        }
+
+        private void Send(string s)
+        {
+            lock (_lock) _out.Append(s);
+        }
+
+        private List<string> _script;
+
+        private void Process()
+        {
+            int nl;
+            while ((nl = IndexOf(_in, '\n')) >= 0)
+            {
+                string line = _in.ToString(0, nl).TrimEnd('\r');
+                _in.Remove(0, nl + 1);
+                if (_script != null)
+                {
+                    if (line.Length == 0) { var s = _script; _script = null; StartScript(s); }
+                    else _script.Add(line);
+                    continue;
+                }
+                Command(line);
+            }
+        }
+
+        private static int IndexOf(StringBuilder sb, char c)
+        {
+            for (int i = 0; i < sb.Length; i++) if (sb[i] == c) return i;
+            return -1;
+        }
+
+        private void Command(string line)
+        {
+            if (line.Length == 0) return;
+            if (Running)
+            {
+                if (line == "Z") _abort = true;
+                else Send("!0004\n"); // busy
+                return;
+            }
+            switch (line[0])
+            {
+                case 't':
+                    Send("t" + Version + "\n" + DateTime.UtcNow.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture) + "\n\n\n\n*\n");
+                    break;
+                case 'L':
+                    ulong t0 = 0, t1 = 0;
+                    foreach (int id in SupportedTechniques)
+                    {
+                        if (id < 64) t0 |= 1UL << id; else if (id < 128) t1 |= 1UL << (id - 64);
+                    }
+                    Send("C" + t1.ToString("X16") + t0.ToString("X16") + "\n");
+                    break;
+                case 'p':
+                    // No licence key is held: the challenge cannot be answered.
+                    Send("!0033\n");
+                    break;
+                case 'e':
+                    _script = new List<string>();
+                    break;
+                case 'Z':
+                    Send("\n");
+                    break;
+                default:
+                    Send("!0001\n"); // unknown command
+                    break;
+            }
+        }
+
+        private readonly Dictionary<string, double> _vars = new Dictionary<string, double>();
+
+        private void StartScript(List<string> lines)
+        {
+            Send("e\n");
+            _abort = false;
+            _runner = new Thread(() => RunScript(lines)) { IsBackground = true };
+            _runner.Start();
+        }
+
+        private void RunScript(List<string> lines)
+        {
+            _vars.Clear();
+            try
+            {
+                int i = 0;
+                Execute(lines, ref i, false);
+            }
+            catch (ScriptError e)
+            {
+                Send("!" + e.Code + "\n");
+            }
+            Send("\n");
+        }
+
+        private class ScriptError : Exception
+        {
+            public readonly string Code;
+            public ScriptError(string code) { Code = code; }
+        }
+
+        /// <summary>Runs lines from i up to the matching endloop (or the end); skip only walks them.</summary>
+        private void Execute(List<string> lines, ref int i, bool inLoop)
+        {
+            while (i < lines.Count)
+            {
+                string line = lines[i].Trim();
+                i++;
+                if (line.Length == 0) continue;
+                var w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                switch (w[0])
+                {
+                    case "endloop":
+                        if (inLoop) return;
+                        throw new ScriptError("0002");
+                    case "on_finished:":
+                        break;
+                    case "var":
+                    case "array":
+                    case "set_range":
+                    case "set_range_minmax":
+                    case "set_autoranging":
+                    case "set_pgstat_mode":
+                    case "set_pgstat_chan":
+                    case "set_max_bandwidth":
+                    case "set_acquisition_frac_autoadjust":
+                    case "set_ir_comp":
+                    case "set_gpio_cfg":
+                    case "set_gpio":
+                        break;
+                    case "store_var":
+                        _vars[w[1]] = Value(w[2]);
+                        break;
+                    case "add_var":
+                        _vars[w[1]] = Get(w[1]) + Value(w[2]);
+                        break;
+                    case "set_e":
+                        Potential = Value(w[1]);
+                        break;
+                    case "cell_on":
+                        CellOn = true;
+                        break;
+                    case "cell_off":
+                        CellOn = false;
+                        break;
+                    case "wait":
+                        Sleep(Value(w[1]));
+                        break;
+                    case "meas":
+                        _vars[w[2]] = Measure(w[3]);
+                        break;
+                    case "send_string":
+                        Send("T" + line.Substring(line.IndexOf(' ') + 1).Trim('"') + "\n");
+                        break;
+                    case "meas_loop_lsv":
+                        Loop(lines, ref i, 1, w, lsv: true);
+                        break;
+                    case "meas_loop_ca":
+                        Loop(lines, ref i, 7, w, lsv: false);
+                        break;
+                    case "pck_start":
+                    case "pck_add":
+                    case "pck_end":
+                        throw new ScriptError("0003"); // packages only inside a measurement loop
+                    default:
+                        throw new ScriptError("0001"); // unknown command
+                }
+                if (_abort) return;
+            }
+            if (inLoop) throw new ScriptError("0002");
+        }
+
+        /// <summary>
+        /// meas_loop_lsv pot cur begin end step scanrate / meas_loop_ca pot cur e interval duration:
+        /// runs the body once per point with the measured values stored, then ends with "*".
+        /// </summary>
+        private void Loop(List<string> lines, ref int i, int code, string[] w, bool lsv)
+        {
+            if (w.Length < (lsv ? 7 : 6)) throw new ScriptError("0005");
+            string pot = w[1], cur = w[2];
+            int bodyStart = i;
+            var points = new List<(double e, double t)>();
+            double interval;
+            if (lsv)
+            {
+                double begin = Value(w[3]), end = Value(w[4]), step = Math.Abs(Value(w[5])), rate = Value(w[6]);
+                if (step <= 0 || rate <= 0) throw new ScriptError("0005");
+                interval = step / rate;
+                int n = (int)Math.Floor(Math.Abs(end - begin) / step + 1e-9) + 1;
+                double dir = end >= begin ? 1 : -1;
+                for (int k = 0; k < n; k++) points.Add((begin + dir * k * step, k * interval));
+            }
+            else
+            {
+                double e = Value(w[3]);
+                interval = Value(w[4]);
+                double duration = Value(w[5]);
+                if (interval <= 0) throw new ScriptError("0005");
+                int n = (int)Math.Floor(duration / interval + 1e-9);
+                for (int k = 1; k <= n; k++) points.Add((e, k * interval));
+            }
+            Send("M" + code.ToString("X4") + "\n");
+            int after = bodyStart;
+            foreach (var (e, t) in points)
+            {
+                Potential = e;
+                _vars[pot] = e;
+                _vars[cur] = Current;
+                int j = bodyStart;
+                RunBody(lines, ref j, t);
+                after = j;
+                Sleep(interval);
+                if (_abort) break;
+            }
+            if (points.Count == 0) { int j = bodyStart; SkipBody(lines, ref j); after = j; }
+            else if (_abort) { int j = bodyStart; SkipBody(lines, ref j); after = j; }
+            i = after;
+            Send("*\n");
+        }
+
+        private void RunBody(List<string> lines, ref int i, double t)
+        {
+            var pck = new List<string>();
+            bool open = false;
+            while (i < lines.Count)
+            {
+                string line = lines[i].Trim();
+                i++;
+                var w = line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                if (w.Length == 0) continue;
+                switch (w[0])
+                {
+                    case "endloop": return;
+                    case "pck_start": pck.Clear(); open = true; break;
+                    case "pck_add":
+                        if (!open) throw new ScriptError("0003");
+                        pck.Add(Package(w[1]));
+                        break;
+                    case "pck_end":
+                        if (!open) throw new ScriptError("0003");
+                        Send("P" + string.Join(";", pck) + "\n");
+                        open = false;
+                        break;
+                    case "store_var": _vars[w[1]] = Value(w[2]); break;
+                    case "add_var": _vars[w[1]] = Get(w[1]) + Value(w[2]); break;
+                    case "var":
+                    case "set_range":
+                    case "set_autoranging":
+                        break;
+                    default: throw new ScriptError("0001");
+                }
+            }
+            throw new ScriptError("0002");
+        }
+
+        private static void SkipBody(List<string> lines, ref int i)
+        {
+            while (i < lines.Count)
+            {
+                string l = lines[i].Trim();
+                i++;
+                if (l == "endloop") return;
+            }
+        }
+
+        /// <summary>A value package: two type characters, 7 hex digits (offset 2^27) and an SI prefix.</summary>
+        private string Package(string var)
+        {
+            string type = _types.TryGetValue(var, out var tp) ? tp : (var.Length >= 2 ? var.Substring(0, 2) : "aa");
+            double v = Get(var);
+            // Currents are sent in nano, potentials (and the rest) in micro units.
+            bool current = type.StartsWith("c");
+            double scaled = current ? v * 1e9 : v * 1e6;
+            long raw = (long)Math.Round(scaled) + (1L << 27);
+            raw = Math.Max(0, Math.Min(raw, (1L << 28) - 1));
+            return type + raw.ToString("X7") + (current ? "n" : "u");
+        }
+
+        private readonly Dictionary<string, string> _types = new Dictionary<string, string>();
+
+        private double Measure(string type)
+        {
+            return type.StartsWith("c") ? Current : Potential;
+        }
+
+        private double Get(string name) => _vars.TryGetValue(name, out var v) ? v : throw new ScriptError("0006");
+
+        /// <summary>A number with an optional SI prefix ("100m", "1u", "2"), or a variable.</summary>
+        private double Value(string s)
+        {
+            if (_vars.TryGetValue(s, out var v)) return v;
+            double f = 1;
+            char last = s[s.Length - 1];
+            string prefixes = "afpnum kMGT";
+            int idx = prefixes.IndexOf(last);
+            if (idx >= 0 && last != ' ')
+            {
+                f = Math.Pow(10, 3 * (idx - 6));
+                s = s.Substring(0, s.Length - 1);
+            }
+            if (s.EndsWith("i")) s = s.Substring(0, s.Length - 1);
+            if (!double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d))
+                throw new ScriptError("0005");
+            return d * f;
+        }
+
+        private void Sleep(double seconds)
+        {
+            if (MillisecondsPerInterval > 0)
+                Thread.Sleep(MillisecondsPerInterval);
+        }
+    }
+}
