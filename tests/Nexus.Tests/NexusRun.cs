@@ -42,9 +42,8 @@ public sealed class NexusRun : IDisposable
             RedirectStandardError = true,
             WorkingDirectory = Folder,
         };
-        foreach (var arg in new[] { "exec", "--runtimeconfig", Path.Combine(dir, "Nexus.Tests.runtimeconfig.json"),
-                     "--depsfile", Path.Combine(dir, "Nexus.Tests.deps.json"), Path.Combine(dir, "Nexus.dll"), Path.Combine(Folder, "data") })
-            info.ArgumentList.Add(arg);
+        info.ArgumentList.Add(Path.Combine(dir, "Nexus.dll"));
+        info.ArgumentList.Add(Path.Combine(Folder, "data"));
         info.Environment["HOME"] = Home;
 
         using var process = Process.Start(info)!;

@@ -53,21 +53,11 @@ namespace CalnoRen.Comm
             }
         }
 
-        [AsyncStateMachine(typeof(ExecuteCommandStateMachine))]
-        [DebuggerStepThrough]
         public override Task WriteDeviceFileAsync(string path, string file, bool appendInternalStorageMeasurementMethodDelimiter = true)
         {
             // Arguments are copied into the machine, and Start runs it synchronously up to its
             // first incomplete await. The async wrappers below follow the same pattern.
-            ExecuteCommandStateMachine stateMachine = new ExecuteCommandStateMachine();
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Connection = this;
-            stateMachine.Command = path;
-            stateMachine.Argument = file;
-            stateMachine.Flag = appendInternalStorageMeasurementMethodDelimiter;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start<ExecuteCommandStateMachine>(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return Task.Run(() => WriteDeviceFile(path, file, appendInternalStorageMeasurementMethodDelimiter));
         }
 
         public override Measurement LoadDeviceFile(DeviceFile file)
@@ -229,17 +219,9 @@ namespace CalnoRen.Comm
             }
         }
 
-        [AsyncStateMachine(typeof(EmptyStateMachine))]
-        [DebuggerStepThrough]
         public override Task FormatDeviceFSAsync(uint timeout_ms = 5000)
         {
-            EmptyStateMachine stateMachine = new EmptyStateMachine();
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Connection = this;
-            stateMachine.Value = timeout_ms;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start<EmptyStateMachine>(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return Task.Run(() => FormatDeviceFS(timeout_ms));
         }
 
         public bool FSMounted
@@ -279,16 +261,9 @@ namespace CalnoRen.Comm
             }
         }
 
-        [AsyncStateMachine(typeof(MountStorageStateMachine))]
-        [DebuggerStepThrough]
         public Task MountFSAsync()
         {
-            MountStorageStateMachine stateMachine = new MountStorageStateMachine();
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Connection = this;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start<MountStorageStateMachine>(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return Task.Run(() => MountFS());
         }
 
         public void UnMountFS()
@@ -312,16 +287,9 @@ namespace CalnoRen.Comm
             }
         }
 
-        [AsyncStateMachine(typeof(WriteAndReadStateMachine))]
-        [DebuggerStepThrough]
         public Task UnMountFSAsync()
         {
-            WriteAndReadStateMachine stateMachine = new WriteAndReadStateMachine();
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Owner = this;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start<WriteAndReadStateMachine>(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return Task.Run(() => UnMountFS());
         }
 
         public override void SetDateTime(ushort year, byte month, byte day, byte hour, byte min, byte sec)
@@ -339,22 +307,9 @@ namespace CalnoRen.Comm
             }
         }
 
-        [AsyncStateMachine(typeof(SetRegisterState))]
-        [DebuggerStepThrough]
         public override Task SetDateTimeAsync(ushort year, byte month, byte day, byte hour, byte min, byte sec)
         {
-            SetRegisterState stateMachine = new SetRegisterState();
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Owner = this;
-            stateMachine.ConfigWord = year;
-            stateMachine.ByteOne = month;
-            stateMachine.ByteTwo = day;
-            stateMachine.ByteThree = hour;
-            stateMachine.ByteFour = min;
-            stateMachine.ByteFive = sec;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start<SetRegisterState>(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return Task.Run(() => SetDateTime(year, month, day, hour, min, sec));
         }
 
         public void SetTimeZoneOffset(short offsetInMinutes)
@@ -375,17 +330,9 @@ namespace CalnoRen.Comm
             }
         }
 
-        [AsyncStateMachine(typeof(PacketWriter))]
-        [DebuggerStepThrough]
         public Task SetTimeZoneOffsetAsync(short offsetInMinutes)
         {
-            PacketWriter stateMachine = new PacketWriter();
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Connection = this;
-            stateMachine.Code = offsetInMinutes;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start<PacketWriter>(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return Task.Run(() => SetTimeZoneOffset(offsetInMinutes));
         }
 
         protected override void SetDefaultInstrumentState()
@@ -414,16 +361,9 @@ namespace CalnoRen.Comm
             }
         }
 
-        [AsyncStateMachine(typeof(PendingVoidStateMachine))]
-        [DebuggerStepThrough]
         protected override Task SetDefaultInstrumentStateAsync()
         {
-            PendingVoidStateMachine stateMachine = new PendingVoidStateMachine();
-            stateMachine.Builder = AsyncTaskMethodBuilder.Create();
-            stateMachine.Connection = this;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start<PendingVoidStateMachine>(ref stateMachine);
-            return stateMachine.Builder.Task;
+            return Task.Run(() => SetDefaultInstrumentState());
         }
 
         private void RunCellScript()
@@ -535,7 +475,7 @@ namespace CalnoRen.Comm
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public ClientConnectionMS Owner;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-            private ReadAnalogInputScript ScriptCommand;
+            private AnalogInputScript ScriptCommand;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             private string Response;
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -554,7 +494,7 @@ namespace CalnoRen.Comm
                     TaskAwaiter<string> awaiter;
                     if (state != 0)
                     {
-                        ScriptCommand = new ReadAnalogInputScript(Owner.DeviceCapabilities, DeviceIndex);
+                        ScriptCommand = new AnalogInputScript(Owner.DeviceCapabilities, DeviceIndex);
                         awaiter = Owner.StartGetterMethodScriptAsync(ScriptCommand.ToString(), Owner._timeOutInMilliSeconds * 5, false, Owner._timeOutInMilliSeconds * 2).GetAwaiter();
                         if (!awaiter.IsCompleted)
                         {
@@ -748,7 +688,7 @@ namespace CalnoRen.Comm
             }
         }
 
-        private sealed partial class CapabilityQueryState : IAsyncStateMachine
+        private sealed partial class CapabilityQueryState
         {
             [DebuggerBrowsable(DebuggerBrowsableState.Never)]
             public int State14;

@@ -124,9 +124,9 @@ namespace CalnoRen.Windows.Comm
             // this; other streams throw.
             if (Stream is CALVOLORStream)
             {
-                ((CALVOLORStream)Stream).calvolorPort.DTR = true;
+                ((CALVOLORStream)Stream).Port.DTR = true;
                 System.Threading.Thread.Sleep(100);
-                ((CALVOLORStream)Stream).calvolorPort.DTR = false;
+                ((CALVOLORStream)Stream).Port.DTR = false;
 
                 System.Threading.Thread.Sleep(100);
             }

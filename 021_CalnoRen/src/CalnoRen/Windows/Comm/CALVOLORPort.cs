@@ -389,6 +389,8 @@ namespace CalnoRen.Windows.Comm
         //  it can be handled elsewhere
         public class FTD2XXException : CALVOLORException
         {
+            public FTD2XXException(CALVOLOR.FT_STATUS status) : base(GetFTD2XXError(status)) { }
+
             /// <summary>
             /// Turns a driver status into its name for the exception message. Any status not listed
             /// falls to the default branch.

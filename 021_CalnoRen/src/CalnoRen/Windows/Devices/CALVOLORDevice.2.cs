@@ -4,7 +4,6 @@ using System.ComponentModel;
 using System.Data;
 using System.Linq;
 using System.Text;
-using System.Windows.Forms;
 using CalnoRen.Comm;
 using CalnoRen.Devices;
 using CalnoRen.Windows.Comm;
