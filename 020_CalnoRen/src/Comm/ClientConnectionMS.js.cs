@@ -55,8 +55,6 @@ namespace CalnoRen.Comm
 
         public override Task WriteDeviceFileAsync(string path, string file, bool appendInternalStorageMeasurementMethodDelimiter = true)
         {
-            // Arguments are copied into the machine, and Start runs it synchronously up to its
-            // first incomplete await. The async wrappers below follow the same pattern.
             return Task.Run(() => WriteDeviceFile(path, file, appendInternalStorageMeasurementMethodDelimiter));
         }
 
