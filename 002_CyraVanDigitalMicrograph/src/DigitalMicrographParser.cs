@@ -304,11 +304,11 @@ namespace CyraVan.DigitalMicrograph
         {
             return experimentDataset.Data.Select(x => x.Signal).Min(x =>
             {
-                if (x.TypeName == SignalType.Sig2DEqD)
+                if (x.TypeName == SignalType.sig2Dt)
                 {
                     return ((Sig2Dt<Generic2DImage>)x).Time;
                 }
-                else if (x.TypeName == SignalType.Sig2DEqDt)
+                else if (x.TypeName == SignalType.sig2Dts)
                 {
                     return ((Sig2Dts<Generic2DImage>)x).Value.Min(y => y.Time);
                 }

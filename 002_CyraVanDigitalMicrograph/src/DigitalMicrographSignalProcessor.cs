@@ -1,6 +1,5 @@
 using System;
 using CyraVan.DigitalMicrograph.Models;
-using Insight.Core.Shared.Models.Settings;
 using Nexus.Core.Shared.Interfaces.Plugins;
 using OpenCvSharp;
 using Serilog;

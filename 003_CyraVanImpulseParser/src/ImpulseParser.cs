@@ -100,7 +100,7 @@ namespace CyraVan.ImpulseParser
         {
             return experimentDataset.Data.Select(x => x.Signal).Min(x =>
             {
-                if (x.TypeName == SignalType.Float64)
+                if (x.TypeName == SignalType.sig0Dts)
                 {
                     if (x is Sig0Dts<double> x1)
                     {

@@ -15,7 +15,6 @@ using Nexus.Core.Signals;
 using Nexus.Core.Shared.Parser;
 using CsvHelper.Configuration;
 using CsvHelper.Configuration.Attributes;
-using MmiParserPlugin;
 
 namespace CyraVan.MmiParser
 {

@@ -1,7 +1,6 @@
 using OpenCvSharp;
 using Nexus.Core.Signals;
 using Nexus.Core.Signals.Types.Base;
-using Nexus.Core.Signals.Types.Raw;
 using Serilog;
 using Nexus.Core.Shared.Interfaces.Plugins;
 using CyraVan.PythonResultParser.Models;
@@ -47,7 +46,7 @@ public class PythonResultSignalProcessor : ISig2DProcessor
         Mat mat = ((ISig2DProcessor)this).CreateMatFromRawData(image.ImageBytes, image.YDimension, image.XDimension, image.DataType);
         Mat output = new Mat();
         /// min max contrast stretch done
-        Cv2.Normalize(mat, output, 0, 65535, NormTypes.MinMax, MatType.CV_16UC1, null);
+        Cv2.Normalize(mat, output, 0, 65535, NormTypes.MinMax, (int)MatType.CV_16UC1, null);
 
         return output;
     }

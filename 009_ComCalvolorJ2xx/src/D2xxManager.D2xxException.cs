@@ -63,7 +63,7 @@ public partial class D2xxManager
 		[Register (".ctor", "()V", "")]
 		public unsafe D2xxException () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
-			if (((global::Java.Lang.Object) this).Handle != IntPtr.Zero)
+			if (((global::Java.Lang.Throwable) this).Handle != IntPtr.Zero)
 				return;
 			
 			// StartCreateInstance, SetHandle and FinishCreateInstance must run in this order:
@@ -77,7 +77,7 @@ public partial class D2xxManager
 		[Register (".ctor", "(Ljava/lang/String;)V", "")]
 		public unsafe D2xxException (string? ftStatusMsg) : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
-			if (((global::Java.Lang.Object) this).Handle != IntPtr.Zero)
+			if (((global::Java.Lang.Throwable) this).Handle != IntPtr.Zero)
 				return;
 			
 			// The temporary message string is freed in finally once the Java constructor has

@@ -396,7 +396,7 @@ namespace Com.Calvolor.J2xx {
 		/// The "()V" signature selects the Java no-argument constructor.
 		/// </summary>
 		[global::Android.Runtime.Register (".ctor", "()V", "")]
-		public FT_EEPROM_233HPQ ()
+		public unsafe FT_EEPROM_233HPQ ()
 			: base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// The handle is already set when the Java side created this instance first. Returning
@@ -464,7 +464,7 @@ namespace Com.Calvolor.J2xx {
 			}
 
 			[global::Android.Runtime.Register (".ctor", "()V", "")]
-			public CBUS ()
+			public unsafe CBUS ()
 				: base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 			{
 				// This follows the same rule as the outer constructor: when a peer already exists,
@@ -527,7 +527,7 @@ namespace Com.Calvolor.J2xx {
 			}
 
 			[global::Android.Runtime.Register (".ctor", "()V", "")]
-			public DRIVE_STRENGTH ()
+			public unsafe DRIVE_STRENGTH ()
 				: base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 			{
 				if (Handle != IntPtr.Zero)

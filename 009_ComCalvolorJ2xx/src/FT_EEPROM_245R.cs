@@ -237,7 +237,7 @@ namespace Com.Calvolor.J2xx {
 		}
 
 		[global::Android.Runtime.Register (".ctor", "()V", "")]
-		public FT_EEPROM_245R ()
+		public unsafe FT_EEPROM_245R ()
 			: base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// When the instance was activated from Java, the handle is already bound and no new
@@ -306,7 +306,7 @@ namespace Com.Calvolor.J2xx {
 			}
 
 			[global::Android.Runtime.Register (".ctor", "()V", "")]
-			public CBUS ()
+			public unsafe CBUS ()
 				: base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 			{
 				if (Handle != IntPtr.Zero)

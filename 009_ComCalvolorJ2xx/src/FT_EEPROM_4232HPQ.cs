@@ -430,7 +430,7 @@ public partial class FT_EEPROM_4232HPQ : FT_EEPROM
 	}
 
 	[Register(".ctor", "()V", "")]
-	public FT_EEPROM_4232HPQ()
+	public unsafe FT_EEPROM_4232HPQ()
 		: base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 	{
 		// Handle is already set when the Java side created this object for a managed subclass. In

@@ -4,7 +4,6 @@ using Android.Runtime;
 using Java.Interop;
 using Java.IO;
 using Java.Lang;
-using Java.Lang.Reflect;
 
 namespace Com.Calvolor.J2xx;
 
@@ -36,7 +35,7 @@ public partial class FT_EEPROM_4232HPQ
 		}
 
 		[global::Android.Runtime.Register(".ctor", "()V", "")]
-		public DRIVE_STRENGTH()
+		public unsafe DRIVE_STRENGTH()
 			: base(IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			// As in the outer constructor, no Java object is created when the handle is already

@@ -230,7 +230,7 @@ namespace Com.Calvolor.J2xx
 		}
 
 		[Register (".ctor", "()V", "")]
-		public FT_EEPROM_4233HPQ () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+		public unsafe FT_EEPROM_4233HPQ () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 		{
 			const string signature = "()V";
 			// Handle is already non-zero when this peer is wrapping a Java object made elsewhere.
@@ -286,7 +286,7 @@ namespace Com.Calvolor.J2xx
 			}
 
 			[Register (".ctor", "()V", "")]
-			public DRIVE_STRENGTH () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
+			public unsafe DRIVE_STRENGTH () : base (IntPtr.Zero, JniHandleOwnership.DoNotTransfer)
 			{
 				const string signature = "()V";
 				// As in the outer constructor, creation is skipped when a handle is already set.

@@ -13,7 +13,7 @@ namespace Nexus.Core.Shared
 
         private static readonly string[] Times =
         {
-            "HH:mm:ss", "H:mm:ss", "HH:mm:ss.fff", "h:mm:ss tt", "hh:mm:ss tt", "HH:mm"
+            "HH:mm:ss", "H:mm:ss", "HH:mm:ss.fff", "HH:mm:ss.ffffff", "h:mm:ss tt", "hh:mm:ss tt", "HH:mm"
         };
 
         /// <summary>

@@ -68,8 +68,8 @@ internal class ApplicationDataFileManager
     private static ProjectSaveStrategyData SaveStrategyData { get; set; }
 
     /// <summary>
-    /// Rebuilt on each access from AppSettings. Any configured extension other than Hdf5Folder or
-    /// Hdf5 throws NotSupportedException as soon as the map is read.
+    /// Rebuilt on each access from AppSettings. Any configured extension other than Isg or
+    /// IsgPack throws NotSupportedException as soon as the map is read.
     /// </summary>
     private static Dictionary<ProjectSaveType, NexusProjectExtensions> _projectExtensions => AppSettings.Instance
         .ProjectFileExtensions
@@ -112,7 +112,7 @@ internal class ApplicationDataFileManager
                         Directory.Move(Path.Combine(saveDirectory, fileName), Path.Combine(saveDirectory, fileName + "-aux"));
                     }
 
-                    // In split mode the companion file with the Hdf5Folder extension is backed up
+                    // In split mode the companion file with the Isg extension is backed up
                     // too. currentPathExist is set only when the folder existed, and the restore
                     // step moves back both the folder and the file.
                     if (File.Exists(Path.Combine(saveDirectory, fileName + NexusProjectExtensions.Isg.ToDescriptionString())))
@@ -1251,7 +1251,7 @@ internal class ApplicationDataFileManager
     {
         var tree = metadataTree.Children.First(x => x.Name == "/Nexus/Meta");
 
-        result.Meta.Id = GetAtributeValue<string>(tree, nameof(result.Meta.Id)) == null ? Guid.NewGuid() : Guid.Parse(GetAtributeValue<string>(tree, nameof(result.Meta.Id)));
+        result.Meta.Id = GetAtributeValue<string>(metadataTree, nameof(result.Meta.Id)) == null ? Guid.NewGuid() : Guid.Parse(GetAtributeValue<string>(metadataTree, nameof(result.Meta.Id)));
         result.Meta.Name = GetAtributeValue<string>(tree, nameof(result.Meta.Name));
         result.Meta.Description = GetAtributeValue<string>(tree, nameof(result.Meta.Description));
         result.Meta.CreatedBy = GetAtributeValue<string>(tree, nameof(result.Meta.CreatedBy));
@@ -1259,7 +1259,7 @@ internal class ApplicationDataFileManager
         // The creation and modification times are read back as tick counts.
         result.Meta.CreatedOn = new DateTime(GetAtributeValue<long>(tree, nameof(result.Meta.CreatedOn)));
         result.Meta.ModifiedOn = new DateTime(GetAtributeValue<long>(tree, nameof(result.Meta.ModifiedOn)));
-        result.Meta.AppVersion = GetAtributeValue<string>(tree, "ApplicationVersion");
+        result.Meta.AppVersion = GetAtributeValue<string>(metadataTree, "ApplicationVersion");
         string filesHashes = GetAtributeValue<string>(tree, "FilesHashes");
         // A JSON "null" value gives an empty list instead of null.
         result.ImportedFilesHashes = JsonConvert.DeserializeObject<List<DatasetHash>>(filesHashes) ?? new List<DatasetHash>();

@@ -512,7 +512,7 @@ internal sealed partial class BleDeviceManager
     {
         foreach (BLEDeviceInfo bleDeviceInfo in DiscoveredDevices)
         {
-            if (bleDeviceInfo.deviceid() == id)
+            if (bleDeviceInfo.GetBluetoothId() == id)
             {
                 return bleDeviceInfo;
             }

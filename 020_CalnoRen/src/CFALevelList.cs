@@ -135,7 +135,7 @@ namespace CalnoRen
 			lxe = 0;
 
 			le = (int)Math.Abs(xmin / (Curve.GetXValue(1) - Curve.GetXValue(0)));
-			v = MathFunctions.CalculateDerivative(EnumDirection.Rising, Curve.GetYValues(), 0, Curve.NPoints - 1, 4);
+			v = MathFunctions.CalculateDerivative(EnumDirection.Ascending, Curve.GetYValues(), 0, Curve.NPoints - 1, 4);
 
 			myLevels.Add(new Level(Curve, llx, lxs, lxe));
 

@@ -49,6 +49,19 @@ namespace CalnoRen
             return new CurrentRange(crbyte);
         }
 
+        /// <param name="crbyte">CR byte.</param>
+        public CurrentRange(sbyte crbyte) : this(GetCRfromCRByte(crbyte))
+        {
+        }
+
+        /// <summary>
+        /// Thrown for a CR byte outside the ranges the instrument knows.
+        /// </summary>
+        public class InvalidCRByte : System.Exception
+        {
+            public InvalidCRByte(sbyte crByte) : base("Invalid current range byte: " + crByte) { }
+        }
+
         /// <param name="cr">the current range.</param>
         public CurrentRange(CurrentRanges cr)
         {

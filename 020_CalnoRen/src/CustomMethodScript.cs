@@ -6,6 +6,16 @@ namespace CalnoRen
 {
     public partial class CustomMethodScript : MethodScript
     {
+        /// <summary>An empty script for the instrument; lines are added by the caller.</summary>
+        internal CustomMethodScript(MethodScriptDeviceCapabilities capabilities) : base(capabilities)
+        {
+        }
+
+        /// <summary>A script made of the given lines.</summary>
+        public CustomMethodScript(System.Collections.Generic.IEnumerable<ScriptLine> lines, MethodScriptDeviceCapabilities capabilities) : base(lines, capabilities)
+        {
+        }
+
         protected override void SetCell(bool cellOn, float value = float.NaN, bool vsOCP = false)
         {
             // The potential line comes before the cell-on line, so the cell switches on at that

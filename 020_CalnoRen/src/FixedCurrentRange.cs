@@ -10,6 +10,14 @@ namespace CalnoRen
     /// </summary>
     public class FixedCurrentRange : Ranging
     {
+        /// <param name="range">The one range measured in.</param>
+        /// <param name="supportedRanges">Ranges the range is kept within; null for all available ranges.</param>
+        public FixedCurrentRange(CurrentRange range, List<CurrentRange> supportedRanges = null)
+        {
+            SupportedCurrentRanges = supportedRanges;
+            CurrentRange = range;
+        }
+
         public override List<CurrentRange> SupportedCurrentRanges
         {
             get => _supportedCurrentRanges;

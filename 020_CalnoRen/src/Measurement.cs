@@ -359,7 +359,7 @@ namespace CalnoRen
         {
             foreach (Curve c in this)
             {
-                if (c.MeasType == Plottables.MeasType.Blank)
+                if (c.MeasType == MeasType.Blank)
                     return true;
             }
             return false;
@@ -1169,7 +1169,7 @@ namespace CalnoRen
             ScanMethod m = (ScanMethod)this.Method;
             // Candidate peaks are found once, using the method's width and height limits and the
             // curve's X direction. The curve's own list is then replaced with an empty one.
-            CalnoRen.Analysis.PeakList pl = new CalnoRen.Analysis.PeakList(c, m.MinPeakWidth, m.MinPeakHeight, c.GetDirection(Data.EnumAxes.Xaxis), peakShoulders, true);
+            CalnoRen.Analysis.PeakList pl = new CalnoRen.Analysis.PeakList(c, m.MinPeakWidth, m.MinPeakHeight, c.GetDirection(Data.EnumAxes.Xaxis, 1), peakShoulders, true);
 
             c.Peaks = new CalnoRen.Analysis.PeakList(c);
             c.Peaks.InitAnalytePeaks();
@@ -1201,7 +1201,7 @@ namespace CalnoRen
                 return;
 
             ScanMethod m = (ScanMethod)this.Method;
-            CalnoRen.Analysis.PeakList pl = new CalnoRen.Analysis.PeakList(c, m.MinPeakWidth, m.MinPeakHeight, c.GetDirection(Data.EnumAxes.Xaxis), peakShoulders, true);
+            CalnoRen.Analysis.PeakList pl = new CalnoRen.Analysis.PeakList(c, m.MinPeakWidth, m.MinPeakHeight, c.GetDirection(Data.EnumAxes.Xaxis, 1), peakShoulders, true);
 
             // c.Peaks must already exist here.
             c.Peaks.InitAnalytePeaks();
@@ -1236,8 +1236,8 @@ namespace CalnoRen
             float ePeakLeft = m.EPeakLeft[iAnalyte], ePeakRight = m.EPeakRight[iAnalyte];
             int left, right;
 
-            left = c.FindNearest(ePeakLeft);
-            right = c.FindNearest(ePeakRight);
+            left = c.FindNearestX(ePeakLeft);
+            right = c.FindNearestX(ePeakRight);
             // Boundaries snap to the nearest data points and are swapped when left has the higher
             // index, so that left <= right as indices.
             if (left > right)
@@ -1246,7 +1246,7 @@ namespace CalnoRen
                 right = left;
                 left = t;
             }
-            int pi = c.FindNearest(m.EPeaks[iAnalyte]);
+            int pi = c.FindNearestX(m.EPeaks[iAnalyte]);
 
             float lowX = m.EPeaks[iAnalyte] - m.PeakWindow, highX = m.EPeaks[iAnalyte] + m.PeakWindow;
             // The search range is the peak window clipped to the X values at the two boundary
@@ -1289,7 +1289,7 @@ namespace CalnoRen
                 if (float.IsNaN(eis.OCPValue))
                 {
                     if (this is Comm.ActiveMeasurement m)
-                        eis.SetOcpValue(m.__ncbe2c1caa37d8b1d77e630eb());
+                        eis.SetOcpValue(m.GetReferenceValue());
                     else
                         eis.SetOcpValue(this.OcpValue);
                 }
@@ -1379,6 +1379,51 @@ namespace CalnoRen
             public List<Curve> curves;
             public List<EISData> eisDataList;
 
+            /// <summary>
+            /// Reads the value of one measurement property into the loader fields.
+            /// </summary>
+            internal async Task ReadPropertyAsync(JsonKey key)
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                switch (key)
+                {
+                    case JsonKey.Title:
+                        title = await reader.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
+                        break;
+                    case JsonKey.TimeStamp:
+                        await reader.ReadAsync(cancellationToken).ConfigureAwait(false);
+                        timeStamp = new DateTime(Convert.ToInt64(reader.Value));
+                        break;
+                    case JsonKey.DeviceUsed:
+                        deviceUsed = (Comm.enumDeviceType)(await reader.ReadAsInt32Async(cancellationToken).ConfigureAwait(false) ?? 0);
+                        break;
+                    case JsonKey.DeviceSerial:
+                        deviceSerial = await reader.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
+                        break;
+                    case JsonKey.DeviceFW:
+                        deviceFirmware = await reader.ReadAsStringAsync(cancellationToken).ConfigureAwait(false);
+                        break;
+                    case JsonKey.Channel:
+                        channel = await reader.ReadAsInt32Async(cancellationToken).ConfigureAwait(false);
+                        break;
+                    case JsonKey.DataSet:
+                        dataSet = await CalnoRen.Data.DataSet.FromJsonBagAsync(reader, coreVersion, cancellationToken).ConfigureAwait(false) as DataSetCommon;
+                        break;
+                    case JsonKey.Method:
+                        method = MethodFile2.Deserialize(await reader.ReadAsStringAsync(cancellationToken).ConfigureAwait(false));
+                        break;
+                    case JsonKey.Curves:
+                        await JsonReaderExtensions.ReadListAsync(reader, curves, ReadCurveAsync).ConfigureAwait(false);
+                        break;
+                    case JsonKey.EISDataList:
+                        await JsonReaderExtensions.ReadListAsync(reader, eisDataList, ReadEisDataAsync).ConfigureAwait(false);
+                        break;
+                    default:
+                        // Type and UTCTimeStamp are written for other readers; their values are skipped.
+                        break;
+                }
+            }
+
             internal async Task<Curve> ReadCurveAsync()
             {
                 // Depth is taken before reading so a failed element can be skipped up to its
@@ -1395,7 +1440,7 @@ namespace CalnoRen
                 }
                 catch (Exception)
                 {
-                    await JsonReaderExtensions.SkipToDepthAsync(reader, JsonToken.EndObject, depth).ConfigureAwait(false);
+                    await JsonReaderExtensions.SkipToDepthAsync(reader, Newtonsoft.Json.JsonToken.EndObject, depth).ConfigureAwait(false);
                     return null;
                 }
             }
@@ -1416,7 +1461,7 @@ namespace CalnoRen
                 }
                 catch (Exception)
                 {
-                    await JsonReaderExtensions.SkipToDepthAsync(reader, JsonToken.EndObject, depth).ConfigureAwait(false);
+                    await JsonReaderExtensions.SkipToDepthAsync(reader, Newtonsoft.Json.JsonToken.EndObject, depth).ConfigureAwait(false);
                     return null;
                 }
             }

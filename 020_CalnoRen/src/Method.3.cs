@@ -108,11 +108,11 @@ namespace CalnoRen
                 // potential check. Only one of the two runs.
                 if ((ExtraValueMsk & ExtraValueMask.BipotWE) == ExtraValueMask.BipotWE && capab.EnableBipot)
                 {
-                    errors.AddRange(EmstatPico_ValidateBipotPotential(capab, isVersusOCP));
+                    errors.AddRange(ValidateBipotPotentials(capab, isVersusOCP));
                 }
                 else
                 {
-                    errors.AddRange(EmstatPico_ValidatePotential(capab, isVersusOCP));
+                    errors.AddRange(ValidatePotentialWindow(capab, isVersusOCP));
                 }
             }
 
@@ -498,6 +498,15 @@ namespace CalnoRen
         /// <summary>
         /// Checks each enabled trigger's output value against the lines the device can drive.
         /// </summary>
+        /// <summary>
+        /// Corrosion techniques work with the electrode area; it must be positive.
+        /// </summary>
+        private IEnumerable<MethodError> ValidateCellSizeAndElectrodeArea(DeviceCapabilities capab)
+        {
+            if (SupportsCorrosion && !(Area > 0))
+                yield return new MethodError("The electrode area must be larger than 0.", enumTechniqueParameter.None, true);
+        }
+
         IReadOnlyList<MethodError> ValidateTriggerOut(DeviceCapabilities cap)
         {
             List<MethodError> errors = new List<MethodError>();

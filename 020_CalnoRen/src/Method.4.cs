@@ -57,14 +57,14 @@ namespace CalnoRen
                     {
                         errors.Add(new MethodError($"For a compensation resistance of {IRDropCompRes} Ohm, the current range [{Ranging.MaximumCurrentRange.ToString()}] is potentially too high.\n" +
                             $"The potential reported will have incorrect values. This occurs when the compensation resistance is larger or close to the potential in the measurement cell.\n" +
-                            $"Consider increasing the maximum current range to {currentRange} to overcome this limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value.", enumTechniqueParameter.None, isWarning: true));
+                            $"Consider increasing the maximum current range to {currentRange} to overcome this limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value.", enumTechniqueParameter.None, isFatal: false));
                     }
 
                     if (resMinCR == 0)
                     {
                         errors.Add(new MethodError($"For a compensation resistance of {IRDropCompRes} Ohm, the current range [{Ranging.MinimumCurrentRange.ToString()}] is potentially too high.\n" +
                             $"The potential reported will have incorrect values for low current because the compensation resistance is assumed to be 0.\n" +
-                            $"Consider decreasing the minimum current range to {currentRangeMin} to resolve this resolution limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value.", enumTechniqueParameter.None, isWarning: true));
+                            $"Consider decreasing the minimum current range to {currentRangeMin} to resolve this resolution limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value.", enumTechniqueParameter.None, isFatal: false));
                     }
                     else if (resMinCR < 10)
                     {
@@ -72,7 +72,7 @@ namespace CalnoRen
                         errors.Add(new MethodError($"For the given compensation resistance, the current range [{Ranging.MinimumCurrentRange.ToString()}] is potentially too high.\n" +
                             $"The potential reported will have incorrect values for low current due to the resolution of the compensation resistance.\n" +
                             $"The effective minimum compensation resistance will be set to: {val} Ohm. " +
-                            $"Consider decreasing the minimum current range to {currentRangeMin} to resolve this resolution limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value or using the 'UncalibratedCurrent' dataset. The potential reported using the 'UncalibratedCurrent' dataset is not affected by the IRDropCompensation implementation.", enumTechniqueParameter.None, isWarning: false));
+                            $"Consider decreasing the minimum current range to {currentRangeMin} to resolve this resolution limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value or using the 'UncalibratedCurrent' dataset. The potential reported using the 'UncalibratedCurrent' dataset is not affected by the IRDropCompensation implementation.", enumTechniqueParameter.None, isFatal: true));
                     }
                 }
                 else
@@ -83,7 +83,7 @@ namespace CalnoRen
                     {
                         errors.Add(new MethodError($"For a compensation resistance of {IRDropCompRes} Ohm, the current range [{Ranging.MaximumCurrentRange.ToString()}] is potentially too high.\n" +
                             $"The potential reported will have incorrect values. This occurs when the compensation resistance is larger or close to the potential in the measurement cell.\n" +
-                            $"Consider increasing the maximum current range to overcome this limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value.", enumTechniqueParameter.None, isWarning: true));
+                            $"Consider increasing the maximum current range to overcome this limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value.", enumTechniqueParameter.None, isFatal: false));
                     }
                     // The value is rounded, not truncated, and scaled by the device's
                     // IRDropCompMaxValue. For example, 5 Ohm with Factor 1000 and a maximum of
@@ -92,7 +92,7 @@ namespace CalnoRen
                     {
                         errors.Add(new MethodError($"For a compensation resistance of {IRDropCompRes} Ohm, the current range [{Ranging.MinimumCurrentRange.ToString()}] is potentially too high.\n" +
                             $"The potential reported will have incorrect values for low current because the compensation resistance is assumed to be 0.\n" +
-                            $"Consider decreasing the minimum current range to overcome the resolution of the compensation resistance limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value or using the 'UncalibratedCurrent' dataset. The potential reported using the 'UncalibratedCurrent' dataset is not affected by the IRDropCompensation implementation.", enumTechniqueParameter.None, isWarning: true));
+                            $"Consider decreasing the minimum current range to overcome the resolution of the compensation resistance limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value or using the 'UncalibratedCurrent' dataset. The potential reported using the 'UncalibratedCurrent' dataset is not affected by the IRDropCompensation implementation.", enumTechniqueParameter.None, isFatal: false));
                     }
                 }
             }
@@ -141,7 +141,7 @@ namespace CalnoRen
                         }
                         break;
                 }
-                errors.Add(new MethodError(errorStr, enumTechniqueParameter.None, isWarning: true));
+                errors.Add(new MethodError(errorStr, enumTechniqueParameter.None, isFatal: false));
             }
             return errors;
         }
@@ -164,7 +164,7 @@ namespace CalnoRen
             if (maxDiff > maxE_CellPotentialRange)
             {
                 errors.Add(new MethodError($"Setpoint has to stay between +/-{maxE_CellPotentialRange}V of the reference electrode during the measurement (assuming an offset of 0).\n" +
-                    $"Calculated span from measurement: {DescribeExpression(expectedSetpointMin.Body)} to {DescribeExpression(expectedSetpointMax.Body)}", enumTechniqueParameter.None, isWarning: true));
+                    $"Calculated span from measurement: {DescribeExpression(expectedSetpointMin.Body)} to {DescribeExpression(expectedSetpointMax.Body)}", enumTechniqueParameter.None, isFatal: false));
             }
 
             if (BipotModePS == EnumCalnoRenBipotMode.constant)
@@ -176,7 +176,7 @@ namespace CalnoRen
                 if (BiPotPotential > maxAuxREWEDc || BiPotPotential < minAuxREWEDc)
                 {
                     errors.Add(new MethodError($"Bipot potential exceeds the physically possible range. Bi-potential can be set from {minAuxREWEDc}V to {maxAuxREWEDc}V.\n" +
-                    $"Calculated span from measurement: {DescribeExpression(expectedSetpointMin.Body)} to {DescribeExpression(expectedSetpointMax.Body)}", enumTechniqueParameter.BipotPotential, isWarning: false));
+                    $"Calculated span from measurement: {DescribeExpression(expectedSetpointMin.Body)} to {DescribeExpression(expectedSetpointMax.Body)}", enumTechniqueParameter.BipotPotential, isFatal: true));
                 }
             }
             else
@@ -189,7 +189,7 @@ namespace CalnoRen
                 if (BiPotPotential > maxDc - 0.05f || BiPotPotential < minDc + 0.05f)
                 {
                     errors.Add(new MethodError($"Bipot potential exceeds the physically possible range. Bi-potential can be set from {minDc + 0.05f}V to {maxDc - 0.05f}V.\n" +
-                    $"Calculated span from measurement: {DescribeExpression(expectedSetpointMin.Body)} to {DescribeExpression(expectedSetpointMax.Body)}", enumTechniqueParameter.BipotPotential, isWarning: false));
+                    $"Calculated span from measurement: {DescribeExpression(expectedSetpointMin.Body)} to {DescribeExpression(expectedSetpointMax.Body)}", enumTechniqueParameter.BipotPotential, isFatal: true));
                 }
             }
             return errors;
@@ -226,12 +226,12 @@ namespace CalnoRen
                     // 2.197.
                     if (msCapab.GetBandwidthForCurrentRange()[nchanges.Range] < Bandwidth / 2.197)
                     {
-                        errors.Add(new MethodError($"For the given Bandwidth, the technique must not use a current range lower than {nchanges}{(brange == nchanges ? " (BiPot)" : string.Empty)}. \n Current range is not validated assuming a {MSMaxDataRateOrBandwidthErrorMessage} restriction due to the shortest measurement duration seen.", enumTechniqueParameter.None, isWarning: false));
+                        errors.Add(new MethodError($"For the given Bandwidth, the technique must not use a current range lower than {nchanges}{(brange == nchanges ? " (BiPot)" : string.Empty)}. \n Current range is not validated assuming a {MSMaxDataRateOrBandwidthErrorMessage} restriction due to the shortest measurement duration seen.", enumTechniqueParameter.None, isFatal: true));
                     }
                 }
                 else if (msCapab.GetBandwidthForCurrentRange()[Ranging.MinimumCurrentRange.Range] < Bandwidth / 2.197 && !(this is ImpedimetricMethodBase || this is IPotentiometric))
                 {
-                    errors.Add(new MethodError($"For the given Bandwidth, the technique must not use a current range lower than {Ranging.MinimumCurrentRange}. \n Current range is not validated assuming a {MSMaxDataRateOrBandwidthErrorMessage} restriction due to the shortest measurement duration seen.", enumTechniqueParameter.None, isWarning: false));
+                    errors.Add(new MethodError($"For the given Bandwidth, the technique must not use a current range lower than {Ranging.MinimumCurrentRange}. \n Current range is not validated assuming a {MSMaxDataRateOrBandwidthErrorMessage} restriction due to the shortest measurement duration seen.", enumTechniqueParameter.None, isFatal: true));
                 }
             }
         }
@@ -602,16 +602,16 @@ namespace CalnoRen
                 // checked only when Item1 passes.
                 if (NExtra > 0)
                 {
-                    errors.Add(new MethodError("Settings exceeded. Disabling extra values could resolve this issue. Exceeded: " + MSMaxDataRateOrBandwidthErrorMessage + additionalError, enumTechniqueParameter.None, isWarning: true));
+                    errors.Add(new MethodError("Settings exceeded. Disabling extra values could resolve this issue. Exceeded: " + MSMaxDataRateOrBandwidthErrorMessage + additionalError, enumTechniqueParameter.None, isFatal: false));
                 }
                 else
                 {
-                    errors.Add(new MethodError("Settings exceeded. Lowering the accuracy of the measurement by increasing the curve fitting window (BW) could resolve this issue. Exceeded: " + MSMaxDataRateOrBandwidthErrorMessage + additionalError, enumTechniqueParameter.None, isWarning: true));
+                    errors.Add(new MethodError("Settings exceeded. Lowering the accuracy of the measurement by increasing the curve fitting window (BW) could resolve this issue. Exceeded: " + MSMaxDataRateOrBandwidthErrorMessage + additionalError, enumTechniqueParameter.None, isFatal: false));
                 }
             }
             else if (swin + 0.000001f < rLimits.Item2)//Passes minimal sample rate, fails maximum without optimization.
             {
-                errors.Add(new MethodError("Settings exceeded. Waiting 100ms between measurements could resolve this issue. Exceeded: " + MSMaxDataRateOrBandwidthErrorMessage + additionalError, enumTechniqueParameter.None, isWarning: true));
+                errors.Add(new MethodError("Settings exceeded. Waiting 100ms between measurements could resolve this issue. Exceeded: " + MSMaxDataRateOrBandwidthErrorMessage + additionalError, enumTechniqueParameter.None, isFatal: false));
             }
 
             if (SaveOnDevice && msCapab.SupportsStorage)
@@ -624,11 +624,11 @@ namespace CalnoRen
                 {
                     if (NExtra > 0)
                     {
-                        errors.Add(new MethodError("Settings exceeded for internal memory. Extra values are not saved on the device. Disabling Extra Values could resolve this issue. Alternatively disable internal memory saving. Exceeded: " + MSMaxDataRateOrBandwidthErrorMessage, enumTechniqueParameter.None, isWarning: false));
+                        errors.Add(new MethodError("Settings exceeded for internal memory. Extra values are not saved on the device. Disabling Extra Values could resolve this issue. Alternatively disable internal memory saving. Exceeded: " + MSMaxDataRateOrBandwidthErrorMessage, enumTechniqueParameter.None, isFatal: true));
                     }
                     else
                     {
-                        errors.Add(new MethodError("Settings exceeded for internal memory. Lowering the accuracy of the measurement by increasing the curve fitting window (BW) could resolve this issue. Exceeded: " + MSMaxDataRateOrBandwidthErrorMessage, enumTechniqueParameter.None, isWarning: false));
+                        errors.Add(new MethodError("Settings exceeded for internal memory. Lowering the accuracy of the measurement by increasing the curve fitting window (BW) could resolve this issue. Exceeded: " + MSMaxDataRateOrBandwidthErrorMessage, enumTechniqueParameter.None, isFatal: true));
                     }
                 }
             }

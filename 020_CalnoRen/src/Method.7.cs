@@ -260,7 +260,7 @@ namespace CalnoRen
         {
             // This only drops subscribers. The object stays usable, and later notifications reach
             // no one.
-            this.propertyChangedHandler = null;
+            this.PropertyChanged = null;
         }
 
         protected static bool ExtraValueMskContainsAnyOrMorePStat(ExtraValueMask extraValueMsk)

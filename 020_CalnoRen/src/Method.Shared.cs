@@ -206,7 +206,7 @@ namespace CalnoRen
             this.OnPropertyChanged(nameof(BipotRanging));
         }
 
-        public EnumCalnoRenBipotMode BipotModePS { get => bipotModePS; set => SetField(ref bipotModePS, value, () => BipotModePS); }
+        public EnumCalnoRenBipotMode BipotModePS { get => bipotModeValue; set => SetField(ref bipotModeValue, value, () => BipotModePS); }
         #endregion
         #endregion
         #region pretreatment
@@ -267,6 +267,7 @@ namespace CalnoRen
         public bool UseTriggerOnStart { get => bipotEnabledFlag; set => SetField(ref bipotEnabledFlag, value, () => UseTriggerOnStart); }
         public int TriggerValueOnDelay { get => channelIndex; set => SetField(ref channelIndex, value, () => TriggerValueOnDelay); }
         public bool UseTriggerOnDelay { get => reverseScanFlag; set => SetField(ref reverseScanFlag, value, () => UseTriggerOnDelay); }
+        private float triggerDelayPeriod;
         public float TriggerDelayPeriod { get => triggerDelayPeriod; set => SetField(ref triggerDelayPeriod, value, () => TriggerDelayPeriod); }
 
         /// <summary>

@@ -315,7 +315,7 @@ namespace CalnoRen
         }
         private bool overridePGStatModeFlag = false;
         [Obsolete("Use PGStatMode property instead")]
-        public bool UseAlternativeSignalTrain { set { PGStatMode = value ? MethodScript.PGStatModes.HighStability : MethodScript.PGStatModes.HighSpeed; } }
+        public bool UseAlternativeSignalTrain { set { PGStatMode = value ? MethodScript.PGStatModes.LowSpeed : MethodScript.PGStatModes.HighSpeed; } }
         public PotentionstatChannels SelectedPotentiostatChannel
         {
             get { return selectedPotentiostatChannelValue; }

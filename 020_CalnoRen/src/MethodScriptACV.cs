@@ -12,6 +12,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptACV : MethodScriptPotentialScanMethod
     {
+        public MethodScriptACV(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         /// <summary>
         /// Returns list of variables that will be included in the measurement packet.
         /// </summary>

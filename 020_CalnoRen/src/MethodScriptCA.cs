@@ -9,6 +9,8 @@ namespace CalnoRen
 {
     public class MethodScriptCA : MethodScriptPotentialTimeMethod
     {
+        public MethodScriptCA(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         private AmperometricDetection AmperometricMethod => this.Method as AmperometricDetection;
 
         protected TimeMethod CurrentTimeMethod => this.Method as TimeMethod;

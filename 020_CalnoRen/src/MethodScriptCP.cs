@@ -13,6 +13,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptCP : MethodScriptCurrentTimeMethod
     {
+        public MethodScriptCP(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
 
         /// <summary>
         /// Returns list of variables that will be included in the measurement packet.

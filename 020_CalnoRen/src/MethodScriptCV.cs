@@ -12,6 +12,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptCV : MethodScriptPotentialScanMethod
     {
+        public MethodScriptCV(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
 
         protected override void SetCell(bool cellOn, float value = float.NaN, bool vsOCP = false)
         {

@@ -7,6 +7,8 @@ namespace CalnoRen
 {
     public abstract class MethodScriptCurrentScanMethod : MethodScriptScanMethod
     {
+        protected MethodScriptCurrentScanMethod(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         private ICurrentScan CurrentScan => this.Method as ICurrentScan;
 
         protected override void SetInputRange(Ranging iRanging, RangingPotential eRanging, bool isPretreatment = false, bool isVsOCP = false)

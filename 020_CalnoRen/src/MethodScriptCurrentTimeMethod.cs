@@ -7,6 +7,8 @@ namespace CalnoRen
     /// </summary>
     public abstract class MethodScriptCurrentTimeMethod : MethodScriptTimeMethod
     {
+        protected MethodScriptCurrentTimeMethod(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         /// <summary>
         /// Null when Method does not implement IPotentiometric, so Tech members would then throw.
         /// </summary>

@@ -8,6 +8,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptDPV : MethodScriptPotentialScanMethod
     {
+        public MethodScriptDPV(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         /// <summary>
         /// The as-cast yields null when Method is not a DifferentialPulse, so every member access
         /// in SetMethodLoop would then throw a NullReferenceException.

@@ -10,6 +10,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptFIS : MethodScriptEIS
     {
+        public MethodScriptFIS(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         private FastImpedance FIS => (Method as FastImpedance);
         protected override string TimeScanVariable => Parameters.TimeVariable;
 

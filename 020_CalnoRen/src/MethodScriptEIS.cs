@@ -12,6 +12,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptEIS : MethodScriptISBase
     {
+        public MethodScriptEIS(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
 
         #region properties
 

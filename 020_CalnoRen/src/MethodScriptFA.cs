@@ -26,6 +26,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptFA : MethodScriptCA
     {
+        public MethodScriptFA(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         /// <summary>
         /// Resolves to null when Method is not a FastAmperometry, so every member that reads it
         /// assumes an FA method was assigned.

@@ -25,6 +25,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptFCV : MethodScriptCV
     {
+        public MethodScriptFCV(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         /// <summary>
         /// Resolves to null when Method is not a FastCyclicVoltammetry.
         /// </summary>

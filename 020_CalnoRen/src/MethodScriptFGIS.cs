@@ -25,6 +25,8 @@ namespace CalnoRen
     /// <seealso cref="CalnoRen.MethodScriptGEIS" />
     public class MethodScriptFGIS : MethodScriptGEIS
     {
+        public MethodScriptFGIS(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         /// <summary>
         /// Resolves to null when Method is not a FastImpedanceGstat.
         /// </summary>

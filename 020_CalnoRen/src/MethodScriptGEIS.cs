@@ -13,6 +13,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptGEIS : MethodScriptISBase
     {
+        public MethodScriptGEIS(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         /// <summary>
         /// Method must be an ImpedimetricGstatMethod. Otherwise this is null and every member
         /// access below throws.

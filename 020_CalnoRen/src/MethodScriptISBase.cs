@@ -12,6 +12,8 @@ namespace CalnoRen
 {
     public abstract class MethodScriptISBase : MethodScript
     {
+        protected MethodScriptISBase(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         protected abstract bool HasACEquilibration { get; }
         protected abstract float EquilibrationTime { get; }
 

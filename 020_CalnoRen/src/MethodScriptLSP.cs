@@ -8,6 +8,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptLSP : MethodScriptCurrentScanMethod
     {
+        public MethodScriptLSP(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         private LinearSweepPotentiometry LspMethod() => Method as LinearSweepPotentiometry;
 
         protected override void SetMethodLoop()

@@ -8,6 +8,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptLSV : MethodScriptPotentialScanMethod
     {
+        public MethodScriptLSV(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         private LinearSweep LsvMethod() => Method as LinearSweep;
 
         protected override void SetMethodLoop()

@@ -6,6 +6,8 @@ namespace CalnoRen
 {
     public class MethodScriptNPV : MethodScriptPotentialScanMethod
     {
+        public MethodScriptNPV(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         private NormalPulse GetNormalPulseMethod()
         {
             return (Method as NormalPulse);

@@ -5,6 +5,8 @@ namespace CalnoRen
 {
     public class MethodScriptOCP : MethodScriptPotentialTimeMethod
     {
+        public MethodScriptOCP(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         private Techniques.OpenCircuitPotentiometry OCP { get { return Method as Techniques.OpenCircuitPotentiometry; } }
 
         protected override bool SupportsEquilibration

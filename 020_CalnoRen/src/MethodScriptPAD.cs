@@ -6,6 +6,8 @@ namespace CalnoRen
 {
     public class MethodScriptPAD : MethodScriptPotentialTimeMethod
     {
+        public MethodScriptPAD(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         private PulsedAmpDetection GetPulsedAmpMethod()
         {
             return (Method as PulsedAmpDetection);

@@ -6,7 +6,7 @@ namespace CalnoRen
 {
     public abstract class MethodScriptPotentialMethod : MethodScript
     {
-        public MethodScriptPotentialMethod(Method method, MethodScriptDeviceCapabilities capabilities, ClientConnectionMS connMS) : base(method, capabilities, connMS)
+        public MethodScriptPotentialMethod(Method method, MethodScriptDeviceCapabilities capabilities, ClientConnectionMS connMS) : base(method, capabilities, false, connMS)
         {
         }
 
@@ -15,8 +15,8 @@ namespace CalnoRen
             // Extends the base list so current and potential are reported after any base
             // variables.
             List<string> variables = base.TechniqueSpecificVariables();
-            variables.Add(CurrentVariable);
-            variables.Add(PotentialVariable);
+            variables.Add(Parameters.CurrentVariable);
+            variables.Add(Parameters.PotentialVariable);
             return variables;
         }
 

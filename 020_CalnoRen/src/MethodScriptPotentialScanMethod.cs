@@ -7,6 +7,8 @@ namespace CalnoRen
     ///</summary>
     public abstract class MethodScriptPotentialScanMethod : MethodScriptScanMethod
     {
+        protected MethodScriptPotentialScanMethod(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         /// <summary>Shorthand for <see cref="Method"/> cast to <see cref="PotentialMethod"/>.</summary>
         private PotentialMethod PotentialScanMethod { get => Method as PotentialMethod; }
 

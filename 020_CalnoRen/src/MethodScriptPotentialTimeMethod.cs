@@ -6,6 +6,8 @@ namespace CalnoRen
     ///<summary>The class for scans with a Potential and Time element, with switchable ranges.</summary>
     public abstract class MethodScriptPotentialTimeMethod : MethodScriptTimeMethod
     {
+        protected MethodScriptPotentialTimeMethod(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         /// <summary>
         /// The range rules are identical to MethodScriptPotentialScanMethod.SetInputRange.
         /// Pretreatment sets current only. Versus OCP autoranges RE from the minimum to the

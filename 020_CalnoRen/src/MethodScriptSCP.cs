@@ -10,6 +10,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptSCP : MethodScriptCurrentTimeMethod
     {
+        public MethodScriptSCP(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         /// <summary>
         /// Yields null if the base method is not a ChronoPotStripping.
         /// </summary>

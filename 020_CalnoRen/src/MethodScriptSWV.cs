@@ -9,6 +9,8 @@ namespace CalnoRen
     /// </summary>
     public class MethodScriptSWV : MethodScriptPotentialScanMethod
     {
+        public MethodScriptSWV(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         private new SquareWave Method => base.Method as SquareWave;
 
         protected override List<string> TechniqueSpecificVariables()

@@ -4,6 +4,9 @@ namespace CalnoRen
 
     public abstract class MethodScriptScanMethod : MethodScript
     {
+
+        protected MethodScriptScanMethod(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         protected override List<string> TechniqueSpecificVariables()
         {
             var variables = base.TechniqueSpecificVariables();

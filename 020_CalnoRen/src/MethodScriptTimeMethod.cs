@@ -7,6 +7,8 @@ namespace CalnoRen
     /// </summary>
     public abstract class MethodScriptTimeMethod : MethodScript
     {
+        protected MethodScriptTimeMethod(Method method, CalnoRen.Devices.MethodScriptDeviceCapabilities capabilities, bool forEditor, CalnoRen.Comm.ClientConnectionMS connMS = null) : base(method, capabilities, forEditor, connMS) { }
+
         protected override List<string> TechniqueSpecificVariables()
         {
             List<string> variables = base.TechniqueSpecificVariables();

@@ -44,6 +44,10 @@ namespace CalnoRen
             Description = b;
         }
 
+        private const string Description_1V = "1 V", Description_500mV = "500 mV", Description_200mV = "200 mV",
+            Description_100mV = "100 mV", Description_50mV = "50 mV", Description_20mV = "20 mV",
+            Description_10mV = "10 mV", Description_1mV = "1 mV", Description_UKN = "Unknown";
+
         public static string GetPRString(PotentialRanges cr)
         {
             switch (cr)

@@ -56,6 +56,19 @@ namespace CalnoRen
             Args = args;
         }
 
+        // One argument, as text or as a whole number.
+        public ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands command, string arg) : this(command, new[] { arg })
+        {
+        }
+
+        public ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands command, string arg, int indentation) : this(command, new[] { arg }, indentation)
+        {
+        }
+
+        public ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands command, int arg, int indentation) : this(command, new[] { arg.ToString(System.Globalization.CultureInfo.InvariantCulture) }, indentation)
+        {
+        }
+
         public string Indentation { get { return this._indentation; } }
 
         public string Function { get { return this._function; } protected set { this._function = value; } }

@@ -22,6 +22,8 @@ namespace CalnoRen
         public static void WriteNamedText(TextWriter tw, string name, string value) => WriteNamed(tw, name, (value ?? string.Empty).Replace("\r", string.Empty).Replace("\n", string.Empty));
         public static void WriteNamedTexts(TextWriter tw, string name, IEnumerable<string> values) => WriteNamed(tw, name, string.Join("|", values ?? Enumerable.Empty<string>()));
         public static void WriteNamedInt(TextWriter tw, string name, int value) => WriteNamed(tw, name, value.ToString(CultureInfo.InvariantCulture));
+        /// <summary>Range logs are passed as floats; they are written in full.</summary>
+        public static void WriteNamedInt(TextWriter tw, string name, float value) => WriteNamedFloat(tw, name, value);
         public static void WriteNamedBigInteger(TextWriter tw, string name, BigInteger value) => WriteNamed(tw, name, value.ToString(CultureInfo.InvariantCulture));
         public static void WriteNamedFloat(TextWriter tw, string name, float value) => WriteNamed(tw, name, value.ToString("R", CultureInfo.InvariantCulture));
         public static void WriteNamedBool(TextWriter tw, string name, bool value) => WriteNamed(tw, name, value.ToString());

@@ -54,7 +54,9 @@ namespace Nexus
             _state = new ConsoleState(_core);
             _jobs = new ConsoleJobProgressService();
 
+            // Each answer ends with an empty line.
             Console.WriteLine($"Nexus data folder {dataFolder}; file types: {string.Join(", ", _core.GetAvailableExtensions().Select(x => x.Key + " " + x.Value))}");
+            Console.WriteLine();
 
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -83,6 +85,7 @@ namespace Nexus
                 {
                     Console.WriteLine($"error: {e.GetType().Name}: {e.Message}");
                 }
+                Console.WriteLine();
             }
 
             Log.CloseAndFlush();

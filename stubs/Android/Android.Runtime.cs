@@ -108,6 +108,18 @@ namespace Android.Runtime
             return Jvm.Invoke(id.Class, Jvm.Deref(jobject), id.Name, id.Signature, Jvm.ReadArgs(id.Signature, args ?? Array.Empty<JValue>()));
         }
 
+        static unsafe object Call(IntPtr jobject, IntPtr methodId, JValue* args)
+        {
+            var n = Jvm.ParameterTypes(Jvm.Member(methodId).Signature).Count;
+            var a = new JValue[n];
+            for (int i = 0; i < n; i++) a[i] = args[i];
+            return Call(jobject, methodId, a);
+        }
+
+        public static unsafe int CallIntMethod(IntPtr jobject, IntPtr methodId, JValue* args) => (int)Jvm.ToBits(Call(jobject, methodId, args));
+        public static unsafe bool CallBooleanMethod(IntPtr jobject, IntPtr methodId, JValue* args) => (bool)Call(jobject, methodId, args);
+        public static unsafe void CallVoidMethod(IntPtr jobject, IntPtr methodId, JValue* args) => Call(jobject, methodId, args);
+        public static unsafe IntPtr CallObjectMethod(IntPtr jobject, IntPtr methodId, JValue* args) => Obj(Call(jobject, methodId, args));
         public static IntPtr CallObjectMethod(IntPtr jobject, IntPtr methodId, params JValue[] args) => Obj(Call(jobject, methodId, args));
         public static int CallIntMethod(IntPtr jobject, IntPtr methodId, params JValue[] args) => (int)Jvm.ToBits(Call(jobject, methodId, args));
         public static bool CallBooleanMethod(IntPtr jobject, IntPtr methodId, params JValue[] args) => (bool)Call(jobject, methodId, args);

@@ -84,6 +84,17 @@ namespace Java.Lang
         public override int GetHashCode() => value.GetHashCode();
     }
 
+    /// <summary>java.lang.StringBuffer: a synchronized StringBuilder.</summary>
+    public sealed class StringBuffer : Object, ICharSequence
+    {
+        readonly System.Text.StringBuilder sb = new System.Text.StringBuilder();
+        public StringBuffer Append(string s) { lock (sb) sb.Append(s); return this; }
+        public StringBuffer Delete(int start, int end) { lock (sb) sb.Remove(start, System.Math.Min(end, sb.Length) - start); return this; }
+        public int Length() { lock (sb) return sb.Length; }
+        public char CharAt(int index) { lock (sb) return sb[index]; }
+        public override string ToString() { lock (sb) return sb.ToString(); }
+    }
+
     public sealed class Integer : Object
     {
         readonly int v; public Integer(int v) { this.v = v; }
@@ -181,6 +192,11 @@ namespace Java.Lang
     {
         public IllegalArgumentException() { }
         public IllegalArgumentException(string message) : base(message) { }
+    }
+
+    public class SecurityException : RuntimeException
+    {
+        public SecurityException(string message) : base(message) { }
     }
 
     public class IllegalStateException : RuntimeException

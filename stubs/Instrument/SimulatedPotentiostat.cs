@@ -183,6 +183,7 @@ namespace Instrument
                         break;
                     case "store_var":
                         _vars[w[1]] = Value(w[2]);
+                        if (w.Length > 3) _types[w[1]] = w[3];
                         break;
                     case "add_var":
                         _vars[w[1]] = Get(w[1]) + Value(w[2]);
@@ -200,6 +201,7 @@ namespace Instrument
                         Sleep(Value(w[1]));
                         break;
                     case "meas":
+                        _types[w[2]] = w[3];
                         _vars[w[2]] = Measure(w[3]);
                         break;
                     case "send_string":
@@ -231,6 +233,8 @@ namespace Instrument
         {
             if (w.Length < (lsv ? 7 : 6)) throw new ScriptError("0005");
             string pot = w[1], cur = w[2];
+            _types[pot] = "da"; // potential WE vs RE
+            _types[cur] = "ca"; // current
             int bodyStart = i;
             var points = new List<(double e, double t)>();
             double interval;
@@ -316,17 +320,26 @@ namespace Instrument
             }
         }
 
-        /// <summary>A value package: two type characters, 7 hex digits (offset 2^27) and an SI prefix.</summary>
+        /// <summary>
+        /// A value package: two type characters, 7 hex digits offset by 2^27 and a prefix letter.
+        /// The host reads raw * 10^(e - 3) with e the prefix's SI exponent, in V for potentials
+        /// and, with three more decades, in µA for currents; the finest prefix that fits is used.
+        /// </summary>
         private string Package(string var)
         {
-            string type = _types.TryGetValue(var, out var tp) ? tp : (var.Length >= 2 ? var.Substring(0, 2) : "aa");
+            string type = _types.TryGetValue(var, out var t) ? t : "aa";
             double v = Get(var);
-            // Currents are sent in nano, potentials (and the rest) in micro units.
             bool current = type.StartsWith("c");
-            double scaled = current ? v * 1e9 : v * 1e6;
-            long raw = (long)Math.Round(scaled) + (1L << 27);
-            raw = Math.Max(0, Math.Min(raw, (1L << 28) - 1));
-            return type + raw.ToString("X7") + (current ? "n" : "u");
+            // SI exponent as the host reads it (3 below the usual one).
+            // 'n' is left out: a package ending in 'n' reads as "no value".
+            var prefixes = new[] { ('a', -18), ('p', -15), ('u', -9), ('m', -6), ('d', 0) };
+            foreach (var (letter, exp) in prefixes)
+            {
+                double raw = v / Math.Pow(10, exp + (current ? 6 : 0)) * (current ? 1e6 : 1);
+                if (Math.Abs(raw) < (1 << 27) - 1)
+                    return type + ((long)Math.Round(raw) + (1L << 27)).ToString("X7") + letter;
+            }
+            return type + "0000000n";
         }
 
         private readonly Dictionary<string, string> _types = new Dictionary<string, string>();
@@ -338,23 +351,22 @@ namespace Instrument
 
         private double Get(string name) => _vars.TryGetValue(name, out var v) ? v : throw new ScriptError("0006");
 
-        /// <summary>A number with an optional SI prefix ("100m", "1u", "2"), or a variable.</summary>
+        /// <summary>A script number: an integer with an optional prefix letter ("500m", "-1", "20u"), or a variable.</summary>
         private double Value(string s)
         {
             if (_vars.TryGetValue(s, out var v)) return v;
-            double f = 1;
-            char last = s[s.Length - 1];
-            string prefixes = "afpnum kMGT";
-            int idx = prefixes.IndexOf(last);
-            if (idx >= 0 && last != ' ')
+            const string letters = "EPTGMKmunepa";
+            int[] exps = { 18, 15, 12, 9, 6, 3, -3, -6, -9, -12, -15, -18 };
+            int exp = 0;
+            int idx = s.Length > 1 ? letters.IndexOf(s[s.Length - 1]) : -1;
+            if (idx >= 0)
             {
-                f = Math.Pow(10, 3 * (idx - 6));
+                exp = exps[idx];
                 s = s.Substring(0, s.Length - 1);
             }
-            if (s.EndsWith("i")) s = s.Substring(0, s.Length - 1);
             if (!double.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out var d))
                 throw new ScriptError("0005");
-            return d * f;
+            return d * Math.Pow(10, exp);
         }
 
         private void Sleep(double seconds)

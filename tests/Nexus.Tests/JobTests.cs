@@ -25,12 +25,12 @@ public class JobTests : IDisposable
     [Fact]
     public void LoadDataFile_ParsesThroughThePlugin()
     {
-        var output = _nexus.Run($"LoadDataFile {Sample()} {Values()}");
+        Assert.Contains("file types: .nxt Nexus test file", _nexus.Start());
+        var answer = _nexus.Send($"LoadDataFile {Sample()} {Values()}");
 
-        Assert.Contains("file types: .nxt Nexus test file", output);
-        Assert.Contains("prompt \"Dataset name\": New dataset name -> sample", output);
-        var project = NexusRun.LastProject(output);
-        Assert.Contains("changed True datasets 2 files 2", project);
+        Assert.Contains("prompt \"Dataset name\": New dataset name -> sample", answer);
+        var project = NexusRun.Project(answer);
+        Assert.StartsWith("project \"\" changed True datasets 2 files 2", project);
         Assert.Contains("\"sample\" Text signals 3", project);
         Assert.Contains("\"values\" Text signals 1", project);
         Assert.Contains("sig0Dts \"value\"", project);
@@ -43,20 +43,20 @@ public class JobTests : IDisposable
     [InlineData("SplitFiles", ".isg")]
     public void SaveProjectFile_ThenLoadProjectFile_GivesTheSameProject(string saveType, string extension)
     {
-        var output = _nexus.Run($"LoadDataFile {Sample()} {Values()}", $"SaveProjectFile {_nexus.Folder} saved {saveType}");
-        var saved = NexusRun.LastProject(output);
-        Assert.Contains("saved: True", output);
+        var loaded = NexusRun.Project(_nexus.Send($"LoadDataFile {Sample()} {Values()}"));
+        Assert.Contains("saved: True", _nexus.Send($"SaveProjectFile {_nexus.Folder} saved {saveType}"));
+        _nexus.Exit();
         var file = Path.Combine(_nexus.Folder, "saved" + extension);
         Assert.True(File.Exists(file));
         if (saveType == "SplitFiles")
             Assert.Equal(3, Directory.GetFiles(Path.Combine(_nexus.Folder, "saved", "data_files")).Length);
 
-        output = _nexus.Run($"LoadProjectFile {file}");
-        var opened = NexusRun.LastProject(output);
-        Assert.Contains("state: {\"WorkspaceState\":null", output);
+        var answer = _nexus.Send($"LoadProjectFile {file}");
+        var opened = NexusRun.Project(answer);
+        Assert.Contains("state: {\"WorkspaceState\":null", answer);
         Assert.StartsWith("project \"saved\" changed False datasets 2 files 2", opened);
         // Same datasets, signals, frames and image bytes (the datasets may come back in another order).
-        Assert.Equal(Sorted(saved), Sorted(opened));
+        Assert.Equal(Sorted(loaded), Sorted(opened));
     }
 
     private static string[] Sorted(string project) =>
@@ -66,14 +66,15 @@ public class JobTests : IDisposable
     public void RecentProjects_ListedAfterSave_RemovedOnRequest()
     {
         var file = Path.Combine(_nexus.Folder, "recent.isgpack");
-        var output = _nexus.Run($"LoadDataFile {Values()}", $"SaveProjectFile {_nexus.Folder} recent AllInOne", "GetRecentProjects",
-            $"RemoveFromRecentProjects {file}", "GetRecentProjects");
+        _nexus.Send($"LoadDataFile {Values()}");
+        _nexus.Send($"SaveProjectFile {_nexus.Folder} recent AllInOne");
 
-        var listings = output.Split("> GetRecentProjects");
-        Assert.Contains($"recent \"recent\" {file} owner - ", listings[1]);
-        Assert.Contains("valid True", listings[1]);
-        Assert.DoesNotContain("recent \"recent\"", listings[2]);
-        // The list file is written although File.Encrypt cannot run here (the failure is logged).
+        var listed = _nexus.Send("GetRecentProjects");
+        Assert.Contains($"recent \"recent\" {file} owner - ", listed);
+        Assert.Contains("valid True", listed);
+        _nexus.Send($"RemoveFromRecentProjects {file}");
+        Assert.DoesNotContain("recent \"recent\"", _nexus.Send("GetRecentProjects"));
+        // The list is written although File.Encrypt cannot run here (the failure is logged).
         Assert.Equal("[]", File.ReadAllText(Path.Combine(_nexus.Home, "nexus.usr")).Trim());
         Assert.Contains("error encrypt file nexus.usr", _nexus.Log);
     }
@@ -81,33 +82,37 @@ public class JobTests : IDisposable
     [Fact]
     public void NormalizeTo2DtsRemoveAndClose()
     {
-        var output = _nexus.Run($"LoadDataFile {Sample()}");
-        var dataset = NexusRun.Ids(NexusRun.LastProject(output), "dataset").Single();
+        var dataset = NexusRun.Ids(_nexus.Send($"LoadDataFile {Sample()}"), "dataset").Single();
 
         // Frames at times A, A, B group greedily into {A, B} and {A}.
-        output = _nexus.Run($"LoadDataFile {Sample()}", $"To2Dts {dataset}");
-        var project = NexusRun.LastProject(output);
-        Assert.Contains("\"sample (0)\"", project);
+        var project = NexusRun.Project(_nexus.Send($"To2Dts {dataset}"));
         Assert.Contains("signals 2", project);
+        Assert.Contains("sig2Dts \"sample (0)\"", project);
         var sequence = NexusRun.Ids(project, "signal")[0];
         var frames = NexusRun.Ids(project, "frame");
+        Assert.Equal(3, frames.Count);
 
         // The unscaled frame takes the size of the later scaled one.
-        output = _nexus.Run($"LoadDataFile {Sample()}", $"To2Dts {dataset}", $"NormalizeScale {sequence}");
-        Assert.Contains("normalized: True", output);
-        Assert.Equal(2, NexusRun.LastProject(output).Split("pixel 0.5 nm / 0.25 nm").Length - 1);
+        var answer = _nexus.Send($"NormalizeScale {sequence}");
+        Assert.Contains("normalized: True", answer);
+        Assert.Equal(2, answer.Split("pixel 0.5 nm / 0.25 nm").Length - 1);
 
-        output = _nexus.Run($"LoadDataFile {Sample()}", $"To2Dts {dataset}", $"RemoveItemById {frames[0]}");
-        Assert.Contains("removed: True", output);
-        Assert.DoesNotContain(frames[0].ToString(), NexusRun.LastProject(output));
-        Assert.Contains(frames[1].ToString(), NexusRun.LastProject(output));
+        answer = _nexus.Send($"RemoveItemById {frames[0]}");
+        Assert.Contains("removed: True", answer);
+        Assert.DoesNotContain(frames[0].ToString(), NexusRun.Project(answer));
+        Assert.Contains(frames[1].ToString(), answer);
 
-        output = _nexus.Run($"LoadDataFile {Sample()}", $"RemoveItemById {dataset}", $"RemoveItemById {dataset}", "CloseProject");
-        var steps = output.Split("> ");
-        Assert.Contains("removed: True", steps[2]);
-        Assert.Contains("datasets 0 files 0", steps[2]);
-        Assert.Contains("removed: False", steps[3]);
-        Assert.Contains("project \"\" changed False datasets 0", steps[4]);
+        answer = _nexus.Send($"RemoveItemById {sequence}");
+        Assert.Contains("removed: True", answer);
+        Assert.Contains("signals 1", answer);
+
+        answer = _nexus.Send($"RemoveItemById {dataset}");
+        Assert.Contains("removed: True", answer);
+        Assert.Contains("datasets 0 files 0", answer);
+        Assert.Contains("removed: False", _nexus.Send($"RemoveItemById {dataset}"));
+
+        _nexus.Send($"LoadDataFile {Values()}");
+        Assert.Contains("project \"\" changed False datasets 0 files 0", _nexus.Send("CloseProject"));
     }
 
     [Fact]
@@ -115,13 +120,15 @@ public class JobTests : IDisposable
     {
         var unknown = _nexus.WriteFile("notes.txt", "nothing a plug-in reads");
         var missing = Path.Combine(_nexus.Folder, "missing.isgpack");
-        var output = _nexus.Run($"LoadDataFile {unknown}", $"LoadProjectFile {missing}");
 
-        var steps = output.Split("> ");
         // No plug-in takes the file: nothing is loaded and nothing is said.
-        Assert.Contains("project \"\" changed False datasets 0 files 0", steps[1]);
+        var answer = _nexus.Send($"LoadDataFile {unknown}");
+        Assert.Contains("project \"\" changed False datasets 0 files 0", answer);
+        Assert.DoesNotContain("error:", answer);
+
         // The open failure is logged and answered with an empty project named after the path.
-        Assert.Contains("project \"missing\" changed False datasets 0", steps[2]);
-        Assert.DoesNotContain("error:", output);
+        answer = _nexus.Send($"LoadProjectFile {missing}");
+        Assert.Contains("project \"missing\" changed False datasets 0", answer);
+        Assert.DoesNotContain("error:", answer);
     }
 }

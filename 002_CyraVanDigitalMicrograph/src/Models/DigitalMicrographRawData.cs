@@ -1,4 +1,3 @@
-using Nexus.Core.Signals.Models;
 
 namespace CyraVan.DigitalMicrograph.Models
 {

@@ -1,5 +1,3 @@
-using Nexus.Core.Signals.Enums;
-using Nexus.Core.Signals.Models;
 using Serilog;
 
 namespace CyraVan.DigitalMicrograph.Utils

@@ -2,7 +2,6 @@ using Android.Runtime;
 using Java.Interop;
 using System;
 using Java.Lang;
-using Java.Nio;
 
 namespace Com.Calvolor.J2xx.Ft4222
 {

@@ -1,7 +1,6 @@
 using System;
 using Android.Runtime;
 using Java.Interop;
-using Java.Nio;
 using Com.Calvolor.J2xx.Interfaces;
 
 namespace Com.Calvolor.J2xx.Ft4222 {

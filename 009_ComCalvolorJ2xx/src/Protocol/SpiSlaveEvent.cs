@@ -63,7 +63,7 @@ namespace Com.Calvolor.J2xx.Protocol
         {
             // A derived managed type may already have created the Java instance during the base
             // call; creating a second one here would leak the first.
-            if (((global::Java.Interop.IJavaPeerable)this).Handle != IntPtr.Zero)
+            if (((global::Java.Interop.IJavaPeerable)this).PeerReference.Handle != IntPtr.Zero)
                 return;
 
             try

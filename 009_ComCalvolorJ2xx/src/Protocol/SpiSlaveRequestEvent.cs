@@ -80,7 +80,7 @@ namespace Com.Calvolor.J2xx.Protocol
         {
             // Same rule as the base constructor: if a managed subclass has already created the
             // Java object, it is reused rather than created twice.
-            if (((global::Java.Interop.IJavaPeerable)this).Handle != IntPtr.Zero)
+            if (((global::Java.Interop.IJavaPeerable)this).PeerReference.Handle != IntPtr.Zero)
                 return;
 
             try

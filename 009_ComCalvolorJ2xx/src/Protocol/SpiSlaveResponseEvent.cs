@@ -76,7 +76,7 @@ namespace Com.Calvolor.J2xx.Protocol
         {
             // Guards against creating a second Java object when a managed subclass has already set
             // the handle.
-            if (((global::Java.Interop.IJavaPeerable)this).Handle != IntPtr.Zero)
+            if (((global::Java.Interop.IJavaPeerable)this).PeerReference.Handle != IntPtr.Zero)
                 return;
 
             try

@@ -6,6 +6,9 @@ namespace Nexus.Core.Shared.Parser
     public enum ErrorType
     {
         Exception,
-        Warning
+        Warning,
+        Critical,
+        Info,
+        Parser
     }
 }

@@ -311,7 +311,7 @@ namespace CalnoRen.Analysis
                 // search, not the one passed in.
                 JsonBag bag = new JsonBag
                 {
-                    {PeakList.JsonFields.PeakType.ToString(), (int) PeakType},
+                    {PeakList.JsonFields.peaktype.ToString(), (int) PeakType},
                     {PeakList.JsonFields.left.ToString(), index_left},
                     {PeakList.JsonFields.right.ToString(), index_right},
                     {PeakList.JsonFields.peak.ToString(), index_peak},

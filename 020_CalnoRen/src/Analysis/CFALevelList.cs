@@ -326,7 +326,7 @@ public class CFALevelList : IList<Level>
 
         count = (int)Math.Abs(pxmin / (Curve.GetXValue(1) - Curve.GetXValue(0)));
         //Darr[] --> derivative of the signal
-        double[] Darr = MathFunctions.CalculateDerivative(EnumDirection.Forward, Curve.GetYValues(false), 0, Curve.NPoints - 1, 4);
+        double[] Darr = MathFunctions.CalculateDerivative(EnumDirection.Ascending, Curve.GetYValues(false), 0, Curve.NPoints - 1, 4);
 
         levels.Add(new Level(Curve, Ldf, Lf, Rf, 0));
 
@@ -1034,8 +1034,8 @@ public class CFALevelList : IList<Level>
                 MathFunctions.Max(gradsdWidth.ToArray(), out int biggestsdIndex);
 
                 // now we find those pieces which are lower in SD than 10% of the maxSD (i.e. flat candidates)
-                List<Pair2<double, int>> possibleFlats = gradsdWidth
-                    .Select((SDWidth, index) => new Pair2<double, int>(SDWidth, index))
+                List<Pair<double, int>> possibleFlats = gradsdWidth
+                    .Select((SDWidth, index) => new Pair<double, int>(SDWidth, index))
                     .Where(SDWidth => SDWidth.GetFirst() < maxSD / 10)
                     .ToList();
 
@@ -1051,7 +1051,7 @@ public class CFALevelList : IList<Level>
                 // candidates under a tenth of its SD, so at most one candidate survives.
                 while (possibleFlats.Count >= 2)
                 {
-                    Pair2<double, int> peaksMax = MathFunctions.MaxBy(possibleFlats, SDWidth => SDWidth.GetFirst()); //newmax
+                    Pair<double, int> peaksMax = MathFunctions.MaxBy(possibleFlats, SDWidth => SDWidth.GetFirst()); //newmax
                     possibleFlats.Remove(peaksMax);
                     numOfPieces.Remove(peaksMax.GetSecond());
                     //we keep only the pieces which are much flatter than the removed one

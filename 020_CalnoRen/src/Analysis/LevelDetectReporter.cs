@@ -32,6 +32,8 @@ namespace CalnoRen.Analysis
 
         internal void ReportBinsInitialised() => reporter.Report(new LevelDetectProgressUpdate(EnumLevelDetectProgress.InitialisedBins));
 
+        internal void ReportPossibleLevel() => reporter.Report(new LevelDetectProgressUpdate(EnumLevelDetectProgress.PossibleLevelDetected));
+
         internal void ReportMergingLevels() => reporter.Report(new LevelDetectProgressUpdate(EnumLevelDetectProgress.MergingPossibleLevels));
 
         internal void ReportCurveProcessed(int levelsFound)

@@ -248,7 +248,7 @@ namespace CalnoRen.Analysis
                 // Only the constructor inputs are written; area, width and offset are not stored.
                 var jsonbag = new JsonBag
                 {
-                    [JsonFields.type.ToString()] = (int)PeakType,
+                    [JsonFields.peaktype.ToString()] = (int)PeakType,
                     [JsonFields.leftx.ToString()] = leftEdgeX,
                     [JsonFields.lefty.ToString()] = leftEdgeY,
                     [JsonFields.rightx.ToString()] = rightEdgeX,

@@ -357,10 +357,10 @@ namespace CalnoRen.Analysis
             get
             {
                 var json = new JsonBag();
-                json[JsonFields.type.ToString()] = (int)PeakType;
+                json[JsonFields.peaktype.ToString()] = (int)PeakType;
                 // Edges are saved as indices, unlike ManualPeak, which saves coordinates.
-                json[JsonFields.istart.ToString()] = leftIndex;
-                json[JsonFields.iend.ToString()] = rightIndex;
+                json[JsonFields.iStart.ToString()] = leftIndex;
+                json[JsonFields.iEnd.ToString()] = rightIndex;
 
                 // Fit points, their indices, the x range and the global order are written so the
                 // baseline fit can be rebuilt.

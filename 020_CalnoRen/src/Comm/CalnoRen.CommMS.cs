@@ -24,7 +24,7 @@ namespace CalnoRen.Comm
                 // The reply to "Z" is read with ten times the normal timeout, since the abort may
                 // have to wait for a running measurement to stop.
                 await Device.WriteAsync("Z");
-                string x = await cqr('Z', '\n', _timeOutInMilliSeconds * 10, true, null, false);
+                string x = await ReadResponseWithTimeoutAsync('Z', '\n', _timeOutInMilliSeconds * 10, true, null, false);
 
                 // An ERR0001 reply skips clearing the queue and waits briefly instead; any other
                 // reply clears it.
@@ -57,7 +57,7 @@ namespace CalnoRen.Comm
 
         private async Task<Status> GetMethodStatusAsync(Method method, Buffer buffer)
         {
-            string response = await cqr('P', '\n', 10000, true, buffer, true);
+            string response = await ReadResponseWithTimeoutAsync('P', '\n', 10000, true, buffer, true);
             // A null or empty reply gives a null status rather than a parsed one.
             if (string.IsNullOrEmpty(response))
             {

@@ -53,7 +53,7 @@ namespace CalnoRen.Comm
         internal async Task<long> ReadPowerFrequencyAsync(int index)
         {
             await RemoteControlAsync('a', index, (long)Method.PowerFreq);
-            string text = await cqp('a', 4, null);
+            string text = await ReadPacketAsync('a', 4, null);
             return HexToDec(text);
         }
 

@@ -141,7 +141,7 @@ namespace CalnoRen.Comm
 		private async Task<ushort> CalibrateResult_BinaryAsync(int remoteValue)
 		{
 			await this.RemoteControlAsync('E', (long)remoteValue, 0L);
-			string responseText = await this.cqp('E', 4, (Buffer)null);
+			string responseText = await this.ReadPacketAsync('E', 4, (Buffer)null);
 			int lowByte = 0;
 			int highByte = 0;
 			int combinedValue = 0;

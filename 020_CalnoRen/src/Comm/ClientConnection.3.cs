@@ -454,7 +454,7 @@ namespace CalnoRen.Comm
             }
             return string.Empty;
         }
-        internal async Task<string> ReadLineAsync(char character, long timeout, bool throwTimeoutExceptions, Buffer buffer)
+        internal async Task<string> ReadLineAsync(char character, long timeout, bool throwTimeoutExceptions, Buffer buffer = null)
         {
             if (buffer == null)
             {

@@ -78,7 +78,7 @@ namespace CalnoRen.Comm
       int param,
       Buffer buffer)
     {
-      return await cqp(commandUpperCase, param, _timeOutInMilliSeconds, true, buffer);
+      return await ReadPacketWithTimeoutAsync(commandUpperCase, param, _timeOutInMilliSeconds, true, buffer);
     }
   }
 }

@@ -8,18 +8,18 @@ namespace CalnoRen.Comm
     public partial class ClientConnection : INotifyPropertyChanged
     {
         /// <summary>
-        /// Returns the measurement techniques the device supports, cached in cps after the first
+        /// Returns the measurement techniques the device supports, cached in supportedTechniques after the first
         /// successful lookup so later calls skip device traffic.
         /// </summary>
         public async Task<int[]> GetSupportedTechniquesASync()
         {
-            if (this.cps != null)
-                return this.cps;
+            if (this.supportedTechniques != null)
+                return this.supportedTechniques;
 
             if (this.Capabilities.DeviceType == enumDeviceType.CalnoRen)
             {
-                this.cps = this.Capabilities.SupportedMethods;
-                return this.cps;
+                this.supportedTechniques = this.Capabilities.SupportedMethods;
+                return this.supportedTechniques;
             }
 
             // PS4 connections report techniques through their own query, whose text is parsed by
@@ -27,8 +27,8 @@ namespace CalnoRen.Comm
             if (this is ClientConnectionPS4)
             {
                 string techniques = await (this as ClientConnectionPS4).GetSupportedTechniquesAsync();
-                this.cps = this.cqy(techniques);
-                return this.cps;
+                this.supportedTechniques = this.cqy(techniques);
+                return this.supportedTechniques;
             }
 
             // This remote-control command is sent before the configuration query, which depends on
@@ -37,25 +37,25 @@ namespace CalnoRen.Comm
 
             try
             {
-                string configuration = await this.cqr('C', (char)0x2A, true);
-                this.cps = this.cqy(configuration);
+                string configuration = await this.ReadResponseAsync('C', (char)0x2A, true);
+                this.supportedTechniques = this.cqy(configuration);
             }
             catch (UnknownCommandException)
             {
                 // Devices that reject the configuration query fall back to this fixed technique
                 // list, which is also cached.
-                this.cps = new int[] { 0, 1, 2, 5, 7, 8, 12 };
+                this.supportedTechniques = new int[] { 0, 1, 2, 5, 7, 8, 12 };
             }
 
-            return this.cps;
+            return this.supportedTechniques;
         }
 
 
         private async Task<string> ReadKeyAsync()
         {
-            await this.cqh(StringTable.awe(-932514321));
+            await this.SendCommandAsync(StringTable.awe(-932514321));
 
-            return await this.cqr('K', '*', true);
+            return await this.ReadResponseAsync('K', '*', true);
         }
 
         private async Task<bool> WaitResponseAsync(char commandCode, Buffer replyBuffer)

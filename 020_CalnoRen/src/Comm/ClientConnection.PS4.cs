@@ -93,9 +93,9 @@ namespace CalnoRen.Comm
 
             try
             {
-                await SendCommand("f");
+                await SendCommandAsync("f");
                 await ReceiveResponse('f');
-                await SendCommand($"#=f\n{message}\n$");
+                await SendCommandAsync($"#=f\n{message}\n$");
                 await ReceiveResponse('\n');
             }
             finally
@@ -104,7 +104,7 @@ namespace CalnoRen.Comm
                 // ignores any error so the original exception is the one that escapes.
                 try
                 {
-                    await SendCommand("");
+                    await SendCommandAsync("");
                 }
                 catch
                 {
@@ -122,16 +122,16 @@ namespace CalnoRen.Comm
 
             try
             {
-                await SendCommand("f");
+                await SendCommandAsync("f");
                 await ReceiveResponse('f');
-                await SendCommand("");
+                await SendCommandAsync("");
                 await ReceiveResponse('\n');
             }
             finally
             {
                 try
                 {
-                    await SendCommand("");
+                    await SendCommandAsync("");
                 }
                 catch
                 {
@@ -143,7 +143,7 @@ namespace CalnoRen.Comm
         private async Task SendStatusAsync(CommandCode code, uint value)
         {
             string command = $"#={(byte)code:X2}{value:X8}";
-            await SendCommand(command);
+            await SendCommandAsync(command);
             await ReceiveResponse('s');
         }
     }

@@ -221,7 +221,7 @@ namespace CalnoRen.Comm
         {
             // The base initialisation opens the link. It has to finish before the register reads
             // and capability changes below.
-            await InitClientConnectionMSAsync(device, versionString, forceNoEEPROM, timeOutInMilliSeconds, resetInstrumentState);
+            await InitClientConnectionAsync(device, versionString, forceNoEEPROM, timeOutInMilliSeconds, resetInstrumentState);
 
             byte[] resp = await GetRegAsync((byte)ES4Reg.REG_PR_RE_EN_MSK);
             ((EmStat4CommonCapabilities)Capabilities).PotentialMonitorSamplingPeriod_us = resp.Last();
@@ -270,7 +270,7 @@ namespace CalnoRen.Comm
         /// </summary>
         public async Task InitClientConnectionES4Async(bool empty, Device device, string versionString)
         {
-            await InitClientConnectionMSAsync(empty, device, versionString);
+            await InitClientConnectionAsync(empty, device, versionString);
         }
 
         public override DeviceSerial GetDeviceSerial()

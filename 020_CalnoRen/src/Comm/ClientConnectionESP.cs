@@ -76,7 +76,7 @@ namespace CalnoRen.Comm
         {
             // The steps and their order match the blocking constructor; only the device calls are
             // awaited.
-            await InitClientConnectionMSAsync(device, versionString, forceNoEEPROM, timeOutInMilliSeconds, resetInstrumentState);
+            await InitClientConnectionAsync(device, versionString, forceNoEEPROM, timeOutInMilliSeconds, resetInstrumentState);
 
             if (!_firmwareOutdated)
             {
@@ -116,7 +116,7 @@ namespace CalnoRen.Comm
         /// </summary>
         public async Task InitClientConnectionESPAsync(bool empty, Device device, string versionString)
         {
-            await InitClientConnectionMSAsync(empty, device, versionString);
+            await InitClientConnectionAsync(empty, device, versionString);
         }
 
         private void SetStorageGPIOConfig()

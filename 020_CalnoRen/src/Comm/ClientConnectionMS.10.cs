@@ -20,7 +20,7 @@ namespace CalnoRen.Comm
             await this.SendCommandAsync(StringTable.awe(-932517518));
             // The reply wait is never shorter than 300000 ms, even if the configured timeout is
             // smaller.
-            string checkresult = await this.ReceiveMScriptCommandAsync('f', '\n', (long)Math.Max(this._timeOutInMilliSeconds, 300000), true, null, true);
+            string checkresult = await this.ReadResponseWithTimeoutAsync('f', '\n', (long)Math.Max(this._timeOutInMilliSeconds, 300000), true, null, true);
             if(checkresult.StartsWith(StringTable.awe(-932517367)))
             {
                 // Waits briefly before throwing, giving the link a moment after an error reply.
@@ -39,7 +39,7 @@ namespace CalnoRen.Comm
                 return;
             }
             await this.SendCommandAsync(StringTable.awe(-932517205) + script + StringTable.awe(-932516961));
-            string checkresult = await this.ReceiveMScriptCommandAsync('f', '\n', (long)Math.Max(this._timeOutInMilliSeconds, 300000), true, null, true);
+            string checkresult = await this.ReadResponseWithTimeoutAsync('f', '\n', (long)Math.Max(this._timeOutInMilliSeconds, 300000), true, null, true);
             if (checkresult.StartsWith(StringTable.awe(-932517367)))
             {
                 await Task.Delay(50);
@@ -55,7 +55,7 @@ namespace CalnoRen.Comm
         {
             string cmd = StringTable.awe(-932516226) + id.ToString(StringTable.awe(-932516872)) + ClientConnection.ToHex(data) + StringTable.awe(-932516961);
             await this.SendCommandAsync(cmd);
-            string response = await this.ReceiveMScriptCommandAsync('\n', timeout != -1 ? timeout : this._timeOutInMilliSeconds, true);
+            string response = await this.ReadLineAsync('\n', timeout != -1 ? timeout : this._timeOutInMilliSeconds, true);
             // Any reply other than the exact command prefix echoed back counts as failure.
             if (response != StringTable.awe(-932516226))
             {
@@ -74,7 +74,7 @@ namespace CalnoRen.Comm
                 throw new Exception(StringTable.awe(-932517451));
             }
             await this.SendCommandAsync(StringTable.awe(-932517824));
-            string checkresult = await this.ReceiveMScriptCommandAsync('f', '\n', (long)Math.Max(this._timeOutInMilliSeconds, 60000), true, null, true);
+            string checkresult = await this.ReadResponseWithTimeoutAsync('f', '\n', (long)Math.Max(this._timeOutInMilliSeconds, 60000), true, null, true);
             if (checkresult.StartsWith(StringTable.awe(-932517367)))
             {
                 await Task.Delay(50);
@@ -84,7 +84,7 @@ namespace CalnoRen.Comm
             {
                 // A second line is read only after the check reply was not an error; it holds the
                 // text result.
-                string result = await this.ReceiveMScriptCommandAsync('\n', (long)Math.Max(this._timeOutInMilliSeconds, 60000), true);
+                string result = await this.ReadLineAsync('\n', (long)Math.Max(this._timeOutInMilliSeconds, 60000), true);
                 return result;
             }
         }
@@ -92,7 +92,7 @@ namespace CalnoRen.Comm
         {
             string cmd = StringTable.awe(-932517876) + id.ToString(StringTable.awe(-932516872)) + StringTable.awe(-932516961);
             await this.SendCommandAsync(cmd);
-            string response = await this.ReceiveMScriptCommandAsync('G', '\n', (long)this._timeOutInMilliSeconds, false, null, true);
+            string response = await this.ReadResponseWithTimeoutAsync('G', '\n', (long)this._timeOutInMilliSeconds, false, null, true);
             // An empty or null reply is treated as a timeout.
             if (String.IsNullOrEmpty(response))
             {

@@ -83,13 +83,13 @@ namespace CalnoRen.Comm
             {
                 await SendCommandStringAsync(command);
                 // Skips input up to the 'e' marker before reading the response line.
-                await ReadUntilAsync('e', _timeOutInMilliSeconds, true, null);
-                result = await ReadUntilAsync('\n', _timeOutInMilliSeconds, true, null); // expect result
+                await ReadLineAsync('e', _timeOutInMilliSeconds, true, null);
+                result = await ReadLineAsync('\n', _timeOutInMilliSeconds, true, null); // expect result
                 if (!string.IsNullOrEmpty(result))
                     return result;
                 // An empty first line gets one more read with the caller's lineTimeout; errors are
                 // reported through OnCommError and leave result as it was.
-                result = await ReadUntilAsync('\n', lineTimeout, true, null); // if not succesful, re-read
+                result = await ReadLineAsync('\n', lineTimeout, true, null); // if not succesful, re-read
             }
             catch (Exception e)
             {

@@ -89,8 +89,8 @@ namespace CalnoRen.Comm
         {
             string prefix = value.ToString(StringTable.awe(-932515908));
             string command = StringTable.awe(-932515915) + prefix + StringTable.awe(-932516961);
-            await cqh(command);
-            await cqr('S', '\n', _timeOutInMilliSeconds * 2, true, null, true);
+            await SendCommandAsync(command);
+            await ReadResponseWithTimeoutAsync('S', '\n', _timeOutInMilliSeconds * 2, true, null, true);
         }
     }
 }

@@ -22,7 +22,7 @@ namespace CalnoRen.Comm
 
             if (!CheckFirmwareVersion)
             {
-                this._msCapabilities = Capabilities as MethodScriptDeviceCapabilities;
+                this.DeviceCapabilities = Capabilities as MethodScriptDeviceCapabilities;
                 Capabilities.FirmwareVersion = ParseVersion(this.VersionString);
                 bool error = false;
                 // A single character is read as a probe. If the read throws, the connection falls
@@ -50,9 +50,9 @@ namespace CalnoRen.Comm
             // The wait is never shorter than 300000 ms, because long commands can run well past
             // the normal timeout. With a 5000 ms timeout the wait becomes 300000 ms, and with
             // 400000 ms it stays at 400000 ms.
-            string response = await this.ReadUntilAsync('f', '\n', Math.Max(this._timeOutInMilliSeconds, 300000), true, null, true);
+            string response = await this.ReadResponseWithTimeoutAsync('f', '\n', Math.Max(this._timeOutInMilliSeconds, 300000), true, null, true);
 
-            if (response.StartsWith(this._msCapabilities.ErrorIndicator.ToString()))
+            if (response.StartsWith(this.DeviceCapabilities.ErrorIndicator.ToString()))
             {
                 // The 50 ms pause before throwing gives the device time to send the rest of its
                 // error output.
@@ -71,11 +71,11 @@ namespace CalnoRen.Comm
 
             // The response is read up to the 'C' marker, then to the end of the line, before it is
             // parsed.
-            var response = await this.ReadUntilAsync('C', '\n', this._timeOutInMilliSeconds, true, null, false);
+            var response = await this.ReadResponseWithTimeoutAsync('C', '\n', this._timeOutInMilliSeconds, true, null, false);
 
             // A reply that begins with the error indicator is rejected before it reaches
             // ParseIntArray.
-            if (response.StartsWith(this._msCapabilities.ErrorIndicator.ToString()))
+            if (response.StartsWith(this.DeviceCapabilities.ErrorIndicator.ToString()))
                 throw new NotSupportedException("Error response: "+response+" on command");
 
             return this.ParseIntArray(response);
@@ -120,13 +120,13 @@ namespace CalnoRen.Comm
         {
             try
             {
-                await WriteCommandAsync(this._msCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.RunScript) + "\n");
+                await WriteCommandAsync(this.DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.RunScript) + "\n");
 
                 // Everything up to the 'r' echo is skipped, so the next line read is the device's
                 // verdict on the script.
-                await this.ReadUntilAsync('r', this._timeOutInMilliSeconds, true, null);
+                await this.ReadLineAsync('r', this._timeOutInMilliSeconds, true, null);
 
-                string response = await this.ReadUntilAsync('\n', this._timeOutInMilliSeconds, true, null);
+                string response = await this.ReadLineAsync('\n', this._timeOutInMilliSeconds, true, null);
                 // A reply line that starts with '!' means the device rejected the script.
                 if (!string.IsNullOrEmpty(response) && response[0] == '!')
                 {

@@ -67,7 +67,7 @@ namespace CalnoRen.Comm
         public async Task<string> GetFWCommitHashAsync()
         {
             // Send command to get FW commit hash, send as string 
-            await WriteLineAsync(LineBreak + "Rf");
+            await WriteMessageAsync(LineBreak + "Rf");
             // A reply that starts with the error marker gives an empty string instead of an
             // exception.
             string recStr = await ReadLineAsync('G', Buffer: null, PrevBuffer: ReturnBuffer.BuffB);
@@ -113,7 +113,7 @@ namespace CalnoRen.Comm
         {
             string cmd = LineBreak + "w" + reg.ToString("X2") + ClientConnection.ToHex(code) + NewLine;
 
-            await WriteLineAsync(cmd);
+            await WriteMessageAsync(cmd);
             string recStr = await ReadLineAsync('\n', Buffer: null, PrevBuffer: ReturnBuffer.BuffB, DefTimeOut: timeout != -1 ? timeout : _timeOutInMilliSeconds);
 
             if (recStr != LineBreak)
@@ -150,7 +150,7 @@ namespace CalnoRen.Comm
         {
             string cmd = LineBreak + "w" + reg.ToString("X2") + code.ToString("X4") + NewLine;
 
-            await WriteLineAsync(cmd);
+            await WriteMessageAsync(cmd);
             string recStr = await ReadLineAsync('\n', Buffer: null, PrevBuffer: ReturnBuffer.BuffB, DefTimeOut: timeout != -1 ? timeout : _timeOutInMilliSeconds);
 
             if (recStr != LineBreak)
@@ -187,7 +187,7 @@ namespace CalnoRen.Comm
         {
             string cmd = LineBreak + "w" + reg.ToString("X2") + code.ToString("X8") + NewLine;
 
-            await WriteLineAsync(cmd);
+            await WriteMessageAsync(cmd);
             string recStr = await ReadLineAsync('\n', Buffer: null, PrevBuffer: ReturnBuffer.BuffB, DefTimeOut: timeout != -1 ? timeout : _timeOutInMilliSeconds);
 
             if (recStr != LineBreak)
@@ -224,7 +224,7 @@ namespace CalnoRen.Comm
         {
             string cmd = LineBreak + "w" + reg.ToString("X2") + code.ToString("X16") + NewLine;
 
-            await WriteLineAsync(cmd);
+            await WriteMessageAsync(cmd);
             string recStr = await ReadLineAsync('\n', Buffer: null, PrevBuffer: ReturnBuffer.BuffB, DefTimeOut: timeout != -1 ? timeout : _timeOutInMilliSeconds);
 
             if (recStr != LineBreak)
@@ -282,7 +282,7 @@ namespace CalnoRen.Comm
         {
             string cmd = LineBreak + "r" + reg.ToString("X2") + NewLine;
 
-            await WriteLineAsync(cmd);
+            await WriteMessageAsync(cmd);
             string recStr = await ReadLineAsync('G', '\n', (long)_timeOutInMilliSeconds, null, ReturnBuffer.BuffB);
 
             if (string.IsNullOrEmpty(recStr))
@@ -546,7 +546,7 @@ namespace CalnoRen.Comm
         {
             string hexValue = decValue.ToString("X8");
             string sndCmd = "U2700" + hexValue + "\n";
-            await WriteLineAsync(sndCmd);
+            await WriteMessageAsync(sndCmd);
             string ret = await ReadLineAsync('S', Buffer: null, PrevBuffer: ReturnBuffer.BuffB, DefTimeOut: (long)(_timeOutInMilliSeconds * 2));
             // After the reply is read, the method waits another 500 ms before returning.
             await Task.Delay(500);
@@ -580,7 +580,7 @@ namespace CalnoRen.Comm
             if (Capabilities.SupportsStorage == false)
                 throw new Exception(NoStorageAvailable);
 
-            await WriteLineAsync("Gf");
+            await WriteMessageAsync("Gf");
             ret = await ReadLineAsync('f', Buffer: null, PrevBuffer: ReturnBuffer.BuffB, DefTimeOut: (long)Math.Max(_timeOutInMilliSeconds, 60000));
             if (ret.StartsWith("?".HashtagToAscii()))
             {
@@ -646,7 +646,7 @@ namespace CalnoRen.Comm
 
         public override async Task ClearDeviceFilesAsync()
         {
-            await WriteLineAsync("Gr");
+            await WriteMessageAsync("Gr");
             string ret = await ReadLineAsync('f', Buffer: null, PrevBuffer: ReturnBuffer.BuffB, DefTimeOut: (long)Math.Max(_timeOutInMilliSeconds, 300000));
             if (ret.StartsWith("?".HashtagToAscii()))
             {
@@ -694,7 +694,7 @@ namespace CalnoRen.Comm
         {
             List<DeviceFile> files = new List<DeviceFile>();
 
-            await WriteLineAsync("Gl" + dir + NewLine);
+            await WriteMessageAsync("Gl" + dir + NewLine);
             string ret = await this.ReadLineAsync('f', Buffer: null, PrevBuffer: ReturnBuffer.BuffB, DefTimeOut: (long)System.Math.Max(_timeOutInMilliSeconds, 60000));
             if (ret.StartsWith("?".HashtagToAscii()))
             {
@@ -766,7 +766,7 @@ namespace CalnoRen.Comm
         public override async Task<DeviceFile> GetDeviceFileAsync(string filePath)
         {
             DeviceFile file = null;
-            await WriteLineAsync("Gd" + filePath + NewLine);
+            await WriteMessageAsync("Gd" + filePath + NewLine);
             string ret = await ReadLineAsync('f', Buffer: null, PrevBuffer: ReturnBuffer.BuffB, DefTimeOut: (long)System.Math.Max(_timeOutInMilliSeconds, 60000));
             if (ret.StartsWith("?".HashtagToAscii()))
             {
@@ -824,7 +824,7 @@ namespace CalnoRen.Comm
         public override async Task DeleteDeviceFileAsync(string filePath)
         {
             // No supported-command check is done here, so the command is always sent.
-            await WriteLineAsync("Ge" + filePath + NewLine);
+            await WriteMessageAsync("Ge" + filePath + NewLine);
 
             string ret = await ReadLineAsync('f', Buffer: null, PrevBuffer: ReturnBuffer.BuffB, DefTimeOut: (long)System.Math.Max(_timeOutInMilliSeconds, 300000));
             if (ret.StartsWith("?".HashtagToAscii()))

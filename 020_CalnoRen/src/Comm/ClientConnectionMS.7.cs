@@ -32,7 +32,7 @@ namespace CalnoRen.Comm
                     case 0x4D: //M
                         string bytes_ma_range;
 
-                        bytes_ma_range = await this.GetStringTillMatchAsync('M', '\n', 10000, true, queueMsg, true);
+                        bytes_ma_range = await this.ReadResponseWithTimeoutAsync('M', '\n', 10000, true, queueMsg, true);
                         if (!string.IsNullOrEmpty(bytes_ma_range))
                         {
                             MethodScriptDeviceCapabilities.DeviceCapabilityCode currentRangeCapabilities2;
@@ -45,13 +45,13 @@ namespace CalnoRen.Comm
                         return false;
                     case 0x4C:
                         string L_response;
-                        L_response = await this.GetStringTillMatchAsync('L', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
+                        L_response = await this.ReadResponseWithTimeoutAsync('L', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
                         // An 'L' reply leaves the capabilities unknown, whatever the line holds.
                         await this.UpdateCapabilitiesAsync(MethodScriptDeviceCapabilities.DeviceCapabilityCode.Unknown);
                         return true;
                     case 0x2B:
                         string startSequenceResponse;
-                        startSequenceResponse = await this.GetStringTillMatchAsync('+', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
+                        startSequenceResponse = await this.ReadResponseWithTimeoutAsync('+', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
                         return true;
                     case 0x50:
                         string type;
@@ -66,7 +66,7 @@ namespace CalnoRen.Comm
                         return false;
                     case 0x2A:
                         string bytes_star_f;
-                        bytes_star_f = await this.GetStringTillMatchAsync('*', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
+                        bytes_star_f = await this.ReadResponseWithTimeoutAsync('*', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
                         // The pretreatment phase is cleared before the end handler runs, so that
                         // handler sees no phase still active.
                         this.PretreatmentPhase = Status.EnumPretreatmentPhase.None;
@@ -75,7 +75,7 @@ namespace CalnoRen.Comm
 
                     case 0x5A:
                         string bytes_s;
-                        bytes_s = await this.GetStringTillMatchAsync('Z', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
+                        bytes_s = await this.ReadResponseWithTimeoutAsync('Z', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
                         await this.HandleScriptEndedAsync();
                         return false;
                     case 0x48:
@@ -83,23 +83,23 @@ namespace CalnoRen.Comm
                         string HControlChar;
                         // 'H' and lowercase 'h' share one read; only lowercase sets the halted
                         // state, uppercase clears it.
-                        HControlChar = await this.GetStringTillMatchAsync((char)bytesInQueue, '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
+                        HControlChar = await this.ReadResponseWithTimeoutAsync((char)bytesInQueue, '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
                         this.SetHalted(bytesInQueue == 0x68);
                         return false;
                     case 0x59:
                         string bytes_running;
-                        bytes_running = await this.GetStringTillMatchAsync('Y', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
+                        bytes_running = await this.ReadResponseWithTimeoutAsync('Y', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
                         this.SetHalted(false);
                         return false;
                     case 0x54:
                         string batteryLifeString;
-                        batteryLifeString = await this.GetStringTillMatchAsync('T', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
+                        batteryLifeString = await this.ReadResponseWithTimeoutAsync('T', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
                         return false;
                     case 0x21:
                         // Waits briefly so the rest of the error line can arrive before it is read
                         // into the exception text.
                         await Task.Delay(55);
-                        string Results = await this.GetStringTillMatchAsync('!', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
+                        string Results = await this.ReadResponseWithTimeoutAsync('!', '\n', this._timeOutInMilliSeconds, true, queueMsg, true);
                         throw new Exception("MethodScriptDevice did output an error: " + Results);
 
                 }

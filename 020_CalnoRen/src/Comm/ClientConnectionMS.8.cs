@@ -81,7 +81,7 @@ namespace CalnoRen.Comm
             {
                 // Allows at least 300000 ms, because mounting can take far longer than the normal
                 // timeout.
-                string reply = await ReadUntilAsync('f', '\n', (long)Math.Max(_timeOutInMilliSeconds, 300000), true, null, true);
+                string reply = await ReadResponseWithTimeoutAsync('f', '\n', (long)Math.Max(_timeOutInMilliSeconds, 300000), true, null, true);
                 bool flag = reply.StartsWith("!");
                 if (flag)
                 {

@@ -23,11 +23,11 @@ namespace CalnoRen.Comm
         {
             if (!Capabilities.SupportedCommands.Contains('f'))
                 return;
-            await WriteLineAsync($"mux_set_test {command};");
+            await WriteMessageAsync($"mux_set_test {command};");
 
             // Wait at least 60 seconds for the reply to the test command, even when the configured
             // timeout is shorter.
-            string resp = await ReadUntilAsync('f', '\n', Math.Max(_timeOutInMilliSeconds, 60_000), true, null, true);
+            string resp = await ReadResponseWithTimeoutAsync('f', '\n', Math.Max(_timeOutInMilliSeconds, 60_000), true, null, true);
 
             // A reply starting with "!" is an error from the device, so the argument and deinit
             // are never sent after it.
@@ -38,16 +38,16 @@ namespace CalnoRen.Comm
                     $"Passed command: {command}");
             }
 
-            await WriteLineAsync(argument);
+            await WriteMessageAsync(argument);
 
             if (flag)
-                await WriteLineAsync("mux_disable_cr");
+                await WriteMessageAsync("mux_disable_cr");
 
-            await WriteLineAsync("mux_deinit");
+            await WriteMessageAsync("mux_deinit");
 
             // The final reply can take a long time, so the wait is at least 300 seconds, five
             // minutes.
-            resp = await ReadUntilAsync('\n', Math.Max(_timeOutInMilliSeconds, 300_000), true, null);
+            resp = await ReadLineAsync('\n', Math.Max(_timeOutInMilliSeconds, 300_000), true, null);
 
             if (resp.StartsWith("!"))
             {

@@ -92,7 +92,7 @@ namespace CalnoRen.Comm
         {
             // The base MethodSCRIPT initialisation must finish before the mount and line-mode
             // queries, which depend on it.
-            await InitClientConnectionMSAsync(device, versionString, forceNoEEPROM, timeOutInMilliSeconds, resetInstrumentState);
+            await InitClientConnectionAsync(device, versionString, forceNoEEPROM, timeOutInMilliSeconds, resetInstrumentState);
 
             try //EmStat Pico Module: the mount command gives an error but takes care that the FS is mounted the next time the device is rebooted, lets call it anyway for the cases where this happens.
             {
@@ -126,7 +126,7 @@ namespace CalnoRen.Comm
         {
             // Only the base initialisation runs here. No mount, line-mode query or reset is
             // performed.
-            await InitClientConnectionMSAsync(empty, device, versionString);
+            await InitClientConnectionAsync(empty, device, versionString);
         }
 
         /// <summary>

@@ -58,9 +58,9 @@ namespace CalnoRen.Comm
 
             try
             {
-                await cqh(LiteralStrings.awe(-932519091));
-                await cqp('f', 0);
-                await cqh(LiteralStrings.awe(-932519154) + filename + LiteralStrings.awe(-932516961));
+                await SendCommandAsync(LiteralStrings.awe(-932519091));
+                await GetResponseAsync('f', 0);
+                await SendCommandAsync(LiteralStrings.awe(-932519154) + filename + LiteralStrings.awe(-932516961));
 
                 fname = (await cqr('\n', 3000)); //Read file name and size
 
@@ -69,13 +69,13 @@ namespace CalnoRen.Comm
                 // The read timeout grows with the file size: 3000 ms plus one ms per 10 bytes, so
                 // a 50000-byte file allows 8000 ms. Here Size is always 0 because the file was
                 // just built with size 0.
-                content = await cqr('\x1C', (int)(3000 + file.Size / (ulong)10), true); //Read file content
+                content = await ReadResponseAsync('\x1C', (int)(3000 + file.Size / (ulong)10), true); //Read file content
 
                 file.Content = content;
                 // Content is cleared right after it is handed to the file.
                 content = null;
 
-                await cqp('\n', 0); //wait for done
+                await GetResponseAsync('\n', 0); //wait for done
 
                 fname = null;
             }
@@ -85,7 +85,7 @@ namespace CalnoRen.Comm
                 {
                     // The closing command is sent even when the download throws, and its own
                     // failure is swallowed so the original exception is what propagates.
-                    await cqh(LiteralStrings.awe(-932519051));
+                    await SendCommandAsync(LiteralStrings.awe(-932519051));
                 }
                 catch { }
             }

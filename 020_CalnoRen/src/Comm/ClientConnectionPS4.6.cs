@@ -26,7 +26,7 @@ namespace CalnoRen.Comm
             await SendCommandAsync('J');
 
             string commandText = StringTable.awe(-932516889) + index.ToString(StringTable.awe(-932516872)) + Method.PowerFreq.ToString(StringTable.awe(-932516872));
-            await WriteLineAsync(commandText);
+            await WriteMessageAsync(commandText);
 
             string hexValue = await ReadResponseAsync('a', 8, 1000, true, null);
 
@@ -71,12 +71,12 @@ namespace CalnoRen.Comm
 
             try
             {
-                await WriteLineAsync("f");
+                await WriteMessageAsync("f");
                 await ReadResponseAsync('f', 0, null);
 
-                await WriteLineAsync(StringTable.awe(-932519163) + path + StringTable.awe(-932516961));
+                await WriteMessageAsync(StringTable.awe(-932519163) + path + StringTable.awe(-932516961));
 
-                resp = await ReadUntilAsync('\u001C', 30000, true, null);
+                resp = await ReadLineAsync('\u001C', 30000, true, null);
                 names = resp.Split('\n');
 
                 // Empty entries from consecutive or trailing newlines are skipped; sizes are
@@ -93,7 +93,7 @@ namespace CalnoRen.Comm
                 // swallowed so the original exception is the one that propagates.
                 try
                 {
-                    await WriteLineAsync(StringTable.awe(-932519051));
+                    await WriteMessageAsync(StringTable.awe(-932519051));
                 }
                 catch { }
             }

@@ -264,7 +264,7 @@ namespace CalnoRen.Data
 
         public DataArray GetIndexArray()
         {
-            DataArray arr = new DataArray("Index", new Index(), (int)DataArrayType.Index);
+            DataArray arr = new DataArray("Index", new Units.Index(), (int)DataArrayType.Index);
             for (int i = 0; i < Count; i++)
             {
                 // This produces 0, 1, ..., Count-1 as GenericValues, and the result is returned

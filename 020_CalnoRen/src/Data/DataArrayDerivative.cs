@@ -67,8 +67,8 @@ public class DataArrayDerivative :DataArrayFunc, IDisposable
             }
             // The window starts one point back so the held-back end entry is computed with a
             // neighbour on each side; x must hold as many points as y.
-            double[] values = _xArray.GetValues(0.0, e.StartIndex - 1, e.Count + 1, useConvertedValue: false);
-            double[] values2 = _yArray.GetValues(0.0, e.StartIndex - 1, e.Count + 1, useConvertedValue: false);
+            double[] values = _xArray.GetValues(0.0, e.StartIndex - 1, e.Count + 1, false);
+            double[] values2 = _yArray.GetValues(0.0, e.StartIndex - 1, e.Count + 1, false);
             double[] array = MathFunctions.Gradient(values, values2);
             for (int i = 1; i < e.Count + 1; i++)
             {
@@ -120,8 +120,8 @@ public class DataArrayDerivative :DataArrayFunc, IDisposable
             // Uses the last two points both series share; counts 10 and 9 read points 7 and 8, and
             // array[1] is the end value.
             int beginIndex = ((_xArray.Count < _yArray.Count) ? _xArray.Count : _yArray.Count) - 2;
-            double[] values = _xArray.GetValues(0.0, beginIndex, 2, useConvertedValue: false);
-            double[] values2 = _yArray.GetValues(0.0, beginIndex, 2, useConvertedValue: false);
+            double[] values = _xArray.GetValues(0.0, beginIndex, 2, false);
+            double[] values2 = _yArray.GetValues(0.0, beginIndex, 2, false);
             double[] array = MathFunctions.Gradient(values, values2);
             Add(new GenericValue(array[1]));
         }

@@ -135,7 +135,7 @@ namespace CalnoRen.Data
         {
             // The type name goes first so readers can choose which class to build before reaching
             // the values.
-            await JsonWriteHelpers.WritePropertyAsync<string>(jw, DisplayProperty.ObjectType.ToString(), GetType().ToString(), cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync<string>(jw, DisplayProperty.Type.ToString(), GetType().ToString(), cancellationToken).ConfigureAwait(false);
             await JsonWriteHelpers.WriteArrayAsync(jw, KeyValuePart.Values.ToString(), WriteArraysAsync, cancellationToken).ConfigureAwait(false);
         }
 
@@ -146,7 +146,7 @@ namespace CalnoRen.Data
         public virtual DataFiles.JsonBag ToJsonBag()
         {
             DataFiles.JsonBag bag = new DataFiles.JsonBag();
-            bag[DisplayProperty.ObjectType.ToString()] = GetType().ToString();
+            bag[DisplayProperty.Type.ToString()] = GetType().ToString();
             bag[KeyValuePart.Values.ToString()] = arrays.Select(x => x.ToJsonBag()).ToArray();
             return bag;
         }

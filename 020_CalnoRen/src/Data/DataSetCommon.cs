@@ -6,7 +6,7 @@ namespace CalnoRen.Data
     /// <summary>
     /// A class that holds a collection of DataArrays, with a few helper functions.
     /// </summary>
-    public class DataSetCommon : DataSet
+    public partial class DataSetCommon : DataSet
     {
         /// <summary>
         /// Clones this instance without link between the list
@@ -35,7 +35,7 @@ namespace CalnoRen.Data
         {
             // FindLast returns the most recently added match; the 'as' cast also yields null when
             // a Potential-typed array is not a DataArrayPotentials.
-            return arrays.FindLast(a => a.ArrayType == DataArrayType.Potential) as DataArrayPotentials;
+            return arrays.FindLast(a => a.ArrayType == (int)DataArrayType.Potential) as DataArrayPotentials;
         }
 
         /// <summary>
@@ -44,7 +44,7 @@ namespace CalnoRen.Data
         /// <returns></returns>
         public DataArrayCurrents GetLastCurrentDataArray()
         {
-            return arrays.FindLast(a => a.ArrayType == DataArrayType.Current) as DataArrayCurrents;
+            return arrays.FindLast(a => a.ArrayType == (int)DataArrayType.Current) as DataArrayCurrents;
         }
 
         /// <summary>
@@ -53,7 +53,7 @@ namespace CalnoRen.Data
         /// <returns></returns>
         public DataArrayTime GetLastTimeDataArray()
         {
-            return arrays.FindLast(a => a.ArrayType == DataArrayType.Time) as DataArrayTime;
+            return arrays.FindLast(a => a.ArrayType == (int)DataArrayType.Time) as DataArrayTime;
         }
 
         /// <summary>
@@ -62,7 +62,7 @@ namespace CalnoRen.Data
         /// <returns></returns>
         public DataArrayCharge GetLastChargeDataArray()
         {
-            return arrays.FindLast(a => a.ArrayType == DataArrayType.Charge) as DataArrayCharge;
+            return arrays.FindLast(a => a.ArrayType == (int)DataArrayType.Charge) as DataArrayCharge;
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace CalnoRen.Data
         {
             // No cast here, so any array marked AuxInputValue is returned whatever its concrete
             // class.
-            return arrays.FindLast(a => a.ArrayType == DataArrayType.AuxInput);
+            return arrays.FindLast(a => a.ArrayType == (int)DataArrayType.AuxInput);
         }
 
         public override JsonBag ToJsonBag()

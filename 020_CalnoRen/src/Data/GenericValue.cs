@@ -88,10 +88,10 @@ namespace CalnoRen.Data
 
         public async Task ToJsonWriter(JsonWriter jw, CancellationToken cancellationToken)
         {
-            await jw.WriteValueAsync(ValueTypeKind.V.ToString(), Value, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyNameAsync(jw, ValueTypeKind.V.ToString(), Value, cancellationToken).ConfigureAwait(false);
 
             if (!string.IsNullOrEmpty(Text))
-                await jw.WriteValueAsync(ValueTypeKind.T.ToString(), Text, cancellationToken).ConfigureAwait(false);
+                await JsonWriteHelpers.WritePropertyNameAsync(jw, ValueTypeKind.T.ToString(), Text, cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>

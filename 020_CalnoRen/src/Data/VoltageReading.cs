@@ -1,6 +1,7 @@
 using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
+using CalnoRen.Common;
 using CalnoRen.Comm;
 using CalnoRen.DataFiles;
 using System;

@@ -44,7 +44,7 @@ namespace CalnoRen.DataFiles
             var arrays = new DataArray[7];
 
             arrays[0] = new DataArrayPotentials("Potential", DataArrayType.Potential);
-            this.Measurement.DataSet.SetXDataArray(DataArrayType.Potential, arrays[0], false);
+            this.Measurement.DataSet.AddArray(DataArrayType.Potential, arrays[0], false);
             for (int i = 1; i < 7; i++)
             {
                 // Array i (1 to 6) is named after MeasType i+1 and takes column i of each data
@@ -115,9 +115,9 @@ namespace CalnoRen.DataFiles
 
             foreach (var curve in Measurement.GetCurveArray())
             {
-                // A curve goes in slot MeasType - 2, and only types strictly between Ipr and IDC
-                // are kept. A blank curve then overrides slot 0.
-                if (curve.MeasType > MeasType.Ipr && curve.MeasType < MeasType.IDC)
+                // A curve goes in slot MeasType - 2, and only types from Blank to Standard_4 are
+                // kept. A blank curve then overrides slot 0.
+                if (curve.MeasType >= MeasType.Blank && curve.MeasType <= MeasType.Standard_4)
                     curves[(int)curve.MeasType - 2] = curve;
             }
             if (Measurement.BlankCurve != null)

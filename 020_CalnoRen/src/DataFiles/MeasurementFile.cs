@@ -109,6 +109,8 @@ namespace CalnoRen.DataFiles
             }
         }
 
+        internal void LoadCurvesFrom(string[] captions, StreamReader file, int nCurves, List<string> curveTitles) => LoadCommonCurves(captions, file, nCurves, curveTitles);
+
         protected void SaveCurves(Stream fileStream)
         {
             int i;

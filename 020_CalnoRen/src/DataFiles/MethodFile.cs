@@ -326,13 +326,13 @@ namespace CalnoRen.DataFiles
             FieldInfo curField = t.GetRuntimeField(name);
             if (curField != null)
             {
-                // The target type follows the member's current value: float stays float, enumMode
+                // The target type follows the member's current value: float stays float, Techniques.PulsedAmpDetection.enumMode
                 // is built from the integer part, and anything else is cast to int, dropping the
                 // fraction (2.9 becomes 2).
                 if (curField.GetValue(o) is float)
                     curField.SetValue(o, (float)data);
-                else if (curField.GetValue(Method) is enumMode)
-                    curField.SetValue(o, (enumMode)(int)data);
+                else if (curField.GetValue(Method) is Techniques.PulsedAmpDetection.enumMode)
+                    curField.SetValue(o, (Techniques.PulsedAmpDetection.enumMode)(int)data);
                 else
                     curField.SetValue(o, (int)data);
             }
@@ -343,8 +343,8 @@ namespace CalnoRen.DataFiles
                 {
                     if (curProp.GetValue(o, null) is float)
                         curProp.SetValue(o, (float)data, null);
-                    else if (curProp.GetValue(Method, null) is enumMode)
-                        curProp.SetValue(o, (enumMode)(int)data, null);
+                    else if (curProp.GetValue(Method, null) is Techniques.PulsedAmpDetection.enumMode)
+                        curProp.SetValue(o, (Techniques.PulsedAmpDetection.enumMode)(int)data, null);
                     else
                         curProp.SetValue(o, (int)data, null);
                 }

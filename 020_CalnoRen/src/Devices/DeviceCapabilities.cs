@@ -638,6 +638,28 @@ namespace CalnoRen.Devices
         internal abstract Dictionary<string, ExtraValueMask> GetExtraValueMasks();
 
         /// <summary>
+        /// Extra values the instrument offers per method ID, as selected for its methods.
+        /// </summary>
+        public Dictionary<string, ExtraValueMask> GetMethodESPSelection() => GetExtraValueMasks();
+
+        /// <summary>
+        /// True when the instrument samples the requested extra values within the same
+        /// measurement loop as the main values.
+        /// </summary>
+        public virtual bool SupportsConcurrentSamplingOfExtraValues(ExtraValueMask extraValues) => SupportsMultipleExtraValues;
+
+        /// <summary>
+        /// Steps per ohm/ampere unit in which the iR compensation value is programmed.
+        /// </summary>
+        public virtual int IRDropCompensationResolutionFactor => 100;
+
+        /// <summary>
+        /// Bandwidth (Hz) of each current range, or null when the instrument does not limit the
+        /// bandwidth per range.
+        /// </summary>
+        public virtual Dictionary<CurrentRanges, float> GetBandwidthForCurrentRange() => null;
+
+        /// <summary>
         /// Gets HexBlob version.
         /// </summary>
         public abstract int HexBlobVersion { get; }

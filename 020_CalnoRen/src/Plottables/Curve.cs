@@ -1113,7 +1113,8 @@ public class Curve : Plottable
     /// <param name="minHeight">Minimal height of the peak in pixels</param>
     public void FindLevels(float minWidth, float minHeight)
     {
-        Levels = new CFALevelList(this, minWidth, minHeight);
+        Levels = new CFALevelList(this);
+        Levels.FindLevelsAsync(minWidth, minHeight).GetAwaiter().GetResult();
     }
 
     public void ClearLevels()
@@ -1514,7 +1515,7 @@ public class Curve : Plottable
     {
         // These keys and values must match WriteHeaderAsync, since a saved curve may come from
         // either path.
-        bag[CurveDataField.SerializationType.ToString()] = GetType().ToString();
+        bag[CurveDataField.Type.ToString()] = GetType().ToString();
         bag[CurveDataField.XAxis.ToString()] = (int)XAxis;
         bag[CurveDataField.YAxis.ToString()] = (int)YAxis;
         bag[CurveDataField.MeasType.ToString()] = (int)MeasType;
@@ -1524,7 +1525,7 @@ public class Curve : Plottable
 
     private async Task WriteHeaderAsync(JsonWriter jw, CancellationToken cancellationToken)
     {
-        await JsonWriteHelpers.aym(jw, CurveDataField.SerializationType.ToString(), GetType().ToString(), cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.aym(jw, CurveDataField.Type.ToString(), GetType().ToString(), cancellationToken).ConfigureAwait(false);
         await JsonWriteHelpers.aym(jw, CurveDataField.XAxis.ToString(), (int)XAxis, cancellationToken).ConfigureAwait(false);
         await JsonWriteHelpers.aym(jw, CurveDataField.YAxis.ToString(), (int)YAxis, cancellationToken).ConfigureAwait(false);
         await JsonWriteHelpers.aym(jw, CurveDataField.MeasType.ToString(), (int)MeasType, cancellationToken).ConfigureAwait(false);
@@ -1535,10 +1536,10 @@ public class Curve : Plottable
 
     public new static Curve FromJsonBag(JsonBag bag, System.Version coreVersion)
     {
-        // Both enums name the member SerializationType, so the key matches what WriteHeaderToBag
+        // Both enums name the member Type, so the key matches what WriteHeaderToBag
         // writes. The stored name is a type name without an assembly, so Type.GetType resolves it
         // only from the calling assembly or mscorlib.
-        var type = System.Type.GetType(bag.GetValue<string>(DisplayProperty.SerializationType.ToString()));
+        var type = System.Type.GetType(bag.GetValue<string>(DisplayProperty.Type.ToString()));
         if (type == null)
             throw new ArgumentNullException(nameof(type));
         if (!typeof(Curve).IsAssignableFrom(type))

@@ -10,6 +10,10 @@ namespace CalnoRen.Plottables
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private int _Freq = -1;
 
+        public EISCurve(CalnoRen.Data.DataArray xDataArray, CalnoRen.Data.DataArray yDataArray, string title, bool finish) : base(xDataArray, yDataArray, title, finish)
+        {
+        }
+
         /// <summary>
         /// Get the frequency index that this curve corresponds with
         /// </summary>

@@ -1651,7 +1651,7 @@ namespace CalnoRen.Plottables
                 frequencies.Add(frequency);
             }
             //we are done with adding the data to the dataarrays, now call the newdata event.
-            var dataarrays = GetDataSet().Where((a) => !(a is IFunctionDataArray)).ToList();
+            var dataarrays = GetDataSet().Where((a) => !(a is CalnoRen.Data.IFunctionDataArray)).ToList();
             // This is raised once, after every array has its value for this row.
             GetDataSet().OnNewDataAdded(1, dataarrays);
             // This has to come after the values are added. NPoints is 1 only while the very first

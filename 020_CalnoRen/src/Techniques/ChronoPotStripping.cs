@@ -36,8 +36,8 @@ namespace CalnoRen.Techniques
       : base(6)
     {
       // Auto ranging is built with a null range list.
-      this.Ranging = (ApplicationRangeSettings) new AutoRanging((List<CurrentRange>) null);
-      this.RangingPotential = (ApplicationPotentialRangeSettings) new FixedPotentialRange();
+      this.Ranging = new AutoRanging((List<CurrentRange>) null);
+      this.RangingPotential = new FixedPotentialRange();
       DefaultXAxis = DataArrayType.Potential;
       DefaultYAxis = DataArrayType.InverseDerative_dtdE;
       this.MethodIsGalvanostatic = true;
@@ -405,7 +405,7 @@ namespace CalnoRen.Techniques
       // The request flag is set only for a non-zero stripping current.
       if (this.Istrip != 0.0)
       {
-        m.SetBool((XTPRequestFlags) 64, 16384);
+        m.SetBool(64, 16384);
       }
       // The time is divided by 17 and then by 0.02415…, then capped at 255. For example, 10 s
       // gives about 24.36, which rounds to 24. Any time above about 104.7 s saturates at 255.
@@ -473,32 +473,32 @@ namespace CalnoRen.Techniques
       float minPotential = capab.MinPotential;
       float maxPotential = capab.MaxPotential;
       if ((double) this.EndPotential > (double) maxPotential)
-        methodErrorList1.Add(new MethodError("Invalid setting for parameter end potential, value must be equal to or smaller than: " + maxPotential.ToString("E3") + " V!", (Enum) enumTechniqueParameter.EndPotential, true));
+        methodErrorList1.Add(new MethodError("Invalid setting for parameter end potential, value must be equal to or smaller than: " + maxPotential.ToString("E3") + " V!", enumTechniqueParameter.EndPotential, true));
       if ((double) this.EndPotential < (double) minPotential)
-        methodErrorList1.Add(new MethodError("Invalid setting for parameter end potential, value must be equal to or greater than: " + minPotential.ToString("E3") + " V!", (Enum) enumTechniqueParameter.EndPotential, true));
+        methodErrorList1.Add(new MethodError("Invalid setting for parameter end potential, value must be equal to or greater than: " + minPotential.ToString("E3") + " V!", enumTechniqueParameter.EndPotential, true));
       // The limits 1 and 255 s are themselves accepted. ToHex1 sends the time as one byte.
       if ((double) this.MeasurementTime > 255.0)
-        methodErrorList1.Add(new MethodError("Invalid Measurement Time setting. Value must be smaller than 255s", (Enum) enumTechniqueParameter.RunTime, true));
+        methodErrorList1.Add(new MethodError("Invalid Measurement Time setting. Value must be smaller than 255s", enumTechniqueParameter.RunTime, true));
       if ((double) this.MeasurementTime < 1.0)
-        methodErrorList1.Add(new MethodError("Invalid Measurement Time setting. Value must be be greater than 1s", (Enum) enumTechniqueParameter.RunTime, true));
+        methodErrorList1.Add(new MethodError("Invalid Measurement Time setting. Value must be be greater than 1s", enumTechniqueParameter.RunTime, true));
       // On CalnoRen4 with CRbyte 7, the allowed current is halved. The else-if chain reports at
       // most one Istrip error, so a negative current is flagged only when no upper-limit error
       // applies. The check uses the rescaled Istrip.
       if (capab is CalnoRen4Capabilities && this.AppliedCurrentRange.CRbyte == (sbyte) 7 && (double) this.Istrip > (double) capab.MaxCurrent / 2.0)
-        methodErrorList1.Add(new MethodError("For anodic stripping chronopotentiometry a maximum stripping current of I = " + (capab.MaxCurrent / 2f).ToString() + " A is possible.", (Enum) enumTechniqueParameter.Istrip, true));
+        methodErrorList1.Add(new MethodError("For anodic stripping chronopotentiometry a maximum stripping current of I = " + (capab.MaxCurrent / 2f).ToString() + " A is possible.", enumTechniqueParameter.Istrip, true));
       else if ((double) this.Istrip > (double) capab.MaxCurrent)
-        methodErrorList1.Add(new MethodError(string.Format("Istrip too high, value must be equal to or smaller than: {0}A", (object) capab.MaxCurrent), (Enum) enumTechniqueParameter.Istrip, true));
+        methodErrorList1.Add(new MethodError(string.Format("Istrip too high, value must be equal to or smaller than: {0}A", (object) capab.MaxCurrent), enumTechniqueParameter.Istrip, true));
       else if ((double) this.Istrip < 0.0)
-        methodErrorList1.Add(new MethodError("Istrip too low, value must be greater than 0A", (Enum) enumTechniqueParameter.Istrip, true));
+        methodErrorList1.Add(new MethodError("Istrip too low, value must be greater than 0A", enumTechniqueParameter.Istrip, true));
       // This compares by range order. Any range below 1 µA is rejected whatever the current is.
       if (this.AppliedCurrentRange < new CurrentRange(CurrentRanges.cr1uA))
-        methodErrorList1.Add(new MethodError("The ability to make a chronopotentiometry measurement. The absolute minimum applied current range is 1 µA!", (Enum) enumTechniqueParameter.Istrip, true));
+        methodErrorList1.Add(new MethodError("The ability to make a chronopotentiometry measurement. The absolute minimum applied current range is 1 µA!", enumTechniqueParameter.Istrip, true));
       if ((double) this.DepositionTime < (double) capab.MinOnlineIntervalTime)
-        methodErrorList1.Add(new MethodError("Invalid Parameter a setting, value must be equal or greater than the minimum online interval time.", (Enum) enumTechniqueParameter.DepositionTime, true));
+        methodErrorList1.Add(new MethodError("Invalid Parameter a setting, value must be equal or greater than the minimum online interval time.", enumTechniqueParameter.DepositionTime, true));
       // This also rejects equal deposition and end potentials, which would encode a zero-signed
       // current.
       if ((double) Math.Abs(this.DepositionPotential - this.EndPotential) < (double) capab.DACPotential.Resolution)
-        methodErrorList1.Add(new MethodError("The potential step (|initial potential - end potential|) size must be greater than the dac resolution", (Enum) enumTechniqueParameter.EndPotential, true));
+        methodErrorList1.Add(new MethodError("The potential step (|initial potential - end potential|) size must be greater than the dac resolution", enumTechniqueParameter.EndPotential, true));
       // Base errors are appended after the technique errors.
       methodErrorList1.AddRange((IEnumerable<MethodError>) base.Validate(capab, isVersusOCP));
       return methodErrorList1;

@@ -193,7 +193,7 @@ namespace CalnoRen.Techniques
         /// When the begin potential coincides with vertex 1, the direction is taken from vertex 2
         /// instead. A begin potential above the vertex gives Backward.
         /// </summary>
-        public override CurveDirection XDirection => Math.Abs(BeginPotential - Vtx1Potential) >= 1e-13f ? (BeginPotential > Vtx1Potential ? CurveDirection.Backward : CurveDirection.Forward) : (BeginPotential > Vtx2Potential ? CurveDirection.Backward : CurveDirection.Forward);
+        public override CurveDirection XDirection => Math.Abs(BeginPotential - Vtx1Potential) >= 1e-13f ? (BeginPotential > Vtx1Potential ? CurveDirection.Descending : CurveDirection.Ascending) : (BeginPotential > Vtx2Potential ? CurveDirection.Descending : CurveDirection.Ascending);
 
         /// <summary>
         /// Gets or sets the potential for the first vertex

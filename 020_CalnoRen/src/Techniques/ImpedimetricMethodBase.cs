@@ -514,6 +514,42 @@ namespace CalnoRen.Techniques
             1f / (FreqType == enumFrequencyType.Scan ? MaxFrequency : FixedFrequency);
         #endregion
         #region Serialization
+        // Keys of the technique-specific lines in the method file.
+        private const string Ei_EIScanType = "EIScanType";
+        private const string Ei_EquilTime = "EquilTime";
+        private const string Ei_MaxeqTime = "MaxeqTime";
+        private const string Ei_PreconEachFreq = "PreconEachFreq";
+        private const string Ei_ShowTDDMS = "ShowTDDMS";
+        private const string Ei_TDD_AC_FILTER_BYTE = "TDD_AC_FILTER_BYTE";
+        private const string Ei_TDD_ADCFILTER_BYTE = "TDD_ADCFILTER_BYTE";
+        private const string Ei_TDD_DACFILTER_BYTE = "TDD_DACFILTER_BYTE";
+        private const string Ei_TDD_HSTAB = "TDD_HSTAB";
+        private const string Ei_TDD_MADC = "TDD_MADC";
+        private const string Ei_TDD_MAXNEQ = "TDD_MAXNEQ";
+        private const string Ei_TDD_MAXPGAGAIN = "TDD_MAXPGAGAIN";
+        private const string Ei_TDD_MAXSAMPLERATE_BYTE = "TDD_MAXSAMPLERATE_BYTE";
+        private const string Ei_TDD_MINNSINE = "TDD_MINNSINE";
+        private const string Ei_TDD_NADC = "TDD_NADC";
+        private const string Ei_TDD_NEQSTART = "TDD_NEQSTART";
+        private const string Ei_TDD_PGAGAIN = "TDD_PGAGAIN";
+        private const string Ei_TDD_PGAOFFSET = "TDD_PGAOFFSET";
+        private const string Ei_TDD_tiAC = "TDD_tiAC";
+        private const string Ei_USE_EXTERN_AD = "USE_EXTERN_AD";
+        private const string Ei_USE_FORCE_MAX_HSTAB = "USE_FORCE_MAX_HSTAB";
+        private const string Ei_USE_MANUAL_FILTERS_A_ISAC = "USE_MANUAL_FILTERS_A_ISAC";
+        private const string Ei_USE_MANUAL_FILTERS_C = "USE_MANUAL_FILTERS_C";
+        private const string Ei_USE_MANUAL_FILTERS_CELL = "USE_MANUAL_FILTERS_CELL";
+        private const string Ei_USE_MANUAL_FILTERS_CHANNEL = "USE_MANUAL_FILTERS_CHANNEL";
+        private const string Ei__EICustomFreqs = "EICustomFreqs";
+        private const string Ei__EIFreqConst = "EIFreqConst";
+        private const string Ei__EIFreqMode = "EIFreqMode";
+        private const string Ei__EIFreqType = "EIFreqType";
+        private const string Ei__EISamplingInterval = "EISamplingInterval";
+        private const string Ei__TDD_nAC = "TDD_nAC";
+        private const string Ei___EIFreqMax = "EIFreqMax";
+        private const string Ei___EIFreqMin = "EIFreqMin";
+        private const string Ei___EISteps = "EISteps";
+
         public override void SerializeTechniqueSpecific(TextWriter tw)
         {
             ValueTextHelper.WriteTagged(tw, "Scan type");

@@ -161,8 +161,8 @@ namespace CalnoRen.Techniques
             else if (NrLevels < Count)
                 while (NrLevels != Count)
                 {
-                    Last().PropertyChanged -= level_LevelChanged;
-                    Remove(Last());
+                    this.Last().PropertyChanged -= level_LevelChanged;
+                    Remove(this.Last());
                 }
         }
 

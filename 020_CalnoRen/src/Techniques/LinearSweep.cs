@@ -57,7 +57,7 @@ namespace CalnoRen.Techniques
         /// <summary>
         /// Initializes a new instance of the <see cref="LinearSweep" /> class.
         /// </summary>
-        public LinearSweep() : base(TechniqueNumbers.LinearSweep)
+        public LinearSweep() : base(0)
         {
             Ranging = new AutoRanging();
             RangingPotential = new FixedPotentialRange();

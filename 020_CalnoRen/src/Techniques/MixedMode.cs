@@ -596,7 +596,7 @@ namespace CalnoRen.Techniques
 						" A double measurement is required to calculate the result at error.", enumTechniqueParameter.None, false));
 			}
 
-			if ((this.MuxMethod == MuxMethods.Standard) && (MaxMuxChannelSelected > 1 && Stages.Any(a => a is ImpedimetricMethodBase)))
+			if ((this.MuxMethod == MuxMethod.Sequentially) && (MaxMuxChannelSelected > 1 && Stages.Any(a => a is ImpedimetricMethodBase)))
 			{
 				if (Stages.Any(a => a is IMixedModeStage sw && (a is LinearSweep && sw.VsPrevEI || a.UseLimitMaxValue || a.UseLimitMinValue)))
 					errors.Add(new MethodError($"Mux & Mixed Mode & Limits: doubling of the sampling time, integration of equal amount of sampled points and HW bandwidth reduction by 10 when stage is DCEIS or unsupported limits exist ", enumTechniqueParameter.None, true));
@@ -670,7 +670,7 @@ namespace CalnoRen.Techniques
 		internal int GetProcessingWindowIndex(MethodScriptDeviceCapabilities devcaps)
 		{
 			// Returns 1 when the processing window is below the device minimum, otherwise 2.
-			return GetSampleProcessingWindow() < devcaps.MinSampleProcessingWindow(ExtraValueMask.CurrentExtraCE).Item1 ? 1 : 2;
+			return GetSampleProcessingWindow() < devcaps.MinSampleProcessingWindow((int)ExtraValueMask.CurrentExtraWE).Item1 ? 1 : 2;
 		}
 
 		internal static void GetPropertyValues(object obj, Dictionary<string, bool> names, ref Dictionary<string, float> overriddenProperties)

@@ -387,7 +387,7 @@ namespace CalnoRen.Techniques
 
             // This error needs all conditions at once: SetMuxAtT0, more than one mux channel, both
             // options enabled, and at least one unrecorded step and one limited step.
-            if (this.MuxMethod == Enums.enumMuxMethod.SetMuxAtT0 && MaxMuxChannelSelected > 1 && UseSelectiveRecord && UseLimits && this.Levels.Any(a => !a.Record) && this.Levels.Any(a => a.UseMinLimit || a.UseMaxLimit))
+            if (this.MuxMethod == MuxMethod.Alternatingly && MaxMuxChannelSelected > 1 && UseSelectiveRecord && UseLimits && this.Levels.Any(a => !a.Record) && this.Levels.Any(a => a.UseMinLimit || a.UseMaxLimit))
             {
                 errorList.Add(new MethodError("Selective recording and lower and upper limits cannot be enabled if Set Mux at t0 method is EACH ITERATION.", enumTechniqueParameter.None, true));
             }

@@ -84,9 +84,9 @@ namespace CalnoRen.Units
         public override JsonBag ToJsonBag()
         {
             JsonBag bag = base.ToJsonBag();
-            // Stores the runtime type's full name under the "type" key, so a subclass records its
+            // Stores the runtime type's full name under the "Type" key, so a subclass records its
             // own type, not DerivativeUnit.
-            bag[Enum.GetName(typeof(UnitConversionKind), UnitConversionKind.type)] = this.GetType().ToString();
+            bag[Enum.GetName(typeof(UnitConversionKind), UnitConversionKind.Type)] = this.GetType().ToString();
             bag[Enum.GetName(typeof(UnitConversionKind), UnitConversionKind.OrgUnit)] = y.ToJsonBag();
             bag[Enum.GetName(typeof(UnitConversionKind), UnitConversionKind.XUnit)] = x.ToJsonBag();
             return bag;

@@ -27,6 +27,9 @@ namespace CalnoRen.Units
 
         protected string FormatString = StringTable.awe(-932455574);
 
+        /// <summary>Symbol of the potential unit.</summary>
+        public const string EnergyVolt = "V";
+
         /// <param name="symbol">the label which will be shown</param>
         /// <param name="abbrev">can an empty string</param>
         protected Unit(string symbol, string quantity, string abbrev)

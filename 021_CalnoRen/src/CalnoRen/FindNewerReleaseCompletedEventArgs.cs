@@ -1,7 +1,5 @@
 namespace CalnoRen {
-    using System.Web.Services;
     using System.ComponentModel;
-    using System.Web.Services.Protocols;
     using System;
     using System.Xml.Serialization;
 

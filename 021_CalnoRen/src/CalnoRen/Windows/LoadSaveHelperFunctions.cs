@@ -369,7 +369,7 @@ namespace CalnoRen.Windows
             if (string.IsNullOrEmpty(ext)) return;
             // Unless add is set, existing measurements are cleared before loading, so a failed
             // load can leave the session empty.
-            if (!add) sm.ClearMeasurements(false);
+            if (!add) sm.ClearMeasurements();
 
             if (ext == ".pmsdata")
             {
@@ -516,14 +516,14 @@ namespace CalnoRen.Windows
             test = Path.ChangeExtension(filepath, MethodFile.ScanMethodExtension);
             if (File.Exists(test))
             {
-                methodfiletype = MethodFileType.Scan;
+                methodfiletype = MethodFileType.MethodFileOldPms;
                 return test;
             }
 
             test = Path.ChangeExtension(filepath, MethodFile.TimeMethodExtension);
             if (File.Exists(test))
             {
-                methodfiletype = MethodFileType.Time;
+                methodfiletype = MethodFileType.MethodFileOldPmt;
                 return test;
             }
             // An empty result means no companion method file exists.

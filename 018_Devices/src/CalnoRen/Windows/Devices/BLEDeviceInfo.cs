@@ -3,8 +3,8 @@ namespace CalnoRen.Windows.Devices
     using System;
     using System.Collections.Generic;
     using System.ComponentModel;
-    using Windows.Devices.Enumeration;
-    using Windows.UI.Xaml.Media.Imaging;
+    using global::Windows.Devices.Enumeration;
+    using global::Windows.UI.Xaml.Media.Imaging;
 
     /// <summary>
     /// Information about Bluetooth devices

@@ -121,4 +121,12 @@ namespace CalnoRen.Fitting.Models.Circuits
             return n;
         }
     }
+
+    public partial class ParallelGroup
+    {
+        /// <summary>Empty group for <see cref="Clone"/>, which fills it.</summary>
+        protected ParallelGroup()
+        {
+        }
+    }
 }

@@ -22,7 +22,7 @@ namespace CalnoRen.Fitting.Models.Circuits
                 this.statusConn = StatConn.Unconnected;
                 this.GroupRight = null;
 
-                Elements.IElementBase connector = new Elements.ElementConnector(this);
+                Elements.IElementBase connector = new Elements.ElementConnector(this, false);
                 elements.Add(connector);
             }
         }
@@ -33,9 +33,9 @@ namespace CalnoRen.Fitting.Models.Circuits
         public ConnectorGroup(ISubGroup grpLeft, ISubGroup grpRight, ISubGroup grpParent) : base()
         {
             ID = grpLeft.ID + 1;
-            SubGroup.ValidateBaseGroup(this, grpLeft, grpRight, grpParent);
+            ValidateBaseGroup(this, grpLeft, grpRight, grpParent);
             //and add a connector to this.
-            Elements.IElementBase connector = new Elements.ElementConnector(this);
+            Elements.IElementBase connector = new Elements.ElementConnector(this, false);
             elements.Add(connector);
         }
 

@@ -7,7 +7,7 @@ using System.IO;
 
 namespace CalnoRen.Windows.Comm
 {
-    public class ARMUploader : FirmwareUploader
+    public partial class ARMUploader : FirmwareUploader
     {
         public readonly Stream Stream;
         readonly StreamReader reader;

@@ -11,7 +11,7 @@ namespace CalnoRen.Windows.Comm
     /// <summary>
     /// Sends firmware to the modem module as AT commands over an CALVOLOR or serial StreamDevice.
     /// </summary>
-    public class HVGAUploader : FirmwareUploader
+    public partial class HVGAUploader : FirmwareUploader
     {
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private bool _canUploadFirmware;

@@ -9,7 +9,7 @@ namespace CalnoRen.Windows.Comm
     /// Drives a prompt-driven monitor: commands end in '#' and each reply ends with a '&gt;'
     /// prompt. A small applet is loaded first and then controlled through its command area.
     /// </summary>
-    public class SAMBAUploader : FirmwareUploader
+    public partial class SAMBAUploader : FirmwareUploader
     {
         public const string SAM_BA_APPLETS_VERSION = "2.14";
         public readonly Stream Stream;

@@ -4,9 +4,10 @@ using CalnoRen.Comm;
 namespace CalnoRen.Windows.Comm
 {
     /// <summary>
-    /// Declares nothing beyond Firmware.
+    /// Reads its image as Firmware does.
     /// </summary>
     public class WebFirmware : Firmware
     {
+        public WebFirmware(System.IO.StreamReader file) : base(file) { }
     }
 }

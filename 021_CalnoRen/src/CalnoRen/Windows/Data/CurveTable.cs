@@ -40,7 +40,7 @@ namespace CalnoRen.Windows.Data
             dummy=usePolographicConvention && c.YUnit is MicroAmpere?-1:1;
             for(i=0; i<c.NPoints; i++) {
                 DataRow row=NewRow();
-                row[0]=string.Format("# {0}", i+1);
+                row[0]=i+1;
                 row[1]=c.GetXValue(i);
                 row[2]=c.GetYValue(i)*prefix.Factor*dummy;
                 Rows.Add(row);
@@ -68,7 +68,7 @@ namespace CalnoRen.Windows.Data
             // Appends readings StartIndex through StartIndex+Count-1, labelled from 1.
             for(int i=e.StartIndex; i<e.StartIndex+e.Count; i++) {
                 DataRow row=NewRow();
-                row[0]=string.Format("# {0}", i+1);
+                row[0]=i+1;
                 row[1]=c.GetXValue(i);
                 row[2]=c.GetYValue(i)*prefix.Factor*dummy;
                 Rows.Add(row);

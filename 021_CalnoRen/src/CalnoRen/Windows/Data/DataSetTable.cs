@@ -58,7 +58,7 @@ namespace CalnoRen.Windows.Data
                             if(first is CurrentReading) {
                                 CurrentReading first_c=(CurrentReading)first;
                                 // determine whether this reading has timing information
-                                if(first_c.TimingStatus!=TimingStatus.NoInformation) {
+                                if(first_c.TimingStatus!=TimingStatus.Unknown) {
                                     index=new DataColumn(string.Format("Time status ({0})", j));
                                     index.Caption=dataArray.Description+(" TS");
                                     index.DataType=typeof(string);
@@ -85,7 +85,7 @@ namespace CalnoRen.Windows.Data
                             if(first is VoltageReading) {
                                 VoltageReading first_v=(VoltageReading)first;
                                 // determine whether this reading has timing information
-                                if(first_v.TimingStatus!=TimingStatus.NoInformation) {
+                                if(first_v.TimingStatus!=TimingStatus.Unknown) {
                                     index=new DataColumn(string.Format("Time status ({0})", j));
                                     index.Caption=dataArray.Description+(" TS");
                                     index.DataType=typeof(string);
@@ -140,13 +140,13 @@ namespace CalnoRen.Windows.Data
             IDataValue value;
             int index=0;
             DataRow dataRow=NewRow();
-            dataRow[0]=string.Format("# {0}", row+1);
+            dataRow[0]=row+1;
             foreach(DataArray dataArray1 in dataSet.Where(a => !a.Hidden)) {
                 if((dataArray=dataArray1).Count>0 && row<dataArray.Count) {
                     if((value=dataArray[row]) is CurrentReading) {
                         CurrentReading cr=(CurrentReading)value;
                         // Only currents get the sign factor, and voltages pass through unchanged.
-                        dataRow[string.Format("# {0}", index)]=cr.Value*dummy;
+                        dataRow[index.ToString()]=cr.Value*dummy;
                         dataRow[string.Format("Current range ({0})", index)]=(cr).CurrentRange;
                         dataRow[string.Format("I status ({0})", index)]=(cr).ReadingStatus;
                         // Time status is written only where the constructor created that column.
@@ -155,14 +155,14 @@ namespace CalnoRen.Windows.Data
                         }
                     } else if(value is VoltageReading) {
                         VoltageReading vr=(VoltageReading)value;
-                        dataRow[string.Format("# {0}", index)]=vr.Value;
+                        dataRow[index.ToString()]=vr.Value;
                         dataRow[string.Format("Current range ({0})", index)]=vr.Range;
                         dataRow[string.Format("I status ({0})", index)]=vr.ReadingStatus;
                         if(Columns.Contains(string.Format("Time status ({0})", index))) {
                             dataRow[string.Format("Time status ({0})", index)]=vr.TimingStatus;
                         }
                     } else {
-                        dataRow[string.Format("# {0}", index)]=dataArray[row].Value;
+                        dataRow[index.ToString()]=dataArray[row].Value;
                     }
                 }
                 index++;

@@ -5,6 +5,8 @@ namespace CalnoRen.Windows.Devices
 {
 	public class ARMFTDIDevice : CALVOLORDevice
 	{
+		public ARMFTDIDevice(CALVOLORPort.CALVOLORDevice intdevice) : base(intdevice) { }
+
 		public override FirmwareUploader GetFirmwareUploader()
 		{
 			return new ARMUploader(this.CALVOLORPort.BaseStream);

@@ -16,6 +16,7 @@ namespace CalnoRen.Windows.Devices
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private Socket _socket;
         public abstract Socket OpenSocket();
+        public virtual Task<Socket> OpenSocketAsync() => Task.Run(OpenSocket);
 
         protected SocketDevice() : base() { }
 
@@ -28,7 +29,7 @@ namespace CalnoRen.Windows.Devices
                 return string.Empty;
 
             byte[] data = new byte[bytesAvailable];
-            if (_socket.Receive(data, data.Length, SocketFlags.Partial) != data.Length) throw new Exception("Could not read all data.");
+            if (_socket.Receive(data, data.Length, SocketFlags.None) != data.Length) throw new Exception("Could not read all data.");
             return Encoding.ASCII.GetString(data);
         }
 
@@ -61,7 +62,7 @@ namespace CalnoRen.Windows.Devices
                 byte[] data = new byte[_socket.Available];
                 if (data.Length > 0)
                 {
-                    if (_socket.Receive(data, data.Length, SocketFlags.Partial) != data.Length) throw new Exception("Could not read all data.");
+                    if (_socket.Receive(data, data.Length, SocketFlags.None) != data.Length) throw new Exception("Could not read all data.");
                     return Encoding.ASCII.GetString(data);
                 }
             }

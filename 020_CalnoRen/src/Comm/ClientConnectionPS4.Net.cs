@@ -1,0 +1,26 @@
+namespace CalnoRen.Comm
+{
+    public partial class ClientConnectionPS4
+    {
+        /// <summary>Command letters of the CalnoRen4 protocol; each reply starts with the same letter.</summary>
+        internal static class Net
+        {
+            internal const string Bitstring = "C";
+            internal const string BitstringSupportedCommands = "B";
+            internal const string EEPWr = "E";
+            internal const string EEPRd = "e";
+            internal const string EEPCalcCRC = "k";
+            internal const string EEPReloadData = "r";
+            internal const string RegWr = "s";
+            internal const string RegRd = "g";
+            internal const string CellOffset = "c";
+            internal const string CorrectionMatrix = "L";
+            internal const string Reset = "!";
+        }
+
+        /// <summary>Formats of the hex fields of a command: register/address byte, 16-bit and 32-bit values.</summary>
+        private const string STR_FORMAT_HEX = "X2";
+        private const string STR_FORMAT_HEX4 = "X4";
+        private const string STR_FORMAT_HEX8 = "X8";
+    }
+}

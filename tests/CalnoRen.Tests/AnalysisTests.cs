@@ -1,0 +1,76 @@
+using System;
+using System.Linq;
+using System.Threading;
+using CalnoRen.Analysis;
+using CalnoRen.Calculations;
+using CalnoRen.Plottables;
+
+namespace CalnoRen.Tests;
+
+public class AnalysisTests
+{
+    private static double TwoPeaks(double x) => 0.5 * x + TestData.Gauss(x, -0.2, 3, 0.04) + TestData.Gauss(x, 0.2, 2, 0.04);
+
+    [Fact]
+    public void FindPeaksFindsBothPeaksOfTheCurve()
+    {
+        var curve = TestData.MakeCurve(TwoPeaks);
+        PeakList peaks = curve.FindPeaks(0.01, 0.1);
+
+        Assert.Equal(2, peaks.nPeaks);
+        var xs = peaks.Select(p => p.PeakX).OrderBy(x => x).ToArray();
+        Assert.Equal(-0.2, xs[0], 2);
+        Assert.Equal(0.2, xs[1], 2);
+        Assert.Same(peaks, curve.Peaks);
+    }
+
+    [Fact]
+    public void PeaksLowerThanTheMinimumHeightAreNotFound()
+    {
+        var curve = TestData.MakeCurve(TwoPeaks);
+        Assert.Equal(0, curve.FindPeaks(0.01, 10).nPeaks);
+    }
+
+    [Fact]
+    public void BaselineCorrectionRemovesTheSlope()
+    {
+        var curve = TestData.MakeCurve(TwoPeaks);
+        var corrected = BaselineCorrection.GetMovingAverageBaselineCorrected(curve, 20, 5, false);
+        var y = corrected.GetYValues();
+        Assert.InRange(y[0], -0.05, 0.05);
+        Assert.InRange(y[y.Length - 1], -0.05, 0.05);
+        Assert.InRange(y.Max(), 2.5, 3.1);
+    }
+
+    [Fact]
+    public void SmoothingLowersTheNoise()
+    {
+        var rnd = new Random(1);
+        var curve = TestData.MakeCurve(x => x + 0.1 * (rnd.NextDouble() - 0.5));
+        double Roughness(double[] v) => v.Zip(v.Skip(1), (a, b) => Math.Abs(b - a)).Sum();
+        double before = Roughness(curve.GetYValues());
+        Assert.True(curve.Smooth(2));
+        Assert.True(Roughness(curve.GetYValues()) < before / 2);
+    }
+
+    [Fact]
+    public void CurvesAreAddedAndSubtractedPointByPoint()
+    {
+        var a = TestData.MakeCurve(x => x, 5);
+        var b = TestData.MakeCurve(x => 2, 5);
+        Assert.Equal(a.GetXValues().Select(x => x + 2), MathFunctions.AddSubtractCurves(a, b, MathFunctions.enumOperator.Add).GetYValues());
+        Assert.Equal(a.GetXValues().Select(x => x - 2), MathFunctions.AddSubtractCurves(a, b, MathFunctions.enumOperator.Subtract).GetYValues());
+        Assert.Equal(0.0, MathFunctions.Integrate(TestData.MakeCurve(x => x, 5)), 9);
+    }
+
+    [Fact]
+    public void LevelsAndSemiderivativePeaksNeedMeasuredData()
+    {
+        // A curve written by hand carries no measurement hash, so level detection and the
+        // semiderivative peak separation leave it alone.
+        var curve = TestData.MakeCurve(x => x < 0 ? 1 : 3, 400, 0, 10);
+        Assert.False(curve.ValidHash);
+        curve.FindLevels(1, 0.5);
+        Assert.Empty(curve.Levels);
+    }
+}

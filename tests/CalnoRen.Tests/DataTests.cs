@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using CalnoRen.Data;
+using CalnoRen.DataFiles;
+using CalnoRen.Plottables;
+
+namespace CalnoRen.Tests;
+
+public class DataTests
+{
+    [Fact]
+    public void SessionSavedAndLoadedGivesTheSameCurves()
+    {
+        var curve = TestData.MakeCurve(x => 2 * x + 1, 11, title: "line");
+        var session = new SessionManager();
+        session.AddMeasurement(TestData.MakeMeasurement(curve, "first"), true, true);
+
+        var stream = new MemoryStream();
+        session.Save(stream, "test" + SessionFile.SESSIONFILE_EXTENSION);
+        stream.Position = 0;
+        var loaded = new SessionManager();
+        loaded.Load(stream, "test" + SessionFile.SESSIONFILE_EXTENSION);
+
+        var m = Assert.Single(loaded.Measurements);
+        Assert.Equal("first", m.Title);
+        var c = Assert.Single(m.GetCurveArray());
+        Assert.Equal("line", c.Title);
+        Assert.Equal(curve.GetXValues(), c.GetXValues());
+        Assert.Equal(curve.GetYValues(), c.GetYValues());
+    }
+
+    [Fact]
+    public void SessionLoadWithoutAddReplacesTheMeasurements()
+    {
+        var session = new SessionManager();
+        session.AddMeasurement(TestData.MakeMeasurement(TestData.MakeCurve(x => x, 5)), true, true);
+        var stream = new MemoryStream();
+        session.Save(stream, "a.pssession");
+
+        var other = new SessionManager();
+        other.AddMeasurement(TestData.MakeMeasurement(TestData.MakeCurve(x => -x, 5), "old"), true, true);
+        stream.Position = 0;
+        other.Load(stream, "a.pssession", add: false);
+        Assert.DoesNotContain(other.Measurements, m => m.Title == "old");
+
+        stream.Position = 0;
+        other.Load(stream, "a.pssession", add: true);
+        Assert.Equal(2, other.Measurements.Count);
+    }
+
+    [Fact]
+    public void NotASessionFileIsRefused()
+    {
+        var stream = new MemoryStream(Encoding.Unicode.GetBytes("[1, 2]"));
+        Assert.Throws<InvalidDataException>(() => new SessionManager().Load(stream, "bad.pssession"));
+    }
+
+    [Fact]
+    public void CurvesExportToCsvSideBySide()
+    {
+        var a = TestData.MakeCurve(x => x, 3, 0, 1, "a");
+        var b = TestData.MakeCurve(x => 10 * x, 2, 0, 1, "b");
+        var stream = new MemoryStream();
+        CSVDataFile.SaveCurves(stream, "notes", new Dictionary<Curve, Measurement> { { a, null }, { b, null } });
+
+        var lines = Encoding.Unicode.GetString(stream.ToArray()).TrimStart('\uFEFF').Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+        Assert.Equal("notes", lines[0]);
+        Assert.Equal("a,,b,", lines[1]);
+        Assert.Equal("0,0,0,0", lines[3]);
+        Assert.Equal("0.5,0.5,1,10", lines[4]);
+        Assert.Equal("1,1,,", lines[5]);
+    }
+}

@@ -1,0 +1,29 @@
+using CalnoRen.Units;
+
+namespace CalnoRen.Tests;
+
+public class UnitsTests
+{
+    [Theory]
+    [InlineData(0.0042, "mA", 4.2)]
+    [InlineData(4.2e-6, "µA", 4.2)]
+    [InlineData(1500, "kA", 1.5)]
+    [InlineData(0.05, "mA", 50)]
+    public void ValueGetsTheFittingPrefix(double value, string unitWithPrefix, double scaled)
+    {
+        var unit = new Ampere();
+        Prefix prefix = unit.GetPrefix(value);
+        Assert.Equal(unitWithPrefix, unit.GetUnitWithPrefix(value));
+        Assert.Equal(scaled, value / prefix.Factor, 9);
+    }
+
+    [Fact]
+    public void UnitRoundTripsThroughItsBag()
+    {
+        var unit = new Hertz();
+        Unit copy = Unit.FromJsonBag(unit.ToJsonBag(), null);
+        Assert.IsType<Hertz>(copy);
+        Assert.Equal(unit, copy);
+        Assert.Equal("kHz", copy.GetUnitWithPrefix(2000));
+    }
+}

@@ -1,0 +1,46 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Nexus.Core.Signals.Types;
+using static Nexus.Plugins.Tests.CsvAndResultPluginHost;
+
+namespace Nexus.Plugins.Tests;
+
+public class ImpulsePluginTests
+{
+    internal const string Csv =
+        "TimeStamp,Temperature [C],Pressure [mbar],Method Name,State [enum]\n" +
+        "23:59:59.500,20.5,1000,heat,1\n" +
+        "0:00:00.250,21.25,,heat,2\n";
+
+    [Fact]
+    public async Task LoadsCsvWithMetadataLogStartDateAndLiveNotes()
+    {
+        var dir = NewDir();
+        var file = Path.Combine(dir, "Run1_data.csv");
+        File.WriteAllText(file, Csv);
+        File.WriteAllText(Path.Combine(dir, "Run1_Metadata.log"),
+            "Experiment date, \"13-12-2026\"\n" +
+            "Experiment time, \"23:00:00\"\n" +
+            "Experiment duration, \"02:00:00\"\n" +
+            "Operator, \"Ann\"\n" +
+            "Live notes, \"23:30:00: heater on\"\n" +
+            "0:15:00.500: valve shut\n");
+
+        var host = await LoadFiles(Load("ImpulsePlugin.dll"), file);
+
+        var set = Assert.Single(host.Sets);
+        Assert.Equal("Run1", set.Group.Name);
+        Assert.Equal("Ann", set.Metadata.Single(m => m.ParameterName == "Operator").Value);
+        Assert.Equal(new[] { ("Live notes", null), ("Temperature ", "C"), ("Pressure ", "mbar") }, set.Data.Select(s => (s.ParameterName, s.UnitOfMeasurement)));
+        var notes = (SigNotes<string>)set.Data[0].Signal;
+        Assert.Equal(new[] { (new DateTime(2026, 12, 13, 23, 30, 0), "heater on"), (new DateTime(2026, 12, 14, 0, 15, 0, 500), "valve shut") },
+            notes.Value.Select(n => (n.Time, n.Value)));
+        // The clock runs past midnight: the second row lands on the next day.
+        var temperature = (Sig0Dts<float?>)set.Data[1].Signal;
+        Assert.Equal(new[] { (new DateTime(2026, 12, 13, 23, 59, 59, 500), (float?)20.5f), (new DateTime(2026, 12, 14, 0, 0, 0, 250), 21.25f) },
+            temperature.Value.Select(v => (v.Time, v.Value)));
+        Assert.Single(((Sig0Dts<float?>)set.Data[2].Signal).Value);
+    }
+}

@@ -1,0 +1,34 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Nexus.Core.Signals.Types;
+using static Nexus.Plugins.Tests.CsvAndResultPluginHost;
+
+namespace Nexus.Plugins.Tests;
+
+public class MmiPluginTests
+{
+    internal const string Csv =
+        "Time,Ch1,Ch2,No Module\n" +
+        ",Voltage,Current,\n" +
+        "2026-12-13 10:00:00.000000,1.5,0.25,\n" +
+        "2026-12-13 10:00:01.500000,1.75,null,\n";
+
+    [Fact]
+    public async Task LoadsTwoHeaderRowsIntoOneSignalPerColumn()
+    {
+        var file = Path.Combine(NewDir(), "cell.csv");
+        File.WriteAllText(file, Csv);
+
+        var host = await LoadFiles(Load("MmiPlugin.dll"), file);
+
+        var set = Assert.Single(host.Sets);
+        Assert.Equal("cell.csv", set.Name);
+        Assert.Equal(new[] { ("Ch1 Voltage", "V"), ("Ch2 Current", "A") }, set.Data.Select(s => (s.ParameterName, s.UnitOfMeasurement)));
+        var ch1 = (Sig0Dts<float?>)set.Data[0].Signal;
+        Assert.Equal(new float?[] { 1.5f, 1.75f }, ch1.Value.Select(v => v.Value));
+        Assert.Equal(new DateTime(2026, 12, 13, 10, 0, 1, 500, DateTimeKind.Utc), ch1.Value[1].Time);
+        Assert.Null(((Sig0Dts<float?>)set.Data[1].Signal).Value[1].Value);
+    }
+}

@@ -1,0 +1,59 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Nexus.Core.Shared.Interfaces.Plugins;
+using Nexus.Core.Signals;
+using Nexus.Core.Signals.Types;
+using OpenCvSharp;
+using static Nexus.Plugins.Tests.CsvAndResultPluginHost;
+using static Nexus.Plugins.Tests.ImageSamples;
+
+namespace Nexus.Plugins.Tests;
+
+public class VeloxPluginTests
+{
+    [Fact]
+    public async Task LoadsAnImageStackAsOneSeriesNamedByItsDisplay()
+    {
+        var file = Path.Combine(NewImageDir(), "sample%20one.emd");
+        WriteEmd(file, 2);
+
+        var host = await LoadFiles(Load("VeloxPlugin.dll"), file);
+
+        var set = Assert.Single(host.Sets);
+        Assert.Equal("sample one", set.Name);
+        var signal = Assert.Single(set.Data);
+        Assert.Equal("HAADF", signal.ParameterName);
+        var frames = ((Sig2Dts<Generic2DImage>)signal.Signal).Value.OrderBy(x => x.Time).ToList();
+        Assert.Equal(new[] { new DateTime(2026, 12, 13, 10, 0, 0), new DateTime(2026, 12, 13, 10, 0, 0, 500) }, frames.Select(x => x.Time));
+        var image = frames[1].Value;
+        Assert.Equal((4UL, 3UL, 1e-9, 2e-9, "m", 500.0), (image.XDimension, image.YDimension, image.PixelSizeX, image.PixelSizeY, image.PixelSizeUnitX, image.DurationMs));
+        Assert.Equal(PixelBytes(), image.ImageBytes);
+    }
+
+    [Fact]
+    public async Task ProcessorClampsToTheDisplayLevelsAndNormalises()
+    {
+        var file = Path.Combine(NewImageDir(), "sample.emd");
+        WriteEmd(file, 1);
+        var plugin = Load("VeloxPlugin.dll");
+        var frame = (Sig2Dt<Generic2DImage>)(await LoadFiles(plugin, file)).Sets[0].Data[0].Signal;
+
+        using var mat = ((ISig2DProcessor)plugin.SignalProcessor()).ImagePreprocess(frame.Value);
+
+        // Levels 200..900: 0, 100 and 200 end at 0, 900..1100 at 65535.
+        Assert.Equal((MatType.CV_16UC1, 3, 4), (mat.Type(), mat.Rows, mat.Cols));
+        Assert.Equal(new ushort[] { 0, 0, 0, 9362 }, Enumerable.Range(0, 4).Select(c => mat.At<ushort>(0, c)));
+        Assert.Equal(new ushort[] { 65535, 65535, 65535 }, Enumerable.Range(1, 3).Select(c => mat.At<ushort>(2, c)));
+    }
+
+    [Fact]
+    public async Task RejectsAnEmdFileThatIsNoHdf5File()
+    {
+        var file = Path.Combine(NewImageDir(), "sample.emd");
+        File.WriteAllText(file, "not an HDF5 file");
+
+        await Assert.ThrowsAnyAsync<Exception>(() => LoadFiles(Load("VeloxPlugin.dll"), file));
+    }
+}
