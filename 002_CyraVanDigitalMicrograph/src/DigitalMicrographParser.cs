@@ -591,7 +591,7 @@ namespace CyraVan.DigitalMicrograph
                 YDimension = file.YDimension,
                 ImageBytes = image,
                 PixelSizeX = file.PixelSizeX,
-                PixelSizeY = file.PixelSizeX,
+                PixelSizeY = file.PixelSizeY,
                 PixelSizeUnitX = file.PixelUnitX,
                 PixelSizeUnitY = file.PixelUnitY,
                 ExtendedData = exceptiomFlag ? imageSettings : null

@@ -108,6 +108,9 @@ namespace CalnoRen
         /// <summary>Sets the bits of <paramref name="mask"/> in the 16-bit flag word at <paramref name="key"/>.</summary>
         public void SetBool(object key, int mask) => Put(key, Read(key, 0) | (ushort)mask, 2);
 
+        /// <summary>A one-byte flag, 1 when set.</summary>
+        public void SetBool(object key, bool value) => Put(key, value ? 1 : 0, 1);
+
         /// <summary>A potential in V as the raw code of the instrument's potential DAC.</summary>
         public void SetAnalog(object key, float volts)
         {

@@ -2,6 +2,10 @@
 // look-ups hold no table: each member returns a marker naming the hidden text (see
 // HiddenStrings.cs), so callers get a distinct text and nothing is decoded. They stand in the
 // global namespace, where the code reaches them from every namespace.
+public static partial class EmStatPico
+{
+    public static string PulseWarningMsg => HiddenString.Marker("EmStatPico.PulseWarningMsg");
+}
 public static partial class Resources
 {
     public static string AddSubtractCurves_c_is_null => HiddenString.Marker("Resources.AddSubtractCurves_c_is_null");

@@ -36,6 +36,10 @@ namespace CalnoRen
 
         public int Technique;
 
+        // Keys of shared technique-specific method file lines, and the mixed mode names.
+        internal const string PAR_FREQUENCY = "Frequency", PAR_PULSEAMPLITUDE = "PulseAmplitude", PAR_MEASUREI_FORWARD_REVERSE = "MeasureIForwardReverse";
+        internal const string NAME_MIXED_MODE = "Mixed Mode", ShortName_MIXED_MODE = "MM";
+
         public bool MethodIsGalvanostatic = false;
         public int SmoothLevel = 0;
         public string MethodFilename

@@ -52,13 +52,21 @@ namespace CalnoRen
             /// <summary>
             /// Enter galvano-static mode, with 0 mA.
             /// </summary>
-            GalvanoStatic = 64
+            GalvanoStatic = 64,
+            /// <summary>
+            /// High speed mode of a mixed mode measurement.
+            /// </summary>
+            MixedModeHighSpeed = 128,
+            /// <summary>
+            /// Input boost (potentiometric measurements).
+            /// </summary>
+            InputBoost = 256
         }
 
         /// <summary>
         /// Defines the different stages in the measurement loop.
         /// </summary>
-        protected enum MeasurementLoopStages { Pretreatment, VersusOCP, Equilibration, Measurement }
+        protected enum MeasurementLoopStages { Pretreatment, VersusOCP, Equilibration, Measurement, Init }
 
 
         /// <summary>
@@ -135,7 +143,7 @@ namespace CalnoRen
         /// <summary>
         /// Bandwidth used when idle.
         /// </summary>
-        protected float IdleBandwidth => ConvertRiseTimeToBandwidth(ClientConnectionMS.IdlePacketIntervalTimeMilliseconds/1000f/8);
+        protected float IdleBandwidth => ConvertRiseTimeToBandwidth((float)(ClientConnectionMS.IdlePacketIntervalTimeMilliseconds/1000f/8));
         /// <summary>
         /// Bandwidth used during pre-measurement steps.
         /// </summary>

@@ -81,7 +81,7 @@ namespace CalnoRen
                 string valueString = IsVersusOCP && CurrentTimeMethod.OCPUseIndexedPar(0) ? (ForEditor ? Parameters.VsOCPVariables[0] : ConvertValue(CurrentTimeMethod.VersusOCPPotential)) : ConvertValue(CurrentTimeMethod.Potential);
                 // The trigger is set before the equilibration potential is applied.
                 SetDigitalTrigger(this.Method.UseTriggerOnEquil, this.Method.TriggerValueOnEquil);
-                ApplyPotential(this.Method.EquilibrationTime, float.NaN, MeasurementLoopStages.Equilibration, enforceReq: false, valueString: valueString);
+                ApplyPotential(this.Method.EquilibrationTime, float.NaN, MeasurementLoopStages.Equilibration, applyLimits: false, vsOCPvar: valueString);
             }
         }
 
@@ -101,7 +101,7 @@ namespace CalnoRen
             // The end time adds one interval to the run time, e.g. run 10 s with interval 0.1 s
             // gives 10.1.
             string[] parameters = new[] { Parameters.PotentialVariable, Parameters.CurrentVariable, valueString, ConvertValue(AmperometricMethod.IntervalTime), ConvertValue(AmperometricMethod.RunTime + AmperometricMethod.IntervalTime) };
-            if (this.Method.MuxMethod != MuxMethod.Alternatingly) SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.ChronoAmperometry, parameters, includeLimits: true);
+            if (this.Method.MuxMethod != MuxMethod.Alternatingly) SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.ChronoAmperometry, parameters, true);
             else
             {
                 // MuxChannelArray gets its name in TechniqueSpecificArrays, so that must run
@@ -109,7 +109,7 @@ namespace CalnoRen
                 // last.
                 parameters[1] = Parameters.MuxChannelArray;
                 parameters = parameters.Append(Parameters.ChargeVariable).Append($"{this.Method.MaxMuxChannelSelected}").ToArray();
-                SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.ChronoAmperometryAlternatingMux, parameters, includeLimits: true);
+                SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.ChronoAmperometryAlternatingMux, parameters, true);
             }
         }
 

@@ -83,7 +83,7 @@ namespace CalnoRen
 
             // The argument order is potential, current, begin, vertex 1, vertex 2, step, scan
             // rate, then the optional scan count.
-            SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.CyclicVoltammetry, vars, cpIsVar: true, null, MeasurementLoopStages.Measurement);
+            SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.CyclicVoltammetry, vars, true, null, MeasurementLoopStages.Measurement);
         }
 
         protected override void SetLimits(bool inMeasurement)

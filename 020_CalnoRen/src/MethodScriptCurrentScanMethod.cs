@@ -50,8 +50,8 @@ namespace CalnoRen
                     // the cell on holding that potential. Other devices start at zero current.
                     if (Capabilities is NexusCapabilities)
                     {
-                        Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.MeasureDataPoint, parameters: new[] { ConvertValue(Capabilities.SetCellDelay(this.Method.Bandwidth)), Parameters.PotentialVariable, MethodScriptDeviceCapabilities.GetPckIDString(MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE) }, indentation: _indentation));
-                        Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetCellOn, parameters: new[] { "SetCellPotential:" + Parameters.PotentialVariable }, indentation: _indentation));
+                        Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.MeasureDataPoint, args: new[] { ConvertValue(Capabilities.SetCellDelay(this.Method.Bandwidth)), Parameters.PotentialVariable, MethodScriptDeviceCapabilities.GetPckIDString(MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE) }, indentation: _indentation));
+                        Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetCellOn, args: new[] { "SetCellPotential:" + Parameters.PotentialVariable }, indentation: _indentation));
                     }
                     else
                     {

@@ -170,9 +170,9 @@ namespace CalnoRen
             // Real impedance is stored in the current array, imaginary impedance in the potential
             // array and the time in the extra array, all at the slot given by the index variable.
             // The arrays hold nPoints entries, so the index must stay below nPoints.
-            Builder.Add(new ScriptLine(MSCommands.ArraySet, Parameters.CurrentArray, Parameters.IndexVariable, Parameters.RealImpedanceVariable, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.ArraySet, Parameters.PotentialArray, Parameters.IndexVariable, Parameters.ImaginaryImpedanceVariable, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.ArraySet, Parameters.ExtraVariable, Parameters.IndexVariable, Parameters.TimeVariable, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.ArraySet, new[] { Parameters.CurrentArray, Parameters.IndexVariable, Parameters.RealImpedanceVariable }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.ArraySet, new[] { Parameters.PotentialArray, Parameters.IndexVariable, Parameters.ImaginaryImpedanceVariable }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.ArraySet, new[] { Parameters.ExtraVariable, Parameters.IndexVariable, Parameters.TimeVariable }, _indentation));
 
             // The index moves forward only after the three array writes, so every point from one
             // pass shares the same slot.

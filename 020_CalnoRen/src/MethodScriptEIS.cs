@@ -67,7 +67,7 @@ namespace CalnoRen
             // frequencies, include pretreatment, and have neither equilibration nor versus OCP.
             // Those cases add current ranging inside every loop iteration, in SetPotentialScanStep
             // and SetFixedLoop.
-            if (EIS.ScanType == enumScanType.Fixed || EIS.FreqType == enumFrequencyType.Single || !IncludePretreatment || EIS.EquilibrationTime > 0 || IncludeVersusOCP)
+            if (EIS.ScanType == enumScanType.Fixed || EIS.FreqType == enumFrequencyType.Fixed || !IncludePretreatment || EIS.EquilibrationTime > 0 || IncludeVersusOCP)
             {
                 Builder.AddRange(RangeScriptLines.CreateAutoRangingLines(iRanging.MinimumCurrentRange, iRanging.MaximumCurrentRange, iRanging.MaximumCurrentRange, Capabilities, _indentation, Devices.MethodScriptDeviceCapabilities.PckIDs.CURRENT));
             }
@@ -189,8 +189,8 @@ namespace CalnoRen
                     ApplyPotential(Method.EquilibrationTime, float.NaN, MethodScript.MeasurementLoopStages.Equilibration, false, potStr, true);
                 }
             }
-            if ((EIS.ScanType == enumScanType.Fixed || EIS.FreqType == enumFrequencyType.Single) && (IncludePretreatment || EIS.EquilibrationTime > 0.0f) && !IncludeVersusOCP
-                || EIS.EquilibrationTime > 0.0f && IncludeVersusOCP && (EIS.FreqType == enumFrequencyType.Single || EIS.ScanType == enumScanType.Fixed)) // Range was not set in pretreatment so should be applied here.
+            if ((EIS.ScanType == enumScanType.Fixed || EIS.FreqType == enumFrequencyType.Fixed) && (IncludePretreatment || EIS.EquilibrationTime > 0.0f) && !IncludeVersusOCP
+                || EIS.EquilibrationTime > 0.0f && IncludeVersusOCP && (EIS.FreqType == enumFrequencyType.Fixed || EIS.ScanType == enumScanType.Fixed)) // Range was not set in pretreatment so should be applied here.
                 Builder.AddRange(RangeScriptLines.CreateAutoRangingLines(Method.Ranging.MinimumCurrentRange, Method.Ranging.MaximumCurrentRange, Method.Ranging.MaximumCurrentRange, Capabilities, _indentation, Devices.MethodScriptDeviceCapabilities.PckIDs.CURRENT));
         }
 

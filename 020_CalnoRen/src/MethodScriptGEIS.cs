@@ -107,7 +107,7 @@ namespace CalnoRen
                         }
 
                         //applied en measure at same time!
-                        this.FixedMethod(this.GstatMethod, this.GstatMethod.MaxFrequency, (int)Math.Ceiling(this.GstatMethod.GEquilibrationTime / Math.Max(this.DefaultIntervalTime, (1 / this.GstatMethod.MaxFrequency))), MethodScript.MeasurementLoopStages.Equilibration);
+                        this.FixedMethod(this.GstatMethod, this.GstatMethod.MaxFrequency, (int)Math.Ceiling(this.GstatMethod.GEquilibrationTime / Math.Max(DefaultIntervalTime, (1 / this.GstatMethod.MaxFrequency))), MethodScript.MeasurementLoopStages.Equilibration);
 
                         //trim
                         if (this.Capabilities.SupportsISTrim)

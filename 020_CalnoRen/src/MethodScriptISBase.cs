@@ -165,7 +165,7 @@ namespace CalnoRen
                             Parameters.PotentialArray + CommonToPSVars.GetIndexAtEndArgVarSuffix() + Parameters.IndexVariable + CommonToPSVars.GetTimeVarSuffix(),
                             Parameters.AdditionalTimeDomainArray + CommonToPSVars.GetIndexAtEndArgVarSuffix() + Parameters.IndexVariable + CommonToPSVars.GetTimeVarSuffix() });
 
-                            }, Parameters.Index2Variable, autoIncrement: true);
+                            }, Parameters.Index2Variable, increment: true);
                         }
                         else
                         {
@@ -175,7 +175,7 @@ namespace CalnoRen
                                 SendPacket(new List<string>() { Parameters.CurrentArray + CommonToPSVars.GetIndexAtEndArgVarSuffix() + Parameters.IndexVariable + CommonToPSVars.GetTimeVarSuffix(),
                             Parameters.PotentialArray + CommonToPSVars.GetIndexAtEndArgVarSuffix() + Parameters.IndexVariable + CommonToPSVars.GetTimeVarSuffix() });
 
-                            }, Parameters.Index2Variable, autoIncrement: true);
+                            }, Parameters.Index2Variable, increment: true);
                         }
                     }
                     // Placed after the increment so the check uses the updated time. The run
@@ -193,7 +193,7 @@ namespace CalnoRen
                                 SendPacket(new List<string>() { Parameters.CurrentArray + CommonToPSVars.GetIndexAtEndArgVarSuffix() + Parameters.IndexVariable + CommonToPSVars.GetTimeVarSuffix(),
                             Parameters.PotentialArray + CommonToPSVars.GetIndexAtEndArgVarSuffix() + Parameters.IndexVariable + CommonToPSVars.GetTimeVarSuffix(),
                             Parameters.AdditionalTimeDomainArray + CommonToPSVars.GetIndexAtEndArgVarSuffix() + Parameters.IndexVariable + CommonToPSVars.GetTimeVarSuffix()});
-                            }, Parameters.Index2Variable, autoIncrement: true);
+                            }, Parameters.Index2Variable, increment: true);
                         }
                         else
                         {
@@ -201,7 +201,7 @@ namespace CalnoRen
                             {
                                 SendPacket(new List<string>() { Parameters.CurrentArray + CommonToPSVars.GetIndexAtEndArgVarSuffix() + Parameters.IndexVariable + CommonToPSVars.GetTimeVarSuffix(),
                             Parameters.PotentialArray + CommonToPSVars.GetIndexAtEndArgVarSuffix() + Parameters.IndexVariable + CommonToPSVars.GetTimeVarSuffix()});
-                            }, Parameters.Index2Variable, autoIncrement: true);
+                            }, Parameters.Index2Variable, increment: true);
                         }
                     }
                 }
@@ -216,5 +216,15 @@ namespace CalnoRen
             }
 
         }
+    }
+}
+
+namespace CalnoRen
+{
+    /// <summary>Text that joins script variable names into element references (array[index]).</summary>
+    internal static class CommonToPSVars
+    {
+        internal static string GetIndexAtEndArgVarSuffix() => "[";
+        internal static string GetTimeVarSuffix() => "]";
     }
 }

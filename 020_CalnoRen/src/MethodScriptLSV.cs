@@ -14,11 +14,11 @@ namespace CalnoRen
 
         protected override void SetMethodLoop()
         {
-            string begin = IsVersusOCP && LsvMethod().OCPUseIndexedPar((int)LinearSweep.OCPIndexedPars.BeginPotential)
-                                        ? ForEditor ? Parameters.VsOCPVariables[(int)LinearSweep.OCPIndexedPars.BeginPotential] : ConvertValue(LsvMethod().VersusOCPBeginPotential)
+            string begin = IsVersusOCP && LsvMethod().OCPUseIndexedPar(0)
+                                        ? ForEditor ? Parameters.VsOCPVariables[0] : ConvertValue(LsvMethod().VersusOCPBeginPotential)
                                         : ConvertValue(LsvMethod().BeginPotential);
-            string end = IsVersusOCP && LsvMethod().OCPUseIndexedPar((int)LinearSweep.OCPIndexedPars.EndPotential)
-                                        ? ForEditor ? Parameters.VsOCPVariables[(int)LinearSweep.OCPIndexedPars.EndPotential] : ConvertValue(LsvMethod().VersusOCPEndPotential)
+            string end = IsVersusOCP && LsvMethod().OCPUseIndexedPar(1)
+                                        ? ForEditor ? Parameters.VsOCPVariables[1] : ConvertValue(LsvMethod().VersusOCPEndPotential)
                                         : ConvertValue(LsvMethod().EndPotential);
 
             SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.LinearSweepVoltammetry, new string[] {

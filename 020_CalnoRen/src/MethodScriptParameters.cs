@@ -290,6 +290,9 @@ namespace CalnoRen
         /// Array variable for storing temporary data
         /// </summary>
         public string AdditionalTimeDomainArray = "tempD";
+        /// <summary>Opening and closing of an array element reference: array[index].</summary>
+        public string ArrayVariableIndex => "[";
+        public string ArrayVariableIndex2 => "]";
         /// <summary>
         /// With descriptive names, TempVariable is "temp" while Temp2Variable keeps "temp2" for
         /// both capabilities. Temp3Variable is always "temp3", so the three names stay distinct in

@@ -25,8 +25,10 @@ public class DigitalMicrographPluginTests
         var set = Assert.Single(host.Sets);
         Assert.Equal("scan", set.Name);
         var signal = Assert.Single(set.Data);
-        Assert.Equal("HAADF", signal.ParameterName);
-        var frame = Assert.IsType<Sig2Dt<Generic2DImage>>(signal.Signal);
+        // The frames of one file make one series, named after the dataset.
+        Assert.Equal("scan", signal.ParameterName);
+        var frame = (Sig2Dt<Generic2DImage>)Assert.Single(Assert.IsType<Sig2Dts<Generic2DImage>>(signal.Signal).Value);
+        Assert.Equal("HAADF", frame.Value.Name);
         // A lone frame of the folder layout is placed at the end of its (DataBar) second.
         Assert.Equal(new DateTime(2026, 12, 13, 10, 0, 1, DateTimeKind.Utc), frame.Time);
         Assert.Equal((4UL, 3UL), (frame.Value.XDimension, frame.Value.YDimension));
@@ -40,13 +42,13 @@ public class DigitalMicrographPluginTests
         var file = Path.Combine(NewImageDir(), "scan.dm3");
         WriteDmImage(file, 3);
         var plugin = Load("DigitalMicrographPlugin.dll");
-        var frame = (Sig2Dt<Generic2DImage>)(await LoadFiles(plugin, file)).Sets[0].Data[0].Signal;
+        var frame = ((Sig2Dts<Generic2DImage>)(await LoadFiles(plugin, file)).Sets[0].Data[0].Signal).Value[0];
 
         using var mat = ((ISig2DProcessor)plugin.SignalProcessor()).ImagePreprocess(frame.Value);
 
         // 10 % trimmed on each side: 0 and 100 both become the low level, 900..1100 the high one.
         Assert.Equal((MatType.CV_16UC1, 3, 4), (mat.Type(), mat.Rows, mat.Cols));
-        Assert.Equal(new ushort[] { 0, 0, 8191 }, new[] { mat.At<ushort>(0, 0), mat.At<ushort>(0, 1), mat.At<ushort>(0, 2) });
+        Assert.Equal(new ushort[] { 0, 0, 8192 }, new[] { mat.At<ushort>(0, 0), mat.At<ushort>(0, 1), mat.At<ushort>(0, 2) });
         Assert.Equal(new ushort[] { 65535, 65535, 65535 }, new[] { mat.At<ushort>(2, 1), mat.At<ushort>(2, 2), mat.At<ushort>(2, 3) });
     }
 

@@ -11,6 +11,8 @@ namespace CalnoRen.Analysis
         CurveProcessed,
         Cancelled,
         Finished,
+        SetText,
+        SetTotalTimeEstimate,
     }
 
 }

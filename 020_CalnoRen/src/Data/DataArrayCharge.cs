@@ -9,6 +9,12 @@ namespace CalnoRen.Data
 
         public DataArrayCharge(CalnoRen.DataFiles.JsonBag bag, System.Version coreVersion) : base(bag, coreVersion) { }
 
+        /// <summary>Charge of the current array over the time array, filled as currents arrive.</summary>
+        public DataArrayCharge(DataArray timeArray, DataArray currentArray, string description) : base(timeArray, currentArray, description, new CalnoRen.Units.MicroCoulomb())
+        {
+            SetArrayType((int)DataArrayType.Charge);
+        }
+
         /// <summary>
         /// The underlying current array
         /// </summary>

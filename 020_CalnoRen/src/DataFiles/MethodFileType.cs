@@ -8,5 +8,6 @@ namespace CalnoRen.DataFiles
 		MethodFileOldPms = 0,
 		MethodFileOldPmt = 1,
 		MethodFile2 = 2,
+		Unknown = -1,
 	}
 }

@@ -37,7 +37,7 @@ namespace CalnoRen.Devices
         public float GetMaxFreqForRange(sbyte crByte) => MaxFreqForRange[Math.Max(0, Math.Min(MaxFreqForRange.Length - 1, (int)crByte))];
 
         /// <summary>Lowest current range (CR byte) that can measure the frequency.</summary>
-        public sbyte GetCurrentRangeForFreq(float frequency)
+        public sbyte GetCurrentRangeForFreq(double frequency)
         {
             for (int i = 0; i < MaxFreqForRange.Length; i++)
                 if (MaxFreqForRange[i] >= frequency)

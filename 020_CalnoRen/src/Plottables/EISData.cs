@@ -1578,6 +1578,8 @@ namespace CalnoRen.Plottables
             // The modulus is taken from the unsigned parts; for example, zRe 3 and zIm 4 give 5.
             // It is stored positive, while ZIm and the phase are negated below.
             double z = Math.Sqrt(Math.Pow(zRe, 2) + Math.Pow(zIm, 2));
+            if (calcImpedancePhase)
+                phase = Math.Atan2(zIm, zRe) * 180.0 / Math.PI;
 
             //add to the datatables.
             GetDataSet().GetLastOfType(CalnoRen.Data.DataArrayType.Time).Add(new CalnoRen.Data.GenericValue(seriesStartTime));

@@ -211,18 +211,18 @@ namespace CalnoRen.Techniques
                 // instead of a third. For 0.1 s and no extra values, IP is 0.0333 s, so EP is 0.1
                 // - 0.0333 - 0.0035 = 0.0632 s if AdjustMeasurementTime leaves IP unchanged.
                 IP = IntervalTime / 3f;
-                if (ExtraValueMsk != ExtraValueMask.NONE)
+                if (ExtraValueMsk != ExtraValueMask.None)
                     IP = IntervalTime / 4f;
                 AdjustMeasurementTime(ref IP, m);
 
                 EP = IntervalTime - IP - 0.0035f;
-                if (ExtraValueMsk != ExtraValueMask.NONE)
+                if (ExtraValueMsk != ExtraValueMask.None)
                     EP = IntervalTime - (2 * IP) - 0.0035f;
             }
             else
             {
                 IP = IntervalTime / 3;
-                if (ExtraValueMsk != ExtraValueMask.NONE)
+                if (ExtraValueMsk != ExtraValueMask.None)
                     IP = IntervalTime / 4f;
                 AdjustMeasurementTime(ref IP, m);
 

@@ -34,6 +34,12 @@ namespace CalnoRen.Techniques
         /// </summary>
         public const string MethodID = "cv";
 
+        /// <summary>Header of the technique-specific lines in the method file.</summary>
+        private static class TechniqueScript
+        {
+            public const string TechniqueNameString = "<Technique Name=\"CV\">";
+        }
+
         private float scanrate = 1f;
         private int nscans = 1;
         private int navgscans = 1;

@@ -2,6 +2,9 @@ namespace CalnoRen.Techniques
 {
     public class ELevels : Levels
     {
+        internal ELevels(int capacity) : base(capacity)
+        {
+        }
 
         /// <summary>
         /// Creates a level without a potentiometric method, so the base Level also returns its

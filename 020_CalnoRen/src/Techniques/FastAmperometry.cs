@@ -18,6 +18,13 @@ namespace CalnoRen.Techniques
         public const string ShortName = "FAM";
         public const string MethodID = "fam";
 
+        // Keys of the parameter block fields and of the technique-specific method file lines.
+        private const string C_PV4_FA_PRED_POT = "FA_PRED_POT", C_PV4_DC_POT = "DC_POT", C_PV4_FA_NPOINTS = "FA_NPOINTS",
+            C_PV4_FA_TIME = "FA_TIME", C_PV4_AUTORANGING_MASK = "AUTORANGING_MASK", C_PV4_CHANNEL = "CHANNEL",
+            C_PV4_AD_INTERVAL = "AD_INTERVAL", C_PSI_RESPONSETIME_MASK = "PSI_RESPONSETIME_MASK",
+            C_PV4_RESPONSETIME_MASK = "RESPONSETIME_MASK", C_PV4_CELL_PREPOT_RT = "CELL_PREPOT_RT", C_PV4_CELL_POSTPOT_RT = "CELL_POSTPOT_RT";
+        private const string movt_et = "<Technique Name=\"FA\">", covt_v = "EqPotentialFA", ocp_covt_v = "VersusOCPEqPotential", cosh_s = "IntervalTimeF";
+
         #region Method Parameters
         
 

@@ -29,6 +29,14 @@ namespace CalnoRen.Techniques
         /// </summary>
         public const string MethodID = "fcv";
 
+        /// <summary>Indices of the versus-OCP parameters, as in <see cref="CyclicVoltammetry"/>.</summary>
+        private enum OCPIndexParameters
+        {
+            Vtx1 = 0,
+            Vtx2 = 1,
+            begin = 2,
+        }
+
         /// <summary>
         /// Constructor
         /// </summary>

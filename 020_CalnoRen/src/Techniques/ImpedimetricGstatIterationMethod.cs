@@ -87,6 +87,15 @@ namespace CalnoRen.Techniques
         /// </summary>
         public CurrentRanges? OriginalAppliedCurrentRange { get; set; } = null;
 
+        private const string STRING_TIME = "Time", STRING_VU = "Potential";
+
+        /// <summary>Keys of the technique-specific lines in the method file.</summary>
+        private static class PlatReference
+        {
+            public const string techgen17 = "<Technique Name=\"GEIS_IT\">";
+            public const string geis_beg_I = "geis_beg_I", geis_end_I = "geis_end_I", HSTABMax = "HSTABMax", MaxCurrrange = "MaxCurrrange";
+        }
+
         /// <summary>
         /// Picks the applied current range that fits the applied and end currents.
         /// </summary>

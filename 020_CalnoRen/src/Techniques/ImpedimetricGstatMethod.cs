@@ -50,6 +50,8 @@ namespace CalnoRen.Techniques
         /// </summary>
         public const string MethodID = "gis";
 
+        private const string HWSyncNotSupported = "{0} does not support hardware synchronization.";
+
         /// <summary>
         /// GIS name of technique
         /// </summary>
@@ -642,7 +644,7 @@ namespace CalnoRen.Techniques
             }
             set
             {
-                _ = this.SetField(ref this._scanType, value, () => ScanType);
+                this.SetField(ref this._scanType, value, () => ScanType);
 
                 // Fixed and any other scan type keep the current DefaultXAxis.
                 switch (value)

@@ -32,9 +32,9 @@ namespace CalnoRen.Techniques
         /// </summary>
         public static readonly IReadOnlyDictionary<int, string> DualEISModeNames = new Dictionary<int, string>
         {
-            { (int)DualEISModes.SenseWorkingElectrodeVsReference, "Sense working electrode vs reference" },
+            { (int)DualEISModes.Bipot, "Sense working electrode vs reference" },
             { (int)DualEISModes.SenseWorkingElectrodeVsSense2, "Sense working electrode vs sense 2" },
-            { (int)DualEISModes.SenseReferenceElectrodeVsSense2, "Sense reference electrode vs sense 2" }
+            { (int)DualEISModes.ReferenceVersusSense2, "Sense reference electrode vs sense 2" }
         };
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]

@@ -18,6 +18,12 @@ namespace CalnoRen.Techniques
         public const int TechniqueNumber = 0;
         public const string Name = @"Linear Sweep Voltammetry", ShortName = "LSV", MethodID = "lsv";
 
+        /// <summary>Keys of the technique-specific lines in the method file.</summary>
+        private static class Tags
+        {
+            public const string ATTRIBUTES = "Scanrate";
+        }
+
         private float _Scanrate = 1f;
         
         /// <summary>
@@ -57,7 +63,7 @@ namespace CalnoRen.Techniques
         /// <summary>
         /// Initializes a new instance of the <see cref="LinearSweep" /> class.
         /// </summary>
-        public LinearSweep() : base(0)
+        public LinearSweep() : base(TechniqueNumber)
         {
             Ranging = new AutoRanging();
             RangingPotential = new FixedPotentialRange();

@@ -100,7 +100,7 @@ namespace CalnoRen.Techniques
                 LiveCurves.Add(curve);
             }
 
-            if (Multistep.ExtraValueMsk != ExtraValueMask.NoExtraValues)
+            if (Multistep.ExtraValueMsk != ExtraValueMask.None)
             {
                 if (Multistep.ExtraValueMsk.HasFlag(ExtraValueMask.AuxInput) && Conn.Capabilities.SupportsAuxiliary)
                     AddExtraValueDataArray(ExtraValueMask.AuxInput, new DataArray(Conn.AuxInputSelected.ToString(), Conn.AuxInputSelected.Unit, DataArrayType.AuxInput));

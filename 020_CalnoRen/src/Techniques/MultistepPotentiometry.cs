@@ -39,7 +39,7 @@ namespace CalnoRen.Techniques
             this.MethodIsGalvanostatic = true;
             // Start with two levels. LevelChanged is subscribed only here, so levels replaced
             // later lose this handler.
-            this.Levels = new Levels(2, (Method)this);
+            this.Levels = new Levels(2, this);
             this.Levels.LevelChanged += new EventHandler(this.Levels_LevelChanged);
         }
 
