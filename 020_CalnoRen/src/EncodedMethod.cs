@@ -135,8 +135,13 @@ namespace CalnoRen
         /// <summary>A time in s as tenths of a second (16 bits).</summary>
         public void SetTime2(object key, float seconds) => Put(key, (long)Math.Round(seconds * 10.0), 2);
 
-        /// <summary>A time in s as a count of <see cref="ADTimingUnit"/> (32 bits).</summary>
-        public void SetTimeCon(object key, float seconds) => Put(key, (long)Math.Round(seconds / ADTimingUnit), 4);
+        /// <summary>A time in s as a count of <see cref="ADTimingUnit"/> (32 bits); returns the count written.</summary>
+        public uint SetTimeCon(object key, float seconds)
+        {
+            uint count = (uint)Math.Round(seconds / ADTimingUnit);
+            Put(key, count, 4);
+            return count;
+        }
 
         public void SetCurrentRange(object key, CurrentRange range) => Put(key, range.CRbyte, 1);
 

@@ -4,146 +4,163 @@
 // global namespace, where the code reaches them from every namespace.
 public static partial class EmStatPico
 {
-    public static string PulseWarningMsg => HiddenString.Marker("EmStatPico.PulseWarningMsg");
+    public const string PulseWarningMsg = "[hidden string EmStatPico.PulseWarningMsg]";
 }
 public static partial class Resources
 {
-    public static string AddSubtractCurves_c_is_null => HiddenString.Marker("Resources.AddSubtractCurves_c_is_null");
-    public static string Add_lengthsDiffer => HiddenString.Marker("Resources.Add_lengthsDiffer");
-    public static string AppendCurves_append => HiddenString.Marker("Resources.AppendCurves_append");
+    public const string AddSubtractCurves_c_is_null = "[hidden string Resources.AddSubtractCurves_c_is_null]";
+    public const string Add_lengthsDiffer = "[hidden string Resources.Add_lengthsDiffer]";
+    public const string AppendCurves_append = "[hidden string Resources.AppendCurves_append]";
     public static string BisquertO => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.BisquertO;
     public static string BisquertOSym => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.BisquertOSym;
     public static string BisquertS => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.BisquertS;
     public static string BisquertSSym => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.BisquertSSym;
     public static string CPE => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.CPE;
     public static string CPESym => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.CPESym;
-    public static string CalcBlankSubtraction => HiddenString.Marker("Resources.CalcBlankSubtraction");
-    public static string Calculations_AddSubtractCurves_CalculatedPeak_Curve => HiddenString.Marker("Resources.Calculations_AddSubtractCurves_CalculatedPeak_Curve");
+    public const string CalcBlankSubtraction = "[hidden string Resources.CalcBlankSubtraction]";
+    public const string Calculations_AddSubtractCurves_CalculatedPeak_Curve = "[hidden string Resources.Calculations_AddSubtractCurves_CalculatedPeak_Curve]";
     public static string Capacitance => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.Capacitance;
     public static string CapacitanceSym => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.CapacitanceSym;
+    public static class Common
+    {
+        public const string Potential = "[hidden string Resources.Common.Potential]";
+    }
+    public static class Data
+    {
+        public const string Current = "[hidden string Resources.Data.Current]";
+    }
+    public const string DataCommThreadRestart = "[hidden string Resources.DataCommThreadRestart]";
     public static class DataDescriptions
     {
-        public static string BiPotCurrent => HiddenString.Marker("Resources.DataDescriptions.BiPotCurrent");
-        public static string CEPotential => HiddenString.Marker("Resources.DataDescriptions.CEPotential");
-        public static string Charge => HiddenString.Marker("Resources.DataDescriptions.Charge");
-        public static string CurrentExtraWE => HiddenString.Marker("Resources.DataDescriptions.CurrentExtraWE");
-        public static string DCCurrent => HiddenString.Marker("Resources.DataDescriptions.DCCurrent");
-        public static string PotentialExtraRE => HiddenString.Marker("Resources.DataDescriptions.PotentialExtraRE");
-        public static string Time => HiddenString.Marker("Resources.DataDescriptions.Time");
+        public const string BiPotCurrent = "[hidden string Resources.DataDescriptions.BiPotCurrent]";
+        public const string CEPotential = "[hidden string Resources.DataDescriptions.CEPotential]";
+        public const string Charge = "[hidden string Resources.DataDescriptions.Charge]";
+        public const string CurrentExtraWE = "[hidden string Resources.DataDescriptions.CurrentExtraWE]";
+        public const string DCCurrent = "[hidden string Resources.DataDescriptions.DCCurrent]";
+        public const string PotentialExtraRE = "[hidden string Resources.DataDescriptions.PotentialExtraRE]";
+        public const string Time = "[hidden string Resources.DataDescriptions.Time]";
     }
-    public static string Exception_CustomMeasurement_InvalidState => HiddenString.Marker("Resources.Exception_CustomMeasurement_InvalidState");
+    public const string Exception_CustomMeasurement_InvalidState = "[hidden string Resources.Exception_CustomMeasurement_InvalidState]";
     public static class GeneralComm
     {
-        public static string MScriptError => HiddenString.Marker("Resources.GeneralComm.MScriptError");
-        public static string OffLineGetterMethodScriptError => HiddenString.Marker("Resources.GeneralComm.OffLineGetterMethodScriptError");
+        public const string MScriptError = "[hidden string Resources.GeneralComm.MScriptError]";
+        public const string OffLineGetterMethodScriptError = "[hidden string Resources.GeneralComm.OffLineGetterMethodScriptError]";
     }
     public static string Gerischer => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.Gerischer;
     public static string GerischerSym => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.GerischerSym;
     public static class Ids
     {
-        public static string Error_Method_BipotWENotSupported => HiddenString.Marker("Resources.Ids.Error_Method_BipotWENotSupported");
-        public static string Error_Method_BipotWEPotentialTooHigh => HiddenString.Marker("Resources.Ids.Error_Method_BipotWEPotentialTooHigh");
-        public static string Error_Method_BipotWEPotentialTooLow => HiddenString.Marker("Resources.Ids.Error_Method_BipotWEPotentialTooLow");
-        public static string Error_Method_BipotWERequiresChannel0 => HiddenString.Marker("Resources.Ids.Error_Method_BipotWERequiresChannel0");
-        public static string Error_Method_BipotWERequiresLowspeedMode => HiddenString.Marker("Resources.Ids.Error_Method_BipotWERequiresLowspeedMode");
-        public static string Error_Method_CannotSampleSE2vsX => HiddenString.Marker("Resources.Ids.Error_Method_CannotSampleSE2vsX");
-        public static string Error_Method_CellOnPotentialExceedMaxPotential => HiddenString.Marker("Resources.Ids.Error_Method_CellOnPotentialExceedMaxPotential");
-        public static string Error_Method_CellOnPotentialOutOfBounds => HiddenString.Marker("Resources.Ids.Error_Method_CellOnPotentialOutOfBounds");
-        public static string Error_Method_ConditioningPotentialExceedMaxPotential => HiddenString.Marker("Resources.Ids.Error_Method_ConditioningPotentialExceedMaxPotential");
-        public static string Error_Method_ConditioningPotentialOutOfBounds => HiddenString.Marker("Resources.Ids.Error_Method_ConditioningPotentialOutOfBounds");
-        public static string Error_Method_ConditioningTimeOutOfBounds => HiddenString.Marker("Resources.Ids.Error_Method_ConditioningTimeOutOfBounds");
-        public static string Error_Method_DepositionPotentialExceedMaxPotential => HiddenString.Marker("Resources.Ids.Error_Method_DepositionPotentialExceedMaxPotential");
-        public static string Error_Method_DepositionPotentialOutOfBounds => HiddenString.Marker("Resources.Ids.Error_Method_DepositionPotentialOutOfBounds");
-        public static string Error_Method_DepositionTimeOutOfBounds => HiddenString.Marker("Resources.Ids.Error_Method_DepositionTimeOutOfBounds");
-        public static string Error_Method_EquilibrationTimeOutOfBounds => HiddenString.Marker("Resources.Ids.Error_Method_EquilibrationTimeOutOfBounds");
-        public static string Error_Method_EstimatedMaximumCurrentBelowMinimumCurrent => HiddenString.Marker("Resources.Ids.Error_Method_EstimatedMaximumCurrentBelowMinimumCurrent");
-        public static string Error_Method_IncompatibleExtraValues => HiddenString.Marker("Resources.Ids.Error_Method_IncompatibleExtraValues");
-        public static string Error_Method_IncorrectCurrentRange => HiddenString.Marker("Resources.Ids.Error_Method_IncorrectCurrentRange");
-        public static string Error_Method_IncorrectPotentialRange => HiddenString.Marker("Resources.Ids.Error_Method_IncorrectPotentialRange");
-        public static string Error_Method_InitialCurrentRangeOutsideMinMaxRange => HiddenString.Marker("Resources.Ids.Error_Method_InitialCurrentRangeOutsideMinMaxRange");
-        public static string Error_Method_InitialPotentialRangeOutsideMinMaxRange => HiddenString.Marker("Resources.Ids.Error_Method_InitialPotentialRangeOutsideMinMaxRange");
-        public static string Error_Method_IntervalTimeExceedMaxScanRate => HiddenString.Marker("Resources.Ids.Error_Method_IntervalTimeExceedMaxScanRate");
-        public static string Error_Method_InvalidMinMaxPotentialRange => HiddenString.Marker("Resources.Ids.Error_Method_InvalidMinMaxPotentialRange");
-        public static string Error_Method_InvalidVoltammetricChannel => HiddenString.Marker("Resources.Ids.Error_Method_InvalidVoltammetricChannel");
-        public static string Error_Method_MuxChannelNotSelected => HiddenString.Marker("Resources.Ids.Error_Method_MuxChannelNotSelected");
-        public static string Error_Method_TechniqueDoesNotSupportAlternatingMux => HiddenString.Marker("Resources.Ids.Error_Method_TechniqueDoesNotSupportAlternatingMux");
-        public static string Error_Method_TechniqueNotSupported => HiddenString.Marker("Resources.Ids.Error_Method_TechniqueNotSupported");
-        public static string Error_Method_TechniqueNotSupportedDueHWsync => HiddenString.Marker("Resources.Ids.Error_Method_TechniqueNotSupportedDueHWsync");
-        public static string Error_Method_TooManyExtraValues => HiddenString.Marker("Resources.Ids.Error_Method_TooManyExtraValues");
-        public static string Error_OCP_IncompatibleWithMuxAlternating => HiddenString.Marker("Resources.Ids.Error_OCP_IncompatibleWithMuxAlternating");
-        public static string Error_OCP_IncompatibleWithSynchronisation => HiddenString.Marker("Resources.Ids.Error_OCP_IncompatibleWithSynchronisation");
-        public static string Error_RealTimeDataExtraction_DisablePretreatmentForSingleAutorange => HiddenString.Marker("Resources.Ids.Error_RealTimeDataExtraction_DisablePretreatmentForSingleAutorange");
-        public static string Error_RealTimeDataExtraction_IncompatibleWithSynchronisation => HiddenString.Marker("Resources.Ids.Error_RealTimeDataExtraction_IncompatibleWithSynchronisation");
-        public static string Error_RealTimeDataExtraction_NegativeMaximumCurrentLimitExceedMethodRange => HiddenString.Marker("Resources.Ids.Error_RealTimeDataExtraction_NegativeMaximumCurrentLimitExceedMethodRange");
-        public static string Error_RealTimeDataExtraction_NegativeMaximumPotentialLimitExceedMethodRange => HiddenString.Marker("Resources.Ids.Error_RealTimeDataExtraction_NegativeMaximumPotentialLimitExceedMethodRange");
-        public static string Error_RealTimeDataExtraction_PositiveMaximumCurrentLimitExceedMethodRange => HiddenString.Marker("Resources.Ids.Error_RealTimeDataExtraction_PositiveMaximumCurrentLimitExceedMethodRange");
-        public static string Error_RealTimeDataExtraction_PositiveMaximumPotentialLimitExceedMethodRange => HiddenString.Marker("Resources.Ids.Error_RealTimeDataExtraction_PositiveMaximumPotentialLimitExceedMethodRange");
-        public static string Error_Trigger_DelayPeriodExceedMeasurementTime => HiddenString.Marker("Resources.Ids.Error_Trigger_DelayPeriodExceedMeasurementTime");
-        public static string Error_Trigger_IncompatibleWithMux => HiddenString.Marker("Resources.Ids.Error_Trigger_IncompatibleWithMux");
-        public static string Error_Trigger_Stirrer => HiddenString.Marker("Resources.Ids.Error_Trigger_Stirrer");
-        public static string Error_Trigger_ValueNotInDeviceDomain => HiddenString.Marker("Resources.Ids.Error_Trigger_ValueNotInDeviceDomain");
-        public static string Message_Method_HasOverrides => HiddenString.Marker("Resources.Ids.Message_Method_HasOverrides");
-        public static string Warning_RealTimeDataExtraction_AutorangeIssues => HiddenString.Marker("Resources.Ids.Warning_RealTimeDataExtraction_AutorangeIssues");
-        public static string Warning_RealTimeDataExtraction_LimitOutsideRange => HiddenString.Marker("Resources.Ids.Warning_RealTimeDataExtraction_LimitOutsideRange");
-        public static string Warning_RealTimeDataExtraction_NegativeMaximumCurrentLargerMaximumCurrentRange => HiddenString.Marker("Resources.Ids.Warning_RealTimeDataExtraction_NegativeMaximumCurrentLargerMaximumCurrentRange");
-        public static string Warning_RealTimeDataExtraction_NegativeMaximumPotentialLargerMaximumPotentialRange => HiddenString.Marker("Resources.Ids.Warning_RealTimeDataExtraction_NegativeMaximumPotentialLargerMaximumPotentialRange");
-        public static string Warning_RealTimeDataExtraction_NotSupportedByInstrument => HiddenString.Marker("Resources.Ids.Warning_RealTimeDataExtraction_NotSupportedByInstrument");
-        public static string Warning_RealTimeDataExtraction_PositiveMaximumCurrentLargerMaximumCurrentRange => HiddenString.Marker("Resources.Ids.Warning_RealTimeDataExtraction_PositiveMaximumCurrentLargerMaximumCurrentRange");
-        public static string Warning_RealTimeDataExtraction_PositiveMaximumPotentialLargerMaximumPotentialRange => HiddenString.Marker("Resources.Ids.Warning_RealTimeDataExtraction_PositiveMaximumPotentialLargerMaximumPotentialRange");
+        public const string Error_Method_BipotWENotSupported = "[hidden string Resources.Ids.Error_Method_BipotWENotSupported]";
+        public const string Error_Method_BipotWEPotentialTooHigh = "[hidden string Resources.Ids.Error_Method_BipotWEPotentialTooHigh]";
+        public const string Error_Method_BipotWEPotentialTooLow = "[hidden string Resources.Ids.Error_Method_BipotWEPotentialTooLow]";
+        public const string Error_Method_BipotWERequiresChannel0 = "[hidden string Resources.Ids.Error_Method_BipotWERequiresChannel0]";
+        public const string Error_Method_BipotWERequiresLowspeedMode = "[hidden string Resources.Ids.Error_Method_BipotWERequiresLowspeedMode]";
+        public const string Error_Method_CannotSampleSE2vsX = "[hidden string Resources.Ids.Error_Method_CannotSampleSE2vsX]";
+        public const string Error_Method_CellOnPotentialExceedMaxPotential = "[hidden string Resources.Ids.Error_Method_CellOnPotentialExceedMaxPotential]";
+        public const string Error_Method_CellOnPotentialOutOfBounds = "[hidden string Resources.Ids.Error_Method_CellOnPotentialOutOfBounds]";
+        public const string Error_Method_ConditioningPotentialExceedMaxPotential = "[hidden string Resources.Ids.Error_Method_ConditioningPotentialExceedMaxPotential]";
+        public const string Error_Method_ConditioningPotentialOutOfBounds = "[hidden string Resources.Ids.Error_Method_ConditioningPotentialOutOfBounds]";
+        public const string Error_Method_ConditioningTimeOutOfBounds = "[hidden string Resources.Ids.Error_Method_ConditioningTimeOutOfBounds]";
+        public const string Error_Method_DepositionPotentialExceedMaxPotential = "[hidden string Resources.Ids.Error_Method_DepositionPotentialExceedMaxPotential]";
+        public const string Error_Method_DepositionPotentialOutOfBounds = "[hidden string Resources.Ids.Error_Method_DepositionPotentialOutOfBounds]";
+        public const string Error_Method_DepositionTimeOutOfBounds = "[hidden string Resources.Ids.Error_Method_DepositionTimeOutOfBounds]";
+        public const string Error_Method_EquilibrationTimeOutOfBounds = "[hidden string Resources.Ids.Error_Method_EquilibrationTimeOutOfBounds]";
+        public const string Error_Method_EstimatedMaximumCurrentBelowMinimumCurrent = "[hidden string Resources.Ids.Error_Method_EstimatedMaximumCurrentBelowMinimumCurrent]";
+        public const string Error_Method_IncompatibleExtraValues = "[hidden string Resources.Ids.Error_Method_IncompatibleExtraValues]";
+        public const string Error_Method_IncorrectCurrentRange = "[hidden string Resources.Ids.Error_Method_IncorrectCurrentRange]";
+        public const string Error_Method_IncorrectPotentialRange = "[hidden string Resources.Ids.Error_Method_IncorrectPotentialRange]";
+        public const string Error_Method_InitialCurrentRangeOutsideMinMaxRange = "[hidden string Resources.Ids.Error_Method_InitialCurrentRangeOutsideMinMaxRange]";
+        public const string Error_Method_InitialPotentialRangeOutsideMinMaxRange = "[hidden string Resources.Ids.Error_Method_InitialPotentialRangeOutsideMinMaxRange]";
+        public const string Error_Method_IntervalTimeExceedMaxScanRate = "[hidden string Resources.Ids.Error_Method_IntervalTimeExceedMaxScanRate]";
+        public const string Error_Method_InvalidMinMaxPotentialRange = "[hidden string Resources.Ids.Error_Method_InvalidMinMaxPotentialRange]";
+        public const string Error_Method_InvalidVoltammetricChannel = "[hidden string Resources.Ids.Error_Method_InvalidVoltammetricChannel]";
+        public const string Error_Method_MuxChannelNotSelected = "[hidden string Resources.Ids.Error_Method_MuxChannelNotSelected]";
+        public const string Error_Method_TechniqueDoesNotSupportAlternatingMux = "[hidden string Resources.Ids.Error_Method_TechniqueDoesNotSupportAlternatingMux]";
+        public const string Error_Method_TechniqueNotSupported = "[hidden string Resources.Ids.Error_Method_TechniqueNotSupported]";
+        public const string Error_Method_TechniqueNotSupportedDueHWsync = "[hidden string Resources.Ids.Error_Method_TechniqueNotSupportedDueHWsync]";
+        public const string Error_Method_TooManyExtraValues = "[hidden string Resources.Ids.Error_Method_TooManyExtraValues]";
+        public const string Error_OCP_IncompatibleWithMuxAlternating = "[hidden string Resources.Ids.Error_OCP_IncompatibleWithMuxAlternating]";
+        public const string Error_OCP_IncompatibleWithSynchronisation = "[hidden string Resources.Ids.Error_OCP_IncompatibleWithSynchronisation]";
+        public const string Error_RealTimeDataExtraction_DisablePretreatmentForSingleAutorange = "[hidden string Resources.Ids.Error_RealTimeDataExtraction_DisablePretreatmentForSingleAutorange]";
+        public const string Error_RealTimeDataExtraction_IncompatibleWithSynchronisation = "[hidden string Resources.Ids.Error_RealTimeDataExtraction_IncompatibleWithSynchronisation]";
+        public const string Error_RealTimeDataExtraction_NegativeMaximumCurrentLimitExceedMethodRange = "[hidden string Resources.Ids.Error_RealTimeDataExtraction_NegativeMaximumCurrentLimitExceedMethodRange]";
+        public const string Error_RealTimeDataExtraction_NegativeMaximumPotentialLimitExceedMethodRange = "[hidden string Resources.Ids.Error_RealTimeDataExtraction_NegativeMaximumPotentialLimitExceedMethodRange]";
+        public const string Error_RealTimeDataExtraction_PositiveMaximumCurrentLimitExceedMethodRange = "[hidden string Resources.Ids.Error_RealTimeDataExtraction_PositiveMaximumCurrentLimitExceedMethodRange]";
+        public const string Error_RealTimeDataExtraction_PositiveMaximumPotentialLimitExceedMethodRange = "[hidden string Resources.Ids.Error_RealTimeDataExtraction_PositiveMaximumPotentialLimitExceedMethodRange]";
+        public const string Error_Trigger_DelayPeriodExceedMeasurementTime = "[hidden string Resources.Ids.Error_Trigger_DelayPeriodExceedMeasurementTime]";
+        public const string Error_Trigger_IncompatibleWithMux = "[hidden string Resources.Ids.Error_Trigger_IncompatibleWithMux]";
+        public const string Error_Trigger_Stirrer = "[hidden string Resources.Ids.Error_Trigger_Stirrer]";
+        public const string Error_Trigger_ValueNotInDeviceDomain = "[hidden string Resources.Ids.Error_Trigger_ValueNotInDeviceDomain]";
+        public const string Message_Method_HasOverrides = "[hidden string Resources.Ids.Message_Method_HasOverrides]";
+        public const string Warning_RealTimeDataExtraction_AutorangeIssues = "[hidden string Resources.Ids.Warning_RealTimeDataExtraction_AutorangeIssues]";
+        public const string Warning_RealTimeDataExtraction_LimitOutsideRange = "[hidden string Resources.Ids.Warning_RealTimeDataExtraction_LimitOutsideRange]";
+        public const string Warning_RealTimeDataExtraction_NegativeMaximumCurrentLargerMaximumCurrentRange = "[hidden string Resources.Ids.Warning_RealTimeDataExtraction_NegativeMaximumCurrentLargerMaximumCurrentRange]";
+        public const string Warning_RealTimeDataExtraction_NegativeMaximumPotentialLargerMaximumPotentialRange = "[hidden string Resources.Ids.Warning_RealTimeDataExtraction_NegativeMaximumPotentialLargerMaximumPotentialRange]";
+        public const string Warning_RealTimeDataExtraction_NotSupportedByInstrument = "[hidden string Resources.Ids.Warning_RealTimeDataExtraction_NotSupportedByInstrument]";
+        public const string Warning_RealTimeDataExtraction_PositiveMaximumCurrentLargerMaximumCurrentRange = "[hidden string Resources.Ids.Warning_RealTimeDataExtraction_PositiveMaximumCurrentLargerMaximumCurrentRange]";
+        public const string Warning_RealTimeDataExtraction_PositiveMaximumPotentialLargerMaximumPotentialRange = "[hidden string Resources.Ids.Warning_RealTimeDataExtraction_PositiveMaximumPotentialLargerMaximumPotentialRange]";
     }
     public static string Inductance => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.Inductance;
     public static string InductanceSym => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.InductanceSym;
-    public static string Integrate_inconsistent => HiddenString.Marker("Resources.Integrate_inconsistent");
-    public static string Integrate_inconsistent_lengths => HiddenString.Marker("Resources.Integrate_inconsistent_lengths");
-    public static string Linearity_args_length_differ => HiddenString.Marker("Resources.Linearity_args_length_differ");
+    public const string Integrate_inconsistent = "[hidden string Resources.Integrate_inconsistent]";
+    public const string Integrate_inconsistent_lengths = "[hidden string Resources.Integrate_inconsistent_lengths]";
+    public const string Linearity_args_length_differ = "[hidden string Resources.Linearity_args_length_differ]";
     public static class LocalizationPSCore
     {
-        public static string MethodScriptSandMSGenDefault => HiddenString.Marker("Resources.LocalizationPSCore.MethodScriptSandMSGenDefault");
-        public static string MethodScriptSandment => HiddenString.Marker("Resources.LocalizationPSCore.MethodScriptSandment");
-        public static string MethodScriptSandmentLdpPeak => HiddenString.Marker("Resources.LocalizationPSCore.MethodScriptSandmentLdpPeak");
-        public static string MethodScriptSandmentMixed => HiddenString.Marker("Resources.LocalizationPSCore.MethodScriptSandmentMixed");
-        public static string MethodScriptSandmentPrefix => HiddenString.Marker("Resources.LocalizationPSCore.MethodScriptSandmentPrefix");
+        public const string MethodScriptSandMSGenDefault = "[hidden string Resources.LocalizationPSCore.MethodScriptSandMSGenDefault]";
+        public const string MethodScriptSandment = "[hidden string Resources.LocalizationPSCore.MethodScriptSandment]";
+        public const string MethodScriptSandmentLdpPeak = "[hidden string Resources.LocalizationPSCore.MethodScriptSandmentLdpPeak]";
+        public const string MethodScriptSandmentMixed = "[hidden string Resources.LocalizationPSCore.MethodScriptSandmentMixed]";
+        public const string MethodScriptSandmentPrefix = "[hidden string Resources.LocalizationPSCore.MethodScriptSandmentPrefix]";
     }
     public static class Messages
     {
-        public static string InvalidData => HiddenString.Marker("Resources.Messages.InvalidData");
+        public const string InvalidData = "[hidden string Resources.Messages.InvalidData]";
     }
-    public static string MethodNone => HiddenString.Marker("Resources.MethodNone");
-    public static string MethodStatus => HiddenString.Marker("Resources.MethodStatus");
-    public static string MinMaxBy_emptySource => HiddenString.Marker("Resources.MinMaxBy_emptySource");
-    public static string MinMax_emptyArray => HiddenString.Marker("Resources.MinMax_emptyArray");
-    public static string MsgMaxPoints => HiddenString.Marker("Resources.MsgMaxPoints");
-    public static string MuxElectrodeX => HiddenString.Marker("Resources.MuxElectrodeX");
-    public static string NormalizeArray_invalidArray => HiddenString.Marker("Resources.NormalizeArray_invalidArray");
-    public static string NormalizeArray_invalidRange => HiddenString.Marker("Resources.NormalizeArray_invalidRange");
-    public static string RT_MATRIX_DIMENSIONS_NO_ACCEPTABLE => HiddenString.Marker("Resources.RT_MATRIX_DIMENSIONS_NO_ACCEPTABLE");
-    public static string RT_MATRIX_NUMBER_COLUMNS_NOT_ACCEPTABLE => HiddenString.Marker("Resources.RT_MATRIX_NUMBER_COLUMNS_NOT_ACCEPTABLE");
-    public static string RT_MATRIX_NUMBER_ROWS_NOT_ACCEPTABLE => HiddenString.Marker("Resources.RT_MATRIX_NUMBER_ROWS_NOT_ACCEPTABLE");
-    public static string RT_NOT_PARAMETERS_COMPATIBLE => HiddenString.Marker("Resources.RT_NOT_PARAMETERS_COMPATIBLE");
+    public const string MethodNone = "[hidden string Resources.MethodNone]";
+    public const string MethodStatus = "[hidden string Resources.MethodStatus]";
+    public static class Methods
+    {
+        public const string Potential = "[hidden string Resources.Methods.Potential]";
+    }
+    public const string MinMaxBy_emptySource = "[hidden string Resources.MinMaxBy_emptySource]";
+    public const string MinMax_emptyArray = "[hidden string Resources.MinMax_emptyArray]";
+    public const string MsgMaxPoints = "[hidden string Resources.MsgMaxPoints]";
+    public const string MuxElectrodeX = "[hidden string Resources.MuxElectrodeX]";
+    public const string NormalizeArray_invalidArray = "[hidden string Resources.NormalizeArray_invalidArray]";
+    public const string NormalizeArray_invalidRange = "[hidden string Resources.NormalizeArray_invalidRange]";
+    public const string PotentialAxisTitle = "[hidden string Resources.PotentialAxisTitle]";
+    public const string RT_MATRIX_DIMENSIONS_NO_ACCEPTABLE = "[hidden string Resources.RT_MATRIX_DIMENSIONS_NO_ACCEPTABLE]";
+    public const string RT_MATRIX_NUMBER_COLUMNS_NOT_ACCEPTABLE = "[hidden string Resources.RT_MATRIX_NUMBER_COLUMNS_NOT_ACCEPTABLE]";
+    public const string RT_MATRIX_NUMBER_ROWS_NOT_ACCEPTABLE = "[hidden string Resources.RT_MATRIX_NUMBER_ROWS_NOT_ACCEPTABLE]";
+    public const string RT_NOT_PARAMETERS_COMPATIBLE = "[hidden string Resources.RT_NOT_PARAMETERS_COMPATIBLE]";
     public static string Resistance => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.Resistance;
     public static string ResistanceSym => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.ResistanceSym;
     public static class S
     {
-        public static string CVTechniqueName => HiddenString.Marker("Resources.S.CVTechniqueName");
-        public static string CVTechniqueToStringFormat => HiddenString.Marker("Resources.S.CVTechniqueToStringFormat");
-        public static string DeviceReset => HiddenString.Marker("Resources.S.DeviceReset");
-        public static string MethErr_VT_OUTSIDERANGE => HiddenString.Marker("Resources.S.MethErr_VT_OUTSIDERANGE");
-        public static string MethErr_VT_SWAVGAT => HiddenString.Marker("Resources.S.MethErr_VT_SWAVGAT");
-        public static string MethErr_VT_SWNMAX1 => HiddenString.Marker("Resources.S.MethErr_VT_SWNMAX1");
+        public const string CVTechniqueName = "[hidden string Resources.S.CVTechniqueName]";
+        public const string CVTechniqueToStringFormat = "[hidden string Resources.S.CVTechniqueToStringFormat]";
+        public const string DeviceReset = "[hidden string Resources.S.DeviceReset]";
+        public const string MethErr_VT_OUTSIDERANGE = "[hidden string Resources.S.MethErr_VT_OUTSIDERANGE]";
+        public const string MethErr_VT_SWAVGAT = "[hidden string Resources.S.MethErr_VT_SWAVGAT]";
+        public const string MethErr_VT_SWNMAX1 = "[hidden string Resources.S.MethErr_VT_SWNMAX1]";
     }
     public static class StringTable
     {
         public static class Static_LanguageResources
         {
-            public static string Npgu1Mhxy_nca9 => HiddenString.Marker("Resources.StringTable.Static_LanguageResources.Npgu1Mhxy_nca9");
-            public static string Npgu1Mmmm_wvx4 => HiddenString.Marker("Resources.StringTable.Static_LanguageResources.Npgu1Mmmm_wvx4");
+            public const string Npgu1Mhxy_nca9 = "[hidden string Resources.StringTable.Static_LanguageResources.Npgu1Mhxy_nca9]";
+            public const string Npgu1Mmmm_wvx4 = "[hidden string Resources.StringTable.Static_LanguageResources.Npgu1Mmmm_wvx4]";
         }
     }
     public static class Strings
     {
-        public static string AppliedCellBreakcircuitGoto => HiddenString.Marker("Resources.Strings.AppliedCellBreakcircuitGoto");
+        public const string AppliedCellBreakcircuitGoto = "[hidden string Resources.Strings.AppliedCellBreakcircuitGoto]";
     }
-    public static string Verbose_StartingMeasurement => HiddenString.Marker("Resources.Verbose_StartingMeasurement");
+    public const string TimeAxisTitle = "[hidden string Resources.TimeAxisTitle]";
+    public const string UnitStringS = "[hidden string Resources.UnitStringS]";
+    public const string UnknownResponseReceived = "[hidden string Resources.UnknownResponseReceived]";
+    public const string Verbose_StartingMeasurement = "[hidden string Resources.Verbose_StartingMeasurement]";
     public static string Warburg => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.Warburg;
     public static string WarburgO => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.WarburgO;
     public static string WarburgOSym => CalnoRen.Fitting.Models.Circuits.Elements.Properties.Resources.WarburgOSym;
@@ -153,71 +170,71 @@ public static partial class Resources
 }
 public static partial class IMoreStrings
 {
-    public static string Error_Eac_High => HiddenString.Marker("IMoreStrings.Error_Eac_High");
-    public static string Error_Eac_High1mA => HiddenString.Marker("IMoreStrings.Error_Eac_High1mA");
-    public static string Error_Eac_High_General => HiddenString.Marker("IMoreStrings.Error_Eac_High_General");
-    public static string Error_Eac_VeryHigh => HiddenString.Marker("IMoreStrings.Error_Eac_VeryHigh");
+    public const string Error_Eac_High = "[hidden string IMoreStrings.Error_Eac_High]";
+    public const string Error_Eac_High1mA = "[hidden string IMoreStrings.Error_Eac_High1mA]";
+    public const string Error_Eac_High_General = "[hidden string IMoreStrings.Error_Eac_High_General]";
+    public const string Error_Eac_VeryHigh = "[hidden string IMoreStrings.Error_Eac_VeryHigh]";
     public static string GetString(params object[] args) => HiddenString.Marker("IMoreStrings.GetString(" + string.Join(",", args) + ")");
 }
 public static partial class MethodPropertiesRes
 {
-    public static string MethodParameters => HiddenString.Marker("MethodPropertiesRes.MethodParameters");
-    public static string _TriggerValueOnStart => HiddenString.Marker("MethodPropertiesRes._TriggerValueOnStart");
-    public static string _UseBeginValue => HiddenString.Marker("MethodPropertiesRes._UseBeginValue");
-    public static string _UseEndValue => HiddenString.Marker("MethodPropertiesRes._UseEndValue");
-    public static string _UseStartValue => HiddenString.Marker("MethodPropertiesRes._UseStartValue");
-    public static string _UseTriggerOnStart => HiddenString.Marker("MethodPropertiesRes._UseTriggerOnStart");
+    public const string MethodParameters = "[hidden string MethodPropertiesRes.MethodParameters]";
+    public const string _TriggerValueOnStart = "[hidden string MethodPropertiesRes._TriggerValueOnStart]";
+    public const string _UseBeginValue = "[hidden string MethodPropertiesRes._UseBeginValue]";
+    public const string _UseEndValue = "[hidden string MethodPropertiesRes._UseEndValue]";
+    public const string _UseStartValue = "[hidden string MethodPropertiesRes._UseStartValue]";
+    public const string _UseTriggerOnStart = "[hidden string MethodPropertiesRes._UseTriggerOnStart]";
 }
 public static partial class DeviceParametersRes
 {
-    public static string ParametersClassName => HiddenString.Marker("DeviceParametersRes.ParametersClassName");
-    public static string StartValue => HiddenString.Marker("DeviceParametersRes.StartValue");
-    public static string StopValue => HiddenString.Marker("DeviceParametersRes.StopValue");
+    public const string ParametersClassName = "[hidden string DeviceParametersRes.ParametersClassName]";
+    public const string StartValue = "[hidden string DeviceParametersRes.StartValue]";
+    public const string StopValue = "[hidden string DeviceParametersRes.StopValue]";
 }
 public static partial class ErrorMessages
 {
-    public static string LsvMethodInfo => HiddenString.Marker("ErrorMessages.LsvMethodInfo");
-    public static string Lsv_AutoRanging_and_RecordBiPot => HiddenString.Marker("ErrorMessages.Lsv_AutoRanging_and_RecordBiPot");
-    public static string Lsv_ExtraValueMskNotValidFor10khz => HiddenString.Marker("ErrorMessages.Lsv_ExtraValueMskNotValidFor10khz");
-    public static string Lsv_MaximumScanrateTooHigh => HiddenString.Marker("ErrorMessages.Lsv_MaximumScanrateTooHigh");
-    public static string Lsv_SamplingFrequency_Too_High => HiddenString.Marker("ErrorMessages.Lsv_SamplingFrequency_Too_High");
-    public static string Lsv_SamplingFrequency_Too_High_SamplingFreqAutoRange => HiddenString.Marker("ErrorMessages.Lsv_SamplingFrequency_Too_High_SamplingFreqAutoRange");
-    public static string Lsv_SlowScanrate => HiddenString.Marker("ErrorMessages.Lsv_SlowScanrate");
-    public static string Lsv_SlowScanrateHighPrecision => HiddenString.Marker("ErrorMessages.Lsv_SlowScanrateHighPrecision");
-    public static string Lsv_SlowScanrateSuggestFCV => HiddenString.Marker("ErrorMessages.Lsv_SlowScanrateSuggestFCV");
-    public static string Lsv_TooManyPoints => HiddenString.Marker("ErrorMessages.Lsv_TooManyPoints");
-    public static string Lsv_TooManyPointsHighSpeed => HiddenString.Marker("ErrorMessages.Lsv_TooManyPointsHighSpeed");
-    public static string Lsv_UpdateRate => HiddenString.Marker("ErrorMessages.Lsv_UpdateRate");
-    public static string Lsv_nScansLargerThanOneMayRemovePointsFromMeasurement => HiddenString.Marker("ErrorMessages.Lsv_nScansLargerThanOneMayRemovePointsFromMeasurement");
-    public static string Report_WarningLimitLevelTooSlow => HiddenString.Marker("ErrorMessages.Report_WarningLimitLevelTooSlow");
+    public const string LsvMethodInfo = "[hidden string ErrorMessages.LsvMethodInfo]";
+    public const string Lsv_AutoRanging_and_RecordBiPot = "[hidden string ErrorMessages.Lsv_AutoRanging_and_RecordBiPot]";
+    public const string Lsv_ExtraValueMskNotValidFor10khz = "[hidden string ErrorMessages.Lsv_ExtraValueMskNotValidFor10khz]";
+    public const string Lsv_MaximumScanrateTooHigh = "[hidden string ErrorMessages.Lsv_MaximumScanrateTooHigh]";
+    public const string Lsv_SamplingFrequency_Too_High = "[hidden string ErrorMessages.Lsv_SamplingFrequency_Too_High]";
+    public const string Lsv_SamplingFrequency_Too_High_SamplingFreqAutoRange = "[hidden string ErrorMessages.Lsv_SamplingFrequency_Too_High_SamplingFreqAutoRange]";
+    public const string Lsv_SlowScanrate = "[hidden string ErrorMessages.Lsv_SlowScanrate]";
+    public const string Lsv_SlowScanrateHighPrecision = "[hidden string ErrorMessages.Lsv_SlowScanrateHighPrecision]";
+    public const string Lsv_SlowScanrateSuggestFCV = "[hidden string ErrorMessages.Lsv_SlowScanrateSuggestFCV]";
+    public const string Lsv_TooManyPoints = "[hidden string ErrorMessages.Lsv_TooManyPoints]";
+    public const string Lsv_TooManyPointsHighSpeed = "[hidden string ErrorMessages.Lsv_TooManyPointsHighSpeed]";
+    public const string Lsv_UpdateRate = "[hidden string ErrorMessages.Lsv_UpdateRate]";
+    public const string Lsv_nScansLargerThanOneMayRemovePointsFromMeasurement = "[hidden string ErrorMessages.Lsv_nScansLargerThanOneMayRemovePointsFromMeasurement]";
+    public const string Report_WarningLimitLevelTooSlow = "[hidden string ErrorMessages.Report_WarningLimitLevelTooSlow]";
 }
 public static partial class LocalTexts
 {
-    public static string MethodError_DURATION_AND_AUTORANGING => HiddenString.Marker("LocalTexts.MethodError_DURATION_AND_AUTORANGING");
-    public static string MethodError_MPAt1_IsTooLong => HiddenString.Marker("LocalTexts.MethodError_MPAt1_IsTooLong");
-    public static string MethodError_MPAt1_IsTooShort => HiddenString.Marker("LocalTexts.MethodError_MPAt1_IsTooShort");
-    public static string MethodError_MPAt2_IsTooLong => HiddenString.Marker("LocalTexts.MethodError_MPAt2_IsTooLong");
-    public static string MethodError_MPAt2_IsTooShort => HiddenString.Marker("LocalTexts.MethodError_MPAt2_IsTooShort");
-    public static string MethodError_MPAt3_IsTooLong => HiddenString.Marker("LocalTexts.MethodError_MPAt3_IsTooLong");
-    public static string MethodError_MPAt3_IsTooShort => HiddenString.Marker("LocalTexts.MethodError_MPAt3_IsTooShort");
-    public static string MethodError_NPointsMustBeSmallerThan => HiddenString.Marker("LocalTexts.MethodError_NPointsMustBeSmallerThan");
-    public static string MethodError_SafteyLimit_V => HiddenString.Marker("LocalTexts.MethodError_SafteyLimit_V");
-    public static string TECHNIQUE_MPA => HiddenString.Marker("LocalTexts.TECHNIQUE_MPA");
-    public static string TECHNIQUE_MPA_SHORT => HiddenString.Marker("LocalTexts.TECHNIQUE_MPA_SHORT");
-    public static string TXT_Parameters => HiddenString.Marker("LocalTexts.TXT_Parameters");
+    public const string MethodError_DURATION_AND_AUTORANGING = "[hidden string LocalTexts.MethodError_DURATION_AND_AUTORANGING]";
+    public const string MethodError_MPAt1_IsTooLong = "[hidden string LocalTexts.MethodError_MPAt1_IsTooLong]";
+    public const string MethodError_MPAt1_IsTooShort = "[hidden string LocalTexts.MethodError_MPAt1_IsTooShort]";
+    public const string MethodError_MPAt2_IsTooLong = "[hidden string LocalTexts.MethodError_MPAt2_IsTooLong]";
+    public const string MethodError_MPAt2_IsTooShort = "[hidden string LocalTexts.MethodError_MPAt2_IsTooShort]";
+    public const string MethodError_MPAt3_IsTooLong = "[hidden string LocalTexts.MethodError_MPAt3_IsTooLong]";
+    public const string MethodError_MPAt3_IsTooShort = "[hidden string LocalTexts.MethodError_MPAt3_IsTooShort]";
+    public const string MethodError_NPointsMustBeSmallerThan = "[hidden string LocalTexts.MethodError_NPointsMustBeSmallerThan]";
+    public const string MethodError_SafteyLimit_V = "[hidden string LocalTexts.MethodError_SafteyLimit_V]";
+    public const string TECHNIQUE_MPA = "[hidden string LocalTexts.TECHNIQUE_MPA]";
+    public const string TECHNIQUE_MPA_SHORT = "[hidden string LocalTexts.TECHNIQUE_MPA_SHORT]";
+    public const string TXT_Parameters = "[hidden string LocalTexts.TXT_Parameters]";
 }
 public static partial class Texts
 {
-    public static string EIS_AUTORANGING_RATE_TOO_HIGH => HiddenString.Marker("Texts.EIS_AUTORANGING_RATE_TOO_HIGH");
-    public static string EMPSTAT_PICO_MIXEDMODE_INTERVAL => HiddenString.Marker("Texts.EMPSTAT_PICO_MIXEDMODE_INTERVAL");
-    public static string INTERVAL_TIME_CANNOT_BE_GREATER_THAN_30_MINUTES => HiddenString.Marker("Texts.INTERVAL_TIME_CANNOT_BE_GREATER_THAN_30_MINUTES");
-    public static string NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN => HiddenString.Marker("Texts.NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN");
-    public static string NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN_100NA_2 => HiddenString.Marker("Texts.NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN_100NA_2");
-    public static string NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN_2 => HiddenString.Marker("Texts.NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN_2");
-    public static string NOT_COMPATIBLE_MIN_CURRENT_RANGE_GREATER_THAN => HiddenString.Marker("Texts.NOT_COMPATIBLE_MIN_CURRENT_RANGE_GREATER_THAN");
-    public static string NOT_COMPATIBLE_MIN_INTERVAL_LESS_THAN => HiddenString.Marker("Texts.NOT_COMPATIBLE_MIN_INTERVAL_LESS_THAN");
-    public static string RUNTIME_SMALLER_EQUAL_INTERVALTIME => HiddenString.Marker("Texts.RUNTIME_SMALLER_EQUAL_INTERVALTIME");
-    public static string VALIDATE_CURRENT_NO_GALVANOSTAT_ERROR => HiddenString.Marker("Texts.VALIDATE_CURRENT_NO_GALVANOSTAT_ERROR");
+    public const string EIS_AUTORANGING_RATE_TOO_HIGH = "[hidden string Texts.EIS_AUTORANGING_RATE_TOO_HIGH]";
+    public const string EMPSTAT_PICO_MIXEDMODE_INTERVAL = "[hidden string Texts.EMPSTAT_PICO_MIXEDMODE_INTERVAL]";
+    public const string INTERVAL_TIME_CANNOT_BE_GREATER_THAN_30_MINUTES = "[hidden string Texts.INTERVAL_TIME_CANNOT_BE_GREATER_THAN_30_MINUTES]";
+    public const string NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN = "[hidden string Texts.NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN]";
+    public const string NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN_100NA_2 = "[hidden string Texts.NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN_100NA_2]";
+    public const string NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN_2 = "[hidden string Texts.NOT_COMPATIBLE_MAX_CURRENT_RANGE_LESS_THAN_2]";
+    public const string NOT_COMPATIBLE_MIN_CURRENT_RANGE_GREATER_THAN = "[hidden string Texts.NOT_COMPATIBLE_MIN_CURRENT_RANGE_GREATER_THAN]";
+    public const string NOT_COMPATIBLE_MIN_INTERVAL_LESS_THAN = "[hidden string Texts.NOT_COMPATIBLE_MIN_INTERVAL_LESS_THAN]";
+    public const string RUNTIME_SMALLER_EQUAL_INTERVALTIME = "[hidden string Texts.RUNTIME_SMALLER_EQUAL_INTERVALTIME]";
+    public const string VALIDATE_CURRENT_NO_GALVANOSTAT_ERROR = "[hidden string Texts.VALIDATE_CURRENT_NO_GALVANOSTAT_ERROR]";
 }
 public static partial class Text
 {
@@ -230,35 +247,35 @@ public static partial class MethodErrorString
 }
 public static partial class Strings
 {
-    public static string ClientConnectionMS_InvalidResponse => HiddenString.Marker("Strings.ClientConnectionMS_InvalidResponse");
-    public static string ClientConnectionMS_StorageException => HiddenString.Marker("Strings.ClientConnectionMS_StorageException");
-    public static string ClientConnectionMS_TimeOut => HiddenString.Marker("Strings.ClientConnectionMS_TimeOut");
-    public static string PleaseProvideValuesForAllFieldsInThe => HiddenString.Marker("Strings.PleaseProvideValuesForAllFieldsInThe");
-    public static string ThreadingNotInitialized => HiddenString.Marker("Strings.ThreadingNotInitialized");
+    public const string ClientConnectionMS_InvalidResponse = "[hidden string Strings.ClientConnectionMS_InvalidResponse]";
+    public const string ClientConnectionMS_StorageException = "[hidden string Strings.ClientConnectionMS_StorageException]";
+    public const string ClientConnectionMS_TimeOut = "[hidden string Strings.ClientConnectionMS_TimeOut]";
+    public const string PleaseProvideValuesForAllFieldsInThe = "[hidden string Strings.PleaseProvideValuesForAllFieldsInThe]";
+    public const string ThreadingNotInitialized = "[hidden string Strings.ThreadingNotInitialized]";
 }
 public static partial class Localize
 {
-    public static string string_0_29 => HiddenString.Marker("Localize.string_0_29");
-    public static string string_0_83 => HiddenString.Marker("Localize.string_0_83");
-    public static string string_0_84 => HiddenString.Marker("Localize.string_0_84");
+    public const string string_0_29 = "[hidden string Localize.string_0_29]";
+    public const string string_0_83 = "[hidden string Localize.string_0_83]";
+    public const string string_0_84 = "[hidden string Localize.string_0_84]";
 }
 public static partial class LibStr
 {
-    public static string Err_PowerManagementMissing => HiddenString.Marker("LibStr.Err_PowerManagementMissing");
-    public static string Err_Setup_InvalidPotentialRange => HiddenString.Marker("LibStr.Err_Setup_InvalidPotentialRange");
+    public const string Err_PowerManagementMissing = "[hidden string LibStr.Err_PowerManagementMissing]";
+    public const string Err_Setup_InvalidPotentialRange = "[hidden string LibStr.Err_Setup_InvalidPotentialRange]";
 }
 public static partial class BaseResources
 {
-    public static string AwaiterTechName => HiddenString.Marker("BaseResources.AwaiterTechName");
-    public static string ParPulseRepeat => HiddenString.Marker("BaseResources.ParPulseRepeat");
+    public const string AwaiterTechName = "[hidden string BaseResources.AwaiterTechName]";
+    public const string ParPulseRepeat = "[hidden string BaseResources.ParPulseRepeat]";
 }
 public static partial class ClientMessages
 {
-    public static string GetDeviceModeIdle => HiddenString.Marker("ClientMessages.GetDeviceModeIdle");
-    public static string SetDeviceModeIdleMessageCloseCell => HiddenString.Marker("ClientMessages.SetDeviceModeIdleMessageCloseCell");
-    public static string SetDeviceModeIdleMessageOpenCell => HiddenString.Marker("ClientMessages.SetDeviceModeIdleMessageOpenCell");
+    public const string GetDeviceModeIdle = "[hidden string ClientMessages.GetDeviceModeIdle]";
+    public const string SetDeviceModeIdleMessageCloseCell = "[hidden string ClientMessages.SetDeviceModeIdleMessageCloseCell]";
+    public const string SetDeviceModeIdleMessageOpenCell = "[hidden string ClientMessages.SetDeviceModeIdleMessageOpenCell]";
 }
 public static partial class strings
 {
-    public static string BadPadMode => HiddenString.Marker("strings.BadPadMode");
+    public const string BadPadMode = "[hidden string strings.BadPadMode]";
 }

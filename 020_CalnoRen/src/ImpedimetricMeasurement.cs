@@ -12,7 +12,7 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 	private bool finished;
 
 	public ImpedimetricMeasurement(CalnoRen.Comm.ClientConnection connection, CalnoRen.Method method, int index, CalnoRen.MeasType measType)
-		: base(connection, method, index, measType, false, (CalnoRen.Comm.Buffer)connection.cqe())
+		: base(connection, method, index, measType, false, (CalnoRen.Comm.Buffer)connection.GetBuffer())
 	{
 		// The flag starts cleared so that IsFinished reports false until an end marker has been
 		// consumed.
@@ -20,7 +20,7 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 	}
 
 	public ImpedimetricMeasurement(CalnoRen.Comm.ClientConnection connection, CalnoRen.Method method, int index, CalnoRen.MeasType measType, CalnoRen.TaskBarrier barrier = null)
-		: base(connection, method, index, measType, (CalnoRen.Comm.Buffer)connection.cqe(), false, barrier)
+		: base(connection, method, index, measType, (CalnoRen.Comm.Buffer)connection.GetBuffer(), false, barrier)
 	{
 		SetFinished(false);
 	}
@@ -46,6 +46,11 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 		return finished;
 	}
 
+	// The impedance series starts each next sine through these (StartMeasurement is protected).
+	internal void StartIteration(bool init, bool ocpDetermined) => StartMeasurement(init, ocpDetermined);
+
+	internal Task StartIterationAsync(bool init, bool ocpDetermined) => StartMeasurementAsync(init, ocpDetermined);
+
 	internal void SetFinished(bool value)
 	{
 		finished = value;
@@ -55,13 +60,13 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 	{
 		// The buffer is filled once per call, so each call handles only the bytes that have
 		// arrived so far, and a false result means the caller should poll again.
-		Conn.cqe().FillBuffer();
+		Conn.GetBuffer().FillBuffer();
 		if (Conn is CalnoRen.Comm.ClientConnectionPS4)
 		{
 			CalnoRen.Comm.ClientConnectionPS4 cCPS = (CalnoRen.Comm.ClientConnectionPS4)Conn;
 			while (true)
 			{
-				int num = cCPS.cqe().Peek();
+				int num = cCPS.GetBuffer().Peek();
 				// A value of 42 marks the end of the data, and -1 means the buffer is empty for
 				// now. Either one stops the loop without consuming anything.
 				if (num == 42 || num == -1)
@@ -85,9 +90,9 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 				// The range is set before parsing, so the parser starts from the range the method
 				// selected.
 				currentReading.CurrentRange = GetImpedimetricMethod().Ranging.CurrentRange;
-				cCPS.fju(text, ref currentReading);
+				cCPS.TryUpdateCurrentReading(text, ref currentReading);
 				CalnoRen.Data.VoltageReading voltageReading = new CalnoRen.Data.VoltageReading(CalnoRen.Comm.ReadingStatus.Unknown, CalnoRen.Comm.TimingStatus.Unknown);
-				cCPS.fjm(text, ref voltageReading);
+				cCPS.TryUpdatePotentialReading(text, ref voltageReading);
 				// Time is the sample index divided by frequency. At 100 Hz the fourth point, with
 				// Count equal to 3, gets 0.03. The time is appended before the current value.
 				TimeData?.Add((CalnoRen.Data.IDataValue)new CalnoRen.Data.GenericValue(1.0 / GetImpedimetricMethod().Frequency * TimeData.Count));
@@ -96,9 +101,9 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 			}
 			// Only the single end-marker byte is popped here, and the data-added notification is
 			// raised before finishing, so listeners see the final count.
-			if (Conn.cqe().Peek() == 42)
+			if (Conn.GetBuffer().Peek() == 42)
 			{
-				Conn.cqe().Pop(1);
+				Conn.GetBuffer().Pop(1);
 				DataSet.OnNewDataAdded(CurrentData.Count);
 				FinishMeasurement();
 				return true;
@@ -107,9 +112,9 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 		}
 		// The point count is read only once, from the first 'H' field, and -1 means it has not
 		// been received yet.
-		if (nPoints == -1L && Conn.cqe().IndexOf('H') != -1)
+		if (nPoints == -1L && Conn.GetBuffer().IndexOf('H') != -1)
 		{
-			string text2 = Conn.cqo('H', 4, 10L);
+			string text2 = Conn.ReadResponse('H', 4, 10L);
 			if (!(text2 == string.Empty))
 			{
 				nPoints = CalnoRen.Comm.ClientConnection.HexToDec(text2);
@@ -117,19 +122,19 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 		}
 		if (nPoints != -1)
 		{
-			List<int> list = Conn.__n53749244d959daac9595c5b3('h', 4);
+			List<int> list = Conn.ReadIntegerList('h', 4);
 			foreach (int item in list)
 			{
 				// Raw values from 100 to 65525 inclusive are marked OK. Values outside that span
 				// near either end of the 16-bit scale are marked as out of range.
-				CalnoRen.Comm.ReadingStatus rStatus = ((item >= 100 && item <= 65525) ? CalnoRen.Comm.ReadingStatus.OK : CalnoRen.Comm.ReadingStatus.Range);
+				CalnoRen.Comm.ReadingStatus rStatus = ((item >= 100 && item <= 65525) ? CalnoRen.Comm.ReadingStatus.OK : CalnoRen.Comm.ReadingStatus.Overload);
 				TimeData?.Add((CalnoRen.Data.IDataValue)new CalnoRen.Data.GenericValue(1.0 / GetImpedimetricMethod().Frequency * TimeData.Count));
 				CurrentData[0]?.Add((CalnoRen.Data.IDataValue)new CalnoRen.Data.CurrentReading(item, GetImpedimetricMethod().Ranging.CurrentRange, rStatus));
 			}
 		}
-		if (Conn.cqe().Peek() == 42)
+		if (Conn.GetBuffer().Peek() == 42)
 		{
-			Conn.cqe().Pop(1);
+			Conn.GetBuffer().Pop(1);
 			DataSet.OnNewDataAdded(CurrentData.Count);
 			FinishMeasurement();
 			return true;
@@ -141,13 +146,13 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 	{
 		// This follows the same steps as TryProcessData using the asynchronous buffer calls, so
 		// any change made to one should be mirrored in the other.
-		await Conn.cqe().FillBufferAsync();
+		await Conn.GetBuffer().FillBufferAsync();
 		if (Conn is CalnoRen.Comm.ClientConnectionPS4)
 		{
 			CalnoRen.Comm.ClientConnectionPS4 cCPS = (CalnoRen.Comm.ClientConnectionPS4)Conn;
 			while (true)
 			{
-				int num = await cCPS.cqe().PeekAsync();
+				int num = await cCPS.GetBuffer().PeekAsync();
 				if (num == 42 || num == -1)
 				{
 					break;
@@ -163,23 +168,23 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 				}
 				CalnoRen.Data.CurrentReading currentReading = new CalnoRen.Data.CurrentReading(CalnoRen.Comm.ReadingStatus.Unknown, CalnoRen.Comm.TimingStatus.Unknown);
 				currentReading.CurrentRange = GetImpedimetricMethod().Ranging.CurrentRange;
-				cCPS.fju(text, ref currentReading);
+				cCPS.TryUpdateCurrentReading(text, ref currentReading);
 				CalnoRen.Data.VoltageReading voltageReading = new CalnoRen.Data.VoltageReading(CalnoRen.Comm.ReadingStatus.Unknown, CalnoRen.Comm.TimingStatus.Unknown);
-				cCPS.fjm(text, ref voltageReading);
+				cCPS.TryUpdatePotentialReading(text, ref voltageReading);
 				TimeData?.Add((CalnoRen.Data.IDataValue)new CalnoRen.Data.GenericValue(1.0 / GetImpedimetricMethod().Frequency * TimeData.Count));
 				CurrentData[0]?.Add((CalnoRen.Data.IDataValue)currentReading);
 				PotentialData[0]?.Add((CalnoRen.Data.IDataValue)voltageReading);
 			}
-			if (await Conn.cqe().PeekAsync() == 42)
+			if (await Conn.GetBuffer().PeekAsync() == 42)
 			{
-				await Conn.cqe().PopAsync(1, 0);
+				await Conn.GetBuffer().PopAsync(1, 0);
 				DataSet.OnNewDataAdded(CurrentData.Count);
 				await FinishMeasurementAsync();
 				return true;
 			}
 			return false;
 		}
-		if (nPoints == -1L && Conn.cqe().IndexOf('H') != -1)
+		if (nPoints == -1L && Conn.GetBuffer().IndexOf('H') != -1)
 		{
 			string text2 = await Conn.cqp('H', 4, 10L, false, null);
 			if (text2 != string.Empty)
@@ -189,17 +194,17 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 		}
 		if (nPoints != -1)
 		{
-			List<int> list = await Conn.__n0e7eee8f8c0afd98b618ed12('h', 4);
+			List<int> list = await Conn.ReadHexListAsync('h', 4);
 			foreach (int item in list)
 			{
-				CalnoRen.Comm.ReadingStatus rStatus = ((item >= 100 && item <= 65525) ? CalnoRen.Comm.ReadingStatus.OK : CalnoRen.Comm.ReadingStatus.Range);
+				CalnoRen.Comm.ReadingStatus rStatus = ((item >= 100 && item <= 65525) ? CalnoRen.Comm.ReadingStatus.OK : CalnoRen.Comm.ReadingStatus.Overload);
 				TimeData?.Add((CalnoRen.Data.IDataValue)new CalnoRen.Data.GenericValue(1.0 / GetImpedimetricMethod().Frequency * TimeData.Count));
 				CurrentData[0]?.Add((CalnoRen.Data.IDataValue)new CalnoRen.Data.CurrentReading(item, GetImpedimetricMethod().Ranging.CurrentRange, rStatus));
 			}
 		}
-		if (await Conn.cqe().PeekAsync() == 42)
+		if (await Conn.GetBuffer().PeekAsync() == 42)
 		{
-			await Conn.cqe().PopAsync(1, 0);
+			await Conn.GetBuffer().PopAsync(1, 0);
 			DataSet.OnNewDataAdded(CurrentData.Count);
 			await FinishMeasurementAsync();
 			return true;

@@ -611,7 +611,7 @@ namespace CalnoRen
             Method.CopyMethod(Method, ref cloneMethod);
             clone.Method = cloneMethod;
             clone.SetDataSet(this.DataSet.Clone());
-            foreach (var curve in this)
+            foreach (Curve curve in this)
                 clone.AddCurveSilent(new Plottables.Curve(curve, true));
             foreach (var eis in this.EISdata)
                 clone.AddEISdata(new Plottables.EISData(eis, true), silent: true);

@@ -36,6 +36,11 @@ namespace CalnoRen
 
         public int Technique;
 
+        /// <summary>
+        /// A charge array is recorded when the technique limits the measurement by charge.
+        /// </summary>
+        public bool CreateChargeArray() => this is Techniques.IChargeLimits limits && (limits.UseChargeLimitMax || limits.UseChargeLimitMin);
+
         // Keys of shared technique-specific method file lines, and the mixed mode names.
         internal const string PAR_FREQUENCY = "Frequency", PAR_PULSEAMPLITUDE = "PulseAmplitude", PAR_MEASUREI_FORWARD_REVERSE = "MeasureIForwardReverse";
         internal const string NAME_MIXED_MODE = "Mixed Mode", ShortName_MIXED_MODE = "MM";

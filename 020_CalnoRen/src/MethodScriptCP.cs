@@ -80,7 +80,7 @@ namespace CalnoRen
 
             if (Method.MuxMethod != MuxMethod.Alternatingly)
             {
-                SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.ChronoPotentiometry, measVars.ToArray(), true, clIsVar: null, MeasurementLoopStages.Measurement);
+                SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.ChronoPotentiometry, measVars.ToArray(), true, null, MeasurementLoopStages.Measurement);
             }
             else
             {
@@ -89,7 +89,7 @@ namespace CalnoRen
                 measVars[0] = Parameters.MuxChannelArray;
                 measVars.Add(StringTable.awe(-932544949));
                 measVars.Add(string.Format(StringTable.awe(-932545201), Method.MaxMuxChannelSelected));
-                SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.ChronoPotentiometryAlternatingMux, measVars.ToArray(), true, clIsVar: null, MeasurementLoopStages.Measurement);
+                SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.ChronoPotentiometryAlternatingMux, measVars.ToArray(), true, null, MeasurementLoopStages.Measurement);
             }
 
         }

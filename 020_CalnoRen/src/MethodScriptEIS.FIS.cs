@@ -176,7 +176,7 @@ namespace CalnoRen
 
             // The index moves forward only after the three array writes, so every point from one
             // pass shares the same slot.
-            Builder.Add(new ScriptLine(MSCommands.AddVariable, Parameters.IndexVariable, "1", _indentation));
+            Builder.Add(new ScriptLine(MSCommands.AddVariable, new[] { Parameters.IndexVariable, "1" }, _indentation));
         }
     }
 }

@@ -112,7 +112,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
         GetStepStartIndexArray()?.Dispose();
 
         _selectiveRecordCounter = 0;
-        SetStepStartIndexArray(new DataArray(Localize.string_0_29, new Index(), DataArrayType.MeasuredStepStartIndex));
+        SetStepStartIndexArray(new DataArray(Localize.string_0_29, new CalnoRen.Units.Index(), DataArrayType.MeasuredStepStartIndex));
 
         DataSet.Add(DataArrayType.MeasuredStepStartIndex, GetStepStartIndexArray(), true);
 
@@ -200,20 +200,20 @@ internal sealed class MultistepMeasurement : CommMeasurement
         // wins. Example: method min -1.0, level min -0.5 sends -0.5. When only one of them is
         // enabled, that one is sent.
         if ((_timeMethod.UseLimitMinValue && _mstep.UseLimits && _mstep.Levels[0].UseMinLimit && _mstep.Levels[0].MinLimit > _timeMethod.LimitMinValue))
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MinLimit, true);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MinLimit, true);
         else if ((_timeMethod.UseLimitMinValue))
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, _timeMethod.LimitMinValue, true);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, _timeMethod.LimitMinValue, true);
         else if (_mstep.UseLimits && _mstep.Levels[0].UseMinLimit)
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MinLimit, true);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MinLimit, true);
 
         // Same rule for the upper limit: the lower maximum wins. Example: method max 2.0, level
         // max 1.5 sends 1.5.
         if ((_timeMethod.UseLimitMaxValue && _mstep.UseLimits && _mstep.Levels[0].UseMaxLimit && (_mstep.Levels[0].MaxLimit < _timeMethod.LimitMaxValue)))
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MaxLimit, false);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MaxLimit, false);
         else if ((_timeMethod.UseLimitMaxValue))
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, _timeMethod.LimitMaxValue, false);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, _timeMethod.LimitMaxValue, false);
         else if (_mstep.UseLimits && _mstep.Levels[0].UseMaxLimit)
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MaxLimit, false);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MaxLimit, false);
 
         Conn.SendCommand(_encodedTimeMethod.ToString());
 
@@ -242,18 +242,18 @@ internal sealed class MultistepMeasurement : CommMeasurement
         _encodedTimeMethod.options |= 512;
 
         if ((_timeMethod.UseLimitMinValue && _mstep.UseLimits && _mstep.Levels[0].UseMinLimit && _mstep.Levels[0].MinLimit > _timeMethod.LimitMinValue))
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MinLimit, true);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MinLimit, true);
         else if ((_timeMethod.UseLimitMinValue))
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, _timeMethod.LimitMinValue, true);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, _timeMethod.LimitMinValue, true);
         else if (_mstep.UseLimits && _mstep.Levels[0].UseMinLimit)
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MinLimit, true);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MinLimit, true);
 
         if ((_timeMethod.UseLimitMaxValue && _mstep.UseLimits && _mstep.Levels[0].UseMaxLimit && (_mstep.Levels[0].MaxLimit < _timeMethod.LimitMaxValue)))
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MaxLimit, false);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MaxLimit, false);
         else if ((_timeMethod.UseLimitMaxValue))
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, _timeMethod.LimitMaxValue, false);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, _timeMethod.LimitMaxValue, false);
         else if (_mstep.UseLimits && _mstep.Levels[0].UseMaxLimit)
-            Method.ktm(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MaxLimit, false);
+            Method.SetLimitValue(_encodedTimeMethod, _timeMethod, Conn.Capabilities, ((Multistep)Method).Levels[0].MaxLimit, false);
 
         // When several measurements share a barrier, the first step is sent only after all of them
         // have reached this point.
@@ -390,7 +390,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
         // stopped() is evaluated before _time_index is incremented, so the instrument is told
         // whether this is the final step. The stored encoded options are passed on so that every
         // step uses the same options as the first.
-        string methoddata = _mstep.GetMethodString(_time_index, _isFirstStep, stopped(), Conn.Capabilities, _encodedTimeMethod.options, _timeMethod);
+        string methoddata = _mstep.BuildEncodedMethod(_time_index, _isFirstStep, stopped(), Conn.Capabilities, _encodedTimeMethod.options, _timeMethod);
 
         SendMsg(methoddata);
 
@@ -421,7 +421,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
     async Task MeasureNextWithoutGUIAsync()
     {
         _time_index %= _mstep.Levels.Count;
-        string methoddata = _mstep.GetMethodString(_time_index, _isFirstStep, stopped(), Conn.Capabilities, _encodedTimeMethod.options, _timeMethod);
+        string methoddata = _mstep.BuildEncodedMethod(_time_index, _isFirstStep, stopped(), Conn.Capabilities, _encodedTimeMethod.options, _timeMethod);
 
         await SendMsgAsync(methoddata);
 

@@ -1,11 +1,9 @@
 using Android.Graphics;
-using Android.Graphics.Fonts;
 
 using CalnoRen.CalbeNia.Plot.CurveSettings;
 using CalnoRen.CalbeNia.Plot.UXElements;
 using CalnoRen.CalbeNia.Plot.Wrappers;
 
-using CalnoRen.CalbeNia.Extensions;
 
 using System;
 using System.Collections.Generic;

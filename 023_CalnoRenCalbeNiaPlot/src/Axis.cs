@@ -1,6 +1,6 @@
 using System;
 using CalnoRen.Plottables;
-using CalnoRen.Plottables.EISData;
+using static CalnoRen.Plottables.EISData;
 using CalnoRen.Units;
 
 namespace CalnoRen.CalbeNia.Plot
@@ -10,7 +10,9 @@ namespace CalnoRen.CalbeNia.Plot
     {
         public enum enumAxisOrientation
         {
-            Left, Bottom, Right, Top
+            Left, Bottom, Right, Top,
+            // The names the app gives a single axis of a small plot.
+            Horizontal = Bottom, Vertical = Left
         }
 
         private EISValueType _Type = EISValueType.Other;
@@ -31,6 +33,22 @@ namespace CalnoRen.CalbeNia.Plot
         private double _close;
         private double _far;
         private double _Max;
+
+        /// <summary>
+        /// An axis of the given unit and direction from close to far. SmartScale2 rounds edges to
+        /// the steps 0.1, 0.2, 0.25, 0.4, 0.5, 0.6, 0.75, 0.8 and 1 of a power of ten.
+        /// </summary>
+        public Axis(Unit unit, CurveDirection direction, float close, float far, enumAxisOrientation orientation, bool useAutoScaling)
+        {
+            SmartScales = new double[] { 0, 0.1, 0.2, 0.25, 0.4, 0.5, 0.6, 0.75, 0.8, 1 };
+            AxisOrientation = orientation;
+            UseAutoScaling = useAutoScaling;
+            _Unit = unit;
+            _close = close;
+            _far = far;
+            _Unit2 = unit;
+            SetAxisValues(close, far, direction);
+        }
 
         [Obsolete("Axis.ToString() is deprecated, use Axis.ShortDescription instead. Delete this method when it is no longer being used!")]
         public override string ToString() { return Unit.ToString(CurrentPrefix); }
@@ -103,7 +121,7 @@ namespace CalnoRen.CalbeNia.Plot
             string label = string.Empty;
             switch (ImpAxisType)
             {
-                case EISValueType.PhaseAngle:
+                case EISValueType.MinPhase:
                     label = "phase angle (°)";
                     break;
                 case EISValueType.Time:
@@ -112,7 +130,7 @@ namespace CalnoRen.CalbeNia.Plot
                 case EISValueType.Point:
                     label = "point";
                     break;
-                case EISValueType.Frequency:
+                case EISValueType.Freq:
                     label = "frequency (Hz)";
                     break;
                 case EISValueType.YConcentration:
@@ -152,7 +170,7 @@ namespace CalnoRen.CalbeNia.Plot
                 case EISValueType.Alpha:
                     label = "alpha (-)";
                     break;
-                case EISValueType.Capacitance:
+                case EISValueType.Cs:
                     label = "capacitance (F)";
                     break;
                 case EISValueType.Permittivity:
@@ -287,7 +305,7 @@ namespace CalnoRen.CalbeNia.Plot
             get { return Math.Max(Far, Close); }
             // For Up, the maximum is stored as the far edge; otherwise it is stored as the close
             // edge.
-            set { if (Direction == CurveDirection.Up) _far = value; else _close = value; EnlargeFactor(); }
+            set { if (Direction == CurveDirection.Ascending) _far = value; else _close = value; EnlargeFactor(); }
         }
 
         [Obsolete("Min, Max, Far, Close, Dist, Unit, SmartScale() and EnlargeFactor() are deprecated, " +
@@ -329,7 +347,7 @@ namespace CalnoRen.CalbeNia.Plot
             get
             {
                 double temp = 0;
-                if (Direction == CurveDirection.Up)
+                if (Direction == CurveDirection.Ascending)
                 {
                     temp = Min2;
                 }
@@ -349,7 +367,7 @@ namespace CalnoRen.CalbeNia.Plot
             get
             {
                 double temp = 0;
-                if (Direction == CurveDirection.Up)
+                if (Direction == CurveDirection.Ascending)
                 {
                     temp = Max2;
                 }

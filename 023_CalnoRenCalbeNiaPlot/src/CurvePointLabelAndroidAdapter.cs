@@ -24,6 +24,17 @@ namespace CalnoRen.CalbeNia.Plot {
 
         private ImageView DragCursor;
 
+        /// <summary>Labels are views added to plotContainer; the generator is given through SetCurvesGenerator.</summary>
+        public CurvePointLabelAndroidAdapter(ViewGroup plotContainer, Activity activity, float dPIScaleFactor) {
+            PlotContainer = plotContainer;
+            UIActivity = activity;
+            DPIScaleFactor = dPIScaleFactor;
+            CurvePointLabels = new Dictionary<Marker, FrameLayout>();
+            DropZones = new List<Tuple<Android.Graphics.RectF, int>>();
+            ReadyToAcceptTouch = true;
+            MouseDownDone = true;
+        }
+
         public void SetCurvesGenerator(CurvesGenerator<CurvesGeneratorAndroidUIAdapter> curvesGenerator) {
             CurvesGenerator = curvesGenerator;
 

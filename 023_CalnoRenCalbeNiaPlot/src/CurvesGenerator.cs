@@ -126,7 +126,7 @@ namespace CalnoRen.CalbeNia.Plot
                 if (this._autoCartesianNyquist != value)
                 {
                     //Change the cartesian according to the new setting
-                    if (this.EISPlotMode == EISPlotModes.YCapacitance || this.EISPlotMode == EISPlotModes.YNyquist)
+                    if (this.EISPlotMode == EISPlotModes.YvsY || this.EISPlotMode == EISPlotModes.ZvsZ)
                         this.Cartesian = value;
 
                     //Redraw the plot
@@ -163,9 +163,9 @@ namespace CalnoRen.CalbeNia.Plot
             {
                 // These are the modes that plot combined owner data, not one curve set per
                 // sub-scan.
-                return this._eisPlotMode == EISPlotModes.ZVsFrequency || this._eisPlotMode == EISPlotModes.ZBodeCapacitance || 
-                    this._eisPlotMode == EISPlotModes.YBodeY || this._eisPlotMode == EISPlotModes.Bode ||
-                    this._eisPlotMode == EISPlotModes.Nyquist;
+                return this._eisPlotMode == EISPlotModes.ZVsFrequency || this._eisPlotMode == EISPlotModes.YYvsX || 
+                    this._eisPlotMode == EISPlotModes.YvsX || this._eisPlotMode == EISPlotModes.ZPhasevsX ||
+                    this._eisPlotMode == EISPlotModes.ZZvsX;
             }
         }
         private EISPlotModes _eisPlotMode;
@@ -193,91 +193,91 @@ namespace CalnoRen.CalbeNia.Plot
             // unit and value type from the previous mode.
             switch (mode)
             {
-                case EISPlotModes.Nyquist:
+                case EISPlotModes.ZZvsX:
                     this.XAxisTop.ImpAxisType = EISData.EISValueType.Z;
-                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.ZReal;
-                    this.YAxisLeft.Unit2 = new ZRe();
-                    this.YAxisRight.ImpAxisType = EISData.EISValueType.ZImaginary;
-                    this.YAxisRight.Unit2 = new ZIm();
+                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.ZRe;
+                    this.YAxisLeft.Unit2 = new RealImpedanceUnit();
+                    this.YAxisRight.ImpAxisType = EISData.EISValueType.ZIm;
+                    this.YAxisRight.Unit2 = new ImaginaryImpedanceUnit();
                     this.DrawSecondaryYAxis = true;
                     this.ColorMode = EnumColorMode.ByScan;
                     break;
-                case EISPlotModes.Bode:
+                case EISPlotModes.ZPhasevsX:
                     this.XAxisBottom.ImpAxisType = EISData.EISValueType.Z;
-                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.ZAbs;
-                    this.YAxisLeft.Unit2 = new Z();
-                    this.YAxisRight.ImpAxisType = EISData.EISValueType.PhaseDegree;
+                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.Z;
+                    this.YAxisLeft.Unit2 = new ImpedanceUnit();
+                    this.YAxisRight.ImpAxisType = EISData.EISValueType.MinPhase;
                     this.YAxisRight.Unit2 = new Phase();
                     this.DrawSecondaryYAxis = true;
                     this.ColorMode = EnumColorMode.ByScan;
                     break;
-                case EISPlotModes.YNyquist:
-                    this.XAxisBottom.Unit2 = new ZRe();
-                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.ZReal;
-                    this.YAxisLeft.Unit2 = new ZIm();
-                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.ZImaginary;
+                case EISPlotModes.ZvsZ:
+                    this.XAxisBottom.Unit2 = new RealImpedanceUnit();
+                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.ZRe;
+                    this.YAxisLeft.Unit2 = new ImaginaryImpedanceUnit();
+                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.ZIm;
                     this.DrawSecondaryYAxis = false;
                     this.Cartesian = AutoCartesianNyquist;
                     this.ColorMode = EnumColorMode.ByMode;
                     break;
-                case EISPlotModes.YBode:
+                case EISPlotModes.LogZvsLogF:
                     this.XAxisBottom.Unit2 = new Log10Unit(new Hertz());
-                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.Frequency;
-                    this.YAxisLeft.Unit2 = new Log10Unit(new Z());
+                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.Freq;
+                    this.YAxisLeft.Unit2 = new Log10Unit(new ImpedanceUnit());
                     this.YAxisLeft.ImpAxisType = EISData.EISValueType.LogZ;
                     this.DrawSecondaryYAxis = false;
                     this.ColorMode = EnumColorMode.ByMode;
                     break;
-                case EISPlotModes.ZBode:
+                case EISPlotModes.LogZPhasevsLogF:
                     this.XAxisBottom.Unit2 = new Log10Unit(new Hertz());
-                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.Frequency;
+                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.Freq;
                     this.YAxisLeft.ImpAxisType = EISData.EISValueType.LogZ;
-                    this.YAxisLeft.Unit2 = new Log10Unit(new Z());
-                    this.YAxisRight.ImpAxisType = EISData.EISValueType.PhaseDegree;
+                    this.YAxisLeft.Unit2 = new Log10Unit(new ImpedanceUnit());
+                    this.YAxisRight.ImpAxisType = EISData.EISValueType.MinPhase;
                     this.YAxisRight.Unit2 = new Phase();
                     this.DrawSecondaryYAxis = true;
                     this.ColorMode = EnumColorMode.ByMode;
                     break;
-                case EISPlotModes.YCapacitance:
-                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.YCapacitance;
-                    this.XAxisBottom.Unit2 = new YRe();
-                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.YDielectric;
-                    this.YAxisLeft.Unit2 = new YIm();
+                case EISPlotModes.YvsY:
+                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.YRe;
+                    this.XAxisBottom.Unit2 = new RealAdmittanceUnit();
+                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.YIm;
+                    this.YAxisLeft.Unit2 = new ImaginaryAdmittanceUnit();
                     this.DrawSecondaryYAxis = false;
                     this.Cartesian = AutoCartesianNyquist;
                     this.ColorMode = EnumColorMode.ByMode;
                     break;
-                case EISPlotModes.CapacitanceVsFrequency:
+                case EISPlotModes.YYvsLogF:
                     this.XAxisBottom.Unit2 = new Log10Unit(new Hertz());
-                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.Frequency;
-                    this.YAxisLeft.Unit2 = new YRe();
-                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.YCapacitance;
-                    this.YAxisRight.Unit2 = new YIm();
-                    this.YAxisRight.ImpAxisType = EISData.EISValueType.YDielectric;
+                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.Freq;
+                    this.YAxisLeft.Unit2 = new RealAdmittanceUnit();
+                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.YRe;
+                    this.YAxisRight.Unit2 = new ImaginaryAdmittanceUnit();
+                    this.YAxisRight.ImpAxisType = EISData.EISValueType.YIm;
                     this.DrawSecondaryYAxis = true;
                     this.ColorMode = EnumColorMode.ByMode;
                     break;
-                case EISPlotModes.YBodeCapacitance:
+                case EISPlotModes.LogYvsLogF:
                     this.XAxisBottom.Unit2 = new Log10Unit(new Hertz());
-                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.Frequency;
-                    this.YAxisLeft.Unit2 = new Log10Unit(new Y());
+                    this.XAxisBottom.ImpAxisType = EISData.EISValueType.Freq;
+                    this.YAxisLeft.Unit2 = new Log10Unit(new AdmittanceUnit());
                     this.YAxisLeft.ImpAxisType = EISData.EISValueType.LogY;
                     this.DrawSecondaryYAxis = false;
                     this.ColorMode = EnumColorMode.ByMode;
                     break;
-                case EISPlotModes.ZBodeCapacitance:
+                case EISPlotModes.YYvsX:
                     this.XAxisBottom.ImpAxisType = EISData.EISValueType.Z;
-                    this.YAxisLeft.Unit2 = new YRe();
-                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.YCapacitance;
-                    this.YAxisRight.Unit2 = new YIm();
-                    this.YAxisRight.ImpAxisType = EISData.EISValueType.YDielectric;
+                    this.YAxisLeft.Unit2 = new RealAdmittanceUnit();
+                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.YRe;
+                    this.YAxisRight.Unit2 = new ImaginaryAdmittanceUnit();
+                    this.YAxisRight.ImpAxisType = EISData.EISValueType.YIm;
                     this.DrawSecondaryYAxis = true;
                     this.ColorMode = EnumColorMode.ByScan;
                     break;
-                case EISPlotModes.YBodeY:
+                case EISPlotModes.YvsX:
                     this.XAxisBottom.ImpAxisType = EISData.EISValueType.Z;
-                    this.YAxisLeft.Unit2 = new Y();
-                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.LogInverseY;
+                    this.YAxisLeft.Unit2 = new AdmittanceUnit();
+                    this.YAxisLeft.ImpAxisType = EISData.EISValueType.Y;
                     this.DrawSecondaryYAxis = false;
                     this.ColorMode = EnumColorMode.ByScan;
                     break;
@@ -431,12 +431,12 @@ namespace CalnoRen.CalbeNia.Plot
                 // A frequency scan starts in Nyquist mode. A single frequency gives one point per
                 // scan, so it starts in ZBode.
                 if (((ImpedimetricMethodBase)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan)
-                    this.SetEISPlotMode(EISPlotModes.Nyquist);
-                else if (((ImpedimetricMethodBase)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Single)
-                    this.SetEISPlotMode(EISPlotModes.ZBode);  // special case. One point scan, plot bode
+                    this.SetEISPlotMode(EISPlotModes.ZZvsX);
+                else if (((ImpedimetricMethodBase)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed)
+                    this.SetEISPlotMode(EISPlotModes.LogZPhasevsLogF);  // special case. One point scan, plot bode
             }
             else
-                SetEISPlotMode(EISPlotModes.Undefined);
+                SetEISPlotMode(EISPlotModes.None);
 
             if (redraw)
                 DrawPlot(true);
@@ -454,17 +454,17 @@ namespace CalnoRen.CalbeNia.Plot
                     // When the reaction type no longer matches the left axis direction, the left
                     // axis is replaced by a new one with the flipped direction, keeping its range
                     // and its smart-scaling flag. Only the Y axis is autoscaled afterwards.
-                    if (this.YAxisLeft.Direction == CurveDirection.Positive && sender_tm.Reaction == enumReaction.Oxidation)
+                    if (this.YAxisLeft.Direction == CurveDirection.Ascending && sender_tm.Reaction == enumReaction.Oxidation)
                     {
-                        Axis axisleft = new Axis(this.Method.DefaultYUnit, CurveDirection.Negative, (float)YAxisLeft.Close2, (float)YAxisLeft.Far2, Axis.enumAxisOrientation.Left, false);
+                        Axis axisleft = new Axis(this.Method.DefaultYUnit, CurveDirection.Descending, (float)YAxisLeft.Close2, (float)YAxisLeft.Far2, Axis.enumAxisOrientation.Left, false);
                         axisleft.UseSmartScaling = this.YAxisLeft.UseSmartScaling;
                         this.YAxisLeft = axisleft;
 
                         Redraw(false, true, true);
                     }
-                    else if (this.YAxisLeft.Direction == CurveDirection.Negative && sender_tm.Reaction == enumReaction.Reduction)
+                    else if (this.YAxisLeft.Direction == CurveDirection.Descending && sender_tm.Reaction == enumReaction.Reduction)
                     {
-                        Axis axisleft = new Axis(this.Method.DefaultYUnit, CurveDirection.Positive, (float)YAxisLeft.Close2, (float)YAxisLeft.Far2, Axis.enumAxisOrientation.Left, false);
+                        Axis axisleft = new Axis(this.Method.DefaultYUnit, CurveDirection.Ascending, (float)YAxisLeft.Close2, (float)YAxisLeft.Far2, Axis.enumAxisOrientation.Left, false);
                         axisleft.UseSmartScaling = this.YAxisLeft.UseSmartScaling;
                         this.YAxisLeft = axisleft;
 
@@ -1053,10 +1053,10 @@ namespace CalnoRen.CalbeNia.Plot
                         //Makes IvsE curves to display in xy and -x-y negative direction
                         if (this.YAxisSelected.Unit2 is MicroAmpere && XAxisSelected.Unit2 is Volt)
                         {
-                            this.XAxisSelected.Direction = this.YAxisSelected.Direction = CalnoRen.CalbeNia.Plot.CurveSettings.PlotSettings.InvertAxesWhenPlottingIvsE ? CurveDirection.Negative : CurveDirection.Positive;
+                            this.XAxisSelected.Direction = this.YAxisSelected.Direction = CalnoRen.CalbeNia.Plot.CurveSettings.PlotSettings.InvertAxesWhenPlottingIvsE ? CurveDirection.Descending : CurveDirection.Ascending;
                         }
                         else
-                            this.XAxisSelected.Direction = this.YAxisSelected.Direction = CurveDirection.Positive;
+                            this.XAxisSelected.Direction = this.YAxisSelected.Direction = CurveDirection.Ascending;
                 }
                 this.OnSelectedCurveChanged(curve);
                 if (reDraw)
@@ -1378,9 +1378,9 @@ namespace CalnoRen.CalbeNia.Plot
             {
                 // This reads true only when the left Y axis, the right Y axis and the bottom X
                 // axis are all Negative.
-                if (this.YAxisLeft.Direction == CurveDirection.Negative &&
-                    this.YAxisRight.Direction == CurveDirection.Negative &&
-                    this.XAxisBottom.Direction == CurveDirection.Negative)
+                if (this.YAxisLeft.Direction == CurveDirection.Descending &&
+                    this.YAxisRight.Direction == CurveDirection.Descending &&
+                    this.XAxisBottom.Direction == CurveDirection.Descending)
                     return true;
                 else
                     return false;
@@ -1396,15 +1396,15 @@ namespace CalnoRen.CalbeNia.Plot
         {
             if (invertAxesWhenPlottingIvsE)
             {
-                this.YAxisLeft.Direction = CurveDirection.Negative;
-                this.YAxisRight.Direction = CurveDirection.Negative;
-                this.XAxisBottom.Direction = CurveDirection.Negative;
+                this.YAxisLeft.Direction = CurveDirection.Descending;
+                this.YAxisRight.Direction = CurveDirection.Descending;
+                this.XAxisBottom.Direction = CurveDirection.Descending;
             }
             else
             {
-                this.YAxisLeft.Direction = CurveDirection.Positive;
-                this.YAxisRight.Direction = CurveDirection.Positive;
-                this.XAxisBottom.Direction = CurveDirection.Positive;
+                this.YAxisLeft.Direction = CurveDirection.Ascending;
+                this.YAxisRight.Direction = CurveDirection.Ascending;
+                this.XAxisBottom.Direction = CurveDirection.Ascending;
             }
 
             if (redraw)

@@ -34,14 +34,14 @@ namespace CalnoRen.CalbeNia.Plot
 
             // Values before Close2 (or after it on an inverted axis) get negative distance,
             // placing them left of the plot area.
-            if (xAxis.Direction == CurveDirection.Normal && x <= xAxis.Close2 || xAxis.Direction == CurveDirection.Inverted && x > xAxis.Close2)
+            if (xAxis.Direction == CurveDirection.Ascending && x <= xAxis.Close2 || xAxis.Direction == CurveDirection.Descending && x > xAxis.Close2)
                 xpixel = -Math.Abs(x - xAxis.Close2) * x_scale + LeftAxisOffset;
             else
                 xpixel = Math.Abs(x - xAxis.Close2) * x_scale + LeftAxisOffset;
 
             // Screen Y grows downward, so the distance is subtracted from the plot height before
             // adding the top offset.
-            if (yAxis.Direction == CurveDirection.Normal && y <= yAxis.Close2 || yAxis.Direction == CurveDirection.Inverted && y > yAxis.Close2)
+            if (yAxis.Direction == CurveDirection.Ascending && y <= yAxis.Close2 || yAxis.Direction == CurveDirection.Descending && y > yAxis.Close2)
                 ypixel = (area.Height - TopAxisOffset - BottomAxisOffset) - -Math.Abs(y - yAxis.Close2) * y_scale + TopAxisOffset;
             else
                 ypixel = (area.Height - TopAxisOffset - BottomAxisOffset) - Math.Abs(y - yAxis.Close2) * y_scale + TopAxisOffset;
@@ -73,8 +73,8 @@ namespace CalnoRen.CalbeNia.Plot
             if (!SwitchXYaxes)
             {
 
-                returnPoint.X = (float)(xAxis.Close2 + ((xAxis.Direction == CurveDirection.Normal) ? ((p.X - LeftAxisOffset) / x_scale) : (-((p.X - LeftAxisOffset) / x_scale))));
-                returnPoint.Y = (float)(yAxis.Close2 + ((yAxis.Direction == CurveDirection.Normal) ? ((area.Height - p.Y - BottomAxisOffset) / y_scale) : (-((area.Height - p.Y - BottomAxisOffset) / y_scale))));
+                returnPoint.X = (float)(xAxis.Close2 + ((xAxis.Direction == CurveDirection.Ascending) ? ((p.X - LeftAxisOffset) / x_scale) : (-((p.X - LeftAxisOffset) / x_scale))));
+                returnPoint.Y = (float)(yAxis.Close2 + ((yAxis.Direction == CurveDirection.Ascending) ? ((area.Height - p.Y - BottomAxisOffset) / y_scale) : (-((area.Height - p.Y - BottomAxisOffset) / y_scale))));
             }
 
             return returnPoint;

@@ -18,6 +18,9 @@ namespace CalnoRen.CalbeNia.Plot
         /// </summary>
         public bool ForceSelectPointOnSelectedCurve;
 
+        /// <summary>The generator is given later through SetCurvesGenerator.</summary>
+        public SelectCurvePointOrLineAndroidAdapter() : base(null) { }
+
         public override void SetCurvesGenerator(CurvesGenerator<T> curvesGenerator)
         {
             CurvesGenerator = curvesGenerator;

@@ -247,7 +247,7 @@ namespace CalnoRen.CalbeNia.Plot
             Axis yAxis = Curve.YAxis;
 
 
-            foreach (var item in Curve.Levels)
+            foreach (CalnoRen.Analysis.Level item in Curve.Levels)
             {
                 if (item == null) continue;
                 level = item;

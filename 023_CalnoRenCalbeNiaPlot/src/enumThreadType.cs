@@ -19,6 +19,20 @@ namespace CalnoRen.CalbeNia.Plot
         SetSelectedCurve,
         SetOnlySelectedCurveVisible,
         SetCurveVisibility,
-        ChangeCanvasSize
+        ChangeCanvasSize,
+
+        // The names the app queues its work under, joined to the kinds above.
+        Background = ChangePlotMode,
+        SmartScale = SetSmartScaling,
+        View = ShowAll,
+        Visibility = HideAll,
+        Gui = SetSelectedCurve,
+        ImmediateGui = SetCurveVisibility,
+        CPU = Miscellaneous,
+        Calculation = Miscellaneous,
+        Common = Miscellaneous,
+        PlotLoop = Miscellaneous,
+        Foreground = Miscellaneous,
+        UI = Miscellaneous
     }
 }

@@ -23,16 +23,14 @@ namespace Android.App
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
+        public bool Exported { get; set; }
         public string Theme { get; set; }
         public string Icon { get; set; }
         public string Name { get; set; }
-        public bool Exported { get; set; }
         public Android.Content.PM.LaunchMode LaunchMode { get; set; }
-        public Android.Content.PM.ScreenOrientation ScreenOrientation { get; set; }
         public Android.Content.PM.ConfigChanges ConfigurationChanges { get; set; }
         public Android.Views.SoftInput WindowSoftInputMode { get; set; }
-        public bool NoHistory { get; set; }
-        public bool AlwaysRetainTaskState { get; set; }
+        public bool HardwareAccelerated { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]
@@ -50,7 +48,6 @@ namespace Android.App
         public string Label { get; set; }
         public string Icon { get; set; }
         public string Theme { get; set; }
-        public bool Debuggable { get; set; }
     }
 
     public class Application : ContextWrapper
@@ -77,9 +74,6 @@ namespace Android.App
         internal PendingIntentFlags Flags { get; }
 
         public static PendingIntent GetBroadcast(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
-            => new PendingIntent(context, intent, flags);
-
-        public static PendingIntent GetActivity(Context context, int requestCode, Intent intent, PendingIntentFlags flags)
             => new PendingIntent(context, intent, flags);
 
         /// <summary>Sends the broadcast with the extras the system adds (fill-in).</summary>
@@ -184,11 +178,8 @@ namespace Android.App
         public Window Window => window ??= new Window(this);
         Window window;
         public virtual string Title { get; set; }
-        public virtual Android.Content.PM.ScreenOrientation RequestedOrientation { get; set; }
         public ActionBar ActionBar => actionBar ??= new ActionBar();
         ActionBar actionBar;
-        public FragmentManager FragmentManager => fragmentManager ??= new FragmentManager(this);
-        FragmentManager fragmentManager;
 
         /// <summary>The root of the content view (null before SetContentView).</summary>
         public ViewGroup ContentRoot => content;
@@ -224,7 +215,6 @@ namespace Android.App
         public virtual bool OnCreateOptionsMenu(IMenu menu) => true;
         public virtual bool OnPrepareOptionsMenu(IMenu menu) => true;
         public virtual bool OnOptionsItemSelected(IMenuItem item) => false;
-        public virtual void OnWindowFocusChanged(bool hasFocus) { }
 
         /// <summary>Host: delivers a new intent (as for singleTop).</summary>
         public void DeliverNewIntent(Intent intent) => MainThread.Invoke(() => OnNewIntent(intent));
@@ -316,7 +306,6 @@ namespace Android.App
         public bool IsShowing { get; private set; } = true;
         public void Hide() => IsShowing = false;
         public void Show() => IsShowing = true;
-        public void SetDisplayHomeAsUpEnabled(bool showHomeAsUp) { }
     }
 
     public class FragmentManager : Java.Lang.Object
@@ -334,9 +323,8 @@ namespace Android.App
         public virtual void Show() { IsShowing = true; Host.Show("dialog: " + Describe()); }
         public virtual void Dismiss() { if (!IsShowing) return; IsShowing = false; DismissEvent?.Invoke(this, EventArgs.Empty); }
         public virtual void Cancel() { CancelEvent?.Invoke(this, EventArgs.Empty); Dismiss(); }
-        public void SetCancelable(bool flag) { Cancelable = flag; }
+        public void SetCancelable(bool flag) { }
         public void SetCanceledOnTouchOutside(bool cancel) { }
-        public bool Cancelable { get; private set; } = true;
         public virtual void SetTitle(string title) => Title = title;
         public string Title { get; protected set; }
         protected virtual string Describe() => Title ?? "";
@@ -364,7 +352,6 @@ namespace Android.App
         public View View => view;
         public void SetMessage(string m) => message = m;
         public void SetView(View v) => view = v;
-        public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) => buttons[(DialogButtonType)whichButton] = (text, handler);
 
         public override void Show()
         {
@@ -420,9 +407,6 @@ namespace Android.App
             public Builder SetNegativeButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNegativeButton(d.Context.GetString(textId), handler);
             public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { d.buttons[DialogButtonType.Neutral] = (text, handler); return this; }
             public Builder SetNeutralButton(int textId, EventHandler<DialogClickEventArgs> handler) => SetNeutralButton(d.Context.GetString(textId), handler);
-            public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { d.items = items; d.itemsHandler = handler; return this; }
-            public Builder SetItems(int itemsId, EventHandler<DialogClickEventArgs> handler) => SetItems(d.Context.Resources.GetStringArray(itemsId), handler);
-            public Builder SetOnDismissListener(IDialogInterfaceOnDismissListener listener) { d.DismissEvent += (s, e) => listener.OnDismiss(d); return this; }
             public AlertDialog Create() => d;
             public AlertDialog Show() { d.Show(); return d; }
         }

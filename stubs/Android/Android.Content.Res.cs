@@ -13,9 +13,6 @@ namespace Android.Content.Res
     public class Configuration : Java.Lang.Object
     {
         public Orientation Orientation { get; set; } = Orientation.Landscape;
-        public Java.Util.Locale Locale { get; set; } = Java.Util.Locale.Default;
-        public int ScreenWidthDp { get; set; } = 1280;
-        public int ScreenHeightDp { get; set; } = 800;
     }
 
     public class Resources : Java.Lang.Object
@@ -34,14 +31,10 @@ namespace Android.Content.Res
 
         public string GetString(int id) => AppResources.String(id);
         public string GetString(int id, params Java.Lang.Object[] formatArgs) => Format(AppResources.String(id), formatArgs);
-        public string GetText(int id) => AppResources.String(id);
         public string[] GetStringArray(int id) => AppResources.StringArray(id);
-        public int[] GetIntArray(int id) => AppResources.StringArray(id).Select(int.Parse).ToArray();
         public Android.Graphics.Color GetColor(int id) => new Android.Graphics.Color(AppResources.Color(id));
         public Android.Graphics.Color GetColor(int id, Theme theme) => GetColor(id);
         public float GetDimension(int id) => AppResources.Dimension(id);
-        public int GetDimensionPixelSize(int id) => (int)Math.Round(AppResources.Dimension(id));
-        public int GetInteger(int id) => AppResources.Integer(id);
         public bool GetBoolean(int id) => AppResources.Boolean(id);
         public Android.Graphics.Drawables.Drawable GetDrawable(int id) => new Android.Graphics.Drawables.Drawable();
         public Android.Graphics.Drawables.Drawable GetDrawable(int id, Theme theme) => new Android.Graphics.Drawables.Drawable();
@@ -64,14 +57,11 @@ namespace Android.Content.Res
     {
         internal TypedArray(Android.Util.IAttributeSet set, int[] attrs) { }
         public float GetDimension(int index, float defValue) => defValue;
-        public int GetDimensionPixelSize(int index, int defValue) => defValue;
         public int GetInt(int index, int defValue) => defValue;
-        public int GetInteger(int index, int defValue) => defValue;
         public bool GetBoolean(int index, bool defValue) => defValue;
         public float GetFloat(int index, float defValue) => defValue;
         public int GetColor(int index, int defValue) => defValue;
         public string GetString(int index) => null;
-        public int GetResourceId(int index, int defValue) => defValue;
         public bool HasValue(int index) => false;
         public void Recycle() { }
     }
@@ -91,18 +81,6 @@ namespace Android.Content.Res
     }
 }
 
-namespace Java.Util
-{
-    public sealed class Locale : Java.Lang.Object
-    {
-        Locale(string language, string country) { Language = language; Country = country; }
-        public static Locale Default => new Locale("en", "US");
-        public string Language { get; }
-        public string Country { get; }
-        public override string ToString() => Language + "_" + Country;
-    }
-}
-
 namespace Android.Net
 {
     public sealed class Uri : Java.Lang.Object, Android.Content.IParcelable
@@ -114,7 +92,6 @@ namespace Android.Net
         public static Uri FromFile(Java.IO.File file) => new Uri("file://" + global::System.IO.Path.GetFullPath(file.Path));
         public string Scheme => uri != null && uri.IsAbsoluteUri ? uri.Scheme : null;
         public string Path => uri != null && uri.IsAbsoluteUri ? global::System.Uri.UnescapeDataString(uri.AbsolutePath) : text;
-        public string LastPathSegment => global::System.IO.Path.GetFileName(Path);
         internal string LocalPath => Scheme == "file" ? Path : text;
         public override string ToString() => text;
         public override bool Equals(object o) => o is Uri u && u.text == text;
@@ -132,14 +109,11 @@ namespace Android
             public const int Content = 0x01020002;
             public const int TabHost = 0x01020012;
             public const int Tabs = 0x01020013;
-            public const int TabContent = 0x01020011;
             public const int Home = 0x0102002c;
-            public const int Text1 = 0x01020014;
         }
 
         public static class Layout
         {
-            public const int SimpleListItem1 = 0x01090003;
             public const int SimpleSpinnerItem = 0x01090008;
             public const int SimpleSpinnerDropDownItem = 0x01090009;
         }

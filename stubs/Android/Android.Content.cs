@@ -32,9 +32,7 @@ namespace Android.Content
         public const string BluetoothService = "bluetooth";
         public const string PowerService = "power";
         public const string InputMethodService = "input_method";
-        public const string LocationService = "location";
         public const string WindowService = "window";
-        public const string ClipboardService = "clipboard";
 
         protected Context() { }
         protected Context(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
@@ -43,15 +41,11 @@ namespace Android.Content
         public virtual string PackageName => Host.PackageName;
         public virtual Android.Content.Res.Resources Resources => Android.Content.Res.Resources.System;
         public virtual Android.Content.Res.AssetManager Assets => Android.Content.Res.AssetManager.Instance;
-        public virtual ContentResolver ContentResolver => ContentResolver.Instance;
         public virtual Java.IO.File FilesDir => Dir(Path.Combine(Host.DataDir, "files"));
-        public virtual Java.IO.File CacheDir => Dir(Path.Combine(Host.DataDir, "cache"));
         public virtual Android.Content.Res.Resources.Theme Theme => null;
 
         static Java.IO.File Dir(string path) { Directory.CreateDirectory(path); return new Java.IO.File(path); }
 
-        public virtual Java.IO.File GetExternalFilesDir(string type)
-            => Dir(type == null ? Path.Combine(Host.ExternalDir, "Android", "data", Host.PackageName, "files") : Path.Combine(Host.ExternalDir, "Android", "data", Host.PackageName, "files", type));
 
         public virtual Java.Lang.Object GetSystemService(string name) => SystemServices.Get(name);
 
@@ -63,7 +57,6 @@ namespace Android.Content
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ActivityFlags flags) => RegisterReceiver(receiver, filter);
         public virtual Intent RegisterReceiver(BroadcastReceiver receiver, IntentFilter filter, ReceiverFlags flags) => RegisterReceiver(receiver, filter);
         public virtual void UnregisterReceiver(BroadcastReceiver receiver) => Host.Unregister(receiver);
-        public virtual void SendBroadcast(Intent intent) => Host.SendBroadcast(intent);
 
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) => SharedPreferences.Open(name);
 
@@ -83,9 +76,7 @@ namespace Android.Content
     public class ContextWrapper : Context
     {
         public ContextWrapper() { }
-        public ContextWrapper(Context baseContext) { BaseContext = baseContext; }
         protected ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
-        public Context BaseContext { get; }
     }
 
     /// <summary>The system services a Context hands out; one of each.</summary>
@@ -103,6 +94,7 @@ namespace Android.Content
                     Context.UsbService => new Android.Hardware.Usb.UsbManager(),
                     Context.BluetoothService => new Android.Bluetooth.BluetoothManager(),
                     Context.PowerService => new PowerManager(),
+                    Context.InputMethodService => new Android.Views.InputMethods.InputMethodManager(),
                     _ => null,
                 };
                 if (s != null) services[name] = s;
@@ -125,8 +117,6 @@ namespace Android.Content
         public IntentFilter(string action) { actions.Add(action); }
         public void AddAction(string action) => actions.Add(action);
         public bool HasAction(string action) => actions.Contains(action);
-        public int CountActions() => actions.Count;
-        public string GetAction(int index) => actions[index];
     }
 
     public class ComponentName : Java.Lang.Object
@@ -142,21 +132,9 @@ namespace Android.Content
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
-        public const string ActionSendMultiple = "android.intent.action.SEND_MULTIPLE";
-        public const string ActionGetContent = "android.intent.action.GET_CONTENT";
-        public const string ActionOpenDocument = "android.intent.action.OPEN_DOCUMENT";
-        public const string ActionOpenDocumentTree = "android.intent.action.OPEN_DOCUMENT_TREE";
-        public const string ActionCreateDocument = "android.intent.action.CREATE_DOCUMENT";
         public const string ActionMain = "android.intent.action.MAIN";
         public const string ExtraStream = "android.intent.extra.STREAM";
-        public const string ExtraText = "android.intent.extra.TEXT";
-        public const string ExtraSubject = "android.intent.extra.SUBJECT";
-        public const string ExtraEmail = "android.intent.extra.EMAIL";
         public const string ExtraTitle = "android.intent.extra.TITLE";
-        public const string ExtraMimeTypes = "android.intent.extra.MIME_TYPES";
-        public const string ExtraAllowMultiple = "android.intent.extra.ALLOW_MULTIPLE";
-        public const string CategoryOpenable = "android.intent.category.OPENABLE";
-        public const string CategoryLauncher = "android.intent.category.LAUNCHER";
 
         Bundle extras;
 
@@ -181,8 +159,6 @@ namespace Android.Content
         public Intent SetPackage(string packageName) { Package = packageName; return this; }
         public Intent SetType(string type) { Type = type; return this; }
         public Intent SetData(Android.Net.Uri data) { Data = data; return this; }
-        public Intent SetDataAndType(Android.Net.Uri data, string type) { Data = data; Type = type; return this; }
-        public Intent SetClass(Context packageContext, Type type) { Component = new ComponentName(packageContext, type); return this; }
         public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
         public Intent AddFlags(ActivityFlags flags) { Flags |= flags; return this; }
         public Intent AddCategory(string category) { Categories.Add(category); return this; }
@@ -197,19 +173,10 @@ namespace Android.Content
         public Intent PutExtra(string name, IParcelable value) { E.Put(name, value); return this; }
         public Intent PutExtra(string name, Bundle value) { E.Put(name, value); return this; }
         public Intent PutExtras(Bundle extras) { foreach (var k in extras.KeySet()) E.Put(k, extras.Get(k)); return this; }
-        public Intent PutStringArrayListExtra(string name, IList<string> value) { E.Put(name, value?.ToList()); return this; }
-        public Intent PutParcelableArrayListExtra(string name, IList<IParcelable> value) { E.Put(name, value?.ToList()); return this; }
 
-        public bool HasExtra(string name) => extras?.ContainsKey(name) == true;
         public string GetStringExtra(string name) => extras?.GetString(name);
         public bool GetBooleanExtra(string name, bool defaultValue) => extras == null ? defaultValue : extras.GetBoolean(name, defaultValue);
         public int GetIntExtra(string name, int defaultValue) => extras == null ? defaultValue : extras.GetInt(name, defaultValue);
-        public long GetLongExtra(string name, long defaultValue) => extras == null ? defaultValue : extras.GetLong(name, defaultValue);
-        public float GetFloatExtra(string name, float defaultValue) => extras == null ? defaultValue : extras.GetFloat(name, defaultValue);
-        public double GetDoubleExtra(string name, double defaultValue) => extras == null ? defaultValue : extras.GetDouble(name, defaultValue);
-        public string[] GetStringArrayExtra(string name) => extras?.GetStringArray(name);
-        public IList<string> GetStringArrayListExtra(string name) => extras?.Get(name) as IList<string>;
-        public Bundle GetBundleExtra(string name) => extras?.GetBundle(name);
         public Java.Lang.Object GetParcelableExtra(string name) => extras?.Get(name) as Java.Lang.Object;
         public Java.Lang.Object GetParcelableExtra(string name, Java.Lang.Class clazz) => GetParcelableExtra(name);
 
@@ -245,21 +212,10 @@ namespace Android.Content
         void OnCancel(IDialogInterface dialog);
     }
 
-    public class ContentResolver : Java.Lang.Object
-    {
-        internal static readonly ContentResolver Instance = new ContentResolver();
-        public Stream OpenInputStream(Android.Net.Uri uri) => File.OpenRead(uri.LocalPath);
-        public Stream OpenOutputStream(Android.Net.Uri uri) => File.Create(uri.LocalPath);
-        public Stream OpenOutputStream(Android.Net.Uri uri, string mode) => mode.Contains('a') ? new FileStream(uri.LocalPath, FileMode.Append) : File.Create(uri.LocalPath);
-        public void TakePersistableUriPermission(Android.Net.Uri uri, ActivityFlags modeFlags) { }
-        public string GetType(Android.Net.Uri uri) => null;
-    }
-
     public interface ISharedPreferences : IJavaObject
     {
         string GetString(string key, string defValue);
         int GetInt(string key, int defValue);
-        long GetLong(string key, long defValue);
         float GetFloat(string key, float defValue);
         bool GetBoolean(string key, bool defValue);
         bool Contains(string key);
@@ -271,13 +227,11 @@ namespace Android.Content
     {
         ISharedPreferencesEditor PutString(string key, string value);
         ISharedPreferencesEditor PutInt(string key, int value);
-        ISharedPreferencesEditor PutLong(string key, long value);
         ISharedPreferencesEditor PutFloat(string key, float value);
         ISharedPreferencesEditor PutBoolean(string key, bool value);
         ISharedPreferencesEditor Remove(string key);
         ISharedPreferencesEditor Clear();
         bool Commit();
-        void Apply();
     }
 
     /// <summary>One preferences file: shared_prefs/NAME.xml under the app's data folder, in Android's format.</summary>
@@ -323,7 +277,6 @@ namespace Android.Content
         T Get<T>(string key, T def) { lock (values) return values.TryGetValue(key, out var v) && v is T t ? t : def; }
         public string GetString(string key, string defValue) => Get(key, defValue);
         public int GetInt(string key, int defValue) => Get(key, defValue);
-        public long GetLong(string key, long defValue) => Get(key, defValue);
         public float GetFloat(string key, float defValue) => Get(key, defValue);
         public bool GetBoolean(string key, bool defValue) => Get(key, defValue);
         public bool Contains(string key) { lock (values) return values.ContainsKey(key); }
@@ -359,7 +312,6 @@ namespace Android.Content
             ISharedPreferencesEditor Put(string k, object v) { changes[k] = v; removed.Remove(k); return this; }
             public ISharedPreferencesEditor PutString(string key, string value) => value == null ? Remove(key) : Put(key, value);
             public ISharedPreferencesEditor PutInt(string key, int value) => Put(key, value);
-            public ISharedPreferencesEditor PutLong(string key, long value) => Put(key, value);
             public ISharedPreferencesEditor PutFloat(string key, float value) => Put(key, value);
             public ISharedPreferencesEditor PutBoolean(string key, bool value) => Put(key, value);
             public ISharedPreferencesEditor Remove(string key) { removed.Add(key); changes.Remove(key); return this; }
@@ -375,7 +327,6 @@ namespace Android.Content
                 prefs.Save();
                 return true;
             }
-            public void Apply() => Commit();
         }
     }
 }
@@ -384,32 +335,21 @@ namespace Android.Content.PM
 {
     public enum Permission { Denied = -1, Granted = 0 }
 
-    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
-
-    public enum ScreenOrientation { Unspecified = -1, Landscape = 0, Portrait = 1, Sensor = 4, SensorLandscape = 6, SensorPortrait = 7 }
-
     [Flags]
-    public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400, KeyboardHidden = 0x20, Keyboard = 0x10, ScreenLayout = 0x100, UiMode = 0x200, SmallestScreenSize = 0x800, Locale = 4 }
+    public enum ConfigChanges { Orientation = 0x80, ScreenSize = 0x400 }
+
+    public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 
     public class PackageInfo : Java.Lang.Object
     {
         public string VersionName { get; set; } = "1.0";
         public int VersionCode { get; set; } = 1;
-        public long LongVersionCode => VersionCode;
         public string PackageName { get; set; }
     }
-
-    [Flags]
-    public enum PackageInfoFlags { Activities = 1, MetaData = 0x80 }
 
     public class PackageManager : Java.Lang.Object
     {
         internal static readonly PackageManager Instance = new PackageManager();
-        public const string FeatureUsbHost = "android.hardware.usb.host";
-        public const string FeatureBluetooth = "android.hardware.bluetooth";
-        public const string FeatureBluetoothLe = "android.hardware.bluetooth_le";
-        public PackageInfo GetPackageInfo(string packageName, PackageInfoFlags flags) => new PackageInfo { PackageName = packageName };
         public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo { PackageName = packageName };
-        public bool HasSystemFeature(string name) => true;
     }
 }

@@ -17,7 +17,6 @@ namespace Android.Graphics
         public byte B => (byte)argb;
         public int ToArgb() => unchecked((int)argb);
         public static Color Argb(int a, int r, int g, int b) => new Color(r, g, b, a);
-        public static Color Rgb(int r, int g, int b) => new Color(r, g, b);
         public static Color ParseColor(string colorString)
         {
             var s = colorString.TrimStart('#');
@@ -33,10 +32,29 @@ namespace Android.Graphics
         public static Color Blue => new Color(0, 0, 255);
         public static Color Gray => new Color(136, 136, 136);
         public static Color LightGray => new Color(204, 204, 204);
-        public static Color DarkGray => new Color(68, 68, 68);
-        public static Color Yellow => new Color(255, 255, 0);
         public static Color Transparent => new Color(0);
         public override string ToString() => "#" + argb.ToString("X8");
+    }
+
+    public class RectF : Java.Lang.Object
+    {
+        public RectF() { }
+        public RectF(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+        public float Left, Top, Right, Bottom;
+        public float Width() => Right - Left;
+        public float Height() => Bottom - Top;
+        public bool Contains(float x, float y) => Left < Right && Top < Bottom && x >= Left && x < Right && y >= Top && y < Bottom;
+        public override string ToString() => $"RectF({Left}, {Top}, {Right}, {Bottom})";
+    }
+
+    public class Rect : Java.Lang.Object
+    {
+        public Rect() { }
+        public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
+        public int Left, Top, Right, Bottom;
+        public int Width() => Right - Left;
+        public int Height() => Bottom - Top;
+        public bool Contains(int x, int y) => Left < Right && Top < Bottom && x >= Left && x < Right && y >= Top && y < Bottom;
     }
 
     public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
@@ -45,7 +63,6 @@ namespace Android.Graphics
     {
         public static readonly Typeface Default = new Typeface();
         public static readonly Typeface DefaultBold = new Typeface();
-        public static readonly Typeface Monospace = new Typeface();
         public static Typeface Create(Typeface family, TypefaceStyle style) => family;
     }
 

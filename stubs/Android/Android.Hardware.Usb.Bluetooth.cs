@@ -22,7 +22,6 @@ namespace Android.Hardware.Usb
         internal UsbEndpoint(int address, UsbAddressing type, int maxPacketSize) { Address = address; Type = type; MaxPacketSize = maxPacketSize; }
         public int Address { get; }
         public UsbAddressing Direction => (UsbAddressing)(Address & 0x80);
-        public int EndpointNumber => Address & 0x0f;
         public UsbAddressing Type { get; }
         public int MaxPacketSize { get; }
     }
@@ -60,11 +59,9 @@ namespace Android.Hardware.Usb
         public int VendorId { get; }
         public int ProductId { get; }
         public string ProductName { get; }
-        public string ManufacturerName => Kind == UsbKind.Ftdi ? "FTDI" : null;
         /// <summary>From Android 10 on reading the serial number needs the app to hold permission for the device.</summary>
         public string SerialNumber => PermissionGranted || Build.VERSION.SdkInt < BuildVersionCodes.Q ? serialNumber
             : throw new Java.Lang.SecurityException("User has not given permission to device " + DeviceName);
-        public UsbClass DeviceClass => UsbClass.PerInterface;
         public int InterfaceCount => interfaces.Length;
         public UsbInterface GetInterface(int index) => interfaces[index];
         public override string ToString() => $"UsbDevice[mName={DeviceName},mVendorId={VendorId},mProductId={ProductId},mProductName={ProductName}]";
@@ -107,7 +104,6 @@ namespace Android.Hardware.Usb
 
         internal UsbDeviceConnection(UsbDevice device) { this.device = device; }
 
-        public int FileDescriptor => closed ? -1 : device.DeviceId;
         public string Serial => device.SerialNumber;
 
         public bool ClaimInterface(UsbInterface intf, bool force) { if (closed) return false; claimed.Add(intf.Id); return true; }
@@ -157,10 +153,7 @@ namespace Android.Bluetooth
 
     public sealed class BluetoothAdapter : Java.Lang.Object
     {
-        public const string ActionDiscoveryStarted = "android.bluetooth.adapter.action.DISCOVERY_STARTED";
         public const string ActionDiscoveryFinished = "android.bluetooth.adapter.action.DISCOVERY_FINISHED";
-        public const string ActionRequestEnable = "android.bluetooth.adapter.action.REQUEST_ENABLE";
-        public const string ActionStateChanged = "android.bluetooth.adapter.action.STATE_CHANGED";
 
         BluetoothAdapter() { }
         public static BluetoothAdapter DefaultAdapter { get; } = new BluetoothAdapter();
@@ -182,7 +175,6 @@ namespace Android.Bluetooth
         {
             if (!IsEnabled) return false;
             IsDiscovering = true;
-            Host.SendBroadcast(new Intent(ActionDiscoveryStarted));
             Task.Run(async () =>
             {
                 foreach (var d in BluetoothDevices.InRange)
@@ -213,14 +205,11 @@ namespace Android.Bluetooth
     public sealed class BluetoothDevice : Java.Lang.Object, IParcelable
     {
         public const string ActionFound = "android.bluetooth.device.action.FOUND";
-        public const string ActionAclConnected = "android.bluetooth.device.action.ACL_CONNECTED";
         public const string ActionAclDisconnected = "android.bluetooth.device.action.ACL_DISCONNECTED";
         public const string ActionBondStateChanged = "android.bluetooth.device.action.BOND_STATE_CHANGED";
         public const string ExtraDevice = "android.bluetooth.device.extra.DEVICE";
         public const string ExtraName = "android.bluetooth.device.extra.NAME";
         public const string ExtraBondState = "android.bluetooth.device.extra.BOND_STATE";
-        public const string ExtraPreviousBondState = "android.bluetooth.device.extra.PREVIOUS_BOND_STATE";
-        public const string ExtraRssi = "android.bluetooth.device.extra.RSSI";
 
         internal BluetoothDevice(string address, string name, BluetoothDeviceType type, Bond bond, DevicePort port)
         {
@@ -237,7 +226,6 @@ namespace Android.Bluetooth
         public ParcelUuid[] GetUuids() => Port == null ? null : new[] { new ParcelUuid(Java.Util.UUID.FromString("00001101-0000-1000-8000-00805F9B34FB")) };
 
         public BluetoothSocket CreateRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
-        public BluetoothSocket CreateInsecureRfcommSocketToServiceRecord(Java.Util.UUID uuid) => new BluetoothSocket(this);
 
         /// <summary>Pairs (the user accepts) and broadcasts BOND_STATE_CHANGED.</summary>
         public bool CreateBond()
@@ -248,7 +236,7 @@ namespace Android.Bluetooth
             {
                 await Task.Delay(20);
                 BondState = BluetoothDevices.Find(Address) != null ? Bond.Bonded : Bond.None;
-                Host.SendBroadcast(new Intent(ActionBondStateChanged).PutExtra(ExtraDevice, this).PutExtra(ExtraBondState, (int)BondState).PutExtra(ExtraPreviousBondState, (int)Bond.Bonding));
+                Host.SendBroadcast(new Intent(ActionBondStateChanged).PutExtra(ExtraDevice, this).PutExtra(ExtraBondState, (int)BondState));
             });
             return true;
         }
@@ -268,7 +256,6 @@ namespace Android.Bluetooth
             OutputStream = new SocketOutput(this);
         }
 
-        public BluetoothDevice RemoteDevice => device;
         public bool IsConnected { get; private set; }
         public Stream InputStream { get; }
         public Stream OutputStream { get; }
@@ -279,7 +266,6 @@ namespace Android.Bluetooth
             if (device.Port == null || device.Port.IsClosed || BluetoothDevices.Find(device.Address) == null)
                 throw new Java.IO.IOException("read failed, socket might closed or timeout, read ret: -1");
             IsConnected = true;
-            Host.SendBroadcast(new Intent(BluetoothDevice.ActionAclConnected).PutExtra(BluetoothDevice.ExtraDevice, device));
         }
 
         public Task ConnectAsync() => Task.Run(Connect);

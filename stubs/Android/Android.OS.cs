@@ -16,7 +16,6 @@ namespace Android.OS
     public static class Build
     {
         public static string Manufacturer => "stand-in";
-        public static string Model => "stand-in";
 
         public static class VERSION
         {
@@ -36,8 +35,6 @@ namespace Android.OS
         public object Get(string key) => map.TryGetValue(key, out var v) ? v : null;
         public bool ContainsKey(string key) => map.ContainsKey(key);
         public ICollection<string> KeySet() => map.Keys.ToList();
-        public bool IsEmpty => map.Count == 0;
-        public void Remove(string key) => map.Remove(key);
 
         T Get<T>(string key, T def) => map.TryGetValue(key, out var v) && v is T t ? t : def;
         public string GetString(string key) => Get<string>(key, null);
@@ -46,8 +43,6 @@ namespace Android.OS
         public int GetInt(string key) => Get(key, 0);
         public int GetInt(string key, int defaultValue) => Get(key, defaultValue);
         public void PutInt(string key, int value) => map[key] = value;
-        public long GetLong(string key, long defaultValue = 0) => Get(key, defaultValue);
-        public void PutLong(string key, long value) => map[key] = value;
         public float GetFloat(string key, float defaultValue = 0) => Get(key, defaultValue);
         public void PutFloat(string key, float value) => map[key] = value;
         public double GetDouble(string key) => Get(key, 0.0);
@@ -57,43 +52,8 @@ namespace Android.OS
         public bool GetBoolean(string key, bool defaultValue) => Get(key, defaultValue);
         public void PutBoolean(string key, bool value) => map[key] = value;
         public string[] GetStringArray(string key) => Get<string[]>(key, null);
-        public void PutStringArray(string key, string[] value) => map[key] = value;
-        public Bundle GetBundle(string key) => Get<Bundle>(key, null);
-        public void PutBundle(string key, Bundle value) => map[key] = value;
         public Java.Lang.Object GetParcelable(string key) => Get<Java.Lang.Object>(key, null);
         public void PutParcelable(string key, Android.Content.IParcelable value) => map[key] = value;
-    }
-
-    public sealed class Looper : Java.Lang.Object
-    {
-        public static Looper MainLooper { get; } = new Looper();
-        public static Looper MyLooper() => MainThread.IsMainThread ? MainLooper : null;
-        public static void Prepare() { }
-        public Java.Lang.Thread Thread => null;
-    }
-
-    public class Handler : Java.Lang.Object
-    {
-        public Handler() { }
-        public Handler(Looper looper) { }
-        public Handler(Looper looper, Action<Message> handler) { this.handler = handler; }
-        readonly Action<Message> handler;
-
-        public bool Post(Action action) { MainThread.Post(action); return true; }
-        public bool Post(Java.Lang.IRunnable r) { MainThread.Post(r.Run); return true; }
-        public bool PostDelayed(Action action, long delayMillis) { MainThread.PostDelayed(action, delayMillis); return true; }
-        public bool PostDelayed(Java.Lang.IRunnable r, long delayMillis) { MainThread.PostDelayed(r.Run, delayMillis); return true; }
-        public bool SendMessage(Message msg) { MainThread.Post(() => HandleMessage(msg)); return true; }
-        public virtual void HandleMessage(Message msg) => handler?.Invoke(msg);
-        public void RemoveCallbacksAndMessages(Java.Lang.Object token) { }
-    }
-
-    public sealed class Message : Java.Lang.Object
-    {
-        public int What { get; set; }
-        public int Arg1 { get; set; }
-        public int Arg2 { get; set; }
-        public Java.Lang.Object Obj { get; set; }
     }
 
     [Flags]
@@ -133,13 +93,5 @@ namespace Android.OS
         }
         /// <summary>The app holds "all files access" in the stand-in.</summary>
         public static bool IsExternalStorageManager => true;
-        public static string DirectoryDocuments => "Documents";
-        public static string DirectoryDownloads => "Download";
-        public static Java.IO.File GetExternalStoragePublicDirectory(string type)
-        {
-            var p = System.IO.Path.Combine(Host.ExternalDir, type);
-            System.IO.Directory.CreateDirectory(p);
-            return new Java.IO.File(p);
-        }
     }
 }

@@ -1,7 +1,6 @@
 // Stand-in for Mono.Android's Android.Runtime (JNIEnv, JValue, Register, ...): the JNI calls go to
 // the stand-in JVM (Android.StandIn.Jvm) instead of a Java VM.
 using System;
-using System.IO;
 using Android.StandIn;
 using Java.Interop;
 
@@ -24,18 +23,10 @@ namespace Android.Runtime
         public string Signature { get; set; }
         public string Connector { get; set; }
         public bool DoNotGenerateAcw { get; set; }
-        public int ApiSince { get; set; }
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
     public sealed class GeneratedEnumAttribute : Attribute { }
-
-    [AttributeUsage(AttributeTargets.All)]
-    public sealed class PreserveAttribute : Attribute
-    {
-        public bool AllMembers { get; set; }
-        public bool Conditional { get; set; }
-    }
 
     public class XAPeerMembers : JniPeerMembers
     {
@@ -85,7 +76,6 @@ namespace Android.Runtime
         public static IntPtr GetFieldID(IntPtr jclass, string name, string sig) => Jvm.MemberIdHandle(Cls(jclass), name, sig, false);
         public static IntPtr GetStaticFieldID(IntPtr jclass, string name, string sig) => Jvm.MemberIdHandle(Cls(jclass), name, sig, true);
         public static IntPtr GetMethodID(IntPtr jclass, string name, string sig) => Jvm.MemberIdHandle(Cls(jclass), name, sig, false);
-        public static IntPtr GetStaticMethodID(IntPtr jclass, string name, string sig) => Jvm.MemberIdHandle(Cls(jclass), name, sig, true);
 
         static IntPtr Obj(object v) => v is string || v is Array ? Jvm.NewRef(v) : Jvm.Ref(Jvm.JavaSide(v));
 
@@ -118,12 +108,10 @@ namespace Android.Runtime
 
         public static unsafe int CallIntMethod(IntPtr jobject, IntPtr methodId, JValue* args) => (int)Jvm.ToBits(Call(jobject, methodId, args));
         public static unsafe bool CallBooleanMethod(IntPtr jobject, IntPtr methodId, JValue* args) => (bool)Call(jobject, methodId, args);
-        public static unsafe void CallVoidMethod(IntPtr jobject, IntPtr methodId, JValue* args) => Call(jobject, methodId, args);
         public static unsafe IntPtr CallObjectMethod(IntPtr jobject, IntPtr methodId, JValue* args) => Obj(Call(jobject, methodId, args));
         public static IntPtr CallObjectMethod(IntPtr jobject, IntPtr methodId, params JValue[] args) => Obj(Call(jobject, methodId, args));
         public static int CallIntMethod(IntPtr jobject, IntPtr methodId, params JValue[] args) => (int)Jvm.ToBits(Call(jobject, methodId, args));
         public static bool CallBooleanMethod(IntPtr jobject, IntPtr methodId, params JValue[] args) => (bool)Call(jobject, methodId, args);
-        public static void CallVoidMethod(IntPtr jobject, IntPtr methodId, params JValue[] args) => Call(jobject, methodId, args);
 
         public static IntPtr CreateInstance(string jniClassName, string signature, params JValue[] args)
             => Jvm.Ref(Jvm.Construct(Jvm.FindClass(jniClassName), signature, Jvm.ReadArgs(signature, args ?? Array.Empty<JValue>())));
@@ -151,22 +139,5 @@ namespace Android.Runtime
         public static T[] GetArray<T>(IntPtr array) => (T[])Jvm.GetArray(array, typeof(T));
         public static void CopyArray(IntPtr src, Array dest) => Jvm.CopyArray(src, dest);
         public static void CopyArray(Array src, IntPtr dest) => Jvm.CopyArray(src, dest);
-    }
-
-    /// <summary>Wraps a Java InputStream; here any .NET stream.</summary>
-    public class InputStreamInvoker : Stream
-    {
-        public InputStreamInvoker(Stream baseStream) { BaseInputStream = baseStream; }
-        public Stream BaseInputStream { get; }
-        public override bool CanRead => true;
-        public override bool CanSeek => false;
-        public override bool CanWrite => false;
-        public override long Length => throw new NotSupportedException();
-        public override long Position { get => throw new NotSupportedException(); set => throw new NotSupportedException(); }
-        public override void Flush() { }
-        public override int Read(byte[] buffer, int offset, int count) => BaseInputStream.Read(buffer, offset, count);
-        public override long Seek(long offset, SeekOrigin origin) => throw new NotSupportedException();
-        public override void SetLength(long value) => throw new NotSupportedException();
-        public override void Write(byte[] buffer, int offset, int count) => throw new NotSupportedException();
     }
 }

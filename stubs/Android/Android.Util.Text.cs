@@ -12,25 +12,8 @@ namespace Android.Util
     public class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 1;
-        public float ScaledDensity { get; set; } = 1;
         public int WidthPixels { get; set; } = 1280;
         public int HeightPixels { get; set; } = 800;
-        public int DensityDpi { get; set; } = 160;
-        public float Xdpi { get; set; } = 160;
-        public float Ydpi { get; set; } = 160;
-    }
-
-    public static class TypedValue
-    {
-        public static float ApplyDimension(ComplexUnitType unit, float value, DisplayMetrics metrics) => unit switch
-        {
-            ComplexUnitType.Dip => value * metrics.Density,
-            ComplexUnitType.Sp => value * metrics.ScaledDensity,
-            ComplexUnitType.Pt => value * metrics.Xdpi / 72f,
-            ComplexUnitType.In => value * metrics.Xdpi,
-            ComplexUnitType.Mm => value * metrics.Xdpi / 25.4f,
-            _ => value,
-        };
     }
 
     public static class Log
@@ -39,9 +22,7 @@ namespace Android.Util
         static int Write(string level, string tag, string msg) { if (!Quiet) Console.Error.WriteLine($"{level}/{tag}: {msg}"); return 0; }
         public static int Debug(string tag, string msg) => Write("D", tag, msg);
         public static int Info(string tag, string msg) => Write("I", tag, msg);
-        public static int Warn(string tag, string msg) => Write("W", tag, msg);
         public static int Error(string tag, string msg) => Write("E", tag, msg);
-        public static int Verbose(string tag, string msg) => Write("V", tag, msg);
         public static int Debug(string tag, string format, params object[] args) => Write("D", tag, string.Format(format, args));
         public static int Info(string tag, string format, params object[] args) => Write("I", tag, string.Format(format, args));
         public static int Error(string tag, string format, params object[] args) => Write("E", tag, string.Format(format, args));

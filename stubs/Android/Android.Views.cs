@@ -23,6 +23,8 @@ namespace Android.Views
 
     public enum Keycode { Back = 4, Enter = 66, Del = 67 }
 
+    public enum MeasureSpecMode { Unspecified = 0, Exactly = 0x40000000, AtMost = unchecked((int)0x80000000) }
+
     public enum KeyEventActions { Down = 0, Up = 1 }
 
     public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, CenterHorizontal = 1, CenterVertical = 16, Center = 17, Start = 0x800003, End = 0x800005, FillHorizontal = 7, FillVertical = 112 }
@@ -32,9 +34,7 @@ namespace Android.Views
         readonly float[] xs, ys;
         public MotionEvent(MotionEventActions action, float x, float y) { Action = action; xs = new[] { x }; ys = new[] { y }; }
         public MotionEvent(MotionEventActions action, float[] x, float[] y) { Action = action; xs = x; ys = y; }
-        public static MotionEvent Obtain(long downTime, long eventTime, MotionEventActions action, float x, float y, int metaState) => new MotionEvent(action, x, y);
         public MotionEventActions Action { get; }
-        public MotionEventActions ActionMasked => Action & MotionEventActions.Mask;
         public int PointerCount => xs.Length;
         public float GetX() => xs[0];
         public float GetY() => ys[0];
@@ -42,9 +42,7 @@ namespace Android.Views
         public float GetY(int pointerIndex) => ys[pointerIndex];
         public float RawX => xs[0];
         public float RawY => ys[0];
-        public int ActionIndex => 0;
         public int GetPointerId(int pointerIndex) => pointerIndex;
-        public long EventTime => Environment.TickCount64;
         public void Recycle() { }
     }
 
@@ -60,8 +58,6 @@ namespace Android.Views
         internal Window(Android.App.Activity a) { }
         public WindowManagerFlags Flags { get; private set; }
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
-        public void ClearFlags(WindowManagerFlags flags) => Flags &= ~flags;
-        public void SetSoftInputMode(SoftInput mode) { }
         public void SetFlags(WindowManagerFlags flags, WindowManagerFlags mask) => Flags = (Flags & ~mask) | (flags & mask);
     }
 
@@ -87,11 +83,8 @@ namespace Android.Views
         internal ViewGroup parent;
         public ViewGroup.LayoutParams LayoutParameters { get; set; }
         public float Alpha { get; set; } = 1;
-        public float Rotation { get; set; }
         public float TranslationX { get; set; }
         public float TranslationY { get; set; }
-        public float ScaleX { get; set; } = 1;
-        public float ScaleY { get; set; } = 1;
         public float GetX() => Left + TranslationX;
         public float GetY() => Top + TranslationY;
         public void SetX(float x) => TranslationX = x - Left;
@@ -106,20 +99,29 @@ namespace Android.Views
         public int Height { get; private set; }
         public int Right => Left + Width;
         public int Bottom => Top + Height;
-        public int MeasuredWidth => Width;
-        public int MeasuredHeight => Height;
+        public int MeasuredWidth { get; private set; }
+        public int MeasuredHeight { get; private set; }
+
+        /// <summary>Host/layout: asks the view for its size (OnMeasure).</summary>
+        public void Measure(int widthMeasureSpec, int heightMeasureSpec) => OnMeasure(widthMeasureSpec, heightMeasureSpec);
+        protected virtual void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
+            => SetMeasuredDimension(MeasureSpec.GetSize(widthMeasureSpec), MeasureSpec.GetSize(heightMeasureSpec));
+        protected void SetMeasuredDimension(int measuredWidth, int measuredHeight) { MeasuredWidth = measuredWidth; MeasuredHeight = measuredHeight; }
+
+        public static class MeasureSpec
+        {
+            public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3fffffff) | (int)mode;
+            public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & unchecked((int)0xc0000000));
+            public static int GetSize(int measureSpec) => measureSpec & 0x3fffffff;
+        }
         public Android.Graphics.Drawables.Drawable Background { get; set; }
         public int BackgroundColor { get; private set; }
         public Android.Content.Res.Resources Resources => Context.Resources;
-        public View RootView { get { View v = this; while (v.parent != null) v = v.parent; return v; } }
         public bool IsShown { get { for (View v = this; v != null; v = v.parent) if (v.Visibility != ViewStates.Visible) return false; return true; } }
-        public IViewTreeObserver ViewTreeObserver => null;
 
         public event EventHandler Click;
-        public event EventHandler<LongClickEventArgs> LongClick;
         public event EventHandler<TouchEventArgs> Touch;
         public event EventHandler<FocusChangeEventArgs> FocusChange;
-        public event EventHandler<KeyEventArgs> KeyPress;
 
         IOnClickListener clickListener;
         IOnTouchListener touchListener;
@@ -133,17 +135,16 @@ namespace Android.Views
         public virtual void SetBackgroundResource(int resid) => BackgroundResource = resid;
         public int BackgroundResource { get; private set; }
         public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => Background = d;
-        public void SetBackground(Android.Graphics.Drawables.Drawable d) => Background = d;
 
         public virtual void Invalidate() { }
-        public virtual void PostInvalidate() { }
         public virtual void RequestLayout() { }
         public virtual bool RequestFocus() { IsFocused = true; FocusChange?.Invoke(this, new FocusChangeEventArgs(true)); return true; }
         public virtual void ClearFocus() { if (IsFocused) { IsFocused = false; FocusChange?.Invoke(this, new FocusChangeEventArgs(false)); } }
         public bool Post(Action action) { MainThread.Post(action); return true; }
         public bool Post(Java.Lang.IRunnable action) { MainThread.Post(action.Run); return true; }
         public bool PostDelayed(Action action, long delayMillis) { MainThread.PostDelayed(action, delayMillis); return true; }
-        public void StartAnimation(Android.Views.Animations.Animation animation) { }
+        public void StartAnimation(Android.Views.Animations.Animation animation) => animation.Run(this);
+        public Android.Views.InputMethods.IBinder WindowToken => null;
         public void ClearAnimation() { }
         public virtual void BringToFront() { }
 
@@ -172,13 +173,6 @@ namespace Android.Views
             return handled;
         }
 
-        public bool PerformLongClick()
-        {
-            var e = new LongClickEventArgs(true);
-            LongClick?.Invoke(this, e);
-            return e.Handled;
-        }
-
         /// <summary>Host: one touch event; the listener or Touch event, else OnTouchEvent.</summary>
         public bool DispatchTouchEvent(MotionEvent e)
         {
@@ -194,10 +188,7 @@ namespace Android.Views
 
         public bool DispatchKeyEvent(KeyEvent e)
         {
-            if (keyListener != null && keyListener.OnKey(this, e.KeyCode, e)) return true;
-            var args = new KeyEventArgs(true, e.KeyCode, e);
-            KeyPress?.Invoke(this, args);
-            return KeyPress != null && args.Handled;
+            return keyListener != null && keyListener.OnKey(this, e.KeyCode, e);
         }
 
         /// <summary>Host: a tap at (x, y) within the view: down, up, and a click when nothing took the touch.</summary>
@@ -210,13 +201,6 @@ namespace Android.Views
 
         public T FindViewById<T>(int id) where T : View => this is ViewGroup g ? g.FindOrMake<T>(id) : (Id == id ? this as T : null);
         public View FindViewById(int id) => FindViewById<View>(id);
-        public View FindViewWithTag(Java.Lang.Object tag) => Equals(Tag, tag) ? this : null;
-
-        public class LongClickEventArgs : EventArgs
-        {
-            public LongClickEventArgs(bool handled) { Handled = handled; }
-            public bool Handled { get; set; }
-        }
 
         public class TouchEventArgs : EventArgs
         {
@@ -231,24 +215,16 @@ namespace Android.Views
             public bool HasFocus { get; }
         }
 
-        public class KeyEventArgs : EventArgs
-        {
-            public KeyEventArgs(bool handled, Keycode keyCode, KeyEvent e) { Handled = handled; KeyCode = keyCode; Event = e; }
-            public bool Handled { get; set; }
-            public Keycode KeyCode { get; }
-            public KeyEvent Event { get; }
-        }
-
         public interface IOnClickListener : IJavaObject { void OnClick(View v); }
         public interface IOnTouchListener : IJavaObject { bool OnTouch(View v, MotionEvent e); }
         public interface IOnKeyListener : IJavaObject { bool OnKey(View v, Keycode keyCode, KeyEvent e); }
+        public interface IOnLongClickListener : IJavaObject { bool OnLongClick(View v); }
 
         public static int GenerateViewId() => System.Threading.Interlocked.Increment(ref nextId);
         static int nextId = 0x00100000;
     }
 
     public interface IViewParent : IJavaObject { }
-    public interface IViewTreeObserver : IJavaObject { }
 
     [Register("android/view/ViewGroup", DoNotGenerateAcw = true)]
     public class ViewGroup : View, IViewParent
@@ -266,6 +242,8 @@ namespace Android.Views
         public View GetChildAt(int index) { lock (children) return index >= 0 && index < children.Count ? children[index] : null; }
         public IReadOnlyList<View> Children { get { lock (children) return children.ToList(); } }
         public int IndexOfChild(View child) { lock (children) return children.IndexOf(child); }
+        public virtual bool ShouldDelayChildPressedState() => true;
+        protected void MeasureChild(View child, int parentWidthMeasureSpec, int parentHeightMeasureSpec) => child.Measure(parentWidthMeasureSpec, parentHeightMeasureSpec);
 
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, LayoutParams lp) { child.LayoutParameters = lp; AddView(child, -1); }
@@ -278,7 +256,6 @@ namespace Android.Views
             child.parent = this;
         }
         public virtual void RemoveView(View child) { lock (children) { if (children.Remove(child)) child.parent = null; } }
-        public virtual void RemoveViewAt(int index) { var c = GetChildAt(index); if (c != null) RemoveView(c); }
         public virtual void RemoveAllViews() { lock (children) { foreach (var c in children) c.parent = null; children.Clear(); } }
 
         internal View Find(int id)
@@ -329,7 +306,6 @@ namespace Android.Views
             public int TopMargin { get; set; }
             public int RightMargin { get; set; }
             public int BottomMargin { get; set; }
-            public void SetMargins(int left, int top, int right, int bottom) { LeftMargin = left; TopMargin = top; RightMargin = right; BottomMargin = bottom; }
         }
     }
 
@@ -381,21 +357,10 @@ namespace Android.Views
     public interface IMenuItem : IJavaObject
     {
         int ItemId { get; }
-        int GroupId { get; }
         string TitleFormatted { get; }
         bool IsVisible { get; }
-        bool IsEnabled { get; }
-        bool IsChecked { get; }
         IMenuItem SetVisible(bool visible);
-        IMenuItem SetEnabled(bool enabled);
-        IMenuItem SetChecked(bool isChecked);
-        IMenuItem SetTitle(string title);
-        IMenuItem SetIcon(int iconRes);
-        IMenuItem SetShowAsActionFlags(ShowAsAction actionEnum);
     }
-
-    [Flags]
-    public enum ShowAsAction { Never = 0, IfRoom = 1, Always = 2, WithText = 4, CollapseActionView = 8 }
 
     public class Menu : Java.Lang.Object, IMenu
     {
@@ -414,19 +379,11 @@ namespace Android.Views
 
     public class MenuItem : Java.Lang.Object, IMenuItem
     {
-        internal MenuItem(Menu menu, int groupId, int itemId, int order, string title) { GroupId = groupId; ItemId = itemId; TitleFormatted = title; }
+        internal MenuItem(Menu menu, int groupId, int itemId, int order, string title) { ItemId = itemId; TitleFormatted = title; }
         public int ItemId { get; }
-        public int GroupId { get; }
         public string TitleFormatted { get; private set; }
         public bool IsVisible { get; private set; } = true;
-        public bool IsEnabled { get; private set; } = true;
-        public bool IsChecked { get; private set; }
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
-        public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-        public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; return this; }
-        public IMenuItem SetTitle(string title) { TitleFormatted = title; return this; }
-        public IMenuItem SetIcon(int iconRes) => this;
-        public IMenuItem SetShowAsActionFlags(ShowAsAction actionEnum) => this;
     }
 
     /// <summary>Inflates a menu resource: its items come from Resources/menu/NAME.xml when the app has one.</summary>
@@ -444,23 +401,82 @@ namespace Android.Views
 
 namespace Android.Views.Animations
 {
+    /// <summary>An animation runs at once here: a view's StartAnimation raises AnimationStart, applies the end
+    /// state, then raises AnimationEnd (on the main thread, as Android ends one a few frames later).</summary>
     public class Animation : Java.Lang.Object
     {
         public long Duration { get; set; }
+        public long StartOffset { get; set; }
         public bool FillAfter { get; set; }
-        public IInterpolator Interpolator { get; set; }
-        public void SetAnimationListener(IAnimationListener listener) { }
-        protected virtual void ApplyTransformation(float interpolatedTime, Transformation t) { }
-        public virtual bool WillChangeBounds() => false;
 
-        public interface IAnimationListener : IJavaObject
+        public event EventHandler<AnimationStartEventArgs> AnimationStart;
+        public event EventHandler<AnimationEndEventArgs> AnimationEnd;
+
+
+        protected virtual void ApplyTransformation(float interpolatedTime, Transformation t) { }
+        internal void ApplyTransformationOf(float interpolatedTime, Transformation t) => ApplyTransformation(interpolatedTime, t);
+        public virtual bool WillChangeBounds() => false;
+        public virtual void Initialize(int width, int height, int parentWidth, int parentHeight) { }
+        public virtual void Cancel() { }
+
+        internal void Run(View view)
         {
-            void OnAnimationStart(Animation animation);
-            void OnAnimationEnd(Animation animation);
-            void OnAnimationRepeat(Animation animation);
+            Initialize(view.Width, view.Height, (view.Parent as View)?.Width ?? 0, (view.Parent as View)?.Height ?? 0);
+            AnimationStart?.Invoke(this, new AnimationStartEventArgs(this));
+            var t = new Transformation();
+            ApplyTransformation(1f, t);
+            if (FillAfter && t.Alpha.HasValue) view.Alpha = t.Alpha.Value;
+            MainThread.Post(() =>
+            {
+                AnimationEnd?.Invoke(this, new AnimationEndEventArgs(this));
+            });
+        }
+
+        public class AnimationStartEventArgs : EventArgs { public AnimationStartEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
+        public class AnimationEndEventArgs : EventArgs { public AnimationEndEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
+
+    }
+
+    public class AlphaAnimation : Animation
+    {
+        readonly float from, to;
+        public AlphaAnimation(float fromAlpha, float toAlpha) { from = fromAlpha; to = toAlpha; }
+        protected override void ApplyTransformation(float interpolatedTime, Transformation t) => t.Alpha = from + (to - from) * interpolatedTime;
+    }
+
+    public class AnimationSet : Animation
+    {
+        readonly System.Collections.Generic.List<Animation> parts = new System.Collections.Generic.List<Animation>();
+        public AnimationSet(bool shareInterpolator) { }
+        public void AddAnimation(Animation a) => parts.Add(a);
+        protected override void ApplyTransformation(float interpolatedTime, Transformation t)
+        {
+            foreach (var p in parts) p.ApplyTransformationOf(interpolatedTime, t);
         }
     }
 
-    public class Transformation : Java.Lang.Object { }
-    public interface IInterpolator : IJavaObject { }
+    public class Transformation : Java.Lang.Object
+    {
+        public float? Alpha { get; set; }
+    }
+
+}
+
+namespace Android.Views.InputMethods
+{
+    public sealed class InputMethodInfo : Java.Lang.Object { }
+    public sealed class InputMethodSubtype : Java.Lang.Object { public string Locale => "en_US"; public string Mode => "keyboard"; }
+
+    public sealed class InputMethodManager : Java.Lang.Object
+    {
+        internal InputMethodManager() { }
+        public bool IsSoftInputShown { get; private set; }
+        public bool ShowSoftInput(View view, int flags) { IsSoftInputShown = true; return true; }
+        public bool HideSoftInputFromWindow(IBinder windowToken, HideSoftInputFlags flags) { IsSoftInputShown = false; return true; }
+        public System.Collections.Generic.IList<InputMethodInfo> EnabledInputMethodList => new System.Collections.Generic.List<InputMethodInfo> { new InputMethodInfo() };
+        public InputMethodSubtype CurrentInputMethodSubtype => new InputMethodSubtype();
+    }
+
+    [Flags] public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
+    public interface IBinder : IJavaObject { }
 }

@@ -53,7 +53,6 @@ namespace Android.Widget
     {
         public TabHost(Context context) : base(context) { }
         public TabHost(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public int CurrentTab { get; set; }
     }
 
     [Register("android/widget/TextView", DoNotGenerateAcw = true)]
@@ -66,9 +65,7 @@ namespace Android.Widget
         public TextView(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected TextView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
 
-        public event EventHandler<Android.Text.TextChangedEventArgs> BeforeTextChanged;
         public event EventHandler<Android.Text.TextChangedEventArgs> TextChanged;
-        public event EventHandler<Android.Text.AfterTextChangedEventArgs> AfterTextChanged;
 
         /// <summary>The text; setting it raises TextChanged as Android's setText does.</summary>
         public virtual string Text
@@ -78,15 +75,11 @@ namespace Android.Widget
             {
                 var old = text;
                 var now = value ?? "";
-                BeforeTextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(new Java.Lang.String(old), 0, old.Length, now.Length));
                 text = now;
                 TextChanged?.Invoke(this, new Android.Text.TextChangedEventArgs(new Java.Lang.String(now), 0, old.Length, now.Length));
-                AfterTextChanged?.Invoke(this, new Android.Text.AfterTextChangedEventArgs(null));
             }
         }
 
-        public Java.Lang.ICharSequence TextFormatted { get => new Java.Lang.String(text); set => Text = value?.ToString(); }
-        public void SetText(string value, BufferType type) => Text = value;
         public void SetText(int resId) => Text = Context.GetString(resId);
         public string Hint { get; set; }
         public float TextSize { get; set; } = 14;
@@ -99,11 +92,9 @@ namespace Android.Widget
         public int Lines { get; set; }
         public void SetSingleLine(bool singleLine) { }
         public void SetTypeface(Android.Graphics.Typeface tf, Android.Graphics.TypefaceStyle style) { }
-        public void SetError(string error, Android.Graphics.Drawables.Drawable icon) => Error = error;
-        public string Error { get; set; }
         public int Length() => text.Length;
+        public virtual bool OnKeyPreIme(Keycode keyCode, KeyEvent e) => false;
 
-        public enum BufferType { Normal = 0, Spannable = 1, Editable = 2 }
     }
 
     public class EditText : TextView
@@ -113,7 +104,6 @@ namespace Android.Widget
         public EditText(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { Focusable = true; }
         protected EditText(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public void SetSelection(int index) { SelectionStart = index; }
-        public void SelectAll() { SelectionStart = 0; }
         public int SelectionStart { get; private set; }
 
         /// <summary>Host: the user types (replaces) the text.</summary>
@@ -191,8 +181,6 @@ namespace Android.Widget
     {
         public ToggleButton(Context context) : base(context) { }
         public ToggleButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public string TextOn { get; set; }
-        public string TextOff { get; set; }
     }
 
     public class ImageView : View
@@ -203,10 +191,6 @@ namespace Android.Widget
         protected ImageView(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public int ImageResource { get; private set; }
         public void SetImageResource(int resId) => ImageResource = resId;
-        public void SetImageBitmap(Android.Graphics.Bitmap bm) => Bitmap = bm;
-        public Android.Graphics.Bitmap Bitmap { get; private set; }
-        public void SetImageDrawable(Android.Graphics.Drawables.Drawable drawable) => Drawable = drawable;
-        public Android.Graphics.Drawables.Drawable Drawable { get; private set; }
     }
 
     public class ImageButton : ImageView

@@ -20,7 +20,6 @@ namespace Java.IO
         public File(string path) { Path = path; }
         public File(File parent, string child) { Path = System.IO.Path.Combine(parent.Path, child); }
         public string Path { get; }
-        public string AbsolutePath => System.IO.Path.GetFullPath(Path);
         public string Name => System.IO.Path.GetFileName(Path);
         public bool Exists() => System.IO.File.Exists(Path) || System.IO.Directory.Exists(Path);
         public bool IsDirectory => System.IO.Directory.Exists(Path);
@@ -36,7 +35,6 @@ namespace Java.Util
         readonly Guid value;
         UUID(Guid g) { value = g; }
         public static UUID FromString(string name) => new UUID(Guid.Parse(name));
-        public static UUID RandomUUID() => new UUID(Guid.NewGuid());
         public override string ToString() => value.ToString();
         public override bool Equals(object obj) => obj is UUID u && u.value == value;
         public override int GetHashCode() => value.GetHashCode();
@@ -54,7 +52,6 @@ namespace Java.Util
         public object Get(int index) => items[index];
         public int Size() => items.Count;
         public void Clear() => items.Clear();
-        public bool IsEmpty() => items.Count == 0;
         public IReadOnlyList<object> Items => items;
     }
 }

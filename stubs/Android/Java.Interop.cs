@@ -59,7 +59,6 @@ namespace Java.Interop
             InstanceMethods = new JniInstanceMethods(this);
             StaticMethods = new JniStaticMethods(this);
             InstanceFields = new JniInstanceFields(this);
-            StaticFields = new JniStaticFields(this);
         }
 
         public string JniPeerTypeName { get; }
@@ -68,7 +67,6 @@ namespace Java.Interop
         public JniInstanceMethods InstanceMethods { get; }
         public JniStaticMethods StaticMethods { get; }
         public JniInstanceFields InstanceFields { get; }
-        public JniStaticFields StaticFields { get; }
         internal JavaClass Class => type.Value.Class;
     }
 
@@ -103,9 +101,6 @@ namespace Java.Interop
         public JniObjectReference InvokeVirtualObjectMethod(string id, IJavaPeerable self, JniArgumentValue* a) => Obj(Call(id, self, a));
         public bool InvokeAbstractBooleanMethod(string id, IJavaPeerable self, JniArgumentValue* a) => (bool)Call(id, self, a);
         public void InvokeAbstractVoidMethod(string id, IJavaPeerable self, JniArgumentValue* a) => Call(id, self, a);
-        public int InvokeAbstractInt32Method(string id, IJavaPeerable self, JniArgumentValue* a) => (int)Jvm.ToBits(Call(id, self, a));
-        public JniObjectReference InvokeAbstractObjectMethod(string id, IJavaPeerable self, JniArgumentValue* a) => Obj(Call(id, self, a));
-        public void InvokeNonvirtualVoidMethod(string id, IJavaPeerable self, JniArgumentValue* a) => Call(id, self, a);
     }
 
     public sealed unsafe class JniStaticMethods
@@ -120,8 +115,6 @@ namespace Java.Interop
         }
 
         public int InvokeInt32Method(string id, JniArgumentValue* a) => (int)Jvm.ToBits(Call(id, a));
-        public bool InvokeBooleanMethod(string id, JniArgumentValue* a) => (bool)Call(id, a);
-        public void InvokeVoidMethod(string id, JniArgumentValue* a) => Call(id, a);
         public JniObjectReference InvokeObjectMethod(string id, JniArgumentValue* a)
         {
             var v = Call(id, a);
@@ -141,7 +134,6 @@ namespace Java.Interop
         public sbyte GetSByteValue(string id, IJavaPeerable self) => (sbyte)Jvm.ToBits(Get(id, self));
         public short GetInt16Value(string id, IJavaPeerable self) => (short)Jvm.ToBits(Get(id, self));
         public int GetInt32Value(string id, IJavaPeerable self) => (int)Jvm.ToBits(Get(id, self));
-        public long GetInt64Value(string id, IJavaPeerable self) => Jvm.ToBits(Get(id, self));
         public JniObjectReference GetObjectValue(string id, IJavaPeerable self)
         {
             var v = Get(id, self);
@@ -154,13 +146,6 @@ namespace Java.Interop
         public void SetValue(string id, IJavaPeerable self, int v) => Set(id, self, v);
         public void SetValue(string id, IJavaPeerable self, long v) => Set(id, self, v);
         public void SetValue(string id, IJavaPeerable self, JniObjectReference v) => Set(id, self, Jvm.Deref(v.Handle));
-    }
-
-    public sealed class JniStaticFields
-    {
-        readonly JniPeerMembers m;
-        internal JniStaticFields(JniPeerMembers members) { m = members; }
-        public int GetInt32Value(string id) => (int)Jvm.ToBits(Jvm.GetField(m.Class, null, Jvm.SplitId(id).name));
     }
 
     public static class JniEnvironment

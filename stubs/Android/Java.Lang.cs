@@ -131,7 +131,6 @@ namespace Java.Lang
         Class(Type type) { Type = type; }
         public Type Type { get; }
         public string Name => Jvm.JniNameOf(Type).Replace('/', '.');
-        public string SimpleName => Type.Name;
         public static Class FromType(Type type) => new Class(type);
         public override bool Equals(object obj) => obj is Class c && c.Type == Type;
         public override int GetHashCode() => Type.GetHashCode();
@@ -161,7 +160,6 @@ namespace Java.Lang
         public virtual JniPeerMembers JniPeerMembers => _members;
         protected virtual IntPtr ThresholdClass => JniPeerMembers.JniPeerType.PeerReference.Handle;
         protected virtual Type ThresholdType => GetType();
-        public virtual string LocalizedMessage => Message;
 
         protected void SetHandle(IntPtr value, JniHandleOwnership transfer)
         {
@@ -243,19 +241,11 @@ namespace Java.Lang
         }
 
         public bool IsAlive => thread?.IsAlive == true;
-        public bool IsInterrupted => interrupted;
         volatile bool interrupted;
         public virtual void Interrupt() { interrupted = true; thread?.Interrupt(); }
         public void Join() => thread?.Join();
         public void Join(long millis) => thread?.Join((int)millis);
         public static void Sleep(long millis) => System.Threading.Thread.Sleep((int)millis);
         public static Thread CurrentThread() => new Thread();
-    }
-
-    public static class JavaSystem
-    {
-        public static long CurrentTimeMillis() => DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-        public static long NanoTime() => System.Diagnostics.Stopwatch.GetTimestamp() * (1_000_000_000L / System.Diagnostics.Stopwatch.Frequency);
-        public static void Gc() => GC.Collect();
     }
 }

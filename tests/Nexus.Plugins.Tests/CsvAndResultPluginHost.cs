@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading.Tasks;
+using Nexus.Core.Config;
 using Nexus.Core.Shared;
 using Nexus.Core.Shared.Data;
 using Nexus.Core.Shared.Interfaces;
@@ -23,7 +24,7 @@ internal class CsvAndResultPluginHost : IParserUIInteraction, IState, ICacheInte
     public readonly List<DatasetHash> Hashes = new();
     public readonly List<string> Infos = new();
     public readonly List<ParserErrorItem> Errors = new();
-    public readonly List<JobProgressHandlerParsers> Handlers = new();
+    public readonly List<JobResult> Results = new();
     public int Commits;
 
     public static INexusDataPlugin Load(string dll)
@@ -40,10 +41,14 @@ internal class CsvAndResultPluginHost : IParserUIInteraction, IState, ICacheInte
         return host;
     }
 
+    /// <summary>
+    /// A new folder for a test's files, with the signal cache (which every ExperimentSignal writes
+    /// to when its Signal is set) in its "cache" subfolder.
+    /// </summary>
     public static string NewDir()
     {
         var dir = Path.Combine(Path.GetTempPath(), "nexus-plugins-tests", Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(dir);
+        SignalsConfig.Instance.CachePath = Directory.CreateDirectory(Path.Combine(dir, "cache")).FullName;
         return dir;
     }
 
@@ -61,7 +66,12 @@ internal class CsvAndResultPluginHost : IParserUIInteraction, IState, ICacheInte
     public void Commit() => Commits++;
     public void Rollback() { }
 
-    public IJobProgressHandler AddParsersHandler(string title) { var h = new JobProgressHandlerParsers(title); Handlers.Add(h); return h; }
+    public IJobProgressHandler AddParsersHandler(string title)
+    {
+        var h = new JobProgressHandlerParsers(title);
+        h.JobCompleted += (id, result) => Results.Add(result);
+        return h;
+    }
     public IJobProgressHandler AddExportHandler(string title) => throw new NotSupportedException();
     public IJobProgressHandler AddScriptHandler(string title) => throw new NotSupportedException();
 }

@@ -13,12 +13,12 @@ namespace Nexus.Plugins.Tests;
 public class DigitalMicrographPluginTests
 {
     [Theory]
-    [InlineData(3)]
-    [InlineData(4)]
-    public async Task LoadsTheImageOfADmTagTree(int version)
+    [InlineData(3, false, 0)]
+    [InlineData(4, true, 250)]
+    public async Task LoadsTheImageOfADmTagTree(int version, bool epochTime, int ms)
     {
         var file = Path.Combine(NewImageDir(), $"scan.dm{version}");
-        WriteDmImage(file, version);
+        WriteDmImage(file, version, epochTime);
 
         var host = await LoadFiles(Load("DigitalMicrographPlugin.dll"), file);
 
@@ -29,8 +29,8 @@ public class DigitalMicrographPluginTests
         Assert.Equal("scan", signal.ParameterName);
         var frame = (Sig2Dt<Generic2DImage>)Assert.Single(Assert.IsType<Sig2Dts<Generic2DImage>>(signal.Signal).Value);
         Assert.Equal("HAADF", frame.Value.Name);
-        // A lone frame of the folder layout is placed at the end of its (DataBar) second.
-        Assert.Equal(new DateTime(2026, 12, 13, 10, 0, 1, DateTimeKind.Utc), frame.Time);
+        // A lone frame of the folder layout is moved on by one second.
+        Assert.Equal(new DateTime(2026, 12, 13, 10, 0, 1, ms, DateTimeKind.Utc), frame.Time);
         Assert.Equal((4UL, 3UL), (frame.Value.XDimension, frame.Value.YDimension));
         Assert.Equal((0.5, 0.25, "nm"), (frame.Value.PixelSizeX, frame.Value.PixelSizeY, frame.Value.PixelSizeUnitX));
         Assert.Equal(PixelBytes(), frame.Value.ImageBytes);

@@ -38,6 +38,7 @@ internal static class ImageSamples
     public static DmTag Group(string name, params DmTag[] children) => new(name, children);
     public static DmTag Int(string name, int value) => new(name, Data: w => w.Info(3).Raw(BitConverter.GetBytes(value)));
     public static DmTag Float(string name, float value) => new(name, Data: w => w.Info(6).Raw(BitConverter.GetBytes(value)));
+    public static DmTag Double(string name, double value) => new(name, Data: w => w.Info(7).Raw(BitConverter.GetBytes(value)));
     public static DmTag Text(string name, string value) => new(name, Data: w => w.Info(20, 4, value.Length).Raw(Encoding.Unicode.GetBytes(value)));
     public static DmTag Array(string name, int elementType, int length, byte[] bytes) => new(name, Data: w => w.Info(20, elementType, length).Raw(bytes));
 
@@ -101,10 +102,11 @@ internal static class ImageSamples
     }
 
     /// <summary>
-    /// One uint16 image (DM type 10, 4 x 3) with its name, calibration, DataBar time and display
-    /// trim estimates, as image 1 of the file (image 0 is the thumbnail slot).
+    /// One uint16 image (DM type 10, 4 x 3) with its name, calibration, time (the DataBar date and
+    /// time, or the acquisition start in Unix milliseconds) and display trim estimates, as image 1
+    /// of the file (image 0 is the thumbnail slot).
     /// </summary>
-    public static void WriteDmImage(string file, int version) => WriteDm(file, version,
+    public static void WriteDmImage(string file, int version, bool epochTime = false) => WriteDm(file, version,
         Group("ImageSourceList", Group("", Int("ImageRef", 1))),
         Group("ImageList",
             Group(""),
@@ -118,10 +120,13 @@ internal static class ImageSamples
                     Group("Calibrations", Group("Dimension",
                         Group("", Float("Scale", 0.5f), Text("Units", "nm")),
                         Group("", Float("Scale", 0.25f), Text("Units", "nm"))))),
-                Group("ImageTags", Group("DataBar",
-                    Text("Acquisition Date", "2026-12-13"),
-                    Text("Acquisition Time", "10:00:00"),
-                    Float("Exposure Time (s)", 0.25f))))),
+                epochTime
+                    ? Group("ImageTags", Group("Acquisition", Group("FrameInfo", Group("Sequence",
+                        Double("Acquisition Start Time (epoch)", 1797156000250.0)))))
+                    : Group("ImageTags", Group("DataBar",
+                        Text("Acquisition Date", "2026-12-13"),
+                        Text("Acquisition Time", "10:00:00"),
+                        Float("Exposure Time (s)", 0.25f))))),
         Group("DocumentObjectList", Group("", Group("ImageDisplayInfo",
             Array("CLUT", 10, 768, new byte[768]),
             Float("EstimatedMaxTrimPercentage", 0.1f),
@@ -195,14 +200,15 @@ internal static class ImageSamples
 
     /// <summary>
     /// One image group under /Data/Image holding a [rows, columns, frames] uint16 stack and one
-    /// zero-padded JSON metadata row per frame, and its display under /Presentation/Displays.
+    /// zero-padded JSON metadata row per frame, and (unless left out) its display under
+    /// /Presentation/Displays. The pixels are stored as <typeparamref name="T"/>.
     /// </summary>
-    public static void WriteEmd(string file, int frames)
+    public static void WriteEmd<T>(string file, int frames, bool withDisplay = true)
     {
-        var stack = new ushort[3 * 4 * frames];
+        var stack = new T[3 * 4 * frames];
         for (var p = 0; p < 12; p++)
             for (var f = 0; f < frames; f++)
-                stack[p * frames + f] = Pixels[p];
+                stack[p * frames + f] = (T)Convert.ChangeType(Pixels[p], typeof(T));
 
         const int rowLength = 512;
         var meta = new byte[frames * rowLength];
@@ -218,7 +224,7 @@ internal static class ImageSamples
         var display = Encoding.UTF8.GetBytes(
             "{\"dataPath\":\"/Data/Image/" + VeloxImage + "\",\"display\":{\"label\":\"HAADF\",\"displayLevelsRange\":{\"begin\":\"200\",\"end\":\"900\"}}}");
 
-        new H5File
+        var h5 = new H5File
         {
             ["Data"] = new H5Group
             {
@@ -230,15 +236,11 @@ internal static class ImageSamples
                         ["Metadata"] = new H5Dataset(meta, fileDims: new ulong[] { (ulong)frames, rowLength })
                     }
                 }
-            },
-            ["Presentation"] = new H5Group
-            {
-                ["Displays"] = new H5Group
-                {
-                    ["ImageDisplay"] = new H5Group { ["d1"] = display }
-                }
             }
-        }.Write(file);
+        };
+        if (withDisplay)
+            h5["Presentation"] = new H5Group { ["Displays"] = new H5Group { ["ImageDisplay"] = new H5Group { ["d1"] = display } } };
+        h5.Write(file);
     }
 
     #endregion

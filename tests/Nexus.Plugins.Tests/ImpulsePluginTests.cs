@@ -43,4 +43,19 @@ public class ImpulsePluginTests
             temperature.Value.Select(v => (v.Time, v.Value)));
         Assert.Single(((Sig0Dts<float?>)set.Data[2].Signal).Value);
     }
+
+    [Fact]
+    public async Task FileWithRepeatedColumnIsRejectedWithMessageWhileOthersLoad()
+    {
+        var dir = NewDir();
+        var good = Path.Combine(dir, "Run3_a.csv");
+        var repeated = Path.Combine(dir, "Run3_b.csv");
+        File.WriteAllText(good, Csv);
+        File.WriteAllText(repeated, "TimeStamp,Flow [l],Flow [l]\n10:00:00.000,1,2\n");
+
+        var host = await LoadFiles(Load("ImpulsePlugin.dll"), good, repeated);
+
+        Assert.Equal(new[] { good }, host.Hashes.Select(h => h.FilePath));
+        Assert.Contains("Header duplicates found", Assert.Single(host.Infos));
+    }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using Nexus.Core.Shared.Interfaces.Jobs;
 using Nexus.Core.Signals.Types;
 using static Nexus.Plugins.Tests.CsvAndResultPluginHost;
 
@@ -30,5 +31,17 @@ public class MmiPluginTests
         Assert.Equal(new float?[] { 1.5f, 1.75f }, ch1.Value.Select(v => v.Value));
         Assert.Equal(new DateTime(2026, 12, 13, 10, 0, 1, 500, DateTimeKind.Utc), ch1.Value[1].Time);
         Assert.Null(((Sig0Dts<float?>)set.Data[1].Signal).Value[1].Value);
+    }
+
+    [Fact]
+    public async Task RowTimeInAnotherFormatFailsTheLoad()
+    {
+        var file = Path.Combine(NewDir(), "cell.csv");
+        File.WriteAllText(file, Csv + "13/12/2026 10:00:02,2,1,\n");
+
+        var host = await LoadFiles(Load("MmiPlugin.dll"), file);
+
+        Assert.Empty(host.Sets);
+        Assert.Equal(ResultType.Error, Assert.Single(host.Results).Type);
     }
 }

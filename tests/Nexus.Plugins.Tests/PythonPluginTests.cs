@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using Google.Protobuf;
 using Nexus.Core.Config;
-using Nexus.Core.SharedFileDriver;
+using Nexus.Core.Shared.Interfaces.Jobs;
 using Nexus.Core.Signals;
 using Nexus.Core.Signals.Types;
 using SignalMessages;
@@ -24,16 +24,17 @@ public class PythonPluginTests
         PythonFeatureConfig.Instance.ScriptEnvironmentsRootPath = root;
         var run = Guid.NewGuid().ToString("N");
         var output = Path.Combine(PythonFeatureConfig.Instance.ScriptEnvironmentsRootPath, run, PythonFeatureConfig.Instance.PythonEngineOutputFolder);
-        Directory.CreateDirectory(output);
-        SignalsConfig.Instance.CachePath = output;
+        var cache = SignalsConfig.Instance.CachePath;
+        SignalsConfig.Instance.CachePath = Directory.CreateDirectory(output).FullName;
 
         var image = new Generic2DImage(Guid.NewGuid()) { Name = "mask", DataType = (uint)SupportedDataType.BYTE, XDimension = 2, YDimension = 2 };
         image.ImageBytes = new byte[] { 1, 2, 3, 4 };
+        // Setting Signal writes the .sigc.
         new ExperimentSignal
         {
             ParameterName = "mask",
             Signal = new Sig2Dt<Generic2DImage> { Id = Guid.NewGuid(), Time = new DateTime(2026, 12, 13, 10, 0, 0, DateTimeKind.Utc), Value = image }
-        }.ToFile();
+        };
 
         // The schema's result message has no field the parser reads; the script's own field 1 keeps
         // the file from being empty (the file hash reads size - 1 bytes).
@@ -45,6 +46,7 @@ public class PythonPluginTests
             coded.WriteString("done");
             coded.Flush();
         }
+        SignalsConfig.Instance.CachePath = cache;
         return (run, image.Id);
     }
 
@@ -53,7 +55,6 @@ public class PythonPluginTests
     {
         var root = NewDir();
         var (run, imageId) = WriteScriptOutput(root);
-        SignalsConfig.Instance.CachePath = Directory.CreateDirectory(Path.Combine(root, "cache")).FullName;
 
         var host = await LoadFiles(Load("PythonPlugin.dll"), Path.Combine(root, run + ".PYTHONRESULT"));
 
@@ -62,5 +63,18 @@ public class PythonPluginTests
         var signal = (Sig2Dt<Generic2DImage>)set.Data.Single().Signal;
         Assert.Equal(("mask", imageId, 2UL), (set.Data[0].ParameterName, signal.Value.Id, signal.Value.XDimension));
         Assert.Equal(new byte[] { 1, 2, 3, 4 }, signal.Value.ImageBytes);
+    }
+
+    [Fact]
+    public async Task MissingReferenceFailsTheLoadWithoutDataset()
+    {
+        var root = NewDir();
+        var (run, imageId) = WriteScriptOutput(root);
+        File.Delete(Path.Combine(root, "psenvironments", run, "output", imageId.ToString("N") + ".refc"));
+
+        var host = await LoadFiles(Load("PythonPlugin.dll"), Path.Combine(root, run + ".PYTHONRESULT"));
+
+        Assert.Empty(host.Sets);
+        Assert.Equal(ResultType.Error, Assert.Single(host.Results).Type);
     }
 }

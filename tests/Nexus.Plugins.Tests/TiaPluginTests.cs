@@ -51,6 +51,18 @@ public class TiaPluginTests
     }
 
     [Fact]
+    public async Task SkipsASerWhoseEmiIsMissing()
+    {
+        var ser = Path.Combine(NewImageDir(), "10.00.00 Scan_1.ser");
+        WriteSer(ser, 1);
+
+        var host = await LoadFiles(Load("TiaPlugin.dll"), ser);
+
+        Assert.Empty(host.Sets);
+        Assert.Empty(host.Errors);
+    }
+
+    [Fact]
     public async Task ReportsASerFileThatIsNoSeries()
     {
         var ser = Path.Combine(NewImageDir(), "10.00.00 Scan_1.ser");

@@ -17,7 +17,7 @@ public class VeloxPluginTests
     public async Task LoadsAnImageStackAsOneSeriesNamedByItsDisplay()
     {
         var file = Path.Combine(NewImageDir(), "sample%20one.emd");
-        WriteEmd(file, 2);
+        WriteEmd<ushort>(file, 2);
 
         var host = await LoadFiles(Load("VeloxPlugin.dll"), file);
 
@@ -32,11 +32,16 @@ public class VeloxPluginTests
         Assert.Equal(PixelBytes(), image.ImageBytes);
     }
 
-    [Fact]
-    public async Task ProcessorClampsToTheDisplayLevelsAndNormalises()
+    [Theory]
+    [InlineData(typeof(ushort))]
+    [InlineData(typeof(short))]
+    [InlineData(typeof(int))]
+    [InlineData(typeof(float))]
+    [InlineData(typeof(double))]
+    public async Task ProcessorClampsToTheDisplayLevelsAndNormalises(Type pixelType)
     {
         var file = Path.Combine(NewImageDir(), "sample.emd");
-        WriteEmd(file, 1);
+        typeof(ImageSamples).GetMethod(nameof(WriteEmd))!.MakeGenericMethod(pixelType).Invoke(null, new object[] { file, 1, true });
         var plugin = Load("VeloxPlugin.dll");
         var frame = (Sig2Dt<Generic2DImage>)(await LoadFiles(plugin, file)).Sets[0].Data[0].Signal;
 
@@ -46,6 +51,21 @@ public class VeloxPluginTests
         Assert.Equal((MatType.CV_16UC1, 3, 4), (mat.Type(), mat.Rows, mat.Cols));
         Assert.Equal(new ushort[] { 0, 0, 0, 9362 }, Enumerable.Range(0, 4).Select(c => mat.At<ushort>(0, c)));
         Assert.Equal(new ushort[] { 65535, 65535, 65535 }, Enumerable.Range(1, 3).Select(c => mat.At<ushort>(2, c)));
+    }
+
+    [Fact]
+    public async Task NamesAnImageWithoutDisplayByItsFrameCounter()
+    {
+        var file = Path.Combine(NewImageDir(), "sample.emd");
+        WriteEmd<ushort>(file, 1, withDisplay: false);
+
+        var host = await LoadFiles(Load("VeloxPlugin.dll"), file);
+
+        var signal = Assert.Single(Assert.Single(host.Sets).Data);
+        Assert.Equal("Velox frame No 0", signal.ParameterName);
+        var image = ((Sig2Dt<Generic2DImage>)signal.Signal).Value;
+        Assert.Equal(PixelBytes(), image.ImageBytes);
+        Assert.Equal("{\"DisplayLevelsRangeBegin\":null,\"DisplayLevelsRangeEnd\":null}", image.ExtendedData.Serialize());
     }
 
     [Fact]

@@ -32,12 +32,12 @@ public class VeloxSignalProcessor : ISig2DProcessor, ISignalProcessor {
     /// </summary>
     public MatType InternalTypesMapping(byte dataType) {
         return dataType switch {
-            1 => MatType.CV_8UC1,
+            1 => MatType.CV_16SC1,
             2 => MatType.CV_32FC1,
             3 => MatType.CV_16SC1,
             4 => MatType.CV_32SC1,
             5 => MatType.CV_16UC1,
-            6 => MatType.CV_16SC1,
+            6 => MatType.CV_16UC1,
             7 => MatType.CV_32SC1,
             8 => MatType.CV_64FC1,
             9 => MatType.CV_8SC1,

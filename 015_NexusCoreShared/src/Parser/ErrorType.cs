@@ -9,6 +9,10 @@ namespace Nexus.Core.Shared.Parser
         Warning,
         Critical,
         Info,
-        Parser
+        Parser,
+        Failed,
+        CanIgnore,
+        Unknown,
+        NotSupportedCurveData
     }
 }

@@ -410,7 +410,6 @@ namespace Nexus.Core.SharedFileDriver
                     sigres.Sig2Dt = new Fsig2Dt();
                     sigres.Sig2Dt.Id = t.Id.ToString("N");
                     sigres.Sig2Dt.VType = FValueType.Generic2Dimage;
-                    var img2Dimages = t.Value.ImageBytes;
                     var refence = new FReference();
                     refence.Id = t.Value.Id.ToString();
                     refence.PluginId = t.PluginId.ToString();

@@ -11,6 +11,6 @@ namespace Nexus.Core.Dto
         public Guid RefExperimentDataId { get; set; }
         public string ParameterName { get; set; }
         public string ParameterType { get; set; }
-        public string Value { get; set; }
+        public object Value { get; set; }
     }
 }

@@ -64,6 +64,11 @@ namespace CalnoRen.AuxInput
         /// <summary>
         /// Constructs a new Auxiliary Input Type.
         /// </summary>
+        /// <summary>Empty instance, filled by <see cref="ParseString"/>.</summary>
+        private AuxiliaryInputType()
+        {
+        }
+
         public AuxiliaryInputType(bool isReadOnly, string name, string description, 
             float offset, float slope, Unit unit)
         {

@@ -11,6 +11,9 @@ namespace CalnoRen.Comm
 {
     public class ACVMeasMS : PotScanMeasMS
     {
+        public ACVMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff) : base(conn, method, channel, measType, measBuff) { }
+        internal ACVMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, TaskBarrier barrier) : base(conn, method, channel, measType, measBuff, barrier) { }
+
         private DataArray clientDataRE;
         private DataArray _extraDataEac;
         private DataArray _dcData;
@@ -112,7 +115,7 @@ namespace CalnoRen.Comm
                 var curveDC = new Curve(PotentialData.Last(), _dcData, title, false);
                 // Without muxing the curve keeps its default channel; per-forced-scan muxing uses
                 // the last mux channel, and other mux modes use this channel.
-                curveDC.MuxChannel = Method.MuxMethod == MuxMethod.None ? curveDC.MuxChannel : (Method.MuxMethod == MuxMethod.PerForcedScan ? LastMuxChannel : channel);
+                curveDC.MuxChannel = Method.MuxMethod == MuxMethod.None ? curveDC.MuxChannel : (Method.MuxMethod == MuxMethod.Sequentially ? LastMuxChannel : channel);
                 this.LiveCurvesExtra[ExtraValueMask.DCcurrent] = AddCurve(curveDC);
             }
         }
@@ -124,23 +127,23 @@ namespace CalnoRen.Comm
 
             // The AC current's success flag is not kept, so the reading is added to CurrentData
             // every packet, as the potential is, keeping the two arrays the same length.
-            ClientConnectionMS.GetPotentialAndTiming(pcks, out Data.CurrentReading current, bipotstatus,
+            ClientConnectionMS.ReadCurrentById(pcks, out Data.CurrentReading current, bipotstatus,
                 MethodScriptDeviceCapabilities.PckIDs.CURRENT_EIS_AC, 1);
 
-            bool dcSuccess = ClientConnectionMS.GetPotentialAndTiming(pcks, out Data.CurrentReading dc, bipotstatus,
+            bool dcSuccess = ClientConnectionMS.ReadCurrentById(pcks, out Data.CurrentReading dc, bipotstatus,
                 MethodScriptDeviceCapabilities.PckIDs.CURRENT_EIS_DC, 1);
 
-            bool appliedPotentialSuccess = ClientConnectionMS.GetPotential(pcks, out Data.VoltageReading appliedPotential, status,
+            bool appliedPotentialSuccess = ClientConnectionMS.ReadPotential2(pcks, out Data.VoltageReading appliedPotential, status,
                 MethodScriptDeviceCapabilities.PckIDs.APPLIED_POTENTIAL, 1);
 
-            bool etcSuccess = ClientConnectionMS.GetPotential(pcks, out Data.VoltageReading etc, status,
+            bool etcSuccess = ClientConnectionMS.ReadPotential2(pcks, out Data.VoltageReading etc, status,
                 MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_EIS_AC, 1);
 
 
             double Zreal = double.NaN;
             double Zimag = double.NaN;
             bool hasZreal = false, hasZimag = false;
-            var subpck = ClientConnectionMS.GetSubPackage(MethodScriptDeviceCapabilities.PckIDs.ZREAL, pcks, 1);
+            var subpck = ClientConnectionMS.FindPackage(MethodScriptDeviceCapabilities.PckIDs.ZREAL, pcks, 1);
             if (!string.IsNullOrEmpty(subpck))
             {
                 hasZreal = true;
@@ -150,7 +153,7 @@ namespace CalnoRen.Comm
                 ClientConnectionMS.GetValueFromSubPackage(subs[0], (Conn.Capabilities as MethodScriptDeviceCapabilities).GetSubPackageID(MethodScriptDeviceCapabilities.PckIDs.ZREAL), out Zreal, 0);
             }
 
-            subpck = ClientConnectionMS.GetSubPackage(MethodScriptDeviceCapabilities.PckIDs.ZIMAG, pcks, 1);
+            subpck = ClientConnectionMS.FindPackage(MethodScriptDeviceCapabilities.PckIDs.ZIMAG, pcks, 1);
             if (!string.IsNullOrEmpty(subpck))
             {
                 hasZimag = true;

@@ -41,7 +41,7 @@ namespace CalnoRen.Comm
       string b = AddTitleSuffix(string.Format(ResourceStrings.awe(-932514487), (object)(_iScan + 1)), channel).ToLower().Replace(ResourceStrings.awe(-932514119), string.Empty);
       GenericTechniqueSpecificInit(b);
       Curve c = new Curve(PotentialData.Last(), CurrentData.Last(), a, false);
-      c.MuxChannel = Method.MuxMethod == CalnoRen.Comm.MuxMethod.None ? c.MuxChannel : (Method.MuxMethod == CalnoRen.Comm.MuxMethod.Off ? LastMuxChannel : channel);
+      c.MuxChannel = Method.MuxMethod == MuxMethod.None ? c.MuxChannel : (Method.MuxMethod == MuxMethod.Sequentially ? LastMuxChannel : channel);
       AddCurve(c);
       LiveCurves.Add(c);
       InitExtraValueCurves(b, channel);
@@ -83,7 +83,7 @@ namespace CalnoRen.Comm
     {
       ReadingStatus d = ReadingStatus.Unknown;
       VoltageReading l;
-      if (!ClientConnectionMS.edf(pcks, out l, ReadingStatus.Unknown))
+      if (!ClientConnectionMS.ReadPotential3(pcks, out l, ReadingStatus.Unknown))
       {
         int c = _pointIndex;
         _pointIndex = c + 1;
@@ -105,7 +105,7 @@ namespace CalnoRen.Comm
         l = new VoltageReading(g * Conn.Capabilities.DACPotential.StepSize, ReadingStatus.Unknown, null, TimingStatus.Unknown);
       }
       CurrentReading i;
-      ClientConnectionMS.edh(pcks, out i, d, 1);
+      ClientConnectionMS.ReadCurrentById(pcks, out i, d, 1);
       PotentialData[0]?.Add(l);
       CurrentData[0]?.Add(i);
       GetExtraValuePcks(pcks);

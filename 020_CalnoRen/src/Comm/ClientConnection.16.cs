@@ -124,7 +124,7 @@ namespace CalnoRen.Comm
 			MethodScriptDeviceCapabilities scriptCapabilities = connection.Capabilities as MethodScriptDeviceCapabilities;
 			if (scriptCapabilities != null)
 			{
-				scriptCapabilities.jnz(device.MaxSamplingRateMS);
+				scriptCapabilities.SetMaxSamplingRateTime(device.MaxSamplingRateMS);
 				scriptCapabilities.jnx(device.ShortName);
 			}
 			IBLEDevice bleDevice = connection.Device as IBLEDevice;

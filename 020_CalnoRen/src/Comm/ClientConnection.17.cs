@@ -64,7 +64,7 @@ namespace CalnoRen.Comm
         }
 
 
-        public virtual async Task<float> ReadADChannelPotentialAsync()
+        public async Task<float> ReadADChannelPotentialAsync()
         {
             return await ReadADChannelPotentialAsync(Capabilities.ChannelPotential);
         }

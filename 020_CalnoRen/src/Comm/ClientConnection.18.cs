@@ -28,7 +28,12 @@ namespace CalnoRen.Comm
         {
             MODE_NORMAL,
             MODE_FAST,
-            MODE_DEBUG
+            MODE_DEBUG,
+            dStat,
+            Stat,
+            background,
+            Idle_OpenCellWhenIdle,
+            Idle_CloseCellWhenIdle
         }
 
         #endregion //Enums

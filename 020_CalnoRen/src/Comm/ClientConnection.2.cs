@@ -25,7 +25,7 @@ namespace CalnoRen.Comm
             // between the check and the call. With several subscribers, only the task returned by
             // the last one is awaited.
             AsyncEventHandler handler = asyncVoidHandler;
-            if (handler != null) await handler();
+            if (handler != null) await handler(this, EventArgs.Empty);
         }
 
         /// <summary>
@@ -48,9 +48,9 @@ namespace CalnoRen.Comm
 
         public event AsyncEventHandler<StatusEventArgsAsync> ReceiveStatusAsync
         {
-            add => cos = (AsyncEventHandler<StatusEventArgsAsync>)Delegate.Combine(cos, value);
+            add => statusAsyncHandler = (AsyncEventHandler<StatusEventArgsAsync>)Delegate.Combine(statusAsyncHandler, value);
 
-            remove => cos = (AsyncEventHandler<StatusEventArgsAsync>)Delegate.Remove(cos, value);
+            remove => statusAsyncHandler = (AsyncEventHandler<StatusEventArgsAsync>)Delegate.Remove(statusAsyncHandler, value);
         }
 
         public event DebugInformationEventHandler DebugInformation
@@ -115,7 +115,7 @@ namespace CalnoRen.Comm
             var handler = activeMeasurementHandler;
             // With several subscribers, only the task of the last one is returned and awaited by
             // the caller.
-            return handler == null ? Task.CompletedTask : handler(meas);
+            return handler == null ? Task.CompletedTask : handler(this, meas);
         }
 
         public event CommManager.StatusChangedEventHandler StateChanged
@@ -444,25 +444,31 @@ namespace CalnoRen.Comm
             return clientConnection;
         }
 
-        public static Task<ClientConnection> ClientConnectionAsync(bool empty, Device device, string versionString)
+        public static async Task<ClientConnection> ClientConnectionAsync(bool empty, Device device, string versionString)
         {
-            return device.CreateClientConnectionAsync(empty, versionString);
+            var connection = new ClientConnection();
+            await connection.InitClientConnectionAsync(empty, device, versionString).ConfigureAwait(false);
+            return connection;
         }
 
+        /// <summary>
+        /// The async twin of the (empty, device, versionString) constructor.
+        /// </summary>
         public virtual async Task InitClientConnectionAsync(bool empty, Device device, string versionString)
         {
-            // Order matters here. The connected device returned by ConnectAsync replaces Device,
-            // and the buffer is built on it before the version, sampling and options are applied.
-            Device = (await device.ConnectAsync().ConfigureAwait(false)).Item2;
-            buffer = new ConnBuffer(Device);
+            // The buffer must exist before any remote command is sent.
+            SetBuffer(new ConnBuffer(device));
+            Device = device;
 
-            Capabilities.ApplyVersionString(versionString); //example input: 0.1.3|082
-            await device.SetFastSamplingAsync(HasUnconventionalFrequencyReferenceOscillator).ConfigureAwait(false);
+            VersionString = versionString;
+            Capabilities = GetDeviceCapabilities.GetCapabilities(VersionString, device);
+            SetConnectedCapabilities(Capabilities);
 
-            // With empty set, device options are not initialized.
+            // With empty set, the device is never contacted: no abort and no serial read.
             if (!empty)
             {
-                await device.InitializeDeviceOptionsAsync().ConfigureAwait(false);
+                await AbortAtConnectAsync().ConfigureAwait(false);
+                await GetDeviceSerialAsync().ConfigureAwait(false);
             }
         }
 
@@ -552,7 +558,7 @@ namespace CalnoRen.Comm
             // swallowed.
             try
             {
-                await buffer.ClearAsync().ConfigureAwait(false);
+                buffer.Clear();
             }
             catch
             {

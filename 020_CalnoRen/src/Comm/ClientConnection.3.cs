@@ -418,7 +418,7 @@ namespace CalnoRen.Comm
         }
 
         //reads until a certain character is found
-        internal string ReadLine(char character, long timeout, bool throwTimeoutExceptions, Buffer buffer)
+        internal string ReadLine(char character, long timeout, bool throwTimeoutExceptions = false, Buffer buffer = null)
         {
             if (buffer == null)
             {
@@ -454,7 +454,7 @@ namespace CalnoRen.Comm
             }
             return string.Empty;
         }
-        internal async Task<string> ReadLineAsync(char character, long timeout, bool throwTimeoutExceptions, Buffer buffer = null)
+        internal async Task<string> ReadLineAsync(char character, long timeout, bool throwTimeoutExceptions = false, Buffer buffer = null)
         {
             if (buffer == null)
             {

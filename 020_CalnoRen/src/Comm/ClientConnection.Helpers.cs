@@ -6,6 +6,30 @@ namespace CalnoRen.Comm
 {
     public partial class ClientConnection
     {
+        /// <summary>A sequential multiplexer measurement was started with no channel selected.</summary>
+        public class NoMuxChannelsEnabled : Exception
+        {
+            public NoMuxChannelsEnabled(ClientConnection connection) : base("No multiplexer channel is enabled.") { }
+        }
+
+        /// <summary>Analog inputs of the instrument by signal.</summary>
+        public enum AnalogInSignal { E = 0 }
+
+        internal Task<CommManager.DeviceState> GetStateAsync() => Task.FromResult(State);
+
+        /// <summary>Sends a command while the instrument idles and returns its one-line reply.</summary>
+        internal async Task<string> SubmitCommandWhenIdle(string command)
+        {
+            await WriteMessageAsync(command).ConfigureAwait(false);
+            return await ReadLineAsync('\n', _timeOutInMilliSeconds).ConfigureAwait(false);
+        }
+
+        /// <summary>Drops a pending idle reply so the next one is read fresh.</summary>
+        internal void InvalidateIdleState() => GetBuffer().Clear();
+
+        /// <summary>The connection carries no power report of the instrument.</summary>
+        internal PowerStatus GetPowerStatus() => PowerStatus.Unknown;
+
         /// <summary>
         /// Reads the reply to a command sent before: the packet that starts with code and holds
         /// length characters after it.

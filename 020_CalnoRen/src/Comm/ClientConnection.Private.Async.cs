@@ -11,7 +11,7 @@ namespace CalnoRen.Comm
         /// Updates the cell state for the new device state, stores the state and notifies the device state handler.
         /// </summary>
         /// <param name="currentState">The new device state.</param>
-        private async Task SetDeviceStateAsync(CommManager.DeviceState currentState)
+        internal async Task SetDeviceStateAsync(CommManager.DeviceState currentState)
         {
             // Only these two states switch the cell flag; any other state leaves IsCellOn as it
             // was.

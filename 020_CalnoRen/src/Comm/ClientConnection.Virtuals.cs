@@ -12,7 +12,6 @@ namespace CalnoRen.Comm
     /// </summary>
     public partial class ClientConnection
     {
-        public virtual Task AbortMeasurementAsync() => throw new NotSupportedException("AbortMeasurementAsync is not supported by this instrument.");
         public virtual Task SetConfigurationAsync(EnumMode cellMode, bool isCellOn, CurrentRange currentRange, PotentialRange potentialRange) => throw new NotSupportedException("SetConfigurationAsync is not supported by this instrument.");
         public virtual Task<bool> GetBootloaderStatusAsync() => throw new NotSupportedException("GetBootloaderStatusAsync is not supported by this instrument.");
         public virtual Task WriteDebugMessageAsync(string message) => throw new NotSupportedException("WriteDebugMessageAsync is not supported by this instrument.");
@@ -55,9 +54,6 @@ namespace CalnoRen.Comm
         public virtual Task<DeviceFile> GetDeviceFileAsync(string filePath) => throw new NotSupportedException("GetDeviceFileAsync is not supported by this instrument.");
         public virtual void DeleteDeviceFile(string filePath) => throw new NotSupportedException("DeleteDeviceFile is not supported by this instrument.");
         public virtual Task DeleteDeviceFileAsync(string filePath) => throw new NotSupportedException("DeleteDeviceFileAsync is not supported by this instrument.");
-        public virtual Task SetAllDigitalOutputsOn(int port = 0) => throw new NotSupportedException("SetAllDigitalOutputsOn is not supported by this instrument.");
-        public virtual Task<double> GetEReadbackAsync() => throw new NotSupportedException("GetEReadbackAsync is not supported by this instrument.");
-        public virtual Task SetMuxSettingsAsync() => throw new NotSupportedException("SetMuxSettingsAsync is not supported by this instrument.");
         internal virtual Task<bool> ProcessReceivedPackageMSAsync(Buffer buffer = null) => throw new NotSupportedException("ProcessReceivedPackageMSAsync is not supported by this instrument.");
         protected virtual Method GetMethodFromStorage(in string fileContentsMethod) => throw new NotSupportedException("GetMethodFromStorage is not supported by this instrument.");
         protected virtual OfflineBuffer CreateBufferFromFileContents(Method method, ref string fileContents, out float version) => throw new NotSupportedException("CreateBufferFromFileContents is not supported by this instrument.");

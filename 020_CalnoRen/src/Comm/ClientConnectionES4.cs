@@ -8,6 +8,10 @@ namespace CalnoRen.Comm
 {
     public partial class ClientConnectionES4 : ClientConnectionMS
     {
+        public ClientConnectionES4() { }
+
+        public ClientConnectionES4(bool empty, Device device, string versionString) : base(empty, device, versionString) { }
+
         // Summary:
         //     The registers for EmStat4. Only used internally.
         public enum ES4Reg

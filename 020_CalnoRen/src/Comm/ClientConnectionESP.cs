@@ -8,6 +8,10 @@ namespace CalnoRen.Comm
 {
     public partial class ClientConnectionESP : ClientConnectionMS
     {
+        public ClientConnectionESP() { }
+
+        public ClientConnectionESP(bool empty, Device device, string versionString) : base(empty, device, versionString) { }
+
         public ClientConnectionESP(Device device, string versionString, bool forceNoEEPROM = false, int timeOutInMilliSeconds = 1000, bool resetInstrumentState = false)
         : base(device, versionString, forceNoEEPROM, timeOutInMilliSeconds)
         {

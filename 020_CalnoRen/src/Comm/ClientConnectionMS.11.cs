@@ -13,7 +13,7 @@ namespace CalnoRen.Comm
             await InitClientConnectionAsync(false, device, deviceName);
 
             _timeOutInMilliSeconds = timeoutInMilliseconds;
-            MethodScriptDeviceCapabilities = Capabilities as MethodScriptDeviceCapabilities;
+            DeviceCapabilities = Capabilities as MethodScriptDeviceCapabilities;
             GetSupportedCommands();
             DeviceCapabilities cap = Capabilities;
 
@@ -39,7 +39,7 @@ namespace CalnoRen.Comm
             // failing. The short delay lets the link settle before the clock commands are sent.
             try
             {
-                await IncreaseBaudRateAsync();
+                await ApplyCellSettingsAsync();
             }
             catch (Exception)
             {
@@ -61,7 +61,7 @@ namespace CalnoRen.Comm
 
         public async Task<uint> ReadUIntResponseAsync()
         {
-            var response = await ReadResponseAsync();
+            var response = await ReadLineAsync('*', _timeOutInMilliSeconds);
 
             var lines = Regex.Split(response, "\n");
             // The value is read from the third line of the reply. If there are fewer lines, line
@@ -95,8 +95,8 @@ namespace CalnoRen.Comm
         public async Task SendSettingValue(int index, int length, int? optionalTimeout = null)
         {
             // This also resets the shared timeout field that is passed to the script start.
-            SetTimeOut(optionalTimeout ?? GetDefaultTimeOut());
-            var setterCommand = new SetterCommand(MethodScriptDeviceCapabilities, index, length);
+            _timeOutInMilliSeconds = optionalTimeout ?? 1000;
+            var setterCommand = new SetterCommand(DeviceCapabilities, index, length);
             string msScript = setterCommand.ToString();
             await StartSetterMethodScriptAsync(msScript, _timeOutInMilliSeconds);
         }

@@ -27,7 +27,7 @@ namespace CalnoRen.Comm
                 bool error = false;
                 // A single character is read as a probe. If the read throws, the connection falls
                 // back to MODE_FAST and pauses for 50 ms before going on.
-                try { await ReadChar(); }
+                try { await Device.ReadAsync(); }
                 catch (Exception)
                 {
                     error = true;
@@ -67,7 +67,7 @@ namespace CalnoRen.Comm
         /// <returns>list of ints.</returns>
         protected override async Task<int[]> ReadMemoryAsync()
         {
-            await this.WriteCommandAsync(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.ReadMemory + "\n");
+            await this.WriteMessageAsync(DeviceCapabilities.MSScriptCommand(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.ReadMemory) + "\n");
 
             // The response is read up to the 'C' marker, then to the end of the line, before it is
             // parsed.
@@ -107,7 +107,7 @@ namespace CalnoRen.Comm
         /// Measures the channel termial potential and reads back the value.
         /// </summary>
         /// <returns>Channel terminal potential in V.</returns>
-        public async override Task<float> ReadADChannelPotentialAsync()
+        public async Task<float> ReadADChannelPotentialAsync()
         {
             return await this.ReadADChannelPotentialAsync(Capabilities.ChannelPotential);
         }
@@ -120,7 +120,7 @@ namespace CalnoRen.Comm
         {
             try
             {
-                await WriteCommandAsync(this.DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.RunScript) + "\n");
+                await WriteMessageAsync(this.DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.RunScript) + "\n");
 
                 // Everything up to the 'r' echo is skipped, so the next line read is the device's
                 // verdict on the script.

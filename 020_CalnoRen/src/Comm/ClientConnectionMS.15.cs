@@ -18,11 +18,11 @@ namespace CalnoRen.Comm
         /// </summary>
         private async Task<(string, string)> SendGetWaitForResponseAsync(string s, int timeout, int readTimeout)
         {
-            await SendAsync(s);
+            await WriteMessageAsync(s);
 
             // Discards everything up to the 'e' marker the device sends before any echo.
-            await ReceiveLineAsync('e', readTimeout, true, null);
-            string scriptEchoed = await ReceiveLineAsync('\n', readTimeout, true, null);
+            await ReadLineAsync('e', readTimeout, true, null);
+            string scriptEchoed = await ReadLineAsync('\n', readTimeout, true, null);
             // A non-empty line here is treated as the device output, so no reply line is awaited.
             if (!string.IsNullOrEmpty(scriptEchoed))
                 return (null, scriptEchoed);
@@ -34,24 +34,24 @@ namespace CalnoRen.Comm
 
             while (!buffBytesRead)
             {
-                await _lm.FillBufferAsync();
+                await GetBuffer().FillBufferAsync();
 
                 // The stopwatch restarts whenever more characters arrive, so the timeout applies
                 // to silence, not to total reply length.
-                int index = _lm.ToString().IndexOf("\n", StringComparison.Ordinal);
+                int index = GetBuffer().ToString().IndexOf("\n", StringComparison.Ordinal);
                 if (index != -1)
                 {
                     // Takes the reply including its newline, then drops one more character that
                     // follows it.
-                    responseString = await _lm.PopAsync(index + 1, 0);
-                    await _lm.PopAsync(1, 0);
+                    responseString = await GetBuffer().PopAsync(index + 1, 0);
+                    await GetBuffer().PopAsync(1, 0);
                     buffBytesRead = true;
                 }
                 else
                 {
-                    if (_lm.CharsInBuffer > charsInBuffer)
+                    if (GetBuffer().CharsInBuffer > charsInBuffer)
                     {
-                        charsInBuffer = _lm.CharsInBuffer;
+                        charsInBuffer = GetBuffer().CharsInBuffer;
                         _stopwatch.Restart();
                     }
                 }
@@ -144,10 +144,10 @@ namespace CalnoRen.Comm
         public async Task SendCommandAsync(byte flags, ulong identifier, long WaitforCompleteTime = -1)
         {
             string Command = "?" + flags.ToString("") + identifier.ToString("") + "";
-            await SendAsync(Command);
+            await WriteMessageAsync(Command);
 
             // A WaitforCompleteTime of -1 falls back to the connection default timeout.
-            string RetStr = await ReceiveLineAsync('\n', WaitforCompleteTime != -1 ? WaitforCompleteTime : _timeOutInMilliSeconds, true, null);
+            string RetStr = await ReadLineAsync('\n', WaitforCompleteTime != -1 ? WaitforCompleteTime : _timeOutInMilliSeconds, true, null);
 
             // Any reply other than the acknowledgement "?" means the command was not accepted.
             if (RetStr != "?")

@@ -304,7 +304,7 @@ namespace CalnoRen.Comm
             {
                 short mmbit = Convert.ToInt16(modulMetaData.Substring(1, 1), 16);
                 // Reads the same MIN_MAX_BIT field as ParseReadingStatus; only bit 1 matters here.
-                return (mmbit & 1) == 1 ? TimingStatus.Delayed : TimingStatus.InTime;
+                return (mmbit & 1) == 1 ? TimingStatus.OverStep : TimingStatus.OK;
             }
             return TimingStatus.Unknown;
         }
@@ -319,7 +319,7 @@ namespace CalnoRen.Comm
                 // Exactly two hex digits after the ID character, so the index is in the range 0 to
                 // 255.
                 int index = int.Parse(curRangeMetaData.Substring(1, 2), System.Globalization.NumberStyles.HexNumber);
-                return DeviceCapabilities.__n06e414613f3a0da0459df667()[index];
+                return DeviceCapabilities.GetAvailableCurrentRanges()[index];
             }
             //Default
             return new CurrentRange(CurrentRanges.cr1uA);
@@ -334,7 +334,7 @@ namespace CalnoRen.Comm
                 int index = int.Parse(potRangeMetaData.Substring(1, 2), System.Globalization.NumberStyles.HexNumber);
                 try
                 {
-                    return DeviceCapabilities.__nfaba9b317b8a3720521f03a7()[index];
+                    return DeviceCapabilities.GetAvailablePotentialRanges()[index];
                 }
                 catch (NotImplementedException)
                 {
@@ -387,7 +387,7 @@ namespace CalnoRen.Comm
             return false;
         }
 
-        internal bool ReadCurrentById(string[] data, out CurrentReading reading, ReadingStatus readingStatus, int index)
+        internal bool ReadCurrentById(string[] data, out CurrentReading reading, ReadingStatus readingStatus, int index = 1)
         {
             return ReadCurrent4(MethodScriptDeviceCapabilities.PckIDs.CURRENT, data, out reading, readingStatus, index);
         }

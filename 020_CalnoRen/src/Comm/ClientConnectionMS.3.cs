@@ -335,7 +335,7 @@ namespace CalnoRen.Comm
                 this.DeviceCapabilities,
                 PGStatMode,
                 IsCellOn,
-                getCurrentRange(),
+                GetCurrentRange(),
                 null,
                 LastPotentialSet,
                 float.NaN,
@@ -363,7 +363,7 @@ namespace CalnoRen.Comm
                 this.DeviceCapabilities,
                 PGStatMode,
                 IsCellOn,
-                getCurrentRange(),
+                GetCurrentRange(),
                 null,
                 LastPotentialSet,
                 float.NaN,
@@ -470,7 +470,7 @@ namespace CalnoRen.Comm
             try
             {
                 // Any exception is swallowed, so Reset never throws.
-                SetReg(CommManager.regTimeOut, 0x0, -1);
+                SetReg((byte)MSDeviceReg.REG_RUNTIME_CFG, 0x0, -1);
             }
             catch { }
         }
@@ -479,7 +479,7 @@ namespace CalnoRen.Comm
         {
             try
             {
-                await SetRegAsync(CommManager.regTimeOut, 0x0, -1);
+                await SetRegAsync((byte)MSDeviceReg.REG_RUNTIME_CFG, 0x0, -1);
             }
             catch { }
         }
@@ -704,7 +704,7 @@ namespace CalnoRen.Comm
 
             // The setpoint is scaled by the range factor and 1e-6. For example, val 2.0 with
             // Factor 1000 gives 2.0 * 1000 * 1e-6 = 0.002.
-            MethodScript method = new CurrentSetScript(DeviceCapabilities, (float)val * getCurrentRange().Factor * 1e-6f);
+            MethodScript method = new CurrentSetScript(DeviceCapabilities, (float)val * GetCurrentRange().Factor * 1e-6f);
 
             StartSetterMethodScript(method.ToString(), _timeOutInMilliSeconds);
         }
@@ -721,7 +721,7 @@ namespace CalnoRen.Comm
                 ApplyCellSettings();
             }
 
-            MethodScript method = new CurrentSetScript(DeviceCapabilities, (float)val * getCurrentRange().Factor * 1e-6f);
+            MethodScript method = new CurrentSetScript(DeviceCapabilities, (float)val * GetCurrentRange().Factor * 1e-6f);
 
             return StartSetterMethodScriptAsync(method.ToString(), _timeOutInMilliSeconds);
         }
@@ -785,9 +785,8 @@ namespace CalnoRen.Comm
             if (!Capabilities.EnableBipot && (clonedMethod.ExtraValueMsk & ExtraValueMask.BipotWE) == ExtraValueMask.BipotWE)
                 clonedMethod.ExtraValueMsk &= ~ExtraValueMask.BipotWE;
 
-            // Unlike Measure, this passes the retry count, the idle interval and the barrier to
-            // the method.
-            ActiveMeasurement activeMeasurement = await clonedMethod.ReceiveMeasurementMSAsync(this, muxchannel, measType, NRetriesWaitingForDevice, IdlePacketIntervalTimeMilliseconds, taskBarrier);
+            // Unlike Measure, this passes the barrier to the method.
+            ActiveMeasurement activeMeasurement = await clonedMethod.ReceiveMeasurementMSAsync(this, muxchannel, measType, null, taskBarrier);
 
             activeMeasurement.Channel = channel;
 

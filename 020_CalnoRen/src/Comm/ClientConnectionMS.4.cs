@@ -14,7 +14,7 @@ namespace CalnoRen.Comm
     {
         public override async Task<string> GetCurrentMethodAsync()
         {
-            WriteMessage(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.GetMethod) + ClientConnection.nya(-1375205776)); //send command to device
+            WriteMessage(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.GetMethod) + StringTable.awe(-1375205776)); //send command to device
             ReadLine('e', _timeOutInMilliSeconds, true); //'e' = echo. If the client receives a newline directly, it means the firmware doesn't echo what we send, because the client should receive the entire command back! 
             string res = ReadLine('\n', _timeOutInMilliSeconds); //Receive newline
             // A first line that is empty means the echo ended first, so the actual result is on
@@ -469,7 +469,7 @@ namespace CalnoRen.Comm
             // connectionIndex is stored before the command is sent, so it holds the new channel
             // even if the command fails.
             connectionIndex = muxChannel;
-            MethodScriptTemplate template = new MuxChannelCommand(DeviceCapabilities, muxChannel);
+            MethodScript template = new MuxChannelCommand(DeviceCapabilities, muxChannel);
             StartSetterMethodScript(template.ToString(), _timeOutInMilliSeconds);
         }
 
@@ -477,7 +477,7 @@ namespace CalnoRen.Comm
         {
             int muxChannel = val % Capabilities.NumMuxChannels;
             connectionIndex = muxChannel;
-            MethodScriptTemplate template = new MuxChannelCommand(DeviceCapabilities, muxChannel);
+            MethodScript template = new MuxChannelCommand(DeviceCapabilities, muxChannel);
             return StartSetterMethodScriptAsync(template.ToString(), _timeOutInMilliSeconds);
         }
 
@@ -493,7 +493,7 @@ namespace CalnoRen.Comm
             // The stored value is written before the command is sent; with no new combined value,
             // it is rewritten unchanged.
             SetStoredInt(newCombinedBitmask ?? GetStoredInt());
-            MethodScriptTemplate template = new SetterCommand(DeviceCapabilities, bitmask, configGPIO);
+            MethodScript template = new SetterCommand(DeviceCapabilities, bitmask, configGPIO);
             StartSetterMethodScript(template.ToString(), _timeOutInMilliSeconds);
         }
 
@@ -505,7 +505,7 @@ namespace CalnoRen.Comm
         public async Task SetDigitalOutputAsync(int bitmask, int configGPIO, int? newCombinedBitmask = null)
         {
             SetStoredInt(newCombinedBitmask ?? GetStoredInt());
-            MethodScriptTemplate template = new SetterCommand(DeviceCapabilities, bitmask, configGPIO);
+            MethodScript template = new SetterCommand(DeviceCapabilities, bitmask, configGPIO);
             await StartSetterMethodScriptAsync(template.ToString(), _timeOutInMilliSeconds);
         }
 
@@ -526,7 +526,7 @@ namespace CalnoRen.Comm
         protected (string, string) SetMuxSettingsInternal(MuxModel muxModel, Method.MuxSettings sett)
         {
 
-            MethodScriptTemplate template = new MuxConfigScript(DeviceCapabilities, muxModel, sett.GetMuxProtocolSettingsBitsMS());
+            MethodScript template = new MuxConfigScript(DeviceCapabilities, muxModel, sett.GetMuxProtocolSettingsBitsMS());
             // Returns the script text and the raw reply, so the caller can both check errors and
             // name the script.
             var ans = (template.ToString(), StartSetterMethodScriptInternal(template.ToString(), _timeOutInMilliSeconds));
@@ -535,7 +535,7 @@ namespace CalnoRen.Comm
 
         protected async Task<(string, string)> SetMuxSettingsInternalAsync(MuxModel muxModel, Method.MuxSettings sett)
         {
-            MethodScriptTemplate template = new MuxConfigScript(DeviceCapabilities, muxModel, sett.GetMuxProtocolSettingsBitsMS());
+            MethodScript template = new MuxConfigScript(DeviceCapabilities, muxModel, sett.GetMuxProtocolSettingsBitsMS());
             string ans = await StartSetterMethodScriptInternalAsync(template.ToString(), _timeOutInMilliSeconds);
             return (template.ToString(), ans);
         }
@@ -574,7 +574,7 @@ namespace CalnoRen.Comm
             if (Capabilities.MuxType == MuxType.Protocol)
             {
                 Capabilities.MuxModel = MuxModel.MUX8R2;
-                MethodScriptTemplate template = new MuxScriptBuilder(DeviceCapabilities);
+                MethodScript template = new MuxScriptBuilder(DeviceCapabilities);
                 // The channel count query allows five times the connection timeout for the result
                 // and twice for the echo: with 500 ms that is 2500 and 1000 ms. The reply's first
                 // and last characters are stripped before parsing, so a 10-character reply yields
@@ -629,7 +629,7 @@ namespace CalnoRen.Comm
             if (Capabilities.MuxType == MuxType.Protocol)
             {
                 Capabilities.MuxModel = MuxModel.MUX8R2;
-                MethodScriptTemplate template = new MuxScriptBuilder(DeviceCapabilities);
+                MethodScript template = new MuxScriptBuilder(DeviceCapabilities);
                 var firmwarestring = StartGetterMethodScript(template.ToString(), _timeOutInMilliSeconds * 5, false, _timeOutInMilliSeconds * 2);
                 if (!string.IsNullOrEmpty(firmwarestring))
                     TryParsePackedInt(new string[] { firmwarestring.Substring(1, firmwarestring.Length - 2) }, MethodScriptDeviceCapabilities.PckIDs.UNKNOWN, out Capabilities.NumMuxChannels);
@@ -692,7 +692,7 @@ namespace CalnoRen.Comm
 
         public override uint ReadDigitalLine(byte bitmask)
         {
-            MethodScriptTemplate template = new ScriptCommand(DeviceCapabilities, bitmask);
+            MethodScript template = new ScriptCommand(DeviceCapabilities, bitmask);
             // Uses five times the timeout for the result and twice for the echo. The reply's first
             // and last characters are stripped, so an empty or one-character reply makes Substring
             // throw.
@@ -705,7 +705,7 @@ namespace CalnoRen.Comm
 
         public async override Task<uint> ReadDigitalLineAsync(byte bitmask)
         {
-            MethodScriptTemplate template = new ScriptCommand(DeviceCapabilities, bitmask);
+            MethodScript template = new ScriptCommand(DeviceCapabilities, bitmask);
             var firmwarestring = await StartGetterMethodScriptAsync(template.ToString(), _timeOutInMilliSeconds * 5, false, _timeOutInMilliSeconds * 2);
             uint bit;
             TryReadPinMask(new string[] { firmwarestring.Substring(1, firmwarestring.Length - 2) }, out bit);

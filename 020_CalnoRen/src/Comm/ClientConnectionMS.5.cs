@@ -320,7 +320,7 @@ namespace CalnoRen.Comm
         protected override float ReadADChannelPotential(int num)
         {
 
-            var s = new ReadPotentialScript(DeviceCapabilities);
+            var s = new PotentialMeasureScript(DeviceCapabilities, MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE);
             // The script gets five times the default timeout overall and twice the default for the
             // reply.
             var response = StartGetterMethodScript(s.ToString(), _timeOutInMilliSeconds * 5, false, _timeOutInMilliSeconds * 2);
@@ -332,7 +332,7 @@ namespace CalnoRen.Comm
 
         protected async override Task<float> ReadADChannelPotentialAsync(int num)
         {
-            var s = new ReadPotentialScript(DeviceCapabilities);
+            var s = new PotentialMeasureScript(DeviceCapabilities, MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE);
             var response = await StartGetterMethodScriptAsync(s.ToString(), _timeOutInMilliSeconds * 5, false, _timeOutInMilliSeconds * 2);
             TryReadWorkingElectrodePotential(new string[] { response.Substring(1, response.Length - 2) }, out VoltageReading reading, ReadingStatus.Unknown, 1);
             return (float)reading.Value;
@@ -340,7 +340,7 @@ namespace CalnoRen.Comm
 
         public override float ReadAnalogInput(int ain = 0)
         {
-            var s = new ReadAnalogInputScript(DeviceCapabilities, ain);
+            var s = new AnalogInputScript(DeviceCapabilities, ain);
             var response = StartGetterMethodScript(s.ToString(), _timeOutInMilliSeconds * 5, false, _timeOutInMilliSeconds * 2);
             // The first and last characters are stripped before parsing. The analog input index
             // selects both the script and the value read.
@@ -350,7 +350,7 @@ namespace CalnoRen.Comm
 
         public async override Task<float> ReadAnalogInputAsync(int ain = 0)
         {
-            var s = new ReadAnalogInputScript(DeviceCapabilities, ain);
+            var s = new AnalogInputScript(DeviceCapabilities, ain);
             var response = await StartGetterMethodScriptAsync(s.ToString(), _timeOutInMilliSeconds * 5, false, _timeOutInMilliSeconds * 2);
             TryReadAuxValue(new string[] { response.Substring(1, response.Length - 2) }, out GenericValue reading, ain);
             return (float)reading.Value;
@@ -358,7 +358,7 @@ namespace CalnoRen.Comm
 
         protected override float ReadADChannelCurrent(int channel)
         {
-            var s = new ReadCurrentScript(DeviceCapabilities);
+            var s = new MeasureCurrentScript(DeviceCapabilities);
             var response = StartGetterMethodScript(s.ToString(), _timeOutInMilliSeconds * 5, false, _timeOutInMilliSeconds * 2);
             // The first and last characters are stripped before parsing. The value is returned in
             // range units, not scaled.
@@ -368,7 +368,7 @@ namespace CalnoRen.Comm
 
         protected async override Task<float> ReadADChannelCurrentAsync(int channel)
         {
-            var s = new ReadCurrentScript(DeviceCapabilities);
+            var s = new MeasureCurrentScript(DeviceCapabilities);
             var response = await StartGetterMethodScriptAsync(s.ToString(), _timeOutInMilliSeconds * 5, false, _timeOutInMilliSeconds * 2);
             ReadCurrentById(new string[] { response.Substring(1, response.Length - 2) }, out CurrentReading reading, ReadingStatus.Unknown, 1);
             return (float)reading.ValueInRange;
@@ -436,7 +436,7 @@ namespace CalnoRen.Comm
                 // A mode change sends the full cell state, not just the changed parts. The current
                 // set is scaled by the range factor times 1e-6. For example, LastCurrentSet 0.5
                 // with a Factor of 100 gives 5e-5.
-                ms = new ApplyModeScript(DeviceCapabilities, PGStatMode, IsCellOn, GetCurrentRange(), GetPotentialRange(), LastPotentialSet,
+                ms = new PGStatScript(DeviceCapabilities, PGStatMode, IsCellOn, GetCurrentRange(), GetPotentialRange(), LastPotentialSet,
                     LastCurrentSet * GetCurrentRange().Factor * 1e-6f, Bandwidth, PGStatChannel, IsBipotOn, BiPotMode, BiPotCurrentRange, GetBipotPotentialValue());
             }
             else if (!cellUpdate)

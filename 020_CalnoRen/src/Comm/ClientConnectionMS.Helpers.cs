@@ -9,6 +9,12 @@ namespace CalnoRen.Comm
         /// <summary>Terminator of a command line.</summary>
         protected const string NewLine = "\n";
 
+        /// <summary>The multiplexer did not answer as an MUX8R2 in protocol mode.</summary>
+        public class Mux8R2NotFoundException : System.Exception
+        {
+            public Mux8R2NotFoundException() : base("No MUX8R2 multiplexer found.") { }
+        }
+
         /// <summary>Which buffer a line is read from: the connection's own (BuffA) or a fresh read buffer (BuffB).</summary>
         protected enum ReturnBuffer { BuffA, BuffB }
 

@@ -77,7 +77,7 @@ namespace CalnoRen.Comm
 
             this.GetSupportedCommands();
             Capabilities.SetSupportedMethodTypes(GetSupportedTechniquesMS());
-            Capabilities.SupportsPGStat = GetLicence();
+            Capabilities.SupportsPGStat = GetLicence() != 0;
             Capabilities.FirmwareVersion = ParseVersion(VersionString);
 
             // Both versions are scaled by ten and truncated before subtracting, so the result is a
@@ -193,7 +193,7 @@ namespace CalnoRen.Comm
         {
             // The current is scaled by the range factor and by 1e-6. For example, LastCurrentSet
             // 0.5 with a factor of 100 gives 0.5 * 100 * 1e-6 = 5e-5.
-            PGStatScript MS = new PGStatScript(DeviceCapabilities, PGStatMode, IsCellOn, this.CurrentRanging, GetPotentialRange(), LastPotentialSet, LastCurrentSet * this.CurrentRanging.Factor * 1e-6f, Bandwidth, PGStatChannel, IsBipotOn, BiPotMode, BiPotCurrentRange, GetBipotPotentialValue());
+            PGStatScript MS = new PGStatScript(DeviceCapabilities, PGStatMode, IsCellOn, GetCurrentRange(), GetPotentialRange(), LastPotentialSet, LastCurrentSet * GetCurrentRange().Factor * 1e-6f, Bandwidth, PGStatChannel, IsBipotOn, BiPotMode, BiPotCurrentRange, GetBipotPotentialValue());
             StartSetterMethodScript(MS.ToString(), _timeOutInMilliSeconds);
             DisableIdleWhileCellOff(false);
             // Marks the settings as sent so BuildMethodScript does not prepend them to the next
@@ -275,11 +275,11 @@ namespace CalnoRen.Comm
                 // Mode is kept in line with the PGStat mode on every set, even when the value did
                 // not change. Galvanostatic forces Galvanostatic, and anything else forces
                 // Potentiostatic.
-                if (PGStatMode == MethodScript.PGStatModes.GalvanoStatic && this.Mode == EnumMode.Potentiostatic)
+                if (PGStatMode == MethodScript.PGStatModes.GalvanoStatic && GetActiveMode() == EnumMode.Potentiostatic)
                 {
                     SetActiveMode(EnumMode.Galvanostatic);
                 }
-                else if (PGStatMode != MethodScript.PGStatModes.GalvanoStatic && this.Mode == EnumMode.Galvanostatic)
+                else if (PGStatMode != MethodScript.PGStatModes.GalvanoStatic && GetActiveMode() == EnumMode.Galvanostatic)
                 {
                     SetActiveMode(EnumMode.Potentiostatic);
                 }
@@ -325,7 +325,7 @@ namespace CalnoRen.Comm
             if (!SetterSent)
             {
                 //add settings script
-                var settingsScript = new PGStatScript(DeviceCapabilities, PGStatMode, IsCellOn, this.CurrentRanging, GetPotentialRange(), LastPotentialSet, LastCurrentSet * this.CurrentRanging.Factor * 1e-6f, Bandwidth, PGStatChannel, IsBipotOn, BiPotMode, BiPotCurrentRange, GetBipotPotentialValue());
+                var settingsScript = new PGStatScript(DeviceCapabilities, PGStatMode, IsCellOn, GetCurrentRange(), GetPotentialRange(), LastPotentialSet, LastCurrentSet * GetCurrentRange().Factor * 1e-6f, Bandwidth, PGStatChannel, IsBipotOn, BiPotMode, BiPotCurrentRange, GetBipotPotentialValue());
                 MS = CustomMethodScript.Merge(settingsScript as CustomMethodScript, MS as CustomMethodScript);
                 SetterSent = true;
             }
@@ -401,7 +401,7 @@ namespace CalnoRen.Comm
         private async Task OnTechniqueChangedAsync(MethodScriptDeviceCapabilities.DeviceCapabilityCode a)
         {
             UpdateCellStateFromTechnique(a);
-            await techniqueChangedAsync.RaiseEventParallelAsync(this, a);
+            await techniqueChangedAsync.InvokeAsync(this, a);
         }
 
         /// <summary>
@@ -474,7 +474,7 @@ namespace CalnoRen.Comm
         /// <returns></returns>
         internal async Task OnPretreatmentResetAsync()
         {
-            await pretreatmentResetAsync.RaiseEventAsync(this);
+            await pretreatmentResetAsync.InvokeAsync(this, EventArgs.Empty);
         }
 
         internal void AddAbortedHandler(EventHandler handler)
@@ -511,7 +511,7 @@ namespace CalnoRen.Comm
         /// <returns></returns>
         internal async Task OnAbortedAsync()
         {
-            await abortedAsync.RaiseEventAsync(this);
+            await abortedAsync.InvokeAsync(this, EventArgs.Empty);
         }
 
         internal void AddCellPowerChangedHandler(EventHandler<bool> handler)
@@ -644,7 +644,7 @@ namespace CalnoRen.Comm
                     if (!string.IsNullOrEmpty(pack))
                     {
                         Status s = ParseStatus(pack);
-                        await OnStatusOrDataPackageReceivedAsync(new StatusEventArgs(s));
+                        await RaiseStatusAsync(new StatusEventArgs(s));
                         return true;
                     }
                     return false;

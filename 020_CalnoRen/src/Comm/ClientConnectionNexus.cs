@@ -12,6 +12,10 @@ namespace CalnoRen.Comm
     /// </summary>
     public partial class ClientConnectionNexus : ClientConnectionMS
     {
+        public ClientConnectionNexus() { }
+
+        public ClientConnectionNexus(bool empty, Device device, string versionString) : base(empty, device, versionString) { }
+
         /// <summary>
         /// Creates and initializes the ClientConnectionNexus object.
         /// MethodSCRIPT is automatically initialized and processed the version information.

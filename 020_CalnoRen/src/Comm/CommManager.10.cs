@@ -107,11 +107,11 @@ namespace CalnoRen.Comm
 
             // Handlers are attached before StartAsync so that events raised while starting reach
             // this manager.
-            ActiveMeasurement.EndMeasurementAsync += new AsyncEventHandler(this.OnEndMeasurementAsync);
-            ActiveMeasurement.AfterEndMeasurementAsync += new AsyncEventHandler(this.OnAfterEndMeasurementAsync);
-            ActiveMeasurement.MeasuringAsync += new AsyncEventHandler(this.OnMeasuringAsync);
-            ActiveMeasurement.PretreatingAsync += new AsyncEventHandler(this.OnPretreatingAsync);
-            ActiveMeasurement.AddAfterCurvesAddedHandler(new Measurement.CurveCollectionChangedEventHandler(this.OnCurveAddedAsync));
+            ActiveMeasurement.EndMeasurementAsync += new AsyncEventHandler(this.ActiveMeasurement_EndMeasurementAsync);
+            ActiveMeasurement.AfterEndMeasurementAsync += new AsyncEventHandler(this.ActiveMeasurement_AfterEndMeasurementAsync);
+            ActiveMeasurement.MeasuringAsync += new AsyncEventHandler(this.ActiveMeasurement_MeasuringAsync);
+            ActiveMeasurement.PretreatingAsync += new AsyncEventHandler(this.ActiveMeasurement_PretreatingAsync);
+            ActiveMeasurement.AddAfterCurvesAddedHandler(new Measurement.CurveCollectionChangedEventHandler(this.ActiveMeasurement_CurveAdded));
             ActiveMeasurement.EISDataAdded += new Measurement.EISDataCollectionChangedEventHandler(this.OnEisDataAdded);
 
             // If starting fails, ActiveMeasurement is cleared and the exception is not rethrown.
@@ -294,6 +294,7 @@ namespace CalnoRen.Comm
             Pretreatment,
             Error,
             MeasOCP,
+            Disconnected,
         }
 
         public delegate void EventHandlerCommErrorOccurred(object sender, Exception exception);

@@ -73,9 +73,9 @@ namespace CalnoRen.Comm
         private Task OnReceiveStatusAsync(object sender, StatusEventArgsAsync e)
         {
             if (statusReceivedAsync != null)
-                return statusReceivedAsync(sender, new StatusEventArgsAsync(e, ChannelIndex));
+                return statusReceivedAsync(sender, new StatusEventArgsAsync(e.GetStatus(), e.Device, e.DeviceType, e.CellOn, e.DeviceState, e.Capabilities, e.Mode, e.BiPotOn, e.LastBiPotCurrent, e.BiPotCR, e.AuxiliaryInputType, ChannelIndex));
 
-            OnReceiveStatus(sender, e);
+            OnStatusReceived(sender, e);
             return Task.CompletedTask;
         }
 
@@ -133,27 +133,12 @@ namespace CalnoRen.Comm
         /// <returns></returns>
         public static async Task<CommManager> CommManagerAsync(Device d, int timeout = 6000, bool resetInstrumentState = false)
         {
-            //Create connection object associated to an unique Communication object
-            var method = new CommManager();
-            // The device is initialised before the connection object is built on top of it.
+            // The device is initialised before the connection object is built on top of it; the
+            // manager then attaches the async connection events.
             await d.InitAsync();
-            // Handlers are attached only after InitConnectionAsync returns, so events raised
-            // during connection setup are not forwarded through this instance.
-            method.ClientConnection = await ClientConnection.InitConnectionAsync(d, timeout, resetInstrumentState);
-
-            // Attach event handlers
-            method.ClientConnection.ReceiveStatus += method.OnReceiveStatus;
-            method.ClientConnection.ReceiveStatusAsync += method.OnReceiveStatusAsync;
-            method.ClientConnection.DebugInformation += method.OnDebugInformation;
-            method.ClientConnection.DeviceReset += method.OnDeviceReset;
-            method.ClientConnection.DeviceResetAsync += method.OnDeviceResetAsync;
-            method.ClientConnection.CommError += method.HandleCommError;
-            method.ClientConnection.BeginMeasurement += method.HandleBeginMeasurement;
-            method.ClientConnection.BeginMeasurementAsync += method.HandleBeginMeasurementAsync;
-            method.ClientConnection.StateChanged += method.RaiseStateChanged;
-            method.ClientConnection.StateChangedAsync += method.HandleStateChangedAsync;
-
-            return method;
+            var manager = new CommManager(await ClientConnection.FromDeviceAsync(d, false, timeout, resetInstrumentState), true);
+            manager.ClientConnection.CommError += manager.HandleCommError;
+            return manager;
         }
 
         #region HighlevelCommands
@@ -289,9 +274,6 @@ namespace CalnoRen.Comm
         {
             if (ClientConnection == null) return;
 
-            RemoveCommCommands();
-            ClientConnection.RestoreState();
-
             //stops parsing task and gracefully shuts down external communications.
             if (pollTimer != null)
             {
@@ -303,19 +285,14 @@ namespace CalnoRen.Comm
                 pollTimer = null;
             }
 
-            // Set before waiting on the semaphore, so the change happens even while another
-            // command still holds it.
-            ClientConnection.NOTIFY_SYNC = -1;
             await ClientConnection.Semaphore.WaitAsync();
-            ClientConnection.Device?.Close();
-            ClientConnection.AsyncIOManager?.Disconnect();
+            if (ClientConnection.Device != null)
+                await ClientConnection.Device.CloseAsync();
 
-            //Trigger closing external communication async
-            if (!silent && afterDisconnected != null)
+            if (!silent && disconnected != null)
             {
-                // Awaiting a multicast delegate that returns Task awaits only the Task of the last
-                // subscriber. Earlier subscribers may still be running when this line completes.
-                await afterDisconnected(this, EventArgs.Empty);
+                disconnected(this, EventArgs.Empty);
+                afterDisconnected?.Invoke(this, EventArgs.Empty);
             }
             // The semaphore is disposed while this call still holds it, so no later command on
             // this connection can acquire it.
@@ -353,7 +330,7 @@ namespace CalnoRen.Comm
 
             if (ClientConnection != null)
             {
-                ClientConnection.ReceiveStatus -= OnReceiveStatus;
+                ClientConnection.ReceiveStatus -= OnStatusReceived;
                 ClientConnection.ReceiveStatusAsync -= OnReceiveStatusAsync;
                 ClientConnection.DebugInformation -= OnDebugInformation;
                 ClientConnection.DeviceReset -= OnDeviceReset;
@@ -362,7 +339,7 @@ namespace CalnoRen.Comm
                 ClientConnection.BeginMeasurement -= HandleBeginMeasurement;
                 ClientConnection.BeginMeasurementAsync -= HandleBeginMeasurementAsync;
                 ClientConnection.StateChanged -= RaiseStateChanged;
-                ClientConnection.StateChangedAsync -= HandleStateChangedAsync;
+                ClientConnection.StateChangedAsync -= RaiseStateChangedAsync;
             }
 
             // Clearing the backing fields drops every external subscriber of these events.
@@ -552,17 +529,13 @@ namespace CalnoRen.Comm
         public async Task<DeviceState> GetStateAsync() => await ClientConnection.GetStateAsync();
 
         /// <summary>
-        /// Changes and triggers Disconnected event
+        /// Changes the device state and notifies the state listeners
         /// </summary>
         /// <param name="s"></param>
         /// <returns></returns>
         private async Task OnStateChangedAsync(DeviceState s)
         {
-            if (afterDisconnected != null)
-                await afterDisconnected(this, EventArgs.Empty);
-
-            if (DisconnectedStateStartedAsync != null)
-                await DisconnectedStateStartedAsync(s);
+            await ClientConnection.SetDeviceStateAsync(s);
         }
 
         /// <summary>
@@ -608,7 +581,7 @@ namespace CalnoRen.Comm
 
         public async Task<double[]> CalibrateReturnResultAsync()
         {
-            return await ClientConnection.CalibrateWithResultAsync();
+            return await ClientConnection.CalibrateResultAsync();
         }
 
         /// <summary>

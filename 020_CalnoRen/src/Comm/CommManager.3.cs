@@ -82,7 +82,7 @@ namespace CalnoRen.Comm
 
         public async Task SetBiPotCurrentRangeAsync(CurrentRange cr)
         {
-            await ClientConnection.SetBiPotCurrentRangeAsync(cr);
+            await ClientConnection.SetBipotCRAsync(cr);
         }
 
         /// <summary>
@@ -238,11 +238,11 @@ namespace CalnoRen.Comm
 
             // Handlers are attached before Start so that no event raised at the start of the run
             // is missed.
-            this.ActiveMeasurement.EndMeasurement += Device_EndMeasurement;
-            this.ActiveMeasurement.AfterEndMeasurement += Device_AfterEndMeasurement;
-            this.ActiveMeasurement.Measuring += Device_Measuring;
-            this.ActiveMeasurement.Pretreating += Device_Pretreating;
-            this.ActiveMeasurement.AddAfterCurvesAddedHandler(new Measurement.CurveCollectionChangedEventHandler(Device_OnCurveAdded));
+            this.ActiveMeasurement.EndMeasurement += ActiveMeasurement_EndMeasurement;
+            this.ActiveMeasurement.AfterEndMeasurement += ActiveMeasurement_AfterEndMeasurement;
+            this.ActiveMeasurement.Measuring += ActiveMeasurement_Measuring;
+            this.ActiveMeasurement.Pretreating += ActiveMeasurement_Pretreating;
+            this.ActiveMeasurement.AddAfterCurvesAddedHandler(new Measurement.CurveCollectionChangedEventHandler(ActiveMeasurement_CurveAdded));
             this.ActiveMeasurement.EISDataAdded += new Measurement.EISDataCollectionChangedEventHandler(OnEisDataAdded);
 
             try
@@ -430,7 +430,7 @@ namespace CalnoRen.Comm
         /// <param name="digitalOutputMask">A bit mask which indicates which bits should be set high.</param>
         public async Task SetDigitalOutputAsync(byte modifiedValue, byte modifiedValueMask, byte digitalOutputMask)
         {
-            await ClientConnection.SetDigitalOutputAsync((int)modifiedValue, (int)modifiedValueMask, digitalOutputMask);
+            await ((ClientConnectionMS)ClientConnection).SetDigitalOutputAsync((int)modifiedValue, (int)modifiedValueMask, digitalOutputMask);
         }
 
         /// <summary>
@@ -438,7 +438,7 @@ namespace CalnoRen.Comm
         /// </summary>
         public async Task<int> ReadAnalogInputAsync()
         {
-            return await ClientConnection.ReadAnalogInputAsync(0);
+            return (int)await ClientConnection.ReadAnalogInputAsync(0);
         }
 
         public bool Stirrer
@@ -455,12 +455,12 @@ namespace CalnoRen.Comm
 
         public async Task<bool> GetStirrerAsync()
         {
-            return await ClientConnection.GetStirrerValueAsync();
+            return ClientConnection.Stirrer;
         }
 
         public async Task SetStirrerAsync(bool value)
         {
-            await ClientConnection.SetStirrerValueAsync(value);
+            await ClientConnection.SetStirrerAsync(value);
         }
 
         public bool PotentialOffset1V
@@ -478,12 +478,12 @@ namespace CalnoRen.Comm
 
         public async Task<bool> GetPotentialOffset1VAsync()
         {
-            return await ClientConnection.GetPotentialOffset1VAsync();
+            return await IsPotentialOffset1VPositiveAsync();
         }
 
         public async Task GetPotentialOffset1VAsync(bool value)
         {
-            await ClientConnection.GetPotentialOffset1VAsync(value);
+            await SetPotentialOffset1VAsync(value);
         }
 
         public Method Method => activeMethod;

@@ -14,7 +14,7 @@ namespace CalnoRen.Comm
         public EnumMode Mode
         {
             // Every read queries ClientConnection; there is no cached value.
-            get => ClientConnection.GetMode();
+            get => (EnumMode)ClientConnection.GetMode();
             set
             {
                 // Only the two named modes send a command; any other value does nothing.
@@ -36,7 +36,7 @@ namespace CalnoRen.Comm
         /// </summary>
         public async Task<EnumMode> GetModeAsync()
         {
-            return ClientConnection.GetMode();
+            return (EnumMode)ClientConnection.GetMode();
         }
 
         /// <summary>

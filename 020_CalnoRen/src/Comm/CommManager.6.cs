@@ -36,7 +36,7 @@ namespace CalnoRen.Comm
             await SendModeCRAsync(Mode, cellOn, CurrentRange);
             // The cell-state notification is started but not awaited, so this method returns
             // without waiting for listeners.
-            _ = OnCellStateChangedAsync();
+            OnCellStateChangedAsync();
         }
 
 
@@ -62,9 +62,9 @@ namespace CalnoRen.Comm
         private async Task RaiseStateChangedAsync(object sender, DeviceState newState)
         {
             // This does nothing when no handler is attached.
-            if (this.OnStateChangedAsync is not null)
+            if (this.stateChangedAsync is not null)
             {
-                await this.OnStateChangedAsync.InvokeAsync(this,
+                await this.stateChangedAsync.InvokeAsync(this,
                     new StateChangedAsyncEventArgs(newState, Device, CellOn, Method, Capabilities, CurrentCurve, ActiveMeasurement));
             }
         }
@@ -75,7 +75,7 @@ namespace CalnoRen.Comm
             // can be chosen.
             if (method.MuxMethod == MuxMethod.Sequentially)
             {
-                return await MeasureChannelAsync(method, method.GetNextSelectedMuxChannel(-1), MeasType.New, taskBarrier);
+                return await MeasureInternalAsync(method, method.GetNextSelectedMuxChannel(-1), MeasType.New, taskBarrier);
             }
 
             return await MeasureAsync(method, -1, taskBarrier);

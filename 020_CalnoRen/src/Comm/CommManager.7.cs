@@ -12,7 +12,7 @@ namespace CalnoRen.Comm
         public async Task EnableStirrerAsync(bool enabled)
         {
             // The flag is set before the device call, so it reads enabled even if that call fails.
-            gda = enabled;
+            stirrerEnabled = enabled;
             await ClientConnection.EnableStirrerAsync(enabled);
         }
 
@@ -43,7 +43,7 @@ namespace CalnoRen.Comm
         {
             // With no timer there is nothing to re-arm, so the loop returns before taking the
             // semaphore.
-            if (gcw == null)
+            if (pollTimer == null)
                 return;
 
             await ClientConnection.Semaphore.WaitAsync();
@@ -53,7 +53,7 @@ namespace CalnoRen.Comm
                 {
                     // Leaves the loop after taking the semaphore, and the finally block does not
                     // re-arm the timer in this case.
-                    if (gct)
+                    if (bipotOn)
                         return;
 
                     if (ActiveMeasurement != null)
@@ -105,7 +105,7 @@ namespace CalnoRen.Comm
                             ActiveMeasurement.OnMeasurementEnded();
                         else
                             State = CommManager.DeviceState.Idle;
-                        (ClientConnection as ClientConnectionMS).eaz = false;
+                        (ClientConnection as ClientConnectionMS).SetterSent = false;
                     }
                     else
                         State = CommManager.DeviceState.Error;
@@ -113,7 +113,7 @@ namespace CalnoRen.Comm
             }
             finally
             {
-                gdf.Stop();
+                elapsedTimer.Stop();
 
                 if (State == CommManager.DeviceState.Error)
                 {
@@ -121,14 +121,14 @@ namespace CalnoRen.Comm
                     // tick.
                     await DisconnectAsync(false, true);
                 }
-                else if (!gct)
+                else if (!bipotOn)
                 {
                     try
                     {
                         // Re-arms the timer as one-shot so the next tick starts one full period
                         // after this one began, counting processing time; e.g. a period of 100 ms
                         // with 30 ms elapsed waits 70 ms, and an overrun clamps to 0.
-                        gcw?.Change((int)Math.Max(TimerPeriod - gdf.ElapsedMilliseconds, 0L), -1);
+                        pollTimer?.Change((int)Math.Max(TimerPeriod - elapsedTimer.ElapsedMilliseconds, 0L), -1);
                     }
                     catch (Exception) { }
                 }
@@ -142,7 +142,7 @@ namespace CalnoRen.Comm
         /// <summary>Returns whether the stirrer is enabled</summary>
         public async Task<bool> IsStirrerEnabledAsync()
         {
-            return gda;
+            return stirrerEnabled;
         }
 
         /// <summary>Returns whether the device is busy and still connected</summary>

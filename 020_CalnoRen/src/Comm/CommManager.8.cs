@@ -13,11 +13,11 @@ namespace CalnoRen.Comm
 			{
 				// Starts from -1 so that the first selected channel is used and the channel
 				// argument is ignored.
-				return await DoMeasAsync(method, method.GetNextSelectedMuxChannel(-1), measType, barrier);
+				return await MeasureInternalAsync(method, method.GetNextSelectedMuxChannel(-1), measType, barrier);
 			}
 			else
 			{
-				return await DoMeasAsync(method, channel, measType, barrier);
+				return await MeasureInternalAsync(method, channel, measType, barrier);
 			}
 		}
 
@@ -30,10 +30,10 @@ namespace CalnoRen.Comm
 		{
 			// The relais are switched only when the range changes, so an unchanged range sends
 			// nothing and raises no event.
-			if (range != ClientConnection.CurrentRange)
+			if (range != ClientConnection.GetCurrentRange())
 			{
 				await SendModeCRAsync(Mode, CellOn, range);
-				OnCellChanged(EventArgs.Empty);
+				OnPropertyUpdated(EventArgs.Empty);
 			}
 		}
 
@@ -65,7 +65,7 @@ namespace CalnoRen.Comm
 
 		async Task OnPretreatmentRequested(object sender, EventArgs e)
 		{
-			await ChangeStateAsync(DeviceState.Pretreatment);
+			await OnStateChangedAsync(DeviceState.Pretreatment);
 		}
 
 		async void OnCellOffTimer(object sender)

@@ -89,7 +89,7 @@ namespace CalnoRen.Comm
             // in both modes.
             if (!async)
             {
-                this.ClientConnection.ReceiveStatus += OnReceiveStatus;
+                this.ClientConnection.ReceiveStatus += OnStatusReceived;
                 this.ClientConnection.DebugInformation += OnDebugInformation;
                 this.ClientConnection.DeviceReset += OnDeviceReset;
                 this.ClientConnection.BeginMeasurement += HandleBeginMeasurement;
@@ -97,7 +97,7 @@ namespace CalnoRen.Comm
                 // The period is Timeout.Infinite, so this timer fires only once; it runs again
                 // only if its due time is reset. That way a slow callback can never overlap the
                 // next one.
-                this.pollTimer = new System.Threading.Timer(TimerCallbackSync, null, TimerPeriod, Timeout.Infinite);
+                this.pollTimer = new System.Threading.Timer(OnPollTimerTick, null, TimerPeriod, Timeout.Infinite);
             }
             if (async)
             {
@@ -105,10 +105,10 @@ namespace CalnoRen.Comm
                 this.ClientConnection.DebugInformation += OnDebugInformation;
                 this.ClientConnection.DeviceResetAsync += OnDeviceResetAsync;
                 this.ClientConnection.BeginMeasurementAsync += HandleBeginMeasurementAsync;
-                this.ClientConnection.StateChangedAsync += HandleStateChangedAsync;
+                this.ClientConnection.StateChangedAsync += RaiseStateChangedAsync;
                 // Also one-shot. In async mode the async callback is stored in pollTimer too, so
                 // anything that rearms or disposes pollTimer affects whichever mode was chosen.
-                this.pollTimer = new System.Threading.Timer(TimerCallbackAsync, null, TimerPeriodAsync, Timeout.Infinite);
+                this.pollTimer = new System.Threading.Timer(PollDataStepAsync, null, TimerPeriodAsync, Timeout.Infinite);
             }
         }
 
@@ -203,7 +203,7 @@ namespace CalnoRen.Comm
                 // Each curve's begin notification goes out before its Finished handler is
                 // attached.
                 RaiseBeginReceiveCurve(curve);
-                curve.Finished += CurveFinished;
+                curve.Finished += newCurve_Finished;
             }
         }
 

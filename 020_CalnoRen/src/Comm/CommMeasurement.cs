@@ -15,6 +15,12 @@ namespace CalnoRen.Comm
     public abstract class CommMeasurement : ActiveMeasurement
     {
         #region Fields
+        // Measurement control commands: abort, hold/resume, reverse the scan, skip pretreatment.
+        protected const string CMD_STOP = "Z";
+        protected const string CMD_HOLD = "H";
+        protected const string CMD_REVERSE = "R";
+        protected const string CMD_SKIP = "X";
+
         internal int PendingCount;
 
         private int tac;
@@ -101,7 +107,7 @@ namespace CalnoRen.Comm
             };
             // Added before InitScan, which takes the last Time array for the charge array and the
             // time-based curves.
-            DataSet.AddDataArray(DataArrayType.Time, TimeData);
+            DataSet.AddDataArray(TimeData);
 
             InitScan(0, string.Empty, false);
         }
@@ -137,7 +143,7 @@ namespace CalnoRen.Comm
             {
                 IntervalTime = Method.GetIntervalTime(Conn.Capabilities)
             };
-            DataSet.AddDataArray(DataArrayType.Time, TimeData);
+            DataSet.AddDataArray(TimeData);
 
             InitScan(0, string.Empty, true);
         }
@@ -147,7 +153,7 @@ namespace CalnoRen.Comm
         private void CreateMeasLiveAndFinalCurve(ExtraValueMask key, DataArray data)
         {
             ExtraValueData[key] = data;
-            DataSet.AddDataArray(data.ArrayType, data);
+            DataSet.AddDataArray(data);
 
             string seriesname = string.Empty;
             if (Method.MuxMethod == MuxMethod.Sequentially) seriesname = CalnoRen.Plottables.Curve.GetTitleForChannel(LastMuxChannel);
@@ -196,7 +202,7 @@ namespace CalnoRen.Comm
             // Curves of the previous scan or channel are finished before their arrays are cleared.
             foreach(var curve in LiveCurves)
                 curve.Finish(true);
-            DataSet.ClearAllDataArrays();
+            foreach (var array in DataSet.GetDataArrays().Where(a => a.ArrayType != (int)DataArrayType.Time).ToList()) DataSet.Remove(array);
             PotentialData.Clear();
             CurrentData.Clear();
             LiveCurves.Clear();
@@ -241,9 +247,9 @@ namespace CalnoRen.Comm
                 DataArrayPotentials dataPotential = string.IsNullOrEmpty(seriesname) ? new DataArrayPotentials("Potential", DataArrayType.Potential) : new DataArrayPotentials(liveseriesnameId, DataArrayType.Potential);
                 DataArrayCurrents dataCurrent = string.IsNullOrEmpty(seriesname) ? new DataArrayCurrents("Current", DataArrayType.Current) : new DataArrayCurrents(liveseriesnameId, DataArrayType.Current);
                 PotentialData.Add(dataPotential);
-                DataSet.AddDataArray(DataArrayType.Potential, dataPotential);
+                DataSet.AddDataArray(dataPotential);
                 CurrentData.Add(dataCurrent);
-                DataSet.AddDataArray(DataArrayType.Current, dataCurrent);
+                DataSet.AddDataArray(dataCurrent);
                 
                 if (Method.CreateChargeArray())
                 {
@@ -284,7 +290,7 @@ namespace CalnoRen.Comm
                         
                     }
 
-                    DataSet.AddDataArray(DataArrayType.Charge, _dataCharge);
+                    DataSet.AddDataArray(_dataCharge);
                 }
 
                 CalnoRen.Plottables.Curve _curveThree;
@@ -378,11 +384,11 @@ namespace CalnoRen.Comm
             {
                 foreach (var curve in LiveCurves)
                 {
-                    curve.SetOcpValue(GetOcpValue());
+                    curve.SetOcpValue(GetReferenceValue());
                 }
                 foreach (var curve in LiveCurvesExtra.Values)
                 {
-                    curve.SetOcpValue(GetOcpValue());
+                    curve.SetOcpValue(GetReferenceValue());
                 }
             }
         }
@@ -443,7 +449,7 @@ namespace CalnoRen.Comm
             get
             {
                 // Only square wave, and only on devices whose type is not CalnoRen.
-                bool supported = this.Method.Technique == Techniques.Technique.SquareWave && Conn.DeviceType != enumDeviceType.CalnoRen;
+                bool supported = this.Method is SquareWave && Conn.DeviceType != enumDeviceType.CalnoRen;
                 return supported;
             }
         }
@@ -515,7 +521,7 @@ namespace CalnoRen.Comm
                     await FinishMeasurementAsync();
                     return false;
                 }
-            } while (waitChar != cmd && await Conn.DiscardGarbageAsync(_measBuff));
+            } while (waitChar != cmd && await Conn.TryProcessMessageAsync(_measBuff));
 
             return await _measBuff.PeekAsync() == cmd ? true : false;
         }
@@ -960,7 +966,7 @@ namespace CalnoRen.Comm
                     if (Method.SaveOnDevice && !string.IsNullOrEmpty(hexMethod.DeviceFileName))
                         hexMethod.OverrideFileName(chronoMuxMethodDeviceFName);
 
-                    Conn.SendCommand(hexMethod.ToString());
+                    Conn.SendCommandReadWord(hexMethod.ToString());
                 }
                 else
                 {
@@ -1267,7 +1273,7 @@ namespace CalnoRen.Comm
                 else Conn.WriteDeviceFile(hexMethod.DeviceFileName, tw.ToString());
             }
 
-            Conn.SendCommand(hexMethod.ToString());
+            Conn.SendCommandReadWord(hexMethod.ToString());
 
             SendDataDuringMeasurement = hexMethod.SendDataDuringMeasurement;
 
@@ -1376,7 +1382,7 @@ namespace CalnoRen.Comm
 
             hexMethod.options |= (0x200); //next segment
 
-            Conn.SendCommand(hexMethod.ToString());
+            Conn.SendCommandReadWord(hexMethod.ToString());
 
             SendDataDuringMeasurement = hexMethod.SendDataDuringMeasurement;
 

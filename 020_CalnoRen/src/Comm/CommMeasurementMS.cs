@@ -25,11 +25,22 @@ namespace CalnoRen.Comm
     {
         private bool _loopCodePending;
         private bool _initialised;
+
+        /// <summary>Pre-measurement step the instrument is in (none once measuring).</summary>
+        protected PreMeasurementStates _activePreMeasurementState = PreMeasurementStates.None;
+        /// <summary>Technique of the running measurement loop; null between loops.</summary>
+        protected DeviceCapabilityCode? _activeTechnique;
+        /// <summary>Time (s) at which the current loop started, added to its time stamps.</summary>
+        protected double _timeOffset;
         private float _potentialOffset = float.NaN;
         private float _ocpPotential = float.NaN;
 
         internal CommMeasurementMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, bool needsProcessing)
-            : base(conn, method, channel, measType, needsProcessing, measBuff) { }
+            : base(conn, method, channel, measType, needsProcessing, measBuff)
+        {
+            // The base skips its own set-up when asked; the buffer is still needed.
+            _measBuff ??= measBuff ?? Conn.GetBuffer();
+        }
 
         internal CommMeasurementMS(ClientConnection conn, Method method, int channel, MeasType measType, bool init, Buffer measBuff, TaskBarrier barrier)
             : base(conn, method, channel, measType, measBuff, init, barrier) { }
@@ -68,6 +79,8 @@ namespace CalnoRen.Comm
         internal virtual void ExecuteCommand(DeviceCapabilityCode code) { }
         internal virtual Task ExecuteCommandAsync(DeviceCapabilityCode code) { ExecuteCommand(code); return Task.CompletedTask; }
         internal virtual void ApplyDeviceCapabilities() { }
+        /// <summary>Applies the ADC gain of the technique once its pretreatment is done (fast techniques).</summary>
+        protected virtual void ApplyADCGain(DeviceCapabilityCode technique) => ExecuteCommand(technique);
 
         internal virtual float PotentialOffset { get => _potentialOffset; set => _potentialOffset = value; }
         internal virtual float GetPotentialOffset() => _potentialOffset;
@@ -75,6 +88,38 @@ namespace CalnoRen.Comm
         internal virtual float GetOcpPotential() => _ocpPotential;
         internal virtual void SetOcpPotential(float ocpPotential) => _ocpPotential = ocpPotential;
         #endregion
+
+        /// <summary>The instrument ended a measurement loop ("*").</summary>
+        protected virtual void ClientConnectionMS_ScriptLoopEnded(object sender, EventArgs e)
+        {
+            bool endOfCurve = false, doneParsing = false;
+            GenericLoopEnded(ref endOfCurve, ref doneParsing);
+            if (endOfCurve)
+                foreach (var curve in LiveCurves)
+                    curve.Finish(true);
+        }
+
+        protected virtual Task ClientConnectionMS_ScriptLoopEndedAsync(object sender, EventArgs e)
+        {
+            ClientConnectionMS_ScriptLoopEnded(sender, e);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>The instrument reported that the script was aborted ("Z").</summary>
+        protected virtual void ClientConnectionMS_ScriptAborted(object sender, EventArgs e)
+        {
+            Aborted = true;
+        }
+
+        protected virtual Task ClientConnectionMS_ScriptAbortedAsync(object sender, EventArgs e)
+        {
+            ClientConnectionMS_ScriptAborted(sender, e);
+            return Task.CompletedTask;
+        }
+
+        /// <summary>Detaches what the measurement subscribed to on the connection.</summary>
+        protected virtual void UnsubscribeEvents() { }
+        protected virtual void UnsubscribeAsyncEvents() { }
 
         #region helpers for the techniques
         /// <summary>Adds the channel to a title when the method runs on more than one mux channel.</summary>
@@ -91,14 +136,14 @@ namespace CalnoRen.Comm
         protected void GenericTechniqueSpecificInit(string description)
         {
             int channels = Method.MuxMethod == MuxMethod.Alternatingly ? Method.MaxMuxChannelSelected : 1;
-            TimeData = new DataArrayTime(0);
-            DataSet.Add(TimeData);
+            TimeData = new DataArrayTime("Time") { IntervalTime = Method.GetIntervalTime(Conn.Capabilities) };
+            DataSet.AddDataArray(TimeData);
             for (int c = 0; c < channels; c++)
             {
-                var potentials = new DataArrayPotentials(0);
-                var currents = new DataArrayCurrents(0);
-                DataSet.Add(potentials);
-                DataSet.Add(currents);
+                var potentials = new DataArrayPotentials("Potential" + description, DataArrayType.Potential);
+                var currents = new DataArrayCurrents("Current" + description, DataArrayType.Current);
+                DataSet.AddDataArray(potentials);
+                DataSet.AddDataArray(currents);
                 PotentialData.Add(potentials);
                 CurrentData.Add(currents);
             }
@@ -112,8 +157,8 @@ namespace CalnoRen.Comm
                 if (mask == ExtraValueMask.None || !Method.ExtraValueMsk.HasFlag(mask) || ExtraValueData.ContainsKey(mask))
                     continue;
                 DataArray data = mask == ExtraValueMask.BipotWE || mask == ExtraValueMask.IForwardReverse || mask == ExtraValueMask.Reverse
-                    ? (DataArray)new DataArrayCurrents(0) : new DataArrayPotentials(0);
-                DataSet.Add(data);
+                    ? (DataArray)new DataArrayCurrents(mask + description, DataArrayType.ExtraValue) : new DataArrayPotentials(mask + description, DataArrayType.ExtraValue);
+                DataSet.AddDataArray(data);
                 ExtraValueData[mask] = data;
             }
         }
@@ -228,7 +273,6 @@ namespace CalnoRen.Comm
                 FinishMeasurement();
                 return true;
             }
-            bool endOfCurve = false, doneParsing = false;
             switch (line[0])
             {
                 case 'e':
@@ -243,19 +287,21 @@ namespace CalnoRen.Comm
                     CyclicVoltammetryIterationStarted();
                     break;
                 case '-':
+                    bool endOfCurve = false, doneParsing = false;
                     CyclicVoltammetryIterationEnded(ref endOfCurve, ref doneParsing);
                     break;
                 case '*':
-                    GenericLoopEnded(ref endOfCurve, ref doneParsing);
-                    if (endOfCurve)
-                        foreach (var curve in LiveCurves)
-                            curve.Finish(true);
+                    _activeTechnique = null;
+                    ClientConnectionMS_ScriptLoopEnded(Conn, EventArgs.Empty);
                     break;
                 case '!':
+                    // After an abort the instrument may report it as an error; that ends nothing.
+                    if (Aborted && line.ToLowerInvariant().Contains("aborted"))
+                        break;
                     FinishMeasurement();
                     throw new CommException("Device error " + line.Substring(1) + " during measurement.");
                 case 'Z':
-                    Aborted = true;
+                    ClientConnectionMS_ScriptAborted(Conn, EventArgs.Empty);
                     break;
             }
             return false;
@@ -267,8 +313,11 @@ namespace CalnoRen.Comm
             if (!_initialised)
             {
                 _initialised = true;
-                TechniqueSpecificInit(MuxChannel);
+                TechniqueSpecificInit(DefaultMuxChannel);
             }
+            _activeTechnique = (DeviceCapabilityCode)c;
+            _activePreMeasurementState = PreMeasurementStates.None;
+            _timeOffset = TimeData != null && TimeData.Count > 0 ? TimeData.Last().Value : 0;
             TechniqueStarted((DeviceCapabilityCode)c);
             GenericLoopStarted();
         }

@@ -30,7 +30,7 @@ namespace CalnoRen.Comm
         {
             // Each call reads from the device once and appends the result after whatever is
             // already buffered, so earlier unread data is kept.
-            cmz.Append(device.Read());
+            TextBuilder.Append(device.Read());
         }
 
         /// <summary>
@@ -40,7 +40,7 @@ namespace CalnoRen.Comm
         {
             // The append happens only after the read completes, so callers must await this before
             // parsing the buffer.
-            cmz.Append(await device.ReadAsync());
+            TextBuilder.Append(await device.ReadAsync());
         }
     }
 }

@@ -52,6 +52,7 @@ namespace CalnoRen.Devices
         protected virtual Task<string> ReadAsyncInternal() => Task.Run(() => Read());
 
         public abstract void Write(string s);
+        public virtual void Write(string s, int delayBetweenBlocks) => Write(s);
         public virtual Task WriteAsync(string s) => WriteAsyncInternal(s);
         public virtual Task WriteAsync(string s, int delayBetweenBlocks) => WriteAsync(s);
         protected virtual Task WriteAsyncInternal(string s) => Task.Run(() => Write(s));
@@ -80,13 +81,8 @@ namespace CalnoRen.Devices
             throw new NotSupportedException("This device does not support firmware uploads.");
         }
 
-        /// <summary>Opens the transport; returns whether it opened and the device itself.</summary>
-        public virtual async Task<(bool, Device)> ConnectAsync()
-        {
-            await OpenAsync().ConfigureAwait(false);
-            _isClosed = false;
-            return (true, this);
-        }
+        /// <summary>Prepares the transport for a connection (opens it).</summary>
+        public virtual Task InitAsync() => OpenAsync();
 
         public virtual void Reconnect(int timeout = -1)
         {

@@ -15,6 +15,8 @@ namespace CalnoRen.Comm
         /// Big-endian layout that mirrors ToByteArray: byte 0 is the type, byte 1 the year, bytes
         /// 2-3 the batch, bytes 4-7 the number. Needs at least 8 bytes.
         /// </summary>
+        public DeviceSerialV3() : base() { }
+
         public DeviceSerialV3(byte[] raw): base()
         {
             Type = raw[0];

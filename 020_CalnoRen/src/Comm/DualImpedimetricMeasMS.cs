@@ -201,9 +201,9 @@ namespace CalnoRen.Comm
                 return;
             }
             CurrentReading current;
-            bool flag = ClientConnectionMS.edh(pcks, out current, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.CURRENT_EIS_TDD, 1);
+            bool flag = ClientConnectionMS.ReadCurrentById(pcks, out current, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.CURRENT_EIS_TDD, 1);
             VoltageReading currentPotential;
-            flag &= ClientConnectionMS.ede(pcks, out currentPotential, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_EIS_TDD, 1);
+            flag &= ClientConnectionMS.ReadPotential2(pcks, out currentPotential, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_EIS_TDD, 1);
             IDataValue dataValue = _getSecondTDData(pcks);
             // Current, potential and the second channel value must all be present. A packet
             // missing any of them throws rather than leaving the arrays with unequal lengths.
@@ -238,7 +238,7 @@ namespace CalnoRen.Comm
             IDataValue dataValue, dataValue2, dataValue3, dataValue4;
             // One packet carries both impedance pairs along with all readings. The dual mode it
             // reports decides which readings the status uses.
-            ClientConnectionMS.edm(pcks, out dualEISModes, out frequency, out zReal, out zImag, out zReal2, out zImag2, out currentRange, out currentStatus, out potentialRange, out potentialStatus, out range, out rangeStatus, out time, out samplingRate, out current, out current2, out dataValue, out dataValue2, out dataValue3, out dataValue4, false);
+            ClientConnectionMS.ParseDualEisReadings(pcks, out dualEISModes, out frequency, out zReal, out zImag, out zReal2, out zImag2, out currentRange, out currentStatus, out potentialRange, out potentialStatus, out range, out rangeStatus, out time, out samplingRate, out current, out current2, out dataValue, out dataValue2, out dataValue3, out dataValue4, false);
             Status status;
             switch (dualEISModes)
             {
@@ -267,7 +267,7 @@ namespace CalnoRen.Comm
             bool flag;
             CurrentReading current;
             IDataValue result;
-            flag = ClientConnectionMS.edh(pcks, out current, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.BIPOT_EIS_TDD, 1);
+            flag = ClientConnectionMS.ReadCurrentById(pcks, out current, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.BIPOT_EIS_TDD, 1);
             if (!flag)
             {
                 result = null;
@@ -288,7 +288,7 @@ namespace CalnoRen.Comm
             IDataValue result;
             // Returns null when the packet has no value for this ID, so the caller's check catches
             // it.
-            flag = ClientConnectionMS.ede(pcks, out currentPotential, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.REVSE2_EIS_TDD, 1);
+            flag = ClientConnectionMS.ReadPotential2(pcks, out currentPotential, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.REVSE2_EIS_TDD, 1);
             if (!flag)
             {
                 result = null;
@@ -307,7 +307,7 @@ namespace CalnoRen.Comm
             bool flag;
             VoltageReading currentPotential;
             IDataValue result;
-            flag = ClientConnectionMS.ede(pcks, out currentPotential, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.SEVSE2_EIS_TDD, 1);
+            flag = ClientConnectionMS.ReadPotential2(pcks, out currentPotential, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.SEVSE2_EIS_TDD, 1);
             if (!flag)
             {
                 result = null;
@@ -343,7 +343,7 @@ namespace CalnoRen.Comm
             CurrentReading current;
             CurrentReading current2;
             IDataValue dataValue, dataValue2, dataValue3, dataValue4;
-            ClientConnectionMS.edm(pcks, out dualEISModes, out frequency, out zReal, out zImag, out zReal2, out zImag2, out currentRange, out currentStatus, out potentialRange, out potentialStatus, out range, out rangeStatus, out time, out samplingRate, out current, out current2, out dataValue, out dataValue2, out dataValue3, out dataValue4, false);
+            ClientConnectionMS.ParseDualEisReadings(pcks, out dualEISModes, out frequency, out zReal, out zImag, out zReal2, out zImag2, out currentRange, out currentStatus, out potentialRange, out potentialStatus, out range, out rangeStatus, out time, out samplingRate, out current, out current2, out dataValue, out dataValue2, out dataValue3, out dataValue4, false);
             // The sampling rate and one sine period (1 / frequency, so 0.01 s at 100 Hz) are kept
             // for building the sine curves later.
             _tddSamplingRate = samplingRate;

@@ -37,7 +37,7 @@ namespace CalnoRen.Comm
             get
             {
                 //still busy with the commands that set up the pretreatment
-                if (_preMeasurementState != PreMeasurementState.NONE) return false;
+                if (_activePreMeasurementState != PreMeasurementStates.None) return false;
 
                 // The ADC gain is applied once, on the first check after the pretreatment commands
                 // have finished, not on each poll.

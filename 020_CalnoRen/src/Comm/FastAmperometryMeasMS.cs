@@ -30,7 +30,7 @@ namespace CalnoRen.Comm
             get
             {
                 //still busy with the commands that set up the pretreatment
-                if (_preMeasurementState != PreMeasurementState.NONE) return false;
+                if (_activePreMeasurementState != PreMeasurementStates.None) return false;
                 
                 // Runs once per measurement: the flag is set before the call, so later polls skip
                 // the ADC gain step.

@@ -11,12 +11,15 @@ namespace CalnoRen.Comm
     /// </summary>
     public class FastGImpedimetricMeasMS : GImpedimetricMeasMS
     {
+        public FastGImpedimetricMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff) : base(conn, method, channel, measType, measBuff) { }
+        internal FastGImpedimetricMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, TaskBarrier barrier) : base(conn, method, channel, measType, measBuff, barrier) { }
+
         protected override void GetTechniqueSpecificPck(string[] pcks)
         {
             double rawFreq;
             double rawRe, rawIm;
             double timeStamp;
-            ClientConnectionMS.ParseImpedanceDataLine(pcks,
+            ClientConnectionMS.ParseEisReadings(pcks,
                 out rawFreq, out rawRe, out rawIm,
                 out CurrentRange currentRange, out ReadingStatus currentStatus,
                 out PotentialRange potentialRange, out ReadingStatus potentialStatus,

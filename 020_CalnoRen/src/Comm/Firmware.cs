@@ -53,6 +53,17 @@ namespace CalnoRen.Comm
 
         public DateTime Date => buildDate;
 
+        /// <summary>
+        /// The build date written in a firmware file name as eight digits (yyyyMMdd); MinValue
+        /// when the name holds none.
+        /// </summary>
+        private static DateTime GetDate(string name)
+        {
+            var m = System.Text.RegularExpressions.Regex.Match(name ?? string.Empty, @"(\d{8})");
+            return m.Success && DateTime.TryParseExact(m.Value, "yyyyMMdd", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out var d)
+                ? d : DateTime.MinValue;
+        }
+
         public enumDeviceType BootloaderDevice => _bootloaderDevice;
 
         public enumDeviceType[] Device => _device;

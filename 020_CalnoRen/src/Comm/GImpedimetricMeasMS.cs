@@ -14,6 +14,9 @@ namespace CalnoRen.Comm
 {
     public class GImpedimetricMeasMS : ImpedimetricMeasBaseMS
     {
+        public GImpedimetricMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff) : base(conn, method, channel, measType, measBuff, false) { }
+        internal GImpedimetricMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, TaskBarrier barrier) : base(conn, method, channel, measType, false, measBuff, barrier) { }
+
         protected override void TechniqueSpecificInit(int channel)
         {
             // Assumes Method is an ImpedimetricGstatMethod. The applied current starts at
@@ -49,7 +52,7 @@ namespace CalnoRen.Comm
             CurrentReading adcrdac;
             IDataValue adcrdac2;
             IDataValue adcrdDC;
-            ClientConnectionMS.ACMeasRawData(pcks, out freq, out zreal, out zimag, out I_gain, out dcstat, out potential_range, out acstat, out starttime, out sampleratelin, out adcrdac, out adcrddc, out adcrdac2, out adcrdDC, false);
+            ClientConnectionMS.ParseEisReadings(pcks, out freq, out zreal, out zimag, out I_gain, out dcstat, out potential_range, out acstat, out starttime, out sampleratelin, out adcrdac, out adcrddc, out adcrdac2, out adcrdDC, false);
 
             // Only the DC potential and DC current are reported. The AC values are parsed but go
             // unused while equilibrating.
@@ -77,7 +80,7 @@ namespace CalnoRen.Comm
                 ProcessTDData(pcks);
             else
             {
-                ClientConnectionMS.ACMeasRawData(pcks, out freq, out zreal, out zimag, out I_gain, out dcstat, out potential_range, out acstat, out starttime, out sampleratelin, out adcrdac, out adcrddc, out adcrdac2, out adcrdDC, false);
+                ClientConnectionMS.ParseEisReadings(pcks, out freq, out zreal, out zimag, out I_gain, out dcstat, out potential_range, out acstat, out starttime, out sampleratelin, out adcrdac, out adcrddc, out adcrdac2, out adcrdDC, false);
                 _tddSamplingRate = sampleratelin;
                 // This is one sine period: 100 Hz gives 0.01 s.
                 _sineDuration = 1 / freq;

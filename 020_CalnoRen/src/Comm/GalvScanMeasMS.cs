@@ -10,6 +10,9 @@ namespace CalnoRen.Comm
 {
     public class GalvScanMeasMS : ScanMeasMS
     {
+        public GalvScanMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff) : base(conn, method, channel, measType, measBuff, true) { }
+        internal GalvScanMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, TaskBarrier barrier) : base(conn, method, channel, measType, true, measBuff, barrier) { }
+
         private int _beginCurrent;
         private int _stepSize;
 
@@ -35,8 +38,8 @@ namespace CalnoRen.Comm
             string curveName = AddTitleSuffix(Method.ToShortString() + " curve", channel);
             string tagladd = AddTitleSuffix(string.Empty, channel).ToLower().Replace("ch.", string.Empty);
             GenericTechniqueSpecificInit(tagladd);
-            Curve curve = new Curve(CurrentData.Last(), PotentialData.Last(), curveName, deepcopy: false);
-            curve.MuxChannel = Method.MuxMethod != MuxMethod.None ? (Method.MuxMethod == MuxMethod.OnlySwitch ? LastMuxChannel : channel) : curve.MuxChannel;
+            Curve curve = new Curve(CurrentData.Last(), PotentialData.Last(), curveName, finish: false);
+            curve.MuxChannel = Method.MuxMethod != MuxMethod.None ? (Method.MuxMethod == MuxMethod.Sequentially ? LastMuxChannel : channel) : curve.MuxChannel;
             AddCurve(curve);
             LiveCurves.Add(curve);
             InitExtraValueCurves(tagladd, channel);
@@ -45,9 +48,9 @@ namespace CalnoRen.Comm
 
         protected override void GetTechniqueSpecificPck(string[] pcks)
         {
-            ClientConnectionMS.TryParseVoltage(pcks, out VoltageReading v, ReadingStatus.Unknown, 1);
+            ClientConnectionMS.TryReadWorkingElectrodePotential(pcks, out VoltageReading v, ReadingStatus.Unknown, 1);
 
-            if (!ClientConnectionMS.TryParseCurrent(pcks, out CurrentReading i, ReadingStatus.Unknown))
+            if (!ClientConnectionMS.ReadCurrentById(pcks, out CurrentReading i, ReadingStatus.Unknown))
             {
                 // Uses the point count from before this point is added, so the first point gets
                 // the begin current. For example, with begin 100, step 5 and a downward sweep, the

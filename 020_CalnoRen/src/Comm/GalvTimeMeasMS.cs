@@ -9,6 +9,9 @@ namespace CalnoRen.Comm
 {
     public class GalvTimeMeasMS : TimeMeasMS
     {
+        public GalvTimeMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff) : base(conn, method, channel, measType, measBuff, true) { }
+        internal GalvTimeMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, TaskBarrier barrier) : base(conn, method, channel, measType, true, measBuff, barrier) { }
+
         protected float _correctedCurrent;
 
         private IPotentiometric PotM => Method as IPotentiometric;
@@ -25,11 +28,11 @@ namespace CalnoRen.Comm
         {
             ReadingStatus readingStatus = ReadingStatus.Unknown;
             // Packets without a current reading get this fixed value instead.
-            if (!ClientConnectionMS.TryParseCurrent(pcks, out CurrentReading i, ReadingStatus.Unknown))
+            if (!ClientConnectionMS.ReadCurrentById(pcks, out CurrentReading i, ReadingStatus.Unknown))
                 i = new CurrentReading(_correctedCurrent, PotM.AppliedCurrentRange, ReadingStatus.Unknown, TimingStatus.Unknown);
             if (Method.MuxMethod != MuxMethod.Alternatingly)
             {
-                ClientConnectionMS.TryParseVoltage(pcks, out VoltageReading v, readingStatus, 1);
+                ClientConnectionMS.TryReadWorkingElectrodePotential(pcks, out VoltageReading v, readingStatus, 1);
                 PotentialData[0]?.Add(v);
                 CurrentData[0]?.Add(i);
             }
@@ -39,7 +42,7 @@ namespace CalnoRen.Comm
                 // while all channels share one current reading.
                 for (int j = 0; j < Method.MaxMuxChannelSelected; j++)
                 {
-                    ClientConnectionMS.TryParseVoltage(pcks, out VoltageReading v, readingStatus, j + 1);
+                    ClientConnectionMS.TryReadWorkingElectrodePotential(pcks, out VoltageReading v, readingStatus, j + 1);
                     PotentialData[j]?.Add(v);
                     CurrentData[j]?.Add(i);
                 }

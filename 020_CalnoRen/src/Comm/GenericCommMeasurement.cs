@@ -216,7 +216,7 @@ namespace CalnoRen.Comm
                                 CurrentData[0]?.Add(new CurrentReading(Method.Ranging.MinimumCurrentRange.Factor * Conn.Capabilities.ADCCurrent.FromRaw(dec_answer), Method.Ranging.MaximumCurrentRange, GetStatusFast((ushort)dec_answer)));
                                 // The packet holds no potential, so the tracked one is stored and
                                 // then advanced by one step.
-                                PotentialData[0]?.Add(new VoltageReading(_currentPotential));
+                                PotentialData[0]?.Add(new VoltageReading(_currentPotential, ReadingStatus.OK));
                                 _currentPotential += GetStepPotential() * _scanDirection;
                                 // Time is taken after the increment, so the first 'Y' point lands
                                 // one interval past the offset. Example: offset 0, interval 0.1
@@ -334,7 +334,7 @@ namespace CalnoRen.Comm
                                         {
                                             // Without a potential in the packet the tracked one is
                                             // used and advanced, as for 'Y'.
-                                            potential = new VoltageReading(_currentPotential);
+                                            potential = new VoltageReading(_currentPotential, ReadingStatus.OK);
                                             _currentPotential += GetStepPotential() * _scanDirection;
                                         }
                                         PotentialData[0]?.Add(potential);
@@ -649,7 +649,7 @@ namespace CalnoRen.Comm
                                 PendingCount++;
                                 int i_answer = (int)ClientConnection.HexToDec(s_answer);
                                 CurrentData[0]?.Add(new CurrentReading(Method.Ranging.MinimumCurrentRange.Factor * Conn.Capabilities.ADCCurrent.FromRaw(i_answer), Method.Ranging.MaximumCurrentRange, GetStatusFast((ushort)i_answer)));
-                                PotentialData[0]?.Add(new VoltageReading(_currentPotential));
+                                PotentialData[0]?.Add(new VoltageReading(_currentPotential, ReadingStatus.OK));
                                 _currentPotential += GetStepPotential() * _scanDirection;
                                 TimeData.Add(new GenericValue(TimeOffset + intervalTime * PendingCount));
                             }
@@ -676,7 +676,7 @@ namespace CalnoRen.Comm
                                 // For this capability type in constant mode the stored potential
                                 // is the negated bipot potential, not the measured one. Example:
                                 // 0.2 V stores -0.2 V.
-                                if (Conn.Capabilities is Emstat3BPCapabilities && Method.PolyStatMode == Comm.PolyEmStatMethodEx.enumEMode.constant)
+                                if (Conn.Capabilities is Emstat3BPCapabilities && Method.PolyStatMode == PolyEmStatMethodEx.enumEMode.constant)
                                 {
                                     pr = new VoltageReading(Method.BiPotPotential * -1);
                                 }
@@ -749,7 +749,7 @@ namespace CalnoRen.Comm
                                         }
                                         if (!ps4Conn.TryGetPotentialReading(ps4_answer, out VoltageReading potential, Method.MethodIsGalvanostatic ? ReadingStatus.Unknown : ReadingStatus.OK))
                                         {
-                                            potential = new VoltageReading(_currentPotential);
+                                            potential = new VoltageReading(_currentPotential, ReadingStatus.OK);
                                             _currentPotential += GetStepPotential() * _scanDirection;
                                         }
                                         PotentialData[0]?.Add(potential);

@@ -447,13 +447,13 @@ namespace CalnoRen.Comm
             // finished.
             UnsubscribeEvents();
 
-            if (!float.IsNaN(GetOCPValue()))
+            if (!float.IsNaN(GetOcpPotential()))
             {
                 foreach (DataArray c in DataSet)
                 {
                     // Only curves without their own OCP get the measured one.
                     if (float.IsNaN(c.OCPValue))
-                        c.OCPValue = GetOCPValue(); //For IWV and EIS add OCP to all curves.
+                        c.OCPValue = GetOcpPotential(); //For IWV and EIS add OCP to all curves.
                 }
             }
 
@@ -492,12 +492,12 @@ namespace CalnoRen.Comm
             // Same steps and order as MeasurementEnded, using the async calls.
             UnsubscribeAsyncEvents();
 
-            if (!float.IsNaN(GetOCPValue()))
+            if (!float.IsNaN(GetOcpPotential()))
             {
                 foreach (DataArray c in DataSet)
                 {
                     if (float.IsNaN(c.OCPValue))
-                        c.OCPValue = GetOCPValue(); //For IWV and EIS add OCP to all curves.
+                        c.OCPValue = GetOcpPotential(); //For IWV and EIS add OCP to all curves.
                 }
             }
 

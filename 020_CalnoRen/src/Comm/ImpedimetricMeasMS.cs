@@ -28,7 +28,7 @@ namespace CalnoRen.Comm
             _currentEISdata = new EISData(scanType, frequencyType, false, _eisMethod.Freqs);
             // Selection mode labels the curve with the last mux channel. Other mux modes use the
             // channel passed in.
-            _currentEISdata.MuxChannel = Method.MuxMethod == MuxMethod.None ? _currentEISdata.MuxChannel : Method.MuxMethod == MuxMethod.Selection ? LastMuxChannel : channel;
+            _currentEISdata.MuxChannel = Method.MuxMethod == MuxMethod.None ? _currentEISdata.MuxChannel : Method.MuxMethod == MuxMethod.Sequentially ? LastMuxChannel : channel;
             if (_eisMethod.IsVersusOCP && !float.IsNaN(GetOcpPotential()))
                 _currentEISdata.SetOcpValue(GetOcpPotential());
             string title = EISData.GenerateTitle(Method as ImpedimetricMethodBase);
@@ -54,7 +54,7 @@ namespace CalnoRen.Comm
         {
             ReadingStatus curReadingStatus = ReadingStatus.Unknown;
             ReadingStatus potReadingStatus = ReadingStatus.Unknown;
-            this.ClientConnectionMS.edl(pcks, out var _, out var _, out var _, out var _, out potReadingStatus, out var _, out curReadingStatus, out var _, out var _, out var dcurReading, out var acReading, out var zReading, out var potValue, false);
+            this.ClientConnectionMS.ParseEisReadings(pcks, out var _, out var _, out var _, out var _, out potReadingStatus, out var _, out curReadingStatus, out var _, out var _, out var dcurReading, out var acReading, out var zReading, out var potValue, false);
             return new Status((VoltageReading)potValue, acReading, default(CurrentReading), 0, 0.0, Status.EnumPretreatmentPhase.Equilibrating, ClientConnectionMS.Capabilities, null, double.NaN);
         }
 
@@ -73,7 +73,7 @@ namespace CalnoRen.Comm
             {
                 ReadingStatus curStatus = ReadingStatus.Unknown;
                 ReadingStatus potStatus = ReadingStatus.Unknown;
-                ClientConnectionMS.edl(pcks, out freq, out acAmp, out acPhase, out var _, out potStatus, out var potRange, out curStatus, out time, out samplingRate, out var dcurReading, out var acReading, out var zReading, out var potValue, false);
+                ClientConnectionMS.ParseEisReadings(pcks, out freq, out acAmp, out acPhase, out var _, out potStatus, out var potRange, out curStatus, out time, out samplingRate, out var dcurReading, out var acReading, out var zReading, out var potValue, false);
                 _tddSamplingRate = samplingRate;
                 // This is the period of one sine. A zero frequency gives infinity.
                 _sineDuration = 1.0 / freq;

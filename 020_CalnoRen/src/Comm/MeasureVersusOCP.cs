@@ -881,7 +881,7 @@ namespace CalnoRen.Comm
             _semClient.Wait();
             try
             {
-                _client.SendModeCellStateRanges(_client.GetCapabilities(), cellOn, this.Method.Ranging.StartCurrentRange, null);
+                _client.SendModeCellStateRanges(_client.GetActiveMode(), cellOn, this.Method.Ranging.StartCurrentRange, null);
             }
             finally
             {
@@ -894,7 +894,7 @@ namespace CalnoRen.Comm
             await _semClient.WaitAsync();
             try
             {
-                await _client.SendModeCellStateRangesAsync(_client.GetCapabilities(), cellOn, this.Method.Ranging.StartCurrentRange, null);
+                await _client.SendModeCellStateRangesAsync(_client.GetActiveMode(), cellOn, this.Method.Ranging.StartCurrentRange, null);
             }
             finally
             {

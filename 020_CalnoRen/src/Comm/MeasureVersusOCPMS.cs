@@ -85,7 +85,7 @@ namespace CalnoRen.Comm
             // This is cleared first so that status packets arriving during the abort exchange are
             // ignored by the receive handlers.
             _isRunning = false;
-            Client().WriteMessage(MessageBank.ATAbort);
+            Client().WriteMessage(((CalnoRen.Devices.MethodScriptDeviceCapabilities)Client().Capabilities).MSScriptCommand(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.Abort) + "\n");
             string echoString = Client().ReadResponse('Z', '\n', false);
             bool echoReceived = string.IsNullOrEmpty(echoString);
             if (echoReceived)
@@ -123,7 +123,7 @@ namespace CalnoRen.Comm
         private async Task AbortTemplateAsync(bool proceed, bool isaborted)
         {
             _isRunning = false;
-            await Client().WriteMessageAsync(MessageBank.ATAbort);
+            await Client().WriteMessageAsync(((CalnoRen.Devices.MethodScriptDeviceCapabilities)Client().Capabilities).MSScriptCommand(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.Abort) + "\n");
             string echoString = await Client().ReadResponseAsync('Z', '\n', false);
             bool echoReceived = string.IsNullOrEmpty(echoString);
             if (echoReceived)

@@ -67,6 +67,7 @@ namespace CalnoRen.Devices
             ADC_RANGE_BIT = 2,
             TIMING_BIT = 3,
             DURATION = 4,
+            ANALOG_STATUS_BIT = 5,
         }
 
         /// <summary>Kinds of metadata lines some instruments send.</summary>
@@ -169,6 +170,11 @@ namespace CalnoRen.Devices
         public static string GetCodeString(PckIDs id) => GetPckChar(id);
         public static string GetPckID(PckIDs id) => GetPckChar(id);
         public static string GetPckIDString(PckIDs id) => GetPckChar(id);
+        public static string GetVar(PckIDs id) => GetPckChar(id);
+
+        /// <summary>Package id of an analog (auxiliary) input.</summary>
+        public static PckIDs GetExtraChannelMeasurementPackage(int input) =>
+            input switch { 1 => PckIDs.AIN1, 2 => PckIDs.AIN2, _ => PckIDs.AIN0 };
 
         public static bool TryPckIDFromString(string code, out PckIDs id)
         {
@@ -243,6 +249,42 @@ namespace CalnoRen.Devices
         public abstract float MinimumOfflineEISIntervalTime { get; }
         public abstract (float min_time_ms, float sampletime_ms) MinSampleProcessingWindow(int nVars);
         public abstract float MinSampleProcessingWindowInternalStorage(int nVars);
+
+        /// <summary>Shortest time (s) one sample takes at the bandwidth (Hz): one period of it.</summary>
+        public float GetMinSamplePeriod(float bandwidth) => bandwidth > 0 ? 1f / bandwidth : 0f;
+        public float SetCellDelay(float bandwidth) => GetMinSamplePeriod(bandwidth);
+        public float DZero(float bandwidth) => GetMinSamplePeriod(bandwidth);
+        public float LowestPossibleBandwidthCutoffFrequency(float bandwidth) => GetMinSamplePeriod(bandwidth);
+
+        /// <summary>Digital line modes the firmware reports (control and supported masks).</summary>
+        public uint DigitalLineModesSupportedControl { get; set; }
+        public uint DigitalLineModesSupportedSupported { get; set; }
+
+        /// <summary>Display names of the data types a script can send.</summary>
+        public static class Resources
+        {
+            public const string StringSamplerDC = "DC";
+            public const string StringSamplerAC = "AC";
+            public const string StringSamplerADCPotential1 = "Potential 1";
+            public const string StringSamplerADCPotential2 = "Potential 2";
+            public const string StringBatteryLevel = "Battery level";
+            public const string StringExternalSignal = "External signal";
+            public const string StringEISZ0 = "Z0";
+            public const string StringEISZ = "Z";
+            public const string StringEISPhase = "Phase";
+            public const string StringEISZRe = "Z'";
+            public const string StringEISZIm = "-Z''";
+            public const string StringSamplerPotentialSubstrate = "Potential substrate";
+            public const string StringEISCurrent = "Current";
+            public const string StringEISYOffsetPotential = "Offset potential";
+            public const string StringSamplerCurrentSubstrate = "Current substrate";
+            public const string StringEISYBiPotentiostatCurrent = "Bipotentiostat current";
+            public const string StringEISASVVOLTAGE = "Voltage A";
+            public const string StringEISATVOLTAGE = "Voltage T";
+            public const string StringEISAUVOLTAGE = "Voltage U";
+            public const string StringEISCellFrequency = "Frequency";
+            public const string StringMSCycle = "Cycle ";
+        }
 
         /// <summary>Sample rate of the ADC in samples/s.</summary>
         public virtual double GetAdcSampleRate() => 1000;

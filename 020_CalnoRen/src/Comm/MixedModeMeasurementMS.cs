@@ -89,13 +89,13 @@ namespace CalnoRen.Comm
             Curve newCurve = new Curve(TimeData, DataSet.GetDataArrays(DataArrayType.Current).Last(), title, false);
             // None keeps the curve's own channel. BetweenCurves uses LastMuxChannel. Any other mux
             // method uses this channel.
-            newCurve.MuxChannel = Method.MuxMethod == MuxMethod.None ? newCurve.MuxChannel : Method.MuxMethod == MuxMethod.BetweenCurves ? LastMuxChannel : channel;
+            newCurve.MuxChannel = Method.MuxMethod == MuxMethod.None ? newCurve.MuxChannel : Method.MuxMethod == MuxMethod.Sequentially ? LastMuxChannel : channel;
             //If peaks need to be calculated, this t umust become (a bit complicated) a 'HardwareCurve'
             AddCurve(newCurve);
             LiveCurves.Add(newCurve);
 
             newCurve = new Curve(TimeData, DataSet.GetDataArrays(DataArrayType.Potential).Last(), title2, false);
-            newCurve.MuxChannel = Method.MuxMethod == MuxMethod.None ? newCurve.MuxChannel : Method.MuxMethod == MuxMethod.BetweenCurves ? LastMuxChannel : channel;
+            newCurve.MuxChannel = Method.MuxMethod == MuxMethod.None ? newCurve.MuxChannel : Method.MuxMethod == MuxMethod.Sequentially ? LastMuxChannel : channel;
             //If peaks need to be calculated, this must become (a bit complicated) a 'HardwareCurve'
             AddCurve(newCurve);
             LiveCurves.Add(newCurve);
@@ -272,19 +272,19 @@ namespace CalnoRen.Comm
             switch (GetCurrentStageType())
             {
                 case EnumMixedModeStageType.ConstantE:
-                    if (!ClientConnectionMS.edf(pcks, out Data.VoltageReading v, cps)) //In constant-E, potential reading is never reported
+                    if (!ClientConnectionMS.ReadPotential3(pcks, out Data.VoltageReading v, cps)) //In constant-E, potential reading is never reported
                         v = new Data.VoltageReading((double)appliedValue, ReadingStatus.Unknown, null, TimingStatus.Unknown);
-                    ClientConnectionMS.edh(pcks, out Data.CurrentReading i, crs);
+                    ClientConnectionMS.ReadCurrentById(pcks, out Data.CurrentReading i, crs);
                     break;
                 case EnumMixedModeStageType.SweepE:
-                    if (!ClientConnectionMS.edf(pcks, out v, cps)) //In linearsweep, mV are calculated in real time because getting ranges back for every point makes it much slower
+                    if (!ClientConnectionMS.ReadPotential3(pcks, out v, cps)) //In linearsweep, mV are calculated in real time because getting ranges back for every point makes it much slower
                     {
                         // Example: start raw 100, direction -1, step raw 5, 3 points into the
                         // stage gives (100 - 15) * StepSize = 85 DAC steps.
                         float mV = (sweepState[1] + sweepState[0] * (PotentialData[0].Count - sweepState[3]) * sweepState[2]) * Conn.Capabilities.DACPotential.StepSize;
                         v = new Data.VoltageReading((double)mV, ReadingStatus.Unknown, null, TimingStatus.Unknown);
                     }
-                    ClientConnectionMS.edh(pcks, out i, crs);
+                    ClientConnectionMS.ReadCurrentById(pcks, out i, crs);
                     break;
                 case EnumMixedModeStageType.ConstantI:
                     ClientConnectionMS.edr(pcks, out v, cps); //In galvanostatic, potential gets reported
@@ -298,7 +298,7 @@ namespace CalnoRen.Comm
                     i = new Data.CurrentReading(0, Conn.Capabilities.SupportedAppliedRanges?.LastOrDefault() ?? new CurrentRange(CurrentRanges.cr1uA), ReadingStatus.Unknown, TimingStatus.Unknown); //In OCP, current is never reported
                     break;
                 case EnumMixedModeStageType.Impedance:
-                    ClientConnectionMS.edl(pcks, out double vdc, out double real, out double imaginary, out CurrentRange ar, out ReadingStatus crs_i, out PotentialRange er, out ReadingStatus cps_i, out double t, out double aifr, out Data.CurrentReading acCurrent, out i, out  var aux, out  var dv, false);
+                    ClientConnectionMS.ParseEisReadings(pcks, out double vdc, out double real, out double imaginary, out CurrentRange ar, out ReadingStatus crs_i, out PotentialRange er, out ReadingStatus cps_i, out double t, out double aifr, out Data.CurrentReading acCurrent, out i, out  var aux, out  var dv, false);
                     // Falls back to a reading with unknown status when no DC potential reading is
                     // present.
                     v = dv is Data.VoltageReading dvReading ? dvReading : new Data.VoltageReading() { ReadingStatus = ReadingStatus.Unknown };

@@ -54,8 +54,8 @@ namespace CalnoRen.Comm
 			string title = AddTitleSuffix(Method.ToShortString() + ResourceStrings.GetString(-932514119) + Method.DefaultYUnit.Abbreviation + ResourceStrings.GetString(-932521714), channel);
 			string suffix = AddTitleSuffix(string.Empty, channel).ToLower().Replace(ResourceStrings.GetString(-932514119), string.Empty);
 			GenericTechniqueSpecificInit(suffix);
-			MeasuredStepStartIndex = new DataArray(ResourceStrings.GetString(-932521499), new Index(), DataArrayType.MeasuredStepStartIndex);
-			DataSet.AddDataArray(DataArrayType.MeasuredStepStartIndex, MeasuredStepStartIndex, true);
+			MeasuredStepStartIndex = new DataArray(ResourceStrings.GetString(-932521499), new CalnoRen.Units.Index(), DataArrayType.MeasuredStepStartIndex);
+			DataSet.AddArray(DataArrayType.MeasuredStepStartIndex, MeasuredStepStartIndex, true);
 			DataArray yArray = Method.MuxMethod == MuxMethod.Alternatingly ? DataSet.GetDataArrays(Method.DefaultYAxis)[channel] : DataSet.GetDataArrays(Method.DefaultYAxis).Last();
 			Curve curve = new Curve(TimeData, yArray, title, false);
 			curve.MeasuredStepStartIndex = MeasuredStepStartIndex;

@@ -15,6 +15,9 @@ namespace CalnoRen.Comm
 	/// </summary>
 	public class OCPTimeMeasMS : TimeMeasMS
 	{
+	    public OCPTimeMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff) : base(conn, method, channel, measType, measBuff, true) { }
+	    internal OCPTimeMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, TaskBarrier barrier) : base(conn, method, channel, measType, true, measBuff, barrier) { }
+
 		protected override void TechniqueSpecificInit(int channel)
 		{
 			string title = AddTitleSuffix(Method.ToShortString() + ResourceStrings.GetString(-932514119) + Method.DefaultYUnit.Abbreviation + ResourceStrings.GetString(-932521714), channel);
@@ -24,7 +27,7 @@ namespace CalnoRen.Comm
 				? new DataArrayPotentials(ResourceStrings.GetString(-932514055), DataArrayType.Potential)
 				: new DataArrayPotentials(suffix, DataArrayType.Potential);
 			PotentialData.Add(potentials);
-			DataSet.AddDataArray(DataArrayType.Potential, potentials, false);
+			DataSet.AddArray(DataArrayType.Potential, potentials, false);
 			DataArray yArray = Method.MuxMethod == MuxMethod.Alternatingly ? DataSet.GetDataArrays(Method.DefaultYAxis)[channel] : DataSet.GetDataArrays(Method.DefaultYAxis).Last();
 			Curve curve = new Curve(TimeData, yArray, title, false);
 			curve.MuxChannel = Method.MuxMethod == MuxMethod.None ? curve.MuxChannel : Method.MuxMethod == MuxMethod.Sequentially ? LastMuxChannel : channel;
@@ -41,14 +44,14 @@ namespace CalnoRen.Comm
 			// there must be one array per selected channel.
 			if (Method.MuxMethod != MuxMethod.Alternatingly)
 			{
-				ClientConnectionMS.GetPotentialReading(pcks, out reading, status, 1);
+				ClientConnectionMS.TryReadWorkingElectrodePotential(pcks, out reading, status, 1);
 				PotentialData[0]?.Add(reading);
 			}
 			else
 			{
 				for (int i = 0; i < Method.MaxMuxChannelSelected; i++)
 				{
-					ClientConnectionMS.GetPotentialReading(pcks, out reading, status, i + 1);
+					ClientConnectionMS.TryReadWorkingElectrodePotential(pcks, out reading, status, i + 1);
 					PotentialData[i]?.Add(reading);
 				}
 			}

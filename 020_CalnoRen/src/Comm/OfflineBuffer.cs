@@ -46,7 +46,7 @@ namespace CalnoRen.Comm
             // Adds at most one chunk per call, and only while the buffer holds under 4096 chars.
             if (CharsInBuffer < 4096 && _stek.Count > 0)
             {
-                _cb.Append(_stek.Dequeue());
+                TextBuilder.Append(_stek.Dequeue());
             }
         }
         /// <summary>
@@ -56,7 +56,7 @@ namespace CalnoRen.Comm
         {
             if (CharsInBuffer < 4096 && _stek.Count > 0)
             {
-                _cb.Append(_stek.Dequeue());
+                TextBuilder.Append(_stek.Dequeue());
             }
         }
     }

@@ -17,6 +17,9 @@ namespace CalnoRen.Comm
 	/// </summary>
 	public class PotScanMeasMS : ScanMeasMS
 	{
+	    public PotScanMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff) : base(conn, method, channel, measType, measBuff, true) { }
+	    internal PotScanMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, TaskBarrier barrier) : base(conn, method, channel, measType, true, measBuff, barrier) { }
+
 		protected int _correctedBeginPotential;
 
 		protected int _correctedStepPotential;
@@ -80,7 +83,7 @@ namespace CalnoRen.Comm
 			ReadingStatus status = ReadingStatus.Unknown;
 			VoltageReading potential;
 			CurrentReading current;
-			if (!ClientConnectionMS.TryGetPotentialReading(pcks, out potential, ReadingStatus.Unknown))
+			if (!ClientConnectionMS.ReadPotential3(pcks, out potential, ReadingStatus.Unknown))
 			{
 				// Built from the number of points so far: begin 100 counts, _dir -1, 3 points and
 				// step 5 give 85 counts times StepSize.
@@ -88,7 +91,7 @@ namespace CalnoRen.Comm
 				potential = new VoltageReading(value, ReadingStatus.Unknown, (PotentialRange)null, TimingStatus.Unknown);
 			}
 			// Current is always read from channel 1.
-			ClientConnectionMS.GetCurrentReading(pcks, out current, status, 1);
+			ClientConnectionMS.ReadCurrentById(pcks, out current, status, 1);
 			PotentialData[0]?.Add(potential);
 			CurrentData[0]?.Add(current);
 			GetExtraValuePcks(pcks);

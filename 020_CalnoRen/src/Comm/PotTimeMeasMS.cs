@@ -12,6 +12,9 @@ namespace CalnoRen.Comm
     /// </summary>
     public class PotTimeMeasMS : TimeMeasMS
     {
+        public PotTimeMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff) : base(conn, method, channel, measType, measBuff, true) { }
+        internal PotTimeMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, TaskBarrier barrier) : base(conn, method, channel, measType, true, measBuff, barrier) { }
+
         /// <summary>
         /// The corrected potential value.
         /// </summary>
@@ -90,12 +93,12 @@ namespace CalnoRen.Comm
             VoltageReading vr;
             // A packet without a potential reading falls back to the applied potential computed at
             // init, marked Unknown.
-            if (!ClientConnectionMS.TryGetPotentialReading(pcks, out vr, ReadingStatus.Unknown))
+            if (!ClientConnectionMS.ReadPotential3(pcks, out vr, ReadingStatus.Unknown))
                 vr = new VoltageReading(_correctedPotential, ReadingStatus.Unknown);
 
             if (Method.MuxMethod != MuxMethod.Alternatingly)
             {
-                ClientConnectionMS.TryGetCurrentReading(pcks, out cr, status, 1);
+                ClientConnectionMS.ReadCurrentById(pcks, out cr, status, 1);
                 PotentialData[0]?.Add(vr);
                 CurrentData[0]?.Add(cr);
             }
@@ -106,7 +109,7 @@ namespace CalnoRen.Comm
                 // a list are skipped.
                 for (i = 0; i < Method.MaxMuxChannelSelected; i++)
                 {
-                    ClientConnectionMS.TryGetCurrentReading(pcks, out cr, status, i + 1);
+                    ClientConnectionMS.ReadCurrentById(pcks, out cr, status, i + 1);
                     PotentialData[i]?.Add(vr);
                     CurrentData[i]?.Add(cr);
                 }

@@ -12,6 +12,9 @@ namespace CalnoRen.Comm
     /// </summary>
     public class SWVMeasMS : PotScanMeasMS
     {
+        public SWVMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff) : base(conn, method, channel, measType, measBuff) { }
+        internal SWVMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, TaskBarrier barrier) : base(conn, method, channel, measType, measBuff, barrier) { }
+
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         private CalnoRen.Data.DataArrayCurrents _forwardCurrentArray;
 
@@ -35,10 +38,10 @@ namespace CalnoRen.Comm
 
                 var iForwardDataArray = new DataArrayCurrents(iForward, DataArrayType.ForwardCurrent);
                 this._forwardCurrentArray = iForwardDataArray;
-                DataSet.AddDataArray(DataArrayType.ForwardCurrent, iForwardDataArray);
+                DataSet.AddArray(DataArrayType.ForwardCurrent, iForwardDataArray, false);
                 var iReverseDataArray = new DataArrayCurrents(iReverse, DataArrayType.ReverseCurrent);
                 this._reverseCurrentArray = iReverseDataArray;
-                DataSet.AddDataArray(DataArrayType.ReverseCurrent, iReverseDataArray);
+                DataSet.AddArray(DataArrayType.ReverseCurrent, iReverseDataArray, false);
 
                 // The arrays are always stored in the data set, but curves are only added when
                 // MeasureIForwardReverse is set. The cast requires Method to be a SquareWave.

@@ -9,6 +9,9 @@ namespace CalnoRen.Comm
 {
   public abstract class TimeMeasMS : CommMeasurementMS
   {
+      protected TimeMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, Buffer measBuff, bool needsProcessing) : base(conn, method, channel, measType, measBuff, needsProcessing) { }
+      protected TimeMeasMS(ClientConnection conn, Method method, int channel, MeasType measType, bool init, Buffer measBuff, TaskBarrier barrier) : base(conn, method, channel, measType, init, measBuff, barrier) { }
+
     protected override void TechniqueSpecificInit(int channel)
 		{
 			string text = AddTitleSuffix(Method.ToShortString() + " " + Method.DefaultYUnit.Abbreviation + ResourceStrings.GetString(-932521714), channel);

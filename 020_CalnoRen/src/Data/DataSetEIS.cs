@@ -10,6 +10,11 @@ namespace CalnoRen.Data
 {
     public class DataSetEIS : DataSetCommon
     {
+        /// <summary>
+        /// The arrays that take measured values (the computed function arrays left out).
+        /// </summary>
+        public List<DataArray> CompatibleArrays => arrays.FindAll(a => !(a is IFunctionDataArray));
+
         #region Constructors
         public DataSetEIS()
         {

@@ -659,6 +659,41 @@ namespace CalnoRen.Devices
         /// </summary>
         public virtual Dictionary<CurrentRanges, float> GetBandwidthForCurrentRange() => null;
 
+        /// <summary>Averaging period of current samples in µs, as reported by the instrument.</summary>
+        public float AverageCurrentSamplingPeriod_us { get; set; }
+
+        /// <summary>Licence bits read from the instrument.</summary>
+        public ulong Licence { get; set; }
+
+        /// <summary>Whether the instrument's licence enables the potentiostat.</summary>
+        public bool SupportsPGStat { get; set; } = true;
+
+        /// <summary>Smallest potential step the instrument applies (V).</summary>
+        public virtual float GetPotentialStep() => DACPotential.StepSize;
+
+        /// <summary>Raw time values the instrument sends are in ms.</summary>
+        public virtual float GetTimeDivisor() => 1000f;
+
+        /// <summary>Raw power values the instrument sends are in mW.</summary>
+        public virtual float GetPowerDivisor() => 1000f;
+
+        /// <summary>Sets the techniques the instrument reports.</summary>
+        public void SetSupportedTechniques(IEnumerable<int> techniques) => ApplySupportedMethods(techniques.ToArray());
+
+        public void SetSupportedMethodTypes(IEnumerable<int> techniques) => ApplySupportedMethods(techniques.ToArray());
+
+        /// <summary>Adds techniques to the ones the instrument supports.</summary>
+        public void AddSupportedTech(IEnumerable<int> techniques) => ApplySupportedMethods((SupportedMethods ?? new int[0]).Union(techniques).ToArray());
+
+        /// <summary>Sets the commands the instrument reports.</summary>
+        public void SetSupportedCommands(string commands) => ApplyRemoteCommands(commands);
+
+        /// <summary>
+        /// Highest frequency (Hz) each supported current range passes, from the EIS settings.
+        /// </summary>
+        public IReadOnlyDictionary<CurrentRanges, float> CurrentRangeTable =>
+            SupportedRanges.GroupBy(r => r.Range).ToDictionary(g => g.Key, g => EISsettings?.GetMaxFreqForRange(g.First().CRbyte) ?? float.PositiveInfinity);
+
         /// <summary>
         /// Gets HexBlob version.
         /// </summary>

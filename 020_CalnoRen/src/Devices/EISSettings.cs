@@ -33,8 +33,30 @@ namespace CalnoRen.Devices
         /// </summary>
         public virtual float LowResolutionADC => 0.05f;
 
+        /// <summary>
+        /// Fraction of the ADC span above which a sine is measured with full resolution.
+        /// </summary>
+        public virtual float HighResolutionADC => 0.5f;
+
+        /// <summary>Phase shift window (degrees) a frequency-0 calibration result must fall in.</summary>
+        public virtual double CalibFreq0MinPhaseshift => -90.0;
+        public virtual double CalibFreq0MaxPhaseshift => 90.0;
+
+        /// <summary>
+        /// Highest PGA gain setting usable at the frequency: the last gain whose frequency limit
+        /// lies at or above it (0 when none does).
+        /// </summary>
+        public int GetMaxPGAgain(float frequency, CurrentRange currentRange)
+        {
+            int gain = 0;
+            for (int i = 0; i < MaxFreqPGAgain.Length; i++)
+                if (MaxFreqPGAgain[i] >= frequency)
+                    gain = i;
+            return gain;
+        }
+
         /// <summary>Highest frequency the current range (by CR byte) can measure.</summary>
-        public float GetMaxFreqForRange(sbyte crByte) => MaxFreqForRange[Math.Max(0, Math.Min(MaxFreqForRange.Length - 1, (int)crByte))];
+        public float GetMaxFreqForRange(int crByte) => MaxFreqForRange[Math.Max(0, Math.Min(MaxFreqForRange.Length - 1, crByte))];
 
         /// <summary>Lowest current range (CR byte) that can measure the frequency.</summary>
         public sbyte GetCurrentRangeForFreq(double frequency)

@@ -57,7 +57,12 @@ namespace CalnoRen.Devices
         public override int ChannelWE2 => 2;
         public override int ChannelAUX => 3;
         public override int ChannelCE => 4;
-        public override IReadOnlyList<MuxModel> SupportedMuxModels => new[] { MuxModel.MUX8R2 };
+        /// <summary>Multiplexers the instrument drives; set from the connected hardware.</summary>
+        public MuxModel[] MuxModels { get; set; } = { MuxModel.MUX8R2 };
+        public override IReadOnlyList<MuxModel> SupportedMuxModels => MuxModels;
+
+        /// <summary>Sampling period (µs) of the potential monitor, as reported by the instrument.</summary>
+        public float PotentialMonitorSamplingPeriod_us { get; set; }
         public override int MaxNPoints => 20000000;
         public override EnumMode[] SupportedModes => new[] { EnumMode.Potentiostatic, EnumMode.Galvanostatic };
         public override string SupportedCommands => supportedCommands;

@@ -69,7 +69,7 @@ namespace CalnoRen.Techniques
                         case '!':
                         case '?':
                             {
-                                throw new CommException(CalnoRen.Resources.DataCommThreadRestart);
+                                throw new CommException(Resources.DataCommThreadRestart);
                             }
                         case 'P':
                             {
@@ -101,7 +101,7 @@ namespace CalnoRen.Techniques
                             more = false;
                             break;
                         default:
-                            throw new CommException(CalnoRen.Resources.UnknownResponseReceived, new UnknownDataException(_measBuff.ToString()));
+                            throw new CommException(Resources.UnknownResponseReceived, new UnknownDataException(_measBuff.ToString()));
                     }
                 }
             }
@@ -198,7 +198,7 @@ namespace CalnoRen.Techniques
                         case '!':
                         case '?':
                             {
-                                throw new CommException(CalnoRen.Resources.DataCommThreadRestart);
+                                throw new CommException(Resources.DataCommThreadRestart);
                             }
                         case 'P':
                             {
@@ -228,7 +228,7 @@ namespace CalnoRen.Techniques
                             more = false;
                             break;
                         default:
-                            throw new CommException(CalnoRen.Resources.UnknownResponseReceived, new UnknownDataException(_measBuff.ToString()));
+                            throw new CommException(Resources.UnknownResponseReceived, new UnknownDataException(_measBuff.ToString()));
                     }
                 }
             }
@@ -291,9 +291,9 @@ namespace CalnoRen.Techniques
         {
             // Without a base name the potential array takes the default axis title.
             DataArrayPotentials potentialData = string.IsNullOrEmpty(baseName) ?
-                new DataArrayPotentials(CalnoRen.Resources.PotentialAxisTitle, DataArrayType.Potential) : new DataArrayPotentials(baseName, DataArrayType.Potential);
+                new DataArrayPotentials(Resources.PotentialAxisTitle, DataArrayType.Potential) : new DataArrayPotentials(baseName, DataArrayType.Potential);
 
-            _timeArray = new DataArray(CalnoRen.Resources.TimeAxisTitle, new Units.FixedUnit(CalnoRen.Resources.UnitStringS, CalnoRen.Resources.UnitStringS, CalnoRen.Resources.UnitStringS), Method.DefaultYAxis);
+            _timeArray = new DataArray(Resources.TimeAxisTitle, new Units.FixedUnit(Resources.UnitStringS, Resources.UnitStringS, Resources.UnitStringS), Method.DefaultYAxis);
             PotentialData.Add(potentialData);
             DataSet.AddItem(DataArrayType.Potential, potentialData, false);
             DataSet.AddItem(DataArrayType.InverseDerative_dtdE, _timeArray, false);

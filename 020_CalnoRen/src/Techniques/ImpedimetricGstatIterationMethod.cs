@@ -87,6 +87,10 @@ namespace CalnoRen.Techniques
         /// </summary>
         public CurrentRanges? OriginalAppliedCurrentRange { get; set; } = null;
 
+        /// <summary>The CalnoRen3 block has no fields for a galvanostatic impedance iteration.</summary>
+        private void ToHexPS3(EncodedMethodV1 m) =>
+            throw new NotSupportedException("Galvanostatic impedance iterations cannot be encoded for the CalnoRen3.");
+
         private const string STRING_TIME = "Time", STRING_VU = "Potential";
 
         /// <summary>Keys of the technique-specific lines in the method file.</summary>
@@ -287,12 +291,12 @@ namespace CalnoRen.Techniques
         #region Communication
         public override ActiveMeasurement ReceiveMeasurement(ClientConnection conn, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null)
         {
-            return new ImpedimetricMeasurement(conn, this, muxChannel, measType);
+            return new global::ImpedimetricMeasurement(conn, this, muxChannel, measType);
         }
 
         public async override Task<ActiveMeasurement> ReceiveMeasurementAsync(ClientConnection conn, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null, TaskBarrier taskBarrier = null)
         {
-            ImpedimetricMeasurement am = new ImpedimetricMeasurement(conn, this, muxChannel, measType, taskBarrier);
+            global::ImpedimetricMeasurement am = new global::ImpedimetricMeasurement(conn, this, muxChannel, measType, taskBarrier);
             await am.StartAsync();
             return am;
         }

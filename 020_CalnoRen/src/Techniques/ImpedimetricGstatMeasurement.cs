@@ -17,6 +17,14 @@ namespace CalnoRen.Techniques
     [SuppressMessage("Microsoft.Design", "CA1063:ImplementIDisposableCorrectly")]
     public class ImpedimetricGstatMeasurement : ImpedimetricMeasurementBase
     {
+        public ImpedimetricGstatMeasurement(ClientConnection conn, Method method, int muxChannel, MeasType measType) : base(conn, method, muxChannel, measType)
+        {
+        }
+
+        internal ImpedimetricGstatMeasurement(ClientConnection conn, Method method, int muxChannel, MeasType measType, TaskBarrier taskBarrier) : base(conn, method, muxChannel, measType, taskBarrier)
+        {
+        }
+
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         float pgstart;
 

@@ -139,7 +139,7 @@ namespace CalnoRen.Techniques
             b += (HSTAB ? (byte)64 : (byte)0);
             if (IsOverridden(EnumOverrides.AcCoupled))
             {
-                if (ImpedimetricMeasurementBase.CalibrationType == enumCalibrationType.Latest && eISCalibration.AcCoupledIsEnabled)
+                if (ImpedimetricMeasurementBase.CalibrationType == (int)ImpedimetricMeasurementBase.CalibrationTypes.Latest && eISCalibration.AcCoupledIsEnabled)
                 {
                     AcCoupled = (Frequency > cfg.acCoupledMinFreq);
                 }
@@ -235,7 +235,7 @@ namespace CalnoRen.Techniques
             m.SetUInt32("MaxSamplingRate", MaxSamplingRate);
             if (!IsOverridden(EnumOverrides.HSTABByte))
             {
-                HSTABByte = m.Capabilities.GetHSTABByte(GetResponseTime(m.Capabilities), MethodIsGalvanostatic);
+                HSTABByte = m.Capabilities.ConvertCurrentToCodeChecked(GetResponseTime(m.Capabilities), MethodIsGalvanostatic);
             }
             m.SetInt8("HSTABbyte", HSTABByte);
             if (!IsOverridden(EnumOverrides.Celltype))
@@ -362,7 +362,7 @@ namespace CalnoRen.Techniques
         /// <returns>Active measurement</returns>
         public override ActiveMeasurement ReceiveMeasurement(ClientConnection conn, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null)
         {
-            return new ImpedimetricMeasurement(conn, this, muxChannel, measType);
+            return new global::ImpedimetricMeasurement(conn, this, muxChannel, measType);
         }
 
         /// <summary>
@@ -376,7 +376,7 @@ namespace CalnoRen.Techniques
         /// <returns></returns>
         public async override Task<ActiveMeasurement> ReceiveMeasurementAsync(ClientConnection conn, int muxChannel, MeasType measType, CalnoRen.Comm.Buffer measBuff = null, TaskBarrier taskBarrier = null)
         {
-            ImpedimetricMeasurement e = new ImpedimetricMeasurement(conn, this, muxChannel, measType, taskBarrier);
+            global::ImpedimetricMeasurement e = new global::ImpedimetricMeasurement(conn, this, muxChannel, measType, taskBarrier);
             // The measurement is started before it is returned, so callers receive one that is
             // already running.
             await e.StartAsync();

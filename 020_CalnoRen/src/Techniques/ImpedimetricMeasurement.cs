@@ -15,6 +15,14 @@ namespace CalnoRen.Techniques
     /// </summary>
     public class ImpedimetricMeasurement : ImpedimetricMeasurementBase
     {
+        public ImpedimetricMeasurement(ClientConnection conn, Method method, int muxChannel, MeasType measType) : base(conn, method, muxChannel, measType)
+        {
+        }
+
+        internal ImpedimetricMeasurement(ClientConnection conn, Method method, int muxChannel, MeasType measType, TaskBarrier taskBarrier) : base(conn, method, muxChannel, measType, taskBarrier)
+        {
+        }
+
 
         private ImpedimetricMethod I
         {
@@ -180,7 +188,7 @@ namespace CalnoRen.Techniques
                 if (I.MuxNoTimeResetForNextChannel) TimeOffset += GetActualRunTime();
                 Conn.SetMuxChannel(LastMuxChannel);
 
-                StartMeasurement();
+                StartMeasurement(false, false);
 
                 return true;
             }
@@ -210,7 +218,7 @@ namespace CalnoRen.Techniques
                 if (I.MuxNoTimeResetForNextChannel) TimeOffset += GetActualRunTime();
                 await Conn.SetMuxChannelAsync(LastMuxChannel).ConfigureAwait(false);
 
-                await StartMeasurementAsync().ConfigureAwait(false);
+                await StartMeasurementAsync(false, false).ConfigureAwait(false);
 
                 return true;
             }
@@ -323,7 +331,7 @@ namespace CalnoRen.Techniques
         }
 
 
-        protected override IDataValue GetDCEi(double value) => (IDataValue)new VoltageReading(value);
+        protected override IDataValue GetDCEi(double value) => (IDataValue)new VoltageReading(value, ReadingStatus.OK);
 
     }
 }

@@ -19,6 +19,13 @@ namespace CalnoRen.Techniques
     {
         public static int CalibrationType = -1;
 
+        /// <summary>Kind of calibration measurement running (<see cref="CalibrationType"/>); None outside a calibration.</summary>
+        public enum CalibrationTypes
+        {
+            None = -1,
+            Latest = 0,
+        }
+
         protected Dictionary<int, ImpedimetricIterationMethodBase> _alternatingChannelIterationMethod;
         protected Dictionary<int, CalnoRen.Plottables.EISData> _alternatingChannelEISData;
         protected Dictionary<int, DateTime> _alternatingChannelStartingTime;
@@ -51,7 +58,7 @@ namespace CalnoRen.Techniques
         private MicroLibrary.MicroTimer timer;
         public MicroLibrary.MicroStopwatch stopwatch = new();
 
-        internal ImpedimetricMeasurement? currentMeasurement;
+        internal global::ImpedimetricMeasurement? currentMeasurement;
         private bool _exit = false;
         private System.Threading.Timer? waitTimer = null;
         private bool _stageMode = false;
@@ -82,8 +89,8 @@ namespace CalnoRen.Techniques
             _iterationMethod.TriggerValueOnStart = mnl().TriggerValueOnStart;
 
             // A negative range byte is replaced by range 0.
-            method.Ranging.MinimumCurrentRange = method.Ranging.MinimumCurrentRange.CRbyte < 0 ? new CurrentRange(0) : method.Ranging.MinimumCurrentRange;
-            method.Ranging.MaximumCurrentRange = method.Ranging.MaximumCurrentRange.CRbyte < 0 ? new CurrentRange(0) : method.Ranging.MaximumCurrentRange;
+            method.Ranging.MinimumCurrentRange = method.Ranging.MinimumCurrentRange.CRbyte < 0 ? new CurrentRange((sbyte)0) : method.Ranging.MinimumCurrentRange;
+            method.Ranging.MaximumCurrentRange = method.Ranging.MaximumCurrentRange.CRbyte < 0 ? new CurrentRange((sbyte)0) : method.Ranging.MaximumCurrentRange;
 
             // PGA gain and offset get their defaults only when the user has not overridden them.
             if (!_iterationMethod.IsOverridden(ImpedimetricIterationMethodBase.EnumOverrides.PGAgain))
@@ -163,8 +170,8 @@ namespace CalnoRen.Techniques
             _iterationMethod.UseTriggerOnStart = mnl().UseTriggerOnStart;
             _iterationMethod.TriggerValueOnStart = mnl().TriggerValueOnStart;
 
-            mnl().Ranging.MinimumCurrentRange = mnl().Ranging.MinimumCurrentRange.CRbyte < 0 ? new CurrentRange(0) : mnl().Ranging.MinimumCurrentRange;
-            mnl().Ranging.MaximumCurrentRange = mnl().Ranging.MaximumCurrentRange.CRbyte < 0 ? new CurrentRange(0) : mnl().Ranging.MaximumCurrentRange;
+            mnl().Ranging.MinimumCurrentRange = mnl().Ranging.MinimumCurrentRange.CRbyte < 0 ? new CurrentRange((sbyte)0) : mnl().Ranging.MinimumCurrentRange;
+            mnl().Ranging.MaximumCurrentRange = mnl().Ranging.MaximumCurrentRange.CRbyte < 0 ? new CurrentRange((sbyte)0) : mnl().Ranging.MaximumCurrentRange;
 
             if (!_iterationMethod.IsOverridden(ImpedimetricIterationMethodBase.EnumOverrides.PGAgain))
                 _iterationMethod.PGAgain = 1;
@@ -500,7 +507,7 @@ namespace CalnoRen.Techniques
             if (currentMeasurement != null)
                 currentMeasurement.Dispose();
 
-            currentMeasurement = (ImpedimetricMeasurement)_iterationMethod.ReceiveMeasurement(Conn, -1, MeasType.Overlay, null);
+            currentMeasurement = (global::ImpedimetricMeasurement)_iterationMethod.ReceiveMeasurement(Conn, -1, MeasType.Overlay, null);
             currentMeasurement.EndMeasurement += itermeasurement_EndMeasurement;
             // Pretreatment events raise PretreatmentStarted only while the outer run is not yet
             // measuring.
@@ -546,7 +553,7 @@ namespace CalnoRen.Techniques
             if (currentMeasurement != null)
                 currentMeasurement.Dispose();
 
-            currentMeasurement = (ImpedimetricMeasurement)await _iterationMethod.ReceiveMeasurementAsync(Conn, -1, MeasType.Overlay, null, null);
+            currentMeasurement = (global::ImpedimetricMeasurement)await _iterationMethod.ReceiveMeasurementAsync(Conn, -1, MeasType.Overlay, null, null);
             currentMeasurement.EndMeasurementAsync += itermeasurement_EndMeasurementAsync;
             currentMeasurement.PretreatingAsync += async (object a, EventArgs b) =>
             {
@@ -636,7 +643,7 @@ namespace CalnoRen.Techniques
                 {
                     _seriesStartTime = GetActualRunTime();
                 }
-                currentMeasurement!.gtg(false, true);
+                currentMeasurement!.StartIteration(false, true);
             }
         }
 
@@ -653,7 +660,7 @@ namespace CalnoRen.Techniques
                 {
                     _seriesStartTime = GetActualRunTime();
                 }
-                await currentMeasurement!.gth(false, true);
+                await currentMeasurement!.StartIterationAsync(false, true);
             }
         }
 

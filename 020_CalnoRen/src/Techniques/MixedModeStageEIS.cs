@@ -38,7 +38,7 @@ namespace CalnoRen.Techniques {
             if (flag) {
                 // The controlled start values are filled lazily on first use from the vs-Ei flags,
                 // so later calls reuse the same dictionary even if the flags change.
-                MixedMode.nca(this, _vsEiProperties, ref _controlledStartValues);
+                MixedMode.GetPropertyValues(this, _vsEiProperties, ref _controlledStartValues);
             }
 
             bool flag2 = _vsEiProperties[StringTable.awe(-932527982)];

@@ -15,6 +15,9 @@ namespace CalnoRen.Techniques
     /// </summary>
     public abstract class Multistep : TimeMethod, ILevelStepOverhead
     {
+        /// <summary>Techniques with charge limits also record the charge.</summary>
+        public bool IsCoulometricTechnique => this is IChargeLimits;
+
         public enum EnumMode
         {
             Amperometry,

@@ -11,6 +11,9 @@ namespace CalnoRen.Techniques
 {
     public class MultistepMeasurementMC : CustomMeasurement
     {
+        // Separates the parts of curve titles (and is removed from array descriptions).
+        private const string Delimiter = " ";
+
         public MultistepMeasurementMC(ClientConnection conn, Method method, int muxChannel, MeasType measType)
             : base(conn, method, muxChannel, measType) 
         { 
@@ -46,8 +49,8 @@ namespace CalnoRen.Techniques
             int channelCount = Multistep.MuxMethod == MuxMethod.Alternatingly ? Multistep.MaxMuxChannelSelected : 1;
             for (int muxchannelindex = 0; muxchannelindex < channelCount; muxchannelindex++)
             {
-                string curveTitle = Multistep.ToShortString() + MultiStep.Resources.Data.Current;
-                string curveTitle3 = Multistep.ToShortString() + MultiStep.Resources.Methods.Potential;
+                string curveTitle = Multistep.ToShortString() + Resources.Data.Current;
+                string curveTitle3 = Multistep.ToShortString() + Resources.Methods.Potential;
                 string muxChannelName = string.Empty;
                 if (Multistep.MuxMethod == MuxMethod.Alternatingly)
                 {
@@ -68,8 +71,8 @@ namespace CalnoRen.Techniques
                 string strippedChannelName = muxChannelName.ToLower().Replace(Delimiter, string.Empty);
                 // Without a mux channel name the arrays get the default descriptions; otherwise
                 // they are named after the channel, lower-cased with the delimiter removed.
-                DataArrayPotentials dataarray_potential = string.IsNullOrEmpty(muxChannelName) ? new DataArrayPotentials(MonoCalnoRen.Core.Resources.Common.Potential, DataArrayType.Potential) : new DataArrayPotentials(strippedChannelName, DataArrayType.Potential);
-                DataArrayCurrents dataarray_current = string.IsNullOrEmpty(muxChannelName) ? new DataArrayCurrents(MultiStep.Resources.Data.Current, DataArrayType.Current) : new DataArrayCurrents(strippedChannelName, DataArrayType.Current);
+                DataArrayPotentials dataarray_potential = string.IsNullOrEmpty(muxChannelName) ? new DataArrayPotentials(Resources.Common.Potential, DataArrayType.Potential) : new DataArrayPotentials(strippedChannelName, DataArrayType.Potential);
+                DataArrayCurrents dataarray_current = string.IsNullOrEmpty(muxChannelName) ? new DataArrayCurrents(Resources.Data.Current, DataArrayType.Current) : new DataArrayCurrents(strippedChannelName, DataArrayType.Current);
 
                 PotentialData.Add(dataarray_potential);
                 DataSet.AddDataArray(DataArrayType.Potential, dataarray_potential, false);
@@ -516,7 +519,7 @@ namespace CalnoRen.Techniques
             if (Multistep.ExtraValueMsk == ExtraValueMask.BipotWE)
             {
                 var value = this.Conn.ReadBiPotCurrent();
-                ExtraValueData[Multistep.ExtraValueMsk].Add(new CurrentReading(value, Multistep.BiPotCR));
+                ExtraValueData[Multistep.ExtraValueMsk].Add(new CurrentReading(value, Multistep.BiPotCR, ReadingStatus.OK));
                 lda.Add(ExtraValueData[Multistep.ExtraValueMsk]);
             }
             if (Multistep.ExtraValueMsk == ExtraValueMask.AuxInput)

@@ -36,6 +36,11 @@ namespace CalnoRen.CalbeNia.Plot.CurveSettings
         public static int SymbolType = 0;
 
         /// <summary>
+        /// Text of the labels marking the two boundary points of a selected peak.
+        /// </summary>
+        public static string PeakLabelAnchor = "Peak boundary";
+
+        /// <summary>
         /// Default value for label outline width.
         /// </summary>
         public static int LabelOutLineLineWidth = 3;

@@ -24,6 +24,12 @@ namespace CalnoRen.CalbeNia.Plot.CurveSettings
         /// <summary>
         /// Represents none of the above
         /// </summary>
-        None
+        None,
+
+        // The names the app reads the fonts under, joined to the fonts above.
+        Normal = Default,
+        LabelFont = AxisLabelsFont,
+        AxisLabelFont = AxisLabelsFont,
+        ValuesText = AxisValuesFont
     }
 }

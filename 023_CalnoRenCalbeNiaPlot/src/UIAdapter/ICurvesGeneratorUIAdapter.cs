@@ -1,6 +1,5 @@
 namespace CalnoRen.CalbeNia.Plot.UIAdapter
 {
-    using CalnoRen.CalbeNia.Plot.CurveSettings;
     using CalnoRen.Plottables;
     using System.Collections.Generic;
     using System.Drawing;

@@ -1,5 +1,4 @@
 using System;
-using CalnoRen.Core.Simplified.XF.Utility.Plot;
 using CalnoRen.CalbeNia.Events.Wrappers;
 using CalnoRen.CalbeNia.Plot.CurveSettings;
 using System.Drawing;

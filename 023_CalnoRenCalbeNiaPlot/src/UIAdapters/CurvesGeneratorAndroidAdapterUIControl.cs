@@ -5,11 +5,8 @@ using Android.Graphics.Drawables;
 using Android.Runtime;
 using Android.Util;
 using Android.Views;
-using CalnoRen.Core.Simplified.Android;
 using CalnoRen.Plottables;
-using CalnoRen.CalbeNia.Events.DirectCanvas;
 using CalnoRen.CalbeNia.Events.Wrappers;
-using CalnoRen.Threading;
 
 namespace CalnoRen.CalbeNia.Plot.UIAdapters
 {
@@ -90,7 +87,7 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
                         }
                         else
                         {
-                            throw new Exception(Resources.MemoryError);
+                            throw new Exception(Plot.Resources.MemoryError);
                         }
                     }
                 }
@@ -142,7 +139,7 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
             // Touch coordinates come in device pixels and are divided by the density factor so
             // handlers get the same units as the canvas size. At a factor of 2.625, X 540 becomes
             // 206.
-            CustomMouseEventArgs eventArgs = CalnoRen.CalbeNia.Events.Wrappers.CustomMouseEventArgs.FromMotionEvent(e);
+            CustomMouseEventArgs eventArgs = e.ToCustomMouseEventArgs();
             eventArgs.X = Convert.ToInt32(Math.Round(eventArgs.X / UIAdapter.DPIScaleFactor));
             eventArgs.Y = Convert.ToInt32(Math.Round(eventArgs.Y / UIAdapter.DPIScaleFactor));
 
@@ -217,8 +214,8 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
                             // The drag is held back until the scaling delay has passed since the
                             // listener's last time stamp. This keeps the end of a pinch from
                             // turning into a pan.
-                            System.TimeSpan timespanDrag = System.DateTime.Now - _scaleListener.timeStamp;
-                            bool isPassedScaleDelay = timespanDrag > _scaleListener.timespanScalingDelay;
+                            System.TimeSpan timespanDrag = System.DateTime.Now - _scaleListener.PinchLastEvent;
+                            bool isPassedScaleDelay = timespanDrag > _scaleListener.PinchDelay;
 
                             if (MouseDownDetected && !WasScaling && isPassedScaleDelay)
                             {

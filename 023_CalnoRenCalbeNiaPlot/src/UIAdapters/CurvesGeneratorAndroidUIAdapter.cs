@@ -5,10 +5,8 @@ using Android.App;
 using Android.Graphics;
 using System.Drawing;
 using CalnoRen.Plottables;
-using CalnoRen.Plottables.VisualSettings;
+using static CalnoRen.Plottables.VisualSettings;
 using CalnoRen.CalbeNia.Plot.UIAdapter;
-using System.Diagnostics;
-using CalnoRen.Plot;
 using CalnoRen.CalbeNia.Plot.CurveSettings;
 using System.Globalization;
 using Bitmap = Android.Graphics.Bitmap;
@@ -284,7 +282,7 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
 
                     // The pinch point is measured from the far edge unless the bottom X axis is
                     // reversed. The Y base point also follows the X axis direction.
-                    if (PlotGenerator.XAxisBottom.Direction != CurveDirection.Reversed)
+                    if (PlotGenerator.XAxisBottom.Direction != CurveDirection.Descending)
                     {
                         basePointX = (UIControl.CanvasSize.Width - ScaleLocation.X) * DPIScaleFactor;
                     }
@@ -296,7 +294,7 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
 
                     float basePointY;
 
-                    if (PlotGenerator.XAxisBottom.Direction != CurveDirection.Reversed)
+                    if (PlotGenerator.XAxisBottom.Direction != CurveDirection.Descending)
                     {
                         basePointY = (UIControl.CanvasSize.Height - ScaleLocation.Y) * DPIScaleFactor;
                     }

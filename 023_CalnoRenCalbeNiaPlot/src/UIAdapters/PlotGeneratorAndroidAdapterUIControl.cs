@@ -3,7 +3,6 @@ using Android.Views;
 using CalnoRen.Plottables;
 using CalnoRen.CalbeNia.Events;
 using CalnoRen.CalbeNia.Events.Wrappers;
-using CalnoRen.Windows;
 using System;
 using System.Drawing;
 using CalnoRen.CalbeNia.Plot.CurveSettings;
@@ -307,7 +306,7 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
             this._scaleDetector.OnTouchEvent(e);
             if (!this._scaleDetector.IsInProgress)
             {
-                var mouseEventArgs = CustomMouseEventArgs.FromMotionEvent(e);
+                var mouseEventArgs = e.ToCustomMouseEventArgs();
                 // Event coordinates are converted to the DPI-independent units the plot uses.
                 // LastTouchLocation stays in raw pixels for the drag threshold.
                 mouseEventArgs.X = Convert.ToInt32(Math.Round(mouseEventArgs.X / this.UIAdapter.DPIScaleFactor));

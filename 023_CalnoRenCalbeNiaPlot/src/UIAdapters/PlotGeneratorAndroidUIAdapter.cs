@@ -442,6 +442,14 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
 			this.UIControl.PlotCanvas.DrawText(s, point.X * DPIScaleFactor, point.Y * DPIScaleFactor, plotFont);
 		}
 
+		/// <summary>
+		/// Writes the text in the rectangle: from its left edge, with the text's top at its top.
+		/// </summary>
+		public override void DrawString(string s, RectangleF rectangle, PlotFonts font)
+		{
+			DrawString(s, new PointF(rectangle.Left, rectangle.Top + MeasureString(s, font).Height), font);
+		}
+
 		/// <inheritdoc/>
 		public override Size MeasureString(string s, PlotFonts font)
 		{

@@ -47,5 +47,11 @@ namespace CalnoRen.CalbeNia.Plot.Wrappers
                 colors = value;
             }
         }
+    
+        /// <summary>The colour the gradient starts with.</summary>
+        public Color Color1 => colors[0];
+
+        /// <summary>The colour the gradient ends with.</summary>
+        public Color Color2 => colors[colors.Length - 1];
     }
 }

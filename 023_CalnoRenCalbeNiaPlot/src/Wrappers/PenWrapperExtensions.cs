@@ -15,7 +15,7 @@ namespace CalnoRen.CalbeNia.Plot.Wrappers
         /// </summary>
         /// <param name="penWrapper"></param>
         /// <returns></returns>
-        internal static Paint GetPaint(this PenWrapper penWrapper)
+        internal static Paint CreateAndroidPen(this PenWrapper penWrapper)
         {
             var paint = new Paint();
             paint.Color = new Android.Graphics.Color(penWrapper.Color.ToArgb());

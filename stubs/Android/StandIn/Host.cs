@@ -114,6 +114,17 @@ namespace Android.StandIn
         /// <summary>Exceptions thrown on the main thread (an app crash on Android).</summary>
         public static readonly List<Exception> Crashes = new List<Exception>();
 
+        /// <summary>A new app process: loaded preferences, activities, receivers and the Application object are
+        /// forgotten; files under DataDir stay.</summary>
+        public static void Restart()
+        {
+            MainThread.WaitIdle();
+            SharedPreferences.Reset();
+            Android.App.ActivityManager.Reset();
+            lock (gate) receivers.Clear();
+            Android.App.Application.Context = null;
+        }
+
         internal static void Show(string line)
         {
             lock (Shown) Shown.Add(line);

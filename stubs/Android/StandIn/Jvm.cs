@@ -307,7 +307,9 @@ namespace Android.StandIn
                 var pt = ps[i].ParameterType;
                 if (a != null && !pt.IsInstanceOfType(a))
                 {
-                    if (a is Java.Interop.IJavaPeerable == false && peers.TryGetValue(a, out var peer) && pt.IsInstanceOfType(peer)) a = peer;
+                    Java.Interop.IJavaPeerable peer = null;
+                    lock (gate) { if (!(a is Java.Interop.IJavaPeerable)) peers.TryGetValue(a, out peer); }
+                    if (peer != null && pt.IsInstanceOfType(peer)) a = peer;
                     else if (pt.IsPrimitive && a.GetType().IsPrimitive) a = Convert.ChangeType(a is sbyte sb ? (object)(int)sb : a, pt);
                 }
                 r[i] = a;

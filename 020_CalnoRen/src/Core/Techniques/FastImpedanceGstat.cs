@@ -44,6 +44,9 @@ namespace CalnoRen.Core.Techniques
         /// <inheritdoc />
         public override string GetMethodID() => FastImpedanceGstat.MethodID;
 
+        /// <summary>Time one frequency scan takes on the instrument; the interval between scans must allow it.</summary>
+        private float GetMinimumIntervalTime() => GetDeviceCapabilities().GetEstimatedFrequencyScanDuration(this);
+
         /// <inheritdoc/>
         public override enumScanType ScanType { get => enumScanType.TimeScan; set { } }
 

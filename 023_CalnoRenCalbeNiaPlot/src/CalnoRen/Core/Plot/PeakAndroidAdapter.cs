@@ -69,6 +69,20 @@ namespace CalnoRen.Core.Plot
         /// </summary>
         public bool MouseDownDone;
 
+        /// <summary>Labels and markers are views added to plotContainer; the generator is given through SetCurvesGenerator.</summary>
+        public PeakAndroidAdapter(ViewGroup plotContainer, T activity, float dPIScaleFactor) : base(null)
+        {
+            PlotContainer = plotContainer;
+            UIActivity = activity;
+            DPIScaleFactor = dPIScaleFactor;
+            PeakLabels = new Dictionary<Peak, Tuple<PointF, LinearLayout>>();
+            AnchorMarkers = new List<Tuple<View, bool>>();
+            DropZones = new List<Tuple<RectF, int>>();
+            SelectedPeakAnchorMarkerIndex = -1;
+            ReadyToAcceptTouch = true;
+            MouseDownDone = true;
+        }
+
         /// <summary>
         /// Counts only entries that still have a label view. Entries emptied by HideAllPeakLabels
         /// are not counted.
@@ -401,9 +415,9 @@ namespace CalnoRen.Core.Plot
 
             // Determines which anchor marker is drawn at the left side of the plot
             bool leftIndexFirst = false;
-            if (direction == CurveDirection.Increasing)
+            if (direction == CurveDirection.Ascending)
                 leftIndexFirst = leftXValue <= rightXValue;
-            if (direction == CurveDirection.Decreasing)
+            if (direction == CurveDirection.Descending)
                 leftIndexFirst = leftXValue >= rightXValue;
 
             PointF leftLocation = PlotGeneratorUtils.ConvertAxisValuesToScreenCoordinates(peak.LeftX, peak.LeftY, curve.XAxis, curve.YAxis, CurvesGenerator.UIAdapter.Size, CurvesGenerator.UIAdapter.LeftAxisOffset, CurvesGenerator.UIAdapter.RightAxisOffset, CurvesGenerator.UIAdapter.TopAxisOffset, CurvesGenerator.UIAdapter.BottomAxisOffset);
@@ -720,9 +734,9 @@ namespace CalnoRen.Core.Plot
                 CurveDirection direction = SelectedPeak.Curve.XAxis.Direction;
 
                 bool leftIndexFirst = false;
-                if (direction == CurveDirection.Increasing)
+                if (direction == CurveDirection.Ascending)
                     leftIndexFirst = leftXValue <= rightXValue;
-                if (direction == CurveDirection.Decreasing)
+                if (direction == CurveDirection.Descending)
                     leftIndexFirst = leftXValue >= rightXValue;
 
                 int tappedIndex = isLeftMarker ? SelectedPeak.Peak.LeftIndex : SelectedPeak.Peak.RightIndex;

@@ -1,0 +1,44 @@
+// Stand-in for AndroidX.RecyclerView: the view, its adapter and holder types, and ItemTouchHelper's
+// drag start, as 001 calls them (no adapter is attached to a RecyclerView in the code, so nothing binds).
+using Android.Content;
+using Android.Util;
+using Android.Views;
+
+namespace AndroidX.RecyclerView.Widget
+{
+    public class RecyclerView : ViewGroup
+    {
+        public RecyclerView(Context context) : base(context) { }
+        public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
+
+        public abstract class Adapter : Java.Lang.Object
+        {
+            public abstract int ItemCount { get; }
+            public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
+            public abstract void OnBindViewHolder(ViewHolder holder, int position);
+            public event System.EventHandler Changed;
+            public void NotifyDataSetChanged() => Changed?.Invoke(this, System.EventArgs.Empty);
+            public void NotifyItemMoved(int fromPosition, int toPosition) => Changed?.Invoke(this, System.EventArgs.Empty);
+        }
+
+        public abstract class ViewHolder : Java.Lang.Object
+        {
+            protected ViewHolder(View itemView) { ItemView = itemView; }
+            public View ItemView { get; }
+        }
+
+        public abstract class LayoutManager : Java.Lang.Object { }
+    }
+
+    public class ItemTouchHelper : Java.Lang.Object
+    {
+        readonly Callback callback;
+        public ItemTouchHelper(Callback callback) { this.callback = callback; }
+
+        /// <summary>The row being dragged.</summary>
+        public RecyclerView.ViewHolder Dragging { get; private set; }
+        public void StartDrag(RecyclerView.ViewHolder viewHolder) => Dragging = viewHolder;
+
+        public abstract class Callback : Java.Lang.Object { }
+    }
+}

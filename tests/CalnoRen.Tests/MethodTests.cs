@@ -1,0 +1,131 @@
+using System;
+using System.IO;
+using System.Linq;
+using CalnoRen.DataFiles;
+using CalnoRen.Devices;
+using CalnoRen.Techniques;
+
+namespace CalnoRen.Tests;
+
+/// <summary>Jobs 1 and 2 of issue 9: creating and validating methods, method files.</summary>
+public class MethodTests
+{
+    private static LinearSweep MakeLsv(float begin, float end, float step, float scanrate)
+    {
+        var lsv = (LinearSweep)Method.FromMethodID(LinearSweep.MethodID);
+        lsv.ConditioningTime = 0f;
+        lsv.DepositionTime = 0f;
+        lsv.EquilibrationTime = 0f;
+        lsv.BeginPotential = begin;
+        lsv.EndPotential = end;
+        lsv.StepPotential = step;
+        lsv.Scanrate = scanrate;
+        return lsv;
+    }
+
+    [Fact]
+    public void CreateValidateAndEstimate_RefusesBeginPotentialOutOfRange()
+    {
+        Assert.IsType<CyclicVoltammetry>(Method.FromTechniqueNumber(5));
+        var caps = new EmStatPicoCapabilities();
+        var lsv = MakeLsv(-0.5f, 0.5f, 0.01f, 0.1f);
+
+        Assert.DoesNotContain(lsv.Validate(caps), e => e.IsFatal);
+        // 1 V at 0.1 V/s: about 10 s, one interval either way for the points rounding.
+        Assert.InRange(lsv.GetMinimumEstimatedMeasurementDuration(caps), 9.9f, 10.2f);
+
+        lsv.BeginPotential = 5f;
+        var error = Assert.Single(lsv.Validate(caps), e => e.IsFatal);
+        Assert.Equal(enumTechniqueParameter.BeginPotential, error.Parameter);
+        Assert.Equal(string.Format("E-begin is outside the maximum potential range of {0} V", caps.MaxPotential), error.Message);
+        Assert.True(lsv.HasValidationErrors(caps));
+    }
+
+    [Theory]
+    [InlineData(0)]
+    [InlineData(1)]
+    [InlineData(2)]
+    [InlineData(5)]
+    [InlineData(10)]
+    [InlineData(12)]
+    [InlineData(13)]
+    [InlineData(14)]
+    [InlineData(17)]
+    public void MethodIdOfEachTechnique_CreatesThatTechniqueAgain(int technique)
+    {
+        Method m = Method.FromTechniqueNumber(technique);
+        Method again = Method.FromMethodID(m.GetMethodID());
+        Assert.IsType(m.GetType(), again);
+        Assert.Equal(technique, again.Technique);
+    }
+
+    [Fact]
+    public void UnknownIdsAndNumbers_AreRefused()
+    {
+        Assert.Equal("Method ID unknown: LSV", Assert.Throws<Exception>(() => Method.FromMethodID("LSV")).Message);
+        Assert.Equal("Technique ID unknown: 16", Assert.Throws<Exception>(() => Method.FromTechniqueNumber(16)).Message);
+    }
+
+    [Fact]
+    public void PsmethodFile_SavedAndLoaded_KeepsTechniqueAndSettings()
+    {
+        var lsv = MakeLsv(-0.4f, 0.6f, 0.005f, 0.05f);
+        string path = Path.Combine(Path.GetTempPath(), "calnoren-" + Guid.NewGuid() + MethodFile2.Extension);
+        try
+        {
+            using (var writer = new StreamWriter(path))
+                MethodFile2.Serialize(lsv, writer);
+
+            Method loaded;
+            using (var reader = new StreamReader(path))
+                loaded = MethodFile.LoadAnyMethodFile(reader, path, false);
+
+            var back = Assert.IsType<LinearSweep>(loaded);
+            Assert.Equal(-0.4f, back.BeginPotential);
+            Assert.Equal(0.6f, back.EndPotential);
+            Assert.Equal(0.005f, back.StepPotential);
+            Assert.Equal(0.05f, back.Scanrate);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
+
+    [Fact]
+    public void PsmethodText_WithoutMethodName_IsRefused()
+    {
+        Assert.Throws<FormatException>(() => MethodFile2.Deserialize("NOTES=no method here\nBegin_E=0.1\n"));
+    }
+
+    /// <summary>An old scan method file: notes, technique, E0-E10, t0-t9 and the settings lines.</summary>
+    private static string OldScanMethodFile(int technique) =>
+        string.Join("\n", new[] { "first note", "second note", technique.ToString() }
+            .Concat(Enumerable.Repeat("0", 11))
+            .Concat(Enumerable.Repeat("0", 10))
+            .Concat(new[] { "0", "50", "0.001", "1E-06", "0.25", "0.05", "0.1", "2", "0", "0" }));
+
+    [Fact]
+    public void OldScanMethodFile_IsRead()
+    {
+        using var reader = new StreamReader(new MemoryStream(System.Text.Encoding.UTF8.GetBytes(OldScanMethodFile(0))));
+        MethodFile file = MethodFile.FromStream(reader, "old.pssm");
+
+        var lsv = Assert.IsType<LinearSweep>(Assert.IsType<ScanMethodFile>(file).Method);
+        Assert.Equal("first note" + Environment.NewLine + "second note", lsv.Notes);
+        Assert.Equal(0.25f, lsv.MinPeakHeight);
+        Assert.Equal(0.05f, lsv.MinPeakWidth);
+        Assert.Equal(2, lsv.SmoothLevel);
+        Assert.Equal(1000f, lsv.Ranging.MaximumCurrentRange.Factor);
+        Assert.Equal(1f, lsv.Ranging.MinimumCurrentRange.Factor);
+        Assert.False(lsv.CellOnAfterMeasurement);
+    }
+
+    [Fact]
+    public void OldMethodFile_WithoutTechniqueLine_IsRefused()
+    {
+        using var reader = new StreamReader(new MemoryStream(System.Text.Encoding.UTF8.GetBytes("note\nnote\nno number\n")));
+        var e = Assert.Throws<FormatException>(() => MethodFile.FromStream(reader, "old.txt"));
+        Assert.StartsWith("Missing technique ID", e.Message);
+    }
+}
