@@ -15,6 +15,13 @@ namespace CalnoRen.Comm
             public Mux8R2NotFoundException() : base("No MUX8R2 multiplexer found.") { }
         }
 
+        /// <summary>Reads bytes from a string of hex digits, two digits a byte.</summary>
+        private sealed class HexByteReader
+        {
+            public string HexString { get; set; } = string.Empty;
+            public byte ReadByte(int index) => System.Convert.ToByte(HexString.Substring(index, 2), 16);
+        }
+
         /// <summary>Which buffer a line is read from: the connection's own (BuffA) or a fresh read buffer (BuffB).</summary>
         protected enum ReturnBuffer { BuffA, BuffB }
 

@@ -168,7 +168,7 @@ namespace CalnoRen.Comm
                 // In one-board mux mode, a record beginning with 't' is popped before ProcessData
                 // runs. The count passed is the index of the first '*' plus one, so it covers that
                 // '*' as well.
-                if (meas.Method.MuxMethod == Method.EnumMuxMethod.OneBoard_MuxModeOn && buffer.Peek() == 't')
+                if (meas.Method.MuxMethod == MuxMethod.Alternatingly && buffer.Peek() == 't')
                 {
                     buffer.Pop(buffer.IndexOf('*', 0) + 1, 0);
                 }
@@ -324,7 +324,7 @@ namespace CalnoRen.Comm
                     offsetInMinutes = System.Buffers.Binary.BinaryPrimitives.ReverseEndianness(offsetInMinutes);
                 }
                 byte[] data = BitConverter.GetBytes(offsetInMinutes);
-                WriteRegister(141, data);
+                SetReg(141, data, -1);
             }
         }
 

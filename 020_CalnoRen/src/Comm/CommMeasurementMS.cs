@@ -121,6 +121,9 @@ namespace CalnoRen.Comm
         protected virtual void UnsubscribeEvents() { }
         protected virtual void UnsubscribeAsyncEvents() { }
 
+        /// <summary>Attaches the versus-OCP pre-measurement that runs before this one.</summary>
+        internal void SetSecondaryMeasurement(MeasureVersusOCPMS versusOCP) => VsOCP = versusOCP;
+
         #region helpers for the techniques
         /// <summary>Adds the channel to a title when the method runs on more than one mux channel.</summary>
         protected string AddTitleSuffix(string title, int channel)
