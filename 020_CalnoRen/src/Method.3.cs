@@ -499,12 +499,12 @@ namespace CalnoRen
         /// Checks each enabled trigger's output value against the lines the device can drive.
         /// </summary>
         /// <summary>
-        /// Corrosion techniques work with the electrode area; it must be positive.
+        /// The electrode area used in corrosion analysis cannot be negative (0 means not set).
         /// </summary>
         private IEnumerable<MethodError> ValidateCellSizeAndElectrodeArea(DeviceCapabilities capab)
         {
-            if (SupportsCorrosion && !(Area > 0))
-                yield return new MethodError("The electrode area must be larger than 0.", enumTechniqueParameter.None, true);
+            if (SupportsCorrosion && Area < 0)
+                yield return new MethodError("The electrode area cannot be negative.", enumTechniqueParameter.None, true);
         }
 
         IReadOnlyList<MethodError> ValidateTriggerOut(DeviceCapabilities cap)

@@ -284,12 +284,12 @@ namespace Android.App
         {
             if (IsFinishing) return;
             IsFinishing = true;
-            RunOnUiThread(() => ActivityManager.Finished(this));
+            MainThread.Post(() => ActivityManager.Finished(this));
         }
 
         public void InvalidateOptionsMenu() { if (optionsMenu != null) RunOnUiThread(() => OnPrepareOptionsMenu(optionsMenu)); }
         public void RequestPermissions(string[] permissions, int requestCode)
-            => RunOnUiThread(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(_ => Android.Content.PM.Permission.Granted).ToArray()));
+            => MainThread.Post(() => OnRequestPermissionsResult(requestCode, permissions, permissions.Select(_ => Android.Content.PM.Permission.Granted).ToArray()));
         public bool ShouldShowRequestPermissionRationale(string permission) => false;
     }
 

@@ -106,10 +106,13 @@ namespace Android
     {
         public static class Id
         {
-            public const int Content = 0x01020002;
             public const int TabHost = 0x01020012;
-            public const int Tabs = 0x01020013;
             public const int Home = 0x0102002c;
+        }
+
+        public static class Drawable
+        {
+            public const int StatNotifyError = 0x01080078;
         }
 
         public static class Layout

@@ -316,7 +316,6 @@ namespace Android.Views
 
         public static View Make(Type t, Context context)
         {
-            if (t.IsAbstract) t = typeof(View).IsAssignableFrom(typeof(Android.Widget.FrameLayout)) && t.IsAssignableFrom(typeof(Android.Widget.FrameLayout)) ? typeof(Android.Widget.FrameLayout) : t;
             var c1 = t.GetConstructor(new[] { typeof(Context) });
             if (c1 != null) return (View)c1.Invoke(new object[] { context });
             var c2 = t.GetConstructor(new[] { typeof(Context), typeof(IAttributeSet) });

@@ -71,37 +71,37 @@ namespace CalnoRen.Comm
             // Each optional array is only made when the method script really measures that
             // variable, so packets for unmeasured values find a null array and the guarded Adds
             // skip them.
-            List<string> values = Method.GetUnusualMeasuredValues(Conn.Capabilities as MethodScriptDeviceCapabilities);
+            List<string> values = Method.GetMSVariableNames(Conn.Capabilities as MethodScriptDeviceCapabilities);
 
             if (values.Contains(Parameters.PotentialVariable))
             {
                 // Falls back to a default property name when the suffixed title is empty.
-                clientDataRE = string.IsNullOrEmpty(_reEtcData) ? new DataArrayPotentials(reProp, DataArrayType.PotentialExtraRE) : new DataArrayPotentials(_reEtcData, DataArrayType.PotentialExtraRE);
-                DataSet.SetArray(DataArrayType.PotentialExtraRE, clientDataRE, false);
+                clientDataRE = string.IsNullOrEmpty(_reEtcData) ? new DataArrayPotentials("E", DataArrayType.PotentialExtraRE) : new DataArrayPotentials(_reEtcData, DataArrayType.PotentialExtraRE);
+                DataSet.AddArray(DataArrayType.PotentialExtraRE, clientDataRE, false);
             }
 
             if (values.Contains(Parameters.CurrentVariable))
             {
-                _dcData = string.IsNullOrEmpty(_reCurrentDCData) ? new DataArrayCurrents(iProp, DataArrayType.DCCurrent) : new DataArrayCurrents(_reCurrentDCData, DataArrayType.DCCurrent);
-                DataSet.SetArray(DataArrayType.DCCurrent, _dcData, false);
+                _dcData = string.IsNullOrEmpty(_reCurrentDCData) ? new DataArrayCurrents("I", DataArrayType.DCCurrent) : new DataArrayCurrents(_reCurrentDCData, DataArrayType.DCCurrent);
+                DataSet.AddArray(DataArrayType.DCCurrent, _dcData, false);
             }
 
             if (values.Contains(Parameters.ExtraVariable))
             {
-                _extraDataEac = string.IsNullOrEmpty(extraETitle2) ? new DataArrayPotentials(reProp, DataArrayType.Eac) : new DataArrayPotentials(extraETitle2, DataArrayType.Eac);
-                DataSet.SetArray(DataArrayType.Eac, _extraDataEac, false);
+                _extraDataEac = string.IsNullOrEmpty(extraETitle2) ? new DataArrayPotentials("E", DataArrayType.Eac) : new DataArrayPotentials(extraETitle2, DataArrayType.Eac);
+                DataSet.AddArray(DataArrayType.Eac, _extraDataEac, false);
             }
 
             if (values.Contains(Parameters.RealImpedanceVariable))
             {
                 _rez = new DataArray(_reImpData, new Units.RealAdmittanceUnit(), DataArrayType.YRe);
-                DataSet.SetArray(DataArrayType.YRe, _rez, false);
+                DataSet.AddArray(DataArrayType.YRe, _rez, false);
             }
 
             if (values.Contains(Parameters.ImaginaryImpedanceVariable))
             {
                 _imz = new DataArray(_imImpData, new Units.ImaginaryAdmittanceUnit(), DataArrayType.YIm);
-                DataSet.SetArray(DataArrayType.YIm, _imz, false);
+                DataSet.AddArray(DataArrayType.YIm, _imz, false);
             }
 
             LiveCurves[0].Title = AddTitleSuffix(Method.ToShortString() + ": Current", channel);

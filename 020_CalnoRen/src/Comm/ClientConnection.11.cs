@@ -32,7 +32,7 @@ namespace CalnoRen.Comm
         {
             if (buffer == null)
             {
-                buffer = GetOutputBuffer();
+                buffer = GetBuffer();
             }
             // The stopwatch is an instance field shared with WaitForChar, so only one timed read
             // per connection can run at a time.
@@ -42,7 +42,7 @@ namespace CalnoRen.Comm
             {
                 // The buffer is refilled only once it already holds more than MinimumLen chars;
                 // below that, PeekAsync alone drives the read.
-                if (buffer.Content.Length > MinimumLen)
+                if (buffer.CharsInBuffer > MinimumLen)
                 {
                     await buffer.FillBufferAsync(); // make sure local is most recent received for assessment below.
                 }
@@ -108,7 +108,7 @@ namespace CalnoRen.Comm
                 // The command has to be issued first; the reply is then read as 8 chars within
                 // 1000 ms.
                 await RemoteControlAsync('i');
-                var answer = await this.RemoteProcedureCallAsync('i', 8, 1000, true, null);
+                var answer = await this.ReadPacketWithTimeoutAsync('i', 8, 1000, true, null);
                 long decoded = HexToDec(answer);
 
                 // The low 16 bits must equal 0x3B9B for the reply to count as the new protocol;
@@ -153,9 +153,9 @@ namespace CalnoRen.Comm
         /// <returns>The response.</returns>
         private async Task<string> SendCommandAsync(char command, int argument)
         {
-            await this.PrepareRemoteCommandAsync(command);
+            await this.RemoteControlAsync(command);
             // The reply is read with a fixed 500 ms timeout, and a timeout is reported.
-            return await this.RemoteProcedureCallAsync(command, argument, 500, true, null);
+            return await this.ReadPacketWithTimeoutAsync(command, argument, 500, true, null);
         }
 
         /// <summary>

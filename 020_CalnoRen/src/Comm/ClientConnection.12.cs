@@ -24,14 +24,14 @@ namespace CalnoRen.Comm
             List<int> values = new List<int>();
             do
             {
-                int current = await cqe().PeekAsync();
+                int current = await GetBuffer().PeekAsync();
                 // An item is taken only when its delimiter and all offset characters after it are
                 // already buffered; otherwise the loop ends, even if more data is still to come.
-                if (current == delimiter && cqe().CharsInBuffer > offset)
+                if (current == delimiter && GetBuffer().CharsInBuffer > offset)
                 {
                     // Pops the delimiter plus offset characters, then drops the delimiter, so
                     // offset 4 gives four hex digits per value.
-                    string rawText = await cqe().PopAsync(offset + 1, 0);
+                    string rawText = await GetBuffer().PopAsync(offset + 1, 0);
                     string hexText = rawText.Substring(1);
                     values.Add(Convert.ToInt32(HexToDec(hexText)));
                 }
@@ -59,7 +59,7 @@ namespace CalnoRen.Comm
 
         internal async Task SetAuxiliaryPotentialAsync(float potential)
         {
-            __n085caf76665757266b807ef5(potential);
+            SetStoredFloat(potential);
             int raw = Capabilities.DACAuxiliary.ToRaw(potential, true);
             // Sends the raw DAC value as two bytes, low then high; raw 0x1234 goes out as 0x34 and
             // 0x12. Bits above 16 are dropped.

@@ -9,8 +9,8 @@ namespace CalnoRen.Comm
         {
             // Checked for null first so that starting a measurement with no listeners attached
             // does nothing instead of failing.
-            if (MeasurementStarted != null)
-                await MeasurementStarted.InvokeAsync(this, measurement);
+            if (activeMeasurementHandler != null)
+                await activeMeasurementHandler.InvokeAsync(this, measurement);
         }
         public async Task RemoteControlAsync(char controlCode)
         {
@@ -22,7 +22,7 @@ namespace CalnoRen.Comm
             // from this task alone whether the command was sent.
             try
             {
-                await SerialWriteAsync(command, _writeSettings);
+                await WriteMessageAsync(command);
             }
             catch (Exception ex)
             {
@@ -35,12 +35,12 @@ namespace CalnoRen.Comm
         }
         public async Task<string> ReadStringAsync(char startCode, char endCode, bool includeTerminator)
         {
-            return await ReadDelimitedStringAsync(startCode, endCode, _timeOutInMilliSeconds, true, null, includeTerminator);
+            return await ReadResponseWithTimeoutAsync(startCode, endCode, _timeOutInMilliSeconds, true, null, includeTerminator);
         }
         public async Task PollUntilIdleAsync()
         {
             // Loops until PollAsync returns false.
-            while (await PollAsync(null))
+            while (await TryProcessMessageAsync(null))
             {
             }
         }
@@ -53,7 +53,7 @@ namespace CalnoRen.Comm
         }
         public async Task<float> QueryAUXInputAsync(int channel)
         {
-            long rawValue = await ReadChannelRawAsync(Capabilities.ChannelAUX);
+            long rawValue = await ReadRawAdcAsync(Capabilities.ChannelAUX);
             return (int)rawValue;
         }
     }

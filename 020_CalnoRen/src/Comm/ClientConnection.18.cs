@@ -68,7 +68,7 @@ namespace CalnoRen.Comm
             // A leadByte above 16 is rejected before anything is sent to the instrument.
             if (leadByte > 16) throw new Exception("ERR_aepp_num_bytes_remote_control_read");
 
-            await RemoteControlReadResponseAsync('E', 0, 500);
+            await ReadPacketWithTimeoutAsync('E', 0, 500, true, null);
 
             // For example, packedValue 0xABCD splits into a high byte of 0xAB and a low byte of
             // 0xCD.
@@ -81,13 +81,13 @@ namespace CalnoRen.Comm
 
             if (code.Length != 7) throw new ArgumentException("result");
 
-            await RemoteControlConfirmAsync(code);
+            await SendCommandAsync(code);
         }
 
         async Task<bool> PopMessageRCAsync(Buffer buffer, long timeoutMs, char terminator, bool throwOnTimeout)
         {
             if (buffer == null)
-                buffer = BufferCreate();
+                buffer = GetBuffer();
             // The timeout is measured from the start of this call, not per buffer fill.
             _stopwatch.Restart();
             while (true)

@@ -126,15 +126,17 @@ namespace CalnoRen.Comm
         /// <summary>
         /// Put the connected device into download mode. This allows us to upgrade the firmware of devices
         /// that were shipped with old firmware and where the in-application upgrade isn't possible.
-        /// Deprecated, use static equivalent <see cref="Device.EnterDownloadMode(enumDeviceType)"/>
+        /// Deprecated, use <see cref="Device.SetDownloadModeSettings(enumDeviceType)"/>
         /// </summary>
         public bool EnterDownloadMode()
         {
-            return Device.EnterDownloadMode(DeviceType);
+            Device.SetDownloadModeSettings(DeviceType);
+            return Device.InDownloadMode;
         }
         public virtual async Task<bool> EnterDownloadModeAsync()
         {
-            return Device.EnterDownloadMode(DeviceType);
+            Device.SetDownloadModeSettings(DeviceType);
+            return Device.InDownloadMode;
         }
 
         /// <summary>
@@ -251,7 +253,7 @@ namespace CalnoRen.Comm
             string val = ReadPacketWithTimeout(character, size, _timeOutInMilliSeconds, true, buffer);
             return val;
         }
-        internal async Task<string> ReadPacketAsync(char character, int size, Buffer buffer)
+        internal async Task<string> ReadPacketAsync(char character, int size, Buffer buffer = null)
         {
             string val = await ReadPacketWithTimeoutAsync(character, size, _timeOutInMilliSeconds, true, buffer);
             return val;
@@ -526,7 +528,7 @@ namespace CalnoRen.Comm
                         // index 19 of the 20 characters after the marker.
                         if (buffer.CharsInBuffer > 20) //character count of the status package
                         {
-                            if (DeviceType != enumDeviceType.NotAvailable)
+                            if (DeviceType != enumDeviceType.None)
                             {
                                 Status status = ParseStatusPacket(buffer.Pop(21, 0).Substring(1));
                                 RaiseStatus(new StatusEventArgs(status));

@@ -97,7 +97,7 @@ namespace CalnoRen.Comm
             // 13 characters and 5 channels give 21.
             int numBytes = 4 * channelCount + 1;
 
-            var test = await CommAsync('N', numBytes, 3000).ConfigureAwait(false);
+            var test = await ReadResponseAsync('N', numBytes, 3000).ConfigureAwait(false);
 
             // Channel 0 is taken as unsigned, with no sign folding. On EmstatCapabilities the ADC
             // offset is added to it as well.
@@ -466,7 +466,7 @@ namespace CalnoRen.Comm
         /// <exception cref="TimeoutException">if the instrument does not respond within the timeout</exception>
         public virtual async Task<string> GetCurrentMethodAsync()
         {
-            await StrictSendCommandAsync(ResourceStrings.awe(-932514321)).ConfigureAwait(false);
+            await SendCommandAsync(ResourceStrings.awe(-932514321)).ConfigureAwait(false);
             string test = await GetResponseAsync('K', '*', true).ConfigureAwait(false);
             return test;
         }
@@ -505,8 +505,8 @@ namespace CalnoRen.Comm
             // failure or a real version 0.
             try
             {
-                await CommAsync('L', 0, 5000).ConfigureAwait(false);
-                await StrictSendCommandAsync(methodVersionString).ConfigureAwait(false);
+                await ReadResponseAsync('L', 0, 5000).ConfigureAwait(false);
+                await SendCommandAsync(methodVersionString).ConfigureAwait(false);
 
                 methodversion = (ushort)HexToDec(await GetResponseAsync('k', 4).ConfigureAwait(false));
             }
@@ -627,7 +627,7 @@ namespace CalnoRen.Comm
                 hasHWMux = SupportsRemoteCommand('i');
                 if (hasHWMux)
                 {
-                    RemoteControl('i');
+                    RemoteControl('i', 0);
                     res = HexToDec(ReadPacketWithTimeout('i', 8, _timeOutInMilliSeconds, true, null));
                     // Protocol mux is accepted only when the low 16 bits of the reply equal this
                     // value. The upper 16 bits are then the channel count, so (8 << 16) | 15291
@@ -772,7 +772,7 @@ namespace CalnoRen.Comm
             StringBuilder Sendval = new StringBuilder();
             try
             {
-                await SendCommandAsync('l').ConfigureAwait(false);
+                await SendCommandAsync("l").ConfigureAwait(false);
             }
             catch (TimeoutException)
             {
@@ -786,7 +786,7 @@ namespace CalnoRen.Comm
             }
 
             Sendval.Append('*');
-            await StrictSendCommandAsync(Sendval.ToString()).ConfigureAwait(false);
+            await SendCommandAsync(Sendval.ToString()).ConfigureAwait(false);
 
             return true;
         }
@@ -837,7 +837,7 @@ namespace CalnoRen.Comm
                 case (0x01):
                     return ((await ReadDigitalLineD0Async().ConfigureAwait(false)) ? bitmask : (uint)0);
                 case (0x02):
-                    return ((await ReadDigitalLineD1Async().ConfigureAwait(false)) ? bitmask : (uint)0);
+                    return ((await Task.Run(ReadDigitalLineD1).ConfigureAwait(false)) ? bitmask : (uint)0);
                 default:
                     throw new NotSupportedException(string.Format(ResourceStrings.awe(-932517090), (object)ResourceStrings.awe(-932514389), (object)bitmask));
             }
@@ -845,7 +845,7 @@ namespace CalnoRen.Comm
 
         public virtual async Task<bool> ReadDigitalLineD0Async()
         {
-            await SendCommandAsync('r').ConfigureAwait(false);
+            await SendCommandAsync("r").ConfigureAwait(false);
             return (await GetResponseAsync('r', 4).ConfigureAwait(false)).Substring(0, 2).Equals(ResourceStrings.awe(-932514395));
         }
 

@@ -407,13 +407,13 @@ namespace CalnoRen.Comm
         protected virtual void SetDefaultInstrumentState()
         {
             // Digital output is switched off before the external output is set to 0 V.
-            SetDigitalOutput(EnumigialOut.off);
+            SetDigitalOutput(0);
             SetExternalOutput(0f);
         }
 
         protected virtual async Task SetDefaultInstrumentStateAsync()
         {
-            SetDigitalOutput(EnumigialOut.off);
+            SetDigitalOutput(0);
             await SetExternalOutputAsync(0f);
 
         }

@@ -27,7 +27,7 @@ namespace CalnoRen.Comm
             if (this is ClientConnectionPS4)
             {
                 string techniques = await (this as ClientConnectionPS4).GetSupportedTechniquesAsync();
-                this.supportedTechniques = this.cqy(techniques);
+                this.supportedTechniques = this.ParseTechniqueCodes(techniques);
                 return this.supportedTechniques;
             }
 
@@ -38,7 +38,7 @@ namespace CalnoRen.Comm
             try
             {
                 string configuration = await this.ReadResponseAsync('C', (char)0x2A, true);
-                this.supportedTechniques = this.cqy(configuration);
+                this.supportedTechniques = this.ParseTechniqueCodes(configuration);
             }
             catch (UnknownCommandException)
             {
@@ -60,7 +60,7 @@ namespace CalnoRen.Comm
 
         private async Task<bool> WaitResponseAsync(char commandCode, Buffer replyBuffer)
         {
-            return await this.cql(commandCode, this._timeOutInMilliSeconds, true, replyBuffer);
+            return await this.TryWaitForCharAsync(commandCode, this._timeOutInMilliSeconds, true, replyBuffer);
         }
 
         private async Task RunActionAsync(System.Action action)

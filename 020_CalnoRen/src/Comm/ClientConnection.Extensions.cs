@@ -261,7 +261,8 @@ namespace CalnoRen.Comm
         /// <returns></returns>
         private bool EnterDownloadModeInternal()
         {
-            return this.Device.EnterDownloadMode(this.DeviceType);
+            this.Device.SetDownloadModeSettings(this.DeviceType);
+            return this.Device.InDownloadMode;
         }
     }
 }

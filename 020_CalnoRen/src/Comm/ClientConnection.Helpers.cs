@@ -12,6 +12,9 @@ namespace CalnoRen.Comm
             public NoMuxChannelsEnabled(ClientConnection connection) : base("No multiplexer channel is enabled.") { }
         }
 
+        /// <summary>Raised (async) when communication fails.</summary>
+        private AsyncEventHandler OnCommErrorAsync;
+
         /// <summary>Analog inputs of the instrument by signal.</summary>
         public enum AnalogInSignal { E = 0 }
 
@@ -40,6 +43,27 @@ namespace CalnoRen.Comm
         /// <summary>Reads the reply to a command sent before, from code up to the terminator.</summary>
         protected Task<string> GetResponseAsync(char code, char terminator, bool throwTimeoutExceptions)
             => ReadResponseAsync(code, terminator, throwTimeoutExceptions);
+    }
+
+    /// <summary>The instrument does not know the command it was sent.</summary>
+    public class UnknownCommandException : CommException
+    {
+        public UnknownCommandException() { }
+        public UnknownCommandException(string message) : base(message) { }
+    }
+
+    /// <summary>Optional instrument features.</summary>
+    internal enum DeviceFeatures
+    {
+        /// <summary>The potential is set through the 'd' command.</summary>
+        DPotControl,
+    }
+
+    internal static class DeviceFeatureExtensions
+    {
+        /// <summary>Whether the instrument lists the remote command the feature is driven by.</summary>
+        internal static bool HasFeature(this Devices.DeviceCapabilities capabilities, DeviceFeatures feature) =>
+            feature == DeviceFeatures.DPotControl && (capabilities.SupportedRemoteCommands ?? string.Empty).IndexOf('d') != -1;
     }
 
     internal static class ProtocolTextExtensions

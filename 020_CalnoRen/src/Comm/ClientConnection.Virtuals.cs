@@ -12,9 +12,6 @@ namespace CalnoRen.Comm
     /// </summary>
     public partial class ClientConnection
     {
-        public virtual Task SetConfigurationAsync(EnumMode cellMode, bool isCellOn, CurrentRange currentRange, PotentialRange potentialRange) => throw new NotSupportedException("SetConfigurationAsync is not supported by this instrument.");
-        public virtual Task<bool> GetBootloaderStatusAsync() => throw new NotSupportedException("GetBootloaderStatusAsync is not supported by this instrument.");
-        public virtual Task WriteDebugMessageAsync(string message) => throw new NotSupportedException("WriteDebugMessageAsync is not supported by this instrument.");
         public virtual void SetSerial(DeviceSerialV2 serial) => throw new NotSupportedException("SetSerial is not supported by this instrument.");
         public virtual Task SetSerialAsync(DeviceSerialV2 serial) => throw new NotSupportedException("SetSerialAsync is not supported by this instrument.");
         public virtual string GetSupportedCommands() => throw new NotSupportedException("GetSupportedCommands is not supported by this instrument.");
@@ -66,18 +63,12 @@ namespace CalnoRen.Comm
         public virtual Task WriteDeviceFileAsync(string path, string file, bool appendInternalStorageMeasurementMethodDelimiter = true) => throw new NotSupportedException("WriteDeviceFileAsync is not supported by this instrument.");
         public virtual Measurement LoadDeviceFile(DeviceFile file) => throw new NotSupportedException("LoadDeviceFile is not supported by this instrument.");
         protected virtual ValueTuple<string, string> SplitDeviceFileContents(DeviceFile file) => throw new NotSupportedException("SplitDeviceFileContents is not supported by this instrument.");
-        public virtual Task<DeviceFile> FileDownload(string filename) => throw new NotSupportedException("FileDownload is not supported by this instrument.");
         public virtual void SetMode(uint value) => throw new NotSupportedException("SetMode is not supported by this instrument.");
         public virtual uint GetMode() => throw new NotSupportedException("GetMode is not supported by this instrument.");
         public virtual void SetSineFreq(float freq) => throw new NotSupportedException("SetSineFreq is not supported by this instrument.");
         public virtual void SetMDAC(float fac) => throw new NotSupportedException("SetMDAC is not supported by this instrument.");
         public virtual void SetReadInterval(uint timeMS) => throw new NotSupportedException("SetReadInterval is not supported by this instrument.");
         public virtual Task SetReadIntervalAsync(uint timeMS) => throw new NotSupportedException("SetReadIntervalAsync is not supported by this instrument.");
-        internal virtual Task cyr(float voltage) => throw new NotSupportedException("cyr is not supported by this instrument.");
-        internal virtual Task<uint> cqn() => throw new NotSupportedException("cqn is not supported by this instrument.");
-        internal virtual Task cqo(string prefix, string command, bool isEnabled) => throw new NotSupportedException("cqo is not supported by this instrument.");
-        internal virtual Task<uint> cxz() => throw new NotSupportedException("cxz is not supported by this instrument.");
-        internal virtual Task<byte[]> cyo() => throw new NotSupportedException("cyo is not supported by this instrument.");
         public virtual uint GetHWRevision() => throw new NotSupportedException("GetHWRevision is not supported by this instrument.");
         public virtual Task<uint> GetHWRevisionAsync() => throw new NotSupportedException("GetHWRevisionAsync is not supported by this instrument.");
         public virtual string GetSupportedTechniques() => throw new NotSupportedException("GetSupportedTechniques is not supported by this instrument.");

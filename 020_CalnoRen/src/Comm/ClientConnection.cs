@@ -64,7 +64,7 @@ namespace CalnoRen.Comm
         private float bipotPotential = 0f;
         private EnumCalnoRenBipotMode bipotMode = EnumCalnoRenBipotMode.constant;
         private double lastBipotCurrentRead = 0d;
-        private AuxiliaryInputType auxInput = new AuxiliaryInputType();
+        private AuxiliaryInputType auxInput = new AuxiliaryInputType(true, string.Empty, string.Empty, 0f, 1f, null);
         private CommManager.DeviceState state = CommManager.DeviceState.Idle;
         /// <summary>
         /// Count and maximum are both 1, so at most one caller holds it at a time.
@@ -169,9 +169,9 @@ namespace CalnoRen.Comm
                 // ID string is overwritten.
                 if (Capabilities is CalnoRenCapabilities emstat2 && !Supports10mA())
                 {
-                    emstat2.MaximumCurrentRange = CurrentRange.GetRanges(CurrentRanges.cr1nA,
+                    emstat2.MaximumCurrentRange = CurrentRange.GetRanges(new[] { CurrentRanges.cr1nA,
                             CurrentRanges.cr10nA, CurrentRanges.cr100nA, CurrentRanges.cr1uA, CurrentRanges.cr10uA,
-                            CurrentRanges.cr100uA, CurrentRanges.cr1mA);
+                            CurrentRanges.cr100uA, CurrentRanges.cr1mA });
                     ((CalnoRenCapabilities)Capabilities).DeviceID = "EmStat2-1"; //Change the device ID string, do not want it to be emstat2.1 
                 }
 
@@ -532,7 +532,7 @@ namespace CalnoRen.Comm
             {
                 // Never returns null. When unset, a fresh instance is returned but not stored, so
                 // changes made to it are not kept.
-                return auxInput ?? new AuxiliaryInputType();
+                return auxInput ?? new AuxiliaryInputType(true, string.Empty, string.Empty, 0f, 1f, null);
             }
             set
             {

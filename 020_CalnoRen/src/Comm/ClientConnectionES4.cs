@@ -154,14 +154,14 @@ namespace CalnoRen.Comm
             ((EmStat4CommonCapabilities)Capabilities).PotentialMonitorSamplingPeriod_us = resp.Last();
 
             //Handle device specific capabilities
-            if (this._deviceSerial != null && (this._deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUX16 || this._deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUX16R2 || this._deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUX8R3 || this._deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUX8R4))
+            if (this._deviceSerial != null && (this._deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUX16 || this._deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUX16R2 || this._deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUX8R3 || this._deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUX8R4))
             {
                 // For the MUX16 and MUX8 serial types this replaces the base averaging period with
                 // a fixed 6 µs. It also limits MuxModels to the single MUX8R2 entry.
                 Capabilities.AverageCurrentSamplingPeriod_us = 6f;
                 ((EmStat4CommonCapabilities)Capabilities).MuxModels = new MuxModel[] { MuxModel.MUX8R2 };
             }
-            else if (this._deviceSerial != null && (this._deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUXBoard || this._deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUXBoard))
+            else if (this._deviceSerial != null && (this._deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUXBoard || this._deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUXBoard))
             {
                 // The digital line masks are overwritten only when the query succeeds. Otherwise
                 // the values already held in DeviceCapabilities stay in place.
@@ -231,12 +231,12 @@ namespace CalnoRen.Comm
             ((EmStat4CommonCapabilities)Capabilities).PotentialMonitorSamplingPeriod_us = resp.Last();
 
             //Handle device specific capabilities
-            if (_deviceSerial != null && (_deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUX16 || _deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUX16R2 || _deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUX8R3 || this._deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUX8R4))
+            if (_deviceSerial != null && (_deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUX16 || _deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUX16R2 || _deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUX8R3 || this._deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUX8R4))
             {
                 Capabilities.AverageCurrentSamplingPeriod_us = 6f;
                 ((EmStat4CommonCapabilities)Capabilities).MuxModels = new MuxModel[] { MuxModel.MUX8R2 };
             }
-            else if (_deviceSerial != null && (_deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUXBoard || _deviceSerial.Type == DeviceSerialV3.DeviceTypeSerialV3.MUXBoard))
+            else if (_deviceSerial != null && (_deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUXBoard || _deviceSerial.Type == (int)DeviceSerialV3.DeviceTypeSerialV3.MUXBoard))
             {
                 // Item1 reports success, and Item2/Item3 carry the control and supported masks.
                 // They are applied only when Item1 is true.
@@ -403,7 +403,7 @@ namespace CalnoRen.Comm
             base.SetAutoRun(autoRun);
 
             //The code is slow because it's doing a flash write operation in the scripting coprocessor.
-            WriteRegister((byte)ES4Reg.REG_NVM_COMMIT, 0x1234ABCD, 5000);
+            SetReg((byte)ES4Reg.REG_NVM_COMMIT, 0x1234ABCDu, 5000);
         }
 
         public async override Task SetAutoRunAsync(bool autoRun)
@@ -413,7 +413,7 @@ namespace CalnoRen.Comm
             await base.SetAutoRunAsync(autoRun);
 
             //The code is slow because it's doing a flash write operation in the scripting coprocessor.
-            await WriteRegisterAsync((byte)ES4Reg.REG_NVM_COMMIT, 0x1234ABCD, 5000);
+            await SetRegAsync((byte)ES4Reg.REG_NVM_COMMIT, 0x1234ABCDu, 5000);
         }
         public override void ReloadData()
         {

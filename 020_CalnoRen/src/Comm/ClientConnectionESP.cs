@@ -40,7 +40,7 @@ namespace CalnoRen.Comm
                         DeviceCapabilities.SetDigitalOutputLineMask(highSpeedModes);
                     }
                 }
-                SetDataRateSpeed(device.MaxIncomingRate);
+                SetDataRateSpeed((ulong)device.MaxIncomingRate);
 
                 // Both prefixes are needed because StartsWith("EmStatPico") does not match names
                 // beginning with "Multi".
@@ -101,7 +101,7 @@ namespace CalnoRen.Comm
                         DeviceCapabilities.SetDigitalOutputLineMask(hiSpeedModes);
                     }
                 }
-                await SetDataRateSpeedAsync(device.MaxIncomingRate);
+                await SetDataRateSpeedAsync((ulong)device.MaxIncomingRate);
 
                 if (Device.ToString().StartsWith("EmStatPico", StringComparison.OrdinalIgnoreCase) ||
                     Device.ToString().StartsWith("MultiEmStatPico", StringComparison.OrdinalIgnoreCase))

@@ -36,11 +36,11 @@ namespace CalnoRen.Comm
             catch { }
 
             // The supported line modes are stored only when the query succeeds. Otherwise
-            // ClientInfo keeps its existing values.
+            // DeviceCapabilities keeps its existing values.
             if (TryGetSupportedDigitalLineModes(out uint supportedLineModes, out uint supportedPolarities))
             {
-                ClientInfo.SupportedLineModes = supportedLineModes;
-                ClientInfo.SupportedPolarities = supportedPolarities;
+                DeviceCapabilities.SupportedLineModes = supportedLineModes;
+                DeviceCapabilities.SupportedPolarities = supportedPolarities;
             }
 
             // The instrument state is reset last, after the file system and line-mode steps.
@@ -106,11 +106,11 @@ namespace CalnoRen.Comm
             catch { }
 
             (bool success, uint supportedLineModes, uint supportedPolarities) = await TryGetSupportedDigitalLineModesAsync();
-            // ClientInfo is updated only when the query reports success.
+            // DeviceCapabilities is updated only when the query reports success.
             if (success)
             {
-                ClientInfo.SupportedLineModes = supportedLineModes;
-                ClientInfo.SupportedPolarities = supportedPolarities;
+                DeviceCapabilities.SupportedLineModes = supportedLineModes;
+                DeviceCapabilities.SupportedPolarities = supportedPolarities;
             }
 
             // The reset runs last, matching the synchronous constructor.
@@ -200,7 +200,7 @@ namespace CalnoRen.Comm
             if (value != 0)
             {
                 string msg = value.ToString("08X");
-                throw InvalidMethodScriptException.MethodScriptValidationError(msg);
+                throw InvalidMethodScriptException.MethodScriptValidationError(msg, string.Empty);
             }
         }
 
@@ -451,9 +451,9 @@ namespace CalnoRen.Comm
             }
             s1 += "\n";
 
-            SendCommand(s1);
+            WriteMessage(s1);
             // The reply is read up to the newline and decoded from hex before decryption.
-            string response = ReadUntil('a', '\n', true);
+            string response = ReadResponse('a', '\n', true);
             byte[] bytes = ClientConnection.FromHex(response);
             // The decrypted reply must hold at least 24 bytes: the first 16 echo the nonce that
             // was sent and the next 8 are the instrument key.
@@ -497,7 +497,7 @@ namespace CalnoRen.Comm
             s1 += "\n";
             await SendCommandAsync(s1);
 
-            string response = await ReadUntilAsync('a', '\n', true);
+            string response = await ReadResponseAsync('a', '\n', true);
             byte[] bytes = ClientConnection.FromHex(response);
             // The reply has the same layout as in GetLicence: a 16-byte nonce echo followed by an
             // 8-byte big-endian key.
@@ -566,7 +566,7 @@ namespace CalnoRen.Comm
         {
             CurrentRange cr;
 
-            string metaDataLine = GetMetaDataLine(pckContents, MethodScriptDeviceCapabilities.MetaDataType.GainOffset); // Read meta data containing gain/offset info
+            string metaDataLine = FindMetaField(pckContents, MethodScriptDeviceCapabilities.MetaFieldIndex.ADC_RANGE_BIT); // Read meta data containing gain/offset info
 
             // The gain/offset metadata must be exactly 3 characters. Character 1 is the offset and
             // character 2 is the range index, each one hex digit.
@@ -580,8 +580,8 @@ namespace CalnoRen.Comm
                 // slot 0. For example, "x10" maps to slot 0, "x00" to slot 1 and "x13" to slot 4.
                 if (IntID == 0 && offset == 1) { IntID = 0; } else { IntID++; }
 
-                // The slot must exist in ClientInfo.CurrentRanges. An index past its end throws.
-                cr = ClientInfo.CurrentRanges[IntID];
+                // The slot must exist in DeviceCapabilities.CurrentRanges. An index past its end throws.
+                cr = DeviceCapabilities.CurrentRanges[IntID];
                 cr.SetOffset(offset);
             }
             else
@@ -603,10 +603,10 @@ namespace CalnoRen.Comm
         {
             // The timeout allows 1 s, plus the settling time converted to ms, plus the sampling
             // time. For example, settling 0.5 s with sampling 200 ms gives 1700 ms.
-            string s = StartGetterMethodScript(new PotentialMeasurementScript(ClientInfo, id, settlingTime, samplingTimeMs).ToString(), 1000 + (int)(settlingTime * 1000) + samplingTimeMs, false, 500);
+            string s = StartGetterMethodScript(new PotentialMeasurementScript(DeviceCapabilities, id, settlingTime, samplingTimeMs).ToString(), 1000 + (int)(settlingTime * 1000) + samplingTimeMs, false, 500);
             // The first and last characters of the reply are dropped before parsing, so the reply
             // must be at least 2 characters long.
-            ExtractDataFromAcqChannelLine(id, new string[] { s.Substring(1, s.Length - 2) }, out VoltageReading vr, ReadingStatus.Unknown, 1);
+            ReadPotential2(new string[] { s.Substring(1, s.Length - 2) }, out VoltageReading vr, ReadingStatus.Unknown, id, 1);
             return (float)vr.Value;
         }
 
@@ -619,10 +619,10 @@ namespace CalnoRen.Comm
         {
             // The timeout is computed the same way as in ReadAcqChannel, e.g. settling 1 s with no
             // sampling time gives 2000 ms.
-            string s = StartGetterMethodScript(new PotentialMeasurementScript(ClientInfo, MethodScriptDeviceCapabilities.PckIDs.CURRENT_BIPOT, settlingTime, samplingTimeMs).ToString(), 1000 + (int)(settlingTime * 1000) + samplingTimeMs, false, 500);
+            string s = StartGetterMethodScript(new PotentialMeasurementScript(DeviceCapabilities, MethodScriptDeviceCapabilities.PckIDs.CURRENT_BIPOT, settlingTime, samplingTimeMs).ToString(), 1000 + (int)(settlingTime * 1000) + samplingTimeMs, false, 500);
             // The reply is trimmed of its first and last characters. The current is taken in range
             // units and narrowed to float.
-            ExtractDataFromCurrentLine(new string[] { s.Substring(1, s.Length - 2) }, out CurrentReading cr, ReadingStatus.Unknown, 1);
+            ReadCurrentById(new string[] { s.Substring(1, s.Length - 2) }, out CurrentReading cr, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.CURRENT_BIPOT, 1);
             return (float)cr.ValueInRange;
         }
 
@@ -633,9 +633,9 @@ namespace CalnoRen.Comm
         public override double ReadBiPotCurrent()
         {
             // This uses a fixed 2500 ms timeout, with no settling time to add.
-            string s = StartGetterMethodScript(new BipotCurrentScript(ClientInfo).ToString(), 2500, false, 500);
+            string s = StartGetterMethodScript(new BipotCurrentScript(DeviceCapabilities).ToString(), 2500, false, 500);
             // The outer characters are stripped as in the other single readings.
-            ExtractDataFromCurrentLine(new string[] { s.Substring(1, s.Length - 2) }, out CurrentReading cr, ReadingStatus.Unknown, 1);
+            ReadCurrentById(new string[] { s.Substring(1, s.Length - 2) }, out CurrentReading cr, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.CURRENT_BIPOT, 1);
             return (float)cr.ValueInRange;
         }
 

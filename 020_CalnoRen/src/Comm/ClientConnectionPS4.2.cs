@@ -660,7 +660,7 @@ namespace CalnoRen.Comm
                         {
                             // Until the device type is known the packet is discarded unparsed.
                             // Otherwise everything after 'P', including '\n', goes to ParseStatus.
-                            if (DeviceType != DeviceType.Unknown)
+                            if (DeviceType != enumDeviceType.Unknown)
                             {
                                 Status st = ParseStatus(buff.Pop(tagend, 0).Substring(1));
                                 RaiseStatus(new StatusEventArgs(st)); //updates dev status

@@ -39,7 +39,7 @@ namespace CalnoRen.Comm
                             DecodePackage(str, bld);
                             break;
                         default:
-                            bld.Append(buff.Pop());
+                            bld.Append(buff.Pop(1));
                             break;
                     }
                 }
@@ -532,7 +532,7 @@ namespace CalnoRen.Comm
         /// <returns></returns>
         internal override async Task<string> ReadDeviceInfoAsync(Buffer buffer = null)
         {
-            return await ReadAsync('P', '\n', 10000, true, buffer);
+            return await ReadResponseWithTimeoutAsync('P', '\n', 10000, true, buffer, true);
         }
 
 
@@ -545,7 +545,7 @@ namespace CalnoRen.Comm
 
         internal override async Task<Status> ParseMeasurementAsync(Method method, Buffer buffer = null)
         {
-            string info = await ReadAsync('P', '\n', 10000, true, buffer);
+            string info = await ReadResponseWithTimeoutAsync('P', '\n', 10000, true, buffer, true);
             var status = ParseStatus(info);
             return status;
         }
@@ -796,7 +796,7 @@ namespace CalnoRen.Comm
             uint dacData = ReadRegister(CommandCode.BipotSettings);
             switch (mode)
             {
-                case Method.EnumCalnoRenBipotMode.Standard:
+                case Method.EnumCalnoRenBipotMode.constant:
                     dacData &= ~0x100u;
                     break;
                 case Method.EnumCalnoRenBipotMode.offset:
@@ -819,7 +819,7 @@ namespace CalnoRen.Comm
             uint dacData = ReadRegister(CommandCode.BipotSettings);
             switch (mode)
             {
-                case Method.EnumCalnoRenBipotMode.Standard:
+                case Method.EnumCalnoRenBipotMode.constant:
                     dacData &= ~0x100u;
                     break;
                 case Method.EnumCalnoRenBipotMode.offset:

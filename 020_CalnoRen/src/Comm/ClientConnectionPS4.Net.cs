@@ -18,6 +18,16 @@ namespace CalnoRen.Comm
             internal const string Reset = "!";
         }
 
+        /// <summary>Modules fitted to a CalnoRen4 (bits of the module type register).</summary>
+        [System.Flags]
+        private enum ModuleType
+        {
+            MT_NONE = 0,
+            MT_IR = 1 << 0,
+            MT_BIPOT = 1 << 1,
+            MT_NOT_SET = unchecked((int)0xFFFFFFFF),
+        }
+
         /// <summary>Formats of the hex fields of a command: register/address byte, 16-bit and 32-bit values.</summary>
         private const string STR_FORMAT_HEX = "X2";
         private const string STR_FORMAT_HEX4 = "X4";

@@ -706,7 +706,7 @@ namespace CalnoRen.Comm
             // still see the AuxAddress setup.
             Capabilities.NumMuxChannels = Capabilities.MaxMuxChannels;
             Capabilities.MuxType = MuxType.AuxAddress;
-            throw new Mux8R2NotFoundException();
+            throw new ClientConnectionMS.Mux8R2NotFoundException();
         }
 
         public async override Task ReadMuxInfoAsync()
@@ -729,7 +729,7 @@ namespace CalnoRen.Comm
             }
             Capabilities.NumMuxChannels = Capabilities.MaxMuxChannels;
             Capabilities.MuxType = MuxType.AuxAddress;
-            throw new Mux8R2NotFoundException();
+            throw new ClientConnectionMS.Mux8R2NotFoundException();
         }
 
         public override void EnableStirrer(bool val)

@@ -32,6 +32,9 @@ namespace CalnoRen.Comm
         protected DeviceCapabilityCode? _activeTechnique;
         /// <summary>Time (s) at which the current loop started, added to its time stamps.</summary>
         protected double _timeOffset;
+        /// <summary>Index of the next point and the time (s) the points count from (multistep receivers).</summary>
+        protected int _pointIndex;
+        protected double _startTime;
         private float _potentialOffset = float.NaN;
         private float _ocpPotential = float.NaN;
 
@@ -49,6 +52,9 @@ namespace CalnoRen.Comm
         protected ClientConnectionMS ClientConnectionMS => Conn as ClientConnectionMS;
 
         protected MethodScriptDeviceCapabilities MSCapabilities => Conn.Capabilities as MethodScriptDeviceCapabilities;
+
+        /// <summary>The script variable names the instrument reports the values under.</summary>
+        protected MethodScriptParameters Parameters => new MethodScriptParameters(MSCapabilities);
 
         #region technique hooks
         protected abstract void TechniqueSpecificInit(int channel);

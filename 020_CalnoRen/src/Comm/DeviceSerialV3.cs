@@ -315,6 +315,11 @@ namespace CalnoRen.Comm
             NEXUS = 0x00F,
             ES4_MUX8R2_LR = 0x011,
             ES4_MUX8R2_HR = 0x012,
+            MUX16 = 0x013,
+            MUX16R2 = 0x014,
+            MUX8R3 = 0x015,
+            MUX8R4 = 0x016,
+            MUXBoard = 0x017,
             UNKNOWN = 0xFF,
         };
 

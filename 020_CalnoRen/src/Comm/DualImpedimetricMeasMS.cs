@@ -74,7 +74,7 @@ namespace CalnoRen.Comm
             base.GenericLoopStarted();
             // Time-domain sine capture is considered only for these capability codes, and only
             // when the method asks for it and the device reports support for it.
-            bool flag = gyz.GetValueOrDefault() == MethodScriptDeviceCapabilities.DeviceCapabilityCode.EIS || gyz.GetValueOrDefault() == MethodScriptDeviceCapabilities.DeviceCapabilityCode.DUALEIS || gyz.GetValueOrDefault() == MethodScriptDeviceCapabilities.DeviceCapabilityCode.GEIS;
+            bool flag = _activeTechnique.GetValueOrDefault() == MethodScriptDeviceCapabilities.DeviceCapabilityCode.EIS || _activeTechnique.GetValueOrDefault() == MethodScriptDeviceCapabilities.DeviceCapabilityCode.DUALEIS || _activeTechnique.GetValueOrDefault() == MethodScriptDeviceCapabilities.DeviceCapabilityCode.GEIS;
             bool supportsTDD = false;
             if (flag)
             {
@@ -158,10 +158,10 @@ namespace CalnoRen.Comm
             // The second data set is built from the same frequency list as the main one, so both
             // index rows by the same _iFreq.
             _secondEISdata = new EISData(scanType, freqType, false, _eisMethod.Freqs);
-            bool flag = _eisMethod.IsVersusOCP && !float.IsNaN(__ncbe2c1caa37d8b1d77e630eb());
+            bool flag = _eisMethod.IsVersusOCP && !float.IsNaN(GetOcpPotential());
             if (flag)
             {
-                _secondEISdata.__n7b6efb7967d8ed30a5f78096(__ncbe2c1caa37d8b1d77e630eb());
+                _secondEISdata.SetOcpValue(GetOcpPotential());
             }
             // The title prefix and the reader for second-channel time-domain samples both come
             // from the dual mode. Unsupported modes throw, so _getSecondTDData is never left

@@ -23,6 +23,7 @@ namespace CalnoRen.Comm
             Undetermined = -1,
             Galvanostatic = 0,
             Potentiostatic = 1,
+            Potentiometric = 2,
         }
 
 }

@@ -678,7 +678,7 @@ namespace CalnoRen.Comm
                                 // 0.2 V stores -0.2 V.
                                 if (Conn.Capabilities is Emstat3BPCapabilities && Method.PolyStatMode == PolyEmStatMethodEx.enumEMode.constant)
                                 {
-                                    pr = new VoltageReading(Method.BiPotPotential * -1);
+                                    pr = new VoltageReading(Method.BiPotPotential * -1, ReadingStatus.OK);
                                 }
                                 else
                                 {

@@ -426,7 +426,7 @@ namespace CalnoRen.Comm
             if (IsOffline)
                 return; // Simulated measurement do not have TD data
 
-            var start = ClientConnectionMS.ParseTDDataPackage(pcks, out CurrentReading iRead, out VoltageReading eRead);
+            var start = ClientConnectionMS.ReadTddReadings(pcks, out CurrentReading iRead, out VoltageReading eRead);
 
             // A package that does not parse as time-domain data stops the measurement.
             if (!start)
@@ -465,7 +465,7 @@ namespace CalnoRen.Comm
                 //turn of mux first.
                 if (Method.MuxMethod == MuxMethod.Sequentially)
                 {
-                    var scr = MethodScript.ConsecutiveMuxOnFinishedScript(Method, ClientConnectionMS.LastMuxChannel);
+                    var scr = MethodScript.ConsecutiveMuxOnFinishedScript(Method, MSCapabilities);
                     ClientConnectionMS.StartSetterMethodScript(scr.ToString(), 500);
                 }
 
@@ -506,7 +506,7 @@ namespace CalnoRen.Comm
                 //turn of mux first.
                 if (Method.MuxMethod == MuxMethod.Sequentially)
                 {
-                    var scr = MethodScript.ConsecutiveMuxOnFinishedScript(Method, ClientConnectionMS.LastMuxChannel);
+                    var scr = MethodScript.ConsecutiveMuxOnFinishedScript(Method, MSCapabilities);
                     await ClientConnectionMS.StartSetterMethodScriptAsync(scr.ToString(), 500);
                 }
 

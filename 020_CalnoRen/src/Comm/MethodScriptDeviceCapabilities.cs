@@ -70,11 +70,6 @@ namespace CalnoRen.Devices
             ANALOG_STATUS_BIT = 5,
         }
 
-        /// <summary>Kinds of metadata lines some instruments send.</summary>
-        public enum MetaDataType
-        {
-            GainOffset = 1,
-        }
 
         /// <summary>Separator of the lines of a multi-line reply.</summary>
         public const string ResponseDelimiter = "\n";
@@ -232,7 +227,7 @@ namespace CalnoRen.Devices
 
         internal abstract int GetChannelIndex(PotentionstatChannels channel);
         internal abstract PotentionstatChannels GetChannelFromIndex(int c);
-        public int GetPGStatChannel(PotentionstatChannels channel) => GetChannelIndex(channel);
+        public PotentionstatChannels GetPGStatChannel(int channel) => GetChannelFromIndex(channel);
 
         public abstract double RangeToInputRange(CurrentRange cr);
         public abstract double RangeToInputRange(PotentialRange pr);
@@ -255,6 +250,13 @@ namespace CalnoRen.Devices
         public float SetCellDelay(float bandwidth) => GetMinSamplePeriod(bandwidth);
         public float DZero(float bandwidth) => GetMinSamplePeriod(bandwidth);
         public float LowestPossibleBandwidthCutoffFrequency(float bandwidth) => GetMinSamplePeriod(bandwidth);
+
+        /// <summary>Digital line modes and polarities the firmware reports.</summary>
+        public uint SupportedLineModes { get; set; }
+        public uint SupportedPolarities { get; set; }
+
+        /// <summary>Current ranges by the index the instrument reports them with.</summary>
+        public Dictionary<int, CurrentRange> CurrentRanges => GetAvailableCurrentRanges();
 
         /// <summary>Digital line modes the firmware reports (control and supported masks).</summary>
         public uint DigitalLineModesSupportedControl { get; set; }

@@ -244,13 +244,13 @@ namespace CalnoRen.Comm
                     double lastTime = TimeData?.LastOrDefault()?.Value ?? 0d;
                     // The first point of a run gets time lastTime + 0.
                     double lastT = TimeData?.Count > 0 ? intervalTime : 0;
-                    // Time is added only while TimeData has exactly gsp entries, so each point
+                    // Time is added only while TimeData has exactly _pointIndex entries, so each point
                     // gets one time value.
-                    bool addTime = TimeData != null && TimeData.Count == gsp;
+                    bool addTime = TimeData != null && TimeData.Count == _pointIndex;
                     if (addTime)
                         TimeData.Add(new GenericValue(lastTime + lastT));
 
-                    gsp++;
+                    _pointIndex++;
                     nPointsAdded += 1;
                 }
                 else
@@ -259,7 +259,7 @@ namespace CalnoRen.Comm
                     // time is added here.
                     string[] pcks = (p.Split(new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries));
                     GetTechniqueSpecificPck(pcks);
-                    gsp++;
+                    _pointIndex++;
                     nPointsAdded += 1;
                 }
             }
@@ -268,13 +268,15 @@ namespace CalnoRen.Comm
         protected override void GetTechniqueSpecificPck(String[] pcks)
         {
             ReadingStatus cps = ReadingStatus.Unknown, crs = ReadingStatus.Unknown;
+            Data.VoltageReading v;
+            Data.CurrentReading i;
 
             switch (GetCurrentStageType())
             {
                 case EnumMixedModeStageType.ConstantE:
-                    if (!ClientConnectionMS.ReadPotential3(pcks, out Data.VoltageReading v, cps)) //In constant-E, potential reading is never reported
+                    if (!ClientConnectionMS.ReadPotential3(pcks, out v, cps)) //In constant-E, potential reading is never reported
                         v = new Data.VoltageReading((double)appliedValue, ReadingStatus.Unknown, null, TimingStatus.Unknown);
-                    ClientConnectionMS.ReadCurrentById(pcks, out Data.CurrentReading i, crs);
+                    ClientConnectionMS.ReadCurrentById(pcks, out i, crs);
                     break;
                 case EnumMixedModeStageType.SweepE:
                     if (!ClientConnectionMS.ReadPotential3(pcks, out v, cps)) //In linearsweep, mV are calculated in real time because getting ranges back for every point makes it much slower
@@ -287,12 +289,12 @@ namespace CalnoRen.Comm
                     ClientConnectionMS.ReadCurrentById(pcks, out i, crs);
                     break;
                 case EnumMixedModeStageType.ConstantI:
-                    ClientConnectionMS.edr(pcks, out v, cps); //In galvanostatic, potential gets reported
-                    if (!ClientConnectionMS.edi(pcks, out i, crs)) //In galvanostatic, current is never reported
+                    ClientConnectionMS.ReadPotential3(pcks, out v, cps); //In galvanostatic, potential gets reported
+                    if (!ClientConnectionMS.ReadCurrentById(pcks, out i, crs)) //In galvanostatic, current is never reported
                         i = new Data.CurrentReading((double)appliedValue, (currentStage as Potentiometry).AppliedCurrentRange, ReadingStatus.Unknown, TimingStatus.Unknown);
                     break;
                 case EnumMixedModeStageType.OpenCircuit:
-                    ClientConnectionMS.edr(pcks, out v, cps); //In OCP, potential gets reported
+                    ClientConnectionMS.ReadPotential3(pcks, out v, cps); //In OCP, potential gets reported
                     // Current is recorded as 0 in the last supported applied range, or in the 1 uA
                     // range when no ranges are listed.
                     i = new Data.CurrentReading(0, Conn.Capabilities.SupportedAppliedRanges?.LastOrDefault() ?? new CurrentRange(CurrentRanges.cr1uA), ReadingStatus.Unknown, TimingStatus.Unknown); //In OCP, current is never reported

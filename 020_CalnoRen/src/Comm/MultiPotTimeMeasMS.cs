@@ -154,7 +154,7 @@ namespace CalnoRen.Comm
 				_pointIndex++;
 				Status status = ClientConnectionMS.ParseStatus(p);
 				Conn.RaiseStatus(new StatusEventArgs(status));
-				DataSet.GetLastChargeDataArray()?.AddCharge(status.CurrentReading.Value, intervalTime);
+				DataSet.GetLastChargeDataArray()?.AddSegment(intervalTime, status.CurrentReading.Value);
 			}
 			else if (!string.IsNullOrEmpty(p))
 			{

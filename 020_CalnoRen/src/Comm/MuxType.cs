@@ -2,6 +2,7 @@ namespace CalnoRen.Comm
 {
 	public enum MuxType
 	{
+		None = -1,
 		AuxAddress = 0,
 		Protocol = 1,
     }

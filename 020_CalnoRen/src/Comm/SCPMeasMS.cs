@@ -80,8 +80,8 @@ namespace CalnoRen.Comm
 			potentialArray = new DataArrayPotentials(description, DataArrayType.Potential);
 			inverseDerivativeArray = new DataArray(ResourceStrings.InverseDerivative, new FixedUnit("dt", "dt/dE", "dt/dE"), Method.DefaultYAxis);
 			PotentialData.Add(potentialArray);
-			DataSet.Add(DataArrayType.Potential, potentialArray, false);
-			DataSet.Add(DataArrayType.InverseDerative_dtdE, inverseDerivativeArray, false);
+			DataSet.AddArray(DataArrayType.Potential, potentialArray, false);
+			DataSet.AddArray(DataArrayType.InverseDerative_dtdE, inverseDerivativeArray, false);
 			techniqueArrays = new List<DataArray>
 			{
 				potentialArray,
@@ -151,10 +151,10 @@ namespace CalnoRen.Comm
 			bool flag = !loopStarted;
 			if (flag)
 			{
-				ClientConnectionMS.GetL(pcks, MethodScriptDeviceCapabilities.PckIDs.COUNT, out pointCount);
-				ClientConnectionMS.GetV(pcks, out potential1, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE, 1);
-				ClientConnectionMS.GetV(pcks, out potential2, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE, 2);
-				ClientConnectionMS.GetI(pcks, out appliedCurrent, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.APPLIED_CURRENT, 1);
+				ClientConnectionMS.TryParsePackedInt(pcks, MethodScriptDeviceCapabilities.PckIDs.COUNT, out pointCount);
+				ClientConnectionMS.ReadPotential2(pcks, out potential1, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE, 1);
+				ClientConnectionMS.ReadPotential2(pcks, out potential2, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE, 2);
+				ClientConnectionMS.ReadCurrentById(pcks, out appliedCurrent, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.APPLIED_CURRENT, 1);
 				// The step is kept positive, so points always climb from potential1. A COUNT of
 				// zero gives an infinite or NaN step.
 				potentialStep = System.Math.Abs((potential1.Value - potential2.Value) / pointCount);
@@ -165,9 +165,9 @@ namespace CalnoRen.Comm
 			else
 			{
 				VoltageReading value;
-				ClientConnectionMS.GetV(pcks, out value, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.DERIVATIVE_DTIME_DPOTENTIAL, 1);
+				ClientConnectionMS.ReadPotential2(pcks, out value, ReadingStatus.Unknown, MethodScriptDeviceCapabilities.PckIDs.DERIVATIVE_DTIME_DPOTENTIAL, 1);
 				int num;
-				ClientConnectionMS.GetL(pcks, MethodScriptDeviceCapabilities.PckIDs.LOOPINDEX, out num);
+				ClientConnectionMS.TryParsePackedInt(pcks, MethodScriptDeviceCapabilities.PckIDs.LOOPINDEX, out num);
 				if (num >= 0 && num < derivativeReadings.Length)
 				{
 					derivativeReadings[num] = value;

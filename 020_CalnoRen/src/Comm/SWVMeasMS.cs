@@ -77,8 +77,8 @@ namespace CalnoRen.Comm
             // CurrentData[0].
             base.GetTechniqueSpecificPck(pcks);
 
-            bool valueSet = this.ClientConnectionMS.TryGetForwardCurrent(pcks, out CurrentReading forward, ReadingStatus.Unknown),
-                reverseSet = this.ClientConnectionMS.TryGetReverseCurrent(pcks, out CurrentReading reverse, ReadingStatus.Unknown);
+            bool valueSet = this.ClientConnectionMS.ReadForwardCurrent(pcks, out CurrentReading forward, ReadingStatus.Unknown),
+                reverseSet = this.ClientConnectionMS.ReadReverseCurrent(pcks, out CurrentReading reverse, ReadingStatus.Unknown);
 
             // When only a forward value is present, reverse is derived as forward minus the last
             // measured current and takes that reading's range and status. For example, forward 5
@@ -86,7 +86,7 @@ namespace CalnoRen.Comm
             if (valueSet && !reverseSet)
             {
                 // read the measured i and subtract the i value of the way pulse
-                var tcur = this.CurrentData[0].Last() as CurrentReading;
+                var tcur = (CurrentReading)this.CurrentData[0].Last();
                 reverse = new CurrentReading(forward.Value - tcur.Value, tcur.CurrentRange,  tcur.ReadingStatus);
 
                 this._reverseCurrentArray?.Add(reverse);

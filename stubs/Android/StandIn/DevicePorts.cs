@@ -61,9 +61,34 @@ namespace Android.StandIn
             return (new End(a, b), new End(b, a));
         }
 
+        /// <summary>The host end of a pipe whose far end a text device serves: what the host sends goes to
+        /// deviceWrite, and what deviceRead returns (polled) comes back (e.g. a simulated instrument's Write/Read).</summary>
+        public static Stream Serve(Action<string> deviceWrite, Func<string> deviceRead)
+        {
+            var (host, device) = Create();
+            var end = (End)device;
+            new Thread(() =>
+            {
+                var buf = new byte[4096];
+                int n;
+                while ((n = end.input.Read(buf, 0, buf.Length, Timeout.Infinite)) > 0)
+                    deviceWrite(System.Text.Encoding.ASCII.GetString(buf, 0, n));
+            }) { IsBackground = true, Name = "device-in" }.Start();
+            new Thread(() =>
+            {
+                while (!end.output.IsClosed)
+                {
+                    var reply = deviceRead();
+                    if (!string.IsNullOrEmpty(reply)) { var b = System.Text.Encoding.ASCII.GetBytes(reply); end.output.Write(b, 0, b.Length); }
+                    else Thread.Sleep(2);
+                }
+            }) { IsBackground = true, Name = "device-out" }.Start();
+            return host;
+        }
+
         sealed class End : Stream
         {
-            readonly ByteQueue input, output;
+            internal readonly ByteQueue input, output;
             public End(ByteQueue input, ByteQueue output) { this.input = input; this.output = output; }
             public override bool CanRead => true;
             public override bool CanSeek => false;
