@@ -1,3 +1,4 @@
+using System.Globalization;
 using CalnoRen.Units;
 
 namespace CalnoRen.Tests;
@@ -25,5 +26,16 @@ public class UnitsTests
         Assert.IsType<Hertz>(copy);
         Assert.Equal(unit, copy);
         Assert.Equal("kHz", copy.GetUnitWithPrefix(2000));
+    }
+
+    [Theory]
+    [InlineData(0.5, "0.50")]
+    [InlineData(2.5, "2.5")]
+    [InlineData(12.346, "12.35")]
+    [InlineData(123.4, "123")]
+    public void TimeKeepsMoreDecimalsForShortTimes(double seconds, string text)
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Assert.Equal(text, new Time().Format(seconds));
     }
 }

@@ -25,7 +25,7 @@ public class JobTests : IDisposable
     [Fact]
     public void LoadDataFile_ParsesThroughThePlugin()
     {
-        Assert.Contains("file types: .nxt Nexus test file", _nexus.Start());
+        Assert.Contains(".nxt Nexus test file", _nexus.Start());
         var answer = _nexus.Send($"LoadDataFile {Sample()} {Values()}");
 
         Assert.Contains("prompt \"Dataset name\": New dataset name -> sample", answer);

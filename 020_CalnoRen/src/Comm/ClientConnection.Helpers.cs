@@ -15,6 +15,32 @@ namespace CalnoRen.Comm
         /// <summary>Raised (async) when communication fails.</summary>
         private AsyncEventHandler OnCommErrorAsync;
 
+        /// <summary>
+        /// Reads length bytes of the system EEPROM from startAddress; each address holds a 16-bit
+        /// word, low byte first.
+        /// </summary>
+        public byte[] ReadSystemEEPROM(int startAddress, int length)
+        {
+            var data = new byte[length];
+            for (int i = 0; i < length; i += 2)
+            {
+                ushort word = ReadPS3EEPROM(startAddress + i / 2);
+                data[i] = (byte)word;
+                if (i + 1 < length) data[i + 1] = (byte)(word >> 8);
+            }
+            return data;
+        }
+
+        /// <summary>Writes bytes to the system EEPROM from startAddress, two bytes a word, low byte first.</summary>
+        public void WriteSystemEEPROM(int startAddress, byte[] data)
+        {
+            for (int i = 0; i < data.Length; i += 2)
+            {
+                int word = data[i] | (i + 1 < data.Length ? data[i + 1] << 8 : 0);
+                WriteToPS3EEPROM(startAddress + i / 2, (ushort)word);
+            }
+        }
+
         /// <summary>Analog inputs of the instrument by signal.</summary>
         public enum AnalogInSignal { E = 0 }
 

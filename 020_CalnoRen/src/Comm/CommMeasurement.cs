@@ -126,6 +126,9 @@ namespace CalnoRen.Comm
                 _measBuff = measBuff;
         }
 
+        /// <summary>The async part of setting up a measurement (see RunMeasurementTaskAsync).</summary>
+        internal virtual Task InitializeAsync() => RunMeasurementTaskAsync();
+
         internal override async Task RunMeasurementTaskAsync()
         {
             deviceUsedType = Conn.DeviceType;

@@ -127,6 +127,15 @@ namespace CalnoRen.Comm
         protected virtual void UnsubscribeEvents() { }
         protected virtual void UnsubscribeAsyncEvents() { }
 
+        /// <summary>Whether the first measurement loop has started.</summary>
+        protected bool measureStarted;
+
+        /// <summary>Handles the replies to commands sent during the measurement.</summary>
+        protected void ProcessCommandFeedback() => TryProcessData();
+
+        /// <summary>Runs the async set-up so the measurement receives data.</summary>
+        internal Task ContinueMeasurementAsync() => RunMeasurementTaskAsync();
+
         /// <summary>Attaches the versus-OCP pre-measurement that runs before this one.</summary>
         internal void SetSecondaryMeasurement(MeasureVersusOCPMS versusOCP) => VsOCP = versusOCP;
 

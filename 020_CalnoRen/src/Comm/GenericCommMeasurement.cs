@@ -66,6 +66,14 @@ namespace CalnoRen.Comm
         {
         }
 
+        /// <summary>Creates the measurement and runs its async set-up.</summary>
+        internal static async Task<GenericCommMeasurement> CreateAsync(ClientConnection conn, Method meth, int cap, MeasType measType, Buffer bufStart = null, TaskBarrier synco = null)
+        {
+            var measurement = new GenericCommMeasurement(conn, meth, cap, measType, bufStart, synco);
+            await measurement.RunMeasurementTaskAsync().ConfigureAwait(false);
+            return measurement;
+        }
+
         /// <exclude />
         internal override async Task RunMeasurementTaskAsync()
         {

@@ -166,6 +166,8 @@ namespace CalnoRen.Devices
         public static string GetPckID(PckIDs id) => GetPckChar(id);
         public static string GetPckIDString(PckIDs id) => GetPckChar(id);
         public static string GetVar(PckIDs id) => GetPckChar(id);
+        public static string GetSingleId(PckIDs id) => GetPckChar(id);
+        public static string Serialize(PckIDs id) => GetPckChar(id);
 
         /// <summary>Package id of an analog (auxiliary) input.</summary>
         public static PckIDs GetExtraChannelMeasurementPackage(int input) =>
@@ -287,6 +289,23 @@ namespace CalnoRen.Devices
             public const string StringEISCellFrequency = "Frequency";
             public const string StringMSCycle = "Cycle ";
         }
+
+        /// <summary>The argument that selects a potentiostat channel in a script.</summary>
+        public string SupportedChannelsToMicroRSV(PotentionstatChannels channel) => GetChannelIndex(channel).ToString(CultureInfo.InvariantCulture);
+        public string PGStatChannelCommand(PotentionstatChannels channel) => SupportedChannelsToMicroRSV(channel);
+
+        // Limits that depend on the instrument model. The MethodSCRIPT instruments of this library
+        // have none of them unless a model overrides these.
+        /// <summary>Current ranges allowed from a frequency (Hz) up; null when the ranges do not depend on frequency.</summary>
+        public virtual Dictionary<float, CurrentRange[]> FrequencyDependentEISCurrentRanges => null;
+        /// <summary>Smallest current range needed at a frequency; null when any range will do.</summary>
+        public virtual CurrentRange GetCurrentRangeForFreq(float frequency) => null;
+        /// <summary>Whether a scan with this bandwidth can run in the applied current range.</summary>
+        public virtual bool ConfirmCVStepRange(float bandwidth, CurrentRange appliedCurrentRange) => true;
+        /// <summary>Bandwidth (Hz) of the current output in a range; unlimited when not known.</summary>
+        public virtual float GetOutputBandwidth(CurrentRange appliedCurrentRange) => float.PositiveInfinity;
+        /// <summary>Highest input bandwidth (Hz) and the range it applies to; unlimited when not known.</summary>
+        public virtual (float Bandwidth, CurrentRange Range) MaxInputBandwidth => (float.PositiveInfinity, null);
 
         /// <summary>Sample rate of the ADC in samples/s.</summary>
         public virtual double GetAdcSampleRate() => 1000;
