@@ -19,7 +19,7 @@ namespace Android.App
     public enum PendingIntentFlags { OneShot = 0x40000000, NoCreate = 0x20000000, CancelCurrent = 0x10000000, UpdateCurrent = 0x08000000, Immutable = 0x04000000, Mutable = 0x02000000 }
 
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class ActivityAttribute : Attribute
+    public sealed partial class ActivityAttribute : Attribute
     {
         public string Label { get; set; }
         public bool MainLauncher { get; set; }
@@ -34,7 +34,7 @@ namespace Android.App
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly, AllowMultiple = true)]
-    public sealed class MetaDataAttribute : Attribute
+    public sealed partial class MetaDataAttribute : Attribute
     {
         public MetaDataAttribute(string name) { Name = name; }
         public string Name { get; }
@@ -43,14 +43,14 @@ namespace Android.App
     }
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Assembly)]
-    public sealed class ApplicationAttribute : Attribute
+    public sealed partial class ApplicationAttribute : Attribute
     {
         public string Label { get; set; }
         public string Icon { get; set; }
         public string Theme { get; set; }
     }
 
-    public class Application : ContextWrapper
+    public partial class Application : ContextWrapper
     {
         static Context context;
 
@@ -66,7 +66,7 @@ namespace Android.App
         public virtual void OnCreate() { }
     }
 
-    public sealed class PendingIntent : Java.Lang.Object
+    public sealed partial class PendingIntent : Java.Lang.Object
     {
         PendingIntent(Context context, Intent intent, PendingIntentFlags flags) { Context = context; Intent = intent; Flags = flags; }
         internal Context Context { get; }
@@ -86,7 +86,7 @@ namespace Android.App
     }
 
     /// <summary>Starts activities as the system would: makes the activity of the intent's component and runs its lifecycle.</summary>
-    public static class ActivityManager
+    public static partial class ActivityManager
     {
         static readonly List<Activity> stack = new List<Activity>();
 
@@ -154,7 +154,7 @@ namespace Android.App
     }
 
     [Register("android/app/Activity", DoNotGenerateAcw = true)]
-    public class Activity : ContextWrapper
+    public partial class Activity : ContextWrapper
     {
         public enum LifeState { New, Created, Started, Resumed, Paused, Stopped, Destroyed }
 
@@ -293,14 +293,14 @@ namespace Android.App
         public bool ShouldShowRequestPermissionRationale(string permission) => false;
     }
 
-    public class TabActivity : Activity
+    public partial class TabActivity : Activity
     {
         public TabActivity() { }
         public TabHost TabHost => tabHost ??= FindViewById<TabHost>(global::Android.Resource.Id.TabHost);
         TabHost tabHost;
     }
 
-    public class ActionBar : Java.Lang.Object
+    public partial class ActionBar : Java.Lang.Object
     {
         public string Title { get; set; }
         public bool IsShowing { get; private set; } = true;
@@ -308,12 +308,12 @@ namespace Android.App
         public void Show() => IsShowing = true;
     }
 
-    public class FragmentManager : Java.Lang.Object
+    public partial class FragmentManager : Java.Lang.Object
     {
         internal FragmentManager(Activity a) { }
     }
 
-    public class Dialog : Java.Lang.Object, IDialogInterface
+    public partial class Dialog : Java.Lang.Object, IDialogInterface
     {
         public Dialog(Context context) { Context = context; }
         public Context Context { get; }
@@ -333,7 +333,7 @@ namespace Android.App
     }
 
     /// <summary>An AlertDialog: title, message, buttons and list items; a host presses a button with Click.</summary>
-    public class AlertDialog : Dialog
+    public partial class AlertDialog : Dialog
     {
         internal string message;
         internal readonly Dictionary<DialogButtonType, (string text, EventHandler<DialogClickEventArgs> handler)> buttons
@@ -388,7 +388,7 @@ namespace Android.App
             MainThread.Invoke(() => { itemsHandler?.Invoke(this, new DialogClickEventArgs(index)); Dismiss(); });
         }
 
-        public class Builder : Java.Lang.Object
+        public partial class Builder : Java.Lang.Object
         {
             readonly AlertDialog d;
             public Builder(Context context) { d = new AlertDialog(context); }

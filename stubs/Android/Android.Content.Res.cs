@@ -10,21 +10,21 @@ namespace Android.Content.Res
 {
     public enum Orientation { Undefined = 0, Portrait = 1, Landscape = 2 }
 
-    public class Configuration : Java.Lang.Object
+    public partial class Configuration : Java.Lang.Object
     {
         public Orientation Orientation { get; set; } = Orientation.Landscape;
     }
 
-    public class Resources : Java.Lang.Object
+    public partial class Resources : Java.Lang.Object
     {
         internal static readonly Resources System = new Resources();
 
-        public class NotFoundException : Java.Lang.RuntimeException
+        public partial class NotFoundException : Java.Lang.RuntimeException
         {
             public NotFoundException(string message) : base(message) { }
         }
 
-        public sealed class Theme : Java.Lang.Object { }
+        public sealed partial class Theme : Java.Lang.Object { }
 
         public Configuration Configuration { get; } = new Configuration();
         public Android.Util.DisplayMetrics DisplayMetrics { get; } = new Android.Util.DisplayMetrics();
@@ -53,7 +53,7 @@ namespace Android.Content.Res
     }
 
     /// <summary>Attributes of a view made in code: none are set, so each read gives its default.</summary>
-    public class TypedArray : Java.Lang.Object
+    public partial class TypedArray : Java.Lang.Object
     {
         internal TypedArray(Android.Util.IAttributeSet set, int[] attrs) { }
         public float GetDimension(int index, float defValue) => defValue;
@@ -67,7 +67,7 @@ namespace Android.Content.Res
     }
 
     /// <summary>The app's assets: files under an Assets folder beside the program.</summary>
-    public class AssetManager : Java.Lang.Object
+    public partial class AssetManager : Java.Lang.Object
     {
         internal static readonly AssetManager Instance = new AssetManager();
         public static string Root { get; set; } = Path.Combine(AppContext.BaseDirectory, "Assets");
@@ -83,7 +83,7 @@ namespace Android.Content.Res
 
 namespace Android.Net
 {
-    public sealed class Uri : Java.Lang.Object, Android.Content.IParcelable
+    public sealed partial class Uri : Java.Lang.Object, Android.Content.IParcelable
     {
         readonly global::System.Uri uri;
         readonly string text;
@@ -102,20 +102,20 @@ namespace Android.Net
 namespace Android
 {
     /// <summary>android.R: the framework's own ids.</summary>
-    public static class Resource
+    public static partial class Resource
     {
-        public static class Id
+        public static partial class Id
         {
             public const int TabHost = 0x01020012;
             public const int Home = 0x0102002c;
         }
 
-        public static class Drawable
+        public static partial class Drawable
         {
             public const int StatNotifyError = 0x01080078;
         }
 
-        public static class Layout
+        public static partial class Layout
         {
             public const int SimpleSpinnerItem = 0x01090008;
             public const int SimpleSpinnerDropDownItem = 0x01090009;

@@ -26,7 +26,7 @@ namespace Android.Content
     public enum FileCreationMode { Private = 0, Append = 0x8000, WorldReadable = 1, WorldWriteable = 2 }
 
     [Register("android/content/Context", DoNotGenerateAcw = true)]
-    public abstract class Context : Java.Lang.Object
+    public abstract partial class Context : Java.Lang.Object
     {
         public const string UsbService = "usb";
         public const string BluetoothService = "bluetooth";
@@ -73,14 +73,14 @@ namespace Android.Content
         public virtual Android.Content.PM.Permission CheckSelfPermission(string permission) => Android.Content.PM.Permission.Granted;
     }
 
-    public class ContextWrapper : Context
+    public partial class ContextWrapper : Context
     {
         public ContextWrapper() { }
         protected ContextWrapper(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
     /// <summary>The system services a Context hands out; one of each.</summary>
-    public static class SystemServices
+    public static partial class SystemServices
     {
         static readonly Dictionary<string, Java.Lang.Object> services = new Dictionary<string, Java.Lang.Object>();
 
@@ -103,14 +103,14 @@ namespace Android.Content
         }
     }
 
-    public abstract class BroadcastReceiver : Java.Lang.Object
+    public abstract partial class BroadcastReceiver : Java.Lang.Object
     {
         protected BroadcastReceiver() { }
         protected BroadcastReceiver(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public abstract void OnReceive(Context context, Intent intent);
     }
 
-    public class IntentFilter : Java.Lang.Object
+    public partial class IntentFilter : Java.Lang.Object
     {
         readonly List<string> actions = new List<string>();
         public IntentFilter() { }
@@ -119,7 +119,7 @@ namespace Android.Content
         public bool HasAction(string action) => actions.Contains(action);
     }
 
-    public class ComponentName : Java.Lang.Object
+    public partial class ComponentName : Java.Lang.Object
     {
         public ComponentName(Context context, Type type) { Type = type; ClassName = type.FullName; PackageName = context?.PackageName ?? Host.PackageName; }
         public ComponentName(string package, string className) { PackageName = package; ClassName = className; }
@@ -128,7 +128,7 @@ namespace Android.Content
         public string ClassName { get; }
     }
 
-    public class Intent : Java.Lang.Object, IParcelable
+    public partial class Intent : Java.Lang.Object, IParcelable
     {
         public const string ActionView = "android.intent.action.VIEW";
         public const string ActionSend = "android.intent.action.SEND";
@@ -191,7 +191,7 @@ namespace Android.Content
         void Cancel();
     }
 
-    public class DialogClickEventArgs : EventArgs
+    public partial class DialogClickEventArgs : EventArgs
     {
         public DialogClickEventArgs(int which) { Which = which; }
         public int Which { get; }
@@ -235,7 +235,7 @@ namespace Android.Content
     }
 
     /// <summary>One preferences file: shared_prefs/NAME.xml under the app's data folder, in Android's format.</summary>
-    internal sealed class SharedPreferences : Java.Lang.Object, ISharedPreferences
+    internal sealed partial class SharedPreferences : Java.Lang.Object, ISharedPreferences
     {
         static readonly Dictionary<string, SharedPreferences> open = new Dictionary<string, SharedPreferences>();
         readonly string path;
@@ -340,14 +340,14 @@ namespace Android.Content.PM
 
     public enum LaunchMode { Multiple = 0, SingleTop = 1, SingleTask = 2, SingleInstance = 3 }
 
-    public class PackageInfo : Java.Lang.Object
+    public partial class PackageInfo : Java.Lang.Object
     {
         public string VersionName { get; set; } = "1.0";
         public int VersionCode { get; set; } = 1;
         public string PackageName { get; set; }
     }
 
-    public class PackageManager : Java.Lang.Object
+    public partial class PackageManager : Java.Lang.Object
     {
         internal static readonly PackageManager Instance = new PackageManager();
         public PackageInfo GetPackageInfo(string packageName, int flags) => new PackageInfo { PackageName = packageName };

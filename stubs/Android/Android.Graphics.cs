@@ -36,7 +36,7 @@ namespace Android.Graphics
         public override string ToString() => "#" + argb.ToString("X8");
     }
 
-    public class RectF : Java.Lang.Object
+    public partial class RectF : Java.Lang.Object
     {
         public RectF() { }
         public RectF(float left, float top, float right, float bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
@@ -47,7 +47,7 @@ namespace Android.Graphics
         public override string ToString() => $"RectF({Left}, {Top}, {Right}, {Bottom})";
     }
 
-    public class Rect : Java.Lang.Object
+    public partial class Rect : Java.Lang.Object
     {
         public Rect() { }
         public Rect(int left, int top, int right, int bottom) { Left = left; Top = top; Right = right; Bottom = bottom; }
@@ -59,14 +59,14 @@ namespace Android.Graphics
 
     public enum TypefaceStyle { Normal = 0, Bold = 1, Italic = 2, BoldItalic = 3 }
 
-    public class Typeface : Java.Lang.Object
+    public partial class Typeface : Java.Lang.Object
     {
         public static readonly Typeface Default = new Typeface();
         public static readonly Typeface DefaultBold = new Typeface();
         public static Typeface Create(Typeface family, TypefaceStyle style) => family;
     }
 
-    public class Paint : Java.Lang.Object
+    public partial class Paint : Java.Lang.Object
     {
         public Paint() { }
         public Paint(Paint paint) { Set(paint); }
@@ -80,13 +80,13 @@ namespace Android.Graphics
         public float MeasureText(string text) => (text?.Length ?? 0) * TextSize * 0.55f;
     }
 
-    public class Bitmap : Java.Lang.Object
+    public partial class Bitmap : Java.Lang.Object
     {
         public int Width { get; protected set; }
         public int Height { get; protected set; }
     }
 
-    public class Canvas : Java.Lang.Object
+    public partial class Canvas : Java.Lang.Object
     {
         public Canvas() { }
         public Canvas(Bitmap bitmap) { Bitmap = bitmap; }
@@ -96,9 +96,9 @@ namespace Android.Graphics
 
 namespace Android.Graphics.Drawables
 {
-    public class Drawable : Java.Lang.Object { }
+    public partial class Drawable : Java.Lang.Object { }
 
-    public class ColorDrawable : Drawable
+    public partial class ColorDrawable : Drawable
     {
         public ColorDrawable(Color color) { Color = color; }
         public Color Color { get; set; }

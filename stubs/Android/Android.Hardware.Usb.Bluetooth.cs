@@ -17,7 +17,7 @@ namespace Android.Hardware.Usb
 
     public enum UsbAddressing { Out = 0, In = 128, DirMask = 128, NumberMask = 15, XferControl = 0, XferIsochronous = 1, XferBulk = 2, XferInterrupt = 3 }
 
-    public sealed class UsbEndpoint : Java.Lang.Object
+    public sealed partial class UsbEndpoint : Java.Lang.Object
     {
         internal UsbEndpoint(int address, UsbAddressing type, int maxPacketSize) { Address = address; Type = type; MaxPacketSize = maxPacketSize; }
         public int Address { get; }
@@ -26,7 +26,7 @@ namespace Android.Hardware.Usb
         public int MaxPacketSize { get; }
     }
 
-    public sealed class UsbInterface : Java.Lang.Object
+    public sealed partial class UsbInterface : Java.Lang.Object
     {
         readonly UsbEndpoint[] endpoints;
         internal UsbInterface(int id, UsbClass cls, params UsbEndpoint[] endpoints) { Id = id; InterfaceClass = cls; this.endpoints = endpoints; }
@@ -36,7 +36,7 @@ namespace Android.Hardware.Usb
         public UsbEndpoint GetEndpoint(int index) => endpoints[index];
     }
 
-    public sealed class UsbDevice : Java.Lang.Object, IParcelable
+    public sealed partial class UsbDevice : Java.Lang.Object, IParcelable
     {
         readonly UsbInterface[] interfaces;
 
@@ -67,7 +67,7 @@ namespace Android.Hardware.Usb
         public override string ToString() => $"UsbDevice[mName={DeviceName},mVendorId={VendorId},mProductId={ProductId},mProductName={ProductName}]";
     }
 
-    public sealed class UsbManager : Java.Lang.Object
+    public sealed partial class UsbManager : Java.Lang.Object
     {
         public const string ActionUsbDeviceAttached = "android.hardware.usb.action.USB_DEVICE_ATTACHED";
         public const string ActionUsbDeviceDetached = "android.hardware.usb.action.USB_DEVICE_DETACHED";
@@ -96,7 +96,7 @@ namespace Android.Hardware.Usb
         }
     }
 
-    public sealed class UsbDeviceConnection : Java.Lang.Object
+    public sealed partial class UsbDeviceConnection : Java.Lang.Object
     {
         readonly UsbDevice device;
         readonly HashSet<int> claimed = new HashSet<int>();
@@ -145,13 +145,13 @@ namespace Android.Bluetooth
 
     public enum State { Off = 10, TurningOn = 11, On = 12, TurningOff = 13 }
 
-    public sealed class BluetoothManager : Java.Lang.Object
+    public sealed partial class BluetoothManager : Java.Lang.Object
     {
         internal BluetoothManager() { }
         public BluetoothAdapter Adapter => BluetoothAdapter.DefaultAdapter;
     }
 
-    public sealed class BluetoothAdapter : Java.Lang.Object
+    public sealed partial class BluetoothAdapter : Java.Lang.Object
     {
         public const string ActionDiscoveryFinished = "android.bluetooth.adapter.action.DISCOVERY_FINISHED";
 
@@ -202,7 +202,7 @@ namespace Android.Bluetooth
         }
     }
 
-    public sealed class BluetoothDevice : Java.Lang.Object, IParcelable
+    public sealed partial class BluetoothDevice : Java.Lang.Object, IParcelable
     {
         public const string ActionFound = "android.bluetooth.device.action.FOUND";
         public const string ActionAclDisconnected = "android.bluetooth.device.action.ACL_DISCONNECTED";
@@ -246,7 +246,7 @@ namespace Android.Bluetooth
         public override string ToString() => Address;
     }
 
-    public sealed class BluetoothSocket : Java.Lang.Object
+    public sealed partial class BluetoothSocket : Java.Lang.Object
     {
         readonly BluetoothDevice device;
         internal BluetoothSocket(BluetoothDevice device)
@@ -323,7 +323,7 @@ namespace Android.Bluetooth
     }
 
     /// <summary>IsDataAvailable of Mono.Android's InputStreamInvoker: whether a read would not block.</summary>
-    public static class StreamAvailability
+    public static partial class StreamAvailability
     {
         public static bool IsDataAvailable(this Stream stream) => BluetoothSocket.AvailableOf(stream) > 0;
     }

@@ -1,9 +1,9 @@
 // Stand-in for Mono.Android's Android.Manifest: the permission names the app asks for.
 namespace Android
 {
-    public static class Manifest
+    public static partial class Manifest
     {
-        public static class Permission
+        public static partial class Permission
         {
             public const string AccessCoarseLocation = "android.permission.ACCESS_COARSE_LOCATION";
             public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";

@@ -13,11 +13,11 @@ namespace Android.OS
         Base = 1, Kitkat = 19, Lollipop = 21, M = 23, N = 24, O = 26, P = 28, Q = 29, R = 30, S = 31, SV2 = 32, Tiramisu = 33, UpsideDownCake = 34,
     }
 
-    public static class Build
+    public static partial class Build
     {
         public static string Manufacturer => "stand-in";
 
-        public static class VERSION
+        public static partial class VERSION
         {
             /// <summary>The API level the stand-in behaves as.</summary>
             public static BuildVersionCodes SdkInt { get; set; } = BuildVersionCodes.Tiramisu;
@@ -25,7 +25,7 @@ namespace Android.OS
         }
     }
 
-    public sealed class Bundle : Java.Lang.Object
+    public sealed partial class Bundle : Java.Lang.Object
     {
         readonly Dictionary<string, object> map = new Dictionary<string, object>();
         public Bundle() { }
@@ -59,13 +59,13 @@ namespace Android.OS
     [Flags]
     public enum WakeLockFlags { Partial = 1, ScreenDim = 6, ScreenBright = 10, Full = 26, AcquireCausesWakeup = 0x10000000, OnAfterRelease = 0x20000000 }
 
-    public sealed class PowerManager : Java.Lang.Object
+    public sealed partial class PowerManager : Java.Lang.Object
     {
         internal PowerManager() { }
         public static PowerManager FromContext(Android.Content.Context context) => (PowerManager)context.GetSystemService(Android.Content.Context.PowerService);
         public WakeLock NewWakeLock(WakeLockFlags levelAndFlags, string tag) => new WakeLock(tag);
 
-        public sealed class WakeLock : Java.Lang.Object
+        public sealed partial class WakeLock : Java.Lang.Object
         {
             int count;
             internal WakeLock(string tag) { Tag = tag; }
@@ -76,14 +76,14 @@ namespace Android.OS
         }
     }
 
-    public sealed class ParcelUuid : Java.Lang.Object, Android.Content.IParcelable
+    public sealed partial class ParcelUuid : Java.Lang.Object, Android.Content.IParcelable
     {
         public ParcelUuid(Java.Util.UUID uuid) { Uuid = uuid; }
         public Java.Util.UUID Uuid { get; }
         public override string ToString() => Uuid.ToString();
     }
 
-    public static class Environment
+    public static partial class Environment
     {
         public const string MediaMounted = "mounted";
         public static string ExternalStorageState => MediaMounted;

@@ -15,7 +15,7 @@ namespace Android.Runtime
 
     [AttributeUsage(AttributeTargets.Class | AttributeTargets.Interface | AttributeTargets.Method | AttributeTargets.Property
         | AttributeTargets.Constructor | AttributeTargets.Field, AllowMultiple = false)]
-    public sealed class RegisterAttribute : Attribute
+    public sealed partial class RegisterAttribute : Attribute
     {
         public RegisterAttribute(string name) { Name = name; }
         public RegisterAttribute(string name, string signature, string connector) { Name = name; Signature = signature; Connector = connector; }
@@ -26,14 +26,14 @@ namespace Android.Runtime
     }
 
     [AttributeUsage(AttributeTargets.Parameter | AttributeTargets.ReturnValue)]
-    public sealed class GeneratedEnumAttribute : Attribute { }
+    public sealed partial class GeneratedEnumAttribute : Attribute { }
 
-    public class XAPeerMembers : JniPeerMembers
+    public partial class XAPeerMembers : JniPeerMembers
     {
         public XAPeerMembers(string jniPeerTypeName, Type managedPeerType) : base(jniPeerTypeName, managedPeerType) { }
     }
 
-    public static class JNINativeWrapper
+    public static partial class JNINativeWrapper
     {
         public static Delegate CreateDelegate(Delegate dlg) => dlg;
     }
@@ -52,7 +52,7 @@ namespace Android.Runtime
         public JValue(IJavaObject v) { J = 0; L = v == null ? IntPtr.Zero : v.Handle; }
     }
 
-    public static class JNIEnv
+    public static partial class JNIEnv
     {
         public static IntPtr FindClass(string classname) => Jvm.Ref(Jvm.FindClass(classname));
         public static IntPtr FindClass(Type type) => Jvm.Ref(Jvm.FindClass(Jvm.JniNameOf(type), type));

@@ -9,14 +9,14 @@ namespace Android.Util
 
     public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3, In = 4, Mm = 5 }
 
-    public class DisplayMetrics : Java.Lang.Object
+    public partial class DisplayMetrics : Java.Lang.Object
     {
         public float Density { get; set; } = 1;
         public int WidthPixels { get; set; } = 1280;
         public int HeightPixels { get; set; } = 800;
     }
 
-    public static class Log
+    public static partial class Log
     {
         public static bool Quiet { get; set; } = true;
         static int Write(string level, string tag, string msg) { if (!Quiet) Console.Error.WriteLine($"{level}/{tag}: {msg}"); return 0; }
@@ -34,7 +34,7 @@ namespace Android.Text
     [Flags]
     public enum InputTypes { Null = 0, ClassText = 1, ClassNumber = 2, ClassPhone = 3, ClassDatetime = 4, NumberFlagSigned = 0x1000, NumberFlagDecimal = 0x2000, TextVariationPassword = 0x80 }
 
-    public class TextChangedEventArgs : EventArgs
+    public partial class TextChangedEventArgs : EventArgs
     {
         public TextChangedEventArgs(Java.Lang.ICharSequence text, int start, int before, int after) { Text = text; Start = start; BeforeCount = before; AfterCount = after; }
         public Java.Lang.ICharSequence Text { get; }
@@ -43,7 +43,7 @@ namespace Android.Text
         public int AfterCount { get; }
     }
 
-    public class AfterTextChangedEventArgs : EventArgs
+    public partial class AfterTextChangedEventArgs : EventArgs
     {
         public AfterTextChangedEventArgs(IEditable editable) { Editable = editable; }
         public IEditable Editable { get; }
@@ -51,5 +51,5 @@ namespace Android.Text
 
     public interface IEditable : Java.Lang.ICharSequence { }
 
-    public class TextPaint : Android.Graphics.Paint { }
+    public partial class TextPaint : Android.Graphics.Paint { }
 }

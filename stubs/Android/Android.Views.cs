@@ -29,7 +29,7 @@ namespace Android.Views
 
     public enum GravityFlags { NoGravity = 0, Left = 3, Right = 5, Top = 48, Bottom = 80, CenterHorizontal = 1, CenterVertical = 16, Center = 17, Start = 0x800003, End = 0x800005, FillHorizontal = 7, FillVertical = 112 }
 
-    public class MotionEvent : Java.Lang.Object
+    public partial class MotionEvent : Java.Lang.Object
     {
         readonly float[] xs, ys;
         public MotionEvent(MotionEventActions action, float x, float y) { Action = action; xs = new[] { x }; ys = new[] { y }; }
@@ -46,14 +46,14 @@ namespace Android.Views
         public void Recycle() { }
     }
 
-    public class KeyEvent : Java.Lang.Object
+    public partial class KeyEvent : Java.Lang.Object
     {
         public KeyEvent(KeyEventActions action, Keycode code) { Action = action; KeyCode = code; }
         public KeyEventActions Action { get; }
         public Keycode KeyCode { get; }
     }
 
-    public class Window : Java.Lang.Object
+    public partial class Window : Java.Lang.Object
     {
         internal Window(Android.App.Activity a) { }
         public WindowManagerFlags Flags { get; private set; }
@@ -62,7 +62,7 @@ namespace Android.Views
     }
 
     [Register("android/view/View", DoNotGenerateAcw = true)]
-    public class View : Java.Lang.Object
+    public partial class View : Java.Lang.Object
     {
         public View(Context context) { Context = context; }
         public View(Context context, IAttributeSet attrs) : this(context) { }
@@ -108,7 +108,7 @@ namespace Android.Views
             => SetMeasuredDimension(MeasureSpec.GetSize(widthMeasureSpec), MeasureSpec.GetSize(heightMeasureSpec));
         protected void SetMeasuredDimension(int measuredWidth, int measuredHeight) { MeasuredWidth = measuredWidth; MeasuredHeight = measuredHeight; }
 
-        public static class MeasureSpec
+        public static partial class MeasureSpec
         {
             public static int MakeMeasureSpec(int size, MeasureSpecMode mode) => (size & 0x3fffffff) | (int)mode;
             public static MeasureSpecMode GetMode(int measureSpec) => (MeasureSpecMode)(measureSpec & unchecked((int)0xc0000000));
@@ -202,14 +202,14 @@ namespace Android.Views
         public T FindViewById<T>(int id) where T : View => this is ViewGroup g ? g.FindOrMake<T>(id) : (Id == id ? this as T : null);
         public View FindViewById(int id) => FindViewById<View>(id);
 
-        public class TouchEventArgs : EventArgs
+        public partial class TouchEventArgs : EventArgs
         {
             public TouchEventArgs(bool handled, MotionEvent e) { Handled = handled; Event = e; }
             public bool Handled { get; set; }
             public MotionEvent Event { get; }
         }
 
-        public class FocusChangeEventArgs : EventArgs
+        public partial class FocusChangeEventArgs : EventArgs
         {
             public FocusChangeEventArgs(bool hasFocus) { HasFocus = hasFocus; }
             public bool HasFocus { get; }
@@ -227,7 +227,7 @@ namespace Android.Views
     public interface IViewParent : IJavaObject { }
 
     [Register("android/view/ViewGroup", DoNotGenerateAcw = true)]
-    public class ViewGroup : View, IViewParent
+    public partial class ViewGroup : View, IViewParent
     {
         readonly List<View> children = new List<View>();
 
@@ -289,7 +289,7 @@ namespace Android.Views
             return made;
         }
 
-        public class LayoutParams : Java.Lang.Object
+        public partial class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1, FillParent = -1, WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
@@ -298,7 +298,7 @@ namespace Android.Views
             public int Height { get; set; }
         }
 
-        public class MarginLayoutParams : LayoutParams
+        public partial class MarginLayoutParams : LayoutParams
         {
             public MarginLayoutParams(int width, int height) : base(width, height) { }
             public MarginLayoutParams(LayoutParams source) : base(source) { }
@@ -310,7 +310,7 @@ namespace Android.Views
     }
 
     /// <summary>Makes a view of a type as an inflater would: (Context), else (Context, IAttributeSet), else (Context, IAttributeSet, int).</summary>
-    public static class ViewFactory
+    public static partial class ViewFactory
     {
         public static T Make<T>(Context context) where T : View => (T)Make(typeof(T), context);
 
@@ -326,7 +326,7 @@ namespace Android.Views
         }
     }
 
-    public class LayoutInflater : Java.Lang.Object
+    public partial class LayoutInflater : Java.Lang.Object
     {
         readonly Context context;
         LayoutInflater(Context context) { this.context = context; }
@@ -361,7 +361,7 @@ namespace Android.Views
         IMenuItem SetVisible(bool visible);
     }
 
-    public class Menu : Java.Lang.Object, IMenu
+    public partial class Menu : Java.Lang.Object, IMenu
     {
         internal readonly List<MenuItem> items = new List<MenuItem>();
         public Menu(Context context) { Context = context; }
@@ -376,7 +376,7 @@ namespace Android.Views
         public IReadOnlyList<IMenuItem> Items => items;
     }
 
-    public class MenuItem : Java.Lang.Object, IMenuItem
+    public partial class MenuItem : Java.Lang.Object, IMenuItem
     {
         internal MenuItem(Menu menu, int groupId, int itemId, int order, string title) { ItemId = itemId; TitleFormatted = title; }
         public int ItemId { get; }
@@ -386,7 +386,7 @@ namespace Android.Views
     }
 
     /// <summary>Inflates a menu resource: its items come from Resources/menu/NAME.xml when the app has one.</summary>
-    public class MenuInflater : Java.Lang.Object
+    public partial class MenuInflater : Java.Lang.Object
     {
         readonly Context context;
         public MenuInflater(Context context) { this.context = context; }
@@ -402,7 +402,7 @@ namespace Android.Views.Animations
 {
     /// <summary>An animation runs at once here: a view's StartAnimation raises AnimationStart, applies the end
     /// state, then raises AnimationEnd (on the main thread, as Android ends one a few frames later).</summary>
-    public class Animation : Java.Lang.Object
+    public partial class Animation : Java.Lang.Object
     {
         public long Duration { get; set; }
         public long StartOffset { get; set; }
@@ -431,19 +431,19 @@ namespace Android.Views.Animations
             });
         }
 
-        public class AnimationStartEventArgs : EventArgs { public AnimationStartEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
-        public class AnimationEndEventArgs : EventArgs { public AnimationEndEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
+        public partial class AnimationStartEventArgs : EventArgs { public AnimationStartEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
+        public partial class AnimationEndEventArgs : EventArgs { public AnimationEndEventArgs(Animation a) { Animation = a; } public Animation Animation { get; } }
 
     }
 
-    public class AlphaAnimation : Animation
+    public partial class AlphaAnimation : Animation
     {
         readonly float from, to;
         public AlphaAnimation(float fromAlpha, float toAlpha) { from = fromAlpha; to = toAlpha; }
         protected override void ApplyTransformation(float interpolatedTime, Transformation t) => t.Alpha = from + (to - from) * interpolatedTime;
     }
 
-    public class AnimationSet : Animation
+    public partial class AnimationSet : Animation
     {
         readonly System.Collections.Generic.List<Animation> parts = new System.Collections.Generic.List<Animation>();
         public AnimationSet(bool shareInterpolator) { }
@@ -454,7 +454,7 @@ namespace Android.Views.Animations
         }
     }
 
-    public class Transformation : Java.Lang.Object
+    public partial class Transformation : Java.Lang.Object
     {
         public float? Alpha { get; set; }
     }
@@ -463,10 +463,10 @@ namespace Android.Views.Animations
 
 namespace Android.Views.InputMethods
 {
-    public sealed class InputMethodInfo : Java.Lang.Object { }
-    public sealed class InputMethodSubtype : Java.Lang.Object { public string Locale => "en_US"; public string Mode => "keyboard"; }
+    public sealed partial class InputMethodInfo : Java.Lang.Object { }
+    public sealed partial class InputMethodSubtype : Java.Lang.Object { public string Locale => "en_US"; public string Mode => "keyboard"; }
 
-    public sealed class InputMethodManager : Java.Lang.Object
+    public sealed partial class InputMethodManager : Java.Lang.Object
     {
         internal InputMethodManager() { }
         public bool IsSoftInputShown { get; private set; }

@@ -25,7 +25,7 @@ namespace Android.Widget
     public interface IListAdapter : IAdapter { }
     public interface ISpinnerAdapter : IAdapter { }
 
-    public abstract class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
+    public abstract partial class BaseAdapter : Java.Lang.Object, IListAdapter, ISpinnerAdapter
     {
         event EventHandler changed;
         public abstract int Count { get; }
@@ -37,13 +37,13 @@ namespace Android.Widget
         internal void OnChanged(EventHandler h) => changed += h;
     }
 
-    public abstract class BaseAdapter<T> : BaseAdapter
+    public abstract partial class BaseAdapter<T> : BaseAdapter
     {
         public abstract T this[int position] { get; }
         public override Java.Lang.Object GetItem(int position) => this[position] as Java.Lang.Object;
     }
 
-    public class ArrayAdapter : BaseAdapter
+    public partial class ArrayAdapter : BaseAdapter
     {
         protected readonly List<object> items;
         protected readonly Context context;
@@ -66,7 +66,7 @@ namespace Android.Widget
         public void Add(Java.Lang.Object item) { items.Add(item?.ToString()); NotifyDataSetChanged(); }
     }
 
-    public class ArrayAdapter<T> : ArrayAdapter
+    public partial class ArrayAdapter<T> : ArrayAdapter
     {
         public ArrayAdapter(Context context, int textViewResourceId) : base(context, textViewResourceId, new List<object>()) { }
         public ArrayAdapter(Context context, int textViewResourceId, IList<T> objects) : base(context, textViewResourceId, objects.Cast<object>()) { }
@@ -79,7 +79,7 @@ namespace Android.Widget
         public void Remove(T item) { items.Remove(item); NotifyDataSetChanged(); }
     }
 
-    public abstract class AdapterView : ViewGroup
+    public abstract partial class AdapterView : ViewGroup
     {
         protected AdapterView(Context context) : base(context) { }
         protected AdapterView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -88,7 +88,7 @@ namespace Android.Widget
 
         public const int InvalidPosition = -1;
 
-        public class ItemSelectedEventArgs : EventArgs
+        public partial class ItemSelectedEventArgs : EventArgs
         {
             public ItemSelectedEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
             public AdapterView Parent { get; }
@@ -97,7 +97,7 @@ namespace Android.Widget
             public long Id { get; }
         }
 
-        public class ItemClickEventArgs : EventArgs
+        public partial class ItemClickEventArgs : EventArgs
         {
             public ItemClickEventArgs(AdapterView parent, View view, int position, long id) { Parent = parent; View = view; Position = position; Id = id; }
             public AdapterView Parent { get; }
@@ -107,14 +107,14 @@ namespace Android.Widget
             public bool Handled { get; set; } = true;
         }
 
-        public class ItemLongClickEventArgs : ItemClickEventArgs
+        public partial class ItemLongClickEventArgs : ItemClickEventArgs
         {
             public ItemLongClickEventArgs(bool handled, AdapterView parent, View view, int position, long id) : base(parent, view, position, id) { Handled = handled; }
         }
 
     }
 
-    public abstract class AdapterView<T> : AdapterView where T : class, IAdapter
+    public abstract partial class AdapterView<T> : AdapterView where T : class, IAdapter
     {
         T adapter;
         int selected = InvalidPosition;
@@ -181,7 +181,7 @@ namespace Android.Widget
         }
     }
 
-    public abstract class AbsSpinner : AdapterView<ISpinnerAdapter>
+    public abstract partial class AbsSpinner : AdapterView<ISpinnerAdapter>
     {
         protected AbsSpinner(Context context) : base(context) { }
         protected AbsSpinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -189,7 +189,7 @@ namespace Android.Widget
         protected AbsSpinner(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
-    public class Spinner : AbsSpinner
+    public partial class Spinner : AbsSpinner
     {
         public Spinner(Context context) : base(context) { }
         public Spinner(Context context, SpinnerMode mode) : base(context) { }
@@ -198,7 +198,7 @@ namespace Android.Widget
         protected Spinner(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
-    public class ListView : AdapterView<IListAdapter>
+    public partial class ListView : AdapterView<IListAdapter>
     {
         public ListView(Context context) : base(context) { }
         public ListView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -206,7 +206,7 @@ namespace Android.Widget
     }
 
 
-    public class RadioGroup : LinearLayout
+    public partial class RadioGroup : LinearLayout
     {
         public RadioGroup(Context context) : base(context) { }
         public RadioGroup(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -231,14 +231,14 @@ namespace Android.Widget
 
         public void ClearCheck() => Check(-1);
 
-        public class CheckedChangeEventArgs : EventArgs
+        public partial class CheckedChangeEventArgs : EventArgs
         {
             public CheckedChangeEventArgs(int checkedId) { CheckedId = checkedId; }
             public int CheckedId { get; }
         }
     }
 
-    public class ScrollView : FrameLayout
+    public partial class ScrollView : FrameLayout
     {
         public ScrollView(Context context) : base(context) { }
         public ScrollView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -247,7 +247,7 @@ namespace Android.Widget
 
     public enum FocusSearchDirection { Up = 33, Down = 130 }
 
-    public class ProgressBar : View
+    public partial class ProgressBar : View
     {
         public ProgressBar(Context context) : base(context) { }
         public ProgressBar(Context context, IAttributeSet attrs) : base(context, attrs) { }

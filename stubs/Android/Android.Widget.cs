@@ -14,7 +14,7 @@ namespace Android.Widget
 
     public enum Orientation { Horizontal = 0, Vertical = 1 }
 
-    public class Toast : Java.Lang.Object
+    public partial class Toast : Java.Lang.Object
     {
         readonly string text;
         Toast(string text) { this.text = text; }
@@ -24,7 +24,7 @@ namespace Android.Widget
         public void SetGravity(GravityFlags gravity, int xOffset, int yOffset) { }
     }
 
-    public class FrameLayout : ViewGroup
+    public partial class FrameLayout : ViewGroup
     {
         public FrameLayout(Context context) : base(context) { }
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -32,14 +32,14 @@ namespace Android.Widget
         protected FrameLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
-    public class LinearLayout : ViewGroup
+    public partial class LinearLayout : ViewGroup
     {
         public LinearLayout(Context context) : base(context) { }
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public LinearLayout(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
         protected LinearLayout(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
         public Orientation Orientation { get; set; }
-        public new class LayoutParams : ViewGroup.MarginLayoutParams
+        public new partial class LayoutParams : ViewGroup.MarginLayoutParams
         {
             public LayoutParams(int width, int height) : base(width, height) { }
             public LayoutParams(int width, int height, float weight) : base(width, height) { Weight = weight; }
@@ -49,14 +49,14 @@ namespace Android.Widget
         }
     }
 
-    public class TabHost : FrameLayout
+    public partial class TabHost : FrameLayout
     {
         public TabHost(Context context) : base(context) { }
         public TabHost(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
     [Register("android/widget/TextView", DoNotGenerateAcw = true)]
-    public class TextView : View
+    public partial class TextView : View
     {
         string text = "";
 
@@ -97,7 +97,7 @@ namespace Android.Widget
 
     }
 
-    public class EditText : TextView
+    public partial class EditText : TextView
     {
         public EditText(Context context) : base(context) { Focusable = true; }
         public EditText(Context context, IAttributeSet attrs) : base(context, attrs) { Focusable = true; }
@@ -110,7 +110,7 @@ namespace Android.Widget
         public void Type(string value) { RequestFocus(); Text = value; }
     }
 
-    public class Button : TextView
+    public partial class Button : TextView
     {
         public Button(Context context) : base(context) { Clickable = true; }
         public Button(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }
@@ -118,7 +118,7 @@ namespace Android.Widget
         protected Button(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
-    public abstract class CompoundButton : Button
+    public abstract partial class CompoundButton : Button
     {
         bool isChecked;
         protected CompoundButton(Context context) : base(context) { }
@@ -150,40 +150,40 @@ namespace Android.Widget
             return true;
         }
 
-        public class CheckedChangeEventArgs : EventArgs
+        public partial class CheckedChangeEventArgs : EventArgs
         {
             public CheckedChangeEventArgs(bool isChecked) { IsChecked = isChecked; }
             public bool IsChecked { get; }
         }
     }
 
-    public class CheckBox : CompoundButton
+    public partial class CheckBox : CompoundButton
     {
         public CheckBox(Context context) : base(context) { }
         public CheckBox(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public CheckBox(Context context, IAttributeSet attrs, int defStyleAttr) : base(context, attrs, defStyleAttr) { }
     }
 
-    public class RadioButton : CompoundButton
+    public partial class RadioButton : CompoundButton
     {
         public RadioButton(Context context) : base(context) { }
         public RadioButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public override void Toggle() { if (!Checked) Checked = true; }
     }
 
-    public class Switch : CompoundButton
+    public partial class Switch : CompoundButton
     {
         public Switch(Context context) : base(context) { }
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
-    public class ToggleButton : CompoundButton
+    public partial class ToggleButton : CompoundButton
     {
         public ToggleButton(Context context) : base(context) { }
         public ToggleButton(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
-    public class ImageView : View
+    public partial class ImageView : View
     {
         public ImageView(Context context) : base(context) { }
         public ImageView(Context context, IAttributeSet attrs) : base(context, attrs) { }
@@ -193,7 +193,7 @@ namespace Android.Widget
         public void SetImageResource(int resId) => ImageResource = resId;
     }
 
-    public class ImageButton : ImageView
+    public partial class ImageButton : ImageView
     {
         public ImageButton(Context context) : base(context) { Clickable = true; }
         public ImageButton(Context context, IAttributeSet attrs) : base(context, attrs) { Clickable = true; }

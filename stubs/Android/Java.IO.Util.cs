@@ -8,14 +8,14 @@ using Android.StandIn;
 namespace Java.IO
 {
     [Register("java/io/IOException", DoNotGenerateAcw = true)]
-    public class IOException : Java.Lang.Exception
+    public partial class IOException : Java.Lang.Exception
     {
         public IOException() { }
         public IOException(string message) : base(message) { }
         protected IOException(IntPtr javaReference, JniHandleOwnership transfer) : base(javaReference, transfer) { }
     }
 
-    public class File : Java.Lang.Object
+    public partial class File : Java.Lang.Object
     {
         public File(string path) { Path = path; }
         public File(File parent, string child) { Path = System.IO.Path.Combine(parent.Path, child); }
@@ -30,7 +30,7 @@ namespace Java.IO
 
 namespace Java.Util
 {
-    public sealed class UUID : Java.Lang.Object
+    public sealed partial class UUID : Java.Lang.Object
     {
         readonly Guid value;
         UUID(Guid g) { value = g; }
@@ -42,7 +42,7 @@ namespace Java.Util
 
     /// <summary>The Java side of java.util.ArrayList (and AbstractCollection's methods on it).</summary>
     [JavaClass("java/util/ArrayList")]
-    public sealed class JavaArrayList
+    public sealed partial class JavaArrayList
     {
         readonly List<object> items = new List<object>();
         public JavaArrayList() { }

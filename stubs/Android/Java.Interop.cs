@@ -39,7 +39,7 @@ namespace Java.Interop
         public JniArgumentValue(IJavaPeerable v) { Bits = 0; L = v == null ? IntPtr.Zero : v.PeerReference.Handle; }
     }
 
-    public sealed class JniType
+    public sealed partial class JniType
     {
         internal JniType(JavaClass cls) { Class = cls; }
         internal JavaClass Class { get; }
@@ -47,7 +47,7 @@ namespace Java.Interop
         public string Name => Class.Name;
     }
 
-    public class JniPeerMembers
+    public partial class JniPeerMembers
     {
         readonly Lazy<JniType> type;
 
@@ -70,7 +70,7 @@ namespace Java.Interop
         internal JavaClass Class => type.Value.Class;
     }
 
-    public sealed unsafe class JniInstanceMethods
+    public sealed unsafe partial class JniInstanceMethods
     {
         readonly JniPeerMembers m;
         internal JniInstanceMethods(JniPeerMembers members) { m = members; }
@@ -103,7 +103,7 @@ namespace Java.Interop
         public void InvokeAbstractVoidMethod(string id, IJavaPeerable self, JniArgumentValue* a) => Call(id, self, a);
     }
 
-    public sealed unsafe class JniStaticMethods
+    public sealed unsafe partial class JniStaticMethods
     {
         readonly JniPeerMembers m;
         internal JniStaticMethods(JniPeerMembers members) { m = members; }
@@ -122,7 +122,7 @@ namespace Java.Interop
         }
     }
 
-    public sealed class JniInstanceFields
+    public sealed partial class JniInstanceFields
     {
         readonly JniPeerMembers m;
         internal JniInstanceFields(JniPeerMembers members) { m = members; }
@@ -148,9 +148,9 @@ namespace Java.Interop
         public void SetValue(string id, IJavaPeerable self, JniObjectReference v) => Set(id, self, Jvm.Deref(v.Handle));
     }
 
-    public static class JniEnvironment
+    public static partial class JniEnvironment
     {
-        public static class Monitors
+        public static partial class Monitors
         {
             public static void MonitorEnter(JniObjectReference instance) => System.Threading.Monitor.Enter(Jvm.Deref(instance.Handle));
             public static void MonitorExit(JniObjectReference instance) => System.Threading.Monitor.Exit(Jvm.Deref(instance.Handle));

@@ -19,7 +19,7 @@ namespace Java.Lang
     }
 
     [Register("java/lang/Object", DoNotGenerateAcw = true)]
-    public class Object : IJavaObject, IJavaPeerable
+    public partial class Object : IJavaObject, IJavaPeerable
     {
         static readonly JniPeerMembers _members = new XAPeerMembers("java/lang/Object", typeof(Object));
         internal IntPtr peerHandle;
@@ -73,7 +73,7 @@ namespace Java.Lang
     }
 
     /// <summary>java.lang.String as an object (ICharSequence).</summary>
-    public sealed class String : Object, ICharSequence
+    public sealed partial class String : Object, ICharSequence
     {
         readonly string value;
         public String(string value) { this.value = value ?? ""; }
@@ -85,7 +85,7 @@ namespace Java.Lang
     }
 
     /// <summary>java.lang.StringBuffer: a synchronized StringBuilder.</summary>
-    public sealed class StringBuffer : Object, ICharSequence
+    public sealed partial class StringBuffer : Object, ICharSequence
     {
         readonly System.Text.StringBuilder sb = new System.Text.StringBuilder();
         public StringBuffer Append(string s) { lock (sb) sb.Append(s); return this; }
@@ -95,38 +95,38 @@ namespace Java.Lang
         public override string ToString() { lock (sb) return sb.ToString(); }
     }
 
-    public sealed class Integer : Object
+    public sealed partial class Integer : Object
     {
         readonly int v; public Integer(int v) { this.v = v; }
         public int IntValue() => v; public override string ToString() => v.ToString();
         public override bool Equals(object o) => o is Integer i && i.v == v; public override int GetHashCode() => v;
     }
-    public sealed class Long : Object
+    public sealed partial class Long : Object
     {
         readonly long v; public Long(long v) { this.v = v; }
         public long LongValue() => v; public override string ToString() => v.ToString();
         public override bool Equals(object o) => o is Long i && i.v == v; public override int GetHashCode() => v.GetHashCode();
     }
-    public sealed class Boolean : Object
+    public sealed partial class Boolean : Object
     {
         readonly bool v; public Boolean(bool v) { this.v = v; }
         public bool BooleanValue() => v; public override string ToString() => v ? "true" : "false";
         public override bool Equals(object o) => o is Boolean i && i.v == v; public override int GetHashCode() => v.GetHashCode();
     }
-    public sealed class Double : Object
+    public sealed partial class Double : Object
     {
         readonly double v; public Double(double v) { this.v = v; }
         public double DoubleValue() => v; public override string ToString() => v.ToString(System.Globalization.CultureInfo.InvariantCulture);
         public override bool Equals(object o) => o is Double i && i.v.Equals(v); public override int GetHashCode() => v.GetHashCode();
     }
-    public sealed class Float : Object
+    public sealed partial class Float : Object
     {
         readonly float v; public Float(float v) { this.v = v; }
         public float FloatValue() => v; public override string ToString() => v.ToString(System.Globalization.CultureInfo.InvariantCulture);
         public override bool Equals(object o) => o is Float i && i.v.Equals(v); public override int GetHashCode() => v.GetHashCode();
     }
 
-    public sealed class Class : Object
+    public sealed partial class Class : Object
     {
         Class(Type type) { Type = type; }
         public Type Type { get; }
@@ -136,7 +136,7 @@ namespace Java.Lang
         public override int GetHashCode() => Type.GetHashCode();
     }
 
-    public sealed class Runnable : Object, IRunnable
+    public sealed partial class Runnable : Object, IRunnable
     {
         readonly Action action;
         public Runnable(Action handler) { action = handler; }
@@ -145,7 +145,7 @@ namespace Java.Lang
 
     /// <summary>java.lang.Throwable is a .NET exception in Mono.Android.</summary>
     [Register("java/lang/Throwable", DoNotGenerateAcw = true)]
-    public class Throwable : System.Exception, IJavaObject, IJavaPeerable
+    public partial class Throwable : System.Exception, IJavaObject, IJavaPeerable
     {
         static readonly JniPeerMembers _members = new XAPeerMembers("java/lang/Throwable", typeof(Throwable));
         internal IntPtr peerHandle;
@@ -172,44 +172,44 @@ namespace Java.Lang
     }
 
     [Register("java/lang/Exception", DoNotGenerateAcw = true)]
-    public class Exception : Throwable
+    public partial class Exception : Throwable
     {
         public Exception() { }
         public Exception(string message) : base(message) { }
         public Exception(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
-    public class RuntimeException : Exception
+    public partial class RuntimeException : Exception
     {
         public RuntimeException() { }
         public RuntimeException(string message) : base(message) { }
         public RuntimeException(IntPtr handle, JniHandleOwnership transfer) : base(handle, transfer) { }
     }
 
-    public class IllegalArgumentException : RuntimeException
+    public partial class IllegalArgumentException : RuntimeException
     {
         public IllegalArgumentException() { }
         public IllegalArgumentException(string message) : base(message) { }
     }
 
-    public class SecurityException : RuntimeException
+    public partial class SecurityException : RuntimeException
     {
         public SecurityException(string message) : base(message) { }
     }
 
-    public class IllegalStateException : RuntimeException
+    public partial class IllegalStateException : RuntimeException
     {
         public IllegalStateException() { }
         public IllegalStateException(string message) : base(message) { }
     }
 
-    public class Error : Throwable
+    public partial class Error : Throwable
     {
         public Error() { }
         public Error(string message) : base(message) { }
     }
 
-    public class OutOfMemoryError : Error
+    public partial class OutOfMemoryError : Error
     {
         public OutOfMemoryError() { }
         public OutOfMemoryError(string message) : base(message) { }
@@ -217,7 +217,7 @@ namespace Java.Lang
 
     /// <summary>java.lang.Thread on a .NET thread.</summary>
     [Register("java/lang/Thread", DoNotGenerateAcw = true)]
-    public class Thread : Object, IRunnable
+    public partial class Thread : Object, IRunnable
     {
         System.Threading.Thread thread;
         readonly IRunnable target;

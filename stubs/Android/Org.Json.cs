@@ -6,12 +6,12 @@ using System.Text.Json.Nodes;
 
 namespace Org.Json
 {
-    public class JSONException : Java.Lang.Exception
+    public partial class JSONException : Java.Lang.Exception
     {
         public JSONException(string message) : base(message) { }
     }
 
-    public class JSONArray : Java.Lang.Object
+    public partial class JSONArray : Java.Lang.Object
     {
         readonly JsonArray array;
 
@@ -37,7 +37,7 @@ namespace Org.Json
         public override string ToString() => array.ToJsonString();
     }
 
-    public class JSONObject : Java.Lang.Object
+    public partial class JSONObject : Java.Lang.Object
     {
         readonly JsonObject obj;
         public JSONObject() { obj = new JsonObject(); }

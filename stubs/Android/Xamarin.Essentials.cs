@@ -2,7 +2,7 @@
 // assembly whose platform calls throw and that has no Platform class; 001 calls only Platform.
 namespace Xamarin.Essentials
 {
-    public static class Platform
+    public static partial class Platform
     {
         public static Android.Content.Context AppContext => Android.App.Application.Context;
         public static Android.App.Activity CurrentActivity => Android.App.ActivityManager.Top;

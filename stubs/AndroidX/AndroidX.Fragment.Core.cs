@@ -10,7 +10,7 @@ using Android.Widget;
 
 namespace AndroidX.Fragment.App
 {
-    public class Fragment : Java.Lang.Object
+    public partial class Fragment : Java.Lang.Object
     {
         public FragmentActivity Activity { get; internal set; }
         public Context Context => Activity;
@@ -27,7 +27,7 @@ namespace AndroidX.Fragment.App
         public string GetString(int resId) => Activity.GetString(resId);
     }
 
-    public class ListFragment : Fragment
+    public partial class ListFragment : Fragment
     {
         ListView list;
         public ListView ListView => list ??= new ListView(Activity);
@@ -40,7 +40,7 @@ namespace AndroidX.Fragment.App
         }
     }
 
-    public class FragmentManager : Java.Lang.Object
+    public partial class FragmentManager : Java.Lang.Object
     {
         readonly FragmentActivity activity;
         readonly Dictionary<int, Fragment> byId = new Dictionary<int, Fragment>();
@@ -57,7 +57,7 @@ namespace AndroidX.Fragment.App
         public Fragment FindFragmentById(int id) => byId.TryGetValue(id, out var f) ? f : null;
     }
 
-    public class FragmentActivity : Activity
+    public partial class FragmentActivity : Activity
     {
         FragmentManager fm;
         public FragmentManager SupportFragmentManager => fm ??= new FragmentManager(this);
@@ -66,7 +66,7 @@ namespace AndroidX.Fragment.App
 
 namespace AndroidX.Core.App
 {
-    public static class ActivityCompat
+    public static partial class ActivityCompat
     {
         public static void RequestPermissions(Activity activity, string[] permissions, int requestCode) => activity.RequestPermissions(permissions, requestCode);
         public static bool ShouldShowRequestPermissionRationale(Activity activity, string permission) => false;
@@ -75,7 +75,7 @@ namespace AndroidX.Core.App
 
 namespace AndroidX.Core.Content
 {
-    public class FileProvider : Java.Lang.Object
+    public partial class FileProvider : Java.Lang.Object
     {
         /// <summary>A content:// uri naming the file (the stand-in's content resolver opens it by path).</summary>
         public static Android.Net.Uri GetUriForFile(Context context, string authority, Java.IO.File file)
@@ -85,5 +85,5 @@ namespace AndroidX.Core.Content
 
 namespace AndroidX.AppCompat.App
 {
-    public class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity { }
+    public partial class AppCompatActivity : AndroidX.Fragment.App.FragmentActivity { }
 }

@@ -6,12 +6,12 @@ using Android.Views;
 
 namespace AndroidX.RecyclerView.Widget
 {
-    public class RecyclerView : ViewGroup
+    public partial class RecyclerView : ViewGroup
     {
         public RecyclerView(Context context) : base(context) { }
         public RecyclerView(Context context, IAttributeSet attrs) : base(context, attrs) { }
 
-        public abstract class Adapter : Java.Lang.Object
+        public abstract partial class Adapter : Java.Lang.Object
         {
             public abstract int ItemCount { get; }
             public abstract ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType);
@@ -21,16 +21,16 @@ namespace AndroidX.RecyclerView.Widget
             public void NotifyItemMoved(int fromPosition, int toPosition) => Changed?.Invoke(this, System.EventArgs.Empty);
         }
 
-        public abstract class ViewHolder : Java.Lang.Object
+        public abstract partial class ViewHolder : Java.Lang.Object
         {
             protected ViewHolder(View itemView) { ItemView = itemView; }
             public View ItemView { get; }
         }
 
-        public abstract class LayoutManager : Java.Lang.Object { }
+        public abstract partial class LayoutManager : Java.Lang.Object { }
     }
 
-    public class ItemTouchHelper : Java.Lang.Object
+    public partial class ItemTouchHelper : Java.Lang.Object
     {
         readonly Callback callback;
         public ItemTouchHelper(Callback callback) { this.callback = callback; }
@@ -39,6 +39,6 @@ namespace AndroidX.RecyclerView.Widget
         public RecyclerView.ViewHolder Dragging { get; private set; }
         public void StartDrag(RecyclerView.ViewHolder viewHolder) => Dragging = viewHolder;
 
-        public abstract class Callback : Java.Lang.Object { }
+        public abstract partial class Callback : Java.Lang.Object { }
     }
 }

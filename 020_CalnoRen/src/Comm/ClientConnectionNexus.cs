@@ -580,8 +580,8 @@ namespace CalnoRen.Comm
                 // slot 0. For example, "x10" maps to slot 0, "x00" to slot 1 and "x13" to slot 4.
                 if (IntID == 0 && offset == 1) { IntID = 0; } else { IntID++; }
 
-                // The slot must exist in DeviceCapabilities.CurrentRanges. An index past its end throws.
-                cr = DeviceCapabilities.CurrentRanges[IntID];
+                // The slot must exist in the available current ranges. An index past its end throws.
+                cr = DeviceCapabilities.GetAvailableCurrentRanges()[IntID];
                 cr.SetOffset(offset);
             }
             else

@@ -257,9 +257,6 @@ namespace CalnoRen.Devices
         public uint SupportedLineModes { get; set; }
         public uint SupportedPolarities { get; set; }
 
-        /// <summary>Current ranges by the index the instrument reports them with.</summary>
-        public Dictionary<int, CurrentRange> CurrentRanges => GetAvailableCurrentRanges();
-
         /// <summary>Digital line modes the firmware reports (control and supported masks).</summary>
         public uint DigitalLineModesSupportedControl { get; set; }
         public uint DigitalLineModesSupportedSupported { get; set; }

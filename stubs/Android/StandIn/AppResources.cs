@@ -11,7 +11,7 @@ using System.Xml.Linq;
 
 namespace Android.StandIn
 {
-    public static class AppResources
+    public static partial class AppResources
     {
         static readonly object gate = new object();
         static Dictionary<(string kind, string name), object> values;

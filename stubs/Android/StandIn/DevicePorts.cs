@@ -13,7 +13,7 @@ using Android.Hardware.Usb;
 namespace Android.StandIn
 {
     /// <summary>A thread-safe byte queue with blocking, timed reads.</summary>
-    public sealed class ByteQueue
+    public sealed partial class ByteQueue
     {
         readonly Queue<byte> q = new Queue<byte>();
         bool closed;
@@ -52,7 +52,7 @@ namespace Android.StandIn
     }
 
     /// <summary>Two connected stream ends: what one writes, the other reads.</summary>
-    public static class DuplexPipe
+    public static partial class DuplexPipe
     {
         public static (Stream hostEnd, Stream deviceEnd) Create()
         {
@@ -116,7 +116,7 @@ namespace Android.StandIn
     }
 
     /// <summary>The host end of a device: writes go to the stream; a reader thread queues what comes back.</summary>
-    public sealed class DevicePort
+    public sealed partial class DevicePort
     {
         readonly Stream stream;
         readonly ByteQueue incoming = new ByteQueue();
@@ -163,7 +163,7 @@ namespace Android.StandIn
     }
 
     /// <summary>The USB bus: devices attached for the stand-in's UsbManager.</summary>
-    public static class UsbDevices
+    public static partial class UsbDevices
     {
         static readonly object gate = new object();
         static readonly List<UsbDevice> attached = new List<UsbDevice>();
@@ -201,7 +201,7 @@ namespace Android.StandIn
     }
 
     /// <summary>Bluetooth devices in range of the stand-in's adapter.</summary>
-    public static class BluetoothDevices
+    public static partial class BluetoothDevices
     {
         static readonly object gate = new object();
         static readonly List<BluetoothDevice> devices = new List<BluetoothDevice>();

@@ -11,7 +11,7 @@ using Android.Content;
 namespace Android.StandIn
 {
     /// <summary>The app's main (UI) thread: a loop that runs posted work in order.</summary>
-    public static class MainThread
+    public static partial class MainThread
     {
         static readonly BlockingCollection<Action> queue = new BlockingCollection<Action>();
         static readonly Thread thread;
@@ -80,7 +80,7 @@ namespace Android.StandIn
     }
 
     /// <summary>The system side: receivers, data folder, what the app showed.</summary>
-    public static class Host
+    public static partial class Host
     {
         static readonly object gate = new object();
         static readonly List<(BroadcastReceiver receiver, IntentFilter filter, Context context)> receivers = new List<(BroadcastReceiver, IntentFilter, Context)>();

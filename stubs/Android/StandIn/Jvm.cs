@@ -12,14 +12,14 @@ namespace Android.StandIn
 {
     /// <summary>Marks a .NET type as the Java side of the named Java class.</summary>
     [AttributeUsage(AttributeTargets.Class)]
-    public sealed class JavaClassAttribute : Attribute
+    public sealed partial class JavaClassAttribute : Attribute
     {
         public JavaClassAttribute(string jniName) { JniName = jniName; }
         public string JniName { get; }
     }
 
     /// <summary>A Java class: its JNI name and the .NET type that holds its Java side.</summary>
-    public sealed class JavaClass
+    public sealed partial class JavaClass
     {
         internal JavaClass(string name, Type type) { Name = name; Type = type; }
         public string Name { get; }
@@ -28,25 +28,25 @@ namespace Android.StandIn
     }
 
     /// <summary>Instance of a Java class that no stand-in serves: holds its fields only.</summary>
-    public sealed class JavaObject
+    public sealed partial class JavaObject
     {
         public JavaObject(JavaClass cls) { Class = cls; }
         public JavaClass Class { get; }
         public readonly Dictionary<string, object> Fields = new Dictionary<string, object>();
     }
 
-    internal sealed class MemberId
+    internal sealed partial class MemberId
     {
         public JavaClass Class; public string Name; public string Signature; public bool Static;
     }
 
     /// <summary>Thrown into the caller when the Java side throws (as JNI's pending exception would).</summary>
-    public sealed class JavaMemberNotFoundException : Exception
+    public sealed partial class JavaMemberNotFoundException : Exception
     {
         public JavaMemberNotFoundException(string msg) : base(msg) { }
     }
 
-    public static class Jvm
+    public static partial class Jvm
     {
         static readonly object gate = new object();
         static readonly Dictionary<IntPtr, object> objects = new Dictionary<IntPtr, object>();
