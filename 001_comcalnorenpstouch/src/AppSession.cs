@@ -11,19 +11,16 @@ using Android.Media;
 using CalnoRen;
 using CalnoRen.Comm;
 using CalnoRen.Devices;
-using CalnoRen.Displays;
 using CalnoRen.Plottables;
 using CalnoRen.Data;
 using CalnoRen.Techniques;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
-using CalnoRen.Plot.Windows;
 using CalnoRen.CalbeNia.Plot;
 using com.calnoren.pstouch.Views.keyboard;
 using System.Threading.Tasks;
 using System.Threading;
 
 using CalnoRen.CalbeNia.Utils;
-using CalnoRen.CalbeNia.PSTouch;
 
 namespace com.calnoren.pstouch
 {

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Graphics.Drawables;
 using Android.OS;
 using Android.Text;
-using Android.Text.Method;
-using Android.Text.Style;
 using Android.Views;
 using Android.Widget;
 using CalnoRen;
@@ -19,9 +16,7 @@ using CalnoRen.Devices;
 using CalnoRen.Techniques;
 using CalnoRen.Techniques.Impedance;
 using static Android.Resource;
-using static com.calnoren.pstouch.MeasurementActivity;
 using CalnoRen.Comm;
-using static com.calnoren.pstouch.Controls.CurrentRangeSpinner;
 
 namespace com.calnoren.pstouch
 {

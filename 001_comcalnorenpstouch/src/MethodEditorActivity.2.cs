@@ -12,15 +12,12 @@ using Android.Text;
 using Android.Views;
 using Android.Widget;
 using CalnoRen;
-using CalnoRen.Windows;
 using CalnoRen.Plottables;
 using CalnoRen.Techniques;
-using com.calnoren.viewmodels;
 using CalnoRen.Comm;
 using System.Runtime.CompilerServices;
 using Microsoft.AppCenter.Crashes;
 using AndroidX.RecyclerView.Widget;
-using CalnoRen.Comm.ViewModel;
 using Microsoft.AppCenter.Analytics;
 
 namespace com.calnoren.pstouch
@@ -48,29 +45,28 @@ namespace com.calnoren.pstouch
             }
             else
             {
-                FrameworkSession fw = AppSession.FrameworkSession;
                 // When the device supports multiple extra values, the bits accumulate with |=. For
                 // example, stored Auxiliary | CounterElectrode stays Auxiliary | CounterElectrode.
-                if (fw.Capabilities.SupportsMultipleExtraValues)
+                if (AppSession.Capabilities.SupportsMultipleExtraValues)
                 {
-                    if (ExtraValueMsk.HasFlag(ExtraValueMask.Auxiliary))
+                    if (ExtraValueMsk.HasFlag(ExtraValueMask.AuxInput))
                     {
-                        msk |= ExtraValueMask.Auxiliary;
+                        msk |= ExtraValueMask.AuxInput;
                         CheckBox cbRecordAux = FindViewById<CheckBox>(Resource.Id.cbRecordAux);
                         cbRecordAux.Checked = true;
                     }
-                    if (ExtraValueMsk.HasFlag(ExtraValueMask.CounterElectrode))
+                    if (ExtraValueMsk.HasFlag(ExtraValueMask.CEPotential))
                     {
-                        msk |= ExtraValueMask.CounterElectrode;
+                        msk |= ExtraValueMask.CEPotential;
                         CheckBox cbRecordCE = FindViewById<CheckBox>(Resource.Id.cbRecordCE);
                         cbRecordCE.Checked = true;
                     }
                     // BiPot is kept only if a device is connected, the device supports the method,
                     // the device lists BiPot among that method's extra values, and the stored mask
                     // asked for it. If any one of these fails, the bit is cleared.
-                    if (fw.IsConnected && fw.Capabilities.SupportsMethod(AppSession.MethodForEditor) && fw.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.BiPot) && ExtraValueMsk.HasFlag(ExtraValueMask.BiPot))
+                    if (AppSession.IsConnected && AppSession.Capabilities.SupportsMethod(AppSession.MethodForEditor) && AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.BipotWE) && ExtraValueMsk.HasFlag(ExtraValueMask.BipotWE))
                     {
-                        msk |= ExtraValueMask.BiPot;
+                        msk |= ExtraValueMask.BipotWE;
                         CheckBox cbRecordBiPot = FindViewById<CheckBox>(Resource.Id.cbRecordBiPot);
                         cbRecordBiPot.Checked = true;
                     }
@@ -81,21 +77,21 @@ namespace com.calnoren.pstouch
                     // priority order Auxiliary, then CounterElectrode, then BiPot. Plain
                     // assignment replaces the mask, so stored Auxiliary | CounterElectrode becomes
                     // Auxiliary alone.
-                    if (ExtraValueMsk.HasFlag(ExtraValueMask.Auxiliary))
+                    if (ExtraValueMsk.HasFlag(ExtraValueMask.AuxInput))
                     {
-                        msk = ExtraValueMask.Auxiliary;
+                        msk = ExtraValueMask.AuxInput;
                         CheckBox cbRecordAux = FindViewById<CheckBox>(Resource.Id.cbRecordAux);
                         cbRecordAux.Checked = true;
                     }
-                    else if (ExtraValueMsk.HasFlag(ExtraValueMask.CounterElectrode))
+                    else if (ExtraValueMsk.HasFlag(ExtraValueMask.CEPotential))
                     {
-                        msk = ExtraValueMask.CounterElectrode;
+                        msk = ExtraValueMask.CEPotential;
                         CheckBox cbRecordCE = FindViewById<CheckBox>(Resource.Id.cbRecordCE);
                         cbRecordCE.Checked = true;
                     }
-                    else if (fw.IsConnected && fw.Capabilities.SupportsMethod(AppSession.MethodForEditor) && fw.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.BiPot) && ExtraValueMsk.HasFlag(ExtraValueMask.BiPot))
+                    else if (AppSession.IsConnected && AppSession.Capabilities.SupportsMethod(AppSession.MethodForEditor) && AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.BipotWE) && ExtraValueMsk.HasFlag(ExtraValueMask.BipotWE))
                     {
-                        msk = ExtraValueMask.BiPot;
+                        msk = ExtraValueMask.BipotWE;
                         CheckBox cbRecordBiPot = FindViewById<CheckBox>(Resource.Id.cbRecordBiPot);
                         cbRecordBiPot.Checked = true;
                     }
@@ -140,23 +136,23 @@ namespace com.calnoren.pstouch
 
             if (CbRecordAux.Checked)
             {
-                ExtraValueMsk |= ExtraValueMask.Auxiliary;
+                ExtraValueMsk |= ExtraValueMask.AuxInput;
             }
             if (CbRecordCE.Checked)
             {
-                ExtraValueMsk |= ExtraValueMask.CounterElectrode;
+                ExtraValueMsk |= ExtraValueMask.CEPotential;
             }
             if (CbRecordBiPot.Checked)
             {
-                ExtraValueMsk |= ExtraValueMask.BiPot;
+                ExtraValueMsk |= ExtraValueMask.BipotWE;
             }
             if (CbRecordRE.Checked)
             {
-                ExtraValueMsk |= ExtraValueMask.RuncellPotential;
+                ExtraValueMsk |= ExtraValueMask.PotentialExtraRE;
             }
             if (CbRecordiWE.Checked)
             {
-                ExtraValueMsk |= ExtraValueMask.WorkingElectrode;
+                ExtraValueMsk |= ExtraValueMask.CurrentExtraWE;
             }
 
             AppSession.MethodForEditor.ExtraValueMsk = ExtraValueMsk;
@@ -194,10 +190,9 @@ namespace com.calnoren.pstouch
             var bipotSettingsGroup = FindViewById<LinearLayout>(Resource.Id.secondaryWESettingsGroup);
             var bipotSettingsTitle = (TextView)FindViewById(Resource.Id.biPotSettingsTitle);
 
-            FrameworkSession fw = AppSession.FrameworkSession;
 
             // Capabilities is null-checked here before BiPotPresent is read.
-            if (fw.IsConnected && AppSession.AppMode == AppSession.AppModes.Default && fw.Capabilities != null && fw.Capabilities.BiPotPresent && (AppSession.MethodForEditor == null || (AppSession.MethodForEditor != null && fw.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.BiPot))))
+            if (AppSession.IsConnected && AppSession.AppMode == enumAppMode.Scientific && AppSession.Capabilities != null && AppSession.Capabilities.BiPotPresent && (AppSession.MethodForEditor == null || (AppSession.MethodForEditor != null && AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.BipotWE))))
             {
                 bipotSettings.Visibility = ViewStates.Visible;
                 // A title starting with "-" marks the group as expanded by the user, so the group
@@ -254,7 +249,7 @@ namespace com.calnoren.pstouch
             //Set checkboxes to true if checked in method
             if (AppSession.Settings.MultiplexerEnabled)
             {
-                if (MultiPlexerSetting == enumMultiplexerSetting.NoMux)
+                if (MultiPlexerSetting == enumMultiplexerSetting.No_Multiplexer)
                 {
                     IgnoreMultiPlexerChannelCheckBoxOnCheckedChange = true;
                     foreach (var chkbox in ListMuxChannelCheckBoxes)
@@ -345,7 +340,7 @@ namespace com.calnoren.pstouch
             // The intelligent multiplexer options appear when the settings name model 2 or the
             // connected device reports an intelligent mux. Comm may be null when no device is
             // connected; in that case the comparison is false.
-            if (AppSession.Settings.MultiplexerModel == 2 || AppSession.Comm?.Capabilities.MuxType == MuxType.Intelligent)
+            if (AppSession.Settings.MultiplexerModel == 2 || AppSession.Comm?.Capabilities.MuxType == MuxType.Protocol)
                 FindViewById<ViewGroup>(Resource.Id.intelligentMultiplexeSettings).Visibility = ViewStates.Visible;
             else
                 FindViewById<ViewGroup>(Resource.Id.intelligentMultiplexeSettings).Visibility = ViewStates.Gone;

@@ -513,7 +513,7 @@ namespace com.calnoren.pstouch
 
             switch (AppSession.MethodForEditor.RangingType)
             {
-                case Method.RangingTypes.Scan:
+                case Method.RangingTypes.Both:
                     rangingPanelE.Visibility = ViewStates.Visible;
                     rangingPanel.Text = "Current range for pretreatment";
                     // With only one potential range there is nothing to choose, so the selector is
@@ -529,7 +529,7 @@ namespace com.calnoren.pstouch
                         layoutRangingE.Visibility = ViewStates.Gone;
                     }
                     break;
-                case Method.RangingTypes.Chrono:
+                case Method.RangingTypes.Current:
                     rangingPanel.Text = "Current range";
                     // In Chrono mode the potential range only applies to galvanostats.
                     layoutRangingE.Visibility = rangingPanelE.Visibility = AppSession.Capabilities.IsGalvanostat ? ViewStates.Visible : ViewStates.Gone;
@@ -543,7 +543,7 @@ namespace com.calnoren.pstouch
                         layoutRangingE.Visibility = ViewStates.Gone;
                     }
                     break;
-                case Method.RangingTypes.Fixed:
+                case Method.RangingTypes.None:
                 default:
                     rangingPanel.Text = "Current range";
                     layoutRangingE.Visibility = rangingPanelE.Visibility = ViewStates.Gone;

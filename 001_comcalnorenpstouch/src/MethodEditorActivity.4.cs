@@ -5,35 +5,21 @@ using CalnoRen.Techniques;
 using System.Collections.Generic;
 using System.Linq;
 using CalnoRen.Plottables;
-using CalnoRen.Property;
 using CalnoRen.Analysis;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using Android.Text.Style;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Util;
 using Android.Views.InputMethods;
 using Android.Content.PM;
 using Android.Text;
-using Android.Text.Method;
 using Android.Views;
-using CalnoRen.Methods;
 using Android.Content;
 using Android.Runtime;
-using CalnoRen.UI;
-using Android.Text.Util;
 using Color = Android.Graphics.Color;
 using Android.App;
-using CalnoRen.Windows;
-using CalnoRen.Data.CVA;
-using Android.Media;
-using CalnoRen.Coms;
 using System.Globalization;
-using Plottables = CalnoRen.PlotModels.Methods.Editing.Plottables;
-using CalnoRen.Methods.Editing.ValidationItems;
-using Android.Service.Autofill;
-using CalnoRen.Utilities;
 
 namespace com.calnoren.pstouch
 {
@@ -50,45 +36,45 @@ namespace com.calnoren.pstouch
         {
           int TechId = -1;
           if (method is LinearSweep)
-            TechId = (int)AppSession.TechniqueIds.LSV;
+            TechId = (int)AppSession.TechniqueIds.LinearSweep;
           else if (method is DifferentialPulse)
-            TechId = (int)AppSession.TechniqueIds.DPV;
+            TechId = (int)AppSession.TechniqueIds.DifferentialPulse;
           else if (method is SquareWave)
-            TechId = (int)AppSession.TechniqueIds.SWV;
+            TechId = (int)AppSession.TechniqueIds.SquareWave;
           else if (method is NormalPulse)
-            TechId = (int)AppSession.TechniqueIds.NPV;
+            TechId = (int)AppSession.TechniqueIds.NormalPulse;
           else if (method is ACVoltammetry)
-            TechId = (int)AppSession.TechniqueIds.ACV;
+            TechId = (int)AppSession.TechniqueIds.ACVoltammetry;
           else if (method is FastCyclicVoltammetry)
-            TechId = (int)AppSession.TechniqueIds.FCV;
+            TechId = (int)AppSession.TechniqueIds.FastCyclicVoltammetry;
           else if (method is CyclicVoltammetry)
-            TechId = (int)AppSession.TechniqueIds.CV;
+            TechId = (int)AppSession.TechniqueIds.CyclicVoltammetry;
           else if (method is ChronoPotStripping)
-            TechId = (int)AppSession.TechniqueIds.CPSV;
+            TechId = (int)AppSession.TechniqueIds.ChronoPotStripping;
           else if (method is AmperometricDetection)
-            TechId = (int)AppSession.TechniqueIds.Amp;
+            TechId = (int)AppSession.TechniqueIds.AmperometricDetection;
           else if (method is PulsedAmpDetection)
-            TechId = (int)AppSession.TechniqueIds.PAD;
+            TechId = (int)AppSession.TechniqueIds.PulsedAmpDetection;
           else if (method is FastAmperometry)
-            TechId = (int)AppSession.TechniqueIds.FAM;
+            TechId = (int)AppSession.TechniqueIds.FastAmperometry;
           else if (method is OpenCircuitPotentiometry)
-            TechId = (int)AppSession.TechniqueIds.OCP;
+            TechId = (int)AppSession.TechniqueIds.OpenCircuitPotentiometry;
           else if (method is Potentiometry)
-            TechId = (int)AppSession.TechniqueIds.PM;
+            TechId = (int)AppSession.TechniqueIds.Potentiometry;
           else if (method is MultiplePulseAmperometry)
-            TechId = (int)AppSession.TechniqueIds.MPAM;
+            TechId = (int)AppSession.TechniqueIds.MultiplePulseAmperometry;
           else if (method is MultistepAmperometry)
-            TechId = (int)AppSession.TechniqueIds.MSAM;
+            TechId = (int)AppSession.TechniqueIds.MultistepAmperometry;
           else if (method is MultistepPotentiometry)
-            TechId = (int)AppSession.TechniqueIds.MSPM;
+            TechId = (int)AppSession.TechniqueIds.MultistepPotentiometry;
           else if (method is ImpedimetricMethod)
-            TechId = (int)AppSession.TechniqueIds.Imp;
+            TechId = (int)AppSession.TechniqueIds.ImpedimetricMethod;
           else if (method is MixedMode)
-            TechId = (int)AppSession.TechniqueIds.MM;
+            TechId = (int)AppSession.TechniqueIds.MixedMode;
           else if (method is LinearSweepPotentiometry)
-            TechId = (int)AppSession.TechniqueIds.LSP;
+            TechId = (int)AppSession.TechniqueIds.LinearSweepPotentiometry;
           else if (method is ImpedimetricGstatMethod)
-            TechId = (int)AppSession.TechniqueIds.ImpGstat;
+            TechId = (int)AppSession.TechniqueIds.ImpedimetricGstatMethod;
           else
             TechId = -1;
           return TechId;
@@ -165,15 +151,15 @@ namespace com.calnoren.pstouch
 
                 ((EditTextExtended)FindViewById(Resource.Id.editText_Notes)).Text = AppSession.MethodForEditor.Notes;
 
-                CbRecordAux.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.AUX);
-                CbRecordCE.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.CE);
-                CbRecordBiPot.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.BipotCurrent);
-                CbRecordRE.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.RE);
-                CbRecordiWE.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.Current);
+                CbRecordAux.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.AuxInput);
+                CbRecordCE.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.CEPotential);
+                CbRecordBiPot.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.BipotWE);
+                CbRecordRE.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.PotentialExtraRE);
+                CbRecordiWE.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.CurrentExtraWE);
 
                 // The applied current range selector is shown only for OCP on devices that can
                 // record WE current. Otherwise its ranges are cleared and it is hidden.
-                if (AppSession.MethodForEditor is OpenCircuitPotentiometry && AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.Current))
+                if (AppSession.MethodForEditor is OpenCircuitPotentiometry && AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.CurrentExtraWE))
                 {
                     SpRecordiWE.SetRanges(AppSession.Capabilities.SupportedAppliedRanges);
                     SpRecordiWE.SetSelectedRange((AppSession.MethodForEditor as OpenCircuitPotentiometry).AppliedCurrentRange, true);
@@ -231,17 +217,17 @@ namespace com.calnoren.pstouch
 
                 // BiPot fields are filled only in interactive mode, when the device has a BiPot
                 // that supports this method and can record BiPot current.
-                if (AppSession.AppMode == enumAppMode.Interactive
+                if (AppSession.AppMode == enumAppMode.Scientific
                     && AppSession.Capabilities.BiPotPresent
                     && AppSession.Capabilities.SupportsMethod(AppSession.MethodForEditor)
-                    && AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.BipotCurrent))
+                    && AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.BipotWE))
                 {
                     SetBiPotPotential.Text = AppSession.MethodForEditor.BiPotPotential.ToString();
                     // Clearing the group first means that if neither mode matches, no radio button
                     // stays checked from a previous method.
                     RadioGrpBiPotPotentialMode.ClearCheck();
-                    RadioOffsetPotential.Checked = AppSession.MethodForEditor.BipotModePS == Method.EnumCalnoRenBipotMode.OffsetPotential;
-                    RadioFixedPotential.Checked = AppSession.MethodForEditor.BipotModePS == Method.EnumCalnoRenBipotMode.FixedPotential;
+                    RadioOffsetPotential.Checked = AppSession.MethodForEditor.BipotModePS == Method.EnumCalnoRenBipotMode.offset;
+                    RadioFixedPotential.Checked = AppSession.MethodForEditor.BipotModePS == Method.EnumCalnoRenBipotMode.constant;
                     // If the method's BiPot range is not in the supported list, the spinner falls
                     // back to the first entry.
                     int selectedIndex = 0;
@@ -327,10 +313,10 @@ namespace com.calnoren.pstouch
 
                 switch (AppSession.MethodForEditor.MuxSett.UnselWE)
                 {
-                    case Method.MuxSettings.UnselWESetting.FloatingCE:
+                    case Method.MuxSettings.UnselWESetting.FLOAT:
                         FindViewById<RadioButton>(Resource.Id.RadioFloatingCE).Checked = true;
                         break;
-                    case Method.MuxSettings.UnselWESetting.Ground:
+                    case Method.MuxSettings.UnselWESetting.GND:
                         FindViewById<RadioButton>(Resource.Id.RadioGround).Checked = true;
                         break;
                 }

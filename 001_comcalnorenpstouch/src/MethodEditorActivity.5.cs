@@ -12,28 +12,15 @@ using CalnoRen.Techniques;
 using System.Collections.Generic;
 using static com.calnoren.pstouch.AppSession;
 using Java.Lang;
-using CalnoRen.Core.Simplified.XF;
-using CalnoRen.Core.Simplified.XF.Plot;
-using CalnoRen.Core.Simplified.Data;
-using static CalnoRen.Core.Simplified.XF.Plot.PlotManager;
 using Android.Runtime;
-using Java.Util.Jar;
-using Android.Text.Method;
 using static com.calnoren.pstouch.MethodEditorDynamicallyGeneratedFields;
-using static com.calnoren.pstouch.SelectSaveLocationDialogFragment;
 using Android.Hardware.Usb;
 using Microsoft.AppCenter.Crashes;
-using ErrorAttachmentLog = Microsoft.AppCenter.Crashes.ErrorAttachmentLog;
 using System.Security.Cryptography;
 using Microsoft.AppCenter.Analytics;
-using static Android.Preferences.PreferenceActivity;
 using System.Configuration.Assemblies;
-using Android.Preferences;
 using AndroidX.RecyclerView.Widget;
 using AndroidX.Core.Content;
-using Java.Logging;
-using CalnoRen.CalbeNia.Core;
-using CalnoRen.Core.Simplified.Comm;
 using System.Linq;
 
 namespace com.calnoren.pstouch
@@ -216,7 +203,7 @@ namespace com.calnoren.pstouch
                 m.UseStirrer = AppSession.Settings.StirrerEnabled && SwitchStirrerOnOff.Checked;
                 // With the multiplexer disabled in settings, or set to None, every channel is
                 // turned off and MuxMethod is left unchanged.
-                if ((!AppSession.Settings.MultiplexerEnabled) || (MultiPlexerSetting == enumMultiplexerSetting.None))
+                if ((!AppSession.Settings.MultiplexerEnabled) || (MultiPlexerSetting == enumMultiplexerSetting.No_Multiplexer))
                 {
                     for (int i = 0; i < m.UseMuxChannel.Length; i++)
                     {
@@ -250,11 +237,11 @@ namespace com.calnoren.pstouch
                 // If neither radio button is checked, UnselWE keeps the method's default.
                 if (FindViewById<RadioButton>(Resource.Id.radio_unseleted_electrodes_SEtoRE).Checked)
                 {
-                    m.MuxSett.UnselWE = Method.MuxSettings.UnselWESetting.Idle;
+                    m.MuxSett.UnselWE = Method.MuxSettings.UnselWESetting.VSTDBY;
                 }
                 if (FindViewById<RadioButton>(Resource.Id.radio_unseleted_electrodes_REasSE).Checked)
                 {
-                    m.MuxSett.UnselWE = Method.MuxSettings.UnselWESetting.REasWE;
+                    m.MuxSett.UnselWE = Method.MuxSettings.UnselWESetting.FLOAT;
                 }
                 m.MuxSett.ConnSEWE = FindViewById<CheckBox>(Resource.Id.checkbox_connect_se_to_we).Checked;
                 m.MuxSett.ConnectCERE = FindViewById<CheckBox>(Resource.Id.checkbox_ce_ce_re).Checked;
@@ -287,9 +274,9 @@ namespace com.calnoren.pstouch
                     // false, so the caller treats the method as having errors.
                     valid = ScreenToMethod(m, layoutMethodEditorNoneAnalytic, layoutMethodEditorAnalytic, SelectedTechnique);
                 }
-                catch(NullReferenceException e)
+                catch(System.NullReferenceException e)
                 {
-                    ReportException(new NullReferenceException(e.Message), m);
+                    ReportException(new System.NullReferenceException(e.Message), m);
                 }
                 
             }
@@ -303,7 +290,7 @@ namespace com.calnoren.pstouch
             return valid;
         }
 
-        public static void ReportException(NullReferenceException exception, Method method)
+        public static void ReportException(System.NullReferenceException exception, Method method)
         {
             // The analytics setting is read synchronously on the calling thread, which is usually
             // the UI thread.
@@ -337,7 +324,7 @@ namespace com.calnoren.pstouch
             }
         }
 
-        private static void TrackMethodException(NullReferenceException exception, Method method)
+        private static void TrackMethodException(System.NullReferenceException exception, Method method)
         {
             // The method's short description is attached to the error report so the report shows
             // which settings were in use.
@@ -378,7 +365,7 @@ namespace com.calnoren.pstouch
 
             if (!AppSession.Capabilities.SupportsMethod(AppSession.MethodForEditor))
             {
-                errors.Add(new MethodError("Technique not supported by connected device", CalnoRen.Techniques.enumTechniqueParameter.MiscAverageParam, true));
+                errors.Add(new MethodError("Technique not supported by connected device", CalnoRen.Techniques.enumTechniqueParameter.None, true));
             }
             else
             {
@@ -447,7 +434,7 @@ namespace com.calnoren.pstouch
 
                 if (AppSession.AppMode == enumAppMode.Analytical
                     && AppSession.Capabilities.SupportsMethod(AppSession.MethodForEditor)
-                    && AppSession.Capabilities.GetSupportedExtraValues(MethodForEditor).HasFlag(ExtraValueMask.BiPotCurrent)
+                    && AppSession.Capabilities.GetSupportedExtraValues(MethodForEditor).HasFlag(ExtraValueMask.BipotWE)
                     && AppSession.Capabilities.BiPotPresent)
                 {
                     var biPotAreValid = ValidateBiPotPotential();
@@ -464,7 +451,7 @@ namespace com.calnoren.pstouch
 
                 if (AppSession.MethodHasErrors)
                 {
-                    errors.Add(new MethodError("One or more fields contain illegal values, please check fields for detailed information.", CalnoRen.Techniques.enumTechniqueParameter.MiscAverageParam, true));
+                    errors.Add(new MethodError("One or more fields contain illegal values, please check fields for detailed information.", CalnoRen.Techniques.enumTechniqueParameter.None, true));
                 }
                     errorTextView.Text = "";
 
@@ -490,7 +477,7 @@ namespace com.calnoren.pstouch
                 if ((AppSession.MethodForEditor is ImpedimetricMethod && !AppSession.Capabilities.SupportsMethod(AppSession.MethodForEditor))
                     || (AppSession.MethodForEditor is MixedMode && !AppSession.Capabilities.SupportsMethod(AppSession.MethodForEditor)))
                 {
-                    errors.Add(new MethodError(AppSession.MethodForEditor.ToString() + " is not supported by this device", CalnoRen.Techniques.enumTechniqueParameter.MiscAverageParam, true));
+                    errors.Add(new MethodError(AppSession.MethodForEditor.ToString() + " is not supported by this device", CalnoRen.Techniques.enumTechniqueParameter.None, true));
                 }
             }
 

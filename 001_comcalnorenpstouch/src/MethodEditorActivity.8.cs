@@ -20,7 +20,7 @@ namespace com.calnoren.pstouch
         {
             if (FindViewById<RadioButton>(Resource.Id.radioButtonMethodAnalysisAdd).Checked)
             {
-                ((ScanMethod)method).Determination = enumDetermination.Addition;
+                ((ScanMethod)method).Determination = enumDetermination.StandardAddition;
             }
             else if (FindViewById<RadioButton>(Resource.Id.radioButtonMethodAnalysisCal).Checked)
             {
@@ -31,11 +31,11 @@ namespace com.calnoren.pstouch
 
             if (FindViewById<RadioButton>(Resource.Id.radioButtonMethodAnalysisConcentration).Checked)
             {
-                ((ScanMethod)method).StandardsValues = enumStandardsValues.Concentration;
+                ((ScanMethod)method).StandardsValues = enumStandardsValues.ConcentrationsAddedToSample;
             }
             else if (FindViewById<RadioButton>(Resource.Id.radioButtonMethodAnalysisVolume).Checked)
             {
-                ((ScanMethod)method).StandardsValues = enumStandardsValues.Volume;
+                ((ScanMethod)method).StandardsValues = enumStandardsValues.VolumesAddedToCell;
             }
             // i counts only rows that have a name, so the method's analyte arrays are packed. With
             // rows [A, null, "", B], A is stored at index 0 and B at index 1.
@@ -92,15 +92,15 @@ namespace com.calnoren.pstouch
             }
             if (FindViewById<RadioButton>(Resource.Id.radioButtonMethodReportSearchPeak).Checked)
             {
-                ((ScanMethod)method).PeakValue = enumUsePeakValue.AutoSearch;
+                ((ScanMethod)method).PeakValue = enumUsePeakValue.PeakHeight;
             }
             else if (FindViewById<RadioButton>(Resource.Id.radioButtonMethodReportPointofInterest).Checked)
             {
-                ((ScanMethod)method).PeakValue = enumUsePeakValue.UserSpecified;
+                ((ScanMethod)method).PeakValue = enumUsePeakValue.PeakArea;
             }
             else if (FindViewById<RadioButton>(Resource.Id.radioButtonMethodReportSelectedPoint).Checked)
             {
-                ((ScanMethod)method).PeakValue = enumUsePeakValue.GlobalMaximum;
+                ((ScanMethod)method).PeakValue = enumUsePeakValue.PeakSumSlopes;
             }
             // Get peak auto detection E peak and window information
             // Analytes

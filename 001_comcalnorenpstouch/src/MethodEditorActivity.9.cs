@@ -7,14 +7,12 @@ namespace com.calnoren.pstouch
     using Android.Widget;
     using CalnoRen;
     using System;
-    using System.Diagnostics;
     using Android.Content.Res;
     using Android.Views;
     using Android.Views.InputMethods;
     using Android.Graphics;
     using Android.Graphics.Drawables;
     using AndroidX.RecyclerView.Widget;
-    using Orientation = AndroidX.RecyclerView.Widget.Orientation;
 
     public partial class MethodEditorActivity : Activity, MethodEditorDynamicallyGeneratedFields.IInputContainer, RowItemTouchHelper.IOnStartDragListener
     {

@@ -5,10 +5,6 @@ using Android.Views;
 using Android.Widget;
 using CalnoRen;
 using CalnoRen.Analysis;
-using CalnoRen.Data.Legacy;
-using CalnoRen.DataTypes;
-using CalnoRen.Meas.Techniques;
-using CalnoRen.Methods.Techniques;
 using CalnoRen.Units;
 
 namespace com.calnoren.pstouch
@@ -24,18 +20,18 @@ namespace com.calnoren.pstouch
         public void SetDefaultmethodAnalysis()
         {
             // Set Radio buttons
-            if (((ScanMethod)AppSession.MethodForEditor).Determination == enumDetermination.ReverseAndAdsorption)
+            if (((ScanMethod)AppSession.MethodForEditor).Determination == enumDetermination.StandardAddition)
             {
                 FindViewById<RadioButton>(Resource.Id.AnodicStripping).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.CathodicStripping).Checked = true;
             }
-            else if (((ScanMethod)AppSession.MethodForEditor).Determination == enumDetermination.Conventional)
+            else if (((ScanMethod)AppSession.MethodForEditor).Determination == enumDetermination.Calibration)
             {
                 FindViewById<RadioButton>(Resource.Id.CathodicStripping).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.AnodicStripping).Checked = true;
             }
 
-            if (((ScanMethod)AppSession.MethodForEditor).StandardsValues == enumStandardsValues.Volume)
+            if (((ScanMethod)AppSession.MethodForEditor).StandardsValues == enumStandardsValues.VolumesAddedToCell)
                 {
                 FindViewById<RadioButton>(Resource.Id.rbs_Analyte_Concentration).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Analyte_Volume).Checked = true;
@@ -45,7 +41,7 @@ namespace com.calnoren.pstouch
                 FindViewById<TextView>(Resource.Id.txt_analyte3_unit).Text = "µl";
                 FindViewById<TextView>(Resource.Id.txt_analyte4_unit).Text = "µl";
             }
-            else if (((ScanMethod)AppSession.MethodForEditor).StandardsValues == enumStandardsValues.Concentration)
+            else if (((ScanMethod)AppSession.MethodForEditor).StandardsValues == enumStandardsValues.ConcentrationsAddedToSample)
                 {
                 FindViewById<RadioButton>(Resource.Id.rbs_Analyte_Volume).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Analyte_Concentration).Checked = true;
@@ -111,19 +107,19 @@ namespace com.calnoren.pstouch
             ((TextView)FindViewById<EditText>(Resource.Id.cellvol)).Text = ((ScanMethod)AppSession.MethodForEditor).CellVolume.ToString();
 
             // Set Radio buttons
-            if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.Height)
+            if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.PeakHeight)
             {
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Area).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Height_and_Area).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Height).Checked = true;
             }
-            else if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.Area)
+            else if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.PeakArea)
             {
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Height).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Height_and_Area).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Area).Checked = true;
             }
-            else if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.HeightAndArea)
+            else if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.PeakSumSlopes)
             {
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Height).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Area).Checked = false;
@@ -441,18 +437,18 @@ namespace com.calnoren.pstouch
         public void LoadMethodAnalysis()
         {
             // Set Radio buttons
-            if (((ScanMethod)AppSession.MethodForEditor).Determination == enumDetermination.ReverseAndAdsorption)
+            if (((ScanMethod)AppSession.MethodForEditor).Determination == enumDetermination.StandardAddition)
             {
                 FindViewById<RadioButton>(Resource.Id.AnodicStripping).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.CathodicStripping).Checked = true;
             }
-            else if (((ScanMethod)AppSession.MethodForEditor).Determination == enumDetermination.Conventional)
+            else if (((ScanMethod)AppSession.MethodForEditor).Determination == enumDetermination.Calibration)
             {
                 FindViewById<RadioButton>(Resource.Id.CathodicStripping).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.AnodicStripping).Checked = true;
             }
 
-            if (((ScanMethod)AppSession.MethodForEditor).StandardsValues == enumStandardsValues.Volume)
+            if (((ScanMethod)AppSession.MethodForEditor).StandardsValues == enumStandardsValues.VolumesAddedToCell)
             {
                 FindViewById<RadioButton>(Resource.Id.rbs_Analyte_Concentration).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Analyte_Volume).Checked = true;
@@ -462,7 +458,7 @@ namespace com.calnoren.pstouch
                 FindViewById<TextView>(Resource.Id.txt_analyte3_unit).Text = "µl";
                 FindViewById<TextView>(Resource.Id.txt_analyte4_unit).Text = "µl";
             }
-            else if (((ScanMethod)AppSession.MethodForEditor).StandardsValues == enumStandardsValues.Concentration)
+            else if (((ScanMethod)AppSession.MethodForEditor).StandardsValues == enumStandardsValues.ConcentrationsAddedToSample)
             {
                 FindViewById<RadioButton>(Resource.Id.rbs_Analyte_Volume).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Analyte_Concentration).Checked = true;
@@ -533,19 +529,19 @@ namespace com.calnoren.pstouch
             ((TextView)FindViewById<EditText>(Resource.Id.cellvol)).Text = ((ScanMethod)AppSession.MethodForEditor).CellVolume.ToString();
 
             // Set Radio buttons
-            if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.Height)
+            if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.PeakHeight)
             {
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Area).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Height_and_Area).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Height).Checked = true;
             }
-            else if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.Area)
+            else if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.PeakArea)
             {
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Height).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Height_and_Area).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Area).Checked = true;
             }
-            else if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.HeightAndArea)
+            else if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.PeakSumSlopes)
             {
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Height).Checked = false;
                 FindViewById<RadioButton>(Resource.Id.rbs_Peak_Area).Checked = false;

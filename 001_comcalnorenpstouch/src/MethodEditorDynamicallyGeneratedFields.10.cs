@@ -5,7 +5,6 @@ using Android.Views;
 using Android.Widget;
 using CalnoRen.Techniques;
 using CalnoRen.Techniques.Impedance;
-using CalnoRen.Techniques.MOSFET;
 
 namespace com.calnoren.pstouch
 {

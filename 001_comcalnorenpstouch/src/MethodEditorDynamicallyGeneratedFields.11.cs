@@ -7,7 +7,7 @@ using com.calnoren.pstouch.Controls.Spinner;
 using CalnoRen;
 using CalnoRen.Data;
 using CalnoRen.Techniques;
-using CalnoRen.Techniques.MixedMode;
+using static CalnoRen.Techniques.MixedMode;
 using Color = Android.Graphics.Color;
 using Object = System.Object;
 using View = Android.Views.View;

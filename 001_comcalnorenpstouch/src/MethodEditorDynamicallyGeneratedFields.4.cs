@@ -13,20 +13,14 @@ using Android.Content.Res;
 using Android.Graphics;
 using CalnoRen;
 using CalnoRen.Data;
-using CalnoRen.Meas.ACVoltammetry;
 using static Android.Views.ViewGroup;
 using static Android.Widget.LinearLayout;
-using static Android.Content.Res.ColorStateList;
 using static CalnoRen.Techniques.Potentiometry;
 using static CalnoRen.Techniques.PulsedAmpDetection;
 using Color = Android.Graphics.Color;
-using static CalnoRen.Plottables.CV;
 using AndroidX.RecyclerView.Widget;
 using Android.Graphics.Drawables;
-using static CalnoRen.Techniques.LSV;
 using System.Linq.Expressions;
-using CalnoRen.Compound;
-using CalnoRen.Meas;
 
 namespace com.calnoren.pstouch
 {
@@ -337,11 +331,11 @@ namespace com.calnoren.pstouch
                                 // The channel is a flag value. Amp1 is checked first, so when both
                                 // flags are set the first spinner item is chosen. When neither
                                 // flag is set, the selection is 0.
-                                if (((PotentionstatChannels)method.GetType().GetProperty(input.Parameter.ToString()).GetValue(method)).HasFlag(PotentionstatChannels.Amp1))
+                                if (((PotentionstatChannels)method.GetType().GetProperty(input.Parameter.ToString()).GetValue(method)).HasFlag(PotentionstatChannels.Ch0))
                                 {
                                     spinnerItemPosition = 0;
                                 }
-                                else if (((PotentionstatChannels)method.GetType().GetProperty(input.Parameter.ToString()).GetValue(method)).HasFlag(PotentionstatChannels.Amp2))
+                                else if (((PotentionstatChannels)method.GetType().GetProperty(input.Parameter.ToString()).GetValue(method)).HasFlag(PotentionstatChannels.Ch1))
                                 {
                                     spinnerItemPosition = 1;
                                 }

@@ -248,9 +248,9 @@ namespace com.calnoren.pstouch
             int index = 0;
             switch (mode)
             {
-                case PulsedAmpDetection.enumMode.Fixed: { index = 0; break; }
-                case PulsedAmpDetection.enumMode.TimeFromStartPulse: { index = 1; break; }
-                case PulsedAmpDetection.enumMode.TimeFromEndPulse: { index = 2; break; }
+                case PulsedAmpDetection.enumMode.DirectCurrent: { index = 0; break; }
+                case PulsedAmpDetection.enumMode.Pulse: { index = 1; break; }
+                case PulsedAmpDetection.enumMode.Differential: { index = 2; break; }
             }
             return index;
         }
@@ -260,12 +260,12 @@ namespace com.calnoren.pstouch
         /// </summary>
         private static PulsedAmpDetection.enumMode PulsedAmpDetectionModeIndexToMode(int index)
         {
-            PulsedAmpDetection.enumMode mode = PulsedAmpDetection.enumMode.Fixed;
+            PulsedAmpDetection.enumMode mode = PulsedAmpDetection.enumMode.DirectCurrent;
             switch (index)
             {
-                case 0: { mode = PulsedAmpDetection.enumMode.Fixed; break; }
-                case 1: { mode = PulsedAmpDetection.enumMode.TimeFromStartPulse; break; }
-                case 2: { mode = PulsedAmpDetection.enumMode.TimeFromEndPulse; break; }
+                case 0: { mode = PulsedAmpDetection.enumMode.DirectCurrent; break; }
+                case 1: { mode = PulsedAmpDetection.enumMode.Pulse; break; }
+                case 2: { mode = PulsedAmpDetection.enumMode.Differential; break; }
             }
             return mode;
         }

@@ -29,11 +29,11 @@ namespace com.calnoren.pstouch
                     // shows the first spinner item.
                     int selection = 0;
                     // Channel1 is tested first, so a value with both flags set shows as index 0.
-                    if (((CalnoRen.PotentionstatChannels)method.GetType().GetProperty(inputField.Parameter.ToString()).GetValue(method)).HasFlag(CalnoRen.PotentionstatChannels.Channel1))
+                    if (((CalnoRen.PotentionstatChannels)method.GetType().GetProperty(inputField.Parameter.ToString()).GetValue(method)).HasFlag(CalnoRen.PotentionstatChannels.Ch0))
                     {
                         selection = 0;
                     }
-                    else if (((CalnoRen.PotentionstatChannels)method.GetType().GetProperty(inputField.Parameter.ToString()).GetValue(method)).HasFlag(CalnoRen.PotentionstatChannels.Channel2))
+                    else if (((CalnoRen.PotentionstatChannels)method.GetType().GetProperty(inputField.Parameter.ToString()).GetValue(method)).HasFlag(CalnoRen.PotentionstatChannels.Ch1))
                     {
                         selection = 1;
                     }
@@ -101,7 +101,7 @@ namespace com.calnoren.pstouch
                         // Begin, step and end potentials only matter for a DC scan. For other scan
                         // types the stored value is kept and any earlier error on the field is
                         // cleared, so a hidden field cannot block saving.
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.DC)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.Fixed)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -124,7 +124,7 @@ namespace com.calnoren.pstouch
                     }
                     else
                     {
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.DC)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.Fixed)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -145,7 +145,7 @@ namespace com.calnoren.pstouch
                     }
                     else
                     {
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.DC)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.Fixed)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -170,7 +170,7 @@ namespace com.calnoren.pstouch
                         // type except DC. Unlike the other conditional fields, it has no else
                         // branch, so an earlier error on it is not cleared when the scan type is
                         // DC.
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType != CalnoRen.Techniques.Impedance.enumScanType.DC)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType != CalnoRen.Techniques.Impedance.enumScanType.Fixed)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -189,7 +189,7 @@ namespace com.calnoren.pstouch
                     {
                         // Run time and interval time are only used by a PEIS scan; other scan
                         // types leave the stored values unchanged and clear the field's errors.
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.PEIS)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.PGScan)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -210,7 +210,7 @@ namespace com.calnoren.pstouch
                     }
                     else
                     {
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.PEIS)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.PGScan)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -271,7 +271,7 @@ namespace com.calnoren.pstouch
                         // The number of frequencies and the max and min frequency only apply to a
                         // Log frequency type. For other types they are left untouched and their
                         // errors are cleared.
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Log)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -292,7 +292,7 @@ namespace com.calnoren.pstouch
                     }
                     else
                     {
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Log)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -313,7 +313,7 @@ namespace com.calnoren.pstouch
                     }
                     else
                     {
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Log)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -337,7 +337,7 @@ namespace com.calnoren.pstouch
                         // Fixed frequency, sampling time and max equilibration time only apply to
                         // a Fix frequency type. For other types they keep their stored values and
                         // have their errors cleared.
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fix)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -358,7 +358,7 @@ namespace com.calnoren.pstouch
                     }
                     else
                     {
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fix)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)
@@ -379,7 +379,7 @@ namespace com.calnoren.pstouch
                     }
                     else
                     {
-                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fix)
+                        if (((CalnoRen.Techniques.ImpedimetricMethod)method).FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed)
                         {
                             error = Validate(inputField, input, rowIndex);
                             if (!error)

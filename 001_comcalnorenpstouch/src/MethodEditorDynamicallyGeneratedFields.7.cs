@@ -34,11 +34,11 @@ namespace com.calnoren.pstouch
                     int selection = 0;
                     // WE1WE2 is tested before WE1WE3, so a value with both flags set shows index
                     // 0. A value with neither flag also falls back to index 0.
-                    if (((PotentionstatChannels)method.GetType().GetProperty(inputField.Parameter.ToString()).GetValue(method)).HasFlag(PotentionstatChannels.WE1WE2))
+                    if (((PotentionstatChannels)method.GetType().GetProperty(inputField.Parameter.ToString()).GetValue(method)).HasFlag(PotentionstatChannels.Ch0))
                     {
                         selection = 0;
                     }
-                    else if (((PotentionstatChannels)method.GetType().GetProperty(inputField.Parameter.ToString()).GetValue(method)).HasFlag(PotentionstatChannels.WE1WE3))
+                    else if (((PotentionstatChannels)method.GetType().GetProperty(inputField.Parameter.ToString()).GetValue(method)).HasFlag(PotentionstatChannels.Ch1))
                     {
                         selection = 1;
                     }
@@ -84,7 +84,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.BeginCurrent:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.BeginCurrent.ToString(CultureInfo.InvariantCulture);
-                    else if (method.ScanType == Impedance.enumScanType.Linear)
+                    else if (method.ScanType == CalnoRen.Techniques.Impedance.enumScanType.PGScan)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.BeginCurrent = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);
@@ -93,7 +93,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.StepCurrent:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.StepCurrent.ToString(CultureInfo.InvariantCulture);
-                    else if (method.ScanType == Impedance.enumScanType.Linear)
+                    else if (method.ScanType == CalnoRen.Techniques.Impedance.enumScanType.PGScan)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.StepCurrent = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);
@@ -102,7 +102,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.EndCurrent:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.EndCurrent.ToString(CultureInfo.InvariantCulture);
-                    else if (method.ScanType == Impedance.enumScanType.Linear)
+                    else if (method.ScanType == CalnoRen.Techniques.Impedance.enumScanType.PGScan)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.EndCurrent = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);
@@ -113,7 +113,7 @@ namespace com.calnoren.pstouch
                 // type is not Linear, the opposite condition to the begin, step and end currents.
                 case enumInput.DCCurrent:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.Current.ToString(CultureInfo.InvariantCulture);
-                    else if (method.ScanType != Impedance.enumScanType.Linear)
+                    else if (method.ScanType != CalnoRen.Techniques.Impedance.enumScanType.PGScan)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.Current = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);
@@ -121,7 +121,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.RunTime:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.RunTime.ToString(CultureInfo.InvariantCulture);
-                    else if (method.ScanType == Impedance.enumScanType.FixedTime)
+                    else if (method.ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.RunTime = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);
@@ -130,7 +130,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.IntervalTime:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.IntervalTime.ToString(CultureInfo.InvariantCulture);
-                    else if (method.ScanType == Impedance.enumScanType.FixedTime)
+                    else if (method.ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.IntervalTime = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);
@@ -155,7 +155,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.nFrequencies:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.nFrequencies.ToString(CultureInfo.InvariantCulture);
-                    else if (method.FreqType == Impedance.enumFrequencyType.Scan)
+                    else if (method.FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         // nFrequencies is an integer, so it is parsed with int.Parse rather than
@@ -166,7 +166,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.MaxFrequency:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.MaxFrequency.ToString(CultureInfo.InvariantCulture);
-                    else if (method.FreqType == Impedance.enumFrequencyType.Scan)
+                    else if (method.FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.MaxFrequency = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);
@@ -175,7 +175,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.MinFrequency:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.MinFrequency.ToString(CultureInfo.InvariantCulture);
-                    else if (method.FreqType == Impedance.enumFrequencyType.Scan)
+                    else if (method.FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.MinFrequency = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);
@@ -184,7 +184,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.FixedFrequency:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.FixedFrequency.ToString(CultureInfo.InvariantCulture);
-                    else if (method.FreqType == Impedance.enumFrequencyType.Single)
+                    else if (method.FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.FixedFrequency = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);
@@ -193,7 +193,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.SamplingTime:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.SamplingTime.ToString(CultureInfo.InvariantCulture);
-                    else if (method.FreqType == Impedance.enumFrequencyType.Single)
+                    else if (method.FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.SamplingTime = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);
@@ -202,7 +202,7 @@ namespace com.calnoren.pstouch
                     break;
                 case enumInput.MaxEqTime:
                     if (direction == Direction.ToScreen) ((EditText)input).Text = method.MaxEqTime.ToString(CultureInfo.InvariantCulture);
-                    else if (method.FreqType == Impedance.enumFrequencyType.Single)
+                    else if (method.FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed)
                     {
                         errorInValidation = Validate(inputField, input, rowIndex);
                         if (!errorInValidation) method.MaxEqTime = float.Parse(((EditText)input).Text, CultureInfo.InvariantCulture);

@@ -2,11 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using Android.Annotation;
 using Android.Content;
 using Android.Graphics;
 using Android.OS;
-using Android.Provider;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
@@ -296,15 +294,15 @@ namespace com.calnoren.pstouch
         private static int ScanTypeToIndex(CalnoRen.Techniques.Impedance.enumScanType scantype)
         {
             int rvalue = 0;
-            if (scantype == CalnoRen.Techniques.Impedance.enumScanType.FixedFrequency)
+            if (scantype == CalnoRen.Techniques.Impedance.enumScanType.Fixed)
             {
                 rvalue = 0;
             }
-            else if (scantype == CalnoRen.Techniques.Impedance.enumScanType.PotentialScan)
+            else if (scantype == CalnoRen.Techniques.Impedance.enumScanType.PGScan)
             {
                 rvalue = 1;
             }
-            else if (scantype == CalnoRen.Techniques.Impedance.enumScanType.MixedTimeScan)
+            else if (scantype == CalnoRen.Techniques.Impedance.enumScanType.TimeScan)
             {
                 rvalue = 2;
             }
@@ -317,18 +315,18 @@ namespace com.calnoren.pstouch
         /// </summary>
         private static CalnoRen.Techniques.Impedance.enumScanType ScanTypeIndexToScanType(int index)
         {
-            CalnoRen.Techniques.Impedance.enumScanType rvalue = CalnoRen.Techniques.Impedance.enumScanType.FixedFrequency;
+            CalnoRen.Techniques.Impedance.enumScanType rvalue = CalnoRen.Techniques.Impedance.enumScanType.Fixed;
             if (index == 0)
             {
-                rvalue = CalnoRen.Techniques.Impedance.enumScanType.FixedFrequency;
+                rvalue = CalnoRen.Techniques.Impedance.enumScanType.Fixed;
             }
             else if (index == 1)
             {
-                rvalue = CalnoRen.Techniques.Impedance.enumScanType.PotentialScan;
+                rvalue = CalnoRen.Techniques.Impedance.enumScanType.PGScan;
             }
             else if (index == 2)
             {
-                rvalue = CalnoRen.Techniques.Impedance.enumScanType.MixedTimeScan;
+                rvalue = CalnoRen.Techniques.Impedance.enumScanType.TimeScan;
             }
             return rvalue;
         }
@@ -344,7 +342,7 @@ namespace com.calnoren.pstouch
             {
                 rvalue = 0;
             }
-            else if (frequencyType == CalnoRen.Techniques.Impedance.enumFrequencyType.List)
+            else if (frequencyType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan)
             {
                 rvalue = 1;
             }
@@ -364,7 +362,7 @@ namespace com.calnoren.pstouch
             }
             else if (index == 1)
             {
-                rvalue = CalnoRen.Techniques.Impedance.enumFrequencyType.List;
+                rvalue = CalnoRen.Techniques.Impedance.enumFrequencyType.Scan;
             }
             return rvalue;
         }
@@ -436,7 +434,7 @@ namespace com.calnoren.pstouch
                     }
                 }
             }
-            else if (inputTechnique.DataType == InputType.Common)
+            else if (inputTechnique.DataType == InputType.Custom)
             {
                 if (string.IsNullOrEmpty(((EditText)inputView).Text))
                 {
@@ -520,7 +518,7 @@ namespace com.calnoren.pstouch
                         }
                     }
                 }
-                else if (inputTechnique.DataType == InputType.Common)
+                else if (inputTechnique.DataType == InputType.Custom)
                 {
                     if (string.IsNullOrEmpty(((EditText)TextInput).Text))
                     {
@@ -609,7 +607,7 @@ namespace com.calnoren.pstouch
                         }
                     }
                 }
-                else if (inputTechnique.DataType == InputType.Common)
+                else if (inputTechnique.DataType == InputType.Custom)
                 {
                     if (string.IsNullOrEmpty(((EditText)TextInput).Text))
                     {

@@ -12,8 +12,6 @@ namespace com.calnoren.pstouch
 
         public static CalnoRen.CurrentRange PreviousSelectedAppliedCR = null;
 
-        public static CalnoRen.CurrentRange DefaultSelectedCR = null;
-
         public static System.Collections.Generic.Dictionary<int, InputField> rowInputs = new System.Collections.Generic.Dictionary<int, InputField>();
 
         public static System.Collections.Generic.List<CalnoRen.CurrentRange> SupportedAppliedRanges = null;
@@ -34,8 +32,6 @@ namespace com.calnoren.pstouch
 
         public static Android.Widget.CheckBox CbMeasureIFwdReverse = null;
 
-        public static System.Collections.Generic.List<enumInput> PretreatInputs = null;
-
         public static AndroidX.RecyclerView.Widget.ItemTouchHelper MixedModeItemTouchHelper = null;
 
         public static System.Collections.Generic.List<Android.Widget.TextView> PretreatmentValidationRows = new System.Collections.Generic.List<Android.Widget.TextView>();
@@ -50,70 +46,17 @@ namespace com.calnoren.pstouch
 
         public static System.Collections.Generic.List<Android.Widget.TextView> MultiStepValidationRows = new System.Collections.Generic.List<Android.Widget.TextView>();
 
-        public static System.Collections.Generic.Dictionary<enumInput, InputField> InputFieldDic = new System.Collections.Generic.Dictionary<enumInput, InputField>();
-
         public static System.Collections.Generic.List<System.Tuple<InputField, Android.Widget.LinearLayout, Android.Views.View>> OCPInputs = new System.Collections.Generic.List<System.Tuple<InputField, Android.Widget.LinearLayout, Android.Views.View>>();
-
-        public static bool AddOCPInputs = false;
 
         private static Android.App.Activity Activity = null;
 
         private static CalnoRen.Method Method = null;
 
-        public static bool IsInited = false;
-
         private static System.Collections.Generic.List<Android.Widget.LinearLayout> MultiStepLevelInputContainers = new System.Collections.Generic.List<Android.Widget.LinearLayout>();
 
-        private static CalnoRen.MethodScript.PGStatModes _previousPGStatMode = CalnoRen.MethodScript.PGStatModes.I;
+        private static CalnoRen.MethodScript.PGStatModes _previousPGStatMode = CalnoRen.MethodScript.PGStatModes.LowSpeed;
 
         #region Inputfields-Lists
-        public static System.Collections.Generic.List<enumInput> PotentialMethodInputs = null;
-
-        public static System.Collections.Generic.List<enumInput> LinearSweepInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> DifferentialPulseInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> SquareWaveInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> NormalPulseInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> ACVoltammetryInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> CyclicVoltammetryInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> FastCyclicVoltammetryInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> ChronopotentiometricStrippingInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> AmperometricDetectionInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> PulsedAmperometricDetectionInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> FastAmperometryInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> PotentiometryInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> PotentiometryOCPInputs = null;
-
-        public static System.Collections.Generic.List<enumInput> LinearSweepPotentiometryInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> MultiplePulseAmperometryInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> MultistepAmperometryInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> MultiStepAmperometryLevelInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> MultistepPotentiometryInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> MultiStepPotentiometryLevelInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> ImpedanceSpectroscopyInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> GalvanostaticImpedanceSpectroscopyInputs = null;
-
-        private static System.Collections.Generic.List<enumInput> MixedModeInputs = null;
-
-        public static System.Collections.Generic.Dictionary<AppSession.TechniqueIds, System.Collections.Generic.List<enumInput>> TechniqueInputFieldsList = null;
         #endregion
 
         public static void Init(System.IO.Stream methodParamStream)
@@ -180,15 +123,15 @@ namespace com.calnoren.pstouch
             switch (position)
             {
                 case 0:
-                    Method.SelectedPotentiostatChannel |= CalnoRen.PotentionstatChannels.Low_Current;
+                    Method.SelectedPotentiostatChannel |= CalnoRen.PotentionstatChannels.Ch0;
                     break;
                 case 1:
-                    Method.SelectedPotentiostatChannel |= CalnoRen.PotentionstatChannels.High_Current;
+                    Method.SelectedPotentiostatChannel |= CalnoRen.PotentionstatChannels.Ch1;
                     break;
                 // Any position other than 1 falls back to the low-current channel, unlike
                 // PotentiostatChannelEnumFromIndex, which returns None for unknown indexes.
                 default:
-                    Method.SelectedPotentiostatChannel |= CalnoRen.PotentionstatChannels.Low_Current;
+                    Method.SelectedPotentiostatChannel |= CalnoRen.PotentionstatChannels.Ch0;
                     break;
             }
         }
@@ -198,11 +141,11 @@ namespace com.calnoren.pstouch
             switch (index)
             {
                 case 0:
-                    return CalnoRen.PotentionstatChannels.Low_Current;
+                    return CalnoRen.PotentionstatChannels.Ch0;
                 case 1:
-                    return CalnoRen.PotentionstatChannels.High_Current;
+                    return CalnoRen.PotentionstatChannels.Ch1;
                 default:
-                    return CalnoRen.PotentionstatChannels.None;
+                    return CalnoRen.PotentionstatChannels.Default;
             }
         }
 

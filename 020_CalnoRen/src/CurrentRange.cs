@@ -54,6 +54,16 @@ namespace CalnoRen
         {
         }
 
+        /// <summary>Reads the range back from what <see cref="ToJsonBag"/> writes (by its CR byte).</summary>
+        public CurrentRange(DataFiles.JsonBag bag, Version coreVersion) : this(bag.GetValue<sbyte>(BagKey.CRbyte.ToString()))
+        {
+        }
+
+        /// <summary>Offset of the range in the instrument's range table (from its metadata).</summary>
+        public sbyte Offset { get; private set; }
+
+        internal void SetOffset(sbyte offset) => Offset = offset;
+
         /// <summary>
         /// Thrown for a CR byte outside the ranges the instrument knows.
         /// </summary>

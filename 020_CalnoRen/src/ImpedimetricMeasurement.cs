@@ -186,7 +186,7 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 		}
 		if (nPoints == -1L && Conn.GetBuffer().IndexOf('H') != -1)
 		{
-			string text2 = await Conn.cqp('H', 4, 10L, false, null);
+			string text2 = await Conn.ReadPacketWithTimeoutAsync('H', 4, 10L, false, null);
 			if (text2 != string.Empty)
 			{
 				nPoints = CalnoRen.Comm.ClientConnection.HexToDec(text2);

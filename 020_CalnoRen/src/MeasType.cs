@@ -9,6 +9,11 @@ namespace CalnoRen
 		Standard_1 = 4,
 		Standard_2 = 5,
 		Standard_3 = 6,
-		Standard_4 = 7
+		Standard_4 = 7,
+		EISnyquist = 8,
+		EISbode = 9,
+		EISnyBode = 10,
+		EISMoott = 11,
+		EISnyMoott = 12
 	}
 }

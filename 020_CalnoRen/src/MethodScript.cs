@@ -2205,9 +2205,8 @@ namespace CalnoRen
                 return "0";
 
             string valueConverted;
-            // "E16" always gives one leading digit, 16 decimals and an exponent, and the invariant
-            // culture keeps '.' as the separator.
-            string value_strRep = value.ToString(@"E16", CultureInfo.InvariantCulture); //give a lot of padding
+            // The shortest invariant form: plain digits, an exponent only for very small or large values.
+            string value_strRep = value.ToString(CultureInfo.InvariantCulture);
             int preDotDegitsCount = value_strRep.Split('.')[0].Length;
             if (preDotDegitsCount > 7)
             {

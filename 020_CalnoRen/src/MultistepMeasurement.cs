@@ -114,7 +114,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
         _selectiveRecordCounter = 0;
         SetStepStartIndexArray(new DataArray(Localize.string_0_29, new CalnoRen.Units.Index(), DataArrayType.MeasuredStepStartIndex));
 
-        DataSet.Add(DataArrayType.MeasuredStepStartIndex, GetStepStartIndexArray(), true);
+        DataSet.AddArray(DataArrayType.MeasuredStepStartIndex, GetStepStartIndexArray(), true);
 
         base.InitScan(nOf_VAR_XVAR_Vertix, _description, isAQ_);
     }
@@ -532,7 +532,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
                             DataArrayCharge chargeDA = DataSet.GetLastChargeDataArray();
                             if (chargeDA != null)
-                                chargeDA.AddChargeIncrement(s.CurrentReading.Value, _mstep.IntervalTime);
+                                chargeDA.AddSegment(s.CurrentReading.Value, _mstep.IntervalTime);
                         }
                         else
                         {
@@ -626,7 +626,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
                                     DataArrayCharge chargeDA = DataSet.GetLastChargeDataArray();
                                     if (chargeDA != null)
-                                        chargeDA.AddChargeIncrement(status.CurrentReading.Value, _mstep.IntervalTime);
+                                        chargeDA.AddSegment(status.CurrentReading.Value, _mstep.IntervalTime);
                                 }
                             }
                             else

@@ -11,7 +11,7 @@ internal sealed class PotentialMeasurementScript2 : CalnoRen.CustomMethodScript
 		Builder.Add(new CalnoRen.ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.MeasureDataPoint, new string[] { string.Format(StringTable.awe(-932546859), num), Parameters.PotentialVariable, CalnoRen.Devices.MethodScriptDeviceCapabilities.jnp(CalnoRen.Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE) }, _indentation));
 		// The measured potential is sent before EndScript, so it is the only value the script
 		// reports.
-		SendPacket(Parameters.PotentialVariable);
+		SendPacket(new[] { Parameters.PotentialVariable });
 		Builder.Add(new CalnoRen.ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.EndScript, _indentation));
 	}
 }

@@ -21,7 +21,7 @@ internal sealed class BipotCurrentScript2 : CustomMethodScript
                              Parameters.BipotCurrentVarialble,
                              MethodScriptDeviceCapabilities.Serialize(MethodScriptDeviceCapabilities.PckIDs.CURRENT) }, _indentation));
 
-        SendPacket(Parameters.BipotCurrentVarialble); //if pstat does not measure in time, won't get a result
+        SendPacket(new[] { Parameters.BipotCurrentVarialble }); //if pstat does not measure in time, won't get a result
         // Restores channel Ch0 after the Ch1 reading, so any script run afterwards does not start
         // on the second channel.
         Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetPGStatChannel, caps.PGStatChannelCommand(PotentionstatChannels.Ch0), _indentation));
@@ -62,7 +62,7 @@ internal sealed class PotentialMeasurementScript : CustomMethodScript
                          Parameters.PotentialVariable, //the variable
                          MethodScriptDeviceCapabilities.Serialize(pckID) }, _indentation));
 
-        SendPacket(Parameters.PotentialVariable); //if pstat does not measure in time, won't get a result
+        SendPacket(new[] { Parameters.PotentialVariable }); //if pstat does not measure in time, won't get a result
         Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.EndScript, _indentation));
     }
 }
@@ -89,7 +89,7 @@ internal sealed class PGStatModeScript : CustomMethodScript
             // the plain on/off line.
             extraset = Capabilities is NexusCapabilities && setOn; //hack on Nexus 2002 (maybe 675), when setting cell on, the range is set to max instead of selected, set potential, potential range and charge.
             // The variable is declared only when the extra measurement below will write into it.
-            if (extraset) { DeclareVariables(Parameters.PotentialVariable); }
+            if (extraset) { DeclareVariables(new[] { Parameters.PotentialVariable }); }
             Builder.Add(RangeScriptLines.CreateRangeLine(cr, caps, _indentation, MethodScriptDeviceCapabilities.PckIDs.APPLIED_CURRENT));
             // Unlike the non-galvanostatic branch, pr is passed without a null check here.
             Builder.Add(RangeScriptLines.CreateRangeLine(pr, caps, _indentation, MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE));

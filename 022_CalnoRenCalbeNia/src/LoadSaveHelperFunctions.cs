@@ -292,7 +292,7 @@ namespace CalnoRen.CalbeNia
             {
                 // The format is chosen by the .psmethod extension; any other extension is read
                 // through the older MethodFile reader.
-                if (filepath.EndsWith(MethodFile2.MethodFile2Extension))
+                if (filepath.EndsWith(MethodFile2.Extension))
                     method = MethodFile2.FromStream(reader);
                 else
                     method = MethodFile.FromStream(reader, filepath, isCorrosion).Method;
@@ -353,7 +353,7 @@ namespace CalnoRen.CalbeNia
                 eis.AddEISdata(LoadEISData(filepath), false);                
                 // EIS data files carry no method of their own; the method is read from the file of
                 // the same name with the method extension.
-                eis.Method = LoadMethod(Path.ChangeExtension(filepath, MethodFile2.MethodFile2Extension), false);
+                eis.Method = LoadMethod(Path.ChangeExtension(filepath, MethodFile2.Extension), false);
                 if (eis.Method == null)
                 {                    
                     return;
@@ -553,7 +553,7 @@ namespace CalnoRen.CalbeNia
             filepath = filepath.Replace(CalnoRen.DataFiles.CompressedEISDataFile.COMPRESSEDEISDATAFILE2_EXTENSION, string.Empty);
 
             methodtype = MethodFileType.Unknown;
-            string fn = Path.ChangeExtension(filepath, MethodFile2.MethodFile2Extension);
+            string fn = Path.ChangeExtension(filepath, MethodFile2.Extension);
             if (File.Exists(fn))
             {
                 return fn;
@@ -561,13 +561,13 @@ namespace CalnoRen.CalbeNia
             fn = Path.ChangeExtension(filepath, MethodFile.ScanMethodExtension);
             if (File.Exists(fn))
             {
-                methodtype = MethodFileType.Scan;
+                methodtype = MethodFileType.MethodFileOldPms;
                 return fn;
             }
             fn = Path.ChangeExtension(filepath, MethodFile.TimeMethodExtension);
             if (File.Exists(fn))
             {
-                methodtype = MethodFileType.Time;
+                methodtype = MethodFileType.MethodFileOldPmt;
                 return fn;
             }
             return string.Empty;

@@ -63,8 +63,17 @@ namespace Instrument
         private void Process()
         {
             int nl;
-            while ((nl = IndexOf(_in, '\n')) >= 0)
+            while (true)
             {
+                // The host sends "L0" (list techniques) without a line end: it is whole at its
+                // second character.
+                if (_script == null && _in.Length >= 2 && _in[0] == 'L' && _in[1] == '0' && (_in.Length == 2 || _in[2] != '\n'))
+                {
+                    _in.Remove(0, 2);
+                    Command("L0");
+                    continue;
+                }
+                if ((nl = IndexOf(_in, '\n')) < 0) break;
                 string line = _in.ToString(0, nl).TrimEnd('\r');
                 _in.Remove(0, nl + 1);
                 if (_script != null)
@@ -92,6 +101,11 @@ namespace Instrument
                 else Send("!0004\n"); // busy
                 return;
             }
+            if (line.Length >= 3 && (line[0] == 'r' || line[0] == 'w') && IsHex(line.Substring(1, 2)))
+            {
+                Register(line);
+                return;
+            }
             switch (line[0])
             {
                 case 't':
@@ -113,11 +127,37 @@ namespace Instrument
                     _script = new List<string>();
                     break;
                 case 'Z':
-                    Send("\n");
+                    // Nothing runs: the abort is acknowledged.
+                    Send("Z\n");
                     break;
                 default:
                     Send("!0001\n"); // unknown command
                     break;
+            }
+        }
+
+        private static bool IsHex(string s) => s.All(Uri.IsHexDigit);
+
+        /// <summary>Register contents by number (hex bytes); serial: type 0 (pico), year, batch, number.</summary>
+        private readonly Dictionary<int, string> _registers = new Dictionary<int, string>
+        {
+            { 6, "001A000100000001" },
+        };
+
+        /// <summary>"rNN" reads register NN ("G" + hex bytes), "wNN" + hex writes it (empty line).</summary>
+        private void Register(string line)
+        {
+            int reg = Convert.ToInt32(line.Substring(1, 2), 16);
+            if (line[0] == 'r')
+            {
+                Send(_registers.TryGetValue(reg, out var value) ? "G" + value + "\n" : "?01\n");
+            }
+            else
+            {
+                string data = line.Substring(3);
+                if (!IsHex(data) || data.Length % 2 != 0) { Send("?02\n"); return; }
+                _registers[reg] = data;
+                Send("\n");
             }
         }
 
@@ -256,7 +296,10 @@ namespace Instrument
                 int n = (int)Math.Floor(duration / interval + 1e-9);
                 for (int k = 1; k <= n; k++) points.Add((e, k * interval));
             }
+            // A measurement loop drives the cell.
+            CellOn = true;
             Send("M" + code.ToString("X4") + "\n");
+            bool abortSeen = false;
             int after = bodyStart;
             foreach (var (e, t) in points)
             {
@@ -267,11 +310,12 @@ namespace Instrument
                 RunBody(lines, ref j, t);
                 after = j;
                 Sleep(interval);
-                if (_abort) break;
+                if (_abort) { abortSeen = true; break; }
             }
             if (points.Count == 0) { int j = bodyStart; SkipBody(lines, ref j); after = j; }
             else if (_abort) { int j = bodyStart; SkipBody(lines, ref j); after = j; }
             i = after;
+            if (abortSeen) Send("Z\n");
             Send("*\n");
         }
 
@@ -295,7 +339,7 @@ namespace Instrument
                         break;
                     case "pck_end":
                         if (!open) throw new ScriptError("0003");
-                        Send("P" + string.Join(";", pck) + "\n");
+                        Send("P" + string.Join(";", pck) + ";\n");
                         open = false;
                         break;
                     case "store_var": _vars[w[1]] = Value(w[2]); break;

@@ -42,13 +42,13 @@ namespace CalnoRen.Plot.Tests
         public readonly SessionManager Session = new SessionManager();
         public CurvesGeneratorSessionManager<CurvesGeneratorAndroidUIAdapter> Plot;
 
-        public PlotHost()
+        public PlotHost(bool layout = true)
         {
             Activity = ActivityManager.Launch<PlotHostActivity>();
             MainThread.Invoke(() =>
             {
                 Plot = PlotProvider.ProvideSessionManagerCurvesGenerator(Session, Activity, Activity.PlotContainer, Activity.OuterContainer, 1.5f);
-                Plot.UIAdapter.UIControl.Layout(0, 0, Width, Height);
+                if (layout) Plot.UIAdapter.UIControl.Layout(0, 0, Width, Height);
             });
             Settle();
         }
@@ -137,7 +137,6 @@ namespace CalnoRen.Plot.Tests
 
         public void Dispose()
         {
-            Plot.UIAdapter.ThreadManager.Dispose();
             MainThread.Invoke(() => Activity.Finish());
             MainThread.WaitIdle();
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using CalnoRen.CalbeNia.Plot.UIAdapters;
 using Android.StandIn;
 using CalnoRen.CalbeNia.Plot;
 using CalnoRen.Plottables;
@@ -36,6 +37,103 @@ namespace CalnoRen.Plot.Tests
             host.Settle();
 
             AssertDrawnAt(host, c, e.Concat(new[] { 0.75, 0.9 }).ToArray(), i.Concat(new[] { 3.0, 3.5 }).ToArray());
+        }
+    
+        [Fact]
+        public void Rescale_widens_the_axes_for_points_outside_and_fits_them_to_the_data()
+        {
+            using var host = new PlotHost();
+            double[] e = { 0, 0.1, 0.2, 0.3, 0.4 }, i = { 1, 2, 3, 2, 1 };
+            var (m, _, x, y) = PlotHost.Sweep("scan", e, i);
+            host.Session.AddMeasurement(m, noPeaks: true);
+            host.Settle();
+            var c = host.Plot.CurvesAndSettings.Single();
+            Assert.Equal((0.0, 0.4), (host.Plot.XAxisBottom.Min2, host.Plot.XAxisBottom.Max2));
+
+            PlotHost.AddPoints(x, y, new[] { 2.0 }, new[] { 40.0 });
+            host.Settle();
+            Assert.True(host.Plot.XAxisBottom.Max2 > 2 && host.Plot.YAxisLeft.Max2 > 40);
+
+            MainThread.Invoke(() => host.Plot.QueueRescale());
+            host.Settle();
+            Assert.Equal((0.0, 2.0), (host.Plot.XAxisBottom.Min2, host.Plot.XAxisBottom.Max2));
+            Assert.Equal((1.0, 40.0), (host.Plot.YAxisLeft.Min2, host.Plot.YAxisLeft.Max2));
+            AssertDrawnAt(host, c, e.Append(2.0).ToArray(), i.Append(40.0).ToArray());
+        }
+
+        [Fact]
+        public void A_plot_with_no_curves_shows_its_axes_and_no_curve()
+        {
+            using var host = new PlotHost();
+            var screen = host.Screen;
+            var ui = host.Plot.UIAdapter;
+            // The axes' lines, at the axis offsets, and their values are drawn.
+            Assert.Contains(screen, d => d.Kind == "line" && d.Coords[0] == ui.LeftAxisOffset && d.Coords[2] == ui.LeftAxisOffset);
+            Assert.Contains(screen, d => d.Kind == "line" && d.Coords[1] == PlotHost.Height - ui.BottomAxisOffset && d.Coords[3] == PlotHost.Height - ui.BottomAxisOffset);
+            Assert.Contains(screen, d => d.Kind == "text" && d.Text == host.Plot.YAxisLeft.Label);
+            var curveColours = Enumerable.Range(0, 16).Select(k => AndroidResources.CurveColors[(CalnoRen.CalbeNia.Plot.CurveSettings.CurveColors)k].ToArgb());
+            Assert.DoesNotContain(screen, d => d.Kind == "line" && curveColours.Contains(d.Color.ToArgb()));
+            Assert.Equal(0, host.Plot.CurvesCount);
+        }
+
+        [Fact]
+        public void Hiding_all_curves_takes_them_off_the_plot_and_showing_brings_them_back()
+        {
+            using var host = new PlotHost();
+            double[] e = { 0, 0.1, 0.2, 0.3, 0.4 };
+            var (m1, _, _, _) = PlotHost.Sweep("one", e, new double[] { 1, 2, 3, 2, 1 });
+            var (m2, _, _, _) = PlotHost.Sweep("two", e, new double[] { 2, 3, 4, 3, 2 });
+            host.Session.AddMeasurement(m1, noPeaks: true);
+            host.Session.AddMeasurement(m2, noPeaks: true);
+            host.Settle();
+            var curves = host.Plot.CurvesAndSettings.ToList();
+            Assert.Equal(2, curves.Count);
+
+            host.Plot.UIAdapter.RunOnPlotThread("HideAllCurves", () => host.Plot.HideAllCurvesAndPeaks(), enumThreadType.Visibility, true);
+            host.Settle();
+            Assert.All(curves, c => Assert.False(c.Visible));
+            Assert.All(curves, c => Assert.Empty(host.CurvePoints(c)));
+
+            host.Plot.UIAdapter.RunOnPlotThread("ShowAllCurves", () => host.Plot.ShowAllCurvesAndPeaks(), enumThreadType.View, true);
+            host.Settle();
+            Assert.All(curves, c => Assert.True(c.Visible));
+            AssertDrawnAt(host, curves[1], e, new double[] { 2, 3, 4, 3, 2 });
+        }
+
+        [Fact]
+        public void A_tap_near_a_point_selects_it_and_shows_its_label()
+        {
+            using var host = new PlotHost();
+            double[] e = { 0, 0.1, 0.2, 0.3, 0.4 }, i = { 1, 2, 3, 2, 1 };
+            var (m, _, _, _) = PlotHost.Sweep("scan", e, i);
+            host.Session.AddMeasurement(m, noPeaks: true);
+            host.Settle();
+            var c = host.Plot.CurvesAndSettings.Single();
+
+            var p = host.Expected(c, 0.2, 3);
+            host.Tap(p.X + 3, p.Y - 2);
+
+            Assert.Equal(2, host.Plot.SelectCurvePointOrLineAdapter.PointSelectedIndex);
+            Assert.Contains(host.LabelTexts(), t => t.StartsWith("Point: 3"));
+        }
+
+        [Fact]
+        public void Peaks_of_a_curve_are_drawn_with_their_baseline_and_numbered_labels()
+        {
+            using var host = new PlotHost();
+            double[] e = Enumerable.Range(0, 21).Select(k => k * 0.05).ToArray();
+            double[] i = e.Select(v => 1 + 5 * Math.Exp(-Math.Pow((v - 0.5) / 0.1, 2))).ToArray();
+            var (m, curve, _, _) = PlotHost.Sweep("scan", e, i);
+            curve.Peaks = new CalnoRen.Analysis.PeakList(curve);
+            var peak = curve.Peaks.AddManualPeakFree(0.2, 1, 0.8, 1, true);
+            host.Session.AddMeasurement(m, noPeaks: true);
+            host.Settle();
+            var c = host.Plot.CurvesAndSettings.Single();
+
+            Assert.Contains(host.LabelTexts(), t => t == "(1) " + peak.Label);
+            var left = host.Expected(c, 0.2, 1);
+            var right = host.Expected(c, 0.8, 1);
+            Assert.Contains(host.Screen, d => d.Kind == "line" && Math.Abs(d.Coords[0] - left.X) < 1 && Math.Abs(d.Coords[2] - right.X) < 1 && Math.Abs(d.Coords[1] - left.Y) < 1);
         }
     }
 }

@@ -44,5 +44,33 @@ namespace CalnoRen.Plot.Tests
             Assert.Equal(50f, PlotGeneratorUtils.ConvertAxisValuesToScreenCoordinates(10, 0, x, y, area, 50, 50, 50, 50).X);
             Assert.Equal(370f, PlotGeneratorUtils.ConvertAxisValuesToScreenCoordinates(2, 0, x, y, area, 50, 50, 50, 50).X);
         }
+
+        [Fact]
+        public void Queued_plot_work_is_merged_so_a_rescale_or_redraw_covers_later_redraws_and_point_drawing()
+        {
+            using var host = new PlotHost(layout: false);
+            var tm = host.Plot.UIAdapter.ThreadManager;
+            // Without a surface nothing runs: the worker holds the first item, the rest wait in the queue.
+            tm.QueueThread(() => { }, enumThreadType.Miscellaneous);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => !tm.IsThreadQueued(enumThreadType.Miscellaneous), 3000));
+
+            tm.QueueThread(() => { }, enumThreadType.DrawCurvePoints);
+            tm.QueueThread(() => { }, enumThreadType.Redraw);
+            Assert.False(tm.IsThreadQueued(enumThreadType.DrawCurvePoints));
+            tm.QueueThread(() => { }, enumThreadType.DrawCurvePoints);
+            Assert.False(tm.IsThreadQueued(enumThreadType.DrawCurvePoints));
+
+            tm.QueueThread(() => { }, enumThreadType.Rescale);
+            Assert.False(tm.IsThreadQueued(enumThreadType.Redraw));
+            tm.QueueThread(() => { }, enumThreadType.Redraw);
+            Assert.False(tm.IsThreadQueued(enumThreadType.Redraw));
+            Assert.True(tm.IsThreadQueued(enumThreadType.Rescale));
+
+            // The app's kinds are the same kinds: hiding all replaces a pending show-all.
+            tm.QueueThread(() => { }, enumThreadType.View);
+            tm.QueueThread(() => { }, enumThreadType.Visibility);
+            Assert.False(tm.IsThreadQueued(enumThreadType.ShowAll));
+            Assert.True(tm.IsThreadQueued(enumThreadType.HideAll));
+        }
     }
 }

@@ -6,11 +6,9 @@ using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
 using com.calnoren.pstouch.Controls.Spinner;
-using com.calnoren.pstouch.Managers.AppSettings;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using com.calnoren.pstouch.Controls.Range;
 using static com.calnoren.pstouch.MethodEditorDynamicallyGeneratedFields;
 using RowItemTouchHelper;
 
@@ -172,7 +170,7 @@ namespace com.calnoren.pstouch.MixedModeStages
 				var rowInputField = MethodEditorDynamicallyGeneratedFields.InputFieldDic[inputRow.InputType];
 				// True only for the Current input of an End stage; such a row gets a narrower
 				// label column and a current-range picker.
-				var IsPotentialLimit = MixedModeStage.StageType == CalnoRen.Techniques.MixedMode.EnumMixedModeStageType.End
+				var IsPotentialLimit = MixedModeStage.StageType == CalnoRen.Techniques.MixedMode.EnumMixedModeStageType.ConstantI
 											&& rowInputField.Label == InputFieldDic[MethodEditorDynamicallyGeneratedFields.enumInput.Current].Label;
 				
 				// Row

@@ -225,7 +225,7 @@ namespace com.calnoren.pstouch.MultiStepLevels
                 else if (
                     levelInputRow.InputFieldType.DataType == MethodEditorDynamicallyGeneratedFields.InputType.Integer ||
                     levelInputRow.InputFieldType.DataType == MethodEditorDynamicallyGeneratedFields.InputType.Decimal ||
-                    levelInputRow.InputFieldType.DataType == MethodEditorDynamicallyGeneratedFields.InputType.Text)
+                    levelInputRow.InputFieldType.DataType == MethodEditorDynamicallyGeneratedFields.InputType.String)
                 {
                     var inputField = new EditText(Activity);
                     var inputFieldParam = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);

@@ -5,7 +5,6 @@ using Android.Runtime;
 using Android.Util;
 using Android.Views;
 using Android.Widget;
-using com.calnoren.CommonUI.CalbeNia.Helpers;
 using CalnoRen;
 using System;
 using System.Collections.Generic;

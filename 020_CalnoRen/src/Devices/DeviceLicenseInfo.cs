@@ -10,8 +10,10 @@ namespace CalnoRen.Devices
 	[Obsolete]
 	public enum DeviceLicenseInfo
 	{
+		None = 0x0,
 		SDK = 0x1,
 		AnalyticalMode = 0x02,
+		MethodScript = 0x04,
 	}
 
 }

@@ -55,6 +55,15 @@ namespace CalnoRen.Devices
             return gain;
         }
 
+        /// <summary>First address and size (bytes) of the EIS calibration block in the instrument's system EEPROM.</summary>
+        public virtual int StartAddr => 0x100;
+        public virtual int Length => 64;
+
+        private byte[] eepromData;
+
+        /// <summary>The calibration block as last read from, or to be written to, the EEPROM.</summary>
+        public byte[] EEPROMData => eepromData ?? (eepromData = new byte[Length]);
+
         /// <summary>Highest frequency the current range (by CR byte) can measure.</summary>
         public float GetMaxFreqForRange(int crByte) => MaxFreqForRange[Math.Max(0, Math.Min(MaxFreqForRange.Length - 1, crByte))];
 

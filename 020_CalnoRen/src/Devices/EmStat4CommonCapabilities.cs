@@ -61,6 +61,9 @@ namespace CalnoRen.Devices
         public MuxModel[] MuxModels { get; set; } = { MuxModel.MUX8R2 };
         public override IReadOnlyList<MuxModel> SupportedMuxModels => MuxModels;
 
+        /// <summary>Model of the instrument as its serial number tells it.</summary>
+        public DeviceSerialV3.DeviceTypeSerialV3 SerialDeviceType { get; set; }
+
         /// <summary>Sampling period (µs) of the potential monitor, as reported by the instrument.</summary>
         public float PotentialMonitorSamplingPeriod_us { get; set; }
         public override int MaxNPoints => 20000000;

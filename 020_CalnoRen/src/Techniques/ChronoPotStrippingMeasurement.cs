@@ -15,6 +15,11 @@ namespace CalnoRen.Techniques
     {   
         private DataArray _timeArray;
 
+        // Created for the asynchronous run; the barrier coordinates tasks over connections.
+        internal ChronoPotStrippingMeasurement(ClientConnection conn, Method method, int nSamples,MeasType measType, TaskBarrier taskBarrier) : base(conn, method, nSamples, measType, conn.GetBuffer(), false, taskBarrier)
+        {
+        }
+
         internal ChronoPotStrippingMeasurement(ClientConnection conn, Method method, int nSamples,MeasType measType) : base(conn, method, nSamples, measType, false, conn.GetBuffer())
         {
             // Drop the Time array the base constructor may have added, so the only time data is
@@ -295,8 +300,8 @@ namespace CalnoRen.Techniques
 
             _timeArray = new DataArray(Resources.TimeAxisTitle, new Units.FixedUnit(Resources.UnitStringS, Resources.UnitStringS, Resources.UnitStringS), Method.DefaultYAxis);
             PotentialData.Add(potentialData);
-            DataSet.AddItem(DataArrayType.Potential, potentialData, false);
-            DataSet.AddItem(DataArrayType.InverseDerative_dtdE, _timeArray, false);
+            DataSet.AddArray(DataArrayType.Potential, potentialData, false);
+            DataSet.AddArray(DataArrayType.InverseDerative_dtdE, _timeArray, false);
 
             // X is the array of the method's default X type that was added most recently. Y is
             // this scan's time array.

@@ -17,6 +17,11 @@ namespace CalnoRen.Techniques
         private char pointCountCommand;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private int pointIndex;
+        // Created for the asynchronous run; the barrier coordinates tasks over connections.
+        internal FastMeasurement(ClientConnection conn, Method method, int measID, MeasType measType, TaskBarrier taskBarrier) : base(conn, method, measID, measType, conn.GetBuffer(), false, taskBarrier)
+        {
+        }
+
         internal FastMeasurement(ClientConnection conn, Method method, int measID, MeasType measType) : base(conn, method, measID, measType, false, conn.GetBuffer())
         {
             // The point-count command character depends on the device type of the connection.

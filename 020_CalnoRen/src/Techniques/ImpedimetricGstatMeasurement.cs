@@ -158,8 +158,8 @@ namespace CalnoRen.Techniques
                 // new channel as a fresh measurement.
                 this.CurrentState = CustomMeasurement.State.NotStarted;
                 _needPretreatment = true;
-                Conn.cqg("Z");
-                Conn.cqo('*', 0, 1000L, true, null);
+                Conn.WriteMessage("Z");
+                Conn.ReadPacketWithTimeout('*', 0, 1000L, true, null);
                 if (getMethod().ScanType == enumScanType.PGScan)
                 {
                     // Each channel restarts its current scan at the method's BeginCurrent.
@@ -186,8 +186,8 @@ namespace CalnoRen.Techniques
                 _currentEISdata = new EISData(getMethod(), this.Conn.AuxInputSelected.Name, this.Conn.AuxInputSelected.Unit);
                 this.CurrentState = CustomMeasurement.State.NotStarted;
                 _needPretreatment = true;
-                await Conn.cqh("Z");
-                await Conn.cqp('*', 0, 1000L, true, null);
+                await Conn.WriteMessageAsync("Z");
+                await Conn.ReadPacketWithTimeoutAsync('*', 0, 1000L, true, null);
                 if (getMethod().ScanType == enumScanType.PGScan)
                 {
                     _iterationMethod.BeginCurrent = getMethod().BeginCurrent;

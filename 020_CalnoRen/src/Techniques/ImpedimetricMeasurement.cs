@@ -174,8 +174,8 @@ namespace CalnoRen.Techniques
 
                 // The running measurement is stopped, and its empty reply awaited, before the
                 // channel switches.
-                Conn.SendStop(StringTable.GetString(-932519240));
-                Conn.SendEmpty('*', 0, 1000, true);   // empty response expected
+                Conn.WriteMessage(StringTable.GetString(-932519240));
+                Conn.ReadPacketWithTimeout('*', 0, 1000, true, null);   // empty response expected
 
                 if (I.ScanType == enumScanType.PGScan)
                 {
@@ -206,8 +206,8 @@ namespace CalnoRen.Techniques
                 CurrentState = State.NotStarted;
                 _needPretreatment = true;
 
-                await Conn.SendStopAsync(StringTable.GetString(-932519240)).ConfigureAwait(false);
-                await Conn.SendEmptyAsync('*', 0, 1000, true).ConfigureAwait(false);   // empty response expected
+                await Conn.WriteMessageAsync(StringTable.GetString(-932519240)).ConfigureAwait(false);
+                await Conn.ReadPacketWithTimeoutAsync('*', 0, 1000, true, null).ConfigureAwait(false);   // empty response expected
 
                 if (I.ScanType == enumScanType.PGScan)
                 {
@@ -320,7 +320,7 @@ namespace CalnoRen.Techniques
             }
 
             // Any ranging warning is sent once, after both passes.
-            if (!string.IsNullOrEmpty(strWarning)) Conn.SendMessage(strWarning);
+            if (!string.IsNullOrEmpty(strWarning)) Conn.RaiseMessage(strWarning);
 
             // Overridden gain and offset values are kept, and the ranging results are discarded
             // for them.

@@ -55,6 +55,11 @@ namespace CalnoRen.Techniques
 
         #region " Constructor / starting functions "
 
+        // Created for the asynchronous run; the barrier coordinates tasks over connections.
+        internal MixedModeMeasurement(ClientConnection conn, MixedMode mixedTechniqueMethod, int muxChannel, MeasType measType, TaskBarrier taskBarrier) : base(conn, mixedTechniqueMethod, muxChannel, measType, conn.GetBuffer(), false, taskBarrier)
+        {
+        }
+
         public MixedModeMeasurement(ClientConnection conn, MixedMode mixedTechniqueMethod, int muxChannel, MeasType measType) : base(conn, mixedTechniqueMethod, muxChannel, measType, false, conn.GetBuffer())
         {
             InitializeDataArrays(true);

@@ -20,7 +20,7 @@ namespace CalnoRen.Techniques
             // TimeData must be in the data set before InitScan, because the charge arrays and
             // curve x-axes are looked up from the last arrays already added.
             TimeData = new DataArrayTime(Resources.DataDescriptions.Time);
-            DataSet.AddDataArray(DataArrayType.Time, TimeData, false);
+            DataSet.AddArray(DataArrayType.Time, TimeData, false);
 
             InitScan();
         }
@@ -40,7 +40,7 @@ namespace CalnoRen.Techniques
             {
                 curve.Finish(false);
             }
-            DataSet.ClearCurves(); // clear all curves before adding new curves
+            DataSet.Clear(); // clear all curves before adding new curves
             PotentialData.Clear();
             CurrentData.Clear();
             LiveCurves.Clear();
@@ -75,10 +75,10 @@ namespace CalnoRen.Techniques
                 DataArrayCurrents dataarray_current = string.IsNullOrEmpty(muxChannelName) ? new DataArrayCurrents(Resources.Data.Current, DataArrayType.Current) : new DataArrayCurrents(strippedChannelName, DataArrayType.Current);
 
                 PotentialData.Add(dataarray_potential);
-                DataSet.AddDataArray(DataArrayType.Potential, dataarray_potential, false);
+                DataSet.AddArray(DataArrayType.Potential, dataarray_potential, false);
 
                 CurrentData.Add(dataarray_current);
-                DataSet.AddDataArray(DataArrayType.Current, dataarray_current, false);
+                DataSet.AddArray(DataArrayType.Current, dataarray_current, false);
 
                 if (Multistep.IsCoulometricTechnique)
                 {
@@ -87,7 +87,7 @@ namespace CalnoRen.Techniques
                         charge = new DataArrayCharge(DataSet.GetLastTimeDataArray(), dataarray_current, Resources.DataDescriptions.Charge);
                     else
                         charge = new DataArrayCharge(DataSet.GetLastTimeDataArray(), dataarray_current, strippedChannelName);
-                    DataSet.AddDataArray(DataArrayType.Charge, charge, false);
+                    DataSet.AddArray(DataArrayType.Charge, charge, false);
 
                 }
                 Curve curve;
@@ -133,7 +133,7 @@ namespace CalnoRen.Techniques
             // Keyed by mask flag, so AddAmperometry can find the array for the selected extra
             // value. Adding the same flag again replaces the earlier entry.
             ExtraValueData[extraValueType] = extraDataArray;
-            DataSet.AddDataArray(extraDataArray.ArrayType, extraDataArray, false);
+            DataSet.AddArray(extraDataArray.ArrayType, extraDataArray, false);
             string curveTitle = Multistep.ToShortString() + Delimiter + extraDataArray.Description;
             Curve curve = null;
             curve = AddCurve(new Curve(DataSet.GetLastOfType(Multistep.DefaultXAxis), extraDataArray, curveTitle));

@@ -482,7 +482,7 @@ namespace CalnoRen.CalbeNia.Comm
                     {
                         _ = (UsbDevice)intent.GetParcelableExtra("EXTRA_DEVICE_KEY", Java.Lang.Class.FromType(typeof(UsbDevice)));
                     }
-                    bool granted = intent.GetBooleanExtra("EXTRA_PERMISSION_GRANTED_KEY", false);
+                    bool granted = intent.GetBooleanExtra(UsbManager.ExtraPermissionGranted, false);
                     // SetResult throws if a second permission broadcast reaches the same receiver
                     // before it is unregistered.
                     tcs.SetResult(granted);

@@ -8,8 +8,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AndroidX.Fragment.App;
-using com.calnoren.pstouch.Controls.Button;
-using com.calnoren.pstouch.Controls.Detail;
 using Java.Lang;
 using CalnoRen;
 using static com.calnoren.pstouch.MethodEditorDynamicallyGeneratedFields;
@@ -30,7 +28,7 @@ namespace com.calnoren.pstouch.Controls.Spinner
 
 		public RangeSpinner(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes, Android.Widget.SpinnerMode mode) : base(context, attrs, defStyleAttr, defStyleRes, mode) { }
 
-		public RangeSpinner(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes, Android.Widget.SpinnerMode mode, Resources.Theme popupTheme) : base(context, attrs, defStyleAttr, defStyleRes, mode, popupTheme) { }
+		public RangeSpinner(Context context, IAttributeSet attrs, int defStyleAttr, int defStyleRes, Android.Widget.SpinnerMode mode, Android.Content.Res.Resources.Theme popupTheme) : base(context, attrs, defStyleAttr, defStyleRes, mode, popupTheme) { }
 
 		public RangeSpinner(Context context, Android.Widget.SpinnerMode mode) : base(context, mode) { }
 

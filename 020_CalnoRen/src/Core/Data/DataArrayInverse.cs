@@ -16,6 +16,10 @@ namespace CalnoRen.Core.Data
         /// Existing source points are negated first. Handlers are attached only while the source is
         /// still growing; a finished source finishes this array at once.
         /// </summary>
+        internal DataArrayInverse(DataArrayInfo info) : base(info)
+        {
+        }
+
         public DataArrayInverse(DataArray array, string title, Unit unit) : base(array, unit)
         {
             sourceArray = array;
