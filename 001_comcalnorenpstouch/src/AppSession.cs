@@ -533,19 +533,19 @@ namespace com.calnoren.pstouch
             switch (enumAnalysisCurve)
             {
                 case enumAnalysisCurve.Sample:
-                    measType = MeasType.MainSample;
+                    measType = MeasType.Sample;
                     break;
                 case enumAnalysisCurve.St1:
-                    measType = MeasType.STD1;
+                    measType = MeasType.Standard_1;
                     break;
                 case enumAnalysisCurve.St2:
-                    measType = MeasType.STD2;
+                    measType = MeasType.Standard_2;
                     break;
                 case enumAnalysisCurve.St3:
-                    measType = MeasType.STD3;
+                    measType = MeasType.Standard_3;
                     break;
                 case enumAnalysisCurve.St4:
-                    measType = MeasType.STD4;
+                    measType = MeasType.Standard_4;
                     break;
             }
             return measType;
@@ -688,15 +688,15 @@ namespace com.calnoren.pstouch
                 // undoes an earlier inversion.
                 if (AppSession.Settings.InvertAxes && (AppSession.MethodForEditor is PotentialMethod))
                 {
-                    AppSession.CurvesGeneratorSessionManager.XAxisBottom.Direction = CurveDirection.Inverted;
-                    AppSession.CurvesGeneratorSessionManager.YAxisLeft.Direction = CurveDirection.Inverted;
-                    AppSession.CurvesGeneratorSessionManager.YAxisRight.Direction = CurveDirection.Inverted;
+                    AppSession.CurvesGeneratorSessionManager.XAxisBottom.Direction = CurveDirection.Descending;
+                    AppSession.CurvesGeneratorSessionManager.YAxisLeft.Direction = CurveDirection.Descending;
+                    AppSession.CurvesGeneratorSessionManager.YAxisRight.Direction = CurveDirection.Descending;
                 }
                 else
                 {
-                    AppSession.CurvesGeneratorSessionManager.XAxisBottom.Direction = CurveDirection.Normal;
-                    AppSession.CurvesGeneratorSessionManager.YAxisLeft.Direction = CurveDirection.Normal;
-                    AppSession.CurvesGeneratorSessionManager.YAxisRight.Direction = CurveDirection.Normal;
+                    AppSession.CurvesGeneratorSessionManager.XAxisBottom.Direction = CurveDirection.Ascending;
+                    AppSession.CurvesGeneratorSessionManager.YAxisLeft.Direction = CurveDirection.Ascending;
+                    AppSession.CurvesGeneratorSessionManager.YAxisRight.Direction = CurveDirection.Ascending;
                 }
                 CurvesGeneratorSessionManager.Redraw();
             }, enumThreadType.CPU);

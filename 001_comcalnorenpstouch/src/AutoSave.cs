@@ -189,7 +189,7 @@ namespace com.calnoren.pstouch
 
                     // Correction curves are not added, so each session only holds the EIS data set
                     // itself.
-                    singleEisMeasurement.AddEISdata(data, addCorrectionCurvesToMeasurement: false);
+                    singleEisMeasurement.AddEISdata(data);
                     session.AddMeasurement(singleEisMeasurement, false, false);
                     session.MethodForEditor = singleEisMeasurement.Method;
                     LoadSaveHelperFunctions.SaveSessionFile(path, session);

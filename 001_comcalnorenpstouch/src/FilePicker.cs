@@ -116,7 +116,7 @@ namespace com.calnoren.pstouch
             // Rows are bound after the highlight step. The checkbox reference is taken from
             // whichever view now shows this item.
             itemView.FindViewById<TextView>(Resource.Id.device_file_name).Text = deviceFile.DeviceFileName;
-            itemView.FindViewById<ImageView>(Resource.Id.device_file_icon).SetImageResource(deviceFile.DeviceFile.Type == DeviceFileType.Directory ? Resource.Drawable.folder : Resource.Drawable.file);
+            itemView.FindViewById<ImageView>(Resource.Id.device_file_icon).SetImageResource(deviceFile.DeviceFile.Type == DeviceFileType.Folder ? Resource.Drawable.folder : Resource.Drawable.file);
             deviceFile.CbSelectDeviceFile = itemView.FindViewById<CheckBox>(Resource.Id.select_device_file);
 
             return itemView;
@@ -320,7 +320,7 @@ namespace com.calnoren.pstouch
 
             // Sets the SelectedFile to the file that was clicked.
             SelectedDeviceFile = deviceFile.DeviceFile;
-            if (SelectedDeviceFile.Type != CalnoRen.Data.DeviceFileType.Directory)
+            if (SelectedDeviceFile.Type != CalnoRen.Data.DeviceFileType.Folder)
             {
                 // A click more than 3 seconds after the previous one restarts counting. Two clicks
                 // 2 seconds apart give ClickCount 2.

@@ -13,6 +13,7 @@ using CalnoRen;
 using CalnoRen.Comm;
 using CalnoRen.Data;
 using CalnoRen.Devices;
+using static CalnoRen.MethodScript;
 using CalnoRen.CalbeNia;
 using CalnoRen.CalbeNia.Comm;
 using CalnoRen.CalbeNia.Plot;
@@ -778,7 +779,7 @@ namespace com.calnoren.pstouch
 
             foreach (PotentionstatChannels e in channelArray)
             {
-                if (e != PotentionstatChannels.none && AppSession.Capabilities.SupportedPotentiostatChannels.HasFlag(e))
+                if (e != PotentionstatChannels.Default && AppSession.Capabilities.SupportedPotentiostatChannels.HasFlag(e))
                 {
                     string description = ((DescriptionAttribute)(typeof(PotentionstatChannels).GetField(e.ToString()))
                         .GetCustomAttributes(typeof(DescriptionAttribute), false)[0]).Description;
@@ -2492,7 +2493,7 @@ namespace com.calnoren.pstouch
                     {
                         StartSettingsMenuVisible = false;
                         HideStartSettingsMenu();
-                        await AppSession.StartMeasurement(MeasType.ContinueWithScanNew);
+                        await AppSession.StartMeasurement(MeasType.Overlay);
                     }
                 }
             }
@@ -2541,7 +2542,7 @@ namespace com.calnoren.pstouch
                     {
                         StartSettingsMenuVisible = false;
                         HideStartSettingsMenu();
-                        await AppSession.StartMeasurement(MeasType.NewScan);
+                        await AppSession.StartMeasurement(MeasType.New);
                     }
                 }
             }
@@ -2696,12 +2697,12 @@ namespace com.calnoren.pstouch
                         {
                             StartSettingsForAnalysisMenuVisible = false;
                             AppSession.AnalysisCurveMeasuring = AppSession.enumAnalysisCurve.St1;
-                            await AppSession.StartMeasurement(MeasType.St_1);
+                            await AppSession.StartMeasurement(MeasType.Standard_1);
                         }
                         else
                         {
                             AppSession.ReAssigningCurve = false;
-                            ReAssignCurves(AppSession.CurvesGeneratorSessionManager.SelectedCurve, MeasType.St_1);
+                            ReAssignCurves(AppSession.CurvesGeneratorSessionManager.SelectedCurve, MeasType.Standard_1);
                         }
 
                         HideStartSettingsForAnalysisMenu();
@@ -2730,34 +2731,34 @@ namespace com.calnoren.pstouch
                 if (c != curve)
                 {
                     if (c.InputCurve.MeasType == MeasType.Sample ||
-                        c.InputCurve.MeasType == MeasType.St_1 ||
-                        c.InputCurve.MeasType == MeasType.St_2 ||
-                        c.InputCurve.MeasType == MeasType.St_3 ||
-                        c.InputCurve.MeasType == MeasType.St_4)
+                        c.InputCurve.MeasType == MeasType.Standard_1 ||
+                        c.InputCurve.MeasType == MeasType.Standard_2 ||
+                        c.InputCurve.MeasType == MeasType.Standard_3 ||
+                        c.InputCurve.MeasType == MeasType.Standard_4)
                     {
                         if (c.InputCurve.MeasType == newType)
                         {
                             if (curve.InputCurve.MeasType == MeasType.Sample ||
-                                curve.InputCurve.MeasType == MeasType.St_1 ||
-                                curve.InputCurve.MeasType == MeasType.St_2 ||
-                                curve.InputCurve.MeasType == MeasType.St_3 ||
-                                curve.InputCurve.MeasType == MeasType.St_4)
+                                curve.InputCurve.MeasType == MeasType.Standard_1 ||
+                                curve.InputCurve.MeasType == MeasType.Standard_2 ||
+                                curve.InputCurve.MeasType == MeasType.Standard_3 ||
+                                curve.InputCurve.MeasType == MeasType.Standard_4)
                             {
                                 switch (curve.InputCurve.MeasType)
                                 {
                                     case MeasType.Sample:
                                         description = "Sample";
                                         break;
-                                    case MeasType.St_1:
+                                    case MeasType.Standard_1:
                                         description = "St.1";
                                         break;
-                                    case MeasType.St_2:
+                                    case MeasType.Standard_2:
                                         description = "St.2";
                                         break;
-                                    case MeasType.St_3:
+                                    case MeasType.Standard_3:
                                         description = "St.3";
                                         break;
-                                    case MeasType.St_4:
+                                    case MeasType.Standard_4:
                                         description = "St.4";
                                         break;
                                 }
@@ -2768,7 +2769,7 @@ namespace com.calnoren.pstouch
                             }
                             else
                             {
-                                c.InputCurve.MeasType = MeasType.NewScan;
+                                c.InputCurve.MeasType = MeasType.New;
                                 c.InputCurve.MeasType = c.InputCurve.MeasType;
                                 AppSession.PlotActivity.CurvesAndRows[c].Item2.Text = "Curve";
                             }
@@ -2787,16 +2788,16 @@ namespace com.calnoren.pstouch
                 case MeasType.Sample:
                     description = "Sample";
                     break;
-                case MeasType.St_1:
+                case MeasType.Standard_1:
                     description = "St.1";
                     break;
-                case MeasType.St_2:
+                case MeasType.Standard_2:
                     description = "St.2";
                     break;
-                case MeasType.St_3:
+                case MeasType.Standard_3:
                     description = "St.3";
                     break;
-                case MeasType.St_4:
+                case MeasType.Standard_4:
                     description = "St.4";
                     break;
             }
@@ -2856,12 +2857,12 @@ namespace com.calnoren.pstouch
                         {
                             StartSettingsForAnalysisMenuVisible = false;
                             AppSession.AnalysisCurveMeasuring = AppSession.enumAnalysisCurve.St2;
-                            await AppSession.StartMeasurement(MeasType.St_2);
+                            await AppSession.StartMeasurement(MeasType.Standard_2);
                         }
                         else
                         {
                             AppSession.ReAssigningCurve = false;
-                            ReAssignCurves(AppSession.CurvesGeneratorSessionManager.SelectedCurve, MeasType.St_2);
+                            ReAssignCurves(AppSession.CurvesGeneratorSessionManager.SelectedCurve, MeasType.Standard_2);
                         }
 
                         HideStartSettingsForAnalysisMenu();
@@ -2912,12 +2913,12 @@ namespace com.calnoren.pstouch
                         {
                             StartSettingsForAnalysisMenuVisible = false;
                             AppSession.AnalysisCurveMeasuring = AppSession.enumAnalysisCurve.St3;
-                            await AppSession.StartMeasurement(MeasType.St_3);
+                            await AppSession.StartMeasurement(MeasType.Standard_3);
                         }
                         else
                         {
                             AppSession.ReAssigningCurve = false;
-                            ReAssignCurves(AppSession.CurvesGeneratorSessionManager.SelectedCurve, MeasType.St_3);
+                            ReAssignCurves(AppSession.CurvesGeneratorSessionManager.SelectedCurve, MeasType.Standard_3);
                         }
 
                         HideStartSettingsForAnalysisMenu();
@@ -2967,12 +2968,12 @@ namespace com.calnoren.pstouch
                         {
                             StartSettingsForAnalysisMenuVisible = false;
                             AppSession.AnalysisCurveMeasuring = AppSession.enumAnalysisCurve.St4;
-                            await AppSession.StartMeasurement(MeasType.St_4);
+                            await AppSession.StartMeasurement(MeasType.Standard_4);
                         }
                         else
                         {
                             AppSession.ReAssigningCurve = false;
-                            ReAssignCurves(AppSession.CurvesGeneratorSessionManager.SelectedCurve, MeasType.St_4);
+                            ReAssignCurves(AppSession.CurvesGeneratorSessionManager.SelectedCurve, MeasType.Standard_4);
                         }
 
                         HideStartSettingsForAnalysisMenu();

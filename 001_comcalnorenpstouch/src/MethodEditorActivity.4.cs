@@ -250,10 +250,10 @@ namespace com.calnoren.pstouch
 
                 switch (AppSession.MethodForEditor.MuxMethod)
                 {
-                    case Method.MuxMethodType.Alternating:
+                    case CalnoRen.MuxMethod.Alternatingly:
                         MultiPlexerSetting = enumMultiplexerSetting.Alternating;
                         break;
-                    case Method.MuxMethodType.None:
+                    case CalnoRen.MuxMethod.None:
                         MultiPlexerSetting = enumMultiplexerSetting.No_Multiplexer;
                         break;
                     // Any mux type other than Alternating or None is treated as Consecutive.

@@ -265,8 +265,8 @@ namespace com.calnoren.pstouch
                     FillMethodAnalysis(m);
                 }
 
-                var layoutMethodEditorNoneAnalytic = (LinearLayout)FindViewById(Resource.Id.layout_technique_params_but_not_analysis_views);
-                var layoutMethodEditorAnalytic = (LinearLayout)FindViewById(Resource.Id.layout_technique_params_analysis_views);
+                var layoutMethodEditorNoneAnalytic = (LinearLayout)FindViewById(Resource.Id.LinearLayout_TechniqueSettings);
+                var layoutMethodEditorAnalytic = (LinearLayout)FindViewById(Resource.Id.LinearLayout_PretreatmentSettings);
 
                 try
                 {
@@ -446,8 +446,8 @@ namespace com.calnoren.pstouch
                 {
                     ValidateMethodAnalysis();
                 }
-                var layoutMethodEditorNoneAnalytic = (LinearLayout)FindViewById(Resource.Id.layout_technique_params_but_not_analysis_views);
-                var layoutMethodEditorAnalytic = (LinearLayout)FindViewById(Resource.Id.layout_technique_params_analysis_views);
+                var layoutMethodEditorNoneAnalytic = (LinearLayout)FindViewById(Resource.Id.LinearLayout_TechniqueSettings);
+                var layoutMethodEditorAnalytic = (LinearLayout)FindViewById(Resource.Id.LinearLayout_PretreatmentSettings);
 
                 if (AppSession.MethodHasErrors)
                 {

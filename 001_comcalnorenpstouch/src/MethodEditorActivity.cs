@@ -70,8 +70,8 @@ namespace com.calnoren.pstouch
         private RadioButton RadioNoMultiplexer;
         private List<CheckBox> ListMuxChannelCheckBoxes = null;
         public enumMultiplexerSetting MultiPlexerSetting = enumMultiplexerSetting.No_Multiplexer;
-        private List<CheckBox> MuxSettingsCheckboxes;
-        private List<RadioButton> MuxUnselWERadio;
+        private List<CheckBox> MuxSettingsCheckboxes = new List<CheckBox>();
+        private List<RadioButton> MuxUnselWERadio = new List<RadioButton>();
 
         private RadioGroup RadioGrpBiPotPotentialMode;
         private RadioButton RadioOffsetPotential;
@@ -100,7 +100,7 @@ namespace com.calnoren.pstouch
         private List<CurrentRange> SupportedRanges;
         private List<PotentialRange> SupportedERanges;
 
-        private Dictionary<int, string> _techniqueNames;
+        private Dictionary<int, string> _techniqueNames = new Dictionary<int, string>();
 
         private Views.RangeSeekBar<CurrentRange> RangeSeekBar;
         private Views.RangeSeekBar<PotentialRange> RangeESeekBar;
@@ -111,8 +111,8 @@ namespace com.calnoren.pstouch
 
         bool IgnoreMultiPlexerChannelCheckBoxOnCheckedChange = false;
 
-        private List<View> AnalyteTableInputs;
-        private List<View> PeaksTableInputs;
+        private List<View> AnalyteTableInputs = new List<View>();
+        private List<View> PeaksTableInputs = new List<View>();
         private int AnalysisTablesColumns = 1;
         private int PeakTablesColumns = 1;
         bool IgnoreAnalysisInputFieldOnTextChanged = false;
@@ -127,9 +127,9 @@ namespace com.calnoren.pstouch
         int PeakTableCurrentIndex = 0;
         int PeakTableCurrentIndexMax = 4;
 
-        private List<RadioButton> RadioGroupDetermination;
-        private List<RadioButton> RadioGroupAnalytes;
-        private List<RadioButton> RadioGroupPeaks;
+        private List<RadioButton> RadioGroupDetermination = new List<RadioButton>();
+        private List<RadioButton> RadioGroupAnalytes = new List<RadioButton>();
+        private List<RadioButton> RadioGroupPeaks = new List<RadioButton>();
 
         private Method.RangingTypes RangingType;
 

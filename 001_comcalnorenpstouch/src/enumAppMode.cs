@@ -2,10 +2,9 @@ namespace com.calnoren.pstouch
 {
 	public enum enumAppMode
     {
-        /// <summary>
-        /// Only Scientific and Analytical are defined.
-        /// </summary>
         Scientific,
-        Analytical
+        Analytical,
+        /// <summary>The "easy" mode AppSession checks for.</summary>
+        EndUser
     }
 }

@@ -51,6 +51,16 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 
 	internal Task StartIterationAsync(bool init, bool ocpDetermined) => StartMeasurementAsync(init, ocpDetermined);
 
+	/// <summary>
+	/// Takes one status packet ('P' up to and including the line end) from the buffer and returns
+	/// it without the 'P'; empty when the packet has not fully arrived.
+	/// </summary>
+	private static string ReadStatusPacket(CalnoRen.Comm.Buffer buffer)
+	{
+		int end = buffer.ToString().IndexOf('\n') + 1;
+		return end > 0 ? buffer.Pop(end, 0).Substring(1) : string.Empty;
+	}
+
 	internal void SetFinished(bool value)
 	{
 		finished = value;
@@ -79,7 +89,7 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 				{
 					throw new CalnoRen.Comm.CommException(StringTable.awe(-932517914), new CalnoRen.Comm.UnknownDataException(_measBuff.ToString()));
 				}
-				string text = cCPS.__n3352b667958df5a6f3338582(null);
+				string text = ReadStatusPacket(cCPS.GetBuffer());
 				// An empty packet read stops the loop, and the end-marker check that follows still
 				// runs.
 				if (string.IsNullOrEmpty(text))
@@ -161,7 +171,7 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 				{
 					throw new CalnoRen.Comm.CommException(StringTable.awe(-932517914), new CalnoRen.Comm.UnknownDataException(_measBuff.ToString()));
 				}
-				string text = await cCPS.__nd0beb077553644e28154c47e(null);
+				string text = ReadStatusPacket(cCPS.GetBuffer());
 				if (string.IsNullOrEmpty(text))
 				{
 					break;

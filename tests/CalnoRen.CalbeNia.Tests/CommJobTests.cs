@@ -10,6 +10,7 @@ using Android.Hardware.Usb;
 using Android.StandIn;
 using Android.Widget;
 using CalnoRen.CalbeNia.Comm;
+using CalnoRen.Comm;
 using CalnoRen.CalbeNia.Utils;
 using CalnoRen.DeviceSelect;
 using CalnoRen.Devices;
@@ -45,11 +46,12 @@ namespace CalnoRen.CalbeNia.Tests
 
         private Stream InstrumentPipe() => DuplexPipe.Serve(instrument.Write, instrument.Read);
 
-        private static T Await<T>(Task<T> task) => task.Wait(TimeSpan.FromSeconds(10)) ? task.Result : throw new TimeoutException();
+        private static T Await<T>(Task<T> task) => Task.WhenAny(task, Task.Delay(10000)).Result == task ? task.GetAwaiter().GetResult() : throw new TimeoutException();
 
+        /// <summary>Opens the device as the app does (OpenAsync) and asks the instrument its version.</summary>
         private static void AssertAnswers(Device device)
         {
-            device.Open();
+            Assert.True(device.OpenAsync().Wait(TimeSpan.FromSeconds(10)));
             try
             {
                 Assert.Equal(enumDeviceType.EmStatPico, Device.FindDeviceType(device.GetVersionString()[0]));
@@ -79,10 +81,12 @@ namespace CalnoRen.CalbeNia.Tests
             AssertAnswers(device);
         }
 
-        [Fact]
-        public void Bluetooth_scan_lists_the_instrument_and_connects()
+        [Theory]
+        [InlineData(BluetoothDeviceType.Classic, typeof(BlueToothDevice))]
+        [InlineData(BluetoothDeviceType.Le, typeof(BLEDevice))]
+        public void Bluetooth_scan_lists_the_instrument_and_connects(BluetoothDeviceType type, Type driver)
         {
-            BluetoothDevices.Add("PSLink-SIM", "00:06:66:AB:CD:EF", InstrumentPipe(), paired: false);
+            BluetoothDevices.Add("PSLink-SIM", "00:06:66:AB:CD:EF", InstrumentPipe(), paired: false, type: type);
             var bt = new BlueToothChildActivity();
             var selected = new TaskCompletionSource<Device>();
             bt.DeviceSelected += (s, d) => selected.TrySetResult(d);
@@ -98,9 +102,45 @@ namespace CalnoRen.CalbeNia.Tests
 
             MainThread.Invoke(() => found.PerformItemClick(null, 0, 0));
 
-            var device = Assert.IsType<BlueToothDevice>(Await(selected.Task));
-            Assert.Equal("00:06:66:AB:CD:EF", device.GetMACAddress());
+            var device = Await(selected.Task);
+            Assert.IsType(driver, device);
+            Assert.Equal("PSLink-SIM", device.ToString());
             AssertAnswers(device);
+        }
+
+        [Theory]
+        [InlineData(true)]
+        [InlineData(false)]
+        public void Ftdi_device_asks_for_permission_when_opened(bool userGrants)
+        {
+            UsbDevices.GrantOnRequest = userGrants;
+            var plugged = UsbDevices.Attach(UsbKind.Ftdi, 0x0403, 0xD180, "PalmSens stat", "SIM-0003", InstrumentPipe());
+            var manager = (UsbManager)Application.Context.GetSystemService(Context.UsbService);
+            CALVOLORDevice.RegisterPIDVID(Application.Context, 0x0403, 0xD180);
+            var device = new CALVOLORDevice(plugged, manager);
+            if (userGrants)
+            {
+                AssertAnswers(device);
+            }
+            else
+            {
+                var refused = Assert.ThrowsAny<Exception>(() => device.OpenAsync().Wait(TimeSpan.FromSeconds(10)));
+                Assert.Contains("permision for USB", refused.InnerException?.Message ?? refused.Message);
+            }
+        }
+
+        [Fact]
+        public void DeviceDiscoverer_lists_instruments_in_bluetooth_range_but_stops_at_the_hidden_usb_service_name()
+        {
+            BluetoothDevices.Add("PSLink-SIM", "00:06:66:AB:CD:EF", InstrumentPipe());
+            BluetoothDevices.Add("Headset", "00:06:66:00:00:01", null);
+            using var discoverer = new DeviceDiscoverer();
+
+            var found = Await(discoverer.Discover(usb: false, bluetooth: true, timeOut: 1000));
+            Assert.Equal("PSLink-SIM", Assert.IsType<BlueToothDevice>(Assert.Single(found)).ToString());
+
+            // The USB manager is looked up under a hidden string (StringResources.Lookup), so there is none.
+            Assert.Throws<NullReferenceException>(() => Await(discoverer.Discover(usb: true, bluetooth: false, timeOut: 1000)));
         }
 
         [Fact]

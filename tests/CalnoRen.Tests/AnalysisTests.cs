@@ -70,7 +70,7 @@ public class AnalysisTests
         // semiderivative peak separation leave it alone.
         var curve = TestData.MakeCurve(x => x < 0 ? 1 : 3, 400, 0, 10);
         Assert.False(curve.ValidHash);
-        curve.FindLevels(1, 0.5);
+        curve.FindLevels(1f, 0.5f);
         Assert.Empty(curve.Levels);
     }
 }

@@ -141,8 +141,8 @@ namespace com.calnoren.pstouch.Views
             }
 
             // Initialize images
-            ThumbImage = BitmapFactory.DecodeResource(Resources, PSTouch.Droid.Resource.Drawable.seek_thumb_normal);
-            ThumbPressedImage = BitmapFactory.DecodeResource(Resources, PSTouch.Droid.Resource.Drawable.seek_thumb_pressed);
+            ThumbImage = BitmapFactory.DecodeResource(Resources, Resource.Drawable.seek_thumb_normal);
+            ThumbPressedImage = BitmapFactory.DecodeResource(Resources, Resource.Drawable.seek_thumb_pressed);
 
             ThumbWidth = ThumbImage.Width;
             ThumbHalfWidth = 0.5f * ThumbWidth;

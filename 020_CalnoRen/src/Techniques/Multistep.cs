@@ -508,7 +508,9 @@ namespace CalnoRen.Techniques
             }
             else
             {
-                meas = new MultistepMeasurement(conn, this, muxChannel, measType);
+                // The receiver for the other hex-protocol instruments (MultistepMeasurement.cs) is left
+                // out of the build: it needs connection members no version of the connection has.
+                throw new NotSupportedException("Multistep measurements on this instrument are not available in this build.");
             }
             return meas;
         }
@@ -518,16 +520,14 @@ namespace CalnoRen.Techniques
             if (conn.DeviceType == Comm.enumDeviceType.CalnoRen)
             {
                 var meas = new MultistepMeasurementMC(conn, this, muxChannel, measType, taskBarrier);
-                // For CalnoRen devices the whole measurement task is awaited before returning. For
-                // other devices the measurement is only initialized.
+                // For CalnoRen devices the whole measurement task is awaited before returning.
                 await meas.RunMeasurementTaskAsync();
                 return meas;
             }
             else
             {
-                var meas = new MultistepMeasurement(conn, this, muxChannel, measType, taskBarrier);
-                await meas.InitializeAsync();
-                return meas;
+                // See ReceiveMeasurement: MultistepMeasurement.cs is left out of the build.
+                throw new NotSupportedException("Multistep measurements on this instrument are not available in this build.");
             }
         }
 

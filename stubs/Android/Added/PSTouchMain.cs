@@ -2,6 +2,10 @@
 // call: media player, web view, share provider, shape drawable shader, PointF, saved view state,
 // JavaCast. Views keep their state; nothing is rendered or played.
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using Android.Content;
 using Android.Runtime;
 
@@ -147,5 +151,310 @@ namespace Android.Content
         /// <summary>The inflater of the context (an activity's own, else one for the context).</summary>
         public static Android.Views.LayoutInflater GetLayoutInflater(this Context context)
             => context is Android.App.Activity a ? a.LayoutInflater : Android.Views.LayoutInflater.From(context);
+    }
+}
+
+namespace Android.Widget
+{
+    /// <summary>Tabs: each spec has a tag, an indicator view and an intent whose activity is the tab's content.</summary>
+    public partial class TabHost
+    {
+        readonly System.Collections.Generic.List<TabSpec> tabs = new System.Collections.Generic.List<TabSpec>();
+        TabWidget widget;
+        public TabWidget TabWidget => widget ??= new TabWidget(Context);
+        public string CurrentTabTag => CurrentTab >= 0 && CurrentTab < tabs.Count ? tabs[CurrentTab].Tag : null;
+        public int CurrentTab { get; private set; } = -1;
+        public System.Collections.Generic.IReadOnlyList<TabSpec> Tabs => tabs;
+        public event EventHandler<TabChangeEventArgs> TabChanged;
+
+        public TabSpec NewTabSpec(string tag) => new TabSpec(tag);
+
+        public void AddTab(TabSpec spec)
+        {
+            tabs.Add(spec);
+            if (spec.Indicator != null) TabWidget.AddView(spec.Indicator);
+            if (CurrentTab < 0) SetCurrentTab(0);
+        }
+
+        public void SetCurrentTabByTag(string tag)
+        {
+            var i = tabs.FindIndex(t => t.Tag == tag);
+            if (i >= 0) SetCurrentTab(i);
+        }
+
+        /// <summary>Shows tab index: its activity is started (once) inside the tab host's activity.</summary>
+        public void SetCurrentTab(int index)
+        {
+            if (index == CurrentTab || index < 0 || index >= tabs.Count) return;
+            CurrentTab = index;
+            var spec = tabs[index];
+            if (spec.Content != null && spec.Activity == null && Context is Android.App.Activity host)
+                spec.Activity = Android.App.ActivityManager.StartChild(host, spec.Content);
+            TabChanged?.Invoke(this, new TabChangeEventArgs(spec.Tag));
+        }
+
+        public partial class TabChangeEventArgs : EventArgs
+        {
+            public TabChangeEventArgs(string tabId) { TabId = tabId; }
+            public string TabId { get; }
+        }
+
+        public partial class TabSpec : Java.Lang.Object
+        {
+            internal TabSpec(string tag) { Tag = tag; }
+            public string Tag { get; }
+            public Android.Views.View Indicator { get; private set; }
+            public Intent Content { get; private set; }
+            /// <summary>The tab's activity once it was shown.</summary>
+            public Android.App.Activity Activity { get; internal set; }
+            public TabSpec SetIndicator(Android.Views.View view) { Indicator = view; return this; }
+            public TabSpec SetIndicator(string label) { Indicator = new TextView(Android.App.Application.Context) { Text = label }; return this; }
+            public TabSpec SetIndicator(string label, Android.Graphics.Drawables.Drawable icon) => SetIndicator(label);
+            public TabSpec SetContent(Intent intent) { Content = intent; return this; }
+        }
+    }
+
+    public partial class TabWidget : LinearLayout
+    {
+        public TabWidget(Context context) : base(context) { }
+        public int TabCount => ChildCount;
+        public Android.Views.View GetChildTabViewAt(int index) => GetChildAt(index);
+    }
+
+    public partial class Spinner
+    {
+        public Spinner(Context context, Android.Util.IAttributeSet attrs, int defStyleAttr, SpinnerMode mode) : base(context, attrs, defStyleAttr) { }
+        public Spinner(Context context, Android.Util.IAttributeSet attrs, int defStyleAttr, int defStyleRes, SpinnerMode mode) : base(context, attrs, defStyleAttr) { }
+        public Spinner(Context context, Android.Util.IAttributeSet attrs, int defStyleAttr, int defStyleRes, SpinnerMode mode, Android.Content.Res.Resources.Theme popupTheme) : base(context, attrs, defStyleAttr) { }
+    }
+}
+
+namespace Android.App
+{
+    public enum ActionBarDisplayOptions { UseLogo = 1, ShowHome = 2, HomeAsUp = 4, ShowTitle = 8, ShowCustom = 16 }
+
+    public partial class ActionBar
+    {
+        public ActionBarDisplayOptions DisplayOptions { get; set; }
+        public bool HomeButtonEnabled { get; private set; }
+        public Android.Graphics.Drawables.Drawable BackgroundDrawable { get; private set; }
+        public void SetHomeButtonEnabled(bool enabled) => HomeButtonEnabled = enabled;
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable d) => BackgroundDrawable = d;
+    }
+
+    public static partial class ActivityManager
+    {
+        /// <summary>Starts the activity of intent as a child of host (a tab's content): it is created and
+        /// resumed alongside the host and is not put on the stack.</summary>
+        internal static Activity StartChild(Activity host, Intent intent)
+        {
+            var a = (Activity)Activator.CreateInstance(intent.Component.Type);
+            a.Intent = intent;
+            a.PerformCreate(null);
+            a.PerformStart();
+            a.PerformResume();
+            return a;
+        }
+    }
+}
+
+namespace Android.Provider
+{
+    public static partial class Settings
+    {
+        public const string ActionManageAppAllFilesAccessPermission = "android.settings.MANAGE_APP_ALL_FILES_ACCESS_PERMISSION";
+    }
+}
+
+namespace Android.Content.PM
+{
+    public partial class ApplicationInfo : Java.Lang.Object
+    {
+        public string PackageName { get; set; }
+    }
+}
+
+namespace Android.Content
+{
+    public abstract partial class Context
+    {
+        public virtual Android.Content.PM.ApplicationInfo ApplicationInfo => new Android.Content.PM.ApplicationInfo { PackageName = PackageName };
+    }
+
+    public partial class Intent
+    {
+        public string DataString => Data?.ToString();
+    }
+}
+
+namespace Android.Views
+{
+    public static partial class PSTouchViewExtensions
+    {
+        static readonly System.Runtime.CompilerServices.ConditionalWeakTable<IMenuItem, object> icons = new System.Runtime.CompilerServices.ConditionalWeakTable<IMenuItem, object>();
+        public static IMenuItem SetIcon(this IMenuItem item, int iconRes) { icons.AddOrUpdate(item, iconRes); return item; }
+        /// <summary>The icon resource last set on item (0: none).</summary>
+        public static int IconOf(this IMenuItem item) => icons.TryGetValue(item, out var o) ? (int)o : 0;
+        public static void RequestDisallowInterceptTouchEvent(this IViewParent parent, bool disallow) { }
+    }
+
+    public partial class View
+    {
+        public bool Pressed { get; set; }
+        public bool FocusableInTouchMode { get; set; }
+        public void RefreshDrawableState() { }
+        public void GetLocationOnScreen(int[] location) { location[0] = Left; location[1] = Top; }
+    }
+
+    public partial class Window
+    {
+        View decor;
+        public View DecorView => decor ??= new Android.Widget.FrameLayout(Android.App.Application.Context);
+    }
+
+    public partial class MotionEvent
+    {
+        public int FindPointerIndex(int pointerId) => pointerId >= 0 && pointerId < PointerCount ? pointerId : -1;
+    }
+
+    public partial class ViewConfiguration : Java.Lang.Object
+    {
+        public static ViewConfiguration Get(Context context) => new ViewConfiguration();
+        public int ScaledTouchSlop => 8;
+    }
+
+    /// <summary>Finds the next focusable view below root in the direction: the next EditText/focusable view in tree order.</summary>
+    public partial class FocusFinder : Java.Lang.Object
+    {
+        public static FocusFinder Instance { get; } = new FocusFinder();
+        public View FindNextFocus(ViewGroup root, View focused, Android.Widget.FocusSearchDirection direction)
+        {
+            var all = new System.Collections.Generic.List<View>();
+            void walk(View v) { if (v.Focusable && v.Visibility == ViewStates.Visible) all.Add(v); if (v is ViewGroup g) foreach (var c in g.Children) walk(c); }
+            walk(root);
+            var i = all.IndexOf(focused);
+            if (direction == Android.Widget.FocusSearchDirection.Down) return i + 1 < all.Count ? all[i + 1] : null;
+            return i > 0 ? all[i - 1] : null;
+        }
+    }
+}
+
+namespace Android.Views.InputMethods
+{
+    public sealed partial class InputMethodInfo
+    {
+        public int SubtypeCount => 1;
+        public InputMethodSubtype GetSubtypeAt(int index) => new InputMethodSubtype();
+        public string ServiceName => "com.android.inputmethod.latin.LatinIME";
+    }
+
+    public sealed partial class InputMethodSubtype
+    {
+        public int NameResId => 0;
+    }
+}
+
+namespace Android.Graphics
+{
+    [Flags]
+    public enum PaintFlags { AntiAlias = 1, FilterBitmap = 2, Dither = 4 }
+
+    public partial class Paint
+    {
+        public Paint(PaintFlags flags) { }
+    }
+
+    public static partial class BitmapFactory
+    {
+        public static Bitmap DecodeResource(Android.Content.Res.Resources res, int id) => Bitmap.CreateBitmap(32, 32, Bitmap.Config.Argb8888);
+    }
+}
+
+namespace Android.Graphics.Drawables
+{
+    public partial class PaintDrawable : ShapeDrawable
+    {
+        public Android.Graphics.Drawables.Shapes.Shape Shape { get; set; }
+        public ShaderFactory Factory { get; private set; }
+        public void SetShaderFactory(ShaderFactory factory) => Factory = factory;
+    }
+}
+
+namespace Android.Graphics.Drawables.Shapes
+{
+    public partial class Shape : Java.Lang.Object { }
+    public partial class RectShape : Shape { }
+}
+
+namespace Java.Lang
+{
+    public sealed partial class String
+    {
+        /// <summary>Splits around matches of the regular expression, dropping trailing empty strings (as Java's does).</summary>
+        public string[] Split(string regex)
+        {
+            var parts = System.Text.RegularExpressions.Regex.Split(ToString(), regex);
+            int n = parts.Length;
+            while (n > 0 && parts[n - 1].Length == 0) n--;
+            return parts[..n];
+        }
+    }
+}
+
+namespace Android.StandIn
+{
+    public static partial class AppResources
+    {
+        /// <summary>The fragments a layout declares (Resources/layout/NAME.xml, &lt;fragment android:name android:id&gt;): (container id, class name).</summary>
+        public static IEnumerable<(int id, string className)> FragmentsOf(int layoutRes)
+        {
+            var name = NameOf("Layout", layoutRes);
+            if (name == null) yield break;
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            foreach (var root in Roots())
+            {
+                var file = Path.Combine(root, "layout", name + ".xml");
+                if (!File.Exists(file)) continue;
+                foreach (var f in XDocument.Load(file).Descendants("fragment"))
+                    yield return (IdOf(((string)f.Attribute(android + "id") ?? "").Split('/').Last()), (string)f.Attribute(android + "name"));
+                yield break;
+            }
+        }
+
+        static Dictionary<int, Type> viewTypes;
+
+        /// <summary>The view type the app's layouts (Resources/layout/*.xml) give to id (android:id="@+id/NAME" or a
+        /// number), for a view the code asks for without its type; null when no layout names it.</summary>
+        public static Type ViewTypeOf(int id)
+        {
+            lock (gate)
+            {
+                if (viewTypes == null)
+                {
+                    viewTypes = new Dictionary<int, Type>();
+                    XNamespace android = "http://schemas.android.com/apk/res/android";
+                    foreach (var dir in Roots().Select(r => Path.Combine(r, "layout")).Where(Directory.Exists))
+                        foreach (var file in Directory.GetFiles(dir, "*.xml"))
+                            foreach (var e in XDocument.Load(file).Descendants())
+                            {
+                                var idRef = (string)e.Attribute(android + "id");
+                                if (idRef == null || e.Name.LocalName == "fragment") continue;
+                                var key = int.TryParse(idRef, out var n) ? n : IdOf(idRef.Split('/').Last());
+                                var type = FindViewType(e.Name.LocalName);
+                                if (key != 0 && type != null) viewTypes[key] = type;
+                            }
+                }
+                return viewTypes.TryGetValue(id, out var t) ? t : null;
+            }
+        }
+
+        static Type FindViewType(string name)
+        {
+            var names = name.Contains('.') ? new[] { name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };
+            foreach (var asm in AppDomain.CurrentDomain.GetAssemblies())
+                foreach (var n in names)
+                    if (asm.GetType(n, false, true) is Type t) return t;
+            return null;
+        }
     }
 }

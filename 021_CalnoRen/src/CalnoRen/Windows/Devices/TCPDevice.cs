@@ -1,3 +1,4 @@
+using CalnoRen.Devices;
 using System;
 using System.Net;
 using System.Net.Sockets;

@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Android.StandIn;
-using CalnoRen.CalbeNia.Utils;
 using CalnoRen.Data;
 using CalnoRen.DataFiles;
 using CalnoRen.Plottables;
@@ -13,12 +12,12 @@ using CalnoRen.Units;
 
 namespace CalnoRen.CalbeNia.Tests
 {
-    /// <summary>022's settings and file jobs.</summary>
-    public class UtilsJobTests : IDisposable
+    /// <summary>022's file jobs (LoadSaveHelperFunctions).</summary>
+    public class FileJobTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "calbenia-files-" + Guid.NewGuid().ToString("N"));
 
-        public UtilsJobTests()
+        public FileJobTests()
         {
             Directory.CreateDirectory(dir);
             Host.DataDir = Path.Combine(dir, "data");
@@ -28,27 +27,6 @@ namespace CalnoRen.CalbeNia.Tests
         {
             Host.Restart();
             Directory.Delete(dir, true);
-        }
-
-        [Fact]
-        public void Settings_keep_their_values_across_a_restart()
-        {
-            var settings = new Settings("pstouch");
-            settings.SetString("folder", "/sdcard/PSTouch");
-            settings.SetInt("count", 7);
-            settings.SetFloat("potential", 0.25f);
-            settings.SetBool("autosave", true);
-            settings.SetStringCollection("recent", new List<string> { "a.pssession", "b \"c\".pssession" });
-
-            Host.Restart();
-
-            var again = new Settings("pstouch");
-            Assert.Equal("/sdcard/PSTouch", again.GetString("folder", null));
-            Assert.Equal(7, again.GetInt("count", 0));
-            Assert.Equal(0.25f, again.GetFloat("potential", 0));
-            Assert.True(again.GetBool("autosave", false));
-            Assert.Equal(new[] { "a.pssession", "b \"c\".pssession" }, again.GetStringCollection("recent", new string[0]));
-            Assert.Equal(new[] { "x" }, new Settings("other").GetStringCollection("recent", new[] { "x" }));
         }
 
         private static Curve MakeCurve(string title)

@@ -1,0 +1,186 @@
+// The Android system's part for the PSTouch app: starts MainActivity as the launcher does, delivers
+// taps, typed text, menu items and list picks to the activity on top, plugs the simulated instrument
+// (stubs/Instrument) in over USB or Bluetooth, and prints the visible screen.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Android.App;
+using Android.StandIn;
+using Android.Views;
+using Android.Widget;
+using com.calnoren.pstouch;
+using Instrument;
+
+namespace PSTouch.Host
+{
+    public sealed class AppHost : IDisposable
+    {
+        public readonly SimulatedPotentiostat Instrument = new SimulatedPotentiostat();
+        public MainActivity Main { get; private set; }
+        int shownSeen;
+
+        /// <summary>A new app process with its data under dataDir (a fresh temp folder when null).</summary>
+        public AppHost(string dataDir = null)
+        {
+            Host.DataDir = dataDir ?? Path.Combine(Path.GetTempPath(), "pstouch-" + Guid.NewGuid().ToString("N"));
+            Host.ExternalDir = Path.Combine(Host.DataDir, "external");
+            Directory.CreateDirectory(Host.ExternalDir);
+        }
+
+        /// <summary>Starts MainActivity (OnCreate/OnStart/OnResume) and waits until the main thread is idle.</summary>
+        public MainActivity Start()
+        {
+            Main = ActivityManager.Launch<MainActivity>();
+            Idle();
+            return Main;
+        }
+
+        public static void Idle(int millis = 5000) => MainThread.WaitIdle(millis);
+
+        /// <summary>The activity the user sees: the top of the stack, or the shown tab's activity for the main screen.</summary>
+        public Activity Top
+        {
+            get
+            {
+                var top = ActivityManager.Top;
+                if (top is TabActivity tabs && tabs.TabHost.CurrentTab >= 0)
+                    return tabs.TabHost.Tabs[tabs.TabHost.CurrentTab].Activity ?? top;
+                return top;
+            }
+        }
+
+        /// <summary>The view named id (a Resource.Id name) in the top activity, the main screen, then any activity.</summary>
+        public View Find(string id)
+        {
+            var candidates = new List<Activity> { Top, ActivityManager.Top };
+            candidates.AddRange(ActivityManager.Stack.Reverse());
+            if (ActivityManager.Top is TabActivity t) candidates.AddRange(t.TabHost.Tabs.Select(s => s.Activity).Where(a => a != null));
+            foreach (var a in candidates.Where(a => a != null).Distinct())
+            {
+                var v = a.ContentRoot == null ? null : FindIn(a.ContentRoot, id);
+                if (v != null) return v;
+            }
+            throw new ArgumentException("no view " + id + " on the screen");
+        }
+
+        static View FindIn(View v, string id)
+        {
+            if (v.Id > 0 && AppResources.NameOf("Id", v.Id) == id) return v;
+            if (v is ViewGroup g) foreach (var c in g.Children) { var f = FindIn(c, id); if (f != null) return f; }
+            return null;
+        }
+
+        public void Tap(string id) { var v = Find(id); MainThread.Invoke(() => v.Tap()); Idle(); }
+
+        public void Type(string id, string text) { var v = (EditText)Find(id); MainThread.Invoke(() => v.Type(text)); Idle(); }
+
+        /// <summary>Taps row n of the list (or picks item n of the spinner) named id.</summary>
+        public void Row(string id, int n)
+        {
+            var v = Find(id);
+            MainThread.Invoke(() =>
+            {
+                if (v is Spinner s) s.Pick(n);
+                else if (v is ListView l) l.PerformItemClick(l.Adapter.GetView(n, null, l), n, n);
+            });
+            Idle();
+        }
+
+        /// <summary>The first row of the list named id whose text holds text.</summary>
+        public int RowOf(string id, string text)
+        {
+            var l = (ListView)Find(id);
+            return MainThread.Invoke(() =>
+            {
+                for (int i = 0; i < l.Adapter.Count; i++)
+                {
+                    var row = new StringBuilder();
+                    Describe(l.Adapter.GetView(i, null, l), row);
+                    if (row.ToString().Contains(text)) return i;
+                }
+                throw new ArgumentException("no row " + text + " in " + id);
+            });
+        }
+
+        /// <summary>Selects the options menu item with this title or id name on the top activity (the main screen's menu for a tab).</summary>
+        public bool Menu(string titleOrId)
+        {
+            var a = ActivityManager.Top;
+            var menu = a.BuildOptionsMenu();
+            var item = Enumerable.Range(0, menu.Size()).Select(menu.GetItem)
+                .FirstOrDefault(i => string.Equals(i.TitleFormatted, titleOrId, StringComparison.OrdinalIgnoreCase) || AppResources.NameOf("Id", i.ItemId) == titleOrId)
+                ?? throw new ArgumentException("no menu item " + titleOrId);
+            var r = a.SelectMenuItem(item.ItemId);
+            Idle();
+            return r;
+        }
+
+        public void Back() { ActivityManager.Top.PressBack(); Idle(); }
+
+        /// <summary>Plugs the simulated instrument in over USB (a CDC device, as an EmStat Pico enumerates).</summary>
+        public void PlugUsb() { UsbDevices.Attach(UsbKind.Cdc, 0x300A, 0x0001, "EmStat Pico", "SIM-0001", Pipe(), permissionGranted: true); Idle(); }
+
+        public void UnplugUsb() { UsbDevices.DetachAll(); Idle(); }
+
+        /// <summary>Puts the simulated instrument in Bluetooth range, paired.</summary>
+        public void AddBluetooth() => BluetoothDevices.Add("PS-SIM", "00:06:66:AB:CD:EF", Pipe());
+
+        Stream Pipe() => DuplexPipe.Serve(Instrument.Write, Instrument.Read);
+
+        /// <summary>What the app showed (toasts, dialogs, outside intents) since the last call.</summary>
+        public List<string> NewShown()
+        {
+            lock (Android.StandIn.Host.Shown)
+            {
+                var r = Android.StandIn.Host.Shown.Skip(shownSeen).ToList();
+                shownSeen = Android.StandIn.Host.Shown.Count;
+                return r;
+            }
+        }
+
+        /// <summary>The visible screen: the top activity, its visible views with text, the menu, and new toasts/dialogs.</summary>
+        public string Screen()
+        {
+            var sb = new StringBuilder();
+            var top = Top;
+            sb.AppendLine("== " + top?.GetType().Name + (top != ActivityManager.Top ? " (tab of " + ActivityManager.Top?.GetType().Name + ")" : ""));
+            if (top?.ContentRoot != null) MainThread.Invoke(() => Describe(top.ContentRoot, sb));
+            foreach (var line in NewShown()) sb.AppendLine(line);
+            return sb.ToString();
+        }
+
+        static void Describe(View v, StringBuilder sb)
+        {
+            if (v.Visibility != ViewStates.Visible) return;
+            string text = v switch
+            {
+                CompoundButton c => c.Text + (c.Checked ? " [x]" : " [ ]"),
+                TextView t => t.Text,
+                Android.Webkit.WebView w => w.Url,
+                Spinner s => s.SelectedItem?.ToString(),
+                _ => null,
+            };
+            var name = v.Id > 0 ? AppResources.NameOf("Id", v.Id) : null;
+            if (!string.IsNullOrEmpty(text) || (name != null && v is not ViewGroup))
+                sb.AppendLine($"  {name ?? v.GetType().Name}: {text}");
+            if (v is ListView l && l.Adapter != null)
+                for (int i = 0; i < l.Adapter.Count; i++)
+                {
+                    var row = new StringBuilder();
+                    Describe(l.Adapter.GetView(i, null, l), row);
+                    sb.AppendLine($"  {name}[{i}] {string.Join(" | ", row.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()))}");
+                }
+            if (v is ViewGroup g) foreach (var c in g.Children) Describe(c, sb);
+        }
+
+        public void Dispose()
+        {
+            UsbDevices.DetachAll();
+            foreach (var d in BluetoothDevices.InRange) BluetoothDevices.Remove(d.Address);
+            Android.StandIn.Host.Restart();
+        }
+    }
+}

@@ -1,0 +1,49 @@
+// Start of the PSTouch app on the Android stand-in. One command a line from stdin:
+//   tap ID | type ID TEXT | row ID N | menu TITLE-OR-ID | back | tab Plot_Tab|Method_Tab|Analysis_Tab
+//   usb plug | usb unplug | bt add | wait MS | screen | quit
+// ID is a Resource.Id name. After each command the visible screen is printed.
+using System;
+
+namespace PSTouch.Host
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            using var host = new AppHost(args.Length > 0 ? args[0] : null);
+            host.Start();
+            Console.WriteLine(host.Screen());
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length == 0 || parts[0].StartsWith("#")) continue;
+                if (parts[0] == "quit") break;
+                Console.WriteLine("> " + line.Trim());
+                try
+                {
+                    switch (parts[0])
+                    {
+                        case "tap": host.Tap(parts[1]); break;
+                        case "type": host.Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
+                        case "row": host.Row(parts[1], int.Parse(parts[2])); break;
+                        case "menu": host.Menu(line.Trim().Substring(5)); break;
+                        case "back": host.Back(); break;
+                        case "tab": Android.StandIn.MainThread.Invoke(() => host.Main.TabHost.SetCurrentTabByTag(parts[1])); AppHost.Idle(); break;
+                        case "usb": if (parts[1] == "plug") host.PlugUsb(); else host.UnplugUsb(); break;
+                        case "bt": host.AddBluetooth(); break;
+                        case "wait": System.Threading.Thread.Sleep(int.Parse(parts[1])); AppHost.Idle(); break;
+                        case "screen": break;
+                        default: Console.WriteLine("unknown command"); continue;
+                    }
+                }
+                catch (Exception e)
+                {
+                    Console.WriteLine("error: " + e.Message);
+                }
+                Console.WriteLine(host.Screen());
+            }
+            return 0;
+        }
+    }
+}

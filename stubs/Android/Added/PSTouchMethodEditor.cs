@@ -1,0 +1,115 @@
+// Stand-in for the Mono.Android members PSTouch's method editor (001-B) calls: smooth scroll, table
+// rows, text alignment, the window manager's display size, the browsable intent category, the
+// parent activity, a view parent's parent, the selected position of any adapter view, and the text
+// input flags for multi-line and capitalised words. Views keep their state; nothing is drawn.
+using Android.Content;
+using Android.Util;
+using Android.Views;
+
+namespace Android.Widget
+{
+    public partial class ScrollView
+    {
+        public int ScrollX { get; private set; }
+        public int ScrollY { get; private set; }
+        public void SmoothScrollTo(int x, int y) { ScrollX = x; ScrollY = y; }
+    }
+
+    public partial class TableRow : LinearLayout
+    {
+        public TableRow(Context context) : base(context) { }
+        public TableRow(Context context, IAttributeSet attrs) : base(context, attrs) { }
+    }
+
+    public partial class TextView
+    {
+        public TextAlignment TextAlignment { get; set; }
+    }
+
+    public abstract partial class AdapterView
+    {
+        /// <summary>The selected position, read through the base type (the typed adapter view keeps it).</summary>
+        public int SelectedItemPosition => SelectedPositionCore;
+        public void SetSelection(int position) => SetSelectionCore(position);
+        internal virtual int SelectedPositionCore => InvalidPosition;
+        internal virtual void SetSelectionCore(int position) { }
+    }
+
+    public abstract partial class AdapterView<T>
+    {
+        internal override int SelectedPositionCore => selected;
+        internal override void SetSelectionCore(int position) => SetSelection(position);
+    }
+}
+
+namespace Android.Views
+{
+    public enum TextAlignment { Inherit = 0, Gravity = 1, TextStart = 2, TextEnd = 3, Center = 4, ViewStart = 5, ViewEnd = 6 }
+
+    public partial class Display : Java.Lang.Object
+    {
+        /// <summary>The stand-in's screen: a 1280 x 800 tablet in landscape.</summary>
+        public void GetSize(Android.Graphics.Point size) { size.X = 1280; size.Y = 800; }
+    }
+
+    public partial interface IWindowManager : Android.Runtime.IJavaObject
+    {
+        Display DefaultDisplay { get; }
+    }
+
+    public partial class WindowManagerStandIn : Java.Lang.Object, IWindowManager
+    {
+        public Display DefaultDisplay { get; } = new Display();
+    }
+
+    public static partial class ViewParentExtensions
+    {
+        extension(IViewParent viewParent)
+        {
+            /// <summary>The parent of a view parent (a view group's own parent).</summary>
+            public IViewParent Parent => (viewParent as View)?.Parent;
+        }
+    }
+}
+
+namespace Android.App
+{
+    public partial class Activity
+    {
+        IWindowManager windowManager;
+        public IWindowManager WindowManager => windowManager ??= new WindowManagerStandIn();
+        /// <summary>The embedding activity (none: activities here are not embedded).</summary>
+        public Activity Parent => null;
+    }
+}
+
+namespace Android.Content
+{
+    public partial class Intent
+    {
+        public const string CategoryBrowsable = "android.intent.category.BROWSABLE";
+    }
+}
+
+namespace Android.Graphics
+{
+    public partial class Point : Java.Lang.Object
+    {
+        public Point() { }
+        public Point(int x, int y) { X = x; Y = y; }
+        public int X { get; set; }
+        public int Y { get; set; }
+    }
+}
+
+namespace Android.Text
+{
+    public static partial class InputTypesExtensions
+    {
+        extension(InputTypes)
+        {
+            public static InputTypes TextFlagCapWords => (InputTypes)0x2000;
+            public static InputTypes TextFlagMultiLine => (InputTypes)0x20000;
+        }
+    }
+}
