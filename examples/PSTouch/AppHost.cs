@@ -14,7 +14,7 @@ using Android.Widget;
 using com.calnoren.pstouch;
 using Instrument;
 
-namespace PSTouch.Host
+namespace PSTouchHost
 {
     public sealed class AppHost : IDisposable
     {

@@ -4,7 +4,7 @@
 // ID is a Resource.Id name. After each command the visible screen is printed.
 using System;
 
-namespace PSTouch.Host
+namespace PSTouchHost
 {
     public static class Program
     {

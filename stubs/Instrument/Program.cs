@@ -1,5 +1,5 @@
 // Stand-in start for the simulated potentiostat: serves it on 127.0.0.1 (port from the first
-// argument, 4000 by default) until stdin closes.
+// argument, 4000 by default) until the process is stopped.
 using System;
 
 namespace Instrument
@@ -11,7 +11,7 @@ namespace Instrument
             int port = args.Length > 0 ? int.Parse(args[0]) : 4000;
             using var server = new TcpInstrumentServer(new SimulatedPotentiostat(), port);
             Console.WriteLine("Simulated potentiostat on 127.0.0.1:" + server.Port);
-            while (Console.ReadLine() != null) { }
+            System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
         }
     }
 }

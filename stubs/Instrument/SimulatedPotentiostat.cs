@@ -126,6 +126,10 @@ namespace Instrument
                 case 'e':
                     _script = new List<string>();
                     break;
+                case 'U':
+                    // "U2700" + eight hex digits: the data rate, which this link ignores.
+                    Send(IsHex(line.Substring(1)) ? "S\n" : "!0001\n");
+                    break;
                 case 'Z':
                     // Nothing runs: the abort is acknowledged.
                     Send("Z\n");
@@ -138,10 +142,11 @@ namespace Instrument
 
         private static bool IsHex(string s) => s.All(Uri.IsHexDigit);
 
-        /// <summary>Register contents by number (hex bytes); serial: type 0 (pico), year, batch, number.</summary>
+        /// <summary>Register contents by number (hex bytes); 6 serial: type 0 (pico), year, batch, number.</summary>
         private readonly Dictionary<int, string> _registers = new Dictionary<int, string>
         {
             { 6, "001A000100000001" },
+            { 0x11, "0000000000000000" }, // digital line modes: none
         };
 
         /// <summary>"rNN" reads register NN ("G" + hex bytes), "wNN" + hex writes it (empty line).</summary>
@@ -181,7 +186,9 @@ namespace Instrument
             }
             catch (ScriptError e)
             {
+                // An error ends the script: its line is the last one sent.
                 Send("!" + e.Code + "\n");
+                return;
             }
             Send("\n");
         }
@@ -195,6 +202,8 @@ namespace Instrument
         /// <summary>Runs lines from i up to the matching endloop (or the end); skip only walks them.</summary>
         private void Execute(List<string> lines, ref int i, bool inLoop)
         {
+            var pck = new List<string>();
+            bool open = false;
             while (i < lines.Count)
             {
                 string line = lines[i].Trim();
@@ -241,8 +250,10 @@ namespace Instrument
                         Sleep(Value(w[1]));
                         break;
                     case "meas":
-                        _types[w[2]] = w[3];
-                        _vars[w[2]] = Measure(w[3]);
+                        // "meas [-option] var type"
+                        int a = w[1].StartsWith("-") ? 2 : 1;
+                        _types[w[a]] = w[a + 1];
+                        _vars[w[a]] = Measure(w[a + 1]);
                         break;
                     case "send_string":
                         Send("T" + line.Substring(line.IndexOf(' ') + 1).Trim('"') + "\n");
@@ -253,10 +264,16 @@ namespace Instrument
                     case "meas_loop_ca":
                         Loop(lines, ref i, 7, w, lsv: false);
                         break;
-                    case "pck_start":
+                    case "pck_start": pck.Clear(); open = true; break;
                     case "pck_add":
+                        if (!open) throw new ScriptError("0003");
+                        pck.Add(Package(w[1]));
+                        break;
                     case "pck_end":
-                        throw new ScriptError("0003"); // packages only inside a measurement loop
+                        if (!open) throw new ScriptError("0003");
+                        Send("P" + string.Join(";", pck) + ";\n");
+                        open = false;
+                        break;
                     default:
                         throw new ScriptError("0001"); // unknown command
                 }

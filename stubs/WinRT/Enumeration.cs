@@ -13,8 +13,6 @@ namespace Windows.Devices.Enumeration
 
     public enum DeviceAccessStatus { Unspecified, Allowed, DeniedByUser, DeniedBySystem }
 
-    public enum DeviceWatcherStatus { Created, Started, EnumerationCompleted, Stopping, Stopped, Aborted }
-
     public class DeviceInformationPairing
     {
         public bool IsPaired { get; internal set; }
@@ -75,8 +73,6 @@ namespace Windows.Devices.Enumeration
             this.requested = requested;
         }
 
-        public DeviceWatcherStatus Status { get; private set; }
-
         public event TypedEventHandler<DeviceWatcher, DeviceInformation> Added;
         public event TypedEventHandler<DeviceWatcher, DeviceInformationUpdate> Updated;
         public event TypedEventHandler<DeviceWatcher, DeviceInformationUpdate> Removed;
@@ -86,19 +82,16 @@ namespace Windows.Devices.Enumeration
         /// <summary>Enumerates on a pool thread: each device in range, then EnumerationCompleted.</summary>
         public void Start()
         {
-            Status = DeviceWatcherStatus.Started;
             Task.Run(() =>
             {
                 foreach (DeviceInformation info in Bluetooth.SimulatedLink.InRange(filter, requested))
                     Added?.Invoke(this, info);
-                Status = DeviceWatcherStatus.EnumerationCompleted;
                 EnumerationCompleted?.Invoke(this, null);
             });
         }
 
         public void Stop()
         {
-            Status = DeviceWatcherStatus.Stopped;
             Stopped?.Invoke(this, null);
         }
     }

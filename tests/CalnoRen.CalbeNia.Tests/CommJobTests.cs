@@ -143,6 +143,21 @@ namespace CalnoRen.CalbeNia.Tests
             Assert.Throws<NullReferenceException>(() => Await(discoverer.Discover(usb: true, bluetooth: false, timeOut: 1000)));
         }
 
+        /// <summary>
+        /// CommExtensionMethods.Run runs a measurement on a connection (CommManager). Connecting over the
+        /// stand-in's USB reaches the instrument, but it holds no licence key: the licence exchange
+        /// refuses it (its answer 0033), so no connection and no Run.
+        /// </summary>
+        [Fact]
+        public void Connecting_to_measure_stops_at_the_licence_exchange_of_the_unlicensed_instrument()
+        {
+            var plugged = UsbDevices.Attach(UsbKind.Cdc, 0x300A, 0x0000, "EmStat4 LR", "SIM-0004", InstrumentPipe(), permissionGranted: true);
+            var device = new UsbCdcDevice((UsbManager)Application.Context.GetSystemService(Context.UsbService), plugged);
+            var refused = Assert.ThrowsAny<Exception>(() => Await(CommManager.CommManagerAsync(device, 5000)));
+            Assert.EndsWith("0033", refused.Message);
+            device.Close();
+        }
+
         [Fact]
         public void A_device_that_does_not_answer_fails_the_connection_test()
         {

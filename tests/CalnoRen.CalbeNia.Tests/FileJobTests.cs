@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Android.StandIn;
+using CalnoRen.Comm;
 using CalnoRen.Data;
 using CalnoRen.DataFiles;
 using CalnoRen.Plottables;
@@ -29,14 +30,15 @@ namespace CalnoRen.CalbeNia.Tests
             Directory.Delete(dir, true);
         }
 
+        /// <summary>A measured curve: potentials and currents as the instrument reports them.</summary>
         private static Curve MakeCurve(string title)
         {
             var x = new DataArray("Potential", new Volt(), DataArrayType.Potential);
             var y = new DataArray("Current", new MicroAmpere(), DataArrayType.Current);
             for (int i = 0; i < 3; i++)
             {
-                x.Add(new GenericValue(0.5 * i));
-                y.Add(new GenericValue(2.0 * i + 1));
+                x.Add(new VoltageReading(0.5 * i, ReadingStatus.OK));
+                y.Add(new CurrentReading(2.0 * i + 1, new CurrentRange(CurrentRanges.cr10uA), ReadingStatus.OK));
             }
             x.Finish();
             y.Finish();

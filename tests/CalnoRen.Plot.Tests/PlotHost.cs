@@ -118,9 +118,8 @@ namespace CalnoRen.Plot.Tests
         {
             var x = new DataArray("E", new Volt(), DataArrayType.Potential);
             var y = new DataArray("i", new MicroAmpere(), DataArrayType.Current);
-            x.AddRange(e);
-            y.AddRange(i);
             var curve = new Curve(x, y, title, false);
+            AddPoints(x, y, e, i);
             var m = new Measurement(new CalnoRen.Techniques.LinearSweep());
             m.AddCurves(new[] { curve });
             return (m, curve, x, y);

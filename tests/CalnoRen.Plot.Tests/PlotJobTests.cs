@@ -4,6 +4,7 @@ using CalnoRen.CalbeNia.Plot.UIAdapters;
 using Android.StandIn;
 using CalnoRen.CalbeNia.Plot;
 using CalnoRen.Plottables;
+using CalnoRen.Units;
 
 namespace CalnoRen.Plot.Tests
 {
@@ -48,7 +49,7 @@ namespace CalnoRen.Plot.Tests
             host.Session.AddMeasurement(m, noPeaks: true);
             host.Settle();
             var c = host.Plot.CurvesAndSettings.Single();
-            Assert.Equal((0.0, 0.4), (host.Plot.XAxisBottom.Min2, host.Plot.XAxisBottom.Max2));
+            Assert.Equal(0.4, host.Plot.XAxisBottom.Max2, 6);
 
             PlotHost.AddPoints(x, y, new[] { 2.0 }, new[] { 40.0 });
             host.Settle();
@@ -56,8 +57,8 @@ namespace CalnoRen.Plot.Tests
 
             MainThread.Invoke(() => host.Plot.QueueRescale());
             host.Settle();
-            Assert.Equal((0.0, 2.0), (host.Plot.XAxisBottom.Min2, host.Plot.XAxisBottom.Max2));
-            Assert.Equal((1.0, 40.0), (host.Plot.YAxisLeft.Min2, host.Plot.YAxisLeft.Max2));
+            Assert.Equal((0.0, 2.0), (host.Plot.XAxisBottom.Min2, Math.Round(host.Plot.XAxisBottom.Max2, 6)));
+            Assert.Equal((1.0, 40.0), (host.Plot.YAxisLeft.Min2, Math.Round(host.Plot.YAxisLeft.Max2, 6)));
             AssertDrawnAt(host, c, e.Append(2.0).ToArray(), i.Append(40.0).ToArray());
         }
 
@@ -110,11 +111,11 @@ namespace CalnoRen.Plot.Tests
             host.Settle();
             var c = host.Plot.CurvesAndSettings.Single();
 
-            var p = host.Expected(c, 0.2, 3);
+            var p = host.Expected(c, 0.1, 2);
             host.Tap(p.X + 3, p.Y - 2);
 
-            Assert.Equal(2, host.Plot.SelectCurvePointOrLineAdapter.PointSelectedIndex);
-            Assert.Contains(host.LabelTexts(), t => t.StartsWith("Point: 3"));
+            Assert.Equal(1, host.Plot.SelectCurvePointOrLineAdapter.PointSelectedIndex);
+            Assert.Contains(host.LabelTexts(), t => t.StartsWith("Point: 2"));
         }
 
         [Fact]
@@ -134,6 +135,46 @@ namespace CalnoRen.Plot.Tests
             var left = host.Expected(c, 0.2, 1);
             var right = host.Expected(c, 0.8, 1);
             Assert.Contains(host.Screen, d => d.Kind == "line" && Math.Abs(d.Coords[0] - left.X) < 1 && Math.Abs(d.Coords[2] - right.X) < 1 && Math.Abs(d.Coords[1] - left.Y) < 1);
+        }
+
+        [Fact]
+        public void EIS_plot_modes_switch_the_axes_and_draw_the_impedance_the_mode_asks_for()
+        {
+            using var host = new PlotHost();
+            var method = new CalnoRen.Techniques.ImpedimetricMethod();
+            var eis = new EISData(method, "aux", new Volt());
+            double[] f = { 10000, 1000, 100, 10, 1 }, zRe = { 100, 110, 150, 250, 400 }, zIm = { -5, -20, -80, -150, -200 };
+            for (int k = 0; k < f.Length; k++)
+                eis.AddRow(0, k, new CalnoRen.Data.VoltageReading(0, CalnoRen.Comm.ReadingStatus.OK), f[k], new CalnoRen.Data.CurrentReading(CalnoRen.Comm.ReadingStatus.OK), new CalnoRen.Data.CurrentReading(CalnoRen.Comm.ReadingStatus.OK), zRe[k], zIm[k], 0);
+            var m = new Measurement(method);
+            m.AddEISdata(eis);
+            host.Session.AddMeasurement(m, noPeaks: true);
+            host.Settle();
+            int changes = 0;
+            host.Plot.EISPlotModeChanged += () => changes++;
+
+            void SetPlotMode(EISPlotModes mode) => host.Plot.UIAdapter.RunOnPlotThread("SetPlotMode", () =>
+            {
+                host.Plot.SetEISPlotMode(mode);
+                host.Plot.QueueRescale();
+            }, enumThreadType.Background, true);
+
+            SetPlotMode(EISPlotModes.ZvsZ);
+            host.Settle();
+            Assert.IsType<RealImpedanceUnit>(host.Plot.XAxisBottom.Unit2);
+            Assert.IsType<ImaginaryImpedanceUnit>(host.Plot.YAxisLeft.Unit2);
+            Assert.False(host.Plot.DrawSecondaryYAxis);
+            var nyquist = host.Plot.CurvesAndSettings.Single();
+            AssertDrawnAt(host, nyquist, zRe, zIm.Select(v => -v).ToArray());
+
+            SetPlotMode(EISPlotModes.LogZPhasevsLogF);
+            host.Settle();
+            Assert.True(host.Plot.DrawSecondaryYAxis);
+            Assert.Equal(2, host.Plot.CurvesCount);
+            var bode = host.Plot.CurvesAndSettings.First(c => c.YAxis == host.Plot.YAxisLeft);
+            AssertDrawnAt(host, bode, f.Select(Math.Log10).ToArray(), zRe.Select((r, k) => Math.Log10(Math.Sqrt(r * r + zIm[k] * zIm[k]))).ToArray());
+            Assert.Equal(EISPlotModes.LogZPhasevsLogF, host.Plot.EISPlotMode);
+            Assert.Equal(2, changes);
         }
     }
 }

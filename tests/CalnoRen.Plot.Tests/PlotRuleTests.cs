@@ -27,7 +27,8 @@ namespace CalnoRen.Plot.Tests
             Assert.Equal((0.0, 0.4), (axis.Min2, axis.Max2));
             Assert.False(axis.SmartScale2(0.013, 0.34));
 
-            axis.SetAxisValues(-2, 8, CurveDirection.Descending);
+            axis.Direction = CurveDirection.Descending;
+            axis.SetAxisValues(-2, 8);
             Assert.Equal((8.0, -2.0), (axis.Close2, axis.Far2));
         }
 

@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Threading;
 using CalnoRen.Analysis;
 using CalnoRen.Calculations;
 using CalnoRen.Plottables;
@@ -64,10 +63,9 @@ public class AnalysisTests
     }
 
     [Fact]
-    public void LevelsAndSemiderivativePeaksNeedMeasuredData()
+    public void LevelDetectionLeavesDataThatWasNotMeasuredAlone()
     {
-        // A curve written by hand carries no measurement hash, so level detection and the
-        // semiderivative peak separation leave it alone.
+        // A curve written by hand carries no measurement hash, so level detection skips it.
         var curve = TestData.MakeCurve(x => x < 0 ? 1 : 3, 400, 0, 10);
         Assert.False(curve.ValidHash);
         curve.FindLevels(1f, 0.5f);

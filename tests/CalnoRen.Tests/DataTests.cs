@@ -72,4 +72,18 @@ public class DataTests
         Assert.Equal("0.5,0.5,1,10", lines[4]);
         Assert.Equal("1,1,,", lines[5]);
     }
+
+    [Fact]
+    public void EisDataExportsTheChosenColumns()
+    {
+        var eis = TestData.MakeEis(f => new System.Numerics.Complex(100, -1000 / f), new[] { 1000.0, 10.0 });
+        var stream = new MemoryStream();
+        CSVDataFile.SaveEISData(stream, new Dictionary<Measurement, List<EISData>> { { new Measurement(), new List<EISData> { eis } } },
+            CSVDataFile.EnumEISDataColumns.ReZ | CSVDataFile.EnumEISDataColumns.ImZ | CSVDataFile.EnumEISDataColumns.AbsZ);
+
+        var lines = Encoding.Unicode.GetString(stream.ToArray()).TrimStart('\uFEFF').Split('\n').Select(l => l.TrimEnd('\r')).ToArray();
+        Assert.Equal(4, lines[1].Split(',').Length);
+        Assert.Equal("1000,100,1,100.005", lines[2]);
+        Assert.Equal("10,100,100,141.42136", lines[3]);
+    }
 }

@@ -1,12 +1,9 @@
 using System;
 using System.Linq;
 using System.Numerics;
-using CalnoRen.Comm;
-using CalnoRen.Data;
 using CalnoRen.Fitting;
 using CalnoRen.Fitting.Models.Circuits;
 using CalnoRen.Plottables;
-using CalnoRen.Techniques;
 
 namespace CalnoRen.Tests;
 
@@ -47,16 +44,8 @@ public class FittingTests
     [Fact]
     public void CircuitFitRefusesEisDataThatWasNotMeasured()
     {
-        var eis = new EISData(new ImpedimetricMethod(), null, null);
-        var range = CurrentRange.FromMicroamps(1000);
         var model = new CircuitModel(CircuitParser.GetCircuitFromCDC("R(RC)"));
-        for (int i = 0; i < Omega.Length; i++)
-        {
-            Complex z = model.Impedance(Known, Omega[i]);
-            eis.AddRow(0, 0, new VoltageReading(0, ReadingStatus.OK), Omega[i] / (2 * Math.PI), new CurrentReading(0, range, ReadingStatus.OK),
-                new CurrentReading(1, range, ReadingStatus.OK), z.Real, z.Imaginary, z.Phase);
-        }
-        eis.Finish();
+        EISData eis = TestData.MakeEis(f => model.Impedance(Known, 2 * Math.PI * f), Omega.Select(w => w / (2 * Math.PI)).ToArray());
         Assert.False(eis.ValidHash);
 
         foreach (FitAlgorithm fit in new FitAlgorithm[]

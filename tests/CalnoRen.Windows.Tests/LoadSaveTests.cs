@@ -16,7 +16,9 @@ namespace CalnoRen.Windows.Tests
         {
             string path = TestData.TempFile("run.pssession");
             var session = new SessionManager();
-            session.AddMeasurement(TestData.SweepOverResistor(), false, false);
+            Measurement m = TestData.SweepOverResistor();
+            session.AddMeasurement(m, false, false);
+            session.MethodForEditor = m.Method;
 
             // The file is written; remembering its folder (PrevSaveDialogPath) then starts the
             // class's static fields, whose firmware names are hidden strings, and that fails.

@@ -1,15 +1,17 @@
 using System;
-using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
 using CalnoRen.Comm;
 using CalnoRen.Devices;
-using CalnoRen.Techniques;
 using Instrument;
 
 namespace CalnoRen.Windows.Tests
 {
-    /// <summary>Runs the simulated potentiostat (stubs/Instrument) on a free port of 127.0.0.1.</summary>
+    /// <summary>
+    /// Runs the simulated potentiostat (stubs/Instrument, an EmStat Pico with a 10 kOhm resistor)
+    /// on a free port of 127.0.0.1. It holds no licence key, so a full connection stops at the
+    /// licence exchange, after the version and technique queries.
+    /// </summary>
     internal sealed class SimulatedInstrument : IDisposable
     {
         internal readonly TcpInstrumentServer Server = new TcpInstrumentServer(new SimulatedPotentiostat(), 0);
@@ -18,19 +20,20 @@ namespace CalnoRen.Windows.Tests
 
         public void Dispose() => Server.Dispose();
 
-        /// <summary>A short linear sweep.</summary>
-        internal static LinearSweep Sweep() => new LinearSweep { BeginPotential = -0.5f, EndPotential = 0.5f, StepPotential = 0.1f, Scanrate = 1f };
-
-        /// <summary>Connects a CommManager to the device, measures and waits for the end of the measurement.</summary>
-        internal static async Task<Measurement> MeasureAsync(CommManager comm, Method method)
+        /// <summary>The device reads the instrument's version, then a connection is tried on it.</summary>
+        internal static async Task AssertReachesTheLicenceExchange(Device device)
         {
-            var ended = new TaskCompletionSource<Measurement>(TaskCreationOptions.RunContinuationsAsynchronously);
-            comm.AfterEndMeasurement += (s, m) => ended.TrySetResult(m);
-            string error = await comm.MeasureAsync(method);
-            Assert.True(string.IsNullOrEmpty(error), error);
-            Task done = await Task.WhenAny(ended.Task, Task.Delay(30_000));
-            Assert.True(done == ended.Task, "the measurement did not end");
-            return ended.Task.Result;
+            device.Open();
+            string[] version = await device.GetVersionStringAsync();
+            Assert.StartsWith("espico1601", version[0]);
+            device.Close();
+            await AssertConnectionStopsAtTheLicence(device);
+        }
+
+        internal static async Task AssertConnectionStopsAtTheLicence(Device device)
+        {
+            Exception refused = await Assert.ThrowsAnyAsync<Exception>(() => CommManager.CommManagerAsync(device, 2000));
+            Assert.EndsWith("0033", refused.Message); // the instrument's answer to the licence challenge
         }
     }
 }

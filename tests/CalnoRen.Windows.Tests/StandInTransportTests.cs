@@ -1,34 +1,21 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using CalnoRen.Comm;
 using CalnoRen.Devices;
 using CalnoRen.Windows.Devices;
 
 namespace CalnoRen.Windows.Tests
 {
-    /// <summary>Job 5: transports whose host is missing here, run on their stand-ins.</summary>
+    /// <summary>Job 5: transports whose host is missing here, run on their stand-ins (one class: they share the CALNOREN_SIM setting).</summary>
     public class StandInTransportTests
     {
-        [Fact]
-        public async Task BluetoothDeviceFoundAndMeasuresOnTheStandIn()
+        private static async Task WithSimulator(Func<Task> job)
         {
             using var sim = new SimulatedInstrument();
             Environment.SetEnvironmentVariable("CALNOREN_SIM", sim.EndPoint.ToString());
             try
             {
-                Device device = (await BluetoothDevice.DiscoverDevicesAsync()).Single();
-                Assert.Equal("CalnoRen Sim [BT]", device.ToString());
-                CommManager comm = await CommManager.CommManagerAsync(device);
-                try
-                {
-                    Measurement m = await SimulatedInstrument.MeasureAsync(comm, SimulatedInstrument.Sweep());
-                    Assert.True(m.GetCurveArray().Single().NPoints >= 10);
-                }
-                finally
-                {
-                    await comm.DisconnectAsync();
-                }
+                await job();
             }
             finally
             {
@@ -37,33 +24,24 @@ namespace CalnoRen.Windows.Tests
         }
 
         [Fact]
-        public async Task BleDeviceFoundAndTalksOnTheStandIn()
+        public Task BluetoothDeviceFoundAndReachesTheInstrument() => WithSimulator(async () =>
         {
-            using var sim = new SimulatedInstrument();
-            Environment.SetEnvironmentVariable("CALNOREN_SIM", sim.EndPoint.ToString());
-            try
-            {
-                string errors = string.Empty;
-                Device device = BLEDevice.DiscoverDevices(ref errors).Single();
-                CommManager comm = await CommManager.CommManagerAsync(device);
-                try
-                {
-                    Measurement m = await SimulatedInstrument.MeasureAsync(comm, SimulatedInstrument.Sweep());
-                    Assert.True(m.GetCurveArray().Single().NPoints >= 10);
-                }
-                finally
-                {
-                    await comm.DisconnectAsync();
-                }
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("CALNOREN_SIM", null);
-            }
-        }
+            Device device = (await BluetoothDevice.DiscoverDevicesAsync()).Single();
+            Assert.Equal("CalnoRen Sim [BT]", device.ToString());
+            await SimulatedInstrument.AssertReachesTheLicenceExchange(device);
+        });
 
         [Fact]
-        public void WithoutARadioNothingIsFound()
+        public Task BleDeviceFoundAndReachesTheInstrument() => WithSimulator(async () =>
+        {
+            string errors = string.Empty;
+            Device device = BLEDevice.DiscoverDevices(ref errors).Single();
+            Assert.EndsWith("Native BLE", device.ToString());
+            await SimulatedInstrument.AssertReachesTheLicenceExchange(device);
+        });
+
+        [Fact]
+        public void WithoutARadioNoBluetoothDeviceIsFound()
         {
             string errors = string.Empty;
             Assert.Empty(BluetoothDevice.DiscoverDevices(ref errors));

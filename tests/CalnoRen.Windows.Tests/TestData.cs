@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using CalnoRen;
+using CalnoRen.Comm;
 using CalnoRen.Data;
 using CalnoRen.Plottables;
 using CalnoRen.Techniques;
@@ -18,7 +19,7 @@ namespace CalnoRen.Windows.Tests
         }
 
         /// <summary>A linear sweep over a 10 kOhm resistor: i = E / R, in uA.</summary>
-        internal static Measurement SweepOverResistor(int points = 11)
+        internal static Measurement SweepOverResistor(int points = 11, string title = "sweep")
         {
             LinearSweep method = new LinearSweep();
             var potentials = new DataArrayPotentials("potential", DataArrayType.Potential);
@@ -30,7 +31,7 @@ namespace CalnoRen.Windows.Tests
                 currents.Add(new CurrentReading(e / 10_000 * 1e6, CurrentRange.AvailableCurrentRanges[0], ReadingStatus.OK));
             }
             Measurement m = new Measurement(method);
-            m.AddCurve(new Curve(potentials, currents, "sweep"));
+            m.AddCurve(new Curve(potentials, currents, title));
             return m;
         }
     }

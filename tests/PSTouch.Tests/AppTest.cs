@@ -2,7 +2,7 @@ using System;
 using System.Linq;
 using System.Threading;
 using Android.StandIn;
-using PSTouch.Host;
+using PSTouchHost;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 

@@ -6,6 +6,9 @@ namespace CalnoRen.Comm
 {
     public partial class ClientConnection
     {
+        /// <summary>Ends a message the connection passes to its listeners: a line end, as in the protocol.</summary>
+        internal const string EOM = "\n";
+
         /// <summary>A sequential multiplexer measurement was started with no channel selected.</summary>
         public class NoMuxChannelsEnabled : Exception
         {

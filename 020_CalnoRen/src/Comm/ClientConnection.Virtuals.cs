@@ -63,8 +63,9 @@ namespace CalnoRen.Comm
         public virtual Task WriteDeviceFileAsync(string path, string file, bool appendInternalStorageMeasurementMethodDelimiter = true) => throw new NotSupportedException("WriteDeviceFileAsync is not supported by this instrument.");
         public virtual Measurement LoadDeviceFile(DeviceFile file) => throw new NotSupportedException("LoadDeviceFile is not supported by this instrument.");
         protected virtual ValueTuple<string, string> SplitDeviceFileContents(DeviceFile file) => throw new NotSupportedException("SplitDeviceFileContents is not supported by this instrument.");
-        public virtual void SetMode(uint value) => throw new NotSupportedException("SetMode is not supported by this instrument.");
-        public virtual uint GetMode() => throw new NotSupportedException("GetMode is not supported by this instrument.");
+        public virtual void SetMode(uint value) => SetActiveMode((EnumMode)value);
+        // The mode the connection keeps; connections that read it from the device override this.
+        public virtual uint GetMode() => (uint)GetActiveMode();
         public virtual void SetSineFreq(float freq) => throw new NotSupportedException("SetSineFreq is not supported by this instrument.");
         public virtual void SetMDAC(float fac) => throw new NotSupportedException("SetMDAC is not supported by this instrument.");
         public virtual void SetReadInterval(uint timeMS) => throw new NotSupportedException("SetReadInterval is not supported by this instrument.");

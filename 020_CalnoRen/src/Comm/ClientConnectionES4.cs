@@ -180,7 +180,7 @@ namespace CalnoRen.Comm
                 DeviceCapabilities.DigitalLineModesSupportedSupported = 0x08;
             }
 
-            ((EmStat4CommonCapabilities)this.Capabilities).DeviceType = (DeviceSerialV3.DeviceTypeSerialV3)_deviceSerial.Type;
+            ((EmStat4CommonCapabilities)this.Capabilities).SerialDeviceType = (DeviceSerialV3.DeviceTypeSerialV3)_deviceSerial.Type;
 
             // The optional reset runs after the capabilities are filled in and before the file
             // system is mounted.
@@ -254,7 +254,7 @@ namespace CalnoRen.Comm
                 DeviceCapabilities.DigitalLineModesSupportedSupported = 0x08;
             }
 
-            ((EmStat4CommonCapabilities)Capabilities).DeviceType = (DeviceSerialV3.DeviceTypeSerialV3)_deviceSerial.Type;
+            ((EmStat4CommonCapabilities)Capabilities).SerialDeviceType = (DeviceSerialV3.DeviceTypeSerialV3)_deviceSerial.Type;
 
             if (resetInstrumentState)
             {

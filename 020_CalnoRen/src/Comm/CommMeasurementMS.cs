@@ -265,6 +265,31 @@ namespace CalnoRen.Comm
 
         protected override bool TryProcessData()
         {
+            bool done = ReadLines();
+            if (done)
+            {
+                FinishCurves();
+                MeasurementEnded();
+                ThrowDeviceError();
+            }
+            return done;
+        }
+
+        protected override async Task<bool> TryProcessDataAsync()
+        {
+            bool done = ReadLines();
+            if (done)
+            {
+                FinishCurves();
+                await MeasurementEndedAsync();
+                ThrowDeviceError();
+            }
+            return done;
+        }
+
+        /// <summary>Handles the complete lines that have arrived; true when the script has ended.</summary>
+        private bool ReadLines()
+        {
             bool done = false;
             int nPointsAdded = 0;
             string line;
@@ -275,7 +300,14 @@ namespace CalnoRen.Comm
             return done;
         }
 
-        protected override Task<bool> TryProcessDataAsync() => Task.FromResult(TryProcessData());
+        /// <summary>The error line ("!...") that ended the script, if any.</summary>
+        private string _deviceError;
+
+        private void ThrowDeviceError()
+        {
+            if (_deviceError != null)
+                throw new CommException("Device error " + _deviceError + " during measurement.");
+        }
 
         /// <summary>Handles one reply line; true when the script has ended.</summary>
         private bool ProcessLine(string line, ref int nPointsAdded)
@@ -287,10 +319,7 @@ namespace CalnoRen.Comm
                 return false;
             }
             if (line.Length == 0)
-            {
-                FinishMeasurement();
                 return true;
-            }
             switch (line[0])
             {
                 case 'e':
@@ -316,8 +345,9 @@ namespace CalnoRen.Comm
                     // After an abort the instrument may report it as an error; that ends nothing.
                     if (Aborted && line.ToLowerInvariant().Contains("aborted"))
                         break;
-                    FinishMeasurement();
-                    throw new CommException("Device error " + line.Substring(1) + " during measurement.");
+                    // The error ends the script: the instrument sends nothing after it.
+                    _deviceError = line.Substring(1);
+                    return true;
                 case 'Z':
                     ClientConnectionMS_ScriptAborted(Conn, EventArgs.Empty);
                     break;
@@ -340,11 +370,10 @@ namespace CalnoRen.Comm
             GenericLoopStarted();
         }
 
-        private void FinishMeasurement()
+        private void FinishCurves()
         {
             foreach (var curve in LiveCurves)
                 curve.Finish(true);
-            MeasurementEnded();
         }
 
         public override void Abort()

@@ -154,7 +154,7 @@ namespace CalnoRen.Comm
 				_pointIndex++;
 				Status status = ClientConnectionMS.ParseStatus(p);
 				Conn.RaiseStatus(new StatusEventArgs(status));
-				DataSet.GetLastChargeDataArray()?.AddSegment(intervalTime, status.CurrentReading.Value);
+				DataSet.GetLastChargeDataArray()?.AddSegment(status.CurrentReading.Value, intervalTime);
 			}
 			else if (!string.IsNullOrEmpty(p))
 			{

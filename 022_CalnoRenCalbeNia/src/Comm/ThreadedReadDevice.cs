@@ -121,6 +121,7 @@ namespace CalnoRen.CalbeNia.Comm
             // Cleared first so the read loop and the timer re-arm stop before the timer is
             // disposed.
             deviceIsOpen = false;
+            _isClosed = true;
             //Wait for read threads to finish
             SpinWait.SpinUntil(ThreadReadNotBusy, TimeSpan.FromMilliseconds(500));
             threadedReadTimer.Dispose();
@@ -136,6 +137,7 @@ namespace CalnoRen.CalbeNia.Comm
         private void SetupConnection()
         {
             deviceIsOpen = true;
+            _isClosed = false;
             // First read pass starts 5 ms after opening, then runs once; ReadThreaded re-arms it.
             threadedReadTimer = new Timer(new TimerCallback(ReadThreaded), null, 5, System.Threading.Timeout.Infinite);
         }
