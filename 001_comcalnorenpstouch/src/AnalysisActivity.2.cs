@@ -10,7 +10,6 @@ using CalnoRen;
 using CalnoRen.CalbeNia.Plot;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
 using CalnoRen.Plottables;
-using CalnoRen.Plotting;
 using AlertDialog = Android.App.AlertDialog;
 using Android.App;
 using Android.Content.PM;
@@ -712,9 +711,9 @@ namespace com.calnoren.pstouch
                 if (!noData)
                 {
                     // A PeakValue outside these three cases leaves the peak headers as they were.
-                    switch (AppSession.SelectedMeasurement.Method.PeakValue)
+                    switch (((ScanMethod)AppSession.SelectedMeasurement.Method).PeakValue)
                     {
-                        case enumUsePeakValue.Height:
+                        case enumUsePeakValue.PeakHeight:
                             FindViewById<TextView>(Resource.Id.WEValueHeaderPeak1).Text = "IPeak/" + AppSession.SelectedMeasurement.Method.DefaultYUnit?.ToString();
                             FindViewById<TextView>(Resource.Id.WEValueHeaderPeak2).Text = "IPeak/" + AppSession.SelectedMeasurement.Method.DefaultYUnit?.ToString();
                             FindViewById<TextView>(Resource.Id.WEValueHeaderPeak3).Text = "IPeak/" + AppSession.SelectedMeasurement.Method.DefaultYUnit?.ToString();
@@ -722,13 +721,13 @@ namespace com.calnoren.pstouch
                             break;
                         // Area combines the Y and X units with no separator between them. Grad,
                         // below, puts a slash between them.
-                        case enumUsePeakValue.Area:
+                        case enumUsePeakValue.PeakArea:
                             FindViewById<TextView>(Resource.Id.WEValueHeaderPeak1).Text = "APeak/" + AppSession.SelectedMeasurement.Method.DefaultYUnit?.ToString() + AppSession.SelectedMeasurement.Method.DefaultXUnit?.ToString();
                             FindViewById<TextView>(Resource.Id.WEValueHeaderPeak2).Text = "APeak/" + AppSession.SelectedMeasurement.Method.DefaultYUnit?.ToString() + AppSession.SelectedMeasurement.Method.DefaultXUnit?.ToString();
                             FindViewById<TextView>(Resource.Id.WEValueHeaderPeak3).Text = "APeak/" + AppSession.SelectedMeasurement.Method.DefaultYUnit?.ToString() + AppSession.SelectedMeasurement.Method.DefaultXUnit?.ToString();
                             FindViewById<TextView>(Resource.Id.WEValueHeaderPeak4).Text = "APeak/" + AppSession.SelectedMeasurement.Method.DefaultYUnit?.ToString() + AppSession.SelectedMeasurement.Method.DefaultXUnit?.ToString();
                             break;
-                        case enumUsePeakValue.Grad:
+                        case enumUsePeakValue.PeakSumSlopes:
                             FindViewById<TextView>(Resource.Id.WEValueHeaderPeak1).Text = "Slope/" + AppSession.SelectedMeasurement.Method.DefaultYUnit?.ToString() + "/" + AppSession.SelectedMeasurement.Method.DefaultXUnit?.ToString();
                             FindViewById<TextView>(Resource.Id.WEValueHeaderPeak2).Text = "Slope/" + AppSession.SelectedMeasurement.Method.DefaultYUnit?.ToString() + "/" + AppSession.SelectedMeasurement.Method.DefaultXUnit?.ToString();
                             FindViewById<TextView>(Resource.Id.WEValueHeaderPeak3).Text = "Slope/" + AppSession.SelectedMeasurement.Method.DefaultYUnit?.ToString() + "/" + AppSession.SelectedMeasurement.Method.DefaultXUnit?.ToString();

@@ -10,7 +10,6 @@ using Java.Lang;
 using CalnoRen;
 using CalnoRen.Analysis;
 using CalnoRen.Data;
-using com.calnoren.pstouch.Library.alert;
 
 namespace com.calnoren.pstouch
 {
@@ -367,7 +366,7 @@ namespace com.calnoren.pstouch
                 // The use box of the sample column can only be changed when the method's
                 // determination is Standard. The standard columns can always be changed. The cast
                 // assumes the selected method is a ScanMethod and throws otherwise.
-                FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_0).Enabled = TableAnalyte1ResultsCurrentIndex != 0 || ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination == enumDetermination.Standard;
+                FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_0).Enabled = TableAnalyte1ResultsCurrentIndex != 0 || ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination == enumDetermination.StandardAddition;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow2_concC_analyte_0).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex].CCellppm;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow3_epeak_analyte_0).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex].EPeakV;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow4_ipeak_analyte_0).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex].IPeakuA;
@@ -381,7 +380,7 @@ namespace com.calnoren.pstouch
                 // changes the index range.
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow1_title_standard_1).Text = TableAnalyte1ResultsCurrentIndex + 1 == 0 ? "Sample" : TableAnalyte1ResultsCurrentIndex + 1 == 1 ? "St. 1" : TableAnalyte1ResultsCurrentIndex + 1 == 2 ? "St. 2" : TableAnalyte1ResultsCurrentIndex + 1 == 3 ? "St. 3" : TableAnalyte1ResultsCurrentIndex + 1 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_1).Checked = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 1].Use;
-                FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_1).Enabled = TableAnalyte1ResultsCurrentIndex + 1 != 0 || ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination == enumDetermination.Standard;
+                FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_1).Enabled = TableAnalyte1ResultsCurrentIndex + 1 != 0 || ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination == enumDetermination.StandardAddition;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow2_concC_analyte_1).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 1].CCellppm;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow3_epeak_analyte_1).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 1].EPeakV;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow4_ipeak_analyte_1).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 1].IPeakuA;
@@ -392,7 +391,7 @@ namespace com.calnoren.pstouch
             {
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow1_title_standard_2).Text = TableAnalyte1ResultsCurrentIndex + 2 == 0 ? "Sample" : TableAnalyte1ResultsCurrentIndex + 2 == 1 ? "St. 1" : TableAnalyte1ResultsCurrentIndex + 2 == 2 ? "St. 2" : TableAnalyte1ResultsCurrentIndex + 2 == 3 ? "St. 3" : TableAnalyte1ResultsCurrentIndex + 2 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_2).Checked = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 2].Use;
-                FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_2).Enabled = TableAnalyte1ResultsCurrentIndex + 2 != 0 || ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination == enumDetermination.Standard;
+                FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_2).Enabled = TableAnalyte1ResultsCurrentIndex + 2 != 0 || ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination == enumDetermination.StandardAddition;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow2_concC_analyte_2).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 2].CCellppm;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow3_epeak_analyte_2).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 2].EPeakV;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow4_ipeak_analyte_2).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 2].IPeakuA;
@@ -403,7 +402,7 @@ namespace com.calnoren.pstouch
             {
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow1_title_standard_3).Text = TableAnalyte1ResultsCurrentIndex + 3 == 0 ? "Sample" : TableAnalyte1ResultsCurrentIndex + 3 == 1 ? "St. 1" : TableAnalyte1ResultsCurrentIndex + 3 == 2 ? "St. 2" : TableAnalyte1ResultsCurrentIndex + 3 == 3 ? "St. 3" : TableAnalyte1ResultsCurrentIndex + 3 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_3).Checked = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 3].Use;
-                FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_3).Enabled = TableAnalyte1ResultsCurrentIndex + 3 != 0 || ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination == enumDetermination.Standard;
+                FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_3).Enabled = TableAnalyte1ResultsCurrentIndex + 3 != 0 || ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination == enumDetermination.StandardAddition;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow2_concC_analyte_3).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 3].CCellppm;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow3_epeak_analyte_3).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 3].EPeakV;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow4_ipeak_analyte_3).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 3].IPeakuA;
@@ -414,7 +413,7 @@ namespace com.calnoren.pstouch
             {
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow1_title_standard_4).Text = TableAnalyte1ResultsCurrentIndex + 4 == 0 ? "Sample" : TableAnalyte1ResultsCurrentIndex + 4 == 1 ? "St. 1" : TableAnalyte1ResultsCurrentIndex + 4 == 2 ? "St. 2" : TableAnalyte1ResultsCurrentIndex + 4 == 3 ? "St. 3" : TableAnalyte1ResultsCurrentIndex + 4 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_4).Checked = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 4].Use;
-                FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_4).Enabled = TableAnalyte1ResultsCurrentIndex + 4 != 0 || ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination == enumDetermination.Standard;
+                FindViewById<CheckBox>(Resource.Id.checkBoxAnalysisTableAnalyte1ResultsRow1_use_analyte_4).Enabled = TableAnalyte1ResultsCurrentIndex + 4 != 0 || ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination == enumDetermination.StandardAddition;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow2_concC_analyte_4).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 4].CCellppm;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow3_epeak_analyte_4).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 4].EPeakV;
                 FindViewById<TextView>(Resource.Id.textViewAnalysisTableAnalyte1ResultsRow4_ipeak_analyte_4).Text = AnalysisResults.Analyte1ResultsTableItems[TableAnalyte1ResultsCurrentIndex + 4].IPeakuA;

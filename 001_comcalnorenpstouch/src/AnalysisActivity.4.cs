@@ -32,7 +32,7 @@ namespace com.calnoren.pstouch
                 FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column0).Checked = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex].Use;
                 // Only the sample item (index 0) can be locked. Its Use box is disabled unless the
                 // method's determination is Single, and the standards' boxes are always enabled.
-                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column0).Enabled = !(TableAnalyte2ResultsCurrentIndex == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.Single);
+                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column0).Enabled = !(TableAnalyte2ResultsCurrentIndex == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.StandardAddition);
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2C0Column0).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex].CCellppm;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2EpColumn0).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex].EPeakV;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2IpColumn0).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex].IPeakuA;
@@ -47,7 +47,7 @@ namespace com.calnoren.pstouch
                 FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column1).Checked = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 1].Use;
                 // This is true only when the current index is -1, so for any valid index this
                 // column's box stays enabled.
-                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column1).Enabled = !(TableAnalyte2ResultsCurrentIndex + 1 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.Single);
+                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column1).Enabled = !(TableAnalyte2ResultsCurrentIndex + 1 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.StandardAddition);
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2C0Column1).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 1].CCellppm;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2EpColumn1).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 1].EPeakV;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2IpColumn1).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 1].IPeakuA;
@@ -59,7 +59,7 @@ namespace com.calnoren.pstouch
                 // Shifted by two items. An index of 3 or more leaves this header empty.
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableHeaderAnalyte2Column2).Text = TableAnalyte2ResultsCurrentIndex + 2 == 0 ? "Sample" : TableAnalyte2ResultsCurrentIndex + 2 == 1 ? "St. 1" : TableAnalyte2ResultsCurrentIndex + 2 == 2 ? "St. 2" : TableAnalyte2ResultsCurrentIndex + 2 == 3 ? "St. 3" : TableAnalyte2ResultsCurrentIndex + 2 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column2).Checked = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 2].Use;
-                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column2).Enabled = !(TableAnalyte2ResultsCurrentIndex + 2 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.Single);
+                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column2).Enabled = !(TableAnalyte2ResultsCurrentIndex + 2 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.StandardAddition);
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2C0Column2).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 2].CCellppm;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2EpColumn2).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 2].EPeakV;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2IpColumn2).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 2].IPeakuA;
@@ -71,7 +71,7 @@ namespace com.calnoren.pstouch
                 // Shifted by three items. An index of 2 or more leaves this header empty.
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableHeaderAnalyte2Column3).Text = TableAnalyte2ResultsCurrentIndex + 3 == 0 ? "Sample" : TableAnalyte2ResultsCurrentIndex + 3 == 1 ? "St. 1" : TableAnalyte2ResultsCurrentIndex + 3 == 2 ? "St. 2" : TableAnalyte2ResultsCurrentIndex + 3 == 3 ? "St. 3" : TableAnalyte2ResultsCurrentIndex + 3 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column3).Checked = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 3].Use;
-                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column3).Enabled = !(TableAnalyte2ResultsCurrentIndex + 3 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.Single);
+                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column3).Enabled = !(TableAnalyte2ResultsCurrentIndex + 3 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.StandardAddition);
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2C0Column3).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 3].CCellppm;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2EpColumn3).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 3].EPeakV;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2IpColumn3).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 3].IPeakuA;
@@ -83,7 +83,7 @@ namespace com.calnoren.pstouch
                 // Shifted by four items. Only index 0 gives a label here ("St. 4").
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableHeaderAnalyte2Column4).Text = TableAnalyte2ResultsCurrentIndex + 4 == 0 ? "Sample" : TableAnalyte2ResultsCurrentIndex + 4 == 1 ? "St. 1" : TableAnalyte2ResultsCurrentIndex + 4 == 2 ? "St. 2" : TableAnalyte2ResultsCurrentIndex + 4 == 3 ? "St. 3" : TableAnalyte2ResultsCurrentIndex + 4 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column4).Checked = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 4].Use;
-                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column4).Enabled = !(TableAnalyte2ResultsCurrentIndex + 4 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.Single);
+                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte2Column4).Enabled = !(TableAnalyte2ResultsCurrentIndex + 4 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.StandardAddition);
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2C0Column4).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 4].CCellppm;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2EpColumn4).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 4].EPeakV;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte2IpColumn4).Text = AnalysisResults.Analyte2ResultsTableItems[TableAnalyte2ResultsCurrentIndex + 4].IPeakuA;
@@ -182,7 +182,7 @@ namespace com.calnoren.pstouch
                 FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column0).Checked = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex].Use;
                 // The sample's Use box is locked unless the determination is Single. Standards'
                 // boxes stay enabled.
-                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column0).Enabled = !(TableAnalyte3ResultsCurrentIndex == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.Single);
+                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column0).Enabled = !(TableAnalyte3ResultsCurrentIndex == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.StandardAddition);
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3C0Column0).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex].CCellppm;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3EpColumn0).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex].EPeakV;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3IpColumn0).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex].IPeakuA;
@@ -194,7 +194,7 @@ namespace com.calnoren.pstouch
                 // Shifted by one item. With index 1, this column shows "St. 2".
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableHeaderAnalyte3Column1).Text = TableAnalyte3ResultsCurrentIndex + 1 == 0 ? "Sample" : TableAnalyte3ResultsCurrentIndex + 1 == 1 ? "St. 1" : TableAnalyte3ResultsCurrentIndex + 1 == 2 ? "St. 2" : TableAnalyte3ResultsCurrentIndex + 1 == 3 ? "St. 3" : TableAnalyte3ResultsCurrentIndex + 1 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column1).Checked = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 1].Use;
-                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column1).Enabled = !(TableAnalyte3ResultsCurrentIndex + 1 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.Single);
+                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column1).Enabled = !(TableAnalyte3ResultsCurrentIndex + 1 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.StandardAddition);
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3C0Column1).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 1].CCellppm;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3EpColumn1).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 1].EPeakV;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3IpColumn1).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 1].IPeakuA;
@@ -206,7 +206,7 @@ namespace com.calnoren.pstouch
                 // Shifted by two items. An index of 3 or more gives an empty header.
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableHeaderAnalyte3Column2).Text = TableAnalyte3ResultsCurrentIndex + 2 == 0 ? "Sample" : TableAnalyte3ResultsCurrentIndex + 2 == 1 ? "St. 1" : TableAnalyte3ResultsCurrentIndex + 2 == 2 ? "St. 2" : TableAnalyte3ResultsCurrentIndex + 2 == 3 ? "St. 3" : TableAnalyte3ResultsCurrentIndex + 2 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column2).Checked = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 2].Use;
-                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column2).Enabled = !(TableAnalyte3ResultsCurrentIndex + 2 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.Single);
+                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column2).Enabled = !(TableAnalyte3ResultsCurrentIndex + 2 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.StandardAddition);
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3C0Column2).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 2].CCellppm;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3EpColumn2).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 2].EPeakV;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3IpColumn2).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 2].IPeakuA;
@@ -218,7 +218,7 @@ namespace com.calnoren.pstouch
                 // Shifted by three items. An index of 2 or more gives an empty header.
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableHeaderAnalyte3Column3).Text = TableAnalyte3ResultsCurrentIndex + 3 == 0 ? "Sample" : TableAnalyte3ResultsCurrentIndex + 3 == 1 ? "St. 1" : TableAnalyte3ResultsCurrentIndex + 3 == 2 ? "St. 2" : TableAnalyte3ResultsCurrentIndex + 3 == 3 ? "St. 3" : TableAnalyte3ResultsCurrentIndex + 3 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column3).Checked = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 3].Use;
-                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column3).Enabled = !(TableAnalyte3ResultsCurrentIndex + 3 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.Single);
+                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column3).Enabled = !(TableAnalyte3ResultsCurrentIndex + 3 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.StandardAddition);
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3C0Column3).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 3].CCellppm;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3EpColumn3).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 3].EPeakV;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3IpColumn3).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 3].IPeakuA;
@@ -230,7 +230,7 @@ namespace com.calnoren.pstouch
                 // Shifted by four items. Only index 0 labels this column ("St. 4").
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableHeaderAnalyte3Column4).Text = TableAnalyte3ResultsCurrentIndex + 4 == 0 ? "Sample" : TableAnalyte3ResultsCurrentIndex + 4 == 1 ? "St. 1" : TableAnalyte3ResultsCurrentIndex + 4 == 2 ? "St. 2" : TableAnalyte3ResultsCurrentIndex + 4 == 3 ? "St. 3" : TableAnalyte3ResultsCurrentIndex + 4 == 4 ? "St. 4" : "";
                 FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column4).Checked = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 4].Use;
-                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column4).Enabled = !(TableAnalyte3ResultsCurrentIndex + 4 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.Single);
+                FindViewById<CheckBox>(Resource.Id.ModuleAnalysisResultsTableUseAnalyte3Column4).Enabled = !(TableAnalyte3ResultsCurrentIndex + 4 == 0 && ((ScanMethod)AppSession.SelectedMeasurement.Method).Determination != enumDetermination.StandardAddition);
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3C0Column4).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 4].CCellppm;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3EpColumn4).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 4].EPeakV;
                 FindViewById<TextView>(Resource.Id.ModuleAnalysisResultsTableAnalyte3IpColumn4).Text = AnalysisResults.Analyte3ResultsTableItems[TableAnalyte3ResultsCurrentIndex + 4].IPeakuA;

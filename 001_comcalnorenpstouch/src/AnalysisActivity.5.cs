@@ -12,63 +12,30 @@ using CalnoRen.Data;
 using System.IO.Ports;
 using System.Threading;
 using CalnoRen.Comm;
-using CalnoRen.Core.Simplified.Data;
-using CalnoRen.Core.Simplified.Android;
-using CalnoRen.Windows;
-using CalnoRen.Presentation.Cross.Android.Helpers;
-using CalnoRen.Core.Simplified.UWP;
-using static CalnoRen.Analysis.AnalysisLibrary.MethodAnalysisManager;
 using CalnoRen.Plottables;
 using Android.Views;
 using Android.Widget;
 using Android.Content.PM;
 using Android.Content;
-using CalnoRen.Installations.Android;
-using CalnoRen.Installations.Android.Entities;
-using Android.OS.Storage;
 using Android.Text;
-using Android.Text.Format;
 using Android.Hardware.Usb;
-using CalnoRen.Presentation.Cross.Droid.Helpers;
-using Android.Support.V4.Content;
-using static Android.Support.V4.App.ActivityCompat;
-using Android.Support.V4.App;
 using Android.Bluetooth;
 using Android.Views.InputMethods;
-using CalnoRen.Presentation.Cross.Droid.ViewModels;
-using CalnoRen.Plottables.BatchScript;
-using CalnoRen.Technique;
-using CalnoRen.Windows.WritableIO;
-using CalnoRen.Presentation.Cross.Android.ViewModels.Analysis;
-using CalnoRen.DataModel.BindableData;
-using CalnoRen.Scripting;
 using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
-using CalnoRen.Presentation.Cross.Forms.Helpers;
 using Xamarin.Essentials;
-using static CalnoRen.CalbeNia.GPS.GPSNmeaParser;
-using CalnoRen.Presentation.Cross.Android;
-using CalnoRen.PsTouch.Helpers;
-using CalnoRen.Presentation.Cross.Droid.Controls;
-using static Android.Icu.Text.ListFormatter;
 using Android.Content.PM;
-using CalnoRen.Presentation.Cross.Android.Activities;
 using System.Runtime.ConstrainedExecution;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
 using AButton = Android.Widget.Button;
 using ASpinner = Android.Widget.Spinner;
 using AView = Android.Views.View;
-using AndroidX.Core.Text;
 using Android.Text;
 using System.Drawing;
-using Android.Hardware.Display;
 using AndroidX.AppCompat.App;
-using Android.Graphics.Pdf;
 using System.Timers;
 using System.Threading;
 using CalnoRen.CalbeNia.Plot;
-using SkiaSharp.Views.Android;
-using static Java.Util.Jar.Attributes;
 #if __ANDROID__
 using CalnoRen.CalbeNia;
 using AThread = global::Java.Lang.Thread;
@@ -275,20 +242,20 @@ namespace com.calnoren.pstouch
 
         }
 
-        private void gp() { PlotGenerator1.UIAdapter.RunOnPlotThread("DrawPlotGenerator1", delegate () { DrawPlot(0, PlotGenerator1); }); }
+        private void PlotGenerator1OnResize() { PlotGenerator1.UIAdapter.RunOnPlotThread("DrawPlotGenerator1", delegate () { DrawPlot(0, PlotGenerator1); }); }
 
         private void gq() { DrawPlot(0, PlotGenerator1); }
 
-        private void gr() { PlotGenerator2.UIAdapter.RunOnPlotThread("DrawPlotGenerator2", delegate () { DrawPlot(0, PlotGenerator2); }); }
+        private void PlotGenerator2OnResize() { PlotGenerator2.UIAdapter.RunOnPlotThread("DrawPlotGenerator2", delegate () { DrawPlot(1, PlotGenerator2); }); }
 
         private void gs() { DrawPlot(0, PlotGenerator2); }
 
-        private void gt() { PlotGenerator3.UIAdapter.RunOnPlotThread("DrawPlotGenerator3", delegate () { DrawPlot(0, PlotGenerator3); }); }
+        private void PlotGenerator3OnResize() { PlotGenerator3.UIAdapter.RunOnPlotThread("DrawPlotGenerator3", delegate () { DrawPlot(2, PlotGenerator3); }); }
 
         private void gu() { DrawPlot(0, PlotGenerator3); }
 
 
-        private void gv() { PlotGenerator4.UIAdapter.RunOnPlotThread("DrawPlotGenerator4", delegate () { DrawPlot(0, PlotGenerator4); }); }
+        private void PlotGenerator4OnResize() { PlotGenerator4.UIAdapter.RunOnPlotThread("DrawPlotGenerator4", delegate () { DrawPlot(3, PlotGenerator4); }); }
 
         private void gw() { DrawPlot(0, PlotGenerator4); }
 

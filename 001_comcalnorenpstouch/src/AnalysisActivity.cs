@@ -6,10 +6,6 @@ using CalnoRen;
 using CalnoRen.CalbeNia.AdvancedDraw;
 using CalnoRen.CalbeNia.Plot;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
-using CalnoRen.PSTouch.Scripting;
-using CalnoRen.Scripting.Parsing;
-using CalnoRen.Scripting.Parsing.AST;
-using CalnoRen.Scripting.PlotSettings;
 
 namespace com.calnoren.pstouch
 {

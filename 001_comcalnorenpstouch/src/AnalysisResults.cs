@@ -140,10 +140,10 @@ namespace com.calnoren.pstouch
             _totalAddedStVol = new List<double>();
             CC = new CalibrationCurve[4];
 
-            Curve curve = GetCurve(MeasType.MAIN);
+            Curve curve = GetCurve(MeasType.Sample);
             if (curve == null || Method == null) { return; }
 
-            Curve[] reversedCurves = new Curve[] { GetCurve(MeasType.FORW), GetCurve(MeasType.BACKW), GetCurve(MeasType.GALV1), GetCurve(MeasType.GALV2) };
+            Curve[] reversedCurves = new Curve[] { GetCurve(MeasType.Standard_1), GetCurve(MeasType.Standard_2), GetCurve(MeasType.Standard_3), GetCurve(MeasType.Standard_4) };
             int nref = reversedCurves.Count(c => c != null);
 
             if (curve?.Peaks != null)
@@ -174,15 +174,15 @@ namespace com.calnoren.pstouch
                         ispeakfound = true;
                         switch (Method.PeakValue)
                         {
-                            case enumUsePeakValue.PEAK_CURRENT:
+                            case enumUsePeakValue.PeakHeight:
                                 // Peak current is stored as an absolute value so that
                                 // negative-going peaks give positive calibration signals.
                                 _iSign[i].Add(Math.Abs(maxpeak.PeakValue));
                                 break;
-                            case enumUsePeakValue.PEAK_AREA:
+                            case enumUsePeakValue.PeakArea:
                                 _iSign[i].Add(maxpeak.Area);
                                 break;
-                            case enumUsePeakValue.PEAK_MAXIMUMOFDERIVATIVE:
+                            case enumUsePeakValue.PeakSumSlopes:
                                 _iSign[i].Add(maxpeak.MaximumOfDerivativeSum);
                                 break;
                         }
@@ -216,7 +216,7 @@ namespace com.calnoren.pstouch
             float totvolume = 0;
             for (int i = 0; i < NAnalytes; i++)
             {
-                if (Method.StandardsValues == enumStandardsValues.VALUES_ADDED)
+                if (Method.StandardsValues == enumStandardsValues.VolumesAddedToCell)
                 {
                     for (int j = 0; j < NAnalytes; j++)
                     {
@@ -257,7 +257,7 @@ namespace com.calnoren.pstouch
                     totalstdvolume += Method.VolumeConcentration[main, i];
 
                     float conc;
-                    if (Method.StandardsValues == enumStandardsValues.VALUES_ADDED)
+                    if (Method.StandardsValues == enumStandardsValues.VolumesAddedToCell)
                     {
                         conc = float.Parse(Method.StandardConcentration[main].ToString()) *
                                totalstdvolume / ((Method.CellVolume * 1000) + (float)_totalAddedStVol[i]);
@@ -291,13 +291,13 @@ namespace com.calnoren.pstouch
                             maxpeak.AnalyteName = Method.AnalyteName[main];
                             switch (Method.PeakValue)
                             {
-                                case enumUsePeakValue.PEAK_CURRENT:
+                                case enumUsePeakValue.PeakHeight:
                                     _iSign[main].Add(Math.Abs(maxpeak.PeakValue));
                                     break;
-                                case enumUsePeakValue.PEAK_AREA:
+                                case enumUsePeakValue.PeakArea:
                                     _iSign[main].Add(maxpeak.Area);
                                     break;
-                                case enumUsePeakValue.PEAK_MAXIMUMOFDERIVATIVE:
+                                case enumUsePeakValue.PeakSumSlopes:
                                     _iSign[main].Add(maxpeak.MaximumOfDerivativeSum);
                                     break;
                             }
@@ -327,7 +327,7 @@ namespace com.calnoren.pstouch
 
         public static void FillTableAllResults()
         {
-            bool isStandardAddition = Method.Determination == enumDetermination.STANDARDADDITION;
+            bool isStandardAddition = Method.Determination == enumDetermination.StandardAddition;
             _nValidated = new int[NAnalytes];
             for (int i = 0; i < NAnalytes; i++)
             {
@@ -371,14 +371,14 @@ namespace com.calnoren.pstouch
 
         public static bool CreatePlot(int iAnalyte)
         {
-            bool isStandardAddition = Method.Determination == enumDetermination.STANDARDADDITION;
+            bool isStandardAddition = Method.Determination == enumDetermination.StandardAddition;
             // With standard addition, a zero point at (0,0) is added when a single FORW curve
             // exists, or when two curves exist without BACKW, or when standard row 1 or 2 is
             // unchecked.
             bool blancoincluded = isStandardAddition &&
-                (!(AppSession.SessionManager.CurveCollection.Count != 1 || GetCurve(MeasType.FORW) == null) ||
+                (!(AppSession.SessionManager.CurveCollection.Count != 1 || GetCurve(MeasType.Standard_1) == null) ||
                  !UseCurve[iAnalyte, 1] ||
-                 !(AppSession.SessionManager.CurveCollection.Count != 2 || GetCurve(MeasType.BACKW) != null) ||
+                 !(AppSession.SessionManager.CurveCollection.Count != 2 || GetCurve(MeasType.Standard_2) != null) ||
                  !UseCurve[iAnalyte, 2]);
 
             // The arrays are sized to the validated row count plus the optional zero point. The
@@ -403,7 +403,7 @@ namespace com.calnoren.pstouch
             {
                 if (!double.IsNaN(_iSign[iAnalyte][i]) && UseCurve[iAnalyte, i])
                 {
-                    if (Method.StandardsValues == enumStandardsValues.VALUES_ADDED)
+                    if (Method.StandardsValues == enumStandardsValues.VolumesAddedToCell)
                     {
                         // The dilution factor for row i uses the cumulative added volume from the
                         // previous step, because _totalAddedStVol[k] is the total after standard
@@ -448,13 +448,13 @@ namespace com.calnoren.pstouch
             CalnoRen.Units.Unit yuniteq = new CalnoRen.Units.FixedUnit("", "", "");
             switch (Method.PeakValue)
             {
-                case enumUsePeakValue.PEAK_CURRENT:
+                case enumUsePeakValue.PeakHeight:
                     yuniteq = new CalnoRen.Units.FixedUnit(Method.DefaultYUnit + "", "IPeak", "");
                     break;
-                case enumUsePeakValue.PEAK_AREA:
+                case enumUsePeakValue.PeakArea:
                     yuniteq = new CalnoRen.Units.FixedUnit(Method.DefaultYUnit + Method.DefaultXUnit.Symbol, "APeak", "");
                     break;
-                case enumUsePeakValue.PEAK_MAXIMUMOFDERIVATIVE:
+                case enumUsePeakValue.PeakSumSlopes:
                     yuniteq = new CalnoRen.Units.FixedUnit(Method.DefaultYUnit + "/" + Method.DefaultXUnit.Symbol, "Slope", "");
                     break;
             }
@@ -467,7 +467,7 @@ namespace com.calnoren.pstouch
 
         public static void ShowAnalyteResult(int iAnalyte)
         {
-            bool isStandardAddition = Method.Determination == enumDetermination.STANDARDADDITION;
+            bool isStandardAddition = Method.Determination == enumDetermination.StandardAddition;
             for (int i = 0; i < _iSign[iAnalyte].Count; i++)
             {
                 AnalysisActivity.AnalyteResultsTableItem atr;
@@ -478,7 +478,7 @@ namespace com.calnoren.pstouch
                     {
                         // For exact values, only the sample row is read off the curve. Standard
                         // rows show their entered concentration.
-                        if (Method.StandardsValues == enumStandardsValues.VALUES_ADDED || (Method.StandardsValues == enumStandardsValues.VALUES_EXACT && i == 0))
+                        if (Method.StandardsValues == enumStandardsValues.VolumesAddedToCell || (Method.StandardsValues == enumStandardsValues.ConcentrationsAddedToSample && i == 0))
                         {
                             if (isStandardAddition)
                                 conc = CC[iAnalyte].CalculateConcentration((float)_iSign[iAnalyte][i]);

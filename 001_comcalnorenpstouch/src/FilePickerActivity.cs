@@ -40,9 +40,6 @@ namespace com.calnoren.pstouch
                 .Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
 
             SetContentView(Resource.Layout.FilePicker);
-            var pathRow = new LinearLayout(this);
-            pathRow.AddView(new TextView(this) { Id = Resource.Id.file_path });
-            ContentRoot.AddView(pathRow);
 
             if (Action == "Open_Device_File")
             {

@@ -8,6 +8,7 @@ using Android.Graphics;
 using Android.Widget;
 using CalnoRen.Analysis;
 using CalnoRen.CalbeNia.Plot;
+using CurveSettings = CalnoRen.CalbeNia.Plot.CurveSettings;
 using CalnoRen.Techniques;
 using System;
 using System.Linq;

@@ -7,11 +7,9 @@ using Android.OS;
 using Android.Views;
 using Android.Widget;
 using AndroidX.RecyclerView.Widget;
-using CalnoRen.Core.Forms;
-using CalnoRen.Core.Simplified.Android;
 using CalnoRen.Data;
 using CalnoRen.CalbeNia.Plot;
-using CalnoRen.CalbeNia.Plot.CurveSettings;
+using CurveSettings = CalnoRen.CalbeNia.Plot.CurveSettings;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
 using Drawable = Android.Graphics.Drawables.Drawable;
 using EventArgs = System.EventArgs;
@@ -38,7 +36,7 @@ namespace com.calnoren.pstouch
 
             // Records the orientation from the raw screen size: wider than tall counts as
             // horizontal, so a square screen counts as vertical.
-            LastLoadedOrientation = Resources.System.DisplayMetrics.WidthPixels > Resources.System.DisplayMetrics.HeightPixels ? Orientation.Horizontal : Orientation.Vertical;
+            LastLoadedOrientation = Android.Content.Res.Resources.System.DisplayMetrics.WidthPixels > Android.Content.Res.Resources.System.DisplayMetrics.HeightPixels ? Orientation.Horizontal : Orientation.Vertical;
 
             //create/get a new plot generator
             AppSession.CurvesGeneratorSessionManager = PlotProvider.ProvideSessionManagerCurvesGenerator(AppSession.SessionManager, this, FindViewById<ViewGroup>(Resource.Id.curves_plot), FindViewById<ViewGroup>(Resource.Id.ll_plot), Resources.DisplayMetrics.Density, new CalnoRen.Android1.Core.Plot.UIAdapters.PlotOnTouchListener(this));

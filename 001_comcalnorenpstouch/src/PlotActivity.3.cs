@@ -5,7 +5,6 @@ namespace com.calnoren.pstouch
     using Android.Content.Res;
     using Android.Widget;
     using System;
-    using System.Diagnostics;
 
     using Android.Views;
     using Android.Views.Animations;
@@ -14,6 +13,7 @@ namespace com.calnoren.pstouch
     using CalnoRen.Core.Plot;
     using CalnoRen.Data;
     using Orientation = Android.Widget.Orientation;
+    using CurveSettings = CalnoRen.CalbeNia.Plot.CurveSettings;
 
     public partial class PlotActivity : Activity, IPlotActivity
     {
@@ -452,7 +452,7 @@ namespace com.calnoren.pstouch
                 if (AppSession.IsMenuVisisble)
                     AppSession.HideAllMenus();
                 else
-                    SetPlotMode(EISPlotModes.LogZLogF);
+                    SetPlotMode(EISPlotModes.LogZvsLogF);
             }
         }
         private void BtnPlotModeLogZPhasevsLogFOnTouch(object sender, Android.Views.View.TouchEventArgs args)
@@ -469,7 +469,7 @@ namespace com.calnoren.pstouch
                 if (AppSession.IsMenuVisisble)
                     AppSession.HideAllMenus();
                 else
-                    SetPlotMode(EISPlotModes.LogZPhaseLogF);
+                    SetPlotMode(EISPlotModes.LogZPhasevsLogF);
             }
         }
         private void BtnPlotModeYvsYOnTouch(object sender, Android.Views.View.TouchEventArgs args)
@@ -503,7 +503,7 @@ namespace com.calnoren.pstouch
                 if (AppSession.IsMenuVisisble)
                     AppSession.HideAllMenus();
                 else
-                    SetPlotMode(EISPlotModes.YLogFYLogF);
+                    SetPlotMode(EISPlotModes.YYvsLogF);
             }
         }
         private void BtnPlotModeLogYvsLogFOnTouch(object sender, Android.Views.View.TouchEventArgs args)
@@ -520,7 +520,7 @@ namespace com.calnoren.pstouch
                 if (AppSession.IsMenuVisisble)
                     AppSession.HideAllMenus();
                 else
-                    SetPlotMode(EISPlotModes.LogYLogF);
+                    SetPlotMode(EISPlotModes.LogYvsLogF);
             }
         }
         private void BtnPlotModeYYvsXOnTouch(object sender, Android.Views.View.TouchEventArgs args)

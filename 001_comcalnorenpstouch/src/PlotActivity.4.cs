@@ -67,9 +67,9 @@ namespace com.calnoren.pstouch
                 // Inversion applies only to current-versus-potential plots, microampere against
                 // volt; X and Y are set to the same direction in that case.
                 if ((AppSession.CurvesGeneratorSessionManager.YAxisSelected.Unit2 is CalnoRen.Units.MicroAmpere) && (AppSession.CurvesGeneratorSessionManager.XAxisSelected.Unit2 is CalnoRen.Units.Volt))
-                    AppSession.CurvesGeneratorSessionManager.XAxisSelected.Direction = AppSession.CurvesGeneratorSessionManager.YAxisSelected.Direction = check ? Plottables.CurveDirection.Backwards : Plottables.CurveDirection.Forward;
+                    AppSession.CurvesGeneratorSessionManager.XAxisSelected.Direction = AppSession.CurvesGeneratorSessionManager.YAxisSelected.Direction = check ? Plottables.CurveDirection.Descending : Plottables.CurveDirection.Ascending;
                 else
-                    AppSession.CurvesGeneratorSessionManager.XAxisSelected.Direction = Plottables.CurveDirection.Forward; //for everything else, x axis should always be forward
+                    AppSession.CurvesGeneratorSessionManager.XAxisSelected.Direction = Plottables.CurveDirection.Ascending; //for everything else, x axis should always be forward
 
                 CurveSettings.PlotSettings.InvertAxesWhenPlottingIvsE = check;
                 AppSession.Settings.InvertAxes = check;
@@ -236,9 +236,9 @@ namespace com.calnoren.pstouch
                         bool useSmartScaling = AppSession.Settings.UseSmartScaling; //always use smartscaling on rescale, if it is used 
                         AppSession.CurvesGeneratorSessionManager.YAxisLeft.UseSmartScaling = useSmartScaling;
                         AppSession.CurvesGeneratorSessionManager.YAxisRight.UseSmartScaling = useSmartScaling;
-                        // Clears the drawing cache as well, so the plot is redrawn from scratch at
+                        // Autoscales both axes and redraws the curves, so the plot is redrawn at
                         // the new scale.
-                        AppSession.CurvesGeneratorSessionManager.Redraw(rescale: true, redraw: true, cleardrawingcache: true);
+                        AppSession.CurvesGeneratorSessionManager.Redraw(autoscaleX: true, autoscaleY: true, redrawCurves: true);
                     }, enumThreadType.Rescale, true);
                 }
 

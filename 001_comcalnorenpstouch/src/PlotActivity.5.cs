@@ -10,18 +10,13 @@ using CalnoRen.Core.Plot;
 using CalnoRen.Data;
 using CalnoRen.CalbeNia.Plot;
 using Android.Content.PM;
-using CalnoRen.CalbeNia.External;
 using Android.Provider;
 using Android.App;
 using Android.Runtime;
 using Android.OS;
-using CalnoRen.CalbeNia.Activities;
 using CalnoRen.CalbeNia;
-using CalnoRen.Eclipse.UI;
-using CalnoRen.Eclipse.ViewModel;
 using Android.Graphics;
 using Android.Views;
-using CalnoRen.Core.Simple.Analytes;
 using AndroidX.Fragment.App;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
 

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
-using Android.Animation;
 using Android.App;
 using Android.Content;
 using Android.Content.PM;
@@ -13,6 +11,7 @@ using CalnoRen;
 using CalnoRen.Core;
 using CalnoRen.Data;
 using CalnoRen.CalbeNia.Plot;
+using CurveSettings = CalnoRen.CalbeNia.Plot.CurveSettings;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
 using CalnoRen.Plottables;
 using CalnoRen.Techniques;

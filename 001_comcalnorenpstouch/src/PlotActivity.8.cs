@@ -16,26 +16,18 @@ using AndroidX.RecyclerView.Widget;
 using Microsoft.AppCenter.Analytics;
 
 using CalnoRen;
-using CalnoRen.Analysis.Exceptions;
-using CalnoRen.Analysis.Models;
 using CalnoRen.Core;
 using CalnoRen.Core.Plot;
-using CalnoRen.Core.SwVersionControl;
 using CalnoRen.Data;
 using CalnoRen.Devices;
-using CalnoRen.Jobs;
-using CalnoRen.Methods;
 using CalnoRen.Plottables;
 using CalnoRen.CalbeNia.Plot;
-using CalnoRen.CalbeNia.Plot.Menus;
+using CurveSettings = CalnoRen.CalbeNia.Plot.CurveSettings;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
 using CalnoRen.Techniques;
-using CalnoRen.Utilities;
 using System;
 
 using Xamarin.Essentials;
-using CalnoRen.Graphics;
-using Android.Views.Accessibility;
 using AndroidX.Core.Content;
 using Debug = Android.Util.Log;
 
@@ -382,8 +374,8 @@ namespace com.calnoren.pstouch
                     // On an increasing axis the left index is used when its x is not greater than
                     // the right one's; on a decreasing axis, when it is not smaller. For any other
                     // direction the left index is kept.
-                    if (direction == CurveDirection.Increasing) useLeft = left <= right;
-                    else if (direction == CurveDirection.Decreasing) useLeft = left >= right;
+                    if (direction == CurveDirection.Ascending) useLeft = left <= right;
+                    else if (direction == CurveDirection.Descending) useLeft = left >= right;
 
                     // The chosen index becomes the point edited by the peak-point menu opened
                     // below.

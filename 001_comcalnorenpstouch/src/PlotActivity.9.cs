@@ -13,7 +13,6 @@ using System;
 using CalnoRen;
 using CalnoRen.Plottables;
 using CalnoRen.Core.Plot;
-using CalnoRen.Core.Plot.DirectPlot;
 using CalnoRen.CalbeNia.Plot;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
 using CalnoRen.Devices;
@@ -74,8 +73,8 @@ namespace com.calnoren.pstouch
                         bool leftLessThanRight = true;
                         // Compares the plotted x positions against the axis direction to find the
                         // end that appears on the right.
-                        if (direction == CurveDirection.Increasing) leftLessThanRight = xLeft <= xRight;
-                        if (direction == CurveDirection.Decreasing) leftLessThanRight = xLeft >= xRight;
+                        if (direction == CurveDirection.Ascending) leftLessThanRight = xLeft <= xRight;
+                        if (direction == CurveDirection.Descending) leftLessThanRight = xLeft >= xRight;
 
                         // The end that appears on the right of the plot becomes the point that the
                         // previous and next buttons move.
@@ -329,7 +328,7 @@ namespace com.calnoren.pstouch
                                 // The peak is rebuilt rather than edited in place: a new free
                                 // manual peak is added from the stepped point and the fixed end,
                                 // and only then is the old one removed.
-                                AppSession.CurvesGeneratorSessionManager.SelectedCurve.Peaks.AddManualPeakFree(x, y, left_x, left_y);
+                                AppSession.CurvesGeneratorSessionManager.SelectedCurve.Peaks.AddManualPeakFree(x, y, left_x, left_y, true);
                                 AppSession.CurvesGeneratorSessionManager.RemovePeak(AppSession.CurvesGeneratorSessionManager.PeakAdapter.SelectedPeak);
                                 // Keeps the point-editing menu open for the rebuilt peak instead
                                 // of the whole-peak menu.
@@ -397,7 +396,7 @@ namespace com.calnoren.pstouch
                             if (Math.Abs((PeakPointEditPointSelectedIndex + 1) - (AppSession.CurvesGeneratorSessionManager.PeakAdapter.SelectedPeak.Peak.LeftIndex != PeakPointEditPointSelectedIndex ? AppSession.CurvesGeneratorSessionManager.PeakAdapter.SelectedPeak.Peak.LeftIndex : AppSession.CurvesGeneratorSessionManager.PeakAdapter.SelectedPeak.Peak.RightIndex)) > 3)
                             {
                                 PeakPointEditPointSelectedIndex += 1;
-                                AppSession.CurvesGeneratorSessionManager.SelectedCurve.Peaks.AddManualPeakFree(x, y, left_x, left_y);
+                                AppSession.CurvesGeneratorSessionManager.SelectedCurve.Peaks.AddManualPeakFree(x, y, left_x, left_y, true);
                                 AppSession.CurvesGeneratorSessionManager.RemovePeak(AppSession.CurvesGeneratorSessionManager.PeakAdapter.SelectedPeak);
                                 ShowPeakPointClickedMenuInsteadOfPeakClickedMenu = true;
                                 ((PeakAndroidAdapter<PlotActivity>)(object)AppSession.CurvesGeneratorSessionManager.PeakAdapter).AnchorMarkerLeftAddLabel = marker_left_label;

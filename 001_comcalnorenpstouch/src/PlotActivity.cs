@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using CalnoRen.CalbeNia.Plot;
 using Microsoft.AppCenter.Crashes;
 using AlertDialog = Android.App.AlertDialog;
-using System.Diagnostics;
 using Xamarin.Essentials;
 
 namespace com.calnoren.pstouch

@@ -66,7 +66,8 @@ namespace CalnoRen
         }
 
         public static float ParseFloat(string s) => float.Parse(s.Trim(), NumberStyles.Float, CultureInfo.InvariantCulture);
-        public static int ParseInt(string s) => int.Parse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
+        /// <summary>A whole number; text that is none (e.g. a list under a key another version uses for a number) reads as 0.</summary>
+        public static int ParseInt(string s) => int.TryParse(s?.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : 0;
         public static byte ParseByte(string s) => byte.Parse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
         public static sbyte ParseSByte(string s) => sbyte.Parse(s.Trim(), NumberStyles.Integer, CultureInfo.InvariantCulture);
         public static bool ParseBool(string s)

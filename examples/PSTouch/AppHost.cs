@@ -47,7 +47,7 @@ namespace PSTouchHost
             {
                 var top = ActivityManager.Top;
                 if (top is TabActivity tabs && tabs.TabHost.CurrentTab >= 0)
-                    return tabs.TabHost.Tabs[tabs.TabHost.CurrentTab].Activity ?? top;
+                    return tabs.TabHost.CurrentActivity ?? top;
                 return top;
             }
         }

@@ -248,6 +248,7 @@ namespace Android.App
         {
             ContentLayoutId = layoutResID;
             content = new FrameLayout(this) { LayoutResourceId = layoutResID };
+            AppResources.InflateLayout(content, layoutResID);
         }
 
         public virtual void SetContentView(View view)

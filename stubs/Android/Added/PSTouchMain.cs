@@ -182,16 +182,26 @@ namespace Android.Widget
             if (i >= 0) SetCurrentTab(i);
         }
 
-        /// <summary>Shows tab index: its activity is started (once) inside the tab host's activity.</summary>
+        /// <summary>Shows tab index: its activity is made (once) inside the tab host's activity and, when the
+        /// host is resumed, resumed in place of the tab shown before (as LocalActivityManager does).</summary>
         public void SetCurrentTab(int index)
         {
             if (index == CurrentTab || index < 0 || index >= tabs.Count) return;
+            var before = CurrentTab >= 0 ? tabs[CurrentTab].Activity : null;
             CurrentTab = index;
             var spec = tabs[index];
             if (spec.Content != null && spec.Activity == null && Context is Android.App.Activity host)
-                spec.Activity = Android.App.ActivityManager.StartChild(host, spec.Content);
+                spec.Activity = Android.App.ActivityManager.MakeChild(host, spec.Content);
+            if (Context is Android.App.Activity h && h.State == Android.App.Activity.LifeState.Resumed)
+            {
+                before?.PerformPause();
+                Android.App.ActivityManager.ResumeChild(spec.Activity);
+            }
             TabChanged?.Invoke(this, new TabChangeEventArgs(spec.Tag));
         }
+
+        /// <summary>The activity of the tab shown (null before the first tab).</summary>
+        public Android.App.Activity CurrentActivity => CurrentTab >= 0 ? tabs[CurrentTab].Activity : null;
 
         public partial class TabChangeEventArgs : EventArgs
         {
@@ -244,16 +254,37 @@ namespace Android.App
 
     public static partial class ActivityManager
     {
-        /// <summary>Starts the activity of intent as a child of host (a tab's content): it is created and
-        /// resumed alongside the host and is not put on the stack.</summary>
-        internal static Activity StartChild(Activity host, Intent intent)
+        /// <summary>Makes the activity of intent as a child of host (a tab's content): created only, not put on the stack.</summary>
+        internal static Activity MakeChild(Activity host, Intent intent)
         {
             var a = (Activity)Activator.CreateInstance(intent.Component.Type);
             a.Intent = intent;
             a.PerformCreate(null);
-            a.PerformStart();
-            a.PerformResume();
             return a;
+        }
+
+        internal static void ResumeChild(Activity a)
+        {
+            if (a == null || a.State == Activity.LifeState.Resumed) return;
+            if (a.State == Activity.LifeState.Created) a.PerformStart();
+            else a.PerformRestartIfStopped();
+            a.PerformResume();
+        }
+    }
+
+    /// <summary>A tab activity passes its lifecycle on to the activity of the tab shown.</summary>
+    public partial class TabActivity
+    {
+        protected override void OnResume()
+        {
+            base.OnResume();
+            ActivityManager.ResumeChild(TabHost.CurrentActivity);
+        }
+
+        protected override void OnPause()
+        {
+            base.OnPause();
+            TabHost.CurrentActivity?.PerformPause();
         }
     }
 }
@@ -419,6 +450,34 @@ namespace Android.StandIn
                     yield return (IdOf(((string)f.Attribute(android + "id") ?? "").Split('/').Last()), (string)f.Attribute(android + "name"));
                 yield break;
             }
+        }
+
+        /// <summary>Makes the views a layout declares (Resources/layout/NAME.xml) below root, with their ids, texts
+        /// and nesting, as the inflater would; fragments are left to the fragment manager. False when the app has no such file.</summary>
+        public static bool Inflate(int layoutRes, Android.Views.ViewGroup root)
+        {
+            var name = NameOf("Layout", layoutRes);
+            var file = name == null ? null : Roots().Select(r => Path.Combine(r, "layout", name + ".xml")).FirstOrDefault(File.Exists);
+            if (file == null) return false;
+            XNamespace android = "http://schemas.android.com/apk/res/android";
+            void add(XElement e, Android.Views.ViewGroup parent)
+            {
+                foreach (var c in e.Elements())
+                {
+                    if (c.Name.LocalName == "fragment") continue;
+                    var type = FindViewType(c.Name.LocalName) ?? typeof(Android.Widget.FrameLayout);
+                    var v = Android.Views.ViewFactory.Make(type, root.Context);
+                    var idRef = (string)c.Attribute(android + "id");
+                    if (idRef != null) v.Id = int.TryParse(idRef, out var n) ? n : IdOf(idRef.Split('/').Last());
+                    var text = (string)c.Attribute(android + "text");
+                    if (text != null && v is Android.Widget.TextView tv)
+                        tv.Text = text.StartsWith("@string/") && Values().TryGetValue(("string", text.Substring(8)), out var t) ? (string)t : text;
+                    parent.AddView(v);
+                    if (v is Android.Views.ViewGroup g) add(c, g);
+                }
+            }
+            add(XDocument.Load(file).Root, root);
+            return true;
         }
 
         static Dictionary<int, Type> viewTypes;

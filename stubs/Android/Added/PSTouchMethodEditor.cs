@@ -113,3 +113,82 @@ namespace Android.Text
         }
     }
 }
+
+namespace Android.StandIn
+{
+    using System;
+    using System.Collections.Generic;
+    using System.IO;
+    using System.Linq;
+    using System.Reflection;
+    using System.Xml.Linq;
+
+    public static partial class AppResources
+    {
+        /// <summary>
+        /// Builds the views of the app's Resources/layout/NAME.xml (the layout with this id) under root, nested as the
+        /// file nests them: element name gives the view type (Android.Widget/Views/Webkit or a full class name),
+        /// android:id the id, android:text, android:visibility and android:orientation their values. Fragments are
+        /// left to the activity. Does nothing when the app has no such file.
+        /// </summary>
+        public static void InflateLayout(ViewGroup root, int layoutRes)
+        {
+            var name = NameOf("Layout", layoutRes);
+            if (name == null) return;
+            foreach (var dir in Roots())
+            {
+                var file = Path.Combine(dir, "layout", name + ".xml");
+                if (!File.Exists(file)) continue;
+                var view = MakeView(XDocument.Load(file).Root, root.Context);
+                if (view != null) root.AddView(view);
+                return;
+            }
+        }
+
+        static readonly XNamespace AndroidNs = "http://schemas.android.com/apk/res/android";
+        static Dictionary<string, int> layoutIds;
+
+        static View MakeView(XElement e, Context context)
+        {
+            if (e.Name.LocalName == "fragment") return null;
+            var type = FindViewType(e.Name.LocalName);
+            if (type == null || !typeof(View).IsAssignableFrom(type)) return null;
+            var view = ViewFactory.Make(type, context);
+            var idRef = (string)e.Attribute(AndroidNs + "id");
+            if (idRef != null) view.Id = int.TryParse(idRef, out var n) ? n : LayoutId(idRef.Split('/').Last());
+            if (view is Android.Widget.TextView text && (string)e.Attribute(AndroidNs + "text") is string s) text.Text = s;
+            switch ((string)e.Attribute(AndroidNs + "visibility"))
+            {
+                case "gone": view.Visibility = ViewStates.Gone; break;
+                case "invisible": view.Visibility = ViewStates.Invisible; break;
+            }
+            if (view is Android.Widget.LinearLayout linear && (string)e.Attribute(AndroidNs + "orientation") == "vertical")
+                linear.Orientation = Android.Widget.Orientation.Vertical;
+            if (view is ViewGroup group)
+                foreach (var child in e.Elements())
+                    if (MakeView(child, context) is View c) group.AddView(c);
+            return view;
+        }
+
+        /// <summary>The app's Resource.Id value of name (0 when it has none), read once from the loaded Resource classes.</summary>
+        static int LayoutId(string name)
+        {
+            lock (AndroidNs)
+            {
+                if (layoutIds == null)
+                {
+                    layoutIds = new Dictionary<string, int>();
+                    foreach (var asm in AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic))
+                    {
+                        Type[] types;
+                        try { types = asm.GetTypes(); } catch (ReflectionTypeLoadException x) { types = x.Types.Where(t => t != null).ToArray(); }
+                        foreach (var t in types.Where(t => t.Name == "Id" && t.DeclaringType?.Name == "Resource"))
+                            foreach (var f in t.GetFields(BindingFlags.Public | BindingFlags.Static).Where(f => f.FieldType == typeof(int)))
+                                layoutIds.TryAdd(f.Name, (int)f.GetValue(null));
+                    }
+                }
+                return layoutIds.TryGetValue(name, out var id) ? id : 0;
+            }
+        }
+    }
+}
