@@ -13,8 +13,8 @@ using CalnoRen;
 using CalnoRen.Comm;
 using CalnoRen.Devices;
 using CalnoRen.CalbeNia.Utils;
-using CalnoRen.Method;
-using CalnoRen.MethodScript;
+using static CalnoRen.Method;
+using static CalnoRen.MethodScript;
 using Timer = System.Timers.Timer;
 
 namespace com.calnoren.pstouch {
@@ -473,12 +473,12 @@ namespace com.calnoren.pstouch {
                         PGStatModesSpinner.SetSelection(Array.IndexOf(modesKeys, (int) PGStatModes.Bipotentiostat));
 
                         int[] channelsKeys = AppSession.PGStatChannelsDic.Keys.Select(k => k).ToArray();
-                        PotentiostatChannelsSpinner.SetSelection(Array.IndexOf(channelsKeys, (int) PotentionstatChannels.Channel_B));
+                        PotentiostatChannelsSpinner.SetSelection(Array.IndexOf(channelsKeys, (int) PotentionstatChannels.Ch1));
                     }
                     // Set BiPot manual mode
                     EnumCalnoRenBipotMode bipotMode = RadioManualOffSetPotential.Checked
-                        ? EnumCalnoRenBipotMode.ManualSetOffset
-                        : EnumCalnoRenBipotMode.ManualSetPotential;
+                        ? EnumCalnoRenBipotMode.offset
+                        : EnumCalnoRenBipotMode.constant;
                     // SetBipotMode sends only while the device reports bipot on, which the command
                     // above ensures.
                     await SetBipotMode(bipotMode);
@@ -512,7 +512,7 @@ namespace com.calnoren.pstouch {
         }
 
         private async void OnRadioGrpBiPotModeChanged(object sender, RadioGroup.CheckedChangeEventArgs e) {
-            var bipotMode = e.CheckedId == RadioManualOffSetPotential.Id ? EnumCalnoRenBipotMode.ManualSetOffset : EnumCalnoRenBipotMode.ManualSetPotential;
+            var bipotMode = e.CheckedId == RadioManualOffSetPotential.Id ? EnumCalnoRenBipotMode.offset : EnumCalnoRenBipotMode.constant;
 
             // Saved so ShowHideManualBiPotSettings can restore the radio choice on the next visit.
             AppSession.LastSetBiPotModeIsOffset = e.CheckedId == RadioManualOffSetPotential.Id;

@@ -568,11 +568,11 @@ namespace com.calnoren.pstouch
             }
 
             // Image Scan, not part of supported measurement methods
-            CapabSupportedMethods.Add((int)AppSession.TechniqueIds.ImageScan);
+            CapabSupportedMethods.Add((int)AppSession.TechniqueIds.OpenCircuitPotentiometry);
 
             if (AppSession.Capabilities.SupportsOfflineMeasurements)
             {
-                CapabSupportedMethods.Add((int)AppSession.TechniqueIds.Offline);
+                CapabSupportedMethods.Add((int)AppSession.TechniqueIds.FastCyclicVoltammetry);
             }
             // SupportedTechniques is built from this list, and the comparisons below are done
             // index by index. Both lists must therefore be sorted in the same way, or an equal set

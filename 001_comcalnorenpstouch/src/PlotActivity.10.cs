@@ -55,7 +55,7 @@ namespace com.calnoren.pstouch
                 DrawPeakBaseLineOriginPointSelectedIndex = AppSession.CurvesGeneratorSessionManager.PeakAdapter.SelectedPeak.Peak.LeftIndex == this.PeakPointEditPointSelectedIndex ? AppSession.CurvesGeneratorSessionManager.PeakAdapter.SelectedPeak.Peak.RightIndex : AppSession.CurvesGeneratorSessionManager.PeakAdapter.SelectedPeak.Peak.LeftIndex;
                 // Forces the next tap to select a point on the selected curve, which raises
                 // CurvePointSelected and lets CurvesGeneratorOnCurvePointSelected finish the move.
-                AppSession.CurvesGeneratorSessionManager.SelectCurvePointOrLineAdapter.ForceSelectPointOnSelectedCurve = true;
+                ((SelectCurvePointOrLineAndroidAdapter<CurvesGeneratorAndroidUIAdapter>)AppSession.CurvesGeneratorSessionManager.SelectCurvePointOrLineAdapter).ForceSelectPointOnSelectedCurve = true;
                 Toast.MakeText(this, "Select a new point to redraw the peak baseline", ToastLength.Short).Show();
             }
         }
@@ -90,9 +90,9 @@ namespace com.calnoren.pstouch
                 AppSession.CurvesGeneratorSessionManager.CurvePointLabelAdapter.RemoveAllCurvePointLabels();
                 // Anchor labels are switched off before the labels are rebuilt, otherwise
                 // DrawPeakAndLevelLabels would draw them again.
-                AppSession.CurvesGeneratorSessionManager.PeakAdapter.AnchorMarkerLeftAddLabel = false;
-                AppSession.CurvesGeneratorSessionManager.PeakAdapter.AnchorMarkerRightAddLabel = false;
-                AppSession.CurvesGeneratorSessionManager.PeakAdapter.RemoveAllPeakLabels();
+                ((PeakAndroidAdapter<PlotActivity>)(object)AppSession.CurvesGeneratorSessionManager.PeakAdapter).AnchorMarkerLeftAddLabel = false;
+                ((PeakAndroidAdapter<PlotActivity>)(object)AppSession.CurvesGeneratorSessionManager.PeakAdapter).AnchorMarkerRightAddLabel = false;
+                ((PeakAndroidAdapter<PlotActivity>)(object)AppSession.CurvesGeneratorSessionManager.PeakAdapter).RemoveAllPeakLabels();
                 AppSession.CurvesGeneratorSessionManager.PeakAdapter.DrawPeakAndLevelLabels();
             }
         }

@@ -108,7 +108,7 @@ namespace com.calnoren.pstouch
 
             AppSession.CurvesGeneratorSessionManager.PeakAdapter.PeakLabelSelected += CurvesGeneratorOnPeakLabelSelected;
             AppSession.CurvesGeneratorSessionManager.PeakAdapter.PeakLabelDeselected += CurvesGeneratorOnPeakLabelDeselected;
-            AppSession.CurvesGeneratorSessionManager.PeakAdapter.PeakAnchorSelected += CurvesGeneratorOnPeakAnchorSelected;
+            ((PeakAndroidAdapter<PlotActivity>)(object)AppSession.CurvesGeneratorSessionManager.PeakAdapter).PeakAnchorSelected += CurvesGeneratorOnPeakAnchorSelected;
 
             TipsMenu = FindViewById<LinearLayout>(Resource.Id.tips_menu);
             if (AppSession.Settings.HideTips)

@@ -288,9 +288,9 @@ namespace com.calnoren.pstouch
             }
             set
             {
-                RadioMux8.Checked = value == MuxModel.Mux8;
-                RadioMux16.Checked = value == MuxModel.Mux16;
-                RadioMux8R2.Checked = value == MuxModel.Mux8R2;
+                RadioMux8.Checked = value == MuxModel.MUX8;
+                RadioMux16.Checked = value == MuxModel.MUX16;
+                RadioMux8R2.Checked = value == MuxModel.MUX8R2;
             }
         }
 
@@ -299,11 +299,11 @@ namespace com.calnoren.pstouch
             int id = e.CheckedId;
             if (id == RadioBtnDisconnectWE.Id)
             {
-                Mux8R2Settings.UnselWE = MuxSettings.UnselWESetting.UnselWESetting_Disconnect;
+                Mux8R2Settings.UnselWE = MuxSettings.UnselWESetting.FLOAT;
             }
             else if(id == RadioBtnWEtoGND.Id)
             {
-               Mux8R2Settings.UnselWE = MuxSettings.UnselWESetting.UnselWESetting_RWGND;
+               Mux8R2Settings.UnselWE = MuxSettings.UnselWESetting.GND;
             }
 
         }
@@ -339,19 +339,19 @@ namespace com.calnoren.pstouch
             MuxModel muxModel = GetSelectedMuxModel();
             switch (muxModel)
             {
-                case MuxModel.Mux8:
+                case MuxModel.MUX8:
                     {
                         AppSession.Settings.MultiplexerChannels = 8;
                         break;
                     }
 
-                case MuxModel.Mux16:
+                case MuxModel.MUX16:
                     {
                         AppSession.Settings.MultiplexerChannels = 16;
                         break;
                     }
 
-                case MuxModel.Mux8R2:
+                case MuxModel.MUX8R2:
                     {
                         // With a connected device the channel count comes from the instrument's
                         // mux info; offline it defaults to 8.
@@ -373,7 +373,7 @@ namespace com.calnoren.pstouch
 
             // Only Mux8R2 has default connection settings, so its panel is hidden for the other
             // models.
-            if(muxModel == MuxModel.Mux8R2)
+            if(muxModel == MuxModel.MUX8R2)
             {
                 Mux8R2DefaultSettingsUI.Visibility = ViewStates.Visible;
                 // Reload from stored settings so that edits made without leaving the screen are
@@ -395,10 +395,10 @@ namespace com.calnoren.pstouch
 
             switch (muxSettings.UnselWE)
             {
-                case MuxSettings.UnselWESetting.UnselWESetting_Disconnect:
+                case MuxSettings.UnselWESetting.FLOAT:
                     RadioBtnDisconnectWE.Checked = true;
                     break;
-                case MuxSettings.UnselWESetting.UnselWESetting_RWGND:
+                case MuxSettings.UnselWESetting.GND:
                     RadioBtnWEtoGND.Checked = true;
                     break;
             }
@@ -408,9 +408,9 @@ namespace com.calnoren.pstouch
         {
             // When neither Mux8 nor Mux16 is checked, including when no button is checked, this
             // returns Mux8R2.
-            return RadioMux8.Checked ? MuxModel.Mux8 :
-                   RadioMux16.Checked ? MuxModel. Mux16 :
-                  MuxModel.Mux8R2;
+            return RadioMux8.Checked ? MuxModel.MUX8 :
+                   RadioMux16.Checked ? MuxModel. MUX16 :
+                  MuxModel.MUX8R2;
         }
 
         private void OnCheckedChangeAnalytics(object sender, CompoundButton.CheckedChangeEventArgs checkedChangeEventArgs)
@@ -447,7 +447,7 @@ namespace com.calnoren.pstouch
                 EnableMux8R2DefaultUI(true);
 
                 // Re-enabling shows the Mux8R2 panel only when that model is selected.
-                Mux8R2DefaultSettingsUI.Visibility = (GetSelectedMuxModel() == MuxModel.Mux8R2) ? ViewStates.Visible : ViewStates.Gone;
+                Mux8R2DefaultSettingsUI.Visibility = (GetSelectedMuxModel() == MuxModel.MUX8R2) ? ViewStates.Visible : ViewStates.Gone;
             }
             else
             {

@@ -102,18 +102,22 @@ namespace CalnoRen.Plot.Tests
         }
 
         [Fact]
-        public void A_tap_near_a_point_selects_it_and_shows_its_label()
+        public void A_tap_near_a_point_selects_that_point_and_its_curve_and_shows_the_point_label()
         {
             using var host = new PlotHost();
-            double[] e = { 0, 0.1, 0.2, 0.3, 0.4 }, i = { 1, 2, 3, 2, 1 };
-            var (m, _, _, _) = PlotHost.Sweep("scan", e, i);
-            host.Session.AddMeasurement(m, noPeaks: true);
+            double[] e = { 0, 0.1, 0.2, 0.3, 0.4 };
+            var (m1, _, _, _) = PlotHost.Sweep("one", e, new double[] { 1, 2, 3, 2, 1 });
+            var (m2, _, _, _) = PlotHost.Sweep("two", e, new double[] { 2, 3, 4, 3, 2 });
+            host.Session.AddMeasurement(m1, noPeaks: true);
+            host.Session.AddMeasurement(m2, noPeaks: true);
             host.Settle();
-            var c = host.Plot.CurvesAndSettings.Single();
+            var first = host.Plot.CurvesAndSettings[0];
+            Assert.NotSame(first, host.Plot.SelectedCurve);
 
-            var p = host.Expected(c, 0.1, 2);
+            var p = host.Expected(first, 0.1, 2);
             host.Tap(p.X + 3, p.Y - 2);
 
+            Assert.Same(first, host.Plot.SelectedCurve);
             Assert.Equal(1, host.Plot.SelectCurvePointOrLineAdapter.PointSelectedIndex);
             Assert.Contains(host.LabelTexts(), t => t.StartsWith("Point: 2"));
         }

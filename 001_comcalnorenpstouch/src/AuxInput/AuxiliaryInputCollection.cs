@@ -91,7 +91,7 @@ namespace com.calnoren.pstouch.AuxInput
 			_items.RemoveAt(index);
 		}
 
-		public IEnumerator GetEnumerator()
+		public IEnumerator<AuxiliaryInputType> GetEnumerator()
 		{
 			return _items.GetEnumerator();
 		}

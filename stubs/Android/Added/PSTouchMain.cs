@@ -452,61 +452,6 @@ namespace Android.StandIn
             }
         }
 
-        /// <summary>Makes the views a layout declares (Resources/layout/NAME.xml) below root, with their ids, texts
-        /// and nesting, as the inflater would; fragments are left to the fragment manager. False when the app has no such file.</summary>
-        public static bool Inflate(int layoutRes, Android.Views.ViewGroup root)
-        {
-            var name = NameOf("Layout", layoutRes);
-            var file = name == null ? null : Roots().Select(r => Path.Combine(r, "layout", name + ".xml")).FirstOrDefault(File.Exists);
-            if (file == null) return false;
-            XNamespace android = "http://schemas.android.com/apk/res/android";
-            void add(XElement e, Android.Views.ViewGroup parent)
-            {
-                foreach (var c in e.Elements())
-                {
-                    if (c.Name.LocalName == "fragment") continue;
-                    var type = FindViewType(c.Name.LocalName) ?? typeof(Android.Widget.FrameLayout);
-                    var v = Android.Views.ViewFactory.Make(type, root.Context);
-                    var idRef = (string)c.Attribute(android + "id");
-                    if (idRef != null) v.Id = int.TryParse(idRef, out var n) ? n : IdOf(idRef.Split('/').Last());
-                    var text = (string)c.Attribute(android + "text");
-                    if (text != null && v is Android.Widget.TextView tv)
-                        tv.Text = text.StartsWith("@string/") && Values().TryGetValue(("string", text.Substring(8)), out var t) ? (string)t : text;
-                    parent.AddView(v);
-                    if (v is Android.Views.ViewGroup g) add(c, g);
-                }
-            }
-            add(XDocument.Load(file).Root, root);
-            return true;
-        }
-
-        static Dictionary<int, Type> viewTypes;
-
-        /// <summary>The view type the app's layouts (Resources/layout/*.xml) give to id (android:id="@+id/NAME" or a
-        /// number), for a view the code asks for without its type; null when no layout names it.</summary>
-        public static Type ViewTypeOf(int id)
-        {
-            lock (gate)
-            {
-                if (viewTypes == null)
-                {
-                    viewTypes = new Dictionary<int, Type>();
-                    XNamespace android = "http://schemas.android.com/apk/res/android";
-                    foreach (var dir in Roots().Select(r => Path.Combine(r, "layout")).Where(Directory.Exists))
-                        foreach (var file in Directory.GetFiles(dir, "*.xml"))
-                            foreach (var e in XDocument.Load(file).Descendants())
-                            {
-                                var idRef = (string)e.Attribute(android + "id");
-                                if (idRef == null || e.Name.LocalName == "fragment") continue;
-                                var key = int.TryParse(idRef, out var n) ? n : IdOf(idRef.Split('/').Last());
-                                var type = FindViewType(e.Name.LocalName);
-                                if (key != 0 && type != null) viewTypes[key] = type;
-                            }
-                }
-                return viewTypes.TryGetValue(id, out var t) ? t : null;
-            }
-        }
-
         static Type FindViewType(string name)
         {
             var names = name.Contains('.') ? new[] { name } : new[] { "Android.Widget." + name, "Android.Views." + name, "Android.Webkit." + name };

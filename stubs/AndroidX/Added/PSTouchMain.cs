@@ -12,7 +12,6 @@ namespace AndroidX.Fragment.App
         public override void SetContentView(int layoutResID)
         {
             base.SetContentView(layoutResID);
-            AppResources.Inflate(layoutResID, ContentRoot);
             foreach (var (id, className) in AppResources.FragmentsOf(layoutResID))
             {
                 var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(className)).FirstOrDefault(t => t != null)
