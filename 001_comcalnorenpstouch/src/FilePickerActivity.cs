@@ -89,7 +89,7 @@ namespace com.calnoren.pstouch
                 contents.Add(d.Name, d);
             foreach (var f in dir.GetFiles().Where(f => f.IsVisible() && (_allowedExtensions.Length == 0 || _allowedExtensions.Contains(f.Extension, StringComparer.OrdinalIgnoreCase))).OrderBy(f => f.Name))
                 contents.Add(f.Name, f);
-            _currentDirectory = dir.FullName;
+            _currentDirectory = Path.TrimEndingDirectorySeparator(dir.FullName);
             FindViewById<TextView>(Resource.Id.file_path).Text = _currentDirectory + "/";
             _adapter.AddDirectoryContents(contents);
         }

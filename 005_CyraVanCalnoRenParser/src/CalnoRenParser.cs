@@ -10,7 +10,6 @@ using Nexus.Core.Signals.Types.Base;
 using CalnoRen;
 using CalnoRen.Core.Simplified.Data;
 using CalnoRen.Data;
-using CalnoRen.Devices.FileIO;
 using CalnoRen.Windows;
 using Serilog;
 using System;

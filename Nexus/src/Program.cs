@@ -166,6 +166,10 @@ namespace Nexus
                             foreach (var value in values.Value)
                                 Console.WriteLine($"      value {value.Time:yyyy-MM-ddTHH:mm:ss.fff} {value.Value}");
                             break;
+                        case Sig0Dts<float?> values:
+                            foreach (var value in values.Value)
+                                Console.WriteLine($"      value {value.Time:yyyy-MM-ddTHH:mm:ss.fff} {value.Value}");
+                            break;
                     }
                 }
             }

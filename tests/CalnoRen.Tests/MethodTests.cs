@@ -73,13 +73,14 @@ public class MethodTests
         string path = Path.Combine(Path.GetTempPath(), "calnoren-" + Guid.NewGuid() + MethodFile2.Extension);
         try
         {
-            using (var writer = new StreamWriter(path))
-                MethodFile2.Serialize(lsv, writer);
+            using (var file = File.Create(path))
+                MethodFile2.Save(lsv, file, path, true, "tests");
 
             Method loaded;
             using (var reader = new StreamReader(path))
                 loaded = MethodFile.LoadAnyMethodFile(reader, path, false);
 
+            Assert.Equal(path, lsv.MethodFilename);
             var back = Assert.IsType<LinearSweep>(loaded);
             Assert.Equal(-0.4f, back.BeginPotential);
             Assert.Equal(0.6f, back.EndPotential);

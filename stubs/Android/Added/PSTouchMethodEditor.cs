@@ -128,7 +128,7 @@ namespace Android.StandIn
         /// <summary>
         /// Builds the views of the app's Resources/layout/NAME.xml (the layout with this id) under root, nested as the
         /// file nests them: element name gives the view type (Android.Widget/Views/Webkit or a full class name),
-        /// android:id the id, android:text, android:visibility and android:orientation their values. Fragments are
+        /// android:id the id, android:text, android:tag, android:visibility and android:orientation their values. Fragments are
         /// left to the activity. Does nothing when the app has no such file.
         /// </summary>
         public static void InflateLayout(ViewGroup root, int layoutRes)
@@ -157,6 +157,7 @@ namespace Android.StandIn
             var idRef = (string)e.Attribute(AndroidNs + "id");
             if (idRef != null) view.Id = int.TryParse(idRef, out var n) ? n : LayoutId(idRef.Split('/').Last());
             if (view is Android.Widget.TextView text && (string)e.Attribute(AndroidNs + "text") is string s) text.Text = s;
+            if ((string)e.Attribute(AndroidNs + "tag") is string tag) view.Tag = new Java.Lang.String(tag);
             switch ((string)e.Attribute(AndroidNs + "visibility"))
             {
                 case "gone": view.Visibility = ViewStates.Gone; break;

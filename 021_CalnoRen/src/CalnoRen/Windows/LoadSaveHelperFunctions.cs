@@ -443,7 +443,7 @@ namespace CalnoRen.Windows
         /// <summary>
         /// Load a session data file
         /// </summary>
-        public static SessionManager LoadSessionFile(string filepath)
+        public static SessionManager LoadSessionFile(string filepath, bool showdialog = false)
         {
             SessionManager sm = new SessionManager();
             // Unicode here must match the encoding used by SaveSessionFile.

@@ -1,0 +1,123 @@
+using System;
+using System.Linq;
+using Android.StandIn;
+using Android.Views;
+using CalnoRen;
+using CalnoRen.Data;
+using CalnoRen.Plottables;
+using CalnoRen.Units;
+using com.calnoren.pstouch;
+
+namespace PSTouch.Tests
+{
+    /// <summary>Curves and EIS data as a measurement leaves them in the session (020's own Measurement/Curve).</summary>
+    internal static class PlotData
+    {
+        public static (Measurement, Curve, DataArray, DataArray) Sweep(string title, Method method, double[] e, double[] i)
+        {
+            var x = new DataArray("E", new Volt(), DataArrayType.Potential);
+            var y = new DataArray("i", new MicroAmpere(), DataArrayType.Current);
+            var curve = new Curve(x, y, title, false);
+            AddPoints(x, y, e, i);
+            var m = new Measurement(method) { Title = title };
+            m.AddCurves(new[] { curve });
+            return (m, curve, x, y);
+        }
+
+        /// <summary>What a running measurement does with each package of points: append them, then announce them.</summary>
+        public static void AddPoints(DataArray x, DataArray y, double[] e, double[] i)
+        {
+            x.AddRange(e);
+            y.AddRange(i);
+            x.OnNewDataAdded(e.Length);
+            y.OnNewDataAdded(i.Length);
+        }
+
+        /// <summary>A potential scan from 0 to 1 V with a peak of the given height at 0.5 V on a 1 µA baseline.</summary>
+        public static (double[] e, double[] i) Peak(double height)
+        {
+            double[] e = Enumerable.Range(0, 41).Select(k => k * 0.025).ToArray();
+            return (e, e.Select(v => 1 + height * Math.Exp(-Math.Pow((v - 0.5) / 0.08, 2))).ToArray());
+        }
+
+        public static void Add(Measurement m) => MainThread.Invoke(() => AppSession.SessionManager.AddMeasurement(m, noPeaks: true));
+    }
+
+    /// <summary>The plot screen's jobs (001-C), through MainActivity as the host starts it.</summary>
+    public class PlotTests : AppTest
+    {
+        [Fact]
+        public void A_measured_curve_grows_on_the_plot_and_a_second_measurement_overlays_it()
+        {
+            var (m1, _, x, y) = PlotData.Sweep("scan 1", new CalnoRen.Techniques.LinearSweep(), new[] { 0.0, 0.1, 0.2 }, new[] { 1.0, 2.0, 3.0 });
+            PlotData.Add(m1);
+            WaitUntil(() => AppSession.PlotActivity.CurvesAndRows.Count == 1);
+
+            PlotData.AddPoints(x, y, new[] { 0.3, 0.4, 0.9 }, new[] { 4.0, 5.0, 9.0 });
+            WaitUntil(() => AppSession.CurvesGeneratorSessionManager.XAxisBottom.Max2 >= 0.9 && AppSession.CurvesGeneratorSessionManager.YAxisLeft.Max2 >= 9);
+
+            var (m2, _, _, _) = PlotData.Sweep("scan 2", new CalnoRen.Techniques.LinearSweep(), new[] { 0.0, 0.5 }, new[] { 2.0, 4.0 });
+            PlotData.Add(m2);
+            WaitUntil(() => AppSession.PlotActivity.CurvesAndRows.Count == 2);
+            Assert.Equal(new[] { "scan 1", "scan 2" }, MainThread.Invoke(() => AppSession.PlotActivity.CurvesAndRows.Values.Select(r => r.Item2.Text).ToArray()));
+            NoCrash();
+        }
+
+        [Fact]
+        public void Peaks_are_detected_and_a_manual_baseline_between_two_picked_points_adds_a_peak()
+        {
+            var (e, i) = PlotData.Peak(4);
+            var (m, curve, _, _) = PlotData.Sweep("scan", new CalnoRen.Techniques.LinearSweep(), e, i);
+            PlotData.Add(m);
+            WaitUntil(() => AppSession.CurvesGeneratorSessionManager.CurvesAndSettings.Count == 1);
+
+            App.Tap("btn_peaks");
+            Assert.True(AppSession.PlotActivity.PeakMenuVisible);
+            App.Tap("btn_detect_peaks");
+            WaitUntil(() => curve.Peaks != null && curve.Peaks.nPeaks == 1);
+            Assert.Equal(0.5, curve.Peaks[0].PeakX, 2);
+            App.Tap("btn_peaks");   // closes the peak menu
+
+            // A tap on the curve selects a point (the plot's point adapter), the point menu offers the baseline.
+            var adapter = AppSession.CurvesGeneratorSessionManager.SelectCurvePointOrLineAdapter;
+            var cws = AppSession.CurvesGeneratorSessionManager.CurvesAndSettings[0];
+            MainThread.Invoke(() => adapter.SelectPoint(4, cws));
+            AppHost.Idle();
+            App.Tap("btn_draw_peak_base_line");
+            WaitFor("Select a second point to draw a peak baseline.");
+            MainThread.Invoke(() => adapter.SelectPoint(36, cws));
+            WaitUntil(() => curve.Peaks.nPeaks == 2);
+            var manual = curve.Peaks[1];
+            Assert.Equal((e[4], e[36]), (Math.Round(manual.LeftX, 6), Math.Round(manual.RightX, 6)));
+            NoCrash();
+        }
+
+        [Fact]
+        public void EIS_data_offers_the_plot_modes_and_the_picked_mode_is_plotted()
+        {
+            var method = new CalnoRen.Techniques.ImpedimetricMethod();
+            var eis = new EISData(method, "aux", new Volt());
+            double[] f = { 10000, 1000, 100, 10, 1 }, zRe = { 100, 110, 150, 250, 400 }, zIm = { -5, -20, -80, -150, -200 };
+            for (int k = 0; k < f.Length; k++)
+                eis.AddRow(0, k, new VoltageReading(0, CalnoRen.Comm.ReadingStatus.OK), f[k], new CurrentReading(CalnoRen.Comm.ReadingStatus.OK), new CurrentReading(CalnoRen.Comm.ReadingStatus.OK), zRe[k], zIm[k], 0);
+            var m = new Measurement(method) { Title = "eis" };
+            m.AddEISdata(eis);
+            PlotData.Add(m);
+            WaitUntil(() => App.Find("btn_plot_modes").Visibility == ViewStates.Visible);
+            Assert.NotEqual(ViewStates.Visible, App.Find("btn_peaks").Visibility);
+
+            App.Tap("btn_plot_modes");
+            Assert.True(AppSession.PlotActivity.EISPlotModesMenuVisible);
+            App.Tap("btn_plot_mode_LogZPhasevsLogF");
+            WaitUntil(() => AppSession.CurvesGeneratorSessionManager.EISPlotMode == EISPlotModes.LogZPhasevsLogF);
+            Assert.False(AppSession.PlotActivity.EISPlotModesMenuVisible);
+            Assert.True(AppSession.CurvesGeneratorSessionManager.DrawSecondaryYAxis);
+
+            App.Tap("btn_plot_modes");
+            App.Tap("btn_plot_mode_ZvsZ");
+            WaitUntil(() => AppSession.CurvesGeneratorSessionManager.EISPlotMode == EISPlotModes.ZvsZ);
+            Assert.IsType<RealImpedanceUnit>(AppSession.CurvesGeneratorSessionManager.XAxisBottom.Unit2);
+            NoCrash();
+        }
+    }
+}
