@@ -712,7 +712,7 @@ namespace com.calnoren.pstouch
                 TechniqueArrayAdapter = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, GetSupportedTechniqueNames());
                 TechniqueArrayAdapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
 
-                TechniqueSpinner = (Spinner)FindViewById(Resource.Id.spinnerTechniqueMethods);
+                TechniqueSpinner = (Spinner)FindViewById(Resource.Id.TechniqueSettingsSelectTechnique);
                 // Set before assigning the adapter so the selection it raises is swallowed by
                 // OnTechniqueSelected: the technique keeps its current method instead of being
                 // rebuilt with defaults. OnTechniqueSelected clears the flag again on that first

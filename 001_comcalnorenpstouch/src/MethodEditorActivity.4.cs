@@ -191,8 +191,8 @@ namespace com.calnoren.pstouch
                     FindViewById<EditText>(Resource.Id.editTextStandbyTime).Text = AppSession.MethodForEditor.StandbyTime.ToString(CultureInfo.InvariantCulture);
                 }
 
-                ((TextView)FindViewById(Resource.Id.EditTextPeakMinWidth)).Text = AppSession.MethodForEditor.MinPeakWidth.ToString(CultureInfo.InvariantCulture);
-                ((TextView)FindViewById(Resource.Id.EditTextPeakMinHeight)).Text = AppSession.MethodForEditor.MinPeakHeight.ToString(CultureInfo.InvariantCulture);
+                ((TextView)FindViewById(Resource.Id.PeakDetect_level_width)).Text = AppSession.MethodForEditor.MinPeakWidth.ToString(CultureInfo.InvariantCulture);
+                ((TextView)FindViewById(Resource.Id.PeakDetect_level_height)).Text = AppSession.MethodForEditor.MinPeakHeight.ToString(CultureInfo.InvariantCulture);
 
                 ((TextView)FindViewById(Resource.Id.TextView_XAxis)).Text = DataArray.GetDefaultUnit(AppSession.MethodForEditor.DefaultXAxis).ToString();
                 ((TextView)FindViewById(Resource.Id.TextView_YAxis)).Text = DataArray.GetDefaultUnit(AppSession.MethodForEditor.DefaultYAxis).ToString();
@@ -234,7 +234,7 @@ namespace com.calnoren.pstouch
                     SupportedBiPotRanges = AppSession.Capabilities.SupportedBipotRanges;
                     ArrayAdapter<string> adapterBiPotRange = new ArrayAdapter<string>(this, Android.Resource.Layout.SimpleSpinnerItem, GetSupportedRangeNames(SupportedBiPotRanges));
                     adapterBiPotRange.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
-                    Spinner bipotCrSpinner = (Spinner)FindViewById(Resource.Id.spinner_BiPotCR);
+                    Spinner bipotCrSpinner = (Spinner)FindViewById(Resource.Id.TechniqueSetttingsBiPotCRSpinner);
                     bipotCrSpinner.Adapter = adapterBiPotRange;
 
                     for (int i = 0; i < SupportedBiPotRanges.Count; i++)

@@ -247,7 +247,7 @@ namespace com.calnoren.pstouch
                 m.MuxSett.ConnectCERE = FindViewById<CheckBox>(Resource.Id.checkbox_ce_ce_re).Checked;
                 m.MuxSett.CommonCERE = FindViewById<CheckBox>(Resource.Id.checkbox_common_ce_re).Checked;
                 
-                var spinnerOffsetPotentialRange = (Spinner)FindViewById(Resource.Id.spinner_offset_biPot);
+                var spinnerOffsetPotentialRange = (Spinner)FindViewById(Resource.Id.TechniqueSetttingsBiPotCRSpinner);
                 // The spinner position is used directly as an index into SupportedBiPotRanges, so
                 // the spinner items must match that list one to one and in the same order.
                 m.BiPotCR = SupportedBiPotRanges[spinnerOffsetPotentialRange.SelectedItemPosition];

@@ -88,10 +88,10 @@ namespace com.calnoren.pstouch
 		LinearLayout CurveContainerBtnHolder;
 		/// <summary>
 		/// One row layout and its text per curve; keys are unique, so a curve can have only one
-		/// row. It has no initializer and stays null until assigned.
+		/// row.
 		/// </summary>
-		public Dictionary<CurveWithSettings, Tuple<LinearLayout,TextView>> CurvesAndRows;
-        Dictionary<CurveWithSettings, LinearLayout> CurveIcons;
+		public Dictionary<CurveWithSettings, Tuple<LinearLayout,TextView>> CurvesAndRows = new Dictionary<CurveWithSettings, Tuple<LinearLayout, TextView>>();
+        Dictionary<CurveWithSettings, LinearLayout> CurveIcons = new Dictionary<CurveWithSettings, LinearLayout>();
         int CurvesContainerExpandedWidth = 0;
         PointF LastTouchLocation = new PointF(0f,0f);
 		bool IsDrag = false;

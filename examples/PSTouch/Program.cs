@@ -11,7 +11,16 @@ namespace PSTouchHost
         public static int Main(string[] args)
         {
             using var host = new AppHost(args.Length > 0 ? args[0] : null);
-            host.Start();
+            try
+            {
+                host.Start();
+            }
+            catch (Exception e)
+            {
+                // the app stopped while starting, as Android would report it
+                Console.WriteLine("PSTouch has stopped: " + e);
+                return 1;
+            }
             Console.WriteLine(host.Screen());
             string line;
             while ((line = Console.ReadLine()) != null)

@@ -17,7 +17,7 @@ namespace Android.Content.Res
 
     public partial class Resources : Java.Lang.Object
     {
-        internal static readonly Resources System = new Resources();
+        public static readonly Resources System = new Resources();
 
         public partial class NotFoundException : Java.Lang.RuntimeException
         {

@@ -252,6 +252,8 @@ namespace Android.Views
         public virtual void AddView(View child, int index)
         {
             if (child.parent != null) throw new Java.Lang.IllegalStateException("The specified child already has a parent. You must call removeView() on the child's parent first.");
+            // As Android's generateDefaultLayoutParams when the child comes without any.
+            if (child.LayoutParameters == null) child.LayoutParameters = new MarginLayoutParams(LayoutParams.WrapContent, LayoutParams.WrapContent);
             lock (children) { if (index < 0 || index > children.Count) children.Add(child); else children.Insert(index, child); }
             child.parent = this;
         }

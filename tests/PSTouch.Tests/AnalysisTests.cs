@@ -1,6 +1,7 @@
 using Android.StandIn;
 using CalnoRen;
 using com.calnoren.pstouch;
+using PSTouchHost;
 
 namespace PSTouch.Tests
 {
@@ -26,7 +27,7 @@ namespace PSTouch.Tests
             foreach (var (title, type, height) in curves)
             {
                 var (e, i) = PlotData.Peak(height);
-                var (m, curve, _, _) = PlotData.Sweep(title, method, e, i);
+                var (m, curve, _, _) = PlotData.Measured(title, method, e, i);
                 PlotData.Add(m);
                 MainThread.Invoke(() => AppSession.SessionManager.SetCurveMeasType(type, curve));
             }

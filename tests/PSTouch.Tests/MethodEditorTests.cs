@@ -72,7 +72,7 @@ namespace PSTouch.Tests
             Type(Technique, "E vertex1", "");
             WaitFor("E vertex1 value is not a valid number.");
             Type(Technique, "E vertex1", "-1");
-            Assert.False(AppSession.MethodHasErrors);
+            Assert.False(AppSession.MethodHasErrors, App.Screen());
             Assert.Equal(-1f, ((CyclicVoltammetry)AppSession.MethodForEditor).Vtx1Potential);
             NoCrash();
         }
@@ -111,7 +111,7 @@ namespace PSTouch.Tests
             WaitFor("Number of scans value is not a valid number.");
             Type(Technique, "Number of scans", "3");
             Type(Technique, "Scan rate", "1e-2");
-            Assert.False(AppSession.MethodHasErrors);
+            Assert.False(AppSession.MethodHasErrors, App.Screen());
             Assert.Equal(3, ((CyclicVoltammetry)AppSession.MethodForEditor).nScans);
             Assert.Equal(0.01f, ((CyclicVoltammetry)AppSession.MethodForEditor).Scanrate);
         }

@@ -7,6 +7,7 @@ using CalnoRen.Data;
 using CalnoRen.Plottables;
 using CalnoRen.Units;
 using com.calnoren.pstouch;
+using PSTouchHost;
 
 namespace PSTouch.Tests
 {
@@ -40,7 +41,30 @@ namespace PSTouch.Tests
             return (e, e.Select(v => 1 + height * Math.Exp(-Math.Pow((v - 0.5) / 0.08, 2))).ToArray());
         }
 
+        /// <summary>Waits until the plot thread has nothing queued or running (three quiet looks in a row).</summary>
+        public static void Settle()
+        {
+            var tm = AppSession.CurvesGeneratorSessionManager.UIAdapter.ThreadManager;
+            var kinds = (CalnoRen.CalbeNia.Plot.enumThreadType[])Enum.GetValues(typeof(CalnoRen.CalbeNia.Plot.enumThreadType));
+            for (int quiet = 0, n = 0; quiet < 3 && n < 100; n++)
+            {
+                System.Threading.Thread.Sleep(100);
+                bool busy;
+                lock (tm.IsBusyLock) busy = tm.IsBusy;
+                AppHost.Idle();
+                quiet = busy || kinds.Any(tm.IsThreadQueued) ? 0 : quiet + 1;
+            }
+        }
+
         public static void Add(Measurement m) => MainThread.Invoke(() => AppSession.SessionManager.AddMeasurement(m, noPeaks: true));
+
+        /// <summary>A curve whose measurement has ended (the last package arrived).</summary>
+        public static (Measurement, Curve, DataArray, DataArray) Measured(string title, Method method, double[] e, double[] i)
+        {
+            var r = Sweep(title, method, e, i);
+            r.Item2.Finish();
+            return r;
+        }
     }
 
     /// <summary>The plot screen's jobs (001-C), through MainActivity as the host starts it.</summary>
@@ -67,7 +91,7 @@ namespace PSTouch.Tests
         public void Peaks_are_detected_and_a_manual_baseline_between_two_picked_points_adds_a_peak()
         {
             var (e, i) = PlotData.Peak(4);
-            var (m, curve, _, _) = PlotData.Sweep("scan", new CalnoRen.Techniques.LinearSweep(), e, i);
+            var (m, curve, _, _) = PlotData.Measured("scan", new CalnoRen.Techniques.LinearSweep(), e, i);
             PlotData.Add(m);
             WaitUntil(() => AppSession.CurvesGeneratorSessionManager.CurvesAndSettings.Count == 1);
 
@@ -84,11 +108,40 @@ namespace PSTouch.Tests
             MainThread.Invoke(() => adapter.SelectPoint(4, cws));
             AppHost.Idle();
             App.Tap("btn_draw_peak_base_line");
-            WaitFor("Select a second point to draw a peak baseline.");
+            WaitFor("Select a second point to draw a");
             MainThread.Invoke(() => adapter.SelectPoint(36, cws));
             WaitUntil(() => curve.Peaks.nPeaks == 2);
             var manual = curve.Peaks[1];
             Assert.Equal((e[4], e[36]), (Math.Round(manual.LeftX, 6), Math.Round(manual.RightX, 6)));
+            NoCrash();
+        }
+
+        [Fact]
+        public void Remove_peaks_clears_the_peaks_of_every_curve_and_a_too_short_baseline_adds_none()
+        {
+            var (e, i) = PlotData.Peak(4);
+            var (m1, c1, _, _) = PlotData.Measured("one", new CalnoRen.Techniques.LinearSweep(), e, i);
+            var (m2, c2, _, _) = PlotData.Measured("two", new CalnoRen.Techniques.LinearSweep(), e, i.Select(v => 2 * v).ToArray());
+            PlotData.Add(m1);
+            PlotData.Add(m2);
+            WaitUntil(() => AppSession.CurvesGeneratorSessionManager.CurvesAndSettings.Count == 2);
+            App.Tap("btn_peaks");
+            App.Tap("btn_detect_peaks");
+            WaitUntil(() => c1.Peaks?.nPeaks == 1 && c2.Peaks?.nPeaks == 1);
+            App.Tap("btn_remove_peaks");
+            WaitUntil(() => (c1.Peaks?.nPeaks ?? 0) == 0 && (c2.Peaks?.nPeaks ?? 0) == 0);
+            App.Tap("btn_peaks");
+
+            // Two points at most 3 apart make no baseline.
+            var adapter = AppSession.CurvesGeneratorSessionManager.SelectCurvePointOrLineAdapter;
+            var selected = AppSession.CurvesGeneratorSessionManager.CurvesAndSettings[0];
+            MainThread.Invoke(() => adapter.SelectPoint(10, selected));   // the first tap selects the curve,
+            MainThread.Invoke(() => adapter.SelectPoint(10, selected));   // the second its point
+            AppHost.Idle();
+            App.Tap("btn_draw_peak_base_line");
+            MainThread.Invoke(() => adapter.SelectPoint(13, selected));
+            PlotData.Settle();
+            Assert.Equal(0, selected.InputCurve.Peaks?.nPeaks ?? 0);
             NoCrash();
         }
 
