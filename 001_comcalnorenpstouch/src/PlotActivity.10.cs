@@ -141,7 +141,6 @@ namespace com.calnoren.pstouch
                 ViewGroup.LayoutParams lpCurveSettings = this.FindViewById<LinearLayout>(Resource.Id.CurveSettingsLinearLayout).LayoutParameters;
                 lpCurveSettings.Height = lpCurveSettings.Height;
 
-                // draw a new row on the UI containing curve name and curve visble yes/no per selected curve
                 // Each curve gets its row in the curves container (CurveContainerAddRow), the layout
                 // the removal and visibility handlers read.
                 foreach (CurveWithSettings c in curves)

@@ -15,8 +15,7 @@ namespace CalnoRen.CalbeNia.Plot
             Horizontal = Bottom, Vertical = Left
         }
 
-        // 'Other' (no impedance quantity) is not a member of 020's EISValueType: the default value stands for it.
-        private EISValueType _Type;
+        private EISValueType _Type = EISValueType.Other;
         internal enumAxisOrientation AxisOrientation;
         private bool UseAutoScaling;
         public bool UseSmartScaling;
@@ -128,29 +127,28 @@ namespace CalnoRen.CalbeNia.Plot
                 case EISValueType.Time:
                     label = "time (s)";
                     break;
-                // Quantities 020's EISValueType has no member for (nothing sets them), kept as text:
-                // case EISValueType.Point:
-                // label = "point";
-                // break;
+                case EISValueType.Point:
+                    label = "point";
+                    break;
                 case EISValueType.Freq:
                     label = "frequency (Hz)";
                     break;
-                // case EISValueType.YConcentration:
-                // label = "conc. of B (mol/l)";
-                // break;
-                // case EISValueType.YRadial:
-                // label = "sqrt(Yre²+Yim²) (1/Ohm)";
-                // break;
+                case EISValueType.YConcentration:
+                    label = "conc. of B (mol/l)";
+                    break;
+                case EISValueType.YRadial:
+                    label = "sqrt(Yre²+Yim²) (1/Ohm)";
+                    break;
                 // The real and imaginary parts share the same label.
-                // case EISValueType.E_real:
-                // label = "E (V)";
-                // break;
-                // case EISValueType.E_imag:
-                // label = "E (V)";
-                // break;
-                // case EISValueType.Z_Mag:
-                // label = "Z (Ohm)";
-                // break;
+                case EISValueType.E_real:
+                    label = "E (V)";
+                    break;
+                case EISValueType.E_imag:
+                    label = "E (V)";
+                    break;
+                case EISValueType.Z_Mag:
+                    label = "Z (Ohm)";
+                    break;
                 case EISValueType.YRe:
                     label = "Yre (1/Ohm)";
                     break;
@@ -166,30 +164,30 @@ namespace CalnoRen.CalbeNia.Plot
                 case EISValueType.ZIm:
                     label = "Zim (Ohm)";
                     break;
-                // case EISValueType.DataSpacing:
-                // label = "data spacing (-)";
-                // break;
-                // case EISValueType.Alpha:
-                // label = "alpha (-)";
-                // break;
+                case EISValueType.DataSpacing:
+                    label = "data spacing (-)";
+                    break;
+                case EISValueType.Alpha:
+                    label = "alpha (-)";
+                    break;
                 case EISValueType.Cs:
                     label = "capacitance (F)";
                     break;
-                // case EISValueType.Permittivity:
-                // label = "permittivity (-)";
-                // break;
-                // case EISValueType.ComplexCapacitance:
-                // label = "complex capacitance";
-                // break;
-                // case EISValueType.ComplexPermittivity:
-                // label = "complex permittivity";
-                // break;
-                // case EISValueType.FlowCircuit:
-                // break;
-                // case EISValueType.E_Mag:
-                // break;
-                // case EISValueType.ComplexTanDelta:
-                // break;
+                case EISValueType.Permittivity:
+                    label = "permittivity (-)";
+                    break;
+                case EISValueType.ComplexCapacitance:
+                    label = "complex capacitance";
+                    break;
+                case EISValueType.ComplexPermittivity:
+                    label = "complex permittivity";
+                    break;
+                case EISValueType.FlowCircuit:
+                    break;
+                case EISValueType.E_Mag:
+                    break;
+                case EISValueType.ComplexTanDelta:
+                    break;
             }
             return label;
         }

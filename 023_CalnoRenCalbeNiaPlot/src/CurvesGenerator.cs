@@ -163,8 +163,7 @@ namespace CalnoRen.CalbeNia.Plot
             {
                 // These are the modes that plot combined owner data, not one curve set per
                 // sub-scan.
-                // ZVsFrequency of this list is no mode of 020's EISPlotModes.
-                return this._eisPlotMode == EISPlotModes.YYvsX || 
+                return this._eisPlotMode == EISPlotModes.ZVsFrequency || this._eisPlotMode == EISPlotModes.YYvsX || 
                     this._eisPlotMode == EISPlotModes.YvsX || this._eisPlotMode == EISPlotModes.ZPhasevsX ||
                     this._eisPlotMode == EISPlotModes.ZZvsX;
             }

@@ -88,6 +88,7 @@ namespace CalnoRen.Plottables
         /// <summary>
         /// Both capacitance components plotted against x.
         /// </summary>
-        CCvsX = 14
+        CCvsX = 14,
+        ZVsFrequency = 15
     }
 }

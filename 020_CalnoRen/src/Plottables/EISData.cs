@@ -144,6 +144,7 @@ namespace CalnoRen.Plottables
             CsIm,
             iDCinRange,
             AuxInput,
+            Other, Point, YConcentration, YRadial, E_real, E_imag, Z_Mag, DataSpacing, Alpha, Permittivity, ComplexCapacitance, ComplexPermittivity, FlowCircuit, E_Mag, ComplexTanDelta,
         }
 
         /// <summary>
