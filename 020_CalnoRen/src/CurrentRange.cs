@@ -130,6 +130,8 @@ namespace CalnoRen
                 case CurrentRanges.cr100mA_shunt: return "100 mA shunt";
                 case CurrentRanges.cr1A: return "1 A";
                 case CurrentRanges.cr2500uA: return "2500 µA";
+                case CurrentRanges.cr5A: return "5 A";
+                case CurrentRanges.cr10A: return "10 A";
                 default: return "CR Auto";
             }
         }
@@ -206,6 +208,8 @@ namespace CalnoRen
                 case CurrentRanges.cr100mA_shunt: return 1e+05f;
                 case CurrentRanges.cr1A: return 1e+06f;
                 case CurrentRanges.cr2500uA: return 2500f;
+                case CurrentRanges.cr5A: return 5e+06f;
+                case CurrentRanges.cr10A: return 1e+07f;
                 default: throw new System.ArgumentOutOfRangeException();
             }
         }

@@ -39,5 +39,7 @@ namespace CalnoRen
 		cr100mA_shunt = 29,
 		cr1A = 30,
 		cr2500uA = 31,
+		cr5A = 32,
+		cr10A = 33,
 	}
 }

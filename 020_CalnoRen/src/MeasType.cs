@@ -14,6 +14,11 @@ namespace CalnoRen
 		EISbode = 9,
 		EISnyBode = 10,
 		EISMoott = 11,
-		EISnyMoott = 12
+		EISnyMoott = 12,
+		SquareWaveVoltammetry = 13,
+		DifferentialPulseVoltammetry = 14,
+		CyclicVoltammetry = 15,
+		LinearSweepVoltammetry = 16,
+		StrippingChronoPotentiometry = 17
 	}
 }

@@ -60,7 +60,11 @@ namespace CalnoRen
             /// <summary>
             /// Input boost (potentiometric measurements).
             /// </summary>
-            InputBoost = 256
+            InputBoost = 256,
+            /// <summary>
+            /// Bipotentiostat mode (second working electrode on channel B).
+            /// </summary>
+            Bipotentiostat = 512
         }
 
         /// <summary>

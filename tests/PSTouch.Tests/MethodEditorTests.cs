@@ -18,6 +18,8 @@ namespace PSTouch.Tests
 
         MethodEditorActivity OpenEditor()
         {
+            // The app makes the editor itself once its start (resources, editor fields, last method) is done.
+            WaitUntil(() => AppSession.MethodEditorActivity != null && AppSession.MethodForEditor != null);
             MainThread.Invoke(() => App.Main.TabHost.SetCurrentTabByTag("Method_Tab"));
             AppHost.Idle();
             return AppSession.MethodEditorActivity;

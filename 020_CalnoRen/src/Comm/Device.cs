@@ -81,8 +81,8 @@ namespace CalnoRen.Devices
             throw new NotSupportedException("This device does not support firmware uploads.");
         }
 
-        /// <summary>Prepares the transport for a connection (opens it).</summary>
-        public virtual Task InitAsync() => OpenAsync();
+        /// <summary>Prepares the transport for a connection (opens it unless the caller already has).</summary>
+        public virtual Task InitAsync() => _isClosed ? OpenAsync() : Task.CompletedTask;
 
         public virtual void Reconnect(int timeout = -1)
         {

@@ -5,5 +5,6 @@ namespace CalnoRen.Comm
 		None = -1,
 		AuxAddress = 0,
 		Protocol = 1,
+		MUX_8R2 = 2,
     }
 }

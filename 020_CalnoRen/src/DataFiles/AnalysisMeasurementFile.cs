@@ -7,6 +7,8 @@ namespace CalnoRen.DataFiles
 {
     public class AnalysisMeasurementFile: MeasurementFile
     {
+        public const string ANALYSISFILE_EXTENSION = ".pmsanalysisresult";
+
         public AnalysisMeasurementFile(Method m, Stream fileStream)
         {
             this.Measurement.Method = m;

@@ -20,5 +20,6 @@ namespace CalnoRen.Devices
         Original = 0x80,
         MPS4 = 0x100,
         BTStat = 0x200,
+        EmStat = 0x400,
     }
 }
