@@ -33,6 +33,7 @@ namespace PSTouchHost
         /// <summary>Starts MainActivity (OnCreate/OnStart/OnResume) and waits until the main thread is idle.</summary>
         public MainActivity Start()
         {
+            MainThread.InstallSynchronizationContext();
             Main = ActivityManager.Launch<MainActivity>();
             Idle();
             return Main;
@@ -40,25 +41,13 @@ namespace PSTouchHost
 
         public static void Idle(int millis = 5000) => MainThread.WaitIdle(millis);
 
-        /// <summary>The activity the user sees: the top of the stack, or the shown tab's activity for the main screen.</summary>
-        public Activity Top
-        {
-            get
-            {
-                var top = ActivityManager.Top;
-                if (top is TabActivity tabs && tabs.TabHost.CurrentTab >= 0)
-                    return tabs.TabHost.CurrentActivity ?? top;
-                return top;
-            }
-        }
+        /// <summary>The activity the user sees: the top of the stack (a tab's activity shows inside the main screen's tab host).</summary>
+        public Activity Top => ActivityManager.Top;
 
-        /// <summary>The view named id (a Resource.Id name) in the top activity, the main screen, then any activity.</summary>
+        /// <summary>The shown view named id (a Resource.Id name) in the top activity, else in any activity below it.</summary>
         public View Find(string id)
         {
-            var candidates = new List<Activity> { Top, ActivityManager.Top };
-            candidates.AddRange(ActivityManager.Stack.Reverse());
-            if (ActivityManager.Top is TabActivity t) candidates.AddRange(t.TabHost.Tabs.Select(s => s.Activity).Where(a => a != null));
-            foreach (var a in candidates.Where(a => a != null).Distinct())
+            foreach (var a in ActivityManager.Stack.Reverse())
             {
                 var v = a.ContentRoot == null ? null : FindIn(a.ContentRoot, id);
                 if (v != null) return v;
@@ -68,6 +57,7 @@ namespace PSTouchHost
 
         static View FindIn(View v, string id)
         {
+            if (v.Visibility == ViewStates.Gone) return null;
             if (v.Id > 0 && AppResources.NameOf("Id", v.Id) == id) return v;
             if (v is ViewGroup g) foreach (var c in g.Children) { var f = FindIn(c, id); if (f != null) return f; }
             return null;
@@ -146,7 +136,7 @@ namespace PSTouchHost
         {
             var sb = new StringBuilder();
             var top = Top;
-            sb.AppendLine("== " + top?.GetType().Name + (top != ActivityManager.Top ? " (tab of " + ActivityManager.Top?.GetType().Name + ")" : ""));
+            sb.AppendLine("== " + top?.GetType().Name + (top is TabActivity t ? " [" + t.TabHost.CurrentTabTag + "]" : ""));
             if (top?.ContentRoot != null) MainThread.Invoke(() => Describe(top.ContentRoot, sb));
             foreach (var line in NewShown()) sb.AppendLine(line);
             return sb.ToString();

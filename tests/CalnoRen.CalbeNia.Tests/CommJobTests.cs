@@ -153,6 +153,8 @@ namespace CalnoRen.CalbeNia.Tests
         {
             var plugged = UsbDevices.Attach(UsbKind.Cdc, 0x300A, 0x0000, "EmStat4 LR", "SIM-0004", InstrumentPipe(), permissionGranted: true);
             var device = new UsbCdcDevice((UsbManager)Application.Context.GetSystemService(Context.UsbService), plugged);
+            // As 001 MainActivity.Connect: open the device, then build the connection on it.
+            Assert.True(device.OpenAsync().Wait(TimeSpan.FromSeconds(10)));
             var refused = Assert.ThrowsAny<Exception>(() => Await(CommManager.CommManagerAsync(device, 5000)));
             Assert.EndsWith("0033", refused.Message);
             device.Close();

@@ -68,6 +68,20 @@ namespace PSTouch.Tests
             Assert.Equal(0.4f, cv.ConditioningPotential);
             Assert.Equal(5f, cv.ConditioningTime);
 
+            // Ranges: the host lays the current range bar out; the upper thumb (found by touching along the bar from
+            // its right end) is dragged to the end, the highest range.
+            var bar = (com.calnoren.pstouch.Views.RangeSeekBar<CalnoRen.CurrentRange>)((ViewGroup)App.Find("LinearLayoutRanging")).GetChildAt(0);
+            MainThread.Invoke(() =>
+            {
+                bar.Layout(0, 0, 1000, 100);
+                for (int x = 999; x > 0 && !bar.Pressed; x -= 8)
+                    bar.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, x, 50));
+                bar.DispatchTouchEvent(new MotionEvent(MotionEventActions.Move, 999, 50));
+                bar.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 999, 50));
+            });
+            AppHost.Idle();
+            Assert.Equal(bar.SupportedRanges.Last(), AppSession.MethodForEditor.Ranging.MaximumCurrentRange);
+
             Type(Technique, "E vertex1", "5");
             WaitFor("E vertex1 value must be between -2 and 2.");
             Assert.True(AppSession.MethodHasErrors);

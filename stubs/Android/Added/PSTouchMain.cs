@@ -191,7 +191,13 @@ namespace Android.Widget
             CurrentTab = index;
             var spec = tabs[index];
             if (spec.Content != null && spec.Activity == null && Context is Android.App.Activity host)
+            {
                 spec.Activity = Android.App.ActivityManager.MakeChild(host, spec.Content);
+                // the tab's window goes into the tab host, so the host activity finds its views too
+                if (spec.Activity.ContentRoot != null) AddView(spec.Activity.ContentRoot);
+            }
+            if (before?.ContentRoot != null) before.ContentRoot.Visibility = Android.Views.ViewStates.Gone;
+            if (spec.Activity?.ContentRoot != null) spec.Activity.ContentRoot.Visibility = Android.Views.ViewStates.Visible;
             if (Context is Android.App.Activity h && h.State == Android.App.Activity.LifeState.Resumed)
             {
                 before?.PerformPause();
@@ -459,6 +465,24 @@ namespace Android.StandIn
                 foreach (var n in names)
                     if (asm.GetType(n, false, true) is Type t) return t;
             return null;
+        }
+    }
+}
+
+namespace Android.StandIn
+{
+    public static partial class MainThread
+    {
+        /// <summary>Gives the main thread the synchronization context an Android app's UI thread has, so an
+        /// await in UI code continues on the main thread (as Xamarin.Android's does). Host: call once at start.</summary>
+        public static void InstallSynchronizationContext()
+            => Invoke(() => System.Threading.SynchronizationContext.SetSynchronizationContext(new Context()));
+
+        sealed class Context : System.Threading.SynchronizationContext
+        {
+            public override void Post(System.Threading.SendOrPostCallback d, object state) => MainThread.Post(() => d(state));
+            public override void Send(System.Threading.SendOrPostCallback d, object state) => MainThread.Invoke(() => d(state));
+            public override System.Threading.SynchronizationContext CreateCopy() => this;
         }
     }
 }
