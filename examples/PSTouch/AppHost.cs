@@ -108,6 +108,22 @@ namespace PSTouchHost
             return r;
         }
 
+        /// <summary>Presses the button with this text on the newest open dialog that has one.</summary>
+        public void Answer(string buttonText)
+        {
+            List<AlertDialog> open;
+            lock (AlertDialog.Shown) open = AlertDialog.Shown.Where(d => d.IsShowing).Reverse().ToList();
+            foreach (var d in open)
+                foreach (var which in new[] { -1, -2, -3 })
+                    if (d.GetButton(which) is Button b && string.Equals(b.Text, buttonText, StringComparison.OrdinalIgnoreCase))
+                    {
+                        d.Click((DialogButtonType)which);
+                        Idle();
+                        return;
+                    }
+            throw new ArgumentException("no open dialog with a button " + buttonText);
+        }
+
         public void Back() { ActivityManager.Top.PressBack(); Idle(); }
 
         /// <summary>Plugs the simulated instrument in over USB (a CDC device, as an EmStat Pico enumerates).</summary>
@@ -139,6 +155,9 @@ namespace PSTouchHost
             sb.AppendLine("== " + top?.GetType().Name + (top is TabActivity t ? " [" + t.TabHost.CurrentTabTag + "]" : ""));
             if (top?.ContentRoot != null) MainThread.Invoke(() => Describe(top.ContentRoot, sb));
             foreach (var line in NewShown()) sb.AppendLine(line);
+            lock (AlertDialog.Shown)
+                foreach (var d in AlertDialog.Shown.Where(d => d.IsShowing))
+                    sb.AppendLine("open dialog: " + d.Title + " " + string.Join(" ", new[] { -1, -2, -3 }.Select(w => d.GetButton(w)?.Text).Where(t => t != null).Select(t => "[" + t + "]")));
             return sb.ToString();
         }
 
@@ -171,6 +190,7 @@ namespace PSTouchHost
             UsbDevices.DetachAll();
             foreach (var d in BluetoothDevices.InRange) BluetoothDevices.Remove(d.Address);
             Android.StandIn.Host.Restart();
+            lock (AlertDialog.Shown) AlertDialog.Shown.Clear();
         }
     }
 }

@@ -1,5 +1,5 @@
 // Start of the PSTouch app on the Android stand-in. One command a line from stdin:
-//   tap ID | type ID TEXT | row ID N | menu TITLE-OR-ID | back | tab Plot_Tab|Method_Tab|Analysis_Tab
+//   tap ID | type ID TEXT | row ID N | menu TITLE-OR-ID | dialog BUTTON-TEXT | back | tab Plot_Tab|Method_Tab|Analysis_Tab
 //   usb plug | usb unplug | bt add | wait MS | screen | quit
 // ID is a Resource.Id name. After each command the visible screen is printed.
 using System;
@@ -38,6 +38,7 @@ namespace PSTouchHost
                         case "row": host.Row(parts[1], int.Parse(parts[2])); break;
                         case "menu": host.Menu(line.Trim().Substring(5)); break;
                         case "back": host.Back(); break;
+                        case "dialog": host.Answer(line.Trim().Substring(7)); break;
                         case "tab": Android.StandIn.MainThread.Invoke(() => host.Main.TabHost.SetCurrentTabByTag(parts[1])); AppHost.Idle(); break;
                         case "usb": if (parts[1] == "plug") host.PlugUsb(); else host.UnplugUsb(); break;
                         case "bt": host.AddBluetooth(); break;
