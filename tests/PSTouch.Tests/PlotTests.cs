@@ -41,6 +41,25 @@ namespace PSTouch.Tests
             return (e, e.Select(v => 1 + height * Math.Exp(-Math.Pow((v - 0.5) / 0.08, 2))).ToArray());
         }
 
+        /// <summary>
+        /// The window's layout pass, the Android system's part: a plot (TextureView) gets its surface, and so starts
+        /// drawing, when it is laid out (1280x800, the stand-in's screen).
+        /// </summary>
+        public static void LayOut()
+        {
+            static void Lay(Android.Views.View v)
+            {
+                if (v is Android.Views.TextureView t && t.Width == 0) t.Layout(0, 0, 1280, 800);
+                if (v is Android.Views.ViewGroup g) foreach (var c in g.Children) Lay(c);
+            }
+            MainThread.Invoke(() =>
+            {
+                foreach (var a in Android.App.ActivityManager.Stack.Concat(Android.App.ActivityManager.Stack.OfType<Android.App.TabActivity>().SelectMany(t => t.TabHost.Tabs.Select(s => s.Activity))))
+                    if (a?.ContentRoot != null) Lay(a.ContentRoot);
+            });
+            AppHost.Idle();
+        }
+
         /// <summary>Waits until the plot thread has nothing queued or running (three quiet looks in a row).</summary>
         public static void Settle()
         {
@@ -70,6 +89,14 @@ namespace PSTouch.Tests
     /// <summary>The plot screen's jobs (001-C), through MainActivity as the host starts it.</summary>
     public class PlotTests : AppTest
     {
+        public PlotTests() => PlotData.LayOut();
+
+        bool Shown(string id)
+        {
+            try { return App.Find(id) != null; }
+            catch (ArgumentException) { return false; }
+        }
+
         [Fact]
         public void A_measured_curve_grows_on_the_plot_and_a_second_measurement_overlays_it()
         {
@@ -156,8 +183,8 @@ namespace PSTouch.Tests
             var m = new Measurement(method) { Title = "eis" };
             m.AddEISdata(eis);
             PlotData.Add(m);
-            WaitUntil(() => App.Find("btn_plot_modes").Visibility == ViewStates.Visible);
-            Assert.NotEqual(ViewStates.Visible, App.Find("btn_peaks").Visibility);
+            WaitUntil(() => Shown("btn_plot_modes"));
+            Assert.False(Shown("btn_peaks"));
 
             App.Tap("btn_plot_modes");
             Assert.True(AppSession.PlotActivity.EISPlotModesMenuVisible);
