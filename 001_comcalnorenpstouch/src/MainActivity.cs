@@ -560,7 +560,7 @@ namespace com.calnoren.pstouch
                 // An MUX8-R2 multiplexer receives the stored settings on every connect. The
                 // channel count is then taken from the device rather than from user input.
                 if (AppSession.Comm != null && AppSession.Comm.Capabilities.MuxType ==
-                    MuxType.mux8_r2)
+                    MuxType.MUX_8R2)
                 {
                     await AppSession.Comm.Run(c => c.ClientConnection.SetMuxSettingsAsync(c.Capabilities.MuxType,
                         Method.MuxSettings.FromString(AppSession.Settings.Mux8R2Settings)));

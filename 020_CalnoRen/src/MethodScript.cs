@@ -64,7 +64,16 @@ namespace CalnoRen
             /// <summary>
             /// Bipotentiostat mode (second working electrode on channel B).
             /// </summary>
-            Bipotentiostat = 512
+            Bipotentiostat = 512,
+            /// <summary>
+            /// Power amperometry with six electrodes.
+            /// </summary>
+            [Description("Power Amperometry Six Electrodes")]
+            PowerAmperometry_SixElectrodes = 1024,
+            /// <summary>
+            /// No mode; never a capability.
+            /// </summary>
+            Undefined = -1
         }
 
         /// <summary>

@@ -17,7 +17,7 @@ namespace Android.Content
     {
         GrantReadUriPermission = 1, GrantWriteUriPermission = 2, ReceiverExported = 2,
         NoHistory = 0x40000000, SingleTop = 0x20000000, NewTask = 0x10000000, ClearTop = 0x04000000,
-        ReorderToFront = 0x00020000, ClearTask = 0x00008000,
+        ReorderToFront = 0x00020000, ClearTask = 0x00008000, NewDocument = 0x00080000,
     }
 
     [Flags]

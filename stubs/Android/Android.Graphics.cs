@@ -32,6 +32,7 @@ namespace Android.Graphics
         public static Color Blue => new Color(0, 0, 255);
         public static Color Gray => new Color(136, 136, 136);
         public static Color LightGray => new Color(204, 204, 204);
+        public static Color LightBlue => new Color(173, 216, 230);
         public static Color Transparent => new Color(0);
         public override string ToString() => "#" + argb.ToString("X8");
     }

@@ -1,4 +1,5 @@
 using System;
+using CalnoRen.Data;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using CalnoRen.Devices;

@@ -33,5 +33,14 @@ namespace CalnoRen.Comm
         None = 19,
         SensitWearable = 20,
         SensitWearableBootloader = 21,
+        MultiCalnoRen3 = 22,
+        MultiCalnoRen4 = 23,
+        MultiCalnoRen45 = 24,
+        MultiCalnoRen46 = 25,
+        MultiEmStat3 = 26,
+        EmStat3Green = 27,
+        MultiEmStat3Green = 28,
+        IvIumStat = 29,
+        Audrino = 30,
     }
 }

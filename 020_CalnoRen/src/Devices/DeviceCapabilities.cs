@@ -458,6 +458,9 @@ namespace CalnoRen.Devices
         /// Supported Signal Train Mode configuration options
         /// </summary>
         public virtual MethodScript.PGStatModes SupportedSignalTrainCapabilities => MethodScript.PGStatModes.DACOff;
+
+        /// <summary>Which six-electrode cell the instrument has.</summary>
+        public virtual SixElectrodeCapabilities SixElectrodeCapabilities => SixElectrodeCapabilities.None;
         /// <summary>
         /// Signal Train Mode configuration used for Export/import containichain 
         /// </summary>
