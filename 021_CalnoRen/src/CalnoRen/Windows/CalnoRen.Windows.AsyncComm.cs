@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using CalnoRen.Comm;
 using CalnoRen.Data;
-using DeviceFile = CalnoRen.Comm.DeviceFile;
 
 namespace CalnoRen.Windows;
 
