@@ -33,7 +33,6 @@ namespace PSTouchHost
         /// <summary>Starts MainActivity (OnCreate/OnStart/OnResume) and waits until the main thread is idle.</summary>
         public MainActivity Start()
         {
-            MainThread.InstallSynchronizationContext();
             Main = ActivityManager.Launch<MainActivity>();
             Idle();
             return Main;
@@ -44,22 +43,24 @@ namespace PSTouchHost
         /// <summary>The activity the user sees: the top of the stack (a tab's activity shows inside the main screen's tab host).</summary>
         public Activity Top => ActivityManager.Top;
 
-        /// <summary>The shown view named id (a Resource.Id name) in the top activity, else in any activity below it.</summary>
+        /// <summary>The view named id (a Resource.Id name) in the top activity, else in any activity below it; a shown
+        /// view before a hidden one.</summary>
         public View Find(string id)
         {
-            foreach (var a in ActivityManager.Stack.Reverse())
-            {
-                var v = a.ContentRoot == null ? null : FindIn(a.ContentRoot, id);
-                if (v != null) return v;
-            }
+            foreach (var shownOnly in new[] { true, false })
+                foreach (var a in ActivityManager.Stack.Reverse())
+                {
+                    var v = a.ContentRoot == null ? null : FindIn(a.ContentRoot, id, shownOnly);
+                    if (v != null) return v;
+                }
             throw new ArgumentException("no view " + id + " on the screen");
         }
 
-        static View FindIn(View v, string id)
+        static View FindIn(View v, string id, bool shownOnly)
         {
-            if (v.Visibility == ViewStates.Gone) return null;
+            if (shownOnly && v.Visibility == ViewStates.Gone) return null;
             if (v.Id > 0 && AppResources.NameOf("Id", v.Id) == id) return v;
-            if (v is ViewGroup g) foreach (var c in g.Children) { var f = FindIn(c, id); if (f != null) return f; }
+            if (v is ViewGroup g) foreach (var c in g.Children) { var f = FindIn(c, id, shownOnly); if (f != null) return f; }
             return null;
         }
 

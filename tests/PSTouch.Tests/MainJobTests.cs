@@ -16,10 +16,9 @@ namespace PSTouch.Tests
         [Fact]
         public void Start_shows_the_tabs_copies_help_and_demo_files_and_asks_the_first_start_questions()
         {
-            var screen = App.Screen();
+            var screen = WaitFor("open dialog: Multiplexer");
             Assert.Equal(new[] { "Plot_Tab", "Method_Tab", "Analysis_Tab" }, App.Main.TabHost.Tabs.Select(t => t.Tag));
             Assert.Contains("Not connected", screen);
-            Assert.Contains("open dialog: Multiplexer", screen);
             Assert.True(File.Exists(Path.Combine(AppSession.CurrentDirectory, "PSTouch_help", "index.html")));
             Assert.True(File.Exists(Path.Combine(AppSession.CurrentDirectory, "DemoFiles", "PSNoiseTest.psmethod")));
             NoCrash();

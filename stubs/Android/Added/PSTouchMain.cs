@@ -468,21 +468,3 @@ namespace Android.StandIn
         }
     }
 }
-
-namespace Android.StandIn
-{
-    public static partial class MainThread
-    {
-        /// <summary>Gives the main thread the synchronization context an Android app's UI thread has, so an
-        /// await in UI code continues on the main thread (as Xamarin.Android's does). Host: call once at start.</summary>
-        public static void InstallSynchronizationContext()
-            => Invoke(() => System.Threading.SynchronizationContext.SetSynchronizationContext(new Context()));
-
-        sealed class Context : System.Threading.SynchronizationContext
-        {
-            public override void Post(System.Threading.SendOrPostCallback d, object state) => MainThread.Post(() => d(state));
-            public override void Send(System.Threading.SendOrPostCallback d, object state) => MainThread.Invoke(() => d(state));
-            public override System.Threading.SynchronizationContext CreateCopy() => this;
-        }
-    }
-}
