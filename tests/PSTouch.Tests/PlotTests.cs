@@ -93,7 +93,7 @@ namespace PSTouch.Tests
 
         bool Shown(string id)
         {
-            try { return App.Find(id) != null; }
+            try { return App.Find(id).IsShown; }
             catch (ArgumentException) { return false; }
         }
 
