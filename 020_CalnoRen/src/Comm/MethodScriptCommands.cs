@@ -5,36 +5,38 @@ namespace CalnoRen
 {
     // Short scripts the MethodSCRIPT connection sends for manual control of the cell.
 
-    /// <summary>Sets the cell potential (V).</summary>
-    internal sealed class PotentialSetting : CustomMethodScript
+    /// <summary>A script of one command between the begin and end lines.</summary>
+    internal abstract class SingleCommandScript : CustomMethodScript
     {
-        internal PotentialSetting(MethodScriptDeviceCapabilities caps, float potential) : base(caps)
+        protected SingleCommandScript(MethodScriptDeviceCapabilities caps, MSCommands command, string arg) : base(caps)
         {
             Builder.Add(new ScriptLine(MSCommands.BeginScript, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.SetCellPotential, new[] { ConvertValue(potential) }, _indentation));
+            Builder.Add(new ScriptLine(command, new[] { arg }, _indentation));
             Builder.Add(new ScriptLine(MSCommands.EndScript, _indentation));
+        }
+    }
+
+    /// <summary>Sets the cell potential (V).</summary>
+    internal sealed class PotentialSetting : SingleCommandScript
+    {
+        internal PotentialSetting(MethodScriptDeviceCapabilities caps, float potential) : base(caps, MSCommands.SetCellPotential, ConvertValue(potential))
+        {
         }
     }
 
     /// <summary>Sets the cell potential (V) without touching the potential range.</summary>
-    internal sealed class PotentialNoRangeScript : CustomMethodScript
+    internal sealed class PotentialNoRangeScript : SingleCommandScript
     {
-        internal PotentialNoRangeScript(MethodScriptDeviceCapabilities caps, float potential) : base(caps)
+        internal PotentialNoRangeScript(MethodScriptDeviceCapabilities caps, float potential) : base(caps, MSCommands.SetCellPotential, ConvertValue(potential))
         {
-            Builder.Add(new ScriptLine(MSCommands.BeginScript, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.SetCellPotential, new[] { ConvertValue(potential) }, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.EndScript, _indentation));
         }
     }
 
     /// <summary>Sets the cell current (A) in galvanostatic mode.</summary>
-    internal sealed class CurrentSetScript : CustomMethodScript
+    internal sealed class CurrentSetScript : SingleCommandScript
     {
-        internal CurrentSetScript(MethodScriptDeviceCapabilities caps, float current) : base(caps)
+        internal CurrentSetScript(MethodScriptDeviceCapabilities caps, float current) : base(caps, MSCommands.SetCellCurrent, ConvertValue(current))
         {
-            Builder.Add(new ScriptLine(MSCommands.BeginScript, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.SetCellCurrent, new[] { ConvertValue(current) }, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.EndScript, _indentation));
         }
     }
 
@@ -70,24 +72,18 @@ namespace CalnoRen
     }
 
     /// <summary>Sets the maximum bandwidth (Hz).</summary>
-    internal sealed class SetBandwidthScript : CustomMethodScript
+    internal sealed class SetBandwidthScript : SingleCommandScript
     {
-        internal SetBandwidthScript(MethodScriptDeviceCapabilities caps, float bandwidth) : base(caps)
+        internal SetBandwidthScript(MethodScriptDeviceCapabilities caps, float bandwidth) : base(caps, MSCommands.SetMaxBandwidth, ConvertValue(bandwidth))
         {
-            Builder.Add(new ScriptLine(MSCommands.BeginScript, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.SetMaxBandwidth, new[] { ConvertValue(bandwidth) }, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.EndScript, _indentation));
         }
     }
 
     /// <summary>Selects a multiplexer channel.</summary>
-    internal sealed class MuxChannelCommand : CustomMethodScript
+    internal sealed class MuxChannelCommand : SingleCommandScript
     {
-        internal MuxChannelCommand(MethodScriptDeviceCapabilities caps, int channel) : base(caps)
+        internal MuxChannelCommand(MethodScriptDeviceCapabilities caps, int channel) : base(caps, MSCommands.SetMuxChannel, channel.ToString())
         {
-            Builder.Add(new ScriptLine(MSCommands.BeginScript, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.SetMuxChannel, new[] { channel.ToString() }, _indentation));
-            Builder.Add(new ScriptLine(MSCommands.EndScript, _indentation));
         }
     }
 
