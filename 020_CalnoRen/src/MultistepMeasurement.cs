@@ -60,7 +60,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
     /// normal.
     /// </summary>
     public MultistepMeasurement(ClientConnection conn, Method meth, int _calibrateIndex, MeasType aType) :
-            base(conn, meth, _calibrateIndex, aType, false, (CalnoRen.Comm.Buffer)conn.MeasBuffer)
+            base(conn, meth, _calibrateIndex, aType, false, (CalnoRen.Comm.Buffer)conn.GetBuffer())
     {
         Conn.SetCommMode(ClientConnection.CommMode.MODE_FAST);
         _mstep = (Multistep)meth;
@@ -74,7 +74,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
     }
 
     internal MultistepMeasurement(ClientConnection conn, Method meth, int _calibrateIndex, MeasType aType, TaskBarrier taskBarrier = null) :
-            base(conn, meth, _calibrateIndex, aType, (CalnoRen.Comm.Buffer)conn.MeasBuffer, false, taskBarrier)
+            base(conn, meth, _calibrateIndex, aType, (CalnoRen.Comm.Buffer)conn.GetBuffer(), false, taskBarrier)
     {
     }
 
@@ -222,9 +222,9 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
         fSWToPeak.Start();
 
-        // TimeReached and UpdateStepInfo run after the command is sent, and after _time_index has
+        // The end-time estimate and UpdateStepInfo run after the command is sent, and after _time_index has
         // moved to 1, because UpdateStepInfo reads Levels[_time_index - 1].
-        TimeReached(); 
+        UpdateEstimatedEndTime(); 
         _isFirstStep = true;
         UpdateStepInfo();
         GeneralInit();
@@ -264,7 +264,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
         fSWToPeak.Start();
 
-        TimeReached();
+        UpdateEstimatedEndTime();
         _isFirstStep = true;
         UpdateStepInfo();
         await GeneralInitAsync();
@@ -283,7 +283,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
         {
             Abort();
             Conn.WaitForChar('*', 2000L, true, null);
-            Conn.MeasBuffer.Pop(1, 0);
+            Conn.GetBuffer().Pop(1, 0);
             Aborted = false;
             _stepsFinished = true;
         }
@@ -331,7 +331,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
         {
             await AbortAsync();
             await Conn.WaitForCharAsync('*', 2000L, true, null);
-            await Conn.MeasBuffer.PopAsync(1, 0);
+            await Conn.GetBuffer().PopAsync(1, 0);
             Aborted = false;
             _stepsFinished = true;
         }
@@ -450,7 +450,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
     void UpdateStepInfo()
     {
         bool isStepNotRecorded = _mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record;
-        Conn.ReportMessage(string.Format(StringTable.awe(-932521594), _measnr + 1, _time_index, isStepNotRecorded ? StringTable.awe(-932521890) : string.Empty));
+        Conn.RaiseMessage(string.Format(StringTable.awe(-932521594), _measnr + 1, _time_index, isStepNotRecorded ? StringTable.awe(-932521890) : string.Empty));
     }
 
     void SendMsg(string s)
@@ -511,7 +511,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
                 case 'U':
                 {
-                    Status s = Conn.PopStatusAndData(_mstep, null);
+                    Status s = Conn.ParseMeasurement(_mstep, null);
 
                     // The reading kept here is checked against the limits if a '*' follows in the
                     // same pass.
@@ -528,7 +528,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                         bool isSelectiveRecordOn = _mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record;
                         if (isSelectiveRecordOn) //don't save points, only the charge contribution if necessary
                         {
-                            Conn.RaiseStatusEvent(new StatusEventArgs(s));
+                            Conn.RaiseStatus(new StatusEventArgs(s));
 
                             DataArrayCharge chargeDA = DataSet.GetLastChargeDataArray();
                             if (chargeDA != null)
@@ -549,7 +549,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                             PotentialData[0].Add(s.PotentialReading);
 
                             if (hasValueExtraValueDesired)
-                                ExtraValueData[Method.ExtraValueMsk].Add(gsz(s));
+                                ExtraValueData[Method.ExtraValueMsk].Add(GetDataValueFromStatus(s));
 
                             nTotal++;
                             _selectiveRecordIdx++;
@@ -567,7 +567,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                 {
                     if (Conn is ClientConnectionPS4 c)
                     {
-                        string data = c.PopAndProcessMeasdata(_measBuff);
+                        string data = c.ReadDeviceInfo(_measBuff);
                         if (!string.IsNullOrEmpty(data))
                         {
                             bool isSelectiveRecordOn = (_mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record);
@@ -577,36 +577,36 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                 // channel; channel i goes to array i.
                                 if (Method.MuxMethod == MuxMethod.Alternatingly)
                                 {
-                                    if (!c.TryGetMeasDataValue(data, out List<CurrentReading> curRenscaled, out List<VoltageReading> potRe))
+                                    if (!c.TryGetMeasurementValues(data, out List<CurrentReading> curRenscaled, out List<VoltageReading> potRe))
                                         throw new InvalidOperationException(Localize.string_0_83);
 
                                     for (int i = 0; i < curRenscaled.Count; i++)
-                                        Conn.RaiseStatusEvent(new Status(
+                                        Conn.RaiseStatus(new StatusEventArgs(new Status(
                                             potRe[i],
                                             curRenscaled[i],
                                             default(CurrentReading),
                                             0, 0,
                                             Status.EnumPretreatmentPhase.None,
                                             Conn.Capabilities
-                                        ));
+                                        )));
                                 }
                                 else
                                 {
                                     uint auxRaw = 0;
                                     CurrentReading curWE = default;
 
-                                    if (!c.TryGetMeasDataFirstRawValue(data, out CurrentReading curRenscaled))
+                                    if (!c.TryGetCellCurrentReading(data, out CurrentReading curRenscaled))
                                         throw new NotImplementedException();
 
                                     ReadingStatus potentialStatus = _mstep.MethodIsGalvanostatic ? ReadingStatus.Unknown : ReadingStatus.OK;
-                                    if (!c.TryGetMeasDataSecondRawValue(data, out VoltageReading potRe, potentialStatus))
+                                    if (!c.TryGetPotentialReading(data, out VoltageReading potRe, potentialStatus))
                                         throw new NotImplementedException();
 
                                     if ((Method.ExtraValueMsk & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput && Conn.Capabilities.SupportsAuxiliary)
-                                        c.TryGetMeasDataAuxValueRaw(data, out auxRaw);
+                                        c.TryGetElapsedTime(data, out auxRaw);
 
                                     if ((Method.ExtraValueMsk & ExtraValueMask.BipotWE) == ExtraValueMask.BipotWE)
-                                        c.TryGetMeasDataExtraValueBipotWE(data, out curWE);
+                                        c.TryGetBiPotCurrentReading(data, out curWE);
 
                                     if (_mstep.Mode == Multistep.EnumMode.Amperometry)
                                         cur_val = (float)curRenscaled.Value;
@@ -622,7 +622,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                         Status.EnumPretreatmentPhase.None,
                                         Conn.Capabilities
                                     );
-                                    Conn.RaiseStatusEvent(new StatusEventArgs(status));
+                                    Conn.RaiseStatus(new StatusEventArgs(status));
 
                                     DataArrayCharge chargeDA = DataSet.GetLastChargeDataArray();
                                     if (chargeDA != null)
@@ -633,7 +633,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                             {
                                 if (Method.MuxMethod == MuxMethod.Alternatingly)
                                 {
-                                    if (!c.TryGetMeasDataValue(data, out List<CurrentReading> curRenscaled, out List<VoltageReading> potRe))
+                                    if (!c.TryGetMeasurementValues(data, out List<CurrentReading> curRenscaled, out List<VoltageReading> potRe))
                                         throw new InvalidOperationException(Localize.string_0_83);
 
                                     for (int i = 0; i < curRenscaled.Count; i++)
@@ -645,11 +645,11 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                 }
                                 else
                                 {
-                                    if (!c.TryGetMeasDataFirstRawValue(data, out CurrentReading curRenscaled))
+                                    if (!c.TryGetCellCurrentReading(data, out CurrentReading curRenscaled))
                                         throw new NotImplementedException();
 
                                     ReadingStatus potentialStatus = _mstep.MethodIsGalvanostatic ? ReadingStatus.Unknown : ReadingStatus.OK;
-                                    if (!c.TryGetMeasDataSecondRawValue(data, out VoltageReading potRe, potentialStatus))
+                                    if (!c.TryGetPotentialReading(data, out VoltageReading potRe, potentialStatus))
                                         throw new NotImplementedException();
 
                                     PotentialData[0]?.Add(potRe);
@@ -663,7 +663,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                     bool auxInputDesired = (Method.ExtraValueMsk & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput && Conn.Capabilities.SupportsAuxiliary;
                                     if (auxInputDesired)
                                     {
-                                        if (c.TryGetMeasDataAuxValueRaw(data, out uint auxRaw))
+                                        if (c.TryGetElapsedTime(data, out uint auxRaw))
                                         {
                                             float auxRenscaled = Conn.Capabilities.ADCAuxiliary.FromRaw(auxRaw, true);
                                             ExtraValueData[ExtraValueMask.AuxInput].Add(new GenericValue(Conn.AuxInputSelected.ConvertAuxValue(auxRenscaled)));
@@ -673,49 +673,49 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                     bool bipotWEProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.BipotWE) == ExtraValueMask.BipotWE;
                                     if (bipotWEProcessDesired)
                                     {
-                                        if (c.TryGetMeasDataExtraValueBipotWE(data, out CurrentReading rawbipotWe))
+                                        if (c.TryGetBiPotCurrentReading(data, out CurrentReading rawbipotWe))
                                             ExtraValueData[ExtraValueMask.BipotWE].Add(rawbipotWe);
                                     }
 
                                     bool revCurrentProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.Reverse) == ExtraValueMask.Reverse;
                                     if (revCurrentProcessDesired)
                                     {
-                                        if (c.TryGetMeasDataExtraValueReverse(data, out CurrentReading rawRev))
+                                        if (c.TryGetRangeCurrentReading(data, out CurrentReading rawRev))
                                             ExtraValueData[ExtraValueMask.Reverse].Add(rawRev);
                                     }
 
                                     bool forCurrentProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.Forward) == ExtraValueMask.Forward;
                                     if (forCurrentProcessDesired)
                                     {
-                                        if (c.TryGetMeasDataExtraValueForward(data, out CurrentReading rawFwd))
+                                        if (c.TryGetFilterCurrentReading(data, out CurrentReading rawFwd))
                                             ExtraValueData[ExtraValueMask.Forward].Add(rawFwd);
                                     }
 
                                     bool potCEProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.CEPotential) == ExtraValueMask.CEPotential;
                                     if (potCEProcessDesired)
                                     {
-                                        if (c.TryGetMeasDataExtraValueCE(data, out VoltageReading renscaledCE, ReadingStatus.Unknown))
+                                        if (c.TryGetOffsetPotentialReading(data, out VoltageReading renscaledCE, ReadingStatus.Unknown))
                                             ExtraValueData[ExtraValueMask.CEPotential].Add(renscaledCE);
                                     }
 
                                     bool potReProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.PotentialExtraRE) == ExtraValueMask.PotentialExtraRE;
                                     if (potReProcessDesired)
                                     {
-                                        if (c.TryGetMeasDataExtraValuePXRE(data, out VoltageReading renscaledRE, ReadingStatus.Unknown))
+                                        if (c.TryGetEPotentialReading(data, out VoltageReading renscaledRE, ReadingStatus.Unknown))
                                             ExtraValueData[ExtraValueMask.PotentialExtraRE].Add(renscaledRE);
                                     }
 
                                     bool currWEProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.CurrentExtraWE) == ExtraValueMask.CurrentExtraWE;
                                     if (currWEProcessDesired)
                                     {
-                                        if (c.TryGetMeasDataExtraValueIXWE(data, out CurrentReading rawCurrWE))
+                                        if (c.TryGetYCurrentReading(data, out CurrentReading rawCurrWE))
                                             ExtraValueData[ExtraValueMask.CurrentExtraWE].Add(rawCurrWE);
                                     }
 
                                     bool dcCurrentProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.DCcurrent) == ExtraValueMask.DCcurrent;
                                     if (dcCurrentProcessDesired)
                                     {
-                                        if (c.TryGetMeasDataExtraValueDCcurrent(data, out CurrentReading rawDC))
+                                        if (c.TryGetLowCurrentReading(data, out CurrentReading rawDC))
                                             ExtraValueData[ExtraValueMask.DCcurrent].Add(rawDC);
                                     }
                                 }
@@ -737,13 +737,13 @@ internal sealed class MultistepMeasurement : CommMeasurement
                     }
                     else
                     {
-                        Status s = Conn.PopStatusAndData(_mstep, null);
+                        Status s = Conn.ParseMeasurement(_mstep, null);
                         if (s != null)
                         {
                             var isLimitedData = _mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record;
                             if (isLimitedData)
                             {
-                                Conn.RaiseStatusEvent(new StatusEventArgs(s));
+                                Conn.RaiseStatus(new StatusEventArgs(s));
                             }
                             else
                             {
@@ -758,7 +758,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                 PotentialData[0].Add(s.PotentialReading);
 
                                 if (hasValueExtraValueDesired)
-                                    ExtraValueData[Method.ExtraValueMsk].Add(gsz(s));
+                                    ExtraValueData[Method.ExtraValueMsk].Add(GetDataValueFromStatus(s));
 
                                 nTotal++;
                                 _selectiveRecordIdx++;
@@ -774,13 +774,13 @@ internal sealed class MultistepMeasurement : CommMeasurement
                 case 'k':
                 {
                     // A 'k' packet is five bytes long and carries nothing used here.
-                    Conn.MeasBuffer.Pop(5, 0);
+                    Conn.GetBuffer().Pop(5, 0);
                     break;
                 }
 
                 case 'M':
                 {
-                    Conn.MeasBuffer.Pop(1, 0);
+                    Conn.GetBuffer().Pop(1, 0);
                     break;
                 }
 
@@ -788,7 +788,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                 // Otherwise the step end is handled after the loop.
                 case '*':
                 {
-                    Conn.MeasBuffer.Pop(1, 0);
+                    Conn.GetBuffer().Pop(1, 0);
                     if (!Aborted || ScanErrorExceededRange(cur_val))
                     {
                         gotData = true;
@@ -803,7 +803,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
                 case '!':
                 {
-                    Conn.MeasBuffer.Pop(1, 0);
+                    Conn.GetBuffer().Pop(1, 0);
                     break;
                 }
 
@@ -840,7 +840,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
             // Without an abort, a due background repetition restarts the whole run instead of
             // ending it.
-            if (!Aborted && gotoNextBackgroundTime(true))
+            if (!Aborted && TryAdvanceMuxChannel(true))
             {
                 RestartBackgroundTime();
                 return false;
@@ -878,9 +878,9 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
         // Keeps reading while data is buffered, and while the buffer is empty but no point has
         // been stored yet.
-        while (!gotData && (_measBuff.Contents.Length != 0 || nTotal <= 0))
+        while (!gotData && (_measBuff.TextBuilder.Length != 0 || nTotal <= 0))
         {
-            int headByte = await Conn.MeasBuffer.PeekAsync();
+            int headByte = await Conn.GetBuffer().PeekAsync();
             switch (headByte)
             {
                 case 'Y':
@@ -894,7 +894,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
                 case 'U':
                     {
-                        Status s = await Conn.PopStatusAndDataAsync(_mstep, Conn.MeasBuffer);
+                        Status s = await Conn.ParseMeasurementAsync(_mstep, Conn.GetBuffer());
 
                         if (_mstep.Mode == Multistep.EnumMode.Amperometry)
                             cur_val = (float)s.CurrentReading.Value;
@@ -906,7 +906,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                             bool isSelectiveRecordOn = _mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record;
                             if (isSelectiveRecordOn) //don't save points
                             {
-                                await Conn.RaiseStatusEventAsync(new StatusEventArgs(s));
+                                await Conn.RaiseStatusAsync(new StatusEventArgs(s));
                             }
                             else
                             {
@@ -921,7 +921,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                 PotentialData[0].Add(s.PotentialReading);
 
                                 if (hasValueExtraValueDesired)
-                                    ExtraValueData[Method.ExtraValueMsk].Add(gsz(s));
+                                    ExtraValueData[Method.ExtraValueMsk].Add(GetDataValueFromStatus(s));
 
                                 nTotal++;
                                 _selectiveRecordIdx++;
@@ -937,7 +937,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                     {
                         if (Conn is ClientConnectionPS4 c)
                         {
-                            string data = await c.PopAndProcessMeasdataAsync(_measBuff);
+                            string data = await c.ReadDeviceInfoAsync(_measBuff);
                             if (!string.IsNullOrEmpty(data))
                             {
                                 bool isSelectiveRecordOn = (_mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record);
@@ -945,11 +945,11 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                 {
                                     if (Method.MuxMethod == MuxMethod.Alternatingly)
                                     {
-                                        if (!c.TryGetMeasDataValue(data, out List<CurrentReading> curRenscaled, out List<VoltageReading> potRe))
+                                        if (!c.TryGetMeasurementValues(data, out List<CurrentReading> curRenscaled, out List<VoltageReading> potRe))
                                             throw new InvalidOperationException(Localize.string_0_83);
 
                                         for (int i = 0; i < curRenscaled.Count; i++)
-                                            await Conn.RaiseStatusEventAsync(new StatusEventArgs(new Status(
+                                            await Conn.RaiseStatusAsync(new StatusEventArgs(new Status(
                                                 potRe[i],
                                                 curRenscaled[i],
                                                 default(CurrentReading),
@@ -963,25 +963,25 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                         uint auxRaw = 0;
                                         CurrentReading curWE = default;
 
-                                        if (!c.TryGetMeasDataFirstRawValue(data, out CurrentReading curRenscaled))
+                                        if (!c.TryGetCellCurrentReading(data, out CurrentReading curRenscaled))
                                             throw new NotImplementedException();
 
                                         ReadingStatus potentialStatus = _mstep.MethodIsGalvanostatic ? ReadingStatus.Unknown : ReadingStatus.OK;
-                                        if (!c.TryGetMeasDataSecondRawValue(data, out VoltageReading potRe, potentialStatus))
+                                        if (!c.TryGetPotentialReading(data, out VoltageReading potRe, potentialStatus))
                                             throw new NotImplementedException();
 
                                         if ((Method.ExtraValueMsk & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput && Conn.Capabilities.SupportsAuxiliary)
-                                            c.TryGetMeasDataAuxValueRaw(data, out auxRaw);
+                                            c.TryGetElapsedTime(data, out auxRaw);
 
                                         if ((Method.ExtraValueMsk & ExtraValueMask.BipotWE) == ExtraValueMask.BipotWE)
-                                            c.TryGetMeasDataExtraValueBipotWE(data, out curWE);
+                                            c.TryGetBiPotCurrentReading(data, out curWE);
 
                                         if (_mstep.Mode == Multistep.EnumMode.Amperometry)
                                             cur_val = (float)curRenscaled.Value;
                                         else
                                             cur_val = (float)potRe.Value;
 
-                                        await Conn.RaiseStatusEventAsync(new StatusEventArgs(new Status(
+                                        await Conn.RaiseStatusAsync(new StatusEventArgs(new Status(
                                             potRe,
                                             curRenscaled,
                                             curWE,
@@ -995,7 +995,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                 {
                                     if (Method.MuxMethod == MuxMethod.Alternatingly)
                                     {
-                                        if (!c.TryGetMeasDataValue(data, out List<CurrentReading> curRenscaled, out List<VoltageReading> potRe))
+                                        if (!c.TryGetMeasurementValues(data, out List<CurrentReading> curRenscaled, out List<VoltageReading> potRe))
                                             throw new InvalidOperationException(Localize.string_0_83);
 
                                         for (int i = 0; i < curRenscaled.Count; i++)
@@ -1006,11 +1006,11 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                     }
                                     else
                                     {
-                                        if (!c.TryGetMeasDataFirstRawValue(data, out CurrentReading curRenscaled))
+                                        if (!c.TryGetCellCurrentReading(data, out CurrentReading curRenscaled))
                                             throw new NotImplementedException();
 
                                         ReadingStatus potentialStatus = _mstep.MethodIsGalvanostatic ? ReadingStatus.Unknown : ReadingStatus.OK;
-                                        if (!c.TryGetMeasDataSecondRawValue(data, out VoltageReading potRe, potentialStatus))
+                                        if (!c.TryGetPotentialReading(data, out VoltageReading potRe, potentialStatus))
                                             throw new NotImplementedException();
 
                                         PotentialData[0]?.Add(potRe);
@@ -1024,7 +1024,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                         bool auxInputDesired = (Method.ExtraValueMsk & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput && Conn.Capabilities.SupportsAuxiliary;
                                         if (auxInputDesired)
                                         {
-                                            if (c.TryGetMeasDataAuxValueRaw(data, out uint auxRaw))
+                                            if (c.TryGetElapsedTime(data, out uint auxRaw))
                                             {
                                                 float auxRenscaled = Conn.Capabilities.ADCAuxiliary.FromRaw(auxRaw, true);
                                                 ExtraValueData[ExtraValueMask.AuxInput].Add(new GenericValue(Conn.AuxInputSelected.ConvertAuxValue(auxRenscaled)));
@@ -1034,49 +1034,49 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                         bool bipotWEProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.BipotWE) == ExtraValueMask.BipotWE;
                                         if (bipotWEProcessDesired)
                                         {
-                                            if (c.TryGetMeasDataExtraValueBipotWE(data, out CurrentReading rawbipotWe))
+                                            if (c.TryGetBiPotCurrentReading(data, out CurrentReading rawbipotWe))
                                                 ExtraValueData[ExtraValueMask.BipotWE].Add(rawbipotWe);
                                         }
 
                                         bool revCurrentProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.Reverse) == ExtraValueMask.Reverse;
                                         if (revCurrentProcessDesired)
                                         {
-                                            if (c.TryGetMeasDataExtraValueReverse(data, out CurrentReading rawRev))
+                                            if (c.TryGetRangeCurrentReading(data, out CurrentReading rawRev))
                                                 ExtraValueData[ExtraValueMask.Reverse].Add(rawRev);
                                         }
 
                                         bool forCurrentProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.Forward) == ExtraValueMask.Forward;
                                         if (forCurrentProcessDesired)
                                         {
-                                            if (c.TryGetMeasDataExtraValueForward(data, out CurrentReading rawFwd))
+                                            if (c.TryGetFilterCurrentReading(data, out CurrentReading rawFwd))
                                                 ExtraValueData[ExtraValueMask.Forward].Add(rawFwd);
                                         }
 
                                         bool potCEProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.CEPotential) == ExtraValueMask.CEPotential;
                                         if (potCEProcessDesired)
                                         {
-                                            if (c.TryGetMeasDataExtraValueCE(data, out VoltageReading renscaledCE, ReadingStatus.Unknown))
+                                            if (c.TryGetOffsetPotentialReading(data, out VoltageReading renscaledCE, ReadingStatus.Unknown))
                                                 ExtraValueData[ExtraValueMask.CEPotential].Add(renscaledCE);
                                         }
 
                                         bool potReProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.PotentialExtraRE) == ExtraValueMask.PotentialExtraRE;
                                         if (potReProcessDesired)
                                         {
-                                            if (c.TryGetMeasDataExtraValuePXRE(data, out VoltageReading renscaledRE, ReadingStatus.Unknown))
+                                            if (c.TryGetEPotentialReading(data, out VoltageReading renscaledRE, ReadingStatus.Unknown))
                                                 ExtraValueData[ExtraValueMask.PotentialExtraRE].Add(renscaledRE);
                                         }
 
                                         bool currWEProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.CurrentExtraWE) == ExtraValueMask.CurrentExtraWE;
                                         if (currWEProcessDesired)
                                         {
-                                            if (c.TryGetMeasDataExtraValueIXWE(data, out CurrentReading rawCurrWE))
+                                            if (c.TryGetYCurrentReading(data, out CurrentReading rawCurrWE))
                                                 ExtraValueData[ExtraValueMask.CurrentExtraWE].Add(rawCurrWE);
                                         }
 
                                         bool dcCurrentProcessDesired = (Method.ExtraValueMsk & ExtraValueMask.DCcurrent) == ExtraValueMask.DCcurrent;
                                         if (dcCurrentProcessDesired)
                                         {
-                                            if (c.TryGetMeasDataExtraValueDCcurrent(data, out CurrentReading rawDC))
+                                            if (c.TryGetLowCurrentReading(data, out CurrentReading rawDC))
                                                 ExtraValueData[ExtraValueMask.DCcurrent].Add(rawDC);
                                         }
                                     }
@@ -1096,13 +1096,13 @@ internal sealed class MultistepMeasurement : CommMeasurement
                         }
                         else
                         {
-                            Status s = await Conn.PopStatusAndDataAsync(_mstep, null);
+                            Status s = await Conn.ParseMeasurementAsync(_mstep, null);
                             if (s != null)
                             {
                                 bool isSelectiveRecordOn = _mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record;
                                 if (isSelectiveRecordOn)
                                 {
-                                    await Conn.RaiseStatusEventAsync(new StatusEventArgs(s));
+                                    await Conn.RaiseStatusAsync(new StatusEventArgs(s));
                                 }
                                 else
                                 {
@@ -1117,7 +1117,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                     PotentialData[0].Add(s.PotentialReading);
 
                                     if (hasValueExtraValueDesired)
-                                        ExtraValueData[Method.ExtraValueMsk].Add(gsz(s));
+                                        ExtraValueData[Method.ExtraValueMsk].Add(GetDataValueFromStatus(s));
 
                                     nTotal++;
                                     _selectiveRecordIdx++;
@@ -1132,19 +1132,19 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
                 case 'k':
                     {
-                        await Conn.MeasBuffer.PopAsync(5, 0);
+                        await Conn.GetBuffer().PopAsync(5, 0);
                         break;
                     }
 
                 case 'M':
                     {
-                        await Conn.MeasBuffer.PopAsync(1, 0);
+                        await Conn.GetBuffer().PopAsync(1, 0);
                         break;
                     }
 
                 case '*':
                     {
-                        await Conn.MeasBuffer.PopAsync(1, 0);
+                        await Conn.GetBuffer().PopAsync(1, 0);
                         // In the async path, a limit hit aborts immediately. The '*' is then
                         // treated as the end of the run, not a step end.
                         if (ScanErrorExceededRange(cur_val))
@@ -1167,7 +1167,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
                 case '!':
                     {
-                        await Conn.MeasBuffer.PopAsync(1, 0);
+                        await Conn.GetBuffer().PopAsync(1, 0);
                         break;
                     }
 
@@ -1198,7 +1198,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
 
             bool startMeas = !Aborted;
             if (startMeas)
-                startMeas = await gotoNextBackgroundTimeAsync(true);
+                startMeas = await TryAdvanceMuxChannelAsync(true);
 
             if (startMeas)
             {

@@ -5,7 +5,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Threading.Tasks;
 
 namespace Instrument
 {
@@ -21,41 +20,47 @@ namespace Instrument
             Instrument = instrument;
             _listener = new TcpListener(IPAddress.Loopback, port);
             _listener.Start();
-            _ = AcceptAsync();
+            // The instrument is a machine of its own: it is served on threads of its own, so a busy thread pool
+            // of the program that talks to it does not hold its answers back.
+            new Thread(Accept) { IsBackground = true }.Start();
         }
 
-        private async Task AcceptAsync()
+        private void Accept()
         {
             while (!_cts.IsCancellationRequested)
             {
                 TcpClient client;
-                try { client = await _listener.AcceptTcpClientAsync(_cts.Token); }
+                try { client = _listener.AcceptTcpClient(); }
                 catch (Exception) { return; }
-                _ = ServeAsync(client);
+                new Thread(() => Serve(client)) { IsBackground = true }.Start();
             }
         }
 
-        private async Task ServeAsync(TcpClient client)
+        private void Serve(TcpClient client)
         {
             using (client)
             {
                 var stream = client.GetStream();
                 var buf = new byte[4096];
-                while (!_cts.IsCancellationRequested && client.Connected)
+                try
                 {
-                    while (stream.DataAvailable)
+                    while (!_cts.IsCancellationRequested && client.Connected)
                     {
-                        int n = await stream.ReadAsync(buf, 0, buf.Length, _cts.Token);
-                        if (n <= 0) return;
-                        Instrument.Write(Encoding.ASCII.GetString(buf, 0, n));
+                        while (stream.DataAvailable)
+                        {
+                            int n = stream.Read(buf, 0, buf.Length);
+                            if (n <= 0) return;
+                            Instrument.Write(Encoding.ASCII.GetString(buf, 0, n));
+                        }
+                        string reply = Instrument.Read();
+                        if (reply.Length > 0)
+                            stream.Write(Encoding.ASCII.GetBytes(reply));
+                        else
+                            Thread.Sleep(2);
+                        if (client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0) return;
                     }
-                    string reply = Instrument.Read();
-                    if (reply.Length > 0)
-                        await stream.WriteAsync(Encoding.ASCII.GetBytes(reply), _cts.Token);
-                    else
-                        await Task.Delay(2);
-                    if (client.Client.Poll(0, SelectMode.SelectRead) && client.Available == 0) return;
                 }
+                catch (Exception) { }
             }
         }
 

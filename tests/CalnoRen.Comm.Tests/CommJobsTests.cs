@@ -35,7 +35,7 @@ namespace CalnoRen.Comm.Tests
         public async Task Connecting_stops_at_the_licence_exchange_of_an_unlicensed_instrument()
         {
             var (_, device) = Open();
-            var refused = await Assert.ThrowsAnyAsync<Exception>(() => CommManager.CommManagerAsync(device, 300));
+            var refused = await Assert.ThrowsAnyAsync<Exception>(() => CommManager.CommManagerAsync(device));
             Assert.EndsWith("0033", refused.Message); // the instrument's answer to the licence challenge
         }
 

@@ -16,6 +16,10 @@ namespace CalnoRen.Windows.Tests
     {
         internal readonly TcpInstrumentServer Server = new TcpInstrumentServer(new SimulatedPotentiostat(), 0);
 
+        // The program, the proxy's polling timer and the instrument share one process here: on two cores the
+        // program's blocking reads would otherwise hold the proxy's polls back past the connection's timeouts.
+        static SimulatedInstrument() => System.Threading.ThreadPool.SetMinThreads(16, 16);
+
         internal IPEndPoint EndPoint => new IPEndPoint(IPAddress.Loopback, Server.Port);
 
         public void Dispose() => Server.Dispose();
@@ -32,7 +36,7 @@ namespace CalnoRen.Windows.Tests
 
         internal static async Task AssertConnectionStopsAtTheLicence(Device device)
         {
-            Exception refused = await Assert.ThrowsAnyAsync<Exception>(() => CommManager.CommManagerAsync(device, 2000));
+            Exception refused = await Assert.ThrowsAnyAsync<Exception>(() => CommManager.CommManagerAsync(device));
             Assert.EndsWith("0033", refused.Message); // the instrument's answer to the licence challenge
         }
     }

@@ -7,11 +7,34 @@ using System.Linq;
 namespace NexusInstaller.Tests
 {
     /// <summary>
-    /// Each job runs the installer's form in a child under Mono and Xvfb (Driver.cs), from the test output
+    /// Each job runs the installer's form in a child under Mono on the virtual display (Driver.cs), from the test output
     /// folder, where the build puts the installer with its embedded pack and the powershell stand-in.
     /// </summary>
-    public class InstallerTests
+    public class InstallerTests : IClassFixture<InstallerTests.VirtualDisplay>
     {
+        /// <summary>
+        /// One Xvfb for every job; with -displayfd it prints its display number once it takes connections. It must not
+        /// reset when a job's last connection closes, or the next job's connection is refused while it does.
+        /// </summary>
+        public sealed class VirtualDisplay : IDisposable
+        {
+            readonly Process xvfb = Process.Start(new ProcessStartInfo("Xvfb", "-displayfd 1 -nolisten tcp -noreset") { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true });
+
+            public VirtualDisplay()
+            {
+                xvfb.BeginErrorReadLine();
+                Name = ":" + xvfb.StandardOutput.ReadLine();
+            }
+
+            public static string Name { get; private set; }
+
+            public void Dispose()
+            {
+                xvfb.Kill();
+                xvfb.WaitForExit();
+            }
+        }
+
         static readonly string Dir = AppDomain.CurrentDomain.BaseDirectory;
         // The install job ends by clicking Exit; what is left of the pack is looked at as soon as it ends.
         static readonly Lazy<(Dictionary<string, string> Seen, int Code, bool ItmLeft, bool PackLeft)> Install = new(() =>
@@ -22,12 +45,13 @@ namespace NexusInstaller.Tests
 
         static (Dictionary<string, string> Seen, int Code) Run(string job)
         {
-            var psi = new ProcessStartInfo("xvfb-run", $"-a mono \"{Path.Combine(Dir, "NexusInstaller.Tests.exe")}\" {job}")
+            var psi = new ProcessStartInfo("mono", $"\"{Path.Combine(Dir, "NexusInstaller.Tests.exe")}\" {job}")
             {
                 WorkingDirectory = Dir,
                 UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
+            psi.EnvironmentVariables["DISPLAY"] = VirtualDisplay.Name;
             using var p = Process.Start(psi);
             var lines = p.StandardOutput.ReadToEnd().Split('\n').Where(l => l.Contains("="));
             p.WaitForExit();

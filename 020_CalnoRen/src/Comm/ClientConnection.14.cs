@@ -16,6 +16,18 @@ namespace CalnoRen.Comm
         {
             await RemoteControlAsync(controlCode, 0, 0);
         }
+        public void SendCommand(string command)
+        {
+            // As SendCommandAsync: write failures go to OnCommError.
+            try
+            {
+                WriteMessage(command);
+            }
+            catch (Exception ex)
+            {
+                OnCommError(ex);
+            }
+        }
         public async Task SendCommandAsync(string command)
         {
             // Write failures are passed to OnCommError and not rethrown, so callers cannot tell

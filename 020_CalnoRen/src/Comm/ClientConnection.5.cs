@@ -140,6 +140,8 @@ namespace CalnoRen.Comm
         public virtual bool IsCellOn
         { get => cellOn; set { cellOn = value; if (!cellOn) IsBipotOn = false; } }
 
+        internal virtual CellState GetCellState() { return IsCellOn ? CellState.On : CellState.Off; }
+
         internal virtual CurrentRange GetCurrentRange() { return currentRange; }
         
         internal virtual void SetCurrentRange(CurrentRange range) { currentRange = range; }

@@ -95,6 +95,12 @@ namespace CalnoRen.Comm
             feature == DeviceFeatures.DPotControl && (capabilities.SupportedRemoteCommands ?? string.Empty).IndexOf('d') != -1;
     }
 
+    internal static class SupportedTechniquesExtensions
+    {
+        /// <summary>Short name of a MethodSCRIPT technique code (e.g. "CV", "EIS"), for the titles of its curves.</summary>
+        internal static string GetString(this int[] supportedTechniques, Devices.MethodScriptDeviceCapabilities.DeviceCapabilityCode code) => code.ToString();
+    }
+
     internal static class ProtocolTextExtensions
     {
         /// <summary>

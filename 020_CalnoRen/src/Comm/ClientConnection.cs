@@ -759,6 +759,15 @@ namespace CalnoRen.Comm
         }
 
 
+        /// <summary>
+        /// Passes text that is no package the connection reads (e.g. notes on a running script) to
+        /// the listeners of DebugInformation.
+        /// </summary>
+        internal void GenerateUnknownBytesPckEvent(string data)
+        {
+            debugInformationHandler?.Invoke(this, new DebugInformationEventArgs(data));
+        }
+
         internal void RaiseMessageObject(object e)
         {
             if (messageHandler != null)

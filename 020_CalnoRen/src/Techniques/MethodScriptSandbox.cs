@@ -90,14 +90,20 @@ namespace CalnoRen.Techniques
 
 		protected override float GetResponseTime(DeviceCapabilities capabilities) => throw new NotImplementedException();
 
-		// The sandbox receiver (MethodScriptSandboxMeasurement.cs) is left out of the build: it needs a
-		// MethodSCRIPT packet API that no version of the connection classes has. Sandbox scripts are
-		// therefore refused here.
 		public override ActiveMeasurement ReceiveMeasurementMS(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null)
-			=> throw new NotSupportedException("Measuring a MethodSCRIPT sandbox script is not available in this build.");
+			{
+			ActiveMeasurement m = new MethodScriptSandboxMeasurement(c, this, muxChannel, measType, measBuff);
+			return m;
+			}
 
-		public override Task<ActiveMeasurement> ReceiveMeasurementMSAsync(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null, TaskBarrier taskBarrier = null)
-			=> throw new NotSupportedException("Measuring a MethodSCRIPT sandbox script is not available in this build.");
+		public async override Task<ActiveMeasurement> ReceiveMeasurementMSAsync(ClientConnection c, int muxChannel, MeasType measType, Buffer measBuff = null, TaskBarrier taskBarrier = null)
+			{
+			ActiveMeasurement m = new MethodScriptSandboxMeasurement(c, this, muxChannel, measType, measBuff, taskBarrier);
+			// The measurement task is awaited before returning, so the caller receives a
+			// measurement whose run has finished.
+			await ((MethodScriptSandboxMeasurement)m).RunMeasurementTaskAsync();
+			return m;
+			}
 
 		public override void SerializeTechniqueSpecific(TextWriter tw)
 			{

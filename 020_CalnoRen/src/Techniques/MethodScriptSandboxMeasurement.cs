@@ -91,7 +91,7 @@ namespace CalnoRen.Techniques
             if (grpexecuted == null || !grpexecuted.Success || grpexecuted.Value.StartsWith("endsess"))
             {
                 //want to abort or reset
-                Conn.DATASend(execute);
+                Conn.WriteMessage(execute);
             }
             else
             {
@@ -145,7 +145,7 @@ namespace CalnoRen.Techniques
             if (grpexecuted == null || !grpexecuted.Success || grpexecuted.Value.StartsWith("endsess"))
             {
                 //want to abort or reset
-                await Conn.DATASendAsync(execute);
+                await Conn.WriteMessageAsync(execute);
             }
             else
             {
@@ -188,7 +188,7 @@ namespace CalnoRen.Techniques
                 Conn.SendCommand("abort");
 
                 // check abort response
-                aborted = Conn.ReadLine('\n', 20, false, null);
+                aborted = !string.IsNullOrEmpty(Conn.ReadLine('\n', 20, false, null));
 
                 tries++;
             } while (!aborted && tries <= 5);
@@ -210,7 +210,7 @@ namespace CalnoRen.Techniques
                 await Conn.SendCommandAsync("abort");
 
                 // check abort response
-                aborted = await Conn.ReadLineAsync('\n', 20, false, null);
+                aborted = !string.IsNullOrEmpty(await Conn.ReadLineAsync('\n', 20, false, null));
 
                 tries++;
             } while (!aborted && tries <= 5);
@@ -354,8 +354,8 @@ namespace CalnoRen.Techniques
             if (ms_dataActiveCodeCache[dataActiveIndex]== MethodScriptDeviceCapabilities.DeviceCapabilityCode.EIS || ms_dataActiveCodeCache[dataActiveIndex] == MethodScriptDeviceCapabilities.DeviceCapabilityCode.GEIS)
             {
                 // The boolean passed last stays false, as in the dual-EIS call. Its meaning is
-                // decided by OutputIsEIS.
-                if (ClientConnectionMS.OutputIsEIS(pcks, out var appliedPot, out var re, out var im, out _, out var speedStatus, out var potRange, out _, out _, out _, out var dcCur, out var cur, out var iac, out var vac, false))
+                // decided by ParseEisReadings (summaryPackage).
+                if (ClientConnectionMS.ParseEisReadings(pcks, out var appliedPot, out var re, out var im, out _, out var speedStatus, out var potRange, out _, out _, out _, out var dcCur, out var cur, out var iac, out var vac, false))
                 {
                     if (eisdata == null)
                     {
@@ -400,7 +400,7 @@ namespace CalnoRen.Techniques
             }
             else if (ms_dataActiveCodeCache[dataActiveIndex] == MethodScriptDeviceCapabilities.DeviceCapabilityCode.DUALEIS)
             {
-                if (ClientConnectionMS.OutputIsDualEIS(pcks, out var mode, out var appliedPot, out var re, out var im, out var re2, out var im2, out _, out var vacStatus, out var potRange, out _, out _, out _, out _, out _, out var dcCur, out var cur, out var iac, out var vac, out var dcCur2, out var cur2, false))
+                if (ClientConnectionMS.ParseDualEisReadings(pcks, out var mode, out var appliedPot, out var re, out var im, out var re2, out var im2, out _, out var vacStatus, out var potRange, out _, out _, out _, out _, out _, out var dcCur, out var cur, out var iac, out var vac, out var dcCur2, out var cur2, false))
                 {
                     // Both data sets are made together. Only the second one gets a title that
                     // depends on the mode.
@@ -482,12 +482,12 @@ namespace CalnoRen.Techniques
                 // Add the value to a curve
                 if (dataArray is DataArrayCurrents)
                 {
-                    ClientConnectionMS.GetValueFromSubPackage(curPck, out CurrentReading newCurrent, ReadingStatus.Unknown);
+                    ClientConnectionMS.ReadCurrent3(curPck, out CurrentReading newCurrent, ReadingStatus.Unknown);
                     dataArray.Add(newCurrent);
                 }
                 else if (dataArray is DataArrayPotentials)
                 {
-                    ClientConnectionMS.GetValueFromSubPackage(curPck, out VoltageReading newVoltage, ReadingStatus.Unknown);
+                    ClientConnectionMS.ReadVoltage(curPck, out VoltageReading newVoltage, ReadingStatus.Unknown);
                     dataArray.Add(newVoltage);
                 }
                 else if (GetDataArrayType(curDataType) == DataArrayType.Generic)
@@ -498,7 +498,7 @@ namespace CalnoRen.Techniques
                         throw new ArgumentOutOfRangeException($"Cannot create generic valur with id {id}.");
 
                     // The value is looked up by ID across the whole line, not taken from curPck.
-                    ClientConnectionMS.GetGenericPck(pcks, id, out int genericPckValue);
+                    ClientConnectionMS.TryParsePackedInt(pcks, id, out int genericPckValue);
                     dataArray.Add(new GenericValue(genericPckValue));
                 }
                 else

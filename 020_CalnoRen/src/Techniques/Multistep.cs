@@ -508,9 +508,7 @@ namespace CalnoRen.Techniques
             }
             else
             {
-                // The receiver for the other hex-protocol instruments (MultistepMeasurement.cs) is left
-                // out of the build: it needs connection members no version of the connection has.
-                throw new NotSupportedException("Multistep measurements on this instrument are not available in this build.");
+                meas = new MultistepMeasurement(conn, this, muxChannel, measType);
             }
             return meas;
         }
@@ -520,14 +518,16 @@ namespace CalnoRen.Techniques
             if (conn.DeviceType == Comm.enumDeviceType.CalnoRen)
             {
                 var meas = new MultistepMeasurementMC(conn, this, muxChannel, measType, taskBarrier);
-                // For CalnoRen devices the whole measurement task is awaited before returning.
+                // For CalnoRen devices the whole measurement task is awaited before returning. For
+                // other devices the measurement is only initialized.
                 await meas.RunMeasurementTaskAsync();
                 return meas;
             }
             else
             {
-                // See ReceiveMeasurement: MultistepMeasurement.cs is left out of the build.
-                throw new NotSupportedException("Multistep measurements on this instrument are not available in this build.");
+                var meas = new MultistepMeasurement(conn, this, muxChannel, measType, taskBarrier);
+                await meas.InitializeAsync();
+                return meas;
             }
         }
 
