@@ -30,10 +30,18 @@ namespace PSTouchHost
             Directory.CreateDirectory(Host.ExternalDir);
         }
 
-        /// <summary>Starts MainActivity (OnCreate/OnStart/OnResume) and waits until the main thread is idle.</summary>
+        /// <summary>Starts MainActivity (OnCreate/OnStart/OnResume) and waits until its start work is done and the main
+        /// thread is idle. On a first start the app copies its files on a worker thread behind a modal "One moment
+        /// please" dialog and only then loads the editor's method; on a device no touch reaches the app before.</summary>
         public MainActivity Start()
         {
             Main = ActivityManager.Launch<MainActivity>();
+            var end = Environment.TickCount64 + 60000;
+            while (!MainThread.Invoke(() => AppSession.MethodForEditor != null))
+            {
+                if (Environment.TickCount64 > end) throw new TimeoutException("the app's start work did not end");
+                Thread.Sleep(20);
+            }
             Idle();
             return Main;
         }
