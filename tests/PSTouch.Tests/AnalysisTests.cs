@@ -10,13 +10,6 @@ namespace PSTouch.Tests
     {
         public AnalysisTests() => PlotData.LayOut();
 
-        /// <summary>The peak detection the mode switch queued (and its redraw) runs out before the app goes.</summary>
-        public override void Dispose()
-        {
-            PlotData.Settle();
-            base.Dispose();
-        }
-
         /// <summary>
         /// Standard addition of Pb: a 10 ml cell, 100 ppm standard, 100 µl then 100 µl more.
         /// The standards' concentrations in the cell are 100·100/10100 and 100·200/10200 ppm; their

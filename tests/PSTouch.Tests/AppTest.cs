@@ -23,7 +23,12 @@ namespace PSTouch.Tests
             App.Start();
         }
 
-        public virtual void Dispose() => App.Dispose();
+        /// <summary>A job the plot thread still holds (a detection queued by a tap or a mode switch) runs before the app goes.</summary>
+        public void Dispose()
+        {
+            PlotData.Settle();
+            App.Dispose();
+        }
 
         /// <summary>Waits until the screen (with what was shown since the last look) holds text.</summary>
         protected string WaitFor(string text, int timeoutMillis = 10000)

@@ -91,13 +91,6 @@ namespace PSTouch.Tests
     {
         public PlotTests() => PlotData.LayOut();
 
-        /// <summary>A job the plot thread still holds (a detection queued by a tap) runs before the app goes.</summary>
-        public override void Dispose()
-        {
-            PlotData.Settle();
-            base.Dispose();
-        }
-
         bool Shown(string id)
         {
             try { return App.Find(id).IsShown; }
