@@ -11,20 +11,37 @@ namespace CalnoRen.Comm
         /// device access ordered.
         /// </summary>
         public abstract bool WaitVersion();
-        public abstract Task<bool> WaitVersionAsync(SemaphoreSlim semaphore);
+        public virtual Task<bool> WaitVersionAsync(SemaphoreSlim semaphore) => RunStepAsync(semaphore, WaitVersion);
         public abstract void Reset();
-        public abstract Task ResetAsync(SemaphoreSlim semaphore);
+        public virtual Task ResetAsync(SemaphoreSlim semaphore) => RunStepAsync(semaphore, Reset);
         public abstract void ClearCodeMemory();
-        public abstract Task ClearCodeMemoryAsync(SemaphoreSlim semaphore);
+        public virtual Task ClearCodeMemoryAsync(SemaphoreSlim semaphore) => RunStepAsync(semaphore, ClearCodeMemory);
         public abstract void ClearCodeDataMemory();
-        public abstract Task ClearCodeDataMemoryAsync(SemaphoreSlim semaphore);
+        public virtual Task ClearCodeDataMemoryAsync(SemaphoreSlim semaphore) => RunStepAsync(semaphore, ClearCodeDataMemory);
         public abstract void Upload(Firmware _Firmware);
-        public abstract Task UploadAsync(Firmware firmware, SemaphoreSlim semaphore);
+        public virtual Task UploadAsync(Firmware firmware, SemaphoreSlim semaphore) => RunStepAsync(semaphore, () => Upload(firmware));
         public abstract void RunFirmware();
-        public abstract Task RunFirmwareAsync(SemaphoreSlim semaphore);
+        public virtual Task RunFirmwareAsync(SemaphoreSlim semaphore) => RunStepAsync(semaphore, RunFirmware);
         public abstract string VersionString { get; }
-        public abstract Task<string> GetVersionStringAsync(SemaphoreSlim semaphore);
+        public virtual Task<string> GetVersionStringAsync(SemaphoreSlim semaphore) => RunStepAsync(semaphore, () => VersionString);
         public abstract int MinEstimatedDurationMinutes { get; }
+
+        // An async twin runs its sync step off the caller's thread while holding the semaphore the
+        // caller shares with other device access.
+        private static async Task<T> RunStepAsync<T>(SemaphoreSlim semaphore, System.Func<T> step)
+        {
+            await semaphore.WaitAsync();
+            try
+            {
+                return await Task.Run(step);
+            }
+            finally
+            {
+                semaphore.Release();
+            }
+        }
+
+        private static Task RunStepAsync(SemaphoreSlim semaphore, System.Action step) => RunStepAsync(semaphore, () => { step(); return true; });
 
         public delegate void DownloadProgressEventHandler(object sender, DownloadProgressEventArgs e);
         public event DownloadProgressEventHandler DownloadProgress;
