@@ -39,9 +39,14 @@ namespace Nexus
             }
         }
 
+        /// <summary>
+        /// A copy: a parser adds the datasets it parsed earlier in its run to the list it gets,
+        /// and hands them on through AddDataset.
+        /// </summary>
         public List<ExperimentDataSet> ExperimentDataSets()
         {
-            return _core.CurrentProject.Data;
+            lock (_sync)
+                return _core.CurrentProject.Data.ToList();
         }
     }
 }

@@ -97,6 +97,14 @@ namespace Nexus
             switch (job.ToLowerInvariant())
             {
                 case "loaddatafile":
+                    // The plug-ins read each path on a thread of their own, where a missing file
+                    // would end the program; a .PYTHONRESULT path only names a run (006).
+                    var missing = args.FirstOrDefault(x => !File.Exists(x) && Path.GetExtension(x) != ".PYTHONRESULT");
+                    if (missing != null)
+                    {
+                        Console.WriteLine($"no such file: {missing}");
+                        break;
+                    }
                     _jobs.Reset();
                     _core.LoadDataFile(args, _ui, _jobs, _state, _jobs.AfterLoad);
                     _jobs.WaitForLoads();

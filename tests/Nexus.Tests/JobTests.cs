@@ -22,15 +22,23 @@ public class JobTests : IDisposable
         "val;2026-01-02T10:00:00Z;1.5",
         "val;2026-01-02T10:00:01Z;2.5");
 
+    private string Impulse(string run, string date)
+    {
+        _nexus.WriteFile(run + "_Metadata.log", $"Experiment date, \"{date}\"", "Experiment time, \"10:00:00\"");
+        return _nexus.WriteFile(run + "_data.csv", "TimeStamp,Temperature [C]", "10:00:00.500,20.5");
+    }
+
     [Fact]
-    public void LoadDataFile_ParsesThroughThePlugin()
+    public void LoadDataFile_ParsesThroughThePlugins()
     {
         Assert.Contains(".nxt Nexus test file", _nexus.Start());
-        var answer = _nexus.Send($"LoadDataFile {Sample()} {Values()}");
+        // The Impulse plug-in reads the start's datasets while it parses its second file.
+        var answer = _nexus.Send($"LoadDataFile {Sample()} {Values()} {Impulse("RunA", "13-12-2026")} {Impulse("RunB", "14-12-2026")}");
 
         Assert.Contains("prompt \"Dataset name\": New dataset name -> sample", answer);
         var project = NexusRun.Project(answer);
-        Assert.StartsWith("project \"\" changed True datasets 2 files 2", project);
+        Assert.StartsWith("project \"\" changed True datasets 4 files 4", project);
+        Assert.Contains("\"RunB_data.csv\" Impulse signals 1", project);
         Assert.Contains("\"sample\" Text signals 3", project);
         Assert.Contains("\"values\" Text signals 1", project);
         Assert.Contains("sig0Dts \"value\"", project);
@@ -113,6 +121,15 @@ public class JobTests : IDisposable
 
         _nexus.Send($"LoadDataFile {Values()}");
         Assert.Contains("project \"\" changed False datasets 0 files 0", _nexus.Send("CloseProject"));
+    }
+
+    [Fact]
+    public void MissingDataFile_IsNamed_AndNothingLoads()
+    {
+        var missing = Path.Combine(_nexus.Folder, "missing.dm3");
+
+        Assert.Contains($"no such file: {missing}", _nexus.Send($"LoadDataFile {Values()} {missing}"));
+        Assert.Contains("datasets 0 files 0", _nexus.Send("GetRecentProjects"));
     }
 
     [Fact]
