@@ -1,6 +1,7 @@
 // The Android system's part for the PSTouch app: starts MainActivity as the launcher does, delivers
-// taps, typed text, menu items and list picks to the activity on top, plugs the simulated instrument
-// (stubs/Instrument) in over USB or Bluetooth, and prints the visible screen.
+// taps, typed text, menu items and list picks to the activity on top and files another app hands over,
+// plugs the simulated instrument (stubs/Instrument) in over USB or Bluetooth, and prints the visible
+// screen (a plot as what its last frame shows).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -53,28 +54,53 @@ namespace PSTouchHost
 
         /// <summary>The view named id (a Resource.Id name) in the top activity, else in any activity below it; a shown
         /// view before a hidden one.</summary>
-        public View Find(string id)
+        public View Find(string id) => ById(id) ?? throw new ArgumentException("no view " + id + " on the screen");
+
+        View ById(string id) => Find(v => v.Id > 0 && AppResources.NameOf("Id", v.Id) == id);
+
+        View Find(Func<View, bool> match)
         {
             foreach (var shownOnly in new[] { true, false })
                 foreach (var a in ActivityManager.Stack.Reverse())
                 {
-                    var v = a.ContentRoot == null ? null : FindIn(a.ContentRoot, id, shownOnly);
+                    var v = a.ContentRoot == null ? null : FindIn(a.ContentRoot, match, shownOnly);
                     if (v != null) return v;
                 }
-            throw new ArgumentException("no view " + id + " on the screen");
-        }
-
-        static View FindIn(View v, string id, bool shownOnly)
-        {
-            if (shownOnly && v.Visibility == ViewStates.Gone) return null;
-            if (v.Id > 0 && AppResources.NameOf("Id", v.Id) == id) return v;
-            if (v is ViewGroup g) foreach (var c in g.Children) { var f = FindIn(c, id, shownOnly); if (f != null) return f; }
             return null;
         }
 
-        public void Tap(string id) { var v = Find(id); MainThread.Invoke(() => v.Tap()); Idle(); }
+        static View FindIn(View v, Func<View, bool> match, bool shownOnly)
+        {
+            if (shownOnly && v.Visibility == ViewStates.Gone) return null;
+            if (match(v)) return v;
+            if (v is ViewGroup g) foreach (var c in g.Children) { var f = FindIn(c, match, shownOnly); if (f != null) return f; }
+            return null;
+        }
 
-        public void Type(string id, string text) { var v = (EditText)Find(id); MainThread.Invoke(() => v.Type(text)); Idle(); }
+        /// <summary>The input of the row whose label reads label (the method editor's generated rows have no ids): the
+        /// labelled view when it is a T itself (a check box), else the first T in the label's row.</summary>
+        public T FindInput<T>(string label) where T : View
+        {
+            var shown = Find(v => v is TextView t && t is not EditText && t.Text == label)
+                ?? throw new ArgumentException("no view or label " + label + " on the screen");
+            if (shown is T input) return input;
+            var row = shown.Parent as ViewGroup;
+            while (row?.ChildCount == 1) row = row.Parent as ViewGroup;
+            return (row == null ? null : FindIn(row, v => v is T, true) as T) ?? throw new ArgumentException("no input in the row " + label);
+        }
+
+        /// <summary>Taps the view named idOrLabel, else the button or check box of the row labelled so.</summary>
+        public void Tap(string idOrLabel) { var v = ById(idOrLabel) ?? FindInput<Button>(idOrLabel); MainThread.Invoke(() => v.Tap()); Idle(); }
+
+        /// <summary>Types into the field named idOrLabel, else into the field of the row labelled so.</summary>
+        public void Type(string idOrLabel, string text) { var v = (EditText)ById(idOrLabel) ?? FindInput<EditText>(idOrLabel); MainThread.Invoke(() => v.Type(text)); Idle(); }
+
+        /// <summary>Another app hands the app a file (a view intent): Android delivers it to the running MainActivity (single task).</summary>
+        public void Open(string path)
+        {
+            Main.DeliverNewIntent(new Android.Content.Intent(Android.Content.Intent.ActionView, Android.Net.Uri.FromFile(new Java.IO.File(path))));
+            Idle();
+        }
 
         /// <summary>Taps row n of the list (or picks item n of the spinner) named id.</summary>
         public void Row(string id, int n)
@@ -179,6 +205,7 @@ namespace PSTouchHost
                 TextView t => t.Text,
                 Android.Webkit.WebView w => w.Url,
                 Spinner s => s.SelectedItem?.ToString(),
+                TextureView p => Frame(p),
                 _ => null,
             };
             var name = v.Id > 0 ? AppResources.NameOf("Id", v.Id) : null;
@@ -192,6 +219,25 @@ namespace PSTouchHost
                     sb.AppendLine($"  {name}[{i}] {string.Join(" | ", row.ToString().Split('\n', StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()))}");
                 }
             if (v is ViewGroup g) foreach (var c in g.Children) Describe(c, sb);
+        }
+
+        /// <summary>What a plot's last frame shows: its texts (a run of the same text once, with its count), then, by kind
+        /// and colour, how many shapes and where (pixels).</summary>
+        static string Frame(TextureView plot)
+        {
+            var drawn = plot.ScreenBitmap?.Drawn.ToArray();
+            if (drawn == null) return null;
+            var shapes = drawn.Where(d => d.Kind != "text" && d.Coords.Length > 1).GroupBy(d => (d.Kind, d.Color.ToArgb())).Select(g =>
+            {
+                var xs = g.SelectMany(d => d.Coords.Where((_, i) => i % 2 == 0 && i + 1 < d.Coords.Length)).ToList();
+                var ys = g.SelectMany(d => d.Coords.Where((_, i) => i % 2 == 1)).ToList();
+                return $"{g.Count()} {g.Key.Kind} #{g.Key.Item2:x8} ({xs.Min():0},{ys.Min():0})-({xs.Max():0},{ys.Max():0})";
+            });
+            var texts = new List<(string text, int n)>();
+            foreach (var d in drawn.Where(d => d.Kind == "text"))
+                if (texts.Count > 0 && texts[^1].text == d.Text) texts[^1] = (d.Text, texts[^1].n + 1);
+                else texts.Add((d.Text, 1));
+            return string.Join(" | ", texts.Select(t => t.n > 1 ? t.text + " x" + t.n : t.text).Concat(shapes));
         }
 
         public void Dispose()

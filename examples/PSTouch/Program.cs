@@ -1,8 +1,10 @@
 // Start of the PSTouch app on the Android stand-in. One command a line from stdin:
 //   tap ID | type ID TEXT | row ID N | menu TITLE-OR-ID | dialog BUTTON-TEXT | back | tab Plot_Tab|Method_Tab|Analysis_Tab
-//   usb plug | usb unplug | bt add | wait MS | screen | quit
-// ID is a Resource.Id name. After each command the visible screen is printed.
+//   open PATH | usb plug | usb unplug | bt add | wait MS | screen | quit
+// ID is a Resource.Id name, or for tap and type a row's label text ("Scan rate", in quotes when it holds spaces).
+// open hands the app a file as another app would (a view intent). After each command the visible screen is printed.
 using System;
+using System.Linq;
 
 namespace PSTouchHost
 {
@@ -25,7 +27,9 @@ namespace PSTouchHost
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                var parts = line.Trim().Split(' ', 3, StringSplitOptions.RemoveEmptyEntries);
+                // the command, its first argument (a label in quotes may hold spaces) and the rest
+                var parts = System.Text.RegularExpressions.Regex.Match(line.Trim(), "^(\\S+)(?:\\s+(?:\"([^\"]*)\"|(\\S+)))?(?:\\s+(.*))?$").Groups
+                    .Cast<System.Text.RegularExpressions.Group>().Skip(1).Where(g => g.Success).Select(g => g.Value).ToArray();
                 if (parts.Length == 0 || parts[0].StartsWith("#")) continue;
                 if (parts[0] == "quit") break;
                 Console.WriteLine("> " + line.Trim());
@@ -39,6 +43,7 @@ namespace PSTouchHost
                         case "menu": host.Menu(line.Trim().Substring(5)); break;
                         case "back": host.Back(); break;
                         case "dialog": host.Answer(line.Trim().Substring(7)); break;
+                        case "open": host.Open(line.Trim().Substring(5)); break;
                         case "tab": Android.StandIn.MainThread.Invoke(() => host.Main.TabHost.SetCurrentTabByTag(parts[1])); AppHost.Idle(); break;
                         case "usb": if (parts[1] == "plug") host.PlugUsb(); else host.UnplugUsb(); break;
                         case "bt": host.AddBluetooth(); break;

@@ -1,6 +1,6 @@
 // Stand-in for Mono.Android's Android.App: Application, Activity (lifecycle, content views found or
-// made by id, intents and results, menus, RunOnUiThread), PendingIntent, dialogs (recorded in
-// Host.Shown so a host can print them).
+// made by id and laid out over the screen once shown, intents and results, menus, RunOnUiThread),
+// PendingIntent, dialogs (recorded in Host.Shown so a host can print them).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -192,7 +192,16 @@ namespace Android.App
         internal void PerformCreate(Bundle b) { OnCreate(b); State = LifeState.Created; }
         internal void PerformStart() { OnStart(); State = LifeState.Started; }
         internal void PerformRestartIfStopped() { if (State == LifeState.Stopped) { OnRestart(); PerformStart(); } }
-        internal void PerformResume() { OnResume(); State = LifeState.Resumed; OnPostResume(); }
+        internal void PerformResume() { OnResume(); State = LifeState.Resumed; OnPostResume(); MainThread.Post(LayOutContent); }
+
+        /// <summary>The window's layout pass once the content is shown: the content fills the screen.</summary>
+        void LayOutContent()
+        {
+            if (content == null || State != LifeState.Resumed) return;
+            var screen = Resources.DisplayMetrics;
+            content.Layout(0, 0, screen.WidthPixels, screen.HeightPixels);
+        }
+
         internal void PerformPause() { if (State == LifeState.Resumed) { OnPause(); State = LifeState.Paused; } }
         internal void PerformStop() { if (State == LifeState.Paused || State == LifeState.Started) { OnStop(); State = LifeState.Stopped; } }
         internal void PerformDestroy() { if (State != LifeState.Destroyed) { OnDestroy(); State = LifeState.Destroyed; } }

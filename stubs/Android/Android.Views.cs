@@ -245,6 +245,13 @@ namespace Android.Views
         public virtual bool ShouldDelayChildPressedState() => true;
         protected void MeasureChild(View child, int parentWidthMeasureSpec, int parentHeightMeasureSpec) => child.Measure(parentWidthMeasureSpec, parentHeightMeasureSpec);
 
+        /// <summary>The stand-in measures nothing: each child that is not gone is laid over the group's whole frame.</summary>
+        protected override void OnLayout(bool changed, int left, int top, int right, int bottom)
+        {
+            foreach (var c in Children)
+                if (c.Visibility != ViewStates.Gone) c.Layout(0, 0, right - left, bottom - top);
+        }
+
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, LayoutParams lp) { child.LayoutParameters = lp; AddView(child, -1); }
         public virtual void AddView(View child, int width, int height) { child.LayoutParameters = new LayoutParams(width, height); AddView(child, -1); }

@@ -8,8 +8,6 @@ namespace PSTouch.Tests
     /// <summary>The analytical mode and the analysis screen (001-C), through MainActivity as the host starts it.</summary>
     public class AnalysisTests : AppTest
     {
-        public AnalysisTests() => PlotData.LayOut();
-
         /// <summary>
         /// Standard addition of Pb: a 10 ml cell, 100 ppm standard, 100 µl then 100 µl more.
         /// The standards' concentrations in the cell are 100·100/10100 and 100·200/10200 ppm; their
@@ -41,7 +39,7 @@ namespace PSTouch.Tests
             WaitUntil(() => AppSession.CurvesGeneratorSessionManager.CurvesAndSettings.TrueForAll(c => c.InputCurve.Peaks?.nPeaks == 1));
 
             MainThread.Invoke(() => App.Main.TabHost.SetCurrentTabByTag("Analysis_Tab"));
-            PlotData.LayOut();
+            AppHost.Idle();
             var screen = App.Screen();
             Assert.Contains("textViewAnalysisTableAllResultsRow1_title_analyte_0: Pb", screen);
             Assert.Contains("textViewAnalysisTableAllResultsRow4_corrR2_analyte_0: 1.0000", screen);

@@ -102,6 +102,12 @@ namespace PSTouch.Tests
 
             PickFile("Add data", "run1.pssession");
             Assert.Equal(2, AppSession.SessionManager.CurveCollection.Count);
+            // The plot lists a row for each curve once it is drawn, and hides and shows them all.
+            WaitUntil(() => AppSession.PlotActivity.CurvesAndRows.Count == 2);
+            App.Tap("btn_hide_all");
+            WaitUntil(() => AppSession.CurvesGeneratorSessionManager.CurvesAndSettings.TrueForAll(c => !c.Visible));
+            App.Tap("btn_show_all");
+            WaitUntil(() => AppSession.CurvesGeneratorSessionManager.CurvesAndSettings.TrueForAll(c => c.Visible));
 
             App.Menu("Export data to CSV");
             App.Type("file_name_input", "run1");
@@ -112,6 +118,18 @@ namespace PSTouch.Tests
             App.Menu("Share");
             WaitFor("intent: android.intent.action.CHOOSER");
             Assert.Single(Directory.GetFiles(Path.Combine(AppSession.CurrentDirectory, "Shared"), "*.zip"));
+            NoCrash();
+        }
+
+        /// <summary>Another app hands the app a session (a view intent to the running app): its curves are loaded.</summary>
+        [Fact]
+        public void Session_handed_over_by_another_app_is_loaded()
+        {
+            var path = Path.Combine(AppSession.CurrentDirectory, "line.pssession");
+            WriteSession(path);
+            App.Open(path);
+            WaitUntil(() => AppSession.PlotActivity.CurvesAndRows.Count == 1);
+            Assert.Equal("line", AppSession.SessionManager.CurveCollection.Single().Key.Title);
             NoCrash();
         }
 

@@ -41,25 +41,6 @@ namespace PSTouch.Tests
             return (e, e.Select(v => 1 + height * Math.Exp(-Math.Pow((v - 0.5) / 0.08, 2))).ToArray());
         }
 
-        /// <summary>
-        /// The window's layout pass, the Android system's part: a plot (TextureView) gets its surface, and so starts
-        /// drawing, when it is laid out (1280x800, the stand-in's screen).
-        /// </summary>
-        public static void LayOut()
-        {
-            static void Lay(Android.Views.View v)
-            {
-                if (v is Android.Views.TextureView t && t.Width == 0) t.Layout(0, 0, 1280, 800);
-                if (v is Android.Views.ViewGroup g) foreach (var c in g.Children) Lay(c);
-            }
-            MainThread.Invoke(() =>
-            {
-                foreach (var a in Android.App.ActivityManager.Stack.Concat(Android.App.ActivityManager.Stack.OfType<Android.App.TabActivity>().SelectMany(t => t.TabHost.Tabs.Select(s => s.Activity))))
-                    if (a?.ContentRoot != null) Lay(a.ContentRoot);
-            });
-            AppHost.Idle();
-        }
-
         /// <summary>Waits until the plot thread has nothing queued or running (three quiet looks in a row).</summary>
         public static void Settle()
         {
@@ -89,8 +70,6 @@ namespace PSTouch.Tests
     /// <summary>The plot screen's jobs (001-C), through MainActivity as the host starts it.</summary>
     public class PlotTests : AppTest
     {
-        public PlotTests() => PlotData.LayOut();
-
         bool Shown(string id)
         {
             try { return App.Find(id).IsShown; }
@@ -190,6 +169,7 @@ namespace PSTouch.Tests
             Assert.True(AppSession.PlotActivity.EISPlotModesMenuVisible);
             App.Tap("btn_plot_mode_LogZPhasevsLogF");
             WaitUntil(() => AppSession.CurvesGeneratorSessionManager.EISPlotMode == EISPlotModes.LogZPhasevsLogF);
+            WaitFor("Phase in °");   // the plot draws the mode's axes
             Assert.False(AppSession.PlotActivity.EISPlotModesMenuVisible);
             Assert.True(AppSession.CurvesGeneratorSessionManager.DrawSecondaryYAxis);
 

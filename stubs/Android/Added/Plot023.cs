@@ -222,9 +222,10 @@ namespace Android.Views
     using Android.Graphics;
 
     /// <summary>
-    /// A view that shows frames drawn off the UI thread. It has its surface once it is laid out
-    /// (the host's layout or a Layout call): then it tells its listener the surface is available,
-    /// and later sizes as changed. What the last posted frame showed is kept in ScreenBitmap.
+    /// A view that shows frames drawn off the UI thread. It has its surface once it is laid out (the
+    /// window's layout pass when its activity is shown, or a Layout call): then it tells its listener
+    /// the surface is available, and later sizes as changed. What the last posted frame showed is kept
+    /// in ScreenBitmap.
     /// </summary>
     public partial class TextureView : View
     {
