@@ -126,6 +126,7 @@ namespace com.calnoren.pstouch
             FindViewById<CheckBox>(Resource.Id.DeviceSettingsCBoxCell).CheckedChange += CellOnOnCheckedChange;
 
             FindViewById<EditText>(Resource.Id.ET_PretreatmentBeforeMeasurementhPot).TextChanged += InputFieldOnTextChanged;
+            FindViewById<EditText>(Resource.Id.textViewStandbyPot).TextChanged += InputFieldOnTextChanged;
 
             FindViewById<CheckBox>(Resource.Id.PretreatmentAnalysisSettingsCB_SpecifiedPeriod).CheckedChange += ForSpecifiedPeriodOnCheckedChange;
 

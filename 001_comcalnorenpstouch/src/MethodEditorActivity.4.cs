@@ -181,7 +181,7 @@ namespace com.calnoren.pstouch
 
                 FindViewById<Switch>(Resource.Id.SwitchSaveOnDevice).Checked = AppSession.MethodForEditor.SaveOnDevice;
                 FindViewById<CheckBox>(Resource.Id.CheckCellOn).Checked = AppSession.MethodForEditor.CellOnAfterMeasurement;
-                FindViewById<EditText>(Resource.Id.editTextStandbyPotential).Text = AppSession.MethodForEditor.StandbyPotential.ToString(CultureInfo.InvariantCulture);
+                FindViewById<EditText>(Resource.Id.textViewStandbyPot).Text = AppSession.MethodForEditor.StandbyPotential.ToString(CultureInfo.InvariantCulture);
                 // A standby time that rounds to zero leaves the keep-on checkbox and time field
                 // untouched, so standby is treated as off. For example, 0.4 rounds to 0 and is
                 // ignored, while 0.6 rounds to 1 and enables it.

@@ -14,8 +14,6 @@ namespace PSTouch.Tests
     /// <summary>The method editor's jobs (001-B): edit a method (technique, fields, pretreatment, ranges), save and load a .psmethod.</summary>
     public class MethodEditorTests : AppTest
     {
-        const string Technique = "LinearLayout_TechniqueSettings", Pretreatment = "LinearLayout_PretreatmentSettings";
-
         MethodEditorActivity OpenEditor()
         {
             // The app makes the editor itself once its start (resources, editor fields, last method) is done.
@@ -33,26 +31,6 @@ namespace PSTouch.Tests
             App.Row("TechniqueSettingsSelectTechnique", n);
         }
 
-        /// <summary>The input of the generated row labelled label (rows and their validation rows alternate).</summary>
-        View Input(string layout, string label) => MainThread.Invoke(() =>
-        {
-            var l = (LinearLayout)App.Find(layout);
-            for (int i = 0; i < l.ChildCount; i += 2)
-            {
-                var row = (LinearLayout)l.GetChildAt(i);
-                if (((LinearLayout)row.GetChildAt(0)).GetChildAt(0) is TextView t && t.Text == label)
-                    return ((LinearLayout)row.GetChildAt(1)).GetChildAt(0);
-            }
-            throw new ArgumentException("no row " + label);
-        });
-
-        void Type(string layout, string label, string text)
-        {
-            var field = (EditText)Input(layout, label);
-            MainThread.Invoke(() => field.Type(text));
-            AppHost.Idle();
-        }
-
         [Fact]
         public void Method_is_edited_and_an_out_of_range_or_empty_field_is_flagged()
         {
@@ -60,9 +38,11 @@ namespace PSTouch.Tests
             PickTechnique("CVTechnique");
             Assert.IsType<CyclicVoltammetry>(AppSession.MethodForEditor);
 
-            Type(Technique, "Scan rate", "0.25");
-            Type(Pretreatment, "Conditioning potential", "0.4");
-            Type(Pretreatment, "Conditioning time", "5");
+            // The generated rows have no ids: they are reached by their label, as a user of the host reaches them.
+            App.Type("Scan rate", "0.25");
+            Assert.Contains("textViewEstimatedMeasTime: Estimated measurement duration: 00:00:16s", App.Screen());
+            App.Type("Conditioning potential", "0.4");
+            App.Type("Conditioning time", "5");
             var cv = (CyclicVoltammetry)AppSession.MethodForEditor;
             Assert.Equal(0.25f, cv.Scanrate);
             Assert.Equal(0.4f, cv.ConditioningPotential);
@@ -82,12 +62,12 @@ namespace PSTouch.Tests
             AppHost.Idle();
             Assert.Equal(bar.SupportedRanges.Last(), AppSession.MethodForEditor.Ranging.MaximumCurrentRange);
 
-            Type(Technique, "E vertex1", "5");
+            App.Type("E vertex1", "5");
             WaitFor("E vertex1 value must be between -2 and 2.");
             Assert.True(AppSession.MethodHasErrors);
-            Type(Technique, "E vertex1", "");
+            App.Type("E vertex1", "");
             WaitFor("E vertex1 value is not a valid number.");
-            Type(Technique, "E vertex1", "-1");
+            App.Type("E vertex1", "-1");
             Assert.False(AppSession.MethodHasErrors, App.Screen());
             Assert.Equal(-1f, ((CyclicVoltammetry)AppSession.MethodForEditor).Vtx1Potential);
             NoCrash();
@@ -98,21 +78,31 @@ namespace PSTouch.Tests
         {
             OpenEditor();
             PickTechnique("CVTechnique");
-            Type(Technique, "Scan rate", "0.25");
+            App.Type("Scan rate", "0.25");
+            App.Type("textViewStandbyPot", "0.2");
+            Assert.Equal(0.2f, AppSession.MethodForEditor.StandbyPotential);
 
             App.Menu("Save method");
             Assert.IsType<FilePickerActivity>(ActivityManager.Top);
             App.Type("file_name_input", "m1");
             App.Tap("btn_file_select");
             WaitFor("Method saved as");
-            Assert.True(File.Exists(Path.Combine(AppSession.CurrentDirectory, "m1.psmethod")));
+            var saved = Path.Combine(AppSession.CurrentDirectory, "m1.psmethod");
+            Assert.Contains("E_STANDBY=0.2", File.ReadAllText(saved));
 
-            Type(Technique, "Scan rate", "0.5");
+            App.Type("Scan rate", "0.5");
+            App.Type("textViewStandbyPot", "0.7");
             App.Menu("Load method");
             App.Row("FilePickerList", App.RowOf("FilePickerList", "m1.psmethod"));
             App.Tap("btn_file_select");
             WaitUntil(() => AppSession.MethodForEditor is CyclicVoltammetry m && m.Scanrate == 0.25f);
-            Assert.Equal("0.25", ((EditText)Input(Technique, "Scan rate")).Text);
+            Assert.Equal("0.25", App.FindInput<EditText>("Scan rate").Text);
+            // E standby shows the loaded method's value, not the 0.7 typed before (the loader reads E_STANDBY under a
+            // hidden key name, so the saved 0.2 does not come back).
+            var loaded = CalnoRen.CalbeNia.LoadSaveHelperFunctions.LoadMethod(saved).StandbyPotential;
+            Assert.Equal(loaded.ToString(System.Globalization.CultureInfo.InvariantCulture), ((EditText)App.Find("textViewStandbyPot")).Text);
+            App.Type("textViewStandbyPot", "abc");
+            WaitFor("E standby value is not a valid number.");
             NoCrash();
         }
 
@@ -121,12 +111,12 @@ namespace PSTouch.Tests
         {
             OpenEditor();
             PickTechnique("CVTechnique");
-            Type(Technique, "Scan rate", "0,5");
+            App.Type("Scan rate", "0,5");
             WaitFor("Scan rate value is not a valid number.");
-            Type(Technique, "Number of scans", "1.5");
+            App.Type("Number of scans", "1.5");
             WaitFor("Number of scans value is not a valid number.");
-            Type(Technique, "Number of scans", "3");
-            Type(Technique, "Scan rate", "1e-2");
+            App.Type("Number of scans", "3");
+            App.Type("Scan rate", "1e-2");
             Assert.False(AppSession.MethodHasErrors, App.Screen());
             Assert.Equal(3, ((CyclicVoltammetry)AppSession.MethodForEditor).nScans);
             Assert.Equal(0.01f, ((CyclicVoltammetry)AppSession.MethodForEditor).Scanrate);
