@@ -3,8 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using Android.Views;
 using Android.Widget;
+using AndroidX.RecyclerView.Widget;
 using CalnoRen;
 using CalnoRen.Devices;
+using com.calnoren.pstouch.MixedModeStages;
+using com.calnoren.pstouch.MultiStepLevels;
 using static com.calnoren.pstouch.AppSession;
 
 namespace com.calnoren.pstouch
@@ -15,7 +18,10 @@ namespace com.calnoren.pstouch
     /// label or the field's leading checkbox, child 1 holds the input control at index 0 and the unit)
     /// followed by a validation row whose inner layout holds the error text. The four pretreatment rows
     /// take ValidationRows 0 to 3 and the technique rows follow; rowInputs is keyed by the row's child
-    /// index in the technique layout.
+    /// index in the technique layout. Mixed mode's stages and the multistep levels are lists in a
+    /// RecyclerView in the row's input place, bound by the MixedModeStages/MultiStepLevels adapters; the
+    /// applied current range, PGStat mode and channel are spinners of the device's ranges, modes and
+    /// channels.
     /// </summary>
     public static partial class MethodEditorDynamicallyGeneratedFields
     {
@@ -76,6 +82,9 @@ namespace com.calnoren.pstouch
                 ValidationRows.Add(AddInputRow(layout, field, method, activity));
                 if (input == enumInput.MeasureIForwardReverse)
                     CbMeasureIFwdReverse = (CheckBox)((LinearLayout)((LinearLayout)layout.GetChildAt(layout.ChildCount - 2)).GetChildAt(1)).GetChildAt(0);
+                else if (input == enumInput.Level)
+                    // The method's levels get their rows now, so that MethodToScreen can fill them.
+                    CreateRowsMultiStepLevels(((CalnoRen.Techniques.Multistep)method).nSteps, technique);
             }
         }
 
@@ -86,9 +95,10 @@ namespace com.calnoren.pstouch
             LinearLayout labelLayout = new LinearLayout(activity);
             LinearLayout inputLayout = new LinearLayout(activity);
 
-            if (field.Parameter == enumInput.LimitMinValue || field.Parameter == enumInput.LimitMaxValue)
+            if (field.Parameter == enumInput.LimitMinValue || field.Parameter == enumInput.LimitMaxValue || field.Parameter == enumInput.PGStatMode)
             {
-                // The limit's "use" checkbox leads the row; CopyMethodData reads it as the second control.
+                // The limit's "use" checkbox, or the PGStat mode's override box, leads the row; CopyMethodData
+                // reads it as the second control.
                 CheckBox use = new CheckBox(activity) { Text = field.Label };
                 use.CheckedChange += activity.InputFieldOnCheckedChanged;
                 labelLayout.AddView(use);
@@ -98,7 +108,28 @@ namespace com.calnoren.pstouch
 
             var property = method.GetType().GetProperty(field.Parameter.ToString());
             View control;
-            if (field.DataType == InputType.Bool)
+            if (field.Parameter == enumInput.AddStage)
+                // A prompt, then the stage types that CreateMixedModeTechniqueRows makes rows for (position p adds type p - 1);
+                // the validation after a pick gives the editor's method the new stage before its row is bound.
+                control = MakeSpinner(activity, new[] { "Select a stage type" }.Concat(Enum.GetNames(typeof(CalnoRen.Techniques.MixedMode.EnumMixedModeStageType)).Take(4)).ToList(), AddStageSpinnerOnItemSelected);
+            else if (field.Parameter == enumInput.Stage)
+            {
+                MixedModeRowsRecyclerAdapter = new MixedModeRecyclerListAdapter(activity);
+                MixedModeRowsRecyclerAdapter.StageRemoved += MixedModeRowsRecyclerAdapterOnStageRemoved;
+                control = TechniqueStagesRecyclerView = MakeRecyclerView(activity, MixedModeRowsRecyclerAdapter);
+            }
+            else if (field.Parameter == enumInput.Level)
+            {
+                MultiStepRowsRecyclerAdapter = new MultiStepRecyclerListAdapter(activity);
+                control = MultiStepLevelsRecyclerView = MakeRecyclerView(activity, MultiStepRowsRecyclerAdapter);
+            }
+            else if (field.Parameter == enumInput.AppliedCurrentRange)
+                control = MakeAppliedRangeSpinner(activity);
+            else if (field.Parameter == enumInput.PGStatMode)
+                control = MakeSpinner(activity, AppSession.PGStatModes, PGStatModeOnItemSelected);
+            else if (field.Parameter == enumInput.SelectedPotentiostatChannel)
+                control = MakeSpinner(activity, AppSession.PGStatChannels, PotentiostatChannelOnItemSelected);
+            else if (field.DataType == InputType.Bool)
             {
                 CheckBox checkBox = new CheckBox(activity) { Checked = bool.TryParse(field.DefaultValue, out bool b) && b };
                 checkBox.CheckedChange += activity.InputFieldOnCheckedChanged;
@@ -114,6 +145,9 @@ namespace com.calnoren.pstouch
             else
             {
                 EditText editText = new EditText(activity) { Text = field.DefaultValue };
+                // The level rows follow the number of levels before the edit is validated.
+                if (field.Parameter == enumInput.nSteps)
+                    editText.TextChanged += MultiStepLevelsInputOnTextChanged;
                 editText.TextChanged += activity.InputFieldOnTextChanged;
                 control = editText;
             }
@@ -121,6 +155,19 @@ namespace com.calnoren.pstouch
             inputLayout.AddView(new TextView(activity) { Text = field.Unit });
             row.AddView(labelLayout);
             row.AddView(inputLayout);
+            if (field.Parameter == enumInput.Current && (method is CalnoRen.Techniques.Potentiometry || method is CalnoRen.Techniques.ChronoPotStripping))
+            {
+                // The applied current range of these techniques sits in the current's row: CopyIAppliedCurrentRange
+                // reads its spinner as the row's child 3, three layouts down.
+                row.AddView(new TextView(activity) { Text = InputFieldDic[enumInput.AppliedCurrentRange].Label });
+                LinearLayout spinnerLayout = new LinearLayout(activity);
+                spinnerLayout.AddView(MakeAppliedRangeSpinner(activity));
+                LinearLayout appliedRangeLayout = new LinearLayout(activity);
+                appliedRangeLayout.AddView(spinnerLayout);
+                LinearLayout rangeColumn = new LinearLayout(activity);
+                rangeColumn.AddView(appliedRangeLayout);
+                row.AddView(rangeColumn);
+            }
             layout.AddView(row);
 
             LinearLayout validationRow = new LinearLayout(activity) { Visibility = ViewStates.Gone };
@@ -130,6 +177,38 @@ namespace com.calnoren.pstouch
             validationRow.AddView(validationLayout);
             layout.AddView(validationRow);
             return validationText;
+        }
+
+        /// <summary>A spinner of items: its own handler sees a pick first, then the editor validates the method.</summary>
+        private static Spinner MakeSpinner(MethodEditorActivity activity, IList<string> items, EventHandler<AdapterView.ItemSelectedEventArgs> onItemSelected)
+        {
+            Spinner spinner = new Spinner(activity);
+            spinner.Adapter = new ArrayAdapter<string>(activity, Android.Resource.Layout.SimpleSpinnerItem, items);
+            spinner.ItemSelected += onItemSelected;
+            spinner.ItemSelected += activity.InputFieldOnItemSelected;
+            return spinner;
+        }
+
+        /// <summary>
+        /// The applied current range spinner (CurrentRangeSpinnerOCP, with AdapterCRSpinnerOCP): the supported
+        /// applied ranges, a pick kept as PreviousSelectedAppliedCR, which CopyIAppliedCurrentRange stores.
+        /// </summary>
+        private static Spinner MakeAppliedRangeSpinner(MethodEditorActivity activity)
+        {
+            CurrentRangeSpinnerOCP = MakeSpinner(activity, GetSupportedRangeNames(SupportedAppliedRanges), (s, e) => PreviousSelectedAppliedCR = SupportedAppliedRanges[e.Position]);
+            // ReloadOCPCurrentRange finds it by id.
+            CurrentRangeSpinnerOCP.Id = View.GenerateViewId();
+            AdapterCRSpinnerOCP = (ArrayAdapter<string>)CurrentRangeSpinnerOCP.Adapter;
+            return CurrentRangeSpinnerOCP;
+        }
+
+        private static RecyclerView MakeRecyclerView(MethodEditorActivity activity, RecyclerView.Adapter adapter)
+        {
+            RecyclerView recyclerView = new RecyclerView(activity);
+            RecyclerViewLayoutManager = new LinearLayoutManager(activity);
+            recyclerView.SetLayoutManager(RecyclerViewLayoutManager);
+            recyclerView.SetAdapter(adapter);
+            return recyclerView;
         }
     }
 }

@@ -102,10 +102,10 @@ namespace PSTouchHost
             Idle();
         }
 
-        /// <summary>Taps row n of the list (or picks item n of the spinner) named id.</summary>
-        public void Row(string id, int n)
+        /// <summary>Taps row n of the list (or picks item n of the spinner) named id, else picks item n of the spinner of the row labelled so.</summary>
+        public void Row(string idOrLabel, int n)
         {
-            var v = Find(id);
+            var v = ById(idOrLabel) ?? FindInput<Spinner>(idOrLabel);
             MainThread.Invoke(() =>
             {
                 if (v is Spinner s) s.Pick(n);

@@ -1,7 +1,7 @@
 // Start of the PSTouch app on the Android stand-in. One command a line from stdin:
 //   tap ID | type ID TEXT | row ID N | menu TITLE-OR-ID | dialog BUTTON-TEXT | back | tab Plot_Tab|Method_Tab|Analysis_Tab
 //   open PATH | usb plug | usb unplug | bt add | wait MS | screen | quit
-// ID is a Resource.Id name, or for tap and type a row's label text ("Scan rate", in quotes when it holds spaces).
+// ID is a Resource.Id name, or for tap, type and row a row's label text ("Scan rate", in quotes when it holds spaces).
 // open hands the app a file as another app would (a view intent). After each command the visible screen is printed.
 using System;
 using System.Linq;

@@ -1,5 +1,5 @@
 // Stand-in for AndroidX.RecyclerView: the view, its adapter and holder types, and ItemTouchHelper's
-// drag start, as 001 calls them (no adapter is attached to a RecyclerView in the code, so nothing binds).
+// drag start, as 001 calls them (binding the adapter's rows: Added/PSTouchMethodEditor.cs).
 using Android.Content;
 using Android.Util;
 using Android.Views;

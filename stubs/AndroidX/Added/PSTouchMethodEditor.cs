@@ -1,5 +1,10 @@
-// Stand-in for the AndroidX.RecyclerView member PSTouch's method editor (001-B) calls: a holder's
-// position in its adapter, set when the holder is bound (-1 while unbound).
+// Stand-in for the AndroidX.RecyclerView members PSTouch's method editor (001-B) calls: a holder's
+// position in its adapter (-1 while unbound); the adapter and layout manager of a RecyclerView, which
+// shows one bound holder's view a row: after the adapter is set or reports a change, the rows are made
+// and bound again on the main thread's next turn, as Android's next layout pass does.
+using Android.Content;
+using Android.StandIn;
+
 namespace AndroidX.RecyclerView.Widget
 {
     public partial class RecyclerView
@@ -8,5 +13,47 @@ namespace AndroidX.RecyclerView.Widget
         {
             public int AdapterPosition { get; set; } = -1;
         }
+
+        Adapter adapter;
+        LayoutManager layoutManager;
+        bool bindPending;
+
+        public Adapter GetAdapter() => adapter;
+
+        public void SetAdapter(Adapter value)
+        {
+            if (adapter != null) adapter.Changed -= OnAdapterChanged;
+            adapter = value;
+            if (adapter != null) adapter.Changed += OnAdapterChanged;
+            OnAdapterChanged(this, System.EventArgs.Empty);
+        }
+
+        public void SetLayoutManager(LayoutManager layout) => layoutManager = layout;
+
+        void OnAdapterChanged(object sender, System.EventArgs e)
+        {
+            if (bindPending) return;
+            bindPending = true;
+            MainThread.Post(Bind);
+        }
+
+        void Bind()
+        {
+            bindPending = false;
+            RemoveAllViews();
+            for (int i = 0; adapter != null && i < adapter.ItemCount; i++)
+            {
+                var holder = adapter.OnCreateViewHolder(this, 0);
+                holder.AdapterPosition = i;
+                adapter.OnBindViewHolder(holder, i);
+                AddView(holder.ItemView);
+            }
+        }
+    }
+
+    /// <summary>A vertical list's layout manager: the stand-in keeps the rows in adapter order and measures nothing.</summary>
+    public partial class LinearLayoutManager : RecyclerView.LayoutManager
+    {
+        public LinearLayoutManager(Context context) { }
     }
 }

@@ -1,0 +1,56 @@
+using System.IO;
+using CalnoRen.Techniques;
+using com.calnoren.pstouch;
+using PSTouchHost;
+
+namespace PSTouch.Tests
+{
+    /// <summary>The method editor's list rows: Mixed Mode's stages and the multistep levels.</summary>
+    public partial class MethodEditorTests
+    {
+        [Fact]
+        public void Mixed_mode_stages_are_added_by_stage_type_and_saved()
+        {
+            OpenEditor();
+            PickTechnique("Mixed Mode");
+            // The stage type spinner starts at its prompt; each pick adds a stage row and goes back to the prompt.
+            App.Row("Add stage", 1);
+            App.Row("Add stage", 3);
+            var screen = App.Screen();
+            Assert.Contains("txt_StageTitle: 1: Constant E", screen);
+            Assert.Contains("txt_StageTitle: 2: Sweep E", screen);
+            Assert.Contains("Spinner: Select a stage type", screen);
+            App.Type("Run time", "0");
+            WaitFor("Run time value must be between 0.001 and 100000.");
+            App.Type("Run time", "2.5");
+            Assert.False(AppSession.MethodHasErrors, App.Screen());
+
+            App.Menu("Save method");
+            App.Type("file_name_input", "mixed");
+            App.Tap("btn_file_select");
+            WaitFor("Method saved as");
+            var saved = File.ReadAllText(Path.Combine(AppSession.CurrentDirectory, "mixed.psmethod"));
+            Assert.Matches("STAGETYPE=0(.|\\n)*=2.5(.|\\n)*STAGETYPE=2", saved);
+            NoCrash();
+        }
+
+        [Fact]
+        public void Multistep_levels_follow_the_number_of_levels()
+        {
+            OpenEditor();
+            PickTechnique("MultiStep Amperometry");
+            App.Type("Number of levels", "3");
+            Assert.Contains("methodEditorMultiStepLevelTxt: Level 3", App.Screen());
+            App.Type("E level 2", "0.3");
+            Assert.Equal(0.3f, ((MultistepAmperometry)AppSession.MethodForEditor).Levels[1].Level);
+            App.Type("Number of levels", "");
+            WaitFor("Number of levels value is not a valid number.");
+            Assert.DoesNotContain("methodEditorMultiStepLevelTxt: Level", App.Screen());
+            App.Type("Number of levels", "2");
+            var screen = App.Screen();
+            Assert.Contains("methodEditorMultiStepLevelTxt: Level 2", screen);
+            Assert.DoesNotContain("Level 3", screen);
+            NoCrash();
+        }
+    }
+}
