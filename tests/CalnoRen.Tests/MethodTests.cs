@@ -94,6 +94,34 @@ public class MethodTests
     }
 
     [Fact]
+    public void MultistepPsmethod_SavedAndLoaded_KeepsEachLevel()
+    {
+        var ma = (MultistepAmperometry)Method.FromMethodID(MultistepAmperometry.MethodID);
+        ma.nSteps = 2;
+        ma.Levels[0].Level = 0.3f;
+        ma.Levels[0].Duration = 2f;
+        ma.Levels[0].UseMinLimit = true;
+        ma.Levels[0].MinLimit = -5f;
+        ma.Levels[1].Level = -0.2f;
+        ma.Levels[1].Duration = 4f;
+        ma.Levels[1].UseMaxLimit = true;
+        ma.Levels[1].MaxLimit = 7f;
+        ma.Levels[1].Record = false;
+        ma.Levels[1].UseTriggerOnStart = true;
+        ma.Levels[1].TriggerValueOnStart = 3;
+
+        var text = new StringWriter();
+        MethodFile2.Serialize(ma, text);
+        var back = Assert.IsType<MultistepAmperometry>(MethodFile2.Deserialize(text.ToString()));
+
+        Assert.Equal(2, back.nSteps);
+        Assert.Equal((0.3f, 2f, true, -5f, false, true, false, 0), (back.Levels[0].Level, back.Levels[0].Duration,
+            back.Levels[0].UseMinLimit, back.Levels[0].MinLimit, back.Levels[0].UseMaxLimit, back.Levels[0].Record, back.Levels[0].UseTriggerOnStart, back.Levels[0].TriggerValueOnStart));
+        Assert.Equal((-0.2f, 4f, false, true, 7f, false, true, 3), (back.Levels[1].Level, back.Levels[1].Duration,
+            back.Levels[1].UseMinLimit, back.Levels[1].UseMaxLimit, back.Levels[1].MaxLimit, back.Levels[1].Record, back.Levels[1].UseTriggerOnStart, back.Levels[1].TriggerValueOnStart));
+    }
+
+    [Fact]
     public void PsmethodText_WithoutMethodName_IsRefused()
     {
         Assert.Throws<FormatException>(() => MethodFile2.Deserialize("NOTES=no method here\nBegin_E=0.1\n"));

@@ -561,19 +561,19 @@ namespace CalnoRen.Techniques
 
             ValueTextHelper.WriteNamedFloat(tw, "delta", this.Delta);
             ValueTextHelper.WriteNamedInt(tw, "ncycles", this.nCycles);
-            // Stored names differ from level property names ("mode" holds "ampmode", "step" holds
-            // "ramp", "ulimitmin" holds "limitmin"). Each name must match its case in Deserialize.
-            ValueTextHelper.WriteNamedFloatArray(tw, "mode", this.Levels.GetLevelFloatValues("ampmode"), this.nSteps);
-            ValueTextHelper.WriteNamedFloatArray(tw, "step", this.Levels.GetLevelFloatValues("ramp"), this.nSteps);
+            // Stored names differ from level property names ("mode" holds Level, "step" holds
+            // Duration, "ulimitmin" holds MinLimit). Each name must match its case in Deserialize.
+            ValueTextHelper.WriteNamedFloatArray(tw, "mode", this.Levels.GetLevelFloatValues("Level"), this.nSteps);
+            ValueTextHelper.WriteNamedFloatArray(tw, "step", this.Levels.GetLevelFloatValues("Duration"), this.nSteps);
             ValueTextHelper.WriteNamedBool(tw, "uselimits", this.UseLimits);
             ValueTextHelper.WriteNamedBool(tw, "selrec", this.UseSelectiveRecord);
-            ValueTextHelper.WriteNamedBoolArray(tw, "nlimitmin", this.Levels.GetLevelBoolValues("nlimitmin"), this.nSteps);
-            ValueTextHelper.WriteNamedFloatArray(tw, "ulimitmin", this.Levels.GetLevelFloatValues("limitmin"), this.nSteps);
-            ValueTextHelper.WriteNamedBoolArray(tw, "nlimitmax", this.Levels.GetLevelBoolValues("nlimitmax"), this.nSteps);
-            ValueTextHelper.WriteNamedFloatArray(tw, "ulimitmax", this.Levels.GetLevelFloatValues("limitmax"), this.nSteps);
-            ValueTextHelper.WriteNamedBoolArray(tw, "ntrigger", this.Levels.GetLevelBoolValues("ntrigger"), this.nSteps);
-            ValueTextHelper.WriteNamedBoolArray(tw, "mintrval", this.Levels.GetLevelBoolValues("mintrval"), this.nSteps);
-            ValueTextHelper.WriteNamedIntArray(tw, "usetrigger", this.Levels.GetLevelIntValues("usetrigger"), this.nSteps);
+            ValueTextHelper.WriteNamedBoolArray(tw, "nlimitmin", this.Levels.GetLevelBoolValues("UseMinLimit"), this.nSteps);
+            ValueTextHelper.WriteNamedFloatArray(tw, "ulimitmin", this.Levels.GetLevelFloatValues("MinLimit"), this.nSteps);
+            ValueTextHelper.WriteNamedBoolArray(tw, "nlimitmax", this.Levels.GetLevelBoolValues("UseMaxLimit"), this.nSteps);
+            ValueTextHelper.WriteNamedFloatArray(tw, "ulimitmax", this.Levels.GetLevelFloatValues("MaxLimit"), this.nSteps);
+            ValueTextHelper.WriteNamedBoolArray(tw, "ntrigger", this.Levels.GetLevelBoolValues("UseTriggerOnStart"), this.nSteps);
+            ValueTextHelper.WriteNamedBoolArray(tw, "mintrval", this.Levels.GetLevelBoolValues("Record"), this.nSteps);
+            ValueTextHelper.WriteNamedIntArray(tw, "usetrigger", this.Levels.GetLevelIntValues("TriggerValueOnStart"), this.nSteps);
         }
 
         protected virtual void OnSerialize(TextWriter tw)
@@ -609,10 +609,10 @@ namespace CalnoRen.Techniques
                             this.nCycles = ValueTextHelper.ParseInt(value);
                             break;
                         case "mode":
-                            this.Levels.SetLevelProperty("ampmode", ValueTextHelper.ParseObjectArray(value));
+                            this.Levels.SetLevelProperty("Level", ValueTextHelper.ParseObjectArray(value));
                             break;
                         case "step":
-                            this.Levels.SetLevelProperty("ramp", ValueTextHelper.ParseObjectArray(value));
+                            this.Levels.SetLevelProperty("Duration", ValueTextHelper.ParseObjectArray(value));
                             break;
                         case "uselimits":
                             this.UseLimits = ValueTextHelper.ParseBool(value);
@@ -621,25 +621,25 @@ namespace CalnoRen.Techniques
                             this.UseSelectiveRecord = ValueTextHelper.ParseBool(value);
                             break;
                         case "nlimitmin":
-                            this.Levels.SetLevelProperty("nlimitmin", ValueTextHelper.ParseObjectArray(value));
+                            this.Levels.SetLevelProperty("UseMinLimit", ValueTextHelper.ParseObjectArray(value));
                             break;
                         case "ulimitmin":
-                            this.Levels.SetLevelProperty("limitmin", ValueTextHelper.ParseObjectArray(value));
+                            this.Levels.SetLevelProperty("MinLimit", ValueTextHelper.ParseObjectArray(value));
                             break;
                         case "nlimitmax":
-                            this.Levels.SetLevelProperty("nlimitmax", ValueTextHelper.ParseObjectArray(value));
+                            this.Levels.SetLevelProperty("UseMaxLimit", ValueTextHelper.ParseObjectArray(value));
                             break;
                         case "ulimitmax":
-                            this.Levels.SetLevelProperty("limitmax", ValueTextHelper.ParseObjectArray(value));
+                            this.Levels.SetLevelProperty("MaxLimit", ValueTextHelper.ParseObjectArray(value));
                             break;
                         case "ntrigger":
-                            this.Levels.SetLevelProperty("ntrigger", ValueTextHelper.ParseObjectArray(value));
+                            this.Levels.SetLevelProperty("UseTriggerOnStart", ValueTextHelper.ParseObjectArray(value));
                             break;
                         case "mintrval":
-                            this.Levels.SetLevelProperty("mintrval", ValueTextHelper.ParseObjectArray(value));
+                            this.Levels.SetLevelProperty("Record", ValueTextHelper.ParseObjectArray(value));
                             break;
                         case "usetrigger":
-                            this.Levels.SetLevelProperty("usetrigger", ValueTextHelper.ParseObjectArray(value));
+                            this.Levels.SetLevelProperty("TriggerValueOnStart", ValueTextHelper.ParseObjectArray(value));
                             break;
                         default:
                             break;

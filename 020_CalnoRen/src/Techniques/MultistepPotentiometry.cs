@@ -202,9 +202,9 @@ namespace CalnoRen.Techniques
         /// <inheritdoc />
         public void SetCompatibleAppliedRangeSilent(DeviceCapabilities capabilities)
         {
-            // Chooses a range from the "Current (GCP)" level values. OriginalAppliedCurrentRange
+            // Chooses a range from the stored level currents. OriginalAppliedCurrentRange
             // is left untouched so the requested range can still be restored.
-            this.noq = PotentiometricExtensions.DetermineOptimalAppliedCurrentRange((IPotentiometric)this, this.Levels.GetLevelFloatValues("Current (GCP)"), capabilities);
+            this.noq = PotentiometricExtensions.DetermineOptimalAppliedCurrentRange((IPotentiometric)this, this.Levels.GetLevelFloatValues("Level"), capabilities);
         }
 
         /// <inheritdoc />
