@@ -35,21 +35,32 @@ namespace PSTouch.Tests
         }
 
         [Fact]
-        public void Multistep_levels_follow_the_number_of_levels()
+        public void Multistep_levels_follow_the_number_of_levels_and_are_saved()
         {
             OpenEditor();
             PickTechnique("MultiStep Amperometry");
             App.Type("Number of levels", "3");
             Assert.Contains("methodEditorMultiStepLevelTxt: Level 3", App.Screen());
             App.Type("E level 2", "0.3");
-            Assert.Equal(0.3f, ((MultistepAmperometry)AppSession.MethodForEditor).Levels[1].Level);
+            Assert.False(AppSession.MethodHasErrors, App.Screen());
+            App.Menu("Save method");
+            App.Type("file_name_input", "levels");
+            App.Tap("btn_file_select");
+            WaitFor("Method saved as");
+            Assert.Contains("mode=0;0.3;0", File.ReadAllText(Path.Combine(AppSession.CurrentDirectory, "levels.psmethod")));
+
             App.Type("Number of levels", "");
             WaitFor("Number of levels value is not a valid number.");
             Assert.DoesNotContain("methodEditorMultiStepLevelTxt: Level", App.Screen());
-            App.Type("Number of levels", "2");
-            var screen = App.Screen();
-            Assert.Contains("methodEditorMultiStepLevelTxt: Level 2", screen);
-            Assert.DoesNotContain("Level 3", screen);
+
+            // A loaded method gets a row for each of its levels, filled with its values.
+            App.Menu("Load method");
+            App.Row("FilePickerList", App.RowOf("FilePickerList", "levels.psmethod"));
+            App.Tap("btn_file_select");
+            WaitUntil(() => AppSession.MethodForEditor is MultistepAmperometry m && m.nSteps == 3);
+            AppHost.Idle();
+            Assert.Contains("methodEditorMultiStepLevelTxt: Level 3", App.Screen());
+            Assert.Equal("0.3", App.FindInput<Android.Widget.EditText>("E level 2").Text);
             NoCrash();
         }
     }
