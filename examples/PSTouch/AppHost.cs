@@ -108,7 +108,12 @@ namespace PSTouchHost
             var v = ById(idOrLabel) ?? FindInput<Spinner>(idOrLabel);
             MainThread.Invoke(() =>
             {
-                if (v is Spinner s) s.Pick(n);
+                if (v is Spinner s)
+                {
+                    // a user can pick only an item the spinner shows
+                    if (n < 0 || n >= s.Count) throw new ArgumentException("no item " + n + " in " + idOrLabel);
+                    s.Pick(n);
+                }
                 else if (v is ListView l) l.PerformItemClick(l.Adapter.GetView(n, null, l), n, n);
             });
             Idle();
