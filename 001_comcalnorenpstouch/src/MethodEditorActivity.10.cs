@@ -127,6 +127,7 @@ namespace com.calnoren.pstouch
 
             FindViewById<EditText>(Resource.Id.ET_PretreatmentBeforeMeasurementhPot).TextChanged += InputFieldOnTextChanged;
             FindViewById<EditText>(Resource.Id.textViewStandbyPot).TextChanged += InputFieldOnTextChanged;
+            FindViewById<EditText>(Resource.Id.textViewStandbyTime).TextChanged += InputFieldOnTextChanged;
 
             FindViewById<CheckBox>(Resource.Id.PretreatmentAnalysisSettingsCB_SpecifiedPeriod).CheckedChange += ForSpecifiedPeriodOnCheckedChange;
 
@@ -243,6 +244,13 @@ namespace com.calnoren.pstouch
             radiobutton.CheckedChange += (sender, args) => { ValidateMethod(); };
             MuxUnselWERadio.Add(radiobutton);
 
+            // The electrode connection boxes and the unselected-WE radios revalidate the method the same way.
+            FindViewById<CheckBox>(Resource.Id.checkbox_connect_se_to_we).CheckedChange += (sender, args) => { ValidateMethod(); };
+            FindViewById<CheckBox>(Resource.Id.checkbox_ce_ce_re).CheckedChange += (sender, args) => { ValidateMethod(); };
+            FindViewById<CheckBox>(Resource.Id.checkbox_common_ce_re).CheckedChange += (sender, args) => { ValidateMethod(); };
+            FindViewById<RadioButton>(Resource.Id.radio_unseleted_electrodes_REasSE).CheckedChange += (sender, args) => { ValidateMethod(); };
+            FindViewById<RadioButton>(Resource.Id.RadioGround).CheckedChange += (sender, args) => { ValidateMethod(); };
+            FindViewById<RadioButton>(Resource.Id.radio_unseleted_electrodes_SEtoRE).CheckedChange += (sender, args) => { ValidateMethod(); };
 
             // Awaited before the rest of setup, so the OnCreate code after this line
             // (scroll-to-top, help button, collapsing, analysis setup and LoadMethod) runs only

@@ -149,7 +149,7 @@ namespace com.calnoren.pstouch
                     }
                 }
 
-                ((EditTextExtended)FindViewById(Resource.Id.editText_Notes)).Text = AppSession.MethodForEditor.Notes;
+                ((EditTextExtended)FindViewById(Resource.Id.TxtNotes)).Text = AppSession.MethodForEditor.Notes;
 
                 CbRecordAux.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.AuxInput);
                 CbRecordCE.Checked = AppSession.MethodForEditor.ExtraValueMsk.HasFlag(ExtraValueMask.CEPotential);
@@ -179,8 +179,8 @@ namespace com.calnoren.pstouch
                 LinearLayout preTreatment = (LinearLayout)FindViewById(Resource.Id.LinearLayout_PretreatmentSettings);
                 MethodEditorDynamicallyGeneratedFields.MethodToScreen(AppSession.MethodForEditor, technique, preTreatment, SelectedTechnique);
 
-                FindViewById<Switch>(Resource.Id.SwitchSaveOnDevice).Checked = AppSession.MethodForEditor.SaveOnDevice;
-                FindViewById<CheckBox>(Resource.Id.CheckCellOn).Checked = AppSession.MethodForEditor.CellOnAfterMeasurement;
+                FindViewById<Switch>(Resource.Id.DeviceSettingsSwitch_OnDeviceSaveOnOff).Checked = AppSession.MethodForEditor.SaveOnDevice;
+                FindViewById<CheckBox>(Resource.Id.DeviceSettingsCBoxCell).Checked = AppSession.MethodForEditor.CellOnAfterMeasurement;
                 FindViewById<EditText>(Resource.Id.textViewStandbyPot).Text = AppSession.MethodForEditor.StandbyPotential.ToString(CultureInfo.InvariantCulture);
                 // A standby time that rounds to zero leaves the keep-on checkbox and time field
                 // untouched, so standby is treated as off. For example, 0.4 rounds to 0 and is
@@ -188,7 +188,7 @@ namespace com.calnoren.pstouch
                 if (Convert.ToInt32(Math.Round(AppSession.MethodForEditor.StandbyTime)) != 0)
                 {
                     FindViewById<CheckBox>(Resource.Id.checkKeepPSTouchOn).Checked = true;
-                    FindViewById<EditText>(Resource.Id.editTextStandbyTime).Text = AppSession.MethodForEditor.StandbyTime.ToString(CultureInfo.InvariantCulture);
+                    FindViewById<EditText>(Resource.Id.textViewStandbyTime).Text = AppSession.MethodForEditor.StandbyTime.ToString(CultureInfo.InvariantCulture);
                 }
 
                 ((TextView)FindViewById(Resource.Id.PeakDetect_level_width)).Text = AppSession.MethodForEditor.MinPeakWidth.ToString(CultureInfo.InvariantCulture);
@@ -314,15 +314,18 @@ namespace com.calnoren.pstouch
                 switch (AppSession.MethodForEditor.MuxSett.UnselWE)
                 {
                     case Method.MuxSettings.UnselWESetting.FLOAT:
-                        FindViewById<RadioButton>(Resource.Id.RadioFloatingCE).Checked = true;
+                        FindViewById<RadioButton>(Resource.Id.radio_unseleted_electrodes_REasSE).Checked = true;
                         break;
                     case Method.MuxSettings.UnselWESetting.GND:
                         FindViewById<RadioButton>(Resource.Id.RadioGround).Checked = true;
                         break;
+                    case Method.MuxSettings.UnselWESetting.VSTDBY:
+                        FindViewById<RadioButton>(Resource.Id.radio_unseleted_electrodes_SEtoRE).Checked = true;
+                        break;
                 }
-                FindViewById<CheckBox>(Resource.Id.CheckBoxMuxConnectWES).Checked = AppSession.MethodForEditor.MuxSett.ConnSEWE;
-                FindViewById<CheckBox>(Resource.Id.CheckBoxMuxConnectCERE).Checked = AppSession.MethodForEditor.MuxSett.ConnectCERE;
-                FindViewById<CheckBox>(Resource.Id.CheckBoxMuxCommonCERE).Checked = AppSession.MethodForEditor.MuxSett.CommonCERE;
+                FindViewById<CheckBox>(Resource.Id.checkbox_connect_se_to_we).Checked = AppSession.MethodForEditor.MuxSett.ConnSEWE;
+                FindViewById<CheckBox>(Resource.Id.checkbox_ce_ce_re).Checked = AppSession.MethodForEditor.MuxSett.ConnectCERE;
+                FindViewById<CheckBox>(Resource.Id.checkbox_common_ce_re).Checked = AppSession.MethodForEditor.MuxSett.CommonCERE;
 
                 // Four empty slots each. The tables are then filled from the method analysis, or
                 // reset when analysis does not apply.

@@ -153,7 +153,7 @@ namespace com.calnoren.pstouch
                 m.RangingPotential.SupportedPotentialRanges = SupportedERanges;
                 m.RangingPotential.MinimumPotentialRange = PotentialRangeMin;
                 m.RangingPotential.MaximumPotentialRange = PotentialRangeMax;
-                var TextMethodNotes = (EditTextExtended)FindViewById(Resource.Id.MethodEditor_Notes_Edittext);
+                var TextMethodNotes = (EditTextExtended)FindViewById(Resource.Id.TxtNotes);
                 m.Notes = TextMethodNotes.Text;
                 m.ExtraValueMsk = ExtraValueMsk;
                 // Only Potentiometry takes an applied current range. Other techniques ignore the
@@ -163,10 +163,10 @@ namespace com.calnoren.pstouch
                     ((Potentiometry)m).AppliedCurrentRange = AppliedCurrentRange;
                 }
 
-                var SwitchSaveOnDevice = (Switch)FindViewById(Resource.Id.MethodEditor_SaveOnDevice_checkbox);
+                var SwitchSaveOnDevice = (Switch)FindViewById(Resource.Id.DeviceSettingsSwitch_OnDeviceSaveOnOff);
                 m.SaveOnDevice = SwitchSaveOnDevice.Checked;
 
-                var CheckBoxCellOnAfterMeasurement = (CheckBox)FindViewById(Resource.Id.CheckBoxTurnCellOnAfterMeasurement);
+                var CheckBoxCellOnAfterMeasurement = (CheckBox)FindViewById(Resource.Id.DeviceSettingsCBoxCell);
                 m.CellOnAfterMeasurement = CheckBoxCellOnAfterMeasurement.Checked;
 
                 float result;
@@ -234,7 +234,7 @@ namespace com.calnoren.pstouch
                         }
                     }
                 }
-                // If neither radio button is checked, UnselWE keeps the method's default.
+                // If no radio button is checked, UnselWE keeps the method's default.
                 if (FindViewById<RadioButton>(Resource.Id.radio_unseleted_electrodes_SEtoRE).Checked)
                 {
                     m.MuxSett.UnselWE = Method.MuxSettings.UnselWESetting.VSTDBY;
@@ -242,6 +242,10 @@ namespace com.calnoren.pstouch
                 if (FindViewById<RadioButton>(Resource.Id.radio_unseleted_electrodes_REasSE).Checked)
                 {
                     m.MuxSett.UnselWE = Method.MuxSettings.UnselWESetting.FLOAT;
+                }
+                if (FindViewById<RadioButton>(Resource.Id.RadioGround).Checked)
+                {
+                    m.MuxSett.UnselWE = Method.MuxSettings.UnselWESetting.GND;
                 }
                 m.MuxSett.ConnSEWE = FindViewById<CheckBox>(Resource.Id.checkbox_connect_se_to_we).Checked;
                 m.MuxSett.ConnectCERE = FindViewById<CheckBox>(Resource.Id.checkbox_ce_ce_re).Checked;

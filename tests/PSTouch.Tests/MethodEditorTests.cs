@@ -81,6 +81,14 @@ namespace PSTouch.Tests
             App.Type("Scan rate", "0.25");
             App.Type("textViewStandbyPot", "0.2");
             Assert.Equal(0.2f, AppSession.MethodForEditor.StandbyPotential);
+            // Each of these values has one view, which load writes and save reads; the multiplexer is set last.
+            App.Type("TxtNotes", "hello");
+            App.Tap("DeviceSettingsSwitch_OnDeviceSaveOnOff");
+            App.Tap("DeviceSettingsCBoxCell");
+            App.Type("textViewStandbyTime", "7");
+            App.Tap("checkbox_connect_se_to_we");
+            App.Tap("checkbox_common_ce_re");
+            App.Tap("radio_unseleted_electrodes_SEtoRE");
 
             App.Menu("Save method");
             Assert.IsType<FilePickerActivity>(ActivityManager.Top);
@@ -88,21 +96,35 @@ namespace PSTouch.Tests
             App.Tap("btn_file_select");
             WaitFor("Method saved as");
             var saved = Path.Combine(AppSession.CurrentDirectory, "m1.psmethod");
-            Assert.Contains("E_STANDBY=0.2", File.ReadAllText(saved));
+            var text = File.ReadAllText(saved);
+            foreach (var line in new[] { "E_STANDBY=0.2", "NOTES=hello", "SAVEONDEVICE=True", "CELLON=True", "T_STANDBY=7", "MUXUSECHANNEL_string=2|True|False|True|False" })
+                Assert.Contains(line, text);
 
             App.Type("Scan rate", "0.5");
             App.Type("textViewStandbyPot", "0.7");
+            App.Type("TxtNotes", "bye");
+            App.Tap("checkbox_ce_ce_re");
+            App.Tap("RadioGround");
             App.Menu("Load method");
             App.Row("FilePickerList", App.RowOf("FilePickerList", "m1.psmethod"));
             App.Tap("btn_file_select");
             WaitUntil(() => AppSession.MethodForEditor is CyclicVoltammetry m && m.Scanrate == 0.25f);
             Assert.Equal("0.25", App.FindInput<EditText>("Scan rate").Text);
-            // E standby shows the loaded method's value, not the 0.7 typed before (the loader reads E_STANDBY under a
-            // hidden key name, so the saved 0.2 does not come back).
-            var loaded = CalnoRen.CalbeNia.LoadSaveHelperFunctions.LoadMethod(saved).StandbyPotential;
-            Assert.Equal(loaded.ToString(System.Globalization.CultureInfo.InvariantCulture), ((EditText)App.Find("textViewStandbyPot")).Text);
+            // The views show the loaded method's values, not those set before (the loader reads E_STANDBY, NOTES, T_STANDBY
+            // and CELLON under hidden key names, so the saved values do not come back); one unselected-WE radio stays checked.
+            var loaded = CalnoRen.CalbeNia.LoadSaveHelperFunctions.LoadMethod(saved);
+            Assert.Equal(loaded.StandbyPotential.ToString(System.Globalization.CultureInfo.InvariantCulture), ((EditText)App.Find("textViewStandbyPot")).Text);
+            Assert.Equal(loaded.Notes ?? "", ((EditText)App.Find("TxtNotes")).Text);
+            Assert.Equal(loaded.SaveOnDevice, ((CompoundButton)App.Find("DeviceSettingsSwitch_OnDeviceSaveOnOff")).Checked);
+            Assert.Equal(loaded.CellOnAfterMeasurement, ((CompoundButton)App.Find("DeviceSettingsCBoxCell")).Checked);
+            Assert.Equal(new[] { loaded.MuxSett.ConnSEWE, loaded.MuxSett.ConnectCERE, loaded.MuxSett.CommonCERE },
+                new[] { "checkbox_connect_se_to_we", "checkbox_ce_ce_re", "checkbox_common_ce_re" }.Select(id => ((CompoundButton)App.Find(id)).Checked));
+            var radios = new[] { "radio_unseleted_electrodes_REasSE", "RadioGround", "radio_unseleted_electrodes_SEtoRE" };
+            Assert.Equal(radios[(int)loaded.MuxSett.UnselWE], Assert.Single(radios, id => ((RadioButton)App.Find(id)).Checked));
             App.Type("textViewStandbyPot", "abc");
             WaitFor("E standby value is not a valid number.");
+            App.Type("textViewStandbyTime", "abc");
+            WaitFor("t standby value is not a valid number.");
             NoCrash();
         }
 
