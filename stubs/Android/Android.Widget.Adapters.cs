@@ -133,6 +133,8 @@ namespace Android.Widget
             get => adapter;
             set
             {
+                // A new adapter starts with no selection, as Android's does: the next selection raises ItemSelected.
+                if (value != adapter) selected = InvalidPosition;
                 adapter = value;
                 (value as BaseAdapter)?.OnChanged((s, e) => AdapterChanged());
                 AdapterChanged();

@@ -121,5 +121,19 @@ namespace PSTouch.Tests
             Assert.Equal(3, ((CyclicVoltammetry)AppSession.MethodForEditor).nScans);
             Assert.Equal(0.01f, ((CyclicVoltammetry)AppSession.MethodForEditor).Scanrate);
         }
+
+        [Fact]
+        public void A_technique_picked_after_saving_is_the_one_edited()
+        {
+            OpenEditor();
+            PickTechnique("CVTechnique");
+            App.Menu("Save method");
+            App.Type("file_name_input", "m2");
+            App.Tap("btn_file_select");
+            WaitFor("Method saved as");
+            // Saving reloads the technique list; the next pick must still change the method.
+            App.Row("TechniqueSettingsSelectTechnique", 0);
+            Assert.IsNotType<CyclicVoltammetry>(AppSession.MethodForEditor);
+        }
     }
 }
