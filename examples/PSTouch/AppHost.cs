@@ -102,13 +102,18 @@ namespace PSTouchHost
             Idle();
         }
 
-        /// <summary>Taps row n of the list (or picks item n of the spinner) named id.</summary>
-        public void Row(string id, int n)
+        /// <summary>Taps row n of the list (or picks item n of the spinner) named id, else picks item n of the spinner of the row labelled so.</summary>
+        public void Row(string idOrLabel, int n)
         {
-            var v = Find(id);
+            var v = ById(idOrLabel) ?? FindInput<Spinner>(idOrLabel);
             MainThread.Invoke(() =>
             {
-                if (v is Spinner s) s.Pick(n);
+                if (v is Spinner s)
+                {
+                    // a user can pick only an item the spinner shows
+                    if (n < 0 || n >= s.Count) throw new ArgumentException("no item " + n + " in " + idOrLabel);
+                    s.Pick(n);
+                }
                 else if (v is ListView l) l.PerformItemClick(l.Adapter.GetView(n, null, l), n, n);
             });
             Idle();
