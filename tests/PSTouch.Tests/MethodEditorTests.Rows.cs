@@ -25,11 +25,7 @@ namespace PSTouch.Tests
             App.Type("Run time", "2.5");
             Assert.False(AppSession.MethodHasErrors, App.Screen());
 
-            App.Menu("Save method");
-            App.Type("file_name_input", "mixed");
-            App.Tap("btn_file_select");
-            WaitFor("Method saved as");
-            var saved = File.ReadAllText(Path.Combine(AppSession.CurrentDirectory, "mixed.psmethod"));
+            var saved = File.ReadAllText(SaveMethod("mixed"));
             Assert.Matches("STAGETYPE=0(.|\\n)*=2.5(.|\\n)*STAGETYPE=2", saved);
             NoCrash();
         }
@@ -43,11 +39,7 @@ namespace PSTouch.Tests
             Assert.Contains("methodEditorMultiStepLevelTxt: Level 3", App.Screen());
             App.Type("E level 2", "0.3");
             Assert.False(AppSession.MethodHasErrors, App.Screen());
-            App.Menu("Save method");
-            App.Type("file_name_input", "levels");
-            App.Tap("btn_file_select");
-            WaitFor("Method saved as");
-            Assert.Contains("mode=0;0.3;0", File.ReadAllText(Path.Combine(AppSession.CurrentDirectory, "levels.psmethod")));
+            Assert.Contains("mode=0;0.3;0", File.ReadAllText(SaveMethod("levels")));
 
             App.Type("Number of levels", "");
             WaitFor("Number of levels value is not a valid number.");

@@ -31,6 +31,17 @@ namespace PSTouch.Tests
             App.Row("TechniqueSettingsSelectTechnique", n);
         }
 
+        /// <summary>Saves the editor's method through the file picker as name.psmethod and returns its path.</summary>
+        string SaveMethod(string name)
+        {
+            App.Menu("Save method");
+            Assert.IsType<FilePickerActivity>(ActivityManager.Top);
+            App.Type("file_name_input", name);
+            App.Tap("btn_file_select");
+            WaitFor("Method saved as");
+            return Path.Combine(AppSession.CurrentDirectory, name + ".psmethod");
+        }
+
         [Fact]
         public void Method_is_edited_and_an_out_of_range_or_empty_field_is_flagged()
         {
@@ -90,12 +101,7 @@ namespace PSTouch.Tests
             App.Tap("checkbox_common_ce_re");
             App.Tap("radio_unseleted_electrodes_SEtoRE");
 
-            App.Menu("Save method");
-            Assert.IsType<FilePickerActivity>(ActivityManager.Top);
-            App.Type("file_name_input", "m1");
-            App.Tap("btn_file_select");
-            WaitFor("Method saved as");
-            var saved = Path.Combine(AppSession.CurrentDirectory, "m1.psmethod");
+            var saved = SaveMethod("m1");
             var text = File.ReadAllText(saved);
             foreach (var line in new[] { "E_STANDBY=0.2", "NOTES=hello", "SAVEONDEVICE=True", "CELLON=True", "T_STANDBY=7", "MUXUSECHANNEL_string=2|True|False|True|False" })
                 Assert.Contains(line, text);
@@ -149,10 +155,7 @@ namespace PSTouch.Tests
         {
             OpenEditor();
             PickTechnique("CVTechnique");
-            App.Menu("Save method");
-            App.Type("file_name_input", "m2");
-            App.Tap("btn_file_select");
-            WaitFor("Method saved as");
+            SaveMethod("m2");
             // Saving reloads the technique list; the next pick must still change the method.
             App.Row("TechniqueSettingsSelectTechnique", 0);
             Assert.IsNotType<CyclicVoltammetry>(AppSession.MethodForEditor);
