@@ -360,10 +360,9 @@ namespace com.calnoren.pstouch
                     }
                     else if (stageRow.InputType == enumInput.EdcVsPrevious)
                     {
-                        // The "vs previous" state is looked up by property name. ConstantE uses
-                        // "Potential" and ConstantI uses "Current", and the key must exist in
-                        // VsEiPropertiesList or the lookup throws.
-                        stageRow.IsPreviousEIChecked = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).VsEiPropertiesList["Potential"];
+                        // The "vs previous" state is kept under the stage's own key,
+                        // DeviceParametersRes.StartValue, for ConstantE and ConstantI alike.
+                        stageRow.IsPreviousEIChecked = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).VsEiPropertiesList[DeviceParametersRes.StartValue];
                     }
                 }
             }
@@ -405,9 +404,9 @@ namespace com.calnoren.pstouch
                         stageRow.IsUseLimitvalue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).UseLimitMaxValue;
                         stageRow.EditTextValue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).LimitMaxValue.ToString();
                     }
-                    else if (stageRow.InputType == enumInput.EdcVsPrevious)
+                    else if (stageRow.InputType == enumInput.IAppliedVsPrevious)
                     {
-                        stageRow.IsPreviousEIChecked = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).VsEiPropertiesList["Current"];
+                        stageRow.IsPreviousEIChecked = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).VsEiPropertiesList[DeviceParametersRes.StartValue];
                     }
                 }
             }

@@ -91,7 +91,7 @@ namespace com.calnoren.pstouch
                             }
                             else if (stageInputItem.InputType == enumInput.EdcVsPrevious)
                             {
-                                ((MixedModeStageConstantE)((MixedMode)method).Stages[i]).VsEiPropertiesList["Potential"] = stageInputItem.IsPreviousEIChecked;
+                                ((MixedModeStageConstantE)((MixedMode)method).Stages[i]).VsEiPropertiesList[DeviceParametersRes.StartValue] = stageInputItem.IsPreviousEIChecked;
                             }
                         }
                         break;
@@ -149,9 +149,9 @@ namespace com.calnoren.pstouch
                                     ((MixedModeStageConstantI)((MixedMode)method).Stages[i]).LimitMaxValue = float.Parse(stageInputItem.EditTextValue, System.Globalization.CultureInfo.InvariantCulture);
                                 }
                             }
-                            else if (stageInputItem.InputType == enumInput.EdcVsPrevious)
+                            else if (stageInputItem.InputType == enumInput.IAppliedVsPrevious)
                             {
-                                ((MixedModeStageConstantI)((MixedMode)method).Stages[i]).VsEiPropertiesList["Current"] = stageInputItem.IsPreviousEIChecked;
+                                ((MixedModeStageConstantI)((MixedMode)method).Stages[i]).VsEiPropertiesList[DeviceParametersRes.StartValue] = stageInputItem.IsPreviousEIChecked;
                             }
                         }
                         break;

@@ -24,9 +24,18 @@ namespace PSTouch.Tests
             WaitFor("Run time value must be between 0.001 and 100000.");
             App.Type("Run time", "2.5");
             Assert.False(AppSession.MethodHasErrors, App.Screen());
+            // Each stage's vs-previous box is saved and loaded back (a Constant I stage, with no galvanostat, is flagged but saved).
+            App.Row("Add stage", 2);
+            var boxes = new[] { "E dc versus previous stage", "i versus previous stage" };
+            foreach (var box in boxes) App.Tap(box);
 
             var saved = File.ReadAllText(SaveMethod("mixed"));
             Assert.Matches("STAGETYPE=0(.|\\n)*=2.5(.|\\n)*STAGETYPE=2", saved);
+            foreach (var box in boxes) App.Tap(box);
+            App.Menu("Load method");
+            App.Row("FilePickerList", App.RowOf("FilePickerList", "mixed.psmethod"));
+            App.Tap("btn_file_select");
+            WaitUntil(() => System.Array.TrueForAll(boxes, box => App.FindInput<Android.Widget.CheckBox>(box).Checked));
             NoCrash();
         }
 
