@@ -19,7 +19,8 @@ namespace com.calnoren.pstouch
     /// followed by a validation row whose inner layout holds the error text. The four pretreatment rows
     /// take ValidationRows 0 to 3 and the technique rows follow; rowInputs is keyed by the row's child
     /// index in the technique layout. Mixed mode's stages and the multistep levels are lists in a
-    /// RecyclerView in the row's input place, bound by the MixedModeStages/MultiStepLevels adapters; the
+    /// RecyclerView in the row's input place, bound by the MixedModeStages/MultiStepLevels adapters (the stages
+    /// are dragged and swiped through a touch helper); the
     /// applied current range, PGStat mode and channel are spinners of the device's ranges, modes and
     /// channels.
     /// </summary>
@@ -117,6 +118,9 @@ namespace com.calnoren.pstouch
                 MixedModeRowsRecyclerAdapter = new MixedModeRecyclerListAdapter(activity);
                 MixedModeRowsRecyclerAdapter.StageRemoved += MixedModeRowsRecyclerAdapterOnStageRemoved;
                 control = TechniqueStagesRecyclerView = MakeRecyclerView(activity, MixedModeRowsRecyclerAdapter);
+                SimpleCallback = new RowItemTouchHelper.SimpleItemTouchHelperCallback(MixedModeRowsRecyclerAdapter);
+                MixedModeItemTouchHelper = new ItemTouchHelper(SimpleCallback);
+                MixedModeItemTouchHelper.AttachToRecyclerView(TechniqueStagesRecyclerView);
             }
             else if (field.Parameter == enumInput.Level)
             {

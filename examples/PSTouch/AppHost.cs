@@ -12,6 +12,7 @@ using Android.App;
 using Android.StandIn;
 using Android.Views;
 using Android.Widget;
+using AndroidX.RecyclerView.Widget;
 using com.calnoren.pstouch;
 using Instrument;
 
@@ -117,6 +118,34 @@ namespace PSTouchHost
                 else if (v is ListView l) l.PerformItemClick(l.Adapter.GetView(n, null, l), n, n);
             });
             Idle();
+        }
+
+        /// <summary>Presses the nth shown view named id (from 0), drags its row of a list to position m and lets go.</summary>
+        public void Drag(string id, int n, int m)
+        {
+            var (v, list) = RowView(id, n);
+            MainThread.Invoke(() =>
+            {
+                if (m < 0 || m >= list.GetAdapter().ItemCount) throw new ArgumentException("no position " + m + " in the list of " + id);
+                v.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 1, 1));
+                list.TouchHelper.MoveTo(m);
+                list.TouchHelper.Release();
+            });
+            Idle();
+        }
+
+        /// <summary>Swipes away the row of a list that holds the nth shown view named id (from 0).</summary>
+        public void Swipe(string id, int n) { var (v, list) = RowView(id, n); MainThread.Invoke(() => list.TouchHelper.Swipe(v)); Idle(); }
+
+        /// <summary>The nth shown view named id and the list with a touch helper whose row holds it.</summary>
+        (View, RecyclerView) RowView(string id, int n)
+        {
+            var shown = new List<View>();
+            FindIn(Top.ContentRoot, v => { if (v.Id > 0 && AppResources.NameOf("Id", v.Id) == id) shown.Add(v); return false; }, true);
+            if (n < 0 || n >= shown.Count) throw new ArgumentException("no view " + id + " " + n + " on the screen");
+            for (var p = shown[n].Parent; p is View pv; p = pv.Parent)
+                if (p is RecyclerView { TouchHelper: not null } list) return (shown[n], list);
+            throw new ArgumentException("no list with a touch helper holds " + id + " " + n);
         }
 
         /// <summary>The first row of the list named id whose text holds text.</summary>

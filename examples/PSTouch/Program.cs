@@ -1,7 +1,8 @@
 // Start of the PSTouch app on the Android stand-in. One command a line from stdin:
-//   tap ID | type ID TEXT | row ID N | menu TITLE-OR-ID | dialog BUTTON-TEXT | back | tab Plot_Tab|Method_Tab|Analysis_Tab
+//   tap ID | type ID TEXT | row ID N | drag ID N M | swipe ID N | menu TITLE-OR-ID | dialog BUTTON-TEXT | back | tab Plot_Tab|Method_Tab|Analysis_Tab
 //   open PATH | usb plug | usb unplug | bt add | wait MS | screen | quit
 // ID is a Resource.Id name, or for tap, type and row a row's label text ("Scan rate", in quotes when it holds spaces).
+// drag presses the Nth view named ID (from 0), moves its row of a list to position M and lets go; swipe swipes its row away.
 // open hands the app a file as another app would (a view intent). After each command the visible screen is printed.
 using System;
 using System.Linq;
@@ -40,6 +41,8 @@ namespace PSTouchHost
                         case "tap": host.Tap(parts[1]); break;
                         case "type": host.Type(parts[1], parts.Length > 2 ? parts[2] : ""); break;
                         case "row": host.Row(parts[1], int.Parse(parts[2])); break;
+                        case "drag": host.Drag(parts[1], int.Parse(parts[2].Split(' ')[0]), int.Parse(parts[2].Split(' ')[1])); break;
+                        case "swipe": host.Swipe(parts[1], int.Parse(parts[2])); break;
                         case "menu": host.Menu(line.Trim().Substring(5)); break;
                         case "back": host.Back(); break;
                         case "dialog": host.Answer(line.Trim().Substring(7)); break;

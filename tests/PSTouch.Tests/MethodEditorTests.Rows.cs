@@ -31,6 +31,18 @@ namespace PSTouch.Tests
         }
 
         [Fact]
+        public void Mixed_mode_stage_dragged_by_its_handle_is_saved_in_its_new_place()
+        {
+            OpenEditor();
+            PickTechnique("Mixed Mode");
+            App.Row("Add stage", 1);
+            App.Row("Add stage", 3);
+            App.Drag("img_rearrange", 1, 0);
+            Assert.Matches("STAGETYPE=2(.|\\n)*STAGETYPE=0", File.ReadAllText(SaveMethod("dragged")));
+            NoCrash();
+        }
+
+        [Fact]
         public void Multistep_levels_follow_the_number_of_levels_and_are_saved()
         {
             OpenEditor();

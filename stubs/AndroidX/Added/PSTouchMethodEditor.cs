@@ -17,6 +17,7 @@ namespace AndroidX.RecyclerView.Widget
         Adapter adapter;
         LayoutManager layoutManager;
         bool bindPending;
+        internal readonly System.Collections.Generic.List<ViewHolder> Rows = new();
 
         public Adapter GetAdapter() => adapter;
 
@@ -41,12 +42,14 @@ namespace AndroidX.RecyclerView.Widget
         {
             bindPending = false;
             RemoveAllViews();
+            Rows.Clear();
             for (int i = 0; adapter != null && i < adapter.ItemCount; i++)
             {
                 var holder = adapter.OnCreateViewHolder(this, 0);
                 holder.AdapterPosition = i;
                 adapter.OnBindViewHolder(holder, i);
                 AddView(holder.ItemView);
+                Rows.Add(holder);
             }
         }
     }
