@@ -32,9 +32,7 @@ namespace PSTouch.Tests
             var saved = File.ReadAllText(SaveMethod("mixed"));
             Assert.Matches("STAGETYPE=0(.|\\n)*=2.5(.|\\n)*STAGETYPE=2", saved);
             foreach (var box in boxes) App.Tap(box);
-            App.Menu("Load method");
-            App.Row("FilePickerList", App.RowOf("FilePickerList", "mixed.psmethod"));
-            App.Tap("btn_file_select");
+            LoadMethod("mixed");
             WaitUntil(() => System.Array.TrueForAll(boxes, box => App.FindInput<Android.Widget.CheckBox>(box).Checked));
             NoCrash();
         }
@@ -67,9 +65,7 @@ namespace PSTouch.Tests
             Assert.DoesNotContain("methodEditorMultiStepLevelTxt: Level", App.Screen());
 
             // A loaded method gets a row for each of its levels, filled with its values.
-            App.Menu("Load method");
-            App.Row("FilePickerList", App.RowOf("FilePickerList", "levels.psmethod"));
-            App.Tap("btn_file_select");
+            LoadMethod("levels");
             WaitUntil(() => AppSession.MethodForEditor is MultistepAmperometry m && m.nSteps == 3);
             AppHost.Idle();
             Assert.Contains("methodEditorMultiStepLevelTxt: Level 3", App.Screen());

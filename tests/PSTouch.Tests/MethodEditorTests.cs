@@ -42,6 +42,14 @@ namespace PSTouch.Tests
             return Path.Combine(AppSession.CurrentDirectory, name + ".psmethod");
         }
 
+        /// <summary>Loads the saved method name.psmethod into the editor through "Load method" and the file picker.</summary>
+        void LoadMethod(string name)
+        {
+            App.Menu("Load method");
+            App.Row("FilePickerList", App.RowOf("FilePickerList", name + ".psmethod"));
+            App.Tap("btn_file_select");
+        }
+
         [Fact]
         public void Method_is_edited_and_an_out_of_range_or_empty_field_is_flagged()
         {
@@ -111,9 +119,7 @@ namespace PSTouch.Tests
             App.Type("TxtNotes", "bye");
             App.Tap("checkbox_ce_ce_re");
             App.Tap("RadioGround");
-            App.Menu("Load method");
-            App.Row("FilePickerList", App.RowOf("FilePickerList", "m1.psmethod"));
-            App.Tap("btn_file_select");
+            LoadMethod("m1");
             WaitUntil(() => AppSession.MethodForEditor is CyclicVoltammetry m && m.Scanrate == 0.25f);
             Assert.Equal("0.25", App.FindInput<EditText>("Scan rate").Text);
             // The views show the loaded method's values, not those set before (the loader reads E_STANDBY, NOTES, T_STANDBY
