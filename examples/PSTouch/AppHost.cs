@@ -57,7 +57,10 @@ namespace PSTouchHost
         /// view before a hidden one.</summary>
         public View Find(string id) => ById(id) ?? throw new ArgumentException("no view " + id + " on the screen");
 
-        View ById(string id) => Find(v => v.Id > 0 && AppResources.NameOf("Id", v.Id) == id);
+        View ById(string id) => Find(v => Named(v, id));
+
+        /// <summary>Whether v has the Resource.Id name id.</summary>
+        static bool Named(View v, string id) => v.Id > 0 && AppResources.NameOf("Id", v.Id) == id;
 
         View Find(Func<View, bool> match)
         {
@@ -141,7 +144,7 @@ namespace PSTouchHost
         (View, RecyclerView) RowView(string id, int n)
         {
             var shown = new List<View>();
-            FindIn(Top.ContentRoot, v => { if (v.Id > 0 && AppResources.NameOf("Id", v.Id) == id) shown.Add(v); return false; }, true);
+            FindIn(Top.ContentRoot, v => { if (Named(v, id)) shown.Add(v); return false; }, true);
             if (n < 0 || n >= shown.Count) throw new ArgumentException("no view " + id + " " + n + " on the screen");
             for (var p = shown[n].Parent; p is View pv; p = pv.Parent)
                 if (p is RecyclerView { TouchHelper: not null } list) return (shown[n], list);
