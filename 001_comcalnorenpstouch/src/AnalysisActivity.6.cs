@@ -278,10 +278,10 @@ namespace com.calnoren.pstouch
                 }
                 foreach (data curf in Curves)
                 {
-                    // A sample whose concentration is exactly zero returns from the whole method,
-                    // so the samples after it and the steps below are not drawn.
+                    // A sample whose concentration is exactly zero is skipped, and the samples
+                    // after it and the steps below are still drawn.
                     if (calPlotModelCalibrationCurve == null || (double)curf.c == 0.0)
-                        return;
+                        continue;
                     float[] xarr1 = new float[3];
                     float[] yarr1 = new float[3];
                     // These three points trace an L: from the y axis at the measured signal,
@@ -347,7 +347,7 @@ namespace com.calnoren.pstouch
                             flag1 = plotGenerator.XAxisBottom.SmartScale2(calPlotmodelminx, calPlotmodelmaxx);
                         else if ((calPlotmodelmaxx != plotGenerator.XAxisBottom.Max2 || calPlotmodelminx != plotGenerator.XAxisBottom.Min2) && calPlotmodelminx != calPlotmodelmaxx)
                         {
-                            plotGenerator.XAxisBottom.SetAxisValues(calPlotmodelminx, calPlotmodelmaxx);
+                            plotGenerator.XAxisBottom.SetAxisValues(calPlotmodelmaxx, calPlotmodelminx);
                             flag1 = true;
                         }
                         else
@@ -365,7 +365,7 @@ namespace com.calnoren.pstouch
                                 calPlotmodelminy--;
                                 calPlotmodelmaxy++;
                             }
-                            plotGenerator.YAxisLeft.SetAxisValues(calPlotmodelminy, calPlotmodelmaxy);
+                            plotGenerator.YAxisLeft.SetAxisValues(calPlotmodelmaxy, calPlotmodelminy);
                             flag1 = true;
                         }
                         else
@@ -414,12 +414,13 @@ namespace com.calnoren.pstouch
                             else
                                 flag2 = false;
                         }
+                        flag1 = flag2 || flag3;
                         break;
                     default:
                         flag1 = false;
                         break;
                 }
-                // flag1 is set only in the X and Y cases. When it is set, the axes have changed
+                // flag1 is set by the X, Y and Both cases. When it is set, the axes have changed
                 // and the whole chart is redrawn. Otherwise only the new sample's marker is drawn
                 // over the existing chart.
                 if (flag1)
@@ -445,10 +446,10 @@ namespace com.calnoren.pstouch
                         }
                         foreach (data curveData in Curves)
                         {
-                            // As in the first pass, a zero concentration returns from the method
-                            // and stops drawing the remaining samples.
+                            // As in the first pass, a sample with zero concentration is skipped
+                            // and the remaining samples are still drawn.
                             if (calPlotModelCalibrationCurve == null || (double)curveData.c == 0.0)
-                                return;
+                                continue;
                             float[] xarr1 = new float[3];
                             float[] yarr1 = new float[3];
                             PointF point1_2 = PlotGeneratorUtils.ConvertAxisValuesToScreenCoordinates(0.0, (double)curveData.i, plotGenerator.XAxisBottom, plotGenerator.YAxisLeft, plotGenerator.UIAdapter.Size, plotGenerator.UIAdapter.LeftAxisOffset, plotGenerator.UIAdapter.RightAxisOffset, plotGenerator.UIAdapter.TopAxisOffset, plotGenerator.UIAdapter.BottomAxisOffset);
@@ -473,7 +474,10 @@ namespace com.calnoren.pstouch
                     // Without a redraw, only the sample just added is marked. A zero concentration
                     // draws nothing and returns.
                     if (calPlotModelCalibrationCurve == null || (double)curf.c == 0.0)
+                    {
+                        plotGenerator.UIAdapter.SetNotBusy();
                         return;
+                    }
                     float[] xarr2 = new float[3];
                     float[] yarr2 = new float[3];
                     // These form the same L-shaped marker as for the other samples, here for the
@@ -494,7 +498,7 @@ namespace com.calnoren.pstouch
                     plotGenerator.UIAdapter.RenderCanvas();
                 }
             }
-            // Reached only when no zero-concentration return happened earlier in the method.
+            // The busy state is cleared once drawing has finished.
             plotGenerator.UIAdapter.SetNotBusy();
         }
     }
