@@ -97,7 +97,7 @@ namespace com.calnoren.pstouch
 
             foreach (Measurement mm in AppSession.SessionManager)
             {
-                if (mm.Method is ScanMethod && mm.nCurves > 0)
+                if (mm.Method is ScanMethod && mm.nCurves > 0 && Method != null)
                 {
                     // Analysis always reads the session's first curve of each MeasType, not the
                     // curve of the measurement being looped over.
@@ -251,10 +251,11 @@ namespace com.calnoren.pstouch
                     std++;
                     ispeakfound = false;
 
-                    // This adds up only this analyte's own volumes for steps 0..i, so conc is its
-                    // cumulative added amount spread over the cell plus all added volume. Example:
+                    // This adds up only the volumes of this analyte's solution (see GetSolNr) for
+                    // steps 0..i, so conc is its cumulative added amount spread over the cell plus
+                    // all added volume. Example:
                     // std 100, 0.05 then 0.05 added, cell 10 gives 100 × 0.1 / (10000 + 0.1).
-                    totalstdvolume += Method.VolumeConcentration[main, i];
+                    totalstdvolume += Method.VolumeConcentration[solnr, i];
 
                     float conc;
                     if (Method.StandardsValues == enumStandardsValues.VolumesAddedToCell)
