@@ -371,6 +371,9 @@ namespace com.calnoren.pstouch
                                         if (SelectedAuxIndex == AppSession.Settings.AuxInputSelectedIndex) { 
                                             AppSession.Settings.AuxInputSelectedIndex = 0;
                                         }
+                                        else if (SelectedAuxIndex < AppSession.Settings.AuxInputSelectedIndex) {
+                                            AppSession.Settings.AuxInputSelectedIndex--;
+                                        }
 
                                         // Saving must precede ReFillList, which rebuilds
                                         // AuxInputTypes from the collection and reselects by
@@ -399,14 +402,20 @@ namespace com.calnoren.pstouch
                     ((Button)sender).SetBackgroundResource(Resource.Drawable.buttonPSstyle);
                     break;
                 case MotionEventActions.Up:
+                    float offset, slope;
+                    if (!float.TryParse(TxtEditAuxOffset.Text, out offset) || !float.TryParse(TxtEditAuxSlope.Text, out slope))
+                    {
+                        Toast.MakeText(this, "Enter a number for offset and slope.", ToastLength.Long).Show();
+                        break;
+                    }
                     // Fields are written straight onto the object held in AuxInputTypes before
                     // SaveEditsToItem stores it at SelectedAuxIndex.
                     SelectedAuxInput.Name = TxtEditAuxName.Text;
                     SelectedAuxInput.Description = TxtEditAuxDescription.Text;
-                    // float.Parse throws on empty or non-numeric text, and parsing follows the
-                    // current culture's decimal separator.
-                    SelectedAuxInput.Offset = float.Parse(TxtEditAuxOffset.Text);
-                    SelectedAuxInput.Slope = float.Parse(TxtEditAuxSlope.Text);
+                    // Offset and slope were parsed above with the current culture's decimal
+                    // separator.
+                    SelectedAuxInput.Offset = offset;
+                    SelectedAuxInput.Slope = slope;
                     // The unit field is shown from Unit.Symbol and the symbol field from
                     // Unit.Abbreviation, so the order of the three texts passed here must match
                     // how FixedUnit maps them back onto those properties.

@@ -48,6 +48,9 @@ namespace PSTouch.Tests
             Assert.IsType<AuxInputOptionsActivity>(ActivityManager.Top);
             App.Tap("btnAddAux");
             App.Type("txtEditAuxName", "Thermo");
+            App.Type("txtEditAuxSlope", "");
+            App.Tap("btnSaveAux");
+            WaitFor("Enter a number for offset and slope.");
             App.Type("txtEditAuxSlope", "0.5");
             App.Tap("btnSaveAux");
             App.Tap("btnSetSelectedAux");
@@ -78,6 +81,28 @@ namespace PSTouch.Tests
             App.Tap("btnDeleteAux");
             Assert.Equal(count - 1, AppSession.Settings.AuxInputTypes.Count);
             Assert.Equal(0, AppSession.Settings.AuxInputSelectedIndex);
+            NoCrash();
+        }
+
+        [Fact]
+        public void Deleting_an_aux_input_type_listed_before_the_selected_one_keeps_the_selection()
+        {
+            App.Menu("Settings");
+            App.Tap("buttonSettingsRecordAuxChange");
+            App.Tap("btnAddAux");
+            App.Type("txtEditAuxName", "Old");
+            App.Tap("btnSaveAux");
+            App.Tap("btnSetSelectedAux");
+            if (ActivityManager.Top is AuxInputOptionsActivity) App.Back();
+            int count = AppSession.Settings.AuxInputTypes.Count;
+
+            App.Tap("buttonSettingsRecordAuxChange");
+            App.Row("spinnerAuxType", 0);
+            App.Tap("btnDeleteAux");
+            App.Tap("btnDeleteAux");
+            Assert.Equal(count - 1, AppSession.Settings.AuxInputTypes.Count);
+            Assert.Equal(count - 2, AppSession.Settings.AuxInputSelectedIndex);
+            Assert.StartsWith("False|Old|", AppSession.Settings.AuxInputTypeSelected);
             NoCrash();
         }
 
