@@ -28,6 +28,7 @@ namespace com.calnoren.pstouch
         public readonly string DeviceFileName;
         public readonly DeviceFile DeviceFile;
         public CheckBox CbSelectDeviceFile;
+        public bool IsChecked;
 
         public DeviceFileItem(string deviceFileName, DeviceFile deviceFile)
         {
@@ -108,7 +109,7 @@ namespace com.calnoren.pstouch
                 }
                 else
                 {
-                    itemView.SetBackgroundColor(itemView.FindViewById<CheckBox>(Resource.Id.select_device_file).Checked ? Color.LightBlue : Color.Transparent);
+                    itemView.SetBackgroundColor(deviceFile.IsChecked ? Color.LightBlue : Color.Transparent);
                 }
             }
 
@@ -118,6 +119,8 @@ namespace com.calnoren.pstouch
             itemView.FindViewById<TextView>(Resource.Id.device_file_name).Text = deviceFile.DeviceFileName;
             itemView.FindViewById<ImageView>(Resource.Id.device_file_icon).SetImageResource(deviceFile.DeviceFile.Type == DeviceFileType.Folder ? Resource.Drawable.folder : Resource.Drawable.file);
             deviceFile.CbSelectDeviceFile = itemView.FindViewById<CheckBox>(Resource.Id.select_device_file);
+            deviceFile.CbSelectDeviceFile.Checked = deviceFile.IsChecked;
+            deviceFile.CbSelectDeviceFile.Visibility = _isCheckboxVisible ? ViewStates.Visible : ViewStates.Invisible;
 
             return itemView;
         }
@@ -195,20 +198,21 @@ namespace com.calnoren.pstouch
         /// <param name="isChecked"></param>
         public void SetSelectCheckBoxCheck(bool isChecked)
         {
-            // The selection is rebuilt from scratch. Only items whose checkbox has already been
-            // bound are counted, so rows never drawn are neither checked nor added.
+            // The selection is rebuilt from scratch. Every item is counted, and drawn rows pick
+            // up the new state when the list is refreshed.
             SelectedDeviceFilesList.Clear();
             foreach (DeviceFileItem deviceFileItem in deviceFileItemsList)
             {
-                if (deviceFileItem != null && deviceFileItem.CbSelectDeviceFile != null)
+                if (deviceFileItem != null)
                 {
-                    deviceFileItem.CbSelectDeviceFile.Checked = isChecked;
-                    if (deviceFileItem.CbSelectDeviceFile.Checked)
+                    deviceFileItem.IsChecked = isChecked;
+                    if (deviceFileItem.IsChecked)
                     {
                         SelectedDeviceFilesList.Add(deviceFileItem.DeviceFile);
                     }
                 }
             }
+            DeviceFileListAdapter.NotifyDataSetChanged();
         }
 
         /// <summary>
@@ -224,6 +228,7 @@ namespace com.calnoren.pstouch
                     deviceFileItem.CbSelectDeviceFile.Visibility = isVisible ? ViewStates.Visible : ViewStates.Invisible;
                 }
             }
+            DeviceFileListAdapter.DisplayCheckBoxes(isVisible, isVisible);
         }
         /// <summary>
         /// Called to do initial creation of the fragment.
@@ -294,7 +299,7 @@ namespace com.calnoren.pstouch
                 CheckBox devicefileCheckbox = deviceFile.CbSelectDeviceFile;
                 // The pressed item's checkbox is toggled, and the item is added only if it ends up
                 // checked.
-                devicefileCheckbox.Checked = !devicefileCheckbox.Checked;
+                devicefileCheckbox.Checked = deviceFile.IsChecked = !devicefileCheckbox.Checked;
                 if (devicefileCheckbox.Checked)
                 {
                     SelectedDeviceFilesList.Add(deviceFile.DeviceFile);
@@ -336,7 +341,7 @@ namespace com.calnoren.pstouch
                 if (filePickerActivity.Action == "Open_Device_File" && filePickerActivity.IsLongPress)
                 {
                     CheckBox devicefileCheckbox = deviceFile.CbSelectDeviceFile;
-                    devicefileCheckbox.Checked = !devicefileCheckbox.Checked;
+                    devicefileCheckbox.Checked = deviceFile.IsChecked = !devicefileCheckbox.Checked;
                     if (devicefileCheckbox.Checked)
                     {
                         SelectedDeviceFilesList.Add(deviceFile.DeviceFile);
@@ -399,14 +404,13 @@ namespace com.calnoren.pstouch
             // Nothing happens without a connection, and the list keeps its previous contents.
             if (AppSession.Comm != null)
             {
-                // Gets the list of deviceFiles in the selected directory.
-                List<DeviceFile> deviceFilesList = await AppSession.Comm.Run(c => c.ClientConnection.GetDeviceFilesAsync(selectedDirectory));
-
                 List<DeviceFileItem> newFileSystemItems = new List<DeviceFileItem>();
                 CalnoRen.Data.DeviceFile item = new CalnoRen.Data.DeviceFile();
 
                 try
                 {
+                    // Gets the list of deviceFiles in the selected directory.
+                    List<DeviceFile> deviceFilesList = await AppSession.Comm.Run(c => c.ClientConnection.GetDeviceFilesAsync(selectedDirectory));
                     foreach (CalnoRen.Data.DeviceFile deviceFile in deviceFilesList)
                     {
                         // Null entries are skipped. The last non-null file is also remembered as
@@ -437,9 +441,13 @@ namespace com.calnoren.pstouch
                 catch (Exception)
                 {
                     // If something fails, the picker falls back to the root directory and reloads
-                    // it recursively. The return then skips updating the list with partial
-                    // results.
+                    // it recursively, unless the root itself failed. The return then skips
+                    // updating the list with partial results.
                     Toast.MakeText(Activity, "Problem retrieving contents of " + selectedDirectory + ". Reverting to root directory.", ToastLength.Long).Show();
+                    if (selectedDirectory == DeviceFile.Root.Name)
+                    {
+                        return;
+                    }
                     SelectedDirectory = DeviceFile.Root.Name;
                     await RefreshFilesList(SelectedDirectory);
                     return;
