@@ -118,8 +118,8 @@ namespace com.calnoren.pstouch
 
         protected override void OnMeasure(int widthMeasureSpec, int heightMeasureSpec)
         {
-            // Inner width and height with the view's own padding removed; every wrap decision
-            // compares against this width.
+            // Inner width and height with the view's own padding removed. Rows start at the left
+            // padding, so every wrap decision compares against this width plus the left padding.
             int sizeWidth = MeasureSpec.GetSize(widthMeasureSpec) - this.PaddingLeft - this.PaddingRight;  //widthMeasureSpec -> Padding
             int modeHeight = MeasureSpec.GetSize(heightMeasureSpec) - this.PaddingTop - this.PaddingBottom;
 
@@ -172,7 +172,7 @@ namespace com.calnoren.pstouch
                 if (childWidth != 0)
                 {
                     // Too long for current row -> pass to new row
-                    if (w + childWidth > sizeWidth)
+                    if (w + childWidth > sizeWidth + this.PaddingLeft)
                     {
                         // The gap added after the previous child is not needed at a row's end.
                         w -= PAD_H;     // Subtract last padding
@@ -234,28 +234,27 @@ namespace com.calnoren.pstouch
 
             // Determine "WrapContent" measures
             if (MeasureSpec.GetMode(heightMeasureSpec) == MeasureSpecMode.Unspecified)
-                modeHeight = h - PAD_V;
+                modeHeight = h - this.PaddingTop;
             else if (MeasureSpec.GetMode(heightMeasureSpec) == MeasureSpecMode.AtMost)
-                if (h < modeHeight)
-                    modeHeight = h; // specified WrapContent height is higher than content height
+                if (h - this.PaddingTop < modeHeight)
+                    modeHeight = h - this.PaddingTop; // specified WrapContent height is higher than content height
             
             if (MeasureSpec.GetMode(widthMeasureSpec) == MeasureSpecMode.Exactly)
-                sizeWidth = sizeWidth;
+                sizeWidth = MeasureSpec.GetSize(widthMeasureSpec);
             else
-                sizeWidth = totalW;
+                sizeWidth = totalW + this.PaddingRight;
 
-            // PAD_V is taken off again, so for Unspecified height the result has two PAD_V removed
-            // from h.
-            SetMeasuredDimension(sizeWidth, modeHeight - PAD_V);
+            // The top and bottom padding are added around the inner content height.
+            SetMeasuredDimension(sizeWidth, modeHeight + this.PaddingTop + this.PaddingBottom);
         }
 
         /// <summary>
         /// Rebuilds rows with the same rules as OnMeasure, but against the laid-out width r - l,
-        /// which still includes the left and right padding.
+        /// with the right padding removed (rows start at the left padding).
         /// </summary>
         protected override void OnLayout(bool changed, int l, int t, int r, int b)
         {
-            int width = r - l;
+            int width = r - l - this.PaddingRight;
             int w = this.PaddingLeft;
             int h = this.PaddingTop;
 
