@@ -76,9 +76,12 @@ namespace com.calnoren.pstouch
             catch (Exception)
             {
                 // Any failure to read the folder falls back to external storage; if that path also
-                // fails, this recursion does not stop.
+                // fails, the listing stops there.
                 Android.Widget.Toast.MakeText(Activity, "Problem retrieving contents of " + directory + ". Reverting to root directory." , Android.Widget.ToastLength.Long).Show();
-                DefaultInitialDirectory = Android.OS.Environment.ExternalStorageDirectory.Path;
+                var fallbackDirectory = Android.OS.Environment.ExternalStorageDirectory.Path;
+                if (directory == fallbackDirectory)
+                    return;
+                DefaultInitialDirectory = fallbackDirectory;
                 RefreshFilesList(DefaultInitialDirectory);
 
                 return;
