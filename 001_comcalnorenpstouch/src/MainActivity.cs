@@ -2209,8 +2209,15 @@ namespace com.calnoren.pstouch
             {
                 // Only the file scheme prefix and encoded spaces are undone. Other percent escapes
                 // are left in the path.
-                String filename = intent.DataString.Replace("file://", "").Replace("%20", " ");
-                LoadSaveHelperFunctions.LoadDataAnyFormat(AppSession.SessionManager, filename, false, false);
+                try
+                {
+                    String filename = intent.DataString.Replace("file://", "").Replace("%20", " ");
+                    LoadSaveHelperFunctions.LoadDataAnyFormat(AppSession.SessionManager, filename, false, false);
+                }
+                catch (Exception ex)
+                {
+                    Toast.MakeText(this, "Could not load: " + ex.Message.Trim(), ToastLength.Long).Show();
+                }
             }
         }
 
@@ -2255,6 +2262,7 @@ namespace com.calnoren.pstouch
 
             Intent sharingIntent = new Intent(Intent.ActionSend);
             sharingIntent.AddFlags(ActivityFlags.NewDocument);
+            sharingIntent.AddFlags(ActivityFlags.GrantReadUriPermission);
             sharingIntent.SetType("text/xml");
 
             Java.IO.File file = new Java.IO.File(System.IO.Path.GetFullPath(path));

@@ -130,6 +130,9 @@ namespace PSTouch.Tests
             App.Open(path);
             WaitUntil(() => AppSession.PlotActivity.CurvesAndRows.Count == 1);
             Assert.Equal("line", AppSession.SessionManager.CurveCollection.Single().Key.Title);
+
+            App.Open(Path.Combine(AppSession.CurrentDirectory, "missing.pssession"));
+            WaitFor("Could not load: ");
             NoCrash();
         }
 
