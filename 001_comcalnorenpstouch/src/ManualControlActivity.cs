@@ -450,6 +450,7 @@ namespace com.calnoren.pstouch {
         /// The bipot mode switch is overwritten in the EMSTAT pico to set up the PGStat mode and PGStatchannel based on whether the bipot switch is checked
         /// </summary>
         private async void OnBtnSetBiPotModeCheckedChange(object sender, CompoundButton.CheckedChangeEventArgs e) {           
+            try {
             if (AppSession.IsConnected) {
                 if (BtnSetBiPotMode.Checked) {
                 
@@ -494,6 +495,9 @@ namespace com.calnoren.pstouch {
             else {
                 // No device connected - we do wish to keep static mode (for result display)
                 await AppSession.Comm.Run(async c => await c.SetBipotOffAsync());
+            }
+            } catch (System.TimeoutException) {
+                Abort();
             }
 
             if (IsPico) {
