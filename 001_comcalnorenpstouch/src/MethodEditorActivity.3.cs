@@ -418,7 +418,7 @@ namespace com.calnoren.pstouch
             int selectedRangeIndex = SupportedAppliedRanges.IndexOf(DefaultSelectedCR);
             if ((AppSession.MethodForEditor is Potentiometry && !(AppSession.MethodForEditor is OpenCircuitPotentiometry)) || AppSession.MethodForEditor is ChronoPotStripping)
             {
-                var spinner = FindViewById<Spinner>(CurrentRangeSpinnerOCP.Id);
+                var spinner = CurrentRangeSpinnerOCP != null ? FindViewById<Spinner>(CurrentRangeSpinnerOCP.Id) : null;
                 if (CurrentRangeSpinnerOCP != null)
                 {
                     // The user's earlier choice is kept if the device still supports it. Otherwise
