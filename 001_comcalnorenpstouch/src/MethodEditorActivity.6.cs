@@ -187,10 +187,10 @@ namespace com.calnoren.pstouch
 
 
 
-            // The potential limits get a decimal keyboard without the signed flag, so no minus key
-            // is offered for them even though the peak fields below allow one.
-            AppSession.SoftKeyboard.EditTextAttachSoftKeyboard(FindViewById<EditText>(Resource.Id.measured_potential_max), this, InputTypes.ClassNumber | InputTypes.NumberFlagDecimal);
-            AppSession.SoftKeyboard.EditTextAttachSoftKeyboard(FindViewById<EditText>(Resource.Id.measured_potential_min), this, InputTypes.ClassNumber | InputTypes.NumberFlagDecimal);
+            // The potential limits get a signed decimal keyboard, so a minus key is offered for
+            // them as it is for the peak fields below.
+            AppSession.SoftKeyboard.EditTextAttachSoftKeyboard(FindViewById<EditText>(Resource.Id.measured_potential_max), this, InputTypes.ClassNumber | InputTypes.NumberFlagSigned | InputTypes.NumberFlagDecimal);
+            AppSession.SoftKeyboard.EditTextAttachSoftKeyboard(FindViewById<EditText>(Resource.Id.measured_potential_min), this, InputTypes.ClassNumber | InputTypes.NumberFlagSigned | InputTypes.NumberFlagDecimal);
 
             ((EditText)FindViewById(Resource.Id.measured_potential_max)).TextChanged += InputFieldOnTextChanged;
             ((EditText)FindViewById(Resource.Id.measured_potential_min)).TextChanged += InputFieldOnTextChanged;
