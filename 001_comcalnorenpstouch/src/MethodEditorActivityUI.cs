@@ -74,9 +74,7 @@ namespace com.calnoren.pstouch
                         ((ScanMethod)AppSession.MethodForEditor).VolumeConcentration[i, 3]);
                 }
             }
-            // The analyte table is filled before the spinner and volume fields are set, and the
-            // peak table is filled later, once its items exist.
-            FillTableAnalytes();
+            // Both tables are filled later, once the analyte and peak items exist.
 
             // Set Concentration unit spinner
             Spinner spinnerUnit = (Spinner)FindViewById(Resource.Id.spinner_ConUnit);
@@ -147,6 +145,7 @@ namespace com.calnoren.pstouch
                         ((ScanMethod)AppSession.MethodForEditor).EPeakRight[i]);
                 }
             }
+            FillTableAnalytes();
             FillTablePeaks();
 
             ((TextView)FindViewById<EditText>(Resource.Id.PeakWindow)).Text = ((Method)((ScanMethod)AppSession.MethodForEditor)).PeakWindow.ToString();
@@ -340,20 +339,19 @@ namespace com.calnoren.pstouch
                     }
                     else
                     {
-                        // Unless the event came from the left or right bound field, both bounds
-                        // are reset to -0.1 and 0.1. A change in any other field of the row
-                        // therefore overwrites bounds the user entered earlier.
-                        if(sender != PeaksTableInputs[ij + 4] && sender != PeaksTableInputs[ij + 5])
+                        // Each bound is read from its field. An empty field, or a new item, gets
+                        // -0.1 or 0.1. A field is rewritten only when it did not raise the event.
+                        PeakTableItems[PeakTableCurrentIndex + iArrayIndex].ELeft = !NewItemAdded && !string.IsNullOrEmpty(((TextView)PeaksTableInputs[ij + 4]).Text) ? ((TextView)PeaksTableInputs[ij + 4]).Text : "-0.1";
+                        if (sender != PeaksTableInputs[ij + 4])
                         {
-                            PeakTableItems[PeakTableCurrentIndex + iArrayIndex].ELeft = "-0.1";
-                            ((TextView)PeaksTableInputs[ij + 4]).Text = "-0.1";
+                            ((TextView)PeaksTableInputs[ij + 4]).Text = PeakTableItems[PeakTableCurrentIndex + iArrayIndex].ELeft;
                         }
                         PeaksTableInputs[ij + 4].Enabled = true;
 
-                        if (sender != PeaksTableInputs[ij + 4] && sender != PeaksTableInputs[ij + 5])
+                        PeakTableItems[PeakTableCurrentIndex + iArrayIndex].ERight = !NewItemAdded && !string.IsNullOrEmpty(((TextView)PeaksTableInputs[ij + 5]).Text) ? ((TextView)PeaksTableInputs[ij + 5]).Text : "0.1";
+                        if (sender != PeaksTableInputs[ij + 5])
                         {
-                            PeakTableItems[PeakTableCurrentIndex + iArrayIndex].ERight = "0.1";
-                            ((TextView)PeaksTableInputs[ij + 5]).Text = "0.1";
+                            ((TextView)PeaksTableInputs[ij + 5]).Text = PeakTableItems[PeakTableCurrentIndex + iArrayIndex].ERight;
                         }
                         PeaksTableInputs[ij + 5].Enabled = true;
                     }
