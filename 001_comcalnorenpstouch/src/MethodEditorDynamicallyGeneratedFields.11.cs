@@ -283,7 +283,9 @@ namespace com.calnoren.pstouch
                 if (_crSpinner != null)
                 {
                     // The selection is restored before ItemSelected is attached. A -1 position
-                    // left from the constructor is passed straight to SetSelection.
+                    // left from the constructor is replaced by the default range's index first.
+                    if (SelectedSpinnerItemPosition < 0 && _crSpinner.Ranges != null)
+                        SelectedSpinnerItemPosition = _crSpinner.Ranges.IndexOf(MethodEditorDynamicallyGeneratedFields.DefaultSelectedCR);
                     _crSpinner.SetSelection(SelectedSpinnerItemPosition);
                     _crSpinner.ItemSelected += CRSpinnerOnItemSelected; 
                 }
@@ -397,7 +399,7 @@ namespace com.calnoren.pstouch
                 if (inputType == MethodEditorDynamicallyGeneratedFields.enumInput.Current)
                 {
                     // CRSpinner is always null inside the constructor, so this always yields -1.
-                    // The real position comes from a later spinner selection.
+                    // The default position is resolved when a spinner is bound.
                     SelectedSpinnerItemPosition = CRSpinner != null && CRSpinner.Ranges != null ? CRSpinner.Ranges.IndexOf(MethodEditorDynamicallyGeneratedFields.DefaultSelectedCR) : -1;
                 }
                 else if(inputType == MethodEditorDynamicallyGeneratedFields.enumInput.LimitMinValue || inputType == MethodEditorDynamicallyGeneratedFields.enumInput.LimitMaxValue)
@@ -597,14 +599,20 @@ namespace com.calnoren.pstouch
             get => _selectDigitalOutput;
             set
             {
-                // This setter has no null check and never unsubscribes from the previous view.
-                // Rebinding the same view therefore adds another ValueChanged handler each time,
-                // and passing null throws.
+                // The previous view is unhooked first, so each view carries at most one handler
+                // from this row.
+                if (_selectDigitalOutput != null)
+                {
+                    _selectDigitalOutput.ValueChanged -= SelectDigitalOutputOnValueChanged;
+                }
                 _selectDigitalOutput = value;
                 // The stored value is pushed into the view before subscribing, so a recycled
                 // control shows this row's output value.
-                _selectDigitalOutput.Value = DigitalOutputValue;
-                _selectDigitalOutput.ValueChanged += SelectDigitalOutputOnValueChanged;
+                if (_selectDigitalOutput != null)
+                {
+                    _selectDigitalOutput.Value = DigitalOutputValue;
+                    _selectDigitalOutput.ValueChanged += SelectDigitalOutputOnValueChanged;
+                }
             }
         }
         private void SelectDigitalOutputOnValueChanged(object sender, System.EventArgs e)
