@@ -229,11 +229,10 @@ namespace com.calnoren.pstouch
                             if (OCPInputs.Any(a => a.Item1.Parameter == enumInput.VersusOCP && ((CheckBox)a.Item3).Checked))
                             {
                                 inputField = InputFieldDic[enumInput.OCPStabilityCriterion];
-                                // Validate runs against this row's checkbox, but the values
-                                // themselves come from the OCP inputs. Its result is overwritten
-                                // by the next Validate call, so only the last check and any parse
-                                // failure decide the return value.
-                                isInvalid = Validate(inputField, input, rowIndex);
+                                // Validate runs against the OCP inputs' edit boxes. Its result is
+                                // combined with the next Validate call, so any failed check or parse
+                                // failure decides the return value.
+                                isInvalid = Validate(inputField, OCPInputs.SingleOrDefault(a => a.Item1.Parameter == enumInput.OCPStabilityCriterion).Item3, rowIndex);
                                 if (!string.IsNullOrWhiteSpace(((TextView)OCPInputs.SingleOrDefault(a => a.Item1.Parameter == enumInput.OCPStabilityCriterion).Item3).Text))
                                 {
                                     if (float.TryParse(((TextView)OCPInputs.SingleOrDefault(a => a.Item1.Parameter == enumInput.OCPStabilityCriterion).Item3).Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var OCPStabilityCriterion))
@@ -254,7 +253,7 @@ namespace com.calnoren.pstouch
                                 }
                                 inputField = InputFieldDic[enumInput.OCPMaxOCPTime];
 
-                                isInvalid = Validate(inputField, input, rowIndex);
+                                isInvalid = Validate(inputField, OCPInputs.SingleOrDefault(a => a.Item1.Parameter == enumInput.OCPMaxOCPTime).Item3, rowIndex) || isInvalid;
                                 if (!string.IsNullOrWhiteSpace(((TextView)OCPInputs.SingleOrDefault(a => a.Item1.Parameter == enumInput.OCPMaxOCPTime).Item3).Text))
                                 {
                                     if (float.TryParse(((TextView)OCPInputs.SingleOrDefault(a => a.Item1.Parameter == enumInput.OCPMaxOCPTime).Item3).Text, NumberStyles.Float, CultureInfo.InvariantCulture, out var OCPMaxOCPTime))
@@ -321,10 +320,10 @@ namespace com.calnoren.pstouch
         private static int CurrentRangeToIndex(float currentrange)
         {
             int cr = 0;
-            // The first three bounds are double literals, so the float argument is widened before
+            // The second and third bounds are double literals, so the float argument is widened before
             // comparing. An exact float 1e-9 may then compare slightly above or below the double
             // 1e-9 and land in a neighbouring index.
-            if (currentrange <= 1e-10)
+            if (currentrange <= 1e-10f)
             {
                 cr = -1; //100 pA
             }
