@@ -207,10 +207,9 @@ namespace com.calnoren.pstouch
                                     if (OCPInputs.Any(a => a.Item1.Parameter == enumInput.VersusOCP && ((CheckBox)a.Item3).Checked))
                                     {
                                         matchingInput = InputFieldDic[enumInput.OCPStabilityCriterion];
-                                        // The second Validate call below overwrites HasError, so
-                                        // an error found for the stability criterion is not kept
-                                        // once the maximum OCP time passes.
-                                        HasError = Validate(matchingInput, inputControl, validationRowIndex);
+                                        // The second Validate call below keeps any error found
+                                        // for the stability criterion.
+                                        HasError = Validate(matchingInput, OCPInputs.SingleOrDefault(a => a.Item1.Parameter == enumInput.OCPStabilityCriterion).Item3, validationRowIndex);
 
                                         if (!string.IsNullOrWhiteSpace(((EditText)OCPInputs.SingleOrDefault(a => a.Item1.Parameter == enumInput.OCPStabilityCriterion).Item3).Text))
                                         {
@@ -233,7 +232,7 @@ namespace com.calnoren.pstouch
                                         }
 
                                         matchingInput = InputFieldDic[enumInput.OCPMaxOCPTime];
-                                        HasError = Validate(matchingInput, inputControl, validationRowIndex);
+                                        HasError |= Validate(matchingInput, OCPInputs.SingleOrDefault(a => a.Item1.Parameter == enumInput.OCPMaxOCPTime).Item3, validationRowIndex);
 
                                         if (!string.IsNullOrWhiteSpace(((EditText)OCPInputs.SingleOrDefault(a => a.Item1.Parameter == enumInput.OCPMaxOCPTime).Item3).Text))
                                         {
