@@ -40,15 +40,15 @@ namespace com.calnoren.pstouch
                         else if (lii.InputFieldType.Parameter == enumInput.LimitMinValue)
                         {
                             lii.IsUseLimitvalue = ((Multistep)(method)).Levels[levelID].UseMinLimit;
-                            // Limits are written with the current culture, unlike level and
-                            // duration, which use invariant culture; parsing back uses invariant
+                            // Limits are written with invariant culture, like level and
+                            // duration; parsing back uses invariant
                             // culture.
-                            lii.EditTextValue = ((Multistep)(method)).Levels[levelID].MinLimit.ToString();
+                            lii.EditTextValue = ((Multistep)(method)).Levels[levelID].MinLimit.ToString(CultureInfo.InvariantCulture);
                         }
                         else if (lii.InputFieldType.Parameter == enumInput.LimitMaxValue)
                         {
                             lii.IsUseLimitvalue = ((Multistep)(method)).Levels[levelID].UseMaxLimit;
-                            lii.EditTextValue = ((Multistep)(method)).Levels[levelID].MaxLimit.ToString();
+                            lii.EditTextValue = ((Multistep)(method)).Levels[levelID].MaxLimit.ToString(CultureInfo.InvariantCulture);
                         }
                         break;
                     case InputType.Bool:
