@@ -325,13 +325,13 @@ namespace com.calnoren.pstouch
         }
 
         /// <summary>
-        /// Fills an adapter row's inputs from one method stage. The same stagePosition indexes both
-        /// MixedModeStagesList and method Stages, so the two lists must line up position by
-        /// position.
+        /// Fills an adapter row's inputs from one method stage. stagePosition indexes method Stages;
+        /// the matching MixedModeStagesList row is found by skipping EIS stages, which get no
+        /// adapter row.
         /// </summary>
         public static void CopyStageInputsToScreen(Method method, IMixedModeStage stage, int stagePosition) // stagePosition is position of current stage in the (method).mixedModeMethod.Stages list
         {
-            StageItem stageItemNew = MixedModeRowsRecyclerAdapter.MixedModeStagesList[stagePosition];
+            StageItem stageItemNew = MixedModeRowsRecyclerAdapter.MixedModeStagesList[((MixedMode)method).Stages.Take(stagePosition).Count(s => !(s is MixedModeStageEIS))];
             if (stage is MixedModeStageConstantE)
             {
                 foreach (var stageRow in stageItemNew.StageInputRowItems)
@@ -340,23 +340,23 @@ namespace com.calnoren.pstouch
                     {
                         // Stage values are stored as text in the row items rather than on a view,
                         // so rows keep their values when the RecyclerView rebinds them.
-                        stageRow.EditTextValue = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).Potential.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).Potential.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.RunTime)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).RunTime.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).RunTime.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.LimitMinValue)
                     {
                         // For limit rows, both the use flag and the value are copied. The value
                         // still shows when its limit is switched off.
                         stageRow.IsUseLimitvalue = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).UseLimitMinValue;
-                        stageRow.EditTextValue = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).LimitMinValue.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).LimitMinValue.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.LimitMaxValue)
                     {
                         stageRow.IsUseLimitvalue = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).UseLimitMaxValue;
-                        stageRow.EditTextValue = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).LimitMaxValue.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageConstantE)((MixedMode)method).Stages[stagePosition]).LimitMaxValue.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.EdcVsPrevious)
                     {
@@ -372,7 +372,7 @@ namespace com.calnoren.pstouch
                 {
                     if (stageRow.InputType == enumInput.Current)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).Current.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).Current.ToString(CultureInfo.InvariantCulture);
 
                         // If the stage's applied current range is not in SupportedAppliedRanges,
                         // the spinner falls back to index 4.
@@ -392,17 +392,17 @@ namespace com.calnoren.pstouch
                     }
                     else if (stageRow.InputType == enumInput.RunTime)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).RunTime.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).RunTime.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.LimitMinValue)
                     {
                         stageRow.IsUseLimitvalue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).UseLimitMinValue;
-                        stageRow.EditTextValue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).LimitMinValue.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).LimitMinValue.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.LimitMaxValue)
                     {
                         stageRow.IsUseLimitvalue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).UseLimitMaxValue;
-                        stageRow.EditTextValue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).LimitMaxValue.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageConstantI)((MixedMode)method).Stages[stagePosition]).LimitMaxValue.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.IAppliedVsPrevious)
                     {
@@ -416,27 +416,27 @@ namespace com.calnoren.pstouch
                 {
                     if (stageRow.InputType == enumInput.BeginPotential)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).BeginPotential.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).BeginPotential.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.EndPotential)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).EndPotential.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).EndPotential.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.StepPotential)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).StepPotential.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).StepPotential.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.Scanrate)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).Scanrate.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).Scanrate.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.LimitMinValue)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).LimitMinValue.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).LimitMinValue.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.LimitMaxValue)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).LimitMaxValue.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageSweepE)((MixedMode)method).Stages[stagePosition]).LimitMaxValue.ToString(CultureInfo.InvariantCulture);
                     }
                 }
             }
@@ -446,15 +446,15 @@ namespace com.calnoren.pstouch
                 {
                     if (stageRow.InputType == enumInput.RunTime)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageOcp)((MixedMode)method).Stages[stagePosition]).RunTime.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageOcp)((MixedMode)method).Stages[stagePosition]).RunTime.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.LimitMinValue)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageOcp)((MixedMode)method).Stages[stagePosition]).LimitMinValue.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageOcp)((MixedMode)method).Stages[stagePosition]).LimitMinValue.ToString(CultureInfo.InvariantCulture);
                     }
                     else if (stageRow.InputType == enumInput.LimitMaxValue)
                     {
-                        stageRow.EditTextValue = ((MixedModeStageOcp)((MixedMode)method).Stages[stagePosition]).LimitMaxValue.ToString();
+                        stageRow.EditTextValue = ((MixedModeStageOcp)((MixedMode)method).Stages[stagePosition]).LimitMaxValue.ToString(CultureInfo.InvariantCulture);
                     }
                 }
             }

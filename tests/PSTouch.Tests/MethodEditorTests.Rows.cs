@@ -34,6 +34,14 @@ namespace PSTouch.Tests
             foreach (var box in boxes) App.Tap(box);
             LoadMethod("mixed");
             WaitUntil(() => System.Array.TrueForAll(boxes, box => App.FindInput<Android.Widget.CheckBox>(box).Checked));
+
+            // An EIS stage has no row; the Constant E stage after it still loads into the first row.
+            var eis = new MixedMode();
+            eis.AddStage(MixedMode.EnumMixedModeStageType.Impedance);
+            eis.AddStage(MixedMode.EnumMixedModeStageType.ConstantE);
+            CalnoRen.CalbeNia.LoadSaveHelperFunctions.SaveMethod(eis, Path.Combine(AppSession.CurrentDirectory, "eis.psmethod"));
+            LoadMethod("eis");
+            WaitUntil(() => App.Screen() is var s && s.Contains("txt_StageTitle: 1: Constant E") && !s.Contains("2: Sweep E"));
             NoCrash();
         }
 
