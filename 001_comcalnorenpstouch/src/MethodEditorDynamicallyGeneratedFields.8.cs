@@ -24,6 +24,7 @@ namespace com.calnoren.pstouch
         public static bool CopyStageInputsToMethod(CalnoRen.Method method)
         {
             bool validationError = false;
+            bool anyValidationError = false;
             foreach (StageItem item in MixedModeRowsRecyclerAdapter.MixedModeStagesList)
             {
                 // The stage's position in the editor list is used as the index into method.Stages,
@@ -36,8 +37,8 @@ namespace com.calnoren.pstouch
                 switch (item.StageType)
                 {
                     case MixedMode.EnumMixedModeStageType.ConstantE:
-                        // The flag is reset for each stage, so the value returned at the end comes
-                        // from the last stage processed, not from all stages.
+                        // The flag is reset for each stage; each stage's result is then added to
+                        // anyValidationError, which is the value returned at the end.
                         validationError = false;
                         foreach (StageInputItem stageInputItem in item.StageInputRowItems)
                         {
@@ -253,9 +254,10 @@ namespace com.calnoren.pstouch
                         }
                         break;
                 }
+                anyValidationError |= validationError;
             }
             // A stage type not listed in the switch is skipped and leaves the flag unchanged.
-            return validationError;
+            return anyValidationError;
         }
 
         /// <summary>
@@ -563,8 +565,8 @@ namespace com.calnoren.pstouch
                     ? "Maximum limit " + (methodIsGalvanostatic ? "E" : "I")
                     : inputTechnique.Label;
 
-            // An unbound stage row counts as valid. CopyStageInputsToMethod will then copy its
-            // stored text without a range check.
+            // A bound stage row is checked from its view. An unbound stage row is checked from
+            // its stored text, without showing an error row.
             if (TextInput != null)
             {
                 if (inputTechnique.DataType == InputType.Integer)
@@ -625,6 +627,29 @@ namespace com.calnoren.pstouch
                     // an earlier value.
                     inputItem.ErrorText = "";
                     ((LinearLayout)((TextView)TextViewError).Parent.Parent).Visibility = ViewStates.Gone;
+                }
+            }
+            else if (inputTechnique.DataType == InputType.Custom)
+            {
+                if (string.IsNullOrEmpty(inputItem.EditTextValue))
+                {
+                    validationError = true;
+                    inputItem.ErrorText = label + "Value cannot be empty.";
+                }
+            }
+            else if (inputTechnique.DataType == InputType.Integer || inputTechnique.DataType == InputType.Decimal)
+            {
+                float storedInput = 0;
+                if (!float.TryParse(inputItem.EditTextValue, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out storedInput))
+                {
+                    validationError = true;
+                    inputItem.ErrorText = label + " value is not a valid number.";
+                }
+                else if (storedInput < float.Parse(inputTechnique.Min, System.Globalization.CultureInfo.InvariantCulture) ||
+                    storedInput > float.Parse(inputTechnique.Max, System.Globalization.CultureInfo.InvariantCulture))
+                {
+                    validationError = true;
+                    inputItem.ErrorText = label + " value must be between " + inputTechnique.Min + " and " + inputTechnique.Max + ".";
                 }
             }
             return validationError;

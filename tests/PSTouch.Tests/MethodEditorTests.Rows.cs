@@ -22,6 +22,8 @@ namespace PSTouch.Tests
             Assert.Contains("Spinner: Select a stage type", screen);
             App.Type("Run time", "0");
             WaitFor("Run time value must be between 0.001 and 100000.");
+            // The first stage's error holds though the last stage (Sweep E) is valid.
+            Assert.True(AppSession.MethodHasErrors, App.Screen());
             App.Type("Run time", "2.5");
             Assert.False(AppSession.MethodHasErrors, App.Screen());
             // Each stage's vs-previous box is saved and loaded back (a Constant I stage, with no galvanostat, is flagged but saved).
