@@ -211,9 +211,9 @@ namespace com.calnoren.pstouch.MultiStepLevels
 
                     var selectDigitalOutputParam = new ViewGroup.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
 
-                    // The trigger value is read from Levels at the selector's own ILevel, not at
-                    // position, and position is passed on separately.
-                    selectDigitalOutputUiView.SetDigitalLinesOutput(((CalnoRen.Techniques.Multistep) AppSession.MethodForEditor).Levels[selectDigitalOutputUiView.ILevel].TriggerValueOnStart, SelectDigitalOutputUIView.DelayType.Start, AppSession.MethodForEditor, position);
+                    // The trigger value is read from Levels at position, and position is passed
+                    // on separately.
+                    selectDigitalOutputUiView.SetDigitalLinesOutput(((CalnoRen.Techniques.Multistep) AppSession.MethodForEditor).Levels[position].TriggerValueOnStart, SelectDigitalOutputUIView.DelayType.Start, AppSession.MethodForEditor, position);
 
                     levelInputRow.SelectDigitalOutput = selectDigitalOutputUiView;
                     selectDigitalOutputUiView.ValueChanged += ((MethodEditorActivity) Activity).InputFieldOnValueChanged;
