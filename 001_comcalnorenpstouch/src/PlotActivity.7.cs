@@ -23,6 +23,11 @@ namespace com.calnoren.pstouch
         #region Show / Hide Curves Manager
 
         /// <summary>
+        /// Remove icon that received the last counted tap, so a confirmation only applies to the same row.
+        /// </summary>
+        private object LastRemoveCurveClickSender;
+
+        /// <summary>
         /// Touch handler for a row's remove icon. It records where the touch went down, treats
         /// sideways movement past DragThreshHold as a swipe that opens or closes the curve list,
         /// and needs two taps to delete a curve.
@@ -98,8 +103,10 @@ namespace com.calnoren.pstouch
                         // tap starts a new confirmation instead of deleting.
                         double Sec = (DateTime.Now - TimeLastRemoveCurveClick).TotalSeconds;
 
-                        if (Sec > 3)
+                        if (Sec > 3 || !ReferenceEquals(sender, LastRemoveCurveClickSender))
                             RemoveCurveClickCount = 0;
+
+                        LastRemoveCurveClickSender = sender;
 
                         RemoveCurveClickCount++;
                         TimeLastRemoveCurveClick = DateTime.Now;

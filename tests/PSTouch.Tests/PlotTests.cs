@@ -94,6 +94,25 @@ namespace PSTouch.Tests
         }
 
         [Fact]
+        public void A_curve_is_removed_only_on_a_second_tap_on_its_own_remove_icon()
+        {
+            PlotData.Add(PlotData.Measured("one", new CalnoRen.Techniques.LinearSweep(), new[] { 0.0, 0.5 }, new[] { 1.0, 2.0 }).Item1);
+            PlotData.Add(PlotData.Measured("two", new CalnoRen.Techniques.LinearSweep(), new[] { 0.0, 0.5 }, new[] { 2.0, 4.0 }).Item1);
+            WaitUntil(() => AppSession.PlotActivity.CurvesAndRows.Count == 2);
+            var removeIcons = MainThread.Invoke(() => AppSession.PlotActivity.CurvesAndRows.Values.Select(r => r.Item1.GetChildAt(3)).ToArray());
+
+            MainThread.Invoke(() => removeIcons[0].Tap());
+            MainThread.Invoke(() => removeIcons[1].Tap());
+            PlotData.Settle();
+            Assert.Equal(2, AppSession.SessionManager.CurveCollection.Count);
+
+            MainThread.Invoke(() => removeIcons[1].Tap());
+            WaitUntil(() => AppSession.SessionManager.CurveCollection.Count == 1);
+            Assert.Equal("one", AppSession.SessionManager.CurveCollection.Single().Key.Title);
+            NoCrash();
+        }
+
+        [Fact]
         public void Peaks_are_detected_and_a_manual_baseline_between_two_picked_points_adds_a_peak()
         {
             var (e, i) = PlotData.Peak(4);
