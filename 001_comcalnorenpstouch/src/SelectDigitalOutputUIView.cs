@@ -37,8 +37,9 @@ namespace com.calnoren.pstouch
 
         public void SetDigitalLinesOutput(int triggerLines, DelayType delayType, CalnoRen.Method method)
         {
-            // Changing boxes here fires their handler with the stage and method bound before this
-            // call, so a first call writes nothing to the new method.
+            // Changing boxes here fires their handler while no method is bound, so this call
+            // writes nothing to any method.
+            _method = null;
             Value = triggerLines;
             _delayType = delayType;
             _method = method;
@@ -46,6 +47,7 @@ namespace com.calnoren.pstouch
 
         public void SetDigitalLinesOutput(int triggerLines, DelayType delayType, CalnoRen.Method method, int iLevel)
         {
+            _method = null;
             Value = triggerLines;
             _delayType = delayType;
             _method = method;
