@@ -522,8 +522,8 @@ namespace com.calnoren.pstouch.Views
             {
                 //Normalized values are only between 0 and 1
                 //Here we get absoluteValueMin and absoluteValueMax
-                AbsoluteThumb1Value = (float)Math.Round(NormalizedThumb1Value / (1 / Positions));
-                double normalizedThumb1Value = AbsoluteThumb1Value * (1 / Positions);
+                AbsoluteThumb1Value = (float)Math.Round(NormalizedThumb1Value / (1 / Positions)) + 1;
+                double normalizedThumb1Value = (AbsoluteThumb1Value - 1) * (1 / Positions);
                 NormalizedThumb1Value = normalizedThumb1Value;
                 if (!AllowMultipleSelection)
                 {
@@ -534,8 +534,8 @@ namespace com.calnoren.pstouch.Views
             {
                 //Normalized values are only between 0 and 1
                 //Here we get absoluteValueMin and absoluteValueMax
-                AbsoluteThumb2Value = (float)Math.Round(NormalizedThumb2Value / (1 / Positions));
-                double normalizedThumb2Value = AbsoluteThumb2Value * (1 / Positions);
+                AbsoluteThumb2Value = (float)Math.Round(NormalizedThumb2Value / (1 / Positions)) + 1;
+                double normalizedThumb2Value = (AbsoluteThumb2Value - 1) * (1 / Positions);
                 NormalizedThumb2Value = normalizedThumb2Value;
                 if (!AllowMultipleSelection)
                 {
