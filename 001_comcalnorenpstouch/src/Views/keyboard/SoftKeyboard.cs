@@ -185,12 +185,15 @@ namespace com.calnoren.pstouch.Views.keyboard
                         // When back key pressed the layout is requested to get the focus (to close the soft keyboard) 
                         if (keyCode == Keycode.Back)
                         {
-                            // Back always reports the key as consumed. Focus moves to the editor
-                            // layout only while the keyboard is marked open.
+                            // Back is consumed only while the keyboard is marked open; focus then
+                            // moves to the editor layout. Otherwise it passes on to the activity.
                             if (_softKeyboard.KeyBoardOpened)
+                            {
                                 _softKeyboard.SoftkeyBoardEditTexts[v].FindViewById(Resource.Id.methodEditorFirstLevelLayout)!.RequestFocus();
+                                return true;
+                            }
                             
-                            return true;
+                            return false;
                         }
 
                         // when enter pressed the next EditText gets the Focus (and the enter key is not propagated any further)
