@@ -485,7 +485,7 @@ public class DigitalMicrographFileParser : IDisposable
 
     private short ReadUShortDM3() {
         if (this._littleEndian)
-            return (short) ((int) this._fileReader.ReadByte() << 8 | (int) this._fileReader.ReadByte());
+            return (short) ((int) this._fileReader.ReadByte() | (int) this._fileReader.ReadByte() << 8);
         return (short)BytesUtils.ReadDMUnsignedShort(this._fileReader);
     }
 
@@ -520,7 +520,7 @@ public class DigitalMicrographFileParser : IDisposable
                 this._log.Error("DigitalMicrograph Read Long");
                 throw new Exception("ReadDMLong ");
             }
-            return (b0 << 22) + (b1 << 16) + (b2 << 8) + (b3) + (b4 << 24) + (b5 << 16) + (b6 << 8) + (b7);
+            return (long) b0 | ((long) b1 << 8) | ((long) b2 << 16) | ((long) b3 << 24) | ((long) b4 << 32) | ((long) b5 << 40) | ((long) b6 << 48) | ((long) b7 << 56);
         }
 
         return BytesUtils.ReadDMLong(this._fileReader);
@@ -537,7 +537,7 @@ public class DigitalMicrographFileParser : IDisposable
         else if (i == 3L)
             obj=this.ReadIntDM3();
         else if (i == 4L)
-            obj=this.ReadUShortDM3();
+            obj=(ushort) this.ReadUShortDM3();
         else if (i == 5L)
             obj=this.ReadIntDM3();
         else if (i == 6L)
