@@ -260,8 +260,8 @@ namespace CyraVan.ImpulseParser
                         var curentParsedDatasets = state.ExperimentDataSets();
                         curentParsedDatasets.AddRange(expDs);
                         var groupId = curentParsedDatasets.Where(x => x.Group?.Name == possibleFileGroupName)
-                            ?.Where(x => GetExperimentStartDate(x.Metadata)!.Value == GetExperimentStartDate(experimentDataset.Metadata)!.Value)
-                            ?.Where(x => GetExperimentTime(x.Metadata)!.Value == GetExperimentTime(experimentDataset.Metadata)!.Value)
+                            ?.Where(x => x.Metadata != null && experimentDataset.Metadata != null && GetExperimentStartDate(x.Metadata) != null && GetExperimentStartDate(x.Metadata) == GetExperimentStartDate(experimentDataset.Metadata))
+                            ?.Where(x => GetExperimentTime(x.Metadata) == GetExperimentTime(experimentDataset.Metadata))
                             ?.FirstOrDefault()?.Group.Id;
 
                         // possibleExperimentGroups holds every prefix from filePaths, so this
@@ -721,7 +721,7 @@ namespace CyraVan.ImpulseParser
         {
             // Only rows whose value parses as a float are kept. When none do, Signal stays null
             // and ParseCsv drops the column.
-            var rawDataFine = rawData.Where(x => float.TryParse(x.Value, out float temp));
+            var rawDataFine = rawData.Where(x => float.TryParse(x.Value, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out float temp));
 
             if (rawDataFine.Any())
             {

@@ -45,6 +45,20 @@ public class ImpulsePluginTests
     }
 
     [Fact]
+    public async Task TwoFilesOfOnePrefixWithoutMetadataLogLoadIntoOneGroup()
+    {
+        var dir = NewDir();
+        var files = new[] { Path.Combine(dir, "Run4_a.csv"), Path.Combine(dir, "Run4_b.csv") };
+        foreach (var file in files)
+            File.WriteAllText(file, Csv);
+
+        var host = await LoadFiles(Load("ImpulsePlugin.dll"), files);
+
+        Assert.Equal(2, host.Sets.Count);
+        Assert.Single(host.Sets.Select(s => s.Group.Id).Distinct());
+    }
+
+    [Fact]
     public async Task FileWithRepeatedColumnIsRejectedWithMessageWhileOthersLoad()
     {
         var dir = NewDir();
