@@ -165,6 +165,10 @@ namespace CyraVan.MmiParser
 
                             string[] headers = combinedHeaders as string[] ?? combinedHeaders.ToArray();
 
+                            // Original positions of the kept columns, so row cells line up with headers.
+                            var allHeaders = CombineHeaders(headerLine1, headerLine2).Select(x => x.Trim()).ToArray();
+                            int[] keptIndexes = Enumerable.Range(0, allHeaders.Length).Where(i => !_ignoredColumns.Contains(allHeaders[i])).ToArray();
+
                             foreach (var item in headers)
                             {
                                 MmiRawData data = new()
@@ -202,7 +206,7 @@ namespace CyraVan.MmiParser
                                             var d = ProcessDataArray(row, headers);
                                             for (int i = 0; i < d.Count; i++)
                                             {
-                                                string currentValue = i < row.Length ? row[i] : string.Empty;
+                                                string currentValue = keptIndexes[i] < row.Length ? row[keptIndexes[i]] : string.Empty;
 
                                                 var column = raw.FirstOrDefault(x => x.Header == d.ElementAt(i).Item1);
 

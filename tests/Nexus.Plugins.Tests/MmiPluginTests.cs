@@ -34,6 +34,18 @@ public class MmiPluginTests
     }
 
     [Fact]
+    public async Task ColumnAfterAnIgnoredOneKeepsItsValues()
+    {
+        var file = Path.Combine(NewDir(), "cell.csv");
+        File.WriteAllText(file, "Time,No Module,Ch1\n,,Voltage\n2026-12-13 10:00:00.000000,,1.5\n");
+
+        var host = await LoadFiles(Load("MmiPlugin.dll"), file);
+
+        var signal = Assert.Single(Assert.Single(host.Sets).Data);
+        Assert.Equal(1.5f, Assert.Single(((Sig0Dts<float?>)signal.Signal).Value).Value);
+    }
+
+    [Fact]
     public async Task RowTimeInAnotherFormatFailsTheLoad()
     {
         var file = Path.Combine(NewDir(), "cell.csv");
