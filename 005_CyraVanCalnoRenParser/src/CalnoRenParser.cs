@@ -117,8 +117,17 @@ internal partial class CalnoRenParser : IDataParser
                 {
                     _log.Warning("pssesion parser found multiple data array. " + file);
                 }
-                // Throws if the measurement has no time array. Only the first one is used when
-                // there are several.
+                // A measurement without a time array is recorded as an error and skipped. Only the
+                // first one is used when there are several.
+                if (!TmeArray.Any())
+                {
+                    exceptionsResult.Add(new ProgressException
+                    {
+                        Message = "No time array found in measurement '" + name + "' of: '" + file + "'",
+                        ErrorType = ErrorType.Failed,
+                    });
+                    continue;
+                }
                 var count_data_arr = TmeArray.First().Count();
 
 
@@ -220,8 +229,8 @@ internal partial class CalnoRenParser : IDataParser
                         }
 
                         // Average step length across the scan. For a 200 ms span and 3 time points
-                        // it is about 66.7 ms.
-                        double timestep3 = (shiftduration / count_data_arr);
+                        // it is 100 ms.
+                        double timestep3 = count_data_arr > 1 ? (shiftduration / (count_data_arr - 1)) : 0;
                         // The signal is added to the dataset only after the last array of its
                         // group.
                         if (counter == ordered_row.Count())

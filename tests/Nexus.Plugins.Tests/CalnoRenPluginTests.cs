@@ -16,7 +16,7 @@ namespace Nexus.Plugins.Tests;
 public class CalnoRenPluginTests
 {
     /// <summary>A session of two chronoamperometry-like measurements (time and current), saved as 021 saves it.</summary>
-    private static string WriteSession(string dir)
+    private static string WriteSession(string dir, bool secondWithoutTime = false)
     {
         var session = new SessionManager();
         foreach (var title in new[] { "first", "second" })
@@ -27,8 +27,9 @@ public class CalnoRenPluginTests
             foreach (var i in new[] { 1.0, 2.0, 3.0 })
                 currents.Add(new CurrentReading(i, CurrentRange.AvailableCurrentRanges[0], ReadingStatus.OK));
             var m = new Measurement(new LinearSweep()) { Title = title };
-            m.DataSet.Insert(0, time);
-            m.DataSet.Insert(1, currents);
+            if (!(secondWithoutTime && title == "second"))
+                m.DataSet.Insert(0, time);
+            m.DataSet.Insert(m.DataSet.Count, currents);
             m.AddCurve(new Curve(time, currents, title));
             session.AddMeasurement(m, false, false);
         }
@@ -49,6 +50,17 @@ public class CalnoRenPluginTests
         Assert.Equal(new[] { "first", "second" }, host.Sets.Select(s => s.Name).OrderBy(n => n));
         var signal = Assert.Single(host.Sets.First().Data);
         Assert.Equal(new[] { 1.0, 2.0, 3.0 }, ((Sig0Dts<double>)signal.Signal).Value.Select(v => v.Value));
+    }
+
+    [Fact]
+    public async Task MeasurementWithoutATimeArrayIsReportedAndTheOthersLoad()
+    {
+        var file = WriteSession(NewDir(), secondWithoutTime: true);
+
+        var host = await LoadFiles(Load("CalnoRenPlugin.dll"), file);
+
+        Assert.Equal("first", Assert.Single(host.Sets).Name);
+        Assert.StartsWith("No time array found in measurement 'second'", Assert.Single(host.Errors).Message);
     }
 
     [Fact]
