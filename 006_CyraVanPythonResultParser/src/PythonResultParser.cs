@@ -147,12 +147,17 @@ internal class PythonResultParser : IDataParser
 
             // Holds the file being copied so the error message can name it.
             var copyFile = String.Empty;
+            var newCacheFiles = new List<string>();
             try
             {
                 foreach (var item in filesToBeCopiedToCache)
                 {
                     copyFile = item;
                     var targetFile = Path.Combine(SignalsConfig.Instance.CachePath, Path.GetFileName(item));
+                    if (!File.Exists(targetFile))
+                    {
+                        newCacheFiles.Add(item);
+                    }
                     // Overwrites any cache file of the same name. The source is the first
                     // reference path containing the referenced file name.
                     File.Copy(resultRefs.First(x => x.Contains(Path.GetFileName(item))), targetFile, true);
@@ -161,9 +166,9 @@ internal class PythonResultParser : IDataParser
             catch (Exception ex)
             {
                 //cleanup any possible existing references
-                RemoveFilesFromCache(filesToBeCopiedToCache);
-                // Every queued target name has been removed from the cache, so no partial set of
-                // references remains; the outer catch turns this into a failed result.
+                RemoveFilesFromCache(newCacheFiles);
+                // Every target name this parse newly added to the cache has been removed, so
+                // files already cached stay; the outer catch turns this into a failed result.
                 throw new Exception("Reference file copy error: " + copyFile);
             }
         }
