@@ -60,9 +60,9 @@ public class PythonResultSignalProcessor : ISig2DProcessor
         switch (dataType)
         {
             case (byte)Nexus.Core.Signals.SupportedDataType.BYTE: /// 8bpp gray
-                return MatType.CV_16S;
+                return MatType.CV_8UC1;
             case (byte)Nexus.Core.Signals.SupportedDataType.UINT16: /// 16bpp gray16
-                return MatType.CV_32F;
+                return MatType.CV_16UC1;
             default: throw new NotImplementedException($"[{plugin.Name()}] Type mapping is not defined for type: [unknown] " + dataType.ToString());
         }
     }
