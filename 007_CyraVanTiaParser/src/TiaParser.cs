@@ -179,6 +179,8 @@ internal class TiaParser : IDataParser
                 fileTasks.Add(Task.Run(() =>
                 {
                     mainSemaphore.Wait();
+                    try
+                    {
                     using var serReader = new SerReader(_log);
                     for (int n = 0; n < parsedFile.Value.Item1.Header.ValidNumberElements; n++)
                     {
@@ -234,6 +236,8 @@ internal class TiaParser : IDataParser
                             tasks.Add(Task.Run(() =>
                             {
                                 semaphore.Wait();
+                                try
+                                {
                                 Log.Warning($"Generate sig index - {i}");
                                 var dataset = new Sig2Dt<Generic2DImage>()
                                 {
@@ -259,7 +263,6 @@ internal class TiaParser : IDataParser
                                 // counted.
                                 if (progressHandler.CancelCts.IsCancellationRequested)
                                 {
-                                    semaphore.Release();
                                     return;
                                 }
 
@@ -279,7 +282,11 @@ internal class TiaParser : IDataParser
                                 // increment must be atomic.
                                 int newValue = Interlocked.Increment(ref progressValue);
                                 progressHandler.Data.Report(newValue, progressInfoText);
-                                semaphore.Release();
+                                }
+                                finally
+                                {
+                                    semaphore.Release();
+                                }
                             }));
                         }
                         catch (Exception e)
@@ -312,7 +319,11 @@ internal class TiaParser : IDataParser
                         Hash = hash,
                         FilePath = parsedFile.Key,
                     });
-                    mainSemaphore.Release();
+                    }
+                    finally
+                    {
+                        mainSemaphore.Release();
+                    }
                 }));
             }
 
