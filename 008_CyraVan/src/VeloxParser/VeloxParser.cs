@@ -74,6 +74,7 @@ namespace CyraVan.VeloxParser
             
             var tree = Hdf5.ReadTreeFileStructure(file);
             Hdf5.GroupExists(fileId, "/Data/Image");
+            Hdf5.CloseFile(fileId);
             
             // First throws InvalidOperationException when /Data or /Data/Image is absent, so files
             // without that layout cannot be fingerprinted.
@@ -220,7 +221,7 @@ namespace CyraVan.VeloxParser
 
                             var signalsSets = GetExperimentDataSignals(uii, tagNames[i], fileId, progressHandler);
 
-                            dataset.Data.AddRange(signalsSets);
+                            dataset.Data.AddRange(signalsSets ?? new List<ExperimentSignal>());
                         }
 
                         datasets.Add(dataset);
