@@ -236,9 +236,9 @@ namespace Com.Calvolor.J2xx
 				global::Android.Runtime.JNIEnv.SetStaticField (class_mInstance, id_mContext, context.Handle);
 				_ = global::Java.Lang.Object.GetObject<global::Android.Content.Context>(global::Android.Runtime.JNIEnv.GetStaticObjectField(class_mInstance, id_mContext), global::Android.Runtime.JniHandleOwnership.TransferLocalRef);
 				// Request code 0 with UpdateCurrent reuses one permission PendingIntent per
-				// action. Immutable is needed because targets from Android 12 on reject
-				// PendingIntents with neither mutability flag.
-				global::Android.App.PendingIntent pendingIntent = global::Android.App.PendingIntent.GetBroadcast(context, 0, new global::Android.Content.Intent(ActionUsbPermission), global::Android.App.PendingIntentFlags.Immutable | global::Android.App.PendingIntentFlags.UpdateCurrent);
+				// action. Mutable lets the system add the device and granted extras, and targets
+				// from Android 12 on reject PendingIntents with neither mutability flag.
+				global::Android.App.PendingIntent pendingIntent = global::Android.App.PendingIntent.GetBroadcast(context, 0, new global::Android.Content.Intent(ActionUsbPermission), global::Android.App.PendingIntentFlags.Mutable | global::Android.App.PendingIntentFlags.UpdateCurrent);
 				global::System.IntPtr id_mPendingIntent = global::Android.Runtime.JNIEnv.GetStaticFieldID(class_mInstance, "mPendingIntent", "Landroid/app/PendingIntent;");
 				global::Android.Runtime.JNIEnv.SetStaticField (class_mInstance, id_mPendingIntent, pendingIntent.Handle);
 
@@ -280,11 +280,12 @@ namespace Com.Calvolor.J2xx
 			global::System.IntPtr fieldId_mCalvolorDevices = global::Android.Runtime.JNIEnv.GetFieldID(class_mInstance, "mCalvolorDevices", "Ljava/util/ArrayList;");
 			global::Android.Runtime.JNIEnv.SetField (instanceHandle, fieldId_mCalvolorDevices, intPtr2);
 			
-			// This filter is built but never registered here, so the plug receiver only gets
-			// events if something else registers it.
+			// This filter registers the plug receiver on the application context for attach
+			// and detach events.
 			global::Android.Content.IntentFilter intentFilter2 = new global::Android.Content.IntentFilter();
 			intentFilter2.AddAction("android.hardware.usb.action.USB_DEVICE_ATTACHED");
 			intentFilter2.AddAction("android.hardware.usb.action.USB_DEVICE_DETACHED");
+			context.ApplicationContext.RegisterReceiver(global::Java.Lang.Object.GetObject<global::Android.Content.BroadcastReceiver>(global::Android.Runtime.JNIEnv.GetObjectField(d2xxManager.Handle, global::Android.Runtime.JNIEnv.GetFieldID(class_mInstance, "mUsbPlugEvents", "Landroid/content/BroadcastReceiver;")), global::Android.Runtime.JniHandleOwnership.TransferLocalRef), intentFilter2);
 
 			return d2xxManager;
 		}
