@@ -121,7 +121,7 @@ namespace Nexus.Components
         private void WhenClicked() => OnClick.InvokeAsync(InternalId);
         public void Dispose()
         {
-            if (Type == ButtonType.Icon && (Description as IconButtonDescription).Tooltip.IsPresent)
+            if (Type == ButtonType.Icon && (Description as IconButtonDescription)?.Tooltip?.IsPresent == true)
             {
                 // Dispose is synchronous, so the tooltip removal is started on a separate task
                 // instead of being awaited.
@@ -144,8 +144,8 @@ namespace Nexus.Components
             int badges = 0;
 
             // Only icon buttons read the description. All other variants keep the defaults
-            // declared above.
-            if (Type == ButtonType.Icon)
+            // declared above. An icon button without a description keeps them as well.
+            if (Type == ButtonType.Icon && Description is IconButtonDescription)
             {
                 var iconDescription = Description as IconButtonDescription;
 

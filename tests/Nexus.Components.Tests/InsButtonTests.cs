@@ -70,6 +70,17 @@ namespace Nexus.Components.Tests
             Assert.Equal(["bell"], ((TooltipsSettings)call.Arguments.Single()!).Ids);
         }
 
+        [Fact]
+        public void Icon_button_without_a_description_renders_and_is_disposed()
+        {
+            var cut = Render<InsButton>(p => p
+                .Add(b => b.InternalId, "plain")
+                .Add(b => b.Type, ButtonType.Icon));
+
+            Assert.Equal("", cut.Find("button").GetAttribute("data-bs-toggle"));
+            cut.Instance.Dispose();
+        }
+
         private class DerivedMenuDescription : MenuButtonDescription
         {
         }
