@@ -75,12 +75,12 @@ namespace Nexus.Core.Shared.Data
             {
                 string uom = "(" + UnitOfMeasurement + ")";
                 // If the length reaches 30, the name is cut to 30 minus the "(unit)" length minus
-                // 3 and "..." is added. With "(mV)", 23 name characters remain.
+                // 4 and "..." is added. With "(mV)", 22 name characters remain.
                 if (result.Length + uom.Length >= 30)
                 {
                     var res = result.ToString().Trim();
                     result.Clear();
-                    result.Append(res.Substring(0, 30 - uom.Length - 3));
+                    result.Append(res.Substring(0, 30 - uom.Length - 4));
                     result.Append("...");
                 }
                 result.Append(' ');
