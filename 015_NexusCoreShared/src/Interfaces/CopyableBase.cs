@@ -31,8 +31,8 @@ namespace Nexus.Core.Shared.Interfaces
                     else if (property.PropertyType.GetInterfaces().Any(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICopyable<>)))
                     {
                         // Copy the object using the Copy method if the property implements ICopyable
-                        ICopyable<object> copyableValue = (ICopyable<object>)value;
-                        property.SetValue(copy, copyableValue.Copy());
+                        System.Type copyableInterface = property.PropertyType.GetInterfaces().First(i => i.IsGenericType && i.GetGenericTypeDefinition() == typeof(ICopyable<>));
+                        property.SetValue(copy, copyableInterface.GetMethod("Copy").Invoke(value, null));
                     }
                     else
                     {
