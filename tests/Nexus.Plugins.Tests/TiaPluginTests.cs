@@ -59,7 +59,7 @@ public class TiaPluginTests
         var host = await LoadFiles(Load("TiaPlugin.dll"), ser);
 
         Assert.Empty(host.Sets);
-        Assert.Empty(host.Errors);
+        Assert.EndsWith("10.00.00 Scan.emi' was not found.", Assert.Single(host.Errors).Message);
     }
 
     [Fact]
@@ -71,6 +71,7 @@ public class TiaPluginTests
         var host = await LoadFiles(Load("TiaPlugin.dll"), ser);
 
         Assert.Empty(host.Sets);
-        Assert.Equal("Part of the dataset cannot be opened", Assert.Single(host.Errors).Message);
+        Assert.Equal("Part of the dataset cannot be opened", host.Errors[0].Message);
+        Assert.Contains("Wrong byte order.", Assert.Single(host.Errors.Skip(1)).Message);
     }
 }

@@ -39,7 +39,9 @@ namespace Nexus.Core.Shared.Interfaces
 		{
 			FileInfo fileInfo = new FileInfo (filename);
 			long fileSize = fileInfo.Length;
-			int bytesToRead = fileSize < 8000 ? Convert.ToInt32 (fileSize - 1) : 8000;
+			// A file under 8000 bytes is hashed without its last byte, as the hashes stored in
+			// project files were made; an empty file hashes no bytes.
+			int bytesToRead = fileSize < 8000 ? Convert.ToInt32 (Math.Max (fileSize - 1, 0)) : 8000;
 
 			var hashFunc = xxHashFactory.Instance.Create ();
 			byte[] bytesToHash = new byte[bytesToRead];
@@ -108,8 +110,8 @@ namespace Nexus.Core.Shared.Interfaces
 			var progressHandler = taskProgressService.AddParsersHandler (Plugin ().Name () + " parser");
 
 			var result = await ParseData(filesFilteredByHash, uii, progressHandler, state);
-			// The prompt and log run only when more than one exception is reported.
-			if (result.Exceptions.Any () && result.Exceptions.Count > 1)
+			// The prompt and log run only when at least one exception is reported.
+			if (result.Exceptions.Any ())
 			{
 				var parsingErrorsCombined = string.Join(Environment.NewLine, result.Exceptions.Select(e =>
 										   $"ErrorType: {e.ErrorType}, " +
