@@ -147,14 +147,14 @@ namespace Nexus.Core.Shared.Interfaces.Plugins
 
 			if (levelsRangeBegin != null)
 			{
-				Cv2.Compare(processedImage, levelsRangeBegin, thresholdedLowValueMask, CmpTypes.LT); // in place threshold mask
-				processedImage.SetTo(levelsRangeBegin, thresholdedLowValueMask); // in place operation
+				Cv2.Compare(processedImage, levelsRangeBegin.Value, thresholdedLowValueMask, CmpTypes.LT); // in place threshold mask
+				processedImage.SetTo(levelsRangeBegin.Value, thresholdedLowValueMask); // in place operation
 			}
 
 			if (levelsRangeEnd != null)
 			{
-				Cv2.Compare(processedImage, levelsRangeEnd, thresholdedHighValueMask, CmpTypes.GT); // in place threshold mask
-				processedImage.SetTo(levelsRangeEnd, thresholdedHighValueMask); // in place operation					
+				Cv2.Compare(processedImage, levelsRangeEnd.Value, thresholdedHighValueMask, CmpTypes.GT); // in place threshold mask
+				processedImage.SetTo(levelsRangeEnd.Value, thresholdedHighValueMask); // in place operation					
 			}
 
 			return processedImage;
