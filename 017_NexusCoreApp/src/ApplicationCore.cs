@@ -264,6 +264,7 @@ namespace Nexus.CoreApp
                 }
 
                 RaiseDataChanged(normalizedExpData);
+                CurrentProject.ChangeData(true);
                 return true;
             }
 
