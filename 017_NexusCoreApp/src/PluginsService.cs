@@ -97,7 +97,17 @@ namespace Nexus.CoreApp
                 {
                     // A fresh GUID gives each parser run its own cache interaction.
                     var cacheInteraction = (ICacheInteraction) new CacheInteraction(Guid.NewGuid().ToString());
-                    await parser.Value.Parser().LoadDataFiles(selectedFiles, importedFilesHashes, uii, jobProgressService, state, cacheInteraction, afterLoadAction);
+                    try
+                    {
+                        await parser.Value.Parser().LoadDataFiles(selectedFiles, importedFilesHashes, uii, jobProgressService, state, cacheInteraction, afterLoadAction);
+                    }
+                    catch (Exception e)
+                    {
+                        // A failed load still ends: the caller's after-load step runs, as after
+                        // a parser's own failure.
+                        Log.Error(e.ToString());
+                        afterLoadAction?.Invoke();
+                    }
                     return;
                 });
 

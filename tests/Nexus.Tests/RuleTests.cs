@@ -23,6 +23,17 @@ public class RuleTests : IDisposable
     }
 
     [Fact]
+    public void FileAPluginFailsOn_IsLogged_AndTheStartGoesOn()
+    {
+        var broken = _nexus.WriteFile("broken.nxt", "val;no time;1");
+        Assert.Contains("datasets 0 files 0", _nexus.Send($"LoadDataFile {broken}"));
+        Assert.Contains("FormatException", _nexus.Log);
+
+        var file = _nexus.WriteFile("a.nxt", "val;2026-01-02T10:00:00Z;1");
+        Assert.Contains("datasets 1 files 1", _nexus.Send($"LoadDataFile {file}"));
+    }
+
+    [Fact]
     public void JobsOnWrongItems_AnswerAsWritten()
     {
         var file = _nexus.WriteFile("mixed.nxt", "img;2026-01-02T10:00:00Z;1;px;1;px", "val;2026-01-02T10:00:00Z;1");
