@@ -172,7 +172,7 @@ public class CFALevelList : IList<Level>
         progress = new LevelDetectReporter(levelDetectProgress);
         try
         {
-            Task.Run(() => { levels = FindLevelsOverdrive(pxmin, pymin); progress?.ReportFinished(); });
+            Task.Run(() => { levels = FindLevelsOverdrive(pxmin, pymin); progress?.ReportFinished(); }).GetAwaiter().GetResult();
         }
         catch (OperationCanceledException)
         {
@@ -450,9 +450,13 @@ public class CFALevelList : IList<Level>
             histogramRaw = null;
             progress?.ReportCurveProcessed(myOutput.Count);
         }
+        catch (OperationCanceledException)
+        {
+            throw;
+        }
         catch (Exception err)
         {
-            // Any exception ends this curve with an empty list reported through progress; the
+            // Any other exception ends this curve with an empty list reported through progress; the
             // result is never null.
             progress?.ReportError(err);
             myOutput.Clear();
@@ -626,7 +630,7 @@ public class CFALevelList : IList<Level>
                 else if (i + leftLimitIndex > 0 && i + rightLimitIndex == Y_hist.Length - 1)
                 {
                     int start = 0;
-                    int end = i + leftLimitIndex - 1;
+                    int end = i + leftLimitIndex;
                     Y_hist = Shorten(Y_hist, start, end);
                     dataMatrix = Shorten(dataMatrix, start, end);
                 }
