@@ -182,8 +182,8 @@ namespace CalnoRen.Analysis
                         vtest = pY;
                     }
                 }
-                // One baseline value, taken at the peak, serves as the offset for the whole area
-                // and for PeakValue.
+                // One baseline value, taken at the peak, serves as the offset for PeakValue; the
+                // area subtracts the baseline point by point.
                 offsetY = NlBlineY[foundBgIndex];
                 peakIndex = foundPeakIndex;
 
@@ -194,10 +194,10 @@ namespace CalnoRen.Analysis
                 var peakY = PeakY;
                 area = 0;
 
-                for (int i = LeftIndex; IsBeforeEnd(i, RightIndex, pS); i += pS)
+                for (int i = LeftIndex, ib = 0; IsBeforeEnd(i, RightIndex, pS); i += pS, ib++)
                 {
-                    // Height above that single baseline value, times the x step to the next point.
-                    double y = Curve.GetYValue(i) - offsetY;
+                    // Height above the baseline at this point, times the x step to the next point.
+                    double y = Curve.GetYValue(i) - NlBlineY[ib];
                     double dx = Curve.GetXValue(i + 1) - Curve.GetXValue(i);
                     area += y * dx;
                 }
@@ -253,9 +253,9 @@ namespace CalnoRen.Analysis
                 area = 0;
 
                 // Area comes from the copy's own x and y values over the unshifted range.
-                for (int i = originalStart; IsBeforeEnd(i, originalEnd, pS); i += pS)
+                for (int i = originalStart, ib = 0; IsBeforeEnd(i, originalEnd, pS); i += pS, ib++)
                 {
-                    double y = reindexedCopy.GetYValue(i) - offsetY;
+                    double y = reindexedCopy.GetYValue(i) - NlBlineY[ib];
                     double dx = reindexedCopy.GetXValue(i + 1) - reindexedCopy.GetXValue(i);
                     area += y * dx;
                 }
