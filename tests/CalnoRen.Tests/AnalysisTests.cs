@@ -24,6 +24,13 @@ public class AnalysisTests
     }
 
     [Fact]
+    public void PeakLimitsLieEitherSideOfTheTopOnARisingBaseline()
+    {
+        PeakList peaks = TestData.MakeCurve(TwoPeaks).FindPeaks(0.01, 0.1);
+        Assert.All(peaks, p => Assert.True(p.LeftX < p.PeakX && p.PeakX < p.RightX));
+    }
+
+    [Fact]
     public void PeaksLowerThanTheMinimumHeightAreNotFound()
     {
         var curve = TestData.MakeCurve(TwoPeaks);

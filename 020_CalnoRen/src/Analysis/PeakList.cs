@@ -363,7 +363,7 @@ namespace CalnoRen.Analysis
                     j2 = right;
 
                 // links naar de pieklocatie vergroten
-                _peaks.Add(new AutoPeak(Curve, p.Direction == EnumDirection.Descending ? j2 : left, p.PeakIndex, p.Direction == EnumDirection.Descending ? left : j2, p.Direction));
+                _peaks.Add(new AutoPeak(Curve, step == 1 ? left : j2, p.PeakIndex, step == 1 ? j2 : left, p.Direction));
             }
         }
 
