@@ -111,7 +111,7 @@ namespace CalnoRen.Analysis {
             peakDetectProgress.CancelAction = () => { CancelDetection(); };
             progressReporter = new PeakDetectReporter(peakDetectProgress, curves.Count);
             // Returns at once; completion is signalled only through ReportFinished or
-            // ReportCancelled. Only cancellation is caught inside the task.
+            // ReportCancelled. Any other exception inside the task is reported as cancelled.
             Task.Run(() => {
                 try {
                     var detectedPeaks = DetectPeaks(cancellationToken);
@@ -128,6 +128,8 @@ namespace CalnoRen.Analysis {
                     progressReporter?.ReportFinished();
                 } catch (OperationCanceledException) {
                     //Function cancelled.
+                    progressReporter?.ReportCancelled();
+                } catch (Exception) {
                     progressReporter?.ReportCancelled();
                 }
             });
@@ -1061,7 +1063,7 @@ namespace CalnoRen.Analysis {
                     // A candidate is dropped when its axc() is below the noise level and its
                     // extent test against prevPeakX holds. A dropped candidate can only move
                     // prevPeakX forward, while a kept one replaces it.
-                    if (peakEstimates[i].axc() < sdOld && peakEstimates[i].axe() * 1.96 - peakEstimates[i].awz() < prevPeakX) {
+                    if (peakEstimates[i].axc() < sdOld && peakEstimates[i].awz() - peakEstimates[i].axe() * 1.96 < prevPeakX) {
                         remainingPeaks.Add(i);
                         prevPeakX = peakEstimates[i].axe() * 1.96 + peakEstimates[i].awz() > prevPeakX ? (peakEstimates[i].axe() * 1.96 + peakEstimates[i].awz()) : prevPeakX;
                         continue;
