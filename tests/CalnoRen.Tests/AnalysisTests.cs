@@ -70,6 +70,16 @@ public class AnalysisTests
     }
 
     [Fact]
+    public void CurvesAreCombinedAtTheSameIndexFromAStartIndex()
+    {
+        var a = TestData.MakeCurve(x => x, 5);
+        var b = TestData.MakeCurve(x => 10 * x, 5);
+        // Points 2 to 4 are subtracted at the same x; points 0 and 1 keep a's values.
+        var y = MathFunctions.AddSubtractCurves(a, b, MathFunctions.enumOperator.Subtract, 2, 4).GetYValues();
+        Assert.Equal(a.GetXValues().Select((x, i) => i < 2 ? x : -9 * x), y);
+    }
+
+    [Fact]
     public void LevelDetectionLeavesDataThatWasNotMeasuredAlone()
     {
         // A curve written by hand carries no measurement hash, so level detection skips it.

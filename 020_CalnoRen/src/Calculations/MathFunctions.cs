@@ -137,8 +137,8 @@ namespace CalnoRen.Calculations
             if (iStart == start && iEnd == end && curveA.GetXValue(start) == curveB.GetXValue(start) && curveA.GetXValue(end) == curveB.GetXValue(end))
             {
                 // Indices were already in range and both curves share x at both ends, so points
-                // are combined by index. curveB is read from its index 0, aligned with curveA's
-                // iStart. Points outside the range keep curveA's y values.
+                // are combined by index. curveB is read at the same index as curveA. Points
+                // outside the range keep curveA's y values.
                 return AddSubtractCurvesInternal(curveA, curveB, Operator, iStart, iEnd);
             }
 
@@ -253,11 +253,11 @@ namespace CalnoRen.Calculations
             {
                 case enumOperator.Add:
                     for (int i = iStart; i <= iEnd; i++)
-                        yvals[i].Value += curveB.GetYValue(i - iStart);
+                        yvals[i].Value += curveB.GetYValue(i);
                     break;
                 case enumOperator.Subtract:
                     for (int i = iStart; i <= iEnd; i++)
-                        yvals[i].Value -= curveB.GetYValue(i - iStart);
+                        yvals[i].Value -= curveB.GetYValue(i);
                     break;
             }                                    
 
@@ -898,12 +898,12 @@ namespace CalnoRen.Calculations
 
             double[] o = new double[yc];
 
-            o[0] = (y[1] - y[0]) / dx;
-            o[yc - 1] = (y[yc - 1] - y[yc - 2]) / dx;
+            o[0] = (y[1] - y[0]) / (double)dx;
+            o[yc - 1] = (y[yc - 1] - y[yc - 2]) / (double)dx;
 
             for (int i = 1; i < yc - 1; i++)
             {
-                o[i] = (y[i + 1] - y[i - 1]) / (2 * dx);
+                o[i] = (y[i + 1] - y[i - 1]) / (2.0 * dx);
             }
 
             return o;
@@ -1068,9 +1068,9 @@ namespace CalnoRen.Calculations
                 while (i < x.Length - 1 && x[i] < xValue)
                     i++;
 
-                // Returns the index just before the first element not below xValue, or 0 if that
-                // element is the first. For x = {0, 1, 2, 3} and xValue 1.9 this returns 1.
-                return i == 0 ? 0 : i - 1;
+                // Returns whichever of the first element not below xValue and the one just
+                // before it is closer. For x = {0, 1, 2, 3} and xValue 1.9 this returns 2.
+                return i == 0 ? 0 : (xValue - x[i - 1] < x[i] - xValue ? i - 1 : i);
             }
 
             while (i < x.Length - 1 && x[i] > xValue)
