@@ -229,8 +229,8 @@ namespace CalnoRen.Calibration
         /// <summary>Gets the method filename for the current step</summary>
         public string GetMethodFileCurrentStep()
         {
-            // The result of GetMethodFile is prefixed here as well.
-            return "Resources\\" + GetMethodFile(CurrentStep);
+            // The result of GetMethodFile already holds the folder prefix.
+            return GetMethodFile(CurrentStep);
         }
     }
 
@@ -374,9 +374,8 @@ namespace CalnoRen.Calibration
                     break;
             }
 
-            // A step with no case leaves the name empty. The result is then just the prefix and
-            // the extension.
-            return "Resources\\" + sFilename + ".mscrpt";
+            // A step with no case leaves the name empty. The result is then just the prefix.
+            return "Resources\\" + sFilename;
         }
     }
 
@@ -412,8 +411,8 @@ namespace CalnoRen.Calibration
                     break;
             }
 
-            // Only CABLE has a case. Any other step gives just the prefix and the extension.
-            return "Resources\\" + sRetVal + ".mscrpt";
+            // Only CABLE has a case. Any other step gives just the prefix.
+            return "Resources\\" + sRetVal;
         }
     }
 }
