@@ -105,9 +105,9 @@ namespace CalnoRen.Calibration
 
             for (int i = 0; i < eisData.NPoints; i++)
             {
-                // MinPhase is negated so a low pass response, whose phase is negative, falls
-                // inside a positive window; e.g. -30 becomes 30.
-                double phase = -eisData.GetDataValue(EISData.EISValueType.MinPhase, i);
+                // MinPhase already holds the negated phase, so a low pass response, whose phase
+                // is negative, falls inside a positive window; e.g. -30 is stored as 30.
+                double phase = eisData.GetDataValue(EISData.EISValueType.MinPhase, i);
                 double freq = eisData.GetDataValue(EISData.EISValueType.Freq, i);
 
                 if ((phase > Settings.CalibFreq0MinPhaseshift) && (phase < Settings.CalibFreq0MaxPhaseshift))
