@@ -26,32 +26,32 @@ namespace CalnoRen.Comm
     }
 
     /// <summary>
-    /// If fewer than n chars are buffered, one fill is tried; if still short, an empty string is
+    /// If fewer than n chars are buffered from startIndex, one fill is tried; if still short, an empty string is
     /// returned and nothing is removed.
     /// </summary>
     public string Pop(int n, int startIndex = 0)
     {
-      if (TextBuilder.Length < n)
+      if (TextBuilder.Length < startIndex + n)
       {
         FillBuffer();
-        if (TextBuilder.Length < n)
+        if (TextBuilder.Length < startIndex + n)
           return string.Empty;
       }
       string text = TextBuilder.ToString(startIndex, n);
-      TextBuilder.Remove(0, n);
+      TextBuilder.Remove(startIndex, n);
       return text;
     }
 
     public async Task<string> PopAsync(int n, int startIndex = 0)
     {
-      if (TextBuilder.Length < n)
+      if (TextBuilder.Length < startIndex + n)
       {
         await FillBufferAsync();
-        if (TextBuilder.Length < n)
+        if (TextBuilder.Length < startIndex + n)
           return string.Empty;
       }
       string text = TextBuilder.ToString(startIndex, n);
-      TextBuilder.Remove(0, n);
+      TextBuilder.Remove(startIndex, n);
       return text;
     }
 
