@@ -79,7 +79,7 @@ namespace CalnoRen.Comm
             // leadByte 5 with packedValue 0xABCD gives "0005ABCD".
             string code = "00" + leadByte.ToString("X").PadLeft(2, '0') + highByte.ToString("X").PadLeft(2, '0') + lowByte.ToString("X").PadLeft(2, '0');
 
-            if (code.Length != 7) throw new ArgumentException("result");
+            if (code.Length != 8) throw new ArgumentException("result");
 
             await SendCommandAsync(code);
         }
