@@ -349,12 +349,12 @@ namespace CalnoRen.Comm
         //The termination character will not be included in the value
         internal string ReadResponse(char character, char terminationCharacter, bool throwTimeoutExceptions)
         {
-            string val = ReadResponseWithTimeout(character, terminationCharacter, _timeOutInMilliSeconds, true, null, throwTimeoutExceptions);
+            string val = ReadResponseWithTimeout(character, terminationCharacter, _timeOutInMilliSeconds, throwTimeoutExceptions, null, true);
             return val;
         }
         internal async Task<string> ReadResponseAsync(char character, char terminationCharacter, bool throwTimeoutExceptions)
         {
-            string val = await ReadResponseWithTimeoutAsync(character, terminationCharacter, _timeOutInMilliSeconds, true, null, throwTimeoutExceptions);
+            string val = await ReadResponseWithTimeoutAsync(character, terminationCharacter, _timeOutInMilliSeconds, throwTimeoutExceptions, null, true);
             return val;
         }
         internal string ReadResponseWithTimeout(char character, char terminationCharacter, long timeout, bool throwTimeoutExceptions, Buffer buffer, bool clearBuffer)
@@ -561,6 +561,7 @@ namespace CalnoRen.Comm
                         returnValue = true;
                         break;
                     case 'M':
+                        buffer.Pop(1, 0);
                         returnValue = true;
                         break;
                     case 'X':
@@ -636,6 +637,7 @@ namespace CalnoRen.Comm
                         returnValue = true;
                         break;
                     case 'M':
+                        buffer.Pop(1, 0);
                         returnValue = true;
                         break;
                     case 'X':
