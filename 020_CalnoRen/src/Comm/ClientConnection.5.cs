@@ -282,7 +282,7 @@ namespace CalnoRen.Comm
             if (address <= 16)
                 throw new Exception("Address out of range");
 
-            ReadResponseAsync('E', 0, 500);
+            await ReadResponseAsync('E', 0, 500);
             int d1 = (value >> 8) & 0xFF;
             int d2 = (value) & 0xFF;
 
@@ -463,9 +463,9 @@ namespace CalnoRen.Comm
             }
             catch (TimeoutException)
             {
-                // If the 'c' response times out, the command is silently not sent. The async
-                // version lets the timeout propagate instead.
-                return;
+                // If the 'c' response times out, the command is not sent and the timeout
+                // propagates, as in the async version.
+                throw;
             }
             // Each argument must fit in two uppercase hex digits (0 to 255), or the length check
             // throws. Negative values render as 16 digits and also throw. Example: ('a', 1, 50)
