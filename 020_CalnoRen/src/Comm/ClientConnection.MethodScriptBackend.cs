@@ -112,9 +112,9 @@ namespace CalnoRen.Comm
                 }
                 else
                 {
-                    // A reply without the error prefix ends the check and clears FSMounted; an
+                    // A reply without the error prefix ends the check and sets FSMounted; an
                     // error reply throws instead.
-                    FSMounted = false;
+                    FSMounted = true;
                 }
             }
             catch (TimeoutException ex)
