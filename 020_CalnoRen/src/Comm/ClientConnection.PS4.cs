@@ -69,9 +69,9 @@ namespace CalnoRen.Comm
             }
             else
             {
-                // Turning the cell off only drops the continuous flag; the on flag 0x100 and the
+                // Turning the cell off drops the continuous flag and the on flag 0x100; the
                 // mode bits are left as read from the device.
-                mode &= ~0x40000000u;
+                mode &= ~0x40000100u;
             }
             await this.SetModeAsync(mode);
         }
