@@ -372,7 +372,8 @@ namespace CalnoRen.Comm
             string pck = FindPackage(MethodScriptDeviceCapabilities.PckIDs.APPLIED_POTENTIAL, pckContent, 1);
             if (pck != null)
             {
-                int value = Convert.ToInt32(pck, 16);
+                string valueField = pck.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[0];
+                int value = Convert.ToInt32(valueField.Substring(2, valueField.Length - 3), 16);
 
                 // Keeps a status the caller already set and only fills in one that is still
                 // Unknown.
