@@ -247,13 +247,13 @@ namespace CalnoRen.Comm
         public override void ProcessData()
         {
             // Idle packets are sent only in background mode while the state is Idle.
-            if (_mode == CommMode.background && State == CommManager.DeviceState.Idle && Math.Abs((DateTime.Now - lastDeviceTime).Milliseconds) > IdlePacketIntervalTimeMilliseconds)
+            if (_mode == CommMode.background && State == CommManager.DeviceState.Idle && Math.Abs((DateTime.Now - lastDeviceTime).TotalMilliseconds) > IdlePacketIntervalTimeMilliseconds)
                 SendIdlePackageMScript();
         }
 
         public override async Task ProcessDataAsync()
         {
-            if (_mode == CommMode.background && State == CommManager.DeviceState.Idle && Math.Abs((DateTime.Now - lastDeviceTime).Milliseconds) > IdlePacketIntervalTimeMilliseconds)
+            if (_mode == CommMode.background && State == CommManager.DeviceState.Idle && Math.Abs((DateTime.Now - lastDeviceTime).TotalMilliseconds) > IdlePacketIntervalTimeMilliseconds)
                 await SendIdlePackageMScriptAsync();
         }
 
