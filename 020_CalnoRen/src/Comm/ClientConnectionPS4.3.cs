@@ -44,6 +44,10 @@ namespace CalnoRen.Comm
                     }
                 }
             }
+            else
+            {
+                return buff;
+            }
             return new OfflineBuffer(bld.ToString());
         }
 
