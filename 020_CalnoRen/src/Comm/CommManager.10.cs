@@ -119,9 +119,10 @@ namespace CalnoRen.Comm
             {
                 await ActiveMeasurement.StartAsync();
             }
-            catch (Exception)
+            catch (Exception runError)
             {
                 ActiveMeasurement = null;
+                return runError.Message;
             }
             return string.Empty;
         }
