@@ -146,7 +146,7 @@ namespace CalnoRen.Comm
             }
             else
             {
-                return await MeasureAsync(m, -1);
+                return await MeasureAsync(m, -1, taskBarrier);
             }
         }
 
