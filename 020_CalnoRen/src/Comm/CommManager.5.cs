@@ -172,13 +172,13 @@ namespace CalnoRen.Comm
         }
 
         /// <summary>
-        /// Sets the device state to measurement when the event is raised
+        /// Sets the device state to error when the event is raised
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private async Task ClientConnection_OnConnectionClosedUnexpected(object sender, EventArgs e)
         {
-            await this.OnStateChangedAsync(DeviceState.Measurement);
+            await this.OnStateChangedAsync(DeviceState.Error);
         }
 
 
