@@ -37,7 +37,7 @@ namespace CalnoRen.Comm
 
             // Lettered form is digit, letter, letter, digit, letter, letter. "1AB7CD" gives Year
             // 17 and Number 1*676 + 2*26 + 3 = 731.
-            if (type == DeviceTypeSerialV3.ESPICO) { 
+            if (type == DeviceTypeSerialV3.ESPICO || type == DeviceTypeSerialV3.WRABBT) { 
                 dev.Batch = 0;
                 dev.Year = Convert.ToInt32(serialStr.Substring(0, 1) + serialStr.Substring(3, 1));
                 dev.Number = (serialStr[1] - 'A') * 26 * 26 * 26 + (serialStr[2] - 'A') * 26 * 26;
