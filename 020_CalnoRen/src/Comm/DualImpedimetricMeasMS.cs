@@ -124,6 +124,7 @@ namespace CalnoRen.Comm
                     _sineArrayTime?.Finish();
                     _sineArrayPotential?.Finish();
                     _sineArrayCurrent?.Finish();
+                    _sineArraySecond?.Finish();
                     // The loop counter has already moved past the frequency these samples belong
                     // to, so the previous index is used, clamped at 0 for the first loop.
                     float num = (float)_eisMethod.Freqs[Math.Max(_iFreq - 1, 0)];
