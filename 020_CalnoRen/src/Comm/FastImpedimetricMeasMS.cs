@@ -34,7 +34,7 @@ namespace CalnoRen.Comm
             Complex zRaw = new Complex(rawRe, rawIm);
             // With no timestamp in the line (NaN), the row falls back to the start time.
             _currentEISdata.AddRow(_iFreq, double.IsNaN(timeStamp) ? _startTime : timeStamp,
-                new VoltageReading(_edc, currentStatus, potentialRange, TimingStatus.Unknown),
+                new VoltageReading(_edc, potentialStatus, potentialRange, TimingStatus.Unknown),
                 fixedFrequency, im, idc, rawRe, rawIm, zRaw.Phase * 180.0 / Math.PI, imVleadCorrected, re);
         }
 

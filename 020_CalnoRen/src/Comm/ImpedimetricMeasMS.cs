@@ -73,7 +73,7 @@ namespace CalnoRen.Comm
             {
                 ReadingStatus curStatus = ReadingStatus.Unknown;
                 ReadingStatus potStatus = ReadingStatus.Unknown;
-                ClientConnectionMS.ParseEisReadings(pcks, out freq, out acAmp, out acPhase, out var _, out potStatus, out var potRange, out curStatus, out time, out samplingRate, out var dcurReading, out var acReading, out var zReading, out var potValue, false);
+                ClientConnectionMS.ParseEisReadings(pcks, out freq, out acAmp, out acPhase, out var _, out curStatus, out var potRange, out potStatus, out time, out samplingRate, out var dcurReading, out var acReading, out var zReading, out var potValue, false);
                 _tddSamplingRate = samplingRate;
                 // This is the period of one sine. A zero frequency gives infinity.
                 _sineDuration = 1.0 / freq;
