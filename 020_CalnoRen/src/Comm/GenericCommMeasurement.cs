@@ -577,9 +577,9 @@ namespace CalnoRen.Comm
             if (_measBuff.CharsInBuffer == 0)
                 return false;
 
-            // Same header rule as the synchronous path, without the exclusion for the MS
+            // Same header rule as the synchronous path, including the exclusion for the MS
             // connection.
-            bool readFirst = !SendDataDuringMeasurement && nPoints == -1 && !(Conn is ClientConnectionPS4);
+            bool readFirst = !SendDataDuringMeasurement && nPoints == -1 && !(Conn is ClientConnectionPS4) && !(Conn is ClientConnectionMS);
             if (readFirst)
             {
                 //get Nr of Points
