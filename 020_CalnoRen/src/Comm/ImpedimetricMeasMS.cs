@@ -85,9 +85,8 @@ namespace CalnoRen.Comm
                 // converted to degrees. For example, (1, 1) gives 45.
                 double phase = new System.Numerics.Complex(acAmp, acPhase).Phase / Math.PI * 180.0;
                 _currentEISdata.AddRow(_iFreq, _lastIterationStartTime, _DC, freq, acReading, dcurReading, acAmp, acPhase, phase, potValue, zReading);
-                // In fixed-frequency mode the index advances per row. In scan mode it is reset
-                // when the plottable ends.
-                if (_eisMethod.FreqType != enumFrequencyType.Scan)
+                // In scan mode the index advances per row and is reset when the plottable ends.
+                if (_eisMethod.FreqType == enumFrequencyType.Scan)
                     _iFreq++;
             }
         }
@@ -99,9 +98,9 @@ namespace CalnoRen.Comm
                 switch (_eisMethod.ScanType)
                 {
                     case enumScanType.PGScan:
-                        // The next step index is the number of rows collected so far in scan mode,
-                        // or the number of sub-scans otherwise.
-                        UpdateDcPotential(_eisMethod.FreqType == enumFrequencyType.Scan ? _currentEISdata.NPoints : _currentEISdata.GetSubScans().Count);
+                        // The next step index is the number of sub-scans in scan mode,
+                        // or the number of rows collected so far otherwise.
+                        UpdateDcPotential(_eisMethod.FreqType == enumFrequencyType.Scan ? _currentEISdata.GetSubScans().Count : _currentEISdata.NPoints);
                         if (_eisMethod.FreqType == enumFrequencyType.Scan)
                             _iFreq = 0;
                         return false;
