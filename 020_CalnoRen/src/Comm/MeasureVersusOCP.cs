@@ -282,6 +282,11 @@ namespace CalnoRen.Comm
         private async Task SetTimerToChangeStateAsync()
         {
             await _client.Semaphore.WaitAsync();
+            if (_isAborted)
+            {
+                _client.Semaphore.Release();
+                return;
+            }
             _addedSemaphore = true;
             SetTimerToStart();
         }
@@ -731,7 +736,7 @@ namespace CalnoRen.Comm
 
         public virtual void SkipPhase()
         {
-            _localsemamore.WaitAsync();
+            _localsemamore.Wait();
             try
             {
                 // In MeasE, a skip ends the OCP reading at once. _isRunning is forced true so that
