@@ -227,7 +227,7 @@ namespace CalnoRen.Comm
                     if (!IsOffline)
                     {
                         // Elapsed time excludes the time spent on hold in this phase.
-                        OnPretreatmentProgressUpdated((DateTime.Now - _phaseStartTime - _holdDuration).Seconds);
+                        OnPretreatmentProgressUpdated((int)(DateTime.Now - _phaseStartTime - _holdDuration).TotalSeconds);
                     }
                     break;
                 case PreMeasurementStates.VsOCP:
@@ -260,7 +260,7 @@ namespace CalnoRen.Comm
                         _prevPotential = _ocpValue;
                         if (!IsOffline)
                         {
-                            OnVersusOCPProgressUpdated(potentialchange, OCP, (DateTime.Now - _phaseStartTime - _holdDuration).Seconds);
+                            OnVersusOCPProgressUpdated(potentialchange, OCP, (int)(DateTime.Now - _phaseStartTime - _holdDuration).TotalSeconds);
                         }
                     }
                     break;
@@ -281,7 +281,7 @@ namespace CalnoRen.Comm
                 case PreMeasurementStates.Conditioning:
                     if (!IsOffline)
                     {
-                        OnPretreatmentProgressUpdated((DateTime.Now - _phaseStartTime - _holdDuration).Seconds);
+                        OnPretreatmentProgressUpdated((int)(DateTime.Now - _phaseStartTime - _holdDuration).TotalSeconds);
                     }
                     break;
                 case PreMeasurementStates.VsOCP:
@@ -305,7 +305,7 @@ namespace CalnoRen.Comm
                         _prevPotential = _ocpValue;
                         if (!IsOffline)
                         {
-                            OnVersusOCPProgressUpdated(potentialchange, OCP, (DateTime.Now - _phaseStartTime - _holdDuration).Seconds);
+                            OnVersusOCPProgressUpdated(potentialchange, OCP, (int)(DateTime.Now - _phaseStartTime - _holdDuration).TotalSeconds);
                         }
                     }
                     break;
