@@ -29,8 +29,8 @@ namespace CalnoRen.Comm
             Curve curve = new Curve(PotentialData[channel], CurrentData[channel], title, false);
 
             // Without muxing the curve keeps its own channel; with muxing after every staircase
-            // step it takes LastMuxChannel, otherwise the measured channel.
-            curve.MuxChannel = (Method.MuxMethod == MuxMethod.None ? curve.MuxChannel : Method.MuxMethod == MuxMethod.AfterEveryStaircaseStep ? LastMuxChannel : channel);
+            // step it takes the measured channel, otherwise LastMuxChannel.
+            curve.MuxChannel = (Method.MuxMethod == MuxMethod.None ? curve.MuxChannel : Method.MuxMethod == MuxMethod.AfterEveryStaircaseStep ? channel : LastMuxChannel);
             AddCurve(curve);
             LiveCurves.Add(curve);
             InitExtraValueCurves(titleExtraValue);
