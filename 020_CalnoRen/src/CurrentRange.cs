@@ -43,9 +43,15 @@ namespace CalnoRen
         /// </summary>
         internal static async System.Threading.Tasks.Task<CurrentRange> ReadAsync(Newtonsoft.Json.JsonReader reader)
         {
-            // 127 is what reaches the constructor if the reader yields no property.
+            // 127 is what reaches the constructor if the reader yields no CRbyte property.
             sbyte crbyte = 127;
-            await JsonReaderExtensions.ReadEnumPropertiesAsync<BagKey>(reader, async key => crbyte = await JsonReaderExtensions.ReadSByteAsync(reader).ConfigureAwait(false), false).ConfigureAwait(false);
+            await JsonReaderExtensions.ReadEnumPropertiesAsync<BagKey>(reader, async key =>
+            {
+                if (key == BagKey.CRbyte)
+                    crbyte = await JsonReaderExtensions.ReadSByteAsync(reader).ConfigureAwait(false);
+                else
+                    await reader.SkipAsync().ConfigureAwait(false);
+            }, false).ConfigureAwait(false);
             return new CurrentRange(crbyte);
         }
 
