@@ -141,7 +141,8 @@ namespace CalnoRen.Data
             result[ParameterKind.V.ToString()] = Value;
             // Only the C byte is written, never the nested R form, though both are accepted on
             // input.
-            result[ParameterKind.C.ToString()] = CurrentRange.CRbyte;
+            if (CurrentRange != null)
+                result[ParameterKind.C.ToString()] = CurrentRange.CRbyte;
             result[ParameterKind.S.ToString()] = (int)ReadingStatus;
             if (TimingStatus != TimingStatus.Unknown)
             {
@@ -149,7 +150,7 @@ namespace CalnoRen.Data
             }
             // Gain is written only when it has been set, so a reader leaves it untouched when G is
             // absent.
-            if (CurrentRange.Gain != null)
+            if (CurrentRange != null && CurrentRange.Gain != null)
             {
                 result[ParameterKind.G.ToString()] = CurrentRange.Gain;
             }
@@ -165,11 +166,12 @@ namespace CalnoRen.Data
         {
             await JsonWriteHelpers.WritePropertyAsync(jw, ParameterKind.V.ToString(), Value, cancellationToken).ConfigureAwait(false);
 
-            await JsonWriteHelpers.WritePropertyAsync(jw, ParameterKind.C.ToString(), CurrentRange.CRbyte, cancellationToken).ConfigureAwait(false);
+            if (CurrentRange != null)
+                await JsonWriteHelpers.WritePropertyAsync(jw, ParameterKind.C.ToString(), CurrentRange.CRbyte, cancellationToken).ConfigureAwait(false);
             await JsonWriteHelpers.WritePropertyAsync(jw, ParameterKind.S.ToString(), (int)ReadingStatus, cancellationToken).ConfigureAwait(false);
             if (TimingStatus != TimingStatus.Unknown)
                 await JsonWriteHelpers.WritePropertyAsync(jw, ParameterKind.T.ToString(), (int)TimingStatus, cancellationToken).ConfigureAwait(false);
-            if (CurrentRange.Gain != null)
+            if (CurrentRange != null && CurrentRange.Gain != null)
                 await JsonWriteHelpers.WritePropertyAsync(jw, ParameterKind.G.ToString(), CurrentRange.Gain, cancellationToken).ConfigureAwait(false);
         }
         #endregion
