@@ -339,7 +339,7 @@ namespace CalnoRen.Data
             IDataValue[] copyArray = new IDataValue[count];
             // Values are appended to the end of the target's list whatever its count. The target's
             // events, update index and cached min and max are not touched.
-            Values.CopyTo(index, copyArray, arrayIndex, count);
+            Values.CopyTo(index, copyArray, 0, count);
             array.Values.AddRange(copyArray);
         }
 
