@@ -95,8 +95,8 @@ public class DataArrayIntegrate : DataArrayFunc
         // Only points both sources hold and not yet integrated are added; if x lags, num is zero
         // or less and no event is raised.
         int num = ((_arrayX.Count < _arrayY.Count) ? _arrayX.Count : _arrayY.Count) - Count;
-        int startIndex = e.StartIndex;
-        // Assumes the event's start index equals the current count.
+        int startIndex = Count;
+        // Continues from the current count.
         for (int i = startIndex; i < startIndex + num; i++)
         {
             AddNewDataPoint(i);
