@@ -64,7 +64,7 @@ namespace CalnoRen.Data
             // leaves the counter at 13. The counter advances even when nobody is listening, so
             // later listeners still get correct start indices.
             if (MultipleArraysNewDataAdded != null)
-                MultipleArraysNewDataAdded((DataSetCommon)this, new ArrayDataAddedEventArgs(nDataAdded, nNewValues));
+                MultipleArraysNewDataAdded(this, new ArrayDataAddedEventArgs(nDataAdded, nNewValues));
             nDataAdded += nNewValues;
         }
 
