@@ -725,9 +725,9 @@ namespace CalnoRen.Data
       foreach (Measurement measurement in measurements)
       {
         // The title is left unchanged when it already holds the timestamp in the dd-MM-yyyy
-        // HH:mm:ss form. Otherwise "_" and the timestamp's default string are appended.
+        // HH:mm:ss form. Otherwise "_" and the timestamp in that same form are appended.
         if (!measurement.Title.Contains(measurement.TimeStamp.ToString("dd-MM-yyyy HH:mm:ss")))
-          measurement.Title += string.Format("_{0}", (object) measurement.TimeStamp);
+          measurement.Title += string.Format("_{0}", (object) measurement.TimeStamp.ToString("dd-MM-yyyy HH:mm:ss"));
       }
     }
 
