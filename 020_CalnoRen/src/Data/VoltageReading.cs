@@ -65,11 +65,14 @@ namespace CalnoRen.Data
             {
                 this.TimingStatus = TimingStatus.Unknown;
             }
-            // When the bag has no "R" key, Range is left null by this(), unlike the other
-            // constructors, which fall back to pr1V. ToJsonBag then writes no "R" either.
+            // When the bag has no "R" key, Range falls back to pr1V, like the other constructors.
             if (bag.ContainsKey("R"))
             {
                 this.Range = new PotentialRange((PotentialRanges)bag.GetValue<ushort>("R"));
+            }
+            else
+            {
+                this.Range = new PotentialRange(PotentialRanges.pr1V);
             }
         }
 
