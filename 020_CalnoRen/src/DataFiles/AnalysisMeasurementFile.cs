@@ -74,11 +74,11 @@ namespace CalnoRen.DataFiles
                 }
             }
 
-            // Flag 0 marks the blank-subtracted curve, built from arrays[6] and arrays[0] and
-            // added before the other curves.
+            // Flag 0 marks the blank curve, built from arrays[1] and added before the other
+            // curves.
             if (isPresent[0])
             {
-                var baselineCurve = new CalnoRen.Plottables.Curve(Measurement.DataSet.GetLastPotentialDataArray(), MathFunctions.AddSubtractDataArrays(arrays[6], arrays[0], MathFunctions.enumOperator.Subtract), Resources.CalcBlankSubtraction, true);
+                var baselineCurve = new CalnoRen.Plottables.Curve(Measurement.DataSet.GetLastPotentialDataArray(), arrays[1], Resources.CalcBlankSubtraction, true);
                 baselineCurve.Title = MeasType.Blank.ToString();
                 baselineCurve.MeasType = MeasType.Blank;
                 this.Measurement.AddCurve(baselineCurve);
