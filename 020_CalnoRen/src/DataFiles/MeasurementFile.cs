@@ -131,18 +131,18 @@ namespace CalnoRen.DataFiles
         protected void SaveCommonCurves(StreamWriter file)
         {
             double x;
-            // The row count and the x column come from the curve at index 1, so at least two
-            // curves are needed. Every curve is read at each row index of that curve.
-            for (int i = 0; i < Measurement[1].NPoints; i++)
+            // The row count and the x column come from the first curve. A curve with fewer
+            // points writes NaN in the rows it lacks.
+            for (int i = 0; i < Measurement[0].NPoints; i++)
             {
                 string l = string.Empty;
-                x = Measurement[1].GetXValue(i);
+                x = Measurement[0].GetXValue(i);
                 // Positive numbers get a leading space in place of a minus. For example, 1.5 gives
                 // " 1.50000000E00" and -0.025 gives "-2.50000000E-02".
                 l = l + x.ToString(" 0.00000000E00;-0.00000000E00", NumberFormat);
                 for (int j = 0; j < Measurement.nCurves; j++)
                 {
-                    x = Measurement[j].GetYValue(i);
+                    x = i < Measurement[j].NPoints ? Measurement[j].GetYValue(i) : double.NaN;
                     l = l + " " + x.ToString(" 0.00000000E00;-0.00000000E00", NumberFormat);
                 }
                 file.WriteLine(l);
