@@ -157,4 +157,25 @@ public class MethodTests
         var e = Assert.Throws<FormatException>(() => MethodFile.FromStream(reader, "old.txt"));
         Assert.StartsWith("Missing technique ID", e.Message);
     }
+
+    [Fact]
+    public void OldScanMethodFile_SavedAndLoaded_KeepsTheStirrer()
+    {
+        var lsv = MakeLsv(-0.4f, 0.6f, 0.005f, 0.05f);
+        lsv.UseStirrer = true;
+        lsv.Notes = "note";
+        string path = Path.Combine(Path.GetTempPath(), "calnoren-" + Guid.NewGuid() + MethodFile.ScanMethodExtension);
+        try
+        {
+#pragma warning disable CS0612 // Save is marked obsolete
+            new ScanMethodFile(lsv).Save(path);
+#pragma warning restore CS0612
+            using var reader = new StreamReader(path);
+            Assert.True(MethodFile.FromStream(reader, path).Method.UseStirrer);
+        }
+        finally
+        {
+            File.Delete(path);
+        }
+    }
 }

@@ -491,7 +491,10 @@ namespace CalnoRen.DataFiles
             {
                 set_tValue(i, ToSingle(file.ReadLine()));
             }
-            int tmp = Convert.ToInt16(file.ReadLine());
+            string extraLine = file.ReadLine();
+            int tmp;
+            if (!int.TryParse(extraLine, out tmp))
+                tmp = extraLine == "Aux input" ? 2 : 0;
             if (tmp < 0)
             {
                 Method.ExtraValueMsk = ExtraValueMask.BipotWE;
@@ -522,7 +525,7 @@ namespace CalnoRen.DataFiles
             Method.CellOnAfterMeasurement = tmp2 > 0;
             Method.StandbyTime = tmp2 > 1 ? tmp2 : 0;
 
-            Method.UseStirrer = file.ReadLine().Equals("General");
+            Method.UseStirrer = file.ReadLine().Equals("1");
             tmpLabel = file.ReadLine(); // Should always be 0.
             // A file that ends here keeps the current peak overlap, labels, view bounds and
             // concentration unit.
