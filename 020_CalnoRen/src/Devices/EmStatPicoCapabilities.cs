@@ -155,6 +155,7 @@ public class EmStatPicoCapabilities : MethodScriptDeviceCapabilities, INonVolati
         _adcBiPot = new AnalogComponent(18, 12.5f, -6.25f, 1, true);
         // The base class reports bipot support for this device from construction onward.
         BiPotPresent = true;
+        _activeSignalTrain = _highSpeedSignalTrain;
         // Keys are range ids. The ids 0–11 form one table, and the ids 128–137 (bit 0x80 set) form
         // a second. cr100nA, cr1mA and cr5mA appear in both tables, so a range alone does not
         // identify its key. Dictionary.Add throws on a duplicate key.
