@@ -115,7 +115,7 @@ namespace CalnoRen.Fitting
         private bool convergenceIsOk(int i)
         {
             bool isOk = true;
-            double value = _iterations.Last()[i];
+            double value = _initCircuitParameters.CurrentFitValues[i];
             double max = 0;
             double min = 0;
             int j = 0;
@@ -144,8 +144,8 @@ namespace CalnoRen.Fitting
                 isOk = false;
             }
 
-            // The value is written back even when in bounds, so CurrentFitValues always ends equal
-            // to the last iteration's entry, clamped.
+            // The value is written back even when in bounds, so CurrentFitValues always ends
+            // clamped.
             _initCircuitParameters.CurrentFitValues[i] = value;
 
             return isOk;
@@ -276,7 +276,8 @@ namespace CalnoRen.Fitting
 
                 if (ec != (int)ExitCodes.NotYetConverged)
                 {
-                    return new Tuple<Matrix<double>, int, double>(alpha, ec, prevChiSq);
+                    _iterations.Add(params_.ToArray());
+                    return new Tuple<Matrix<double>, int, double>(jtj, ec, prevChiSq);
                 }
 
                 if (newChiSq < prevChiSq)
