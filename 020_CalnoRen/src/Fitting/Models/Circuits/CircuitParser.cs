@@ -888,12 +888,12 @@ namespace CalnoRen.Fitting.Models.Circuits
 
             int x = 0;
 
-            for (int k = index; k < (index + length); k++)
+            for (int k = index + length - 1; k >= index; k--)
             {
                 var y = parsableComponents.Contains(unParsedCDC[k].Last().ToString());
 
                 if (y)
-                    DequeueElement(k - x);
+                    DequeueElement(k);
 
                 x++;
             }
@@ -990,8 +990,8 @@ namespace CalnoRen.Fitting.Models.Circuits
         }
 
         /// <summary>
-        /// Every token's last character must be a known symbol, compared case-insensitively, so
-        /// lowercase letters also pass. Every opener needs a correctly nested closer, and the
+        /// Every token's last character must be a known symbol, compared case-sensitively, so
+        /// lowercase letters do not pass. Every opener needs a correctly nested closer, and the
         /// counts of both bracket kinds must balance. An empty token list is parsable.
         /// </summary>
         private bool IsParsable()
@@ -1005,7 +1005,7 @@ namespace CalnoRen.Fitting.Models.Circuits
                 for (int j = 0; j < parsableCharacters.Count(); j++)
                 {
                     var k = unParsedCDC[i].Last().ToString();
-                    if (k.IndexOf(parsableCharacters[j], 0, StringComparison.OrdinalIgnoreCase) == 0)
+                    if (k.IndexOf(parsableCharacters[j], 0, StringComparison.Ordinal) == 0)
                     {
                         b = false;
                         break;
