@@ -227,7 +227,7 @@ namespace CalnoRen.Fitting.Models.Circuits
             elementGroup.NValues = this.NValues;
             elementGroup.ElementType = this.ElementType;
 
-            elementGroup.elements = this.Elements;
+            elementGroup.elements.Add(elementGroup.SetElement(this.ElementType));
 
             elementGroup.ElementValue = this.ElementValue;
             elementGroup.ElementValue2 = this.ElementValue2;
