@@ -39,7 +39,7 @@ namespace CalnoRen.Fitting.Models.Circuits
             this.ValidateBaseGroup(this, grpLeft, grpRight, grpBase.GroupParent);
             // Inside a row the base keeps no left or right link, only this group as parent.
             grpBase.ValidateBaseGroup(grpBase, null, null, this);
-            newCell.ValidateBaseGroup(grpBase, null, null, this);
+            newCell.ValidateBaseGroup(newCell, null, null, this);
         }
 
         /// <summary>
@@ -451,7 +451,7 @@ namespace CalnoRen.Fitting.Models.Circuits
                     if (last.GroupType == GroupTypes.ConnectorGroup)
                     {
                         // if its alast a connector add it in between.
-                        newGrp = new ElementGroup(type, newConn, this, null);
+                        newGrp = new ElementGroup(type, last, this, null);
                         row.Add(newGrp);
 
                         last.ValidateBaseGroup(last, last.GroupLeft, newGrp, this);
@@ -600,7 +600,7 @@ namespace CalnoRen.Fitting.Models.Circuits
                 int indexLast = currentRow.Count;
 
                 ISubGroup prev = (indexGrp > 1) ? grp.GroupLeft.GroupLeft : null;
-                ISubGroup next = (indexGrp < indexLast - 2) ? grp.GroupRight : null;
+                ISubGroup next = (indexGrp < indexLast - 2) ? ((indexGrp > 2) ? grp.GroupRight.GroupRight : grp.GroupRight) : null;
 
                 if (prev != null)
                 {
