@@ -546,9 +546,9 @@ public abstract class SubGroup : ISubGroup
             // new left link is the parent, and its right is taken two steps right of the parent.
             ISubGroup grpLeft2 = (GroupParent == GroupRight.GroupParent) ? GroupLeft : GroupParent;
             ISubGroup grpRight = (GroupParent == GroupRight.GroupParent) ? GroupRight.GroupRight : GroupParent.GroupRight.GroupRight;
-            // Both branches of this choice give GroupParent. When the parents match,
-            // GroupRight.GroupParent equals GroupParent.
-            ISubGroup grpParent2 = (GroupParent == GroupRight.GroupParent) ? GroupRight.GroupParent : GroupParent;
+            // The right neighbour keeps its own parent. When the parents match, that is
+            // GroupParent; across a boundary it stays under the outer parent.
+            ISubGroup grpParent2 = (GroupParent == GroupRight.GroupParent) ? GroupParent : GroupRight.GroupParent;
             GroupRight.ValidateBaseGroup(GroupRight, grpLeft2, grpRight, grpParent2);
         }
     }
