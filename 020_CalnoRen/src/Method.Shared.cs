@@ -132,10 +132,11 @@ namespace CalnoRen
             get
             {
                 int maximumSelected = 0;
-                // Counts only the leading run of selected channels and stops at the first
-                // unselected one. For example, [true, true, false, true] gives 2.
-                while (maximumSelected < this.UseMuxChannel.Length && this.UseMuxChannel[maximumSelected])
-                    maximumSelected++;
+                // Gives the one-based number of the highest selected channel, gaps included.
+                // For example, [true, true, false, true] gives 4.
+                for (int i = 0; i < this.UseMuxChannel.Length; i++)
+                    if (this.UseMuxChannel[i])
+                        maximumSelected = i + 1;
 
                 return (byte)maximumSelected;
             }
@@ -713,6 +714,7 @@ namespace CalnoRen
         internal static void RestoreLimitState(EncodedMethodV1 m, Method method, DeviceCapabilities c)
         {
             // Cleared first so it stays false unless a complete alarm parameter pair is present.
+            method.UseLimitMinValue = false; // disable it when parsing hex
             method.UseLimitMaxValue = false; // disable it when parsing hex
 
             if (m.HasParam("OCPalarm") && m.HasParam("CROCPalarm"))
@@ -720,7 +722,8 @@ namespace CalnoRen
                 UInt32 lvalue = m.GetUInt32("OCPalarm", 0);
                 CurrentRange crTmp = new CurrentRange((sbyte)m.GetInt8("CROCPalarm", 0));
 
-                method.UseLimitMaxValue = true;
+                method.LimitMinValue = (float)((lvalue * c.ADCCurrent.Resolution + c.ADCCurrent.Offset) * c.ADCCurrent.Gain * crTmp.Factor);
+                method.UseLimitMinValue = true;
             }
 
             if (m.HasParam("OVERALARM") && m.HasParam("CROVERALARM"))
