@@ -90,10 +90,10 @@ namespace CalnoRen
             }
             if (Method.EquilibrationTime > 0)
             {
-                // With vs-OCP on and indexed parameter 1 selected, the editor gets the first
+                // With vs-OCP on and indexed parameter 1 selected, the editor gets the second
                 // vs-OCP variable name, otherwise the OCP-relative value is written as a literal.
                 string E_eq = IsVersusOCP && _fastAmperometry.OCPUseIndexedPar(1)
-                            ? ForEditor ? Parameters.VsOCPVariables[0] : ConvertValue(_fastAmperometry.VersusOCPEqPotential, 0)
+                            ? ForEditor ? Parameters.VsOCPVariables[1] : ConvertValue(_fastAmperometry.VersusOCPEqPotential, 0)
                             : ConvertValue(_fastAmperometry.EqPotentialFA, 0);  
                 // The trigger is set before the potential is applied so it fires at the start of
                 // equilibration.
@@ -108,7 +108,7 @@ namespace CalnoRen
         /// </summary>
         protected override void InitCalculatedVariables(MeasurementLoopStages currentMeasurementLoopStage) { }
 
-        protected override float[] VsOCPValues => new float[] { _fastAmperometry.Potential };
+        protected override float[] VsOCPValues => new float[] { _fastAmperometry.Potential, _fastAmperometry.EqPotentialFA };
 
         protected override void SetMethodLoop()
         {
