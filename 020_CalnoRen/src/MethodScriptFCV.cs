@@ -105,14 +105,13 @@ namespace CalnoRen
                 ConvertValue(_fastCyclicVoltammetry.StepPotential, 0),
                 ConvertValue(_fastCyclicVoltammetry.Scanrate, 0)
             };
-            // The scan, averaging and equilibration-scan counts are only appended when they differ
-            // from their defaults, so their position in the argument list depends on which ones
-            // precede them.
-            if (_fastCyclicVoltammetry.nScans > 1)
+            // The scan, averaging and equilibration-scan counts are positional, so a count is
+            // appended when it or any count after it differs from its default.
+            if (_fastCyclicVoltammetry.nScans > 1 || _fastCyclicVoltammetry.nAvgScans > 1 || _fastCyclicVoltammetry.nEqScans > 0)
             {
                 values.Add($"{_fastCyclicVoltammetry.nScans}");
             }
-            if (_fastCyclicVoltammetry.nAvgScans > 1)
+            if (_fastCyclicVoltammetry.nAvgScans > 1 || _fastCyclicVoltammetry.nEqScans > 0)
             {
                 values.Add($"{_fastCyclicVoltammetry.nAvgScans}");
             }
