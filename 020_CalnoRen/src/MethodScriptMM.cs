@@ -657,10 +657,10 @@ namespace CalnoRen
             {
                 if (stage.VsEiPropertiesList.Values.All(v => v))
                 {
-                    this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new string[] { Parameters.TempVariable, ConvertValue(iStart, 0), MethodScriptDeviceCapabilities.GetVarIDNumber(MethodScriptDeviceCapabilities.PckIDs.APPLIED_CURRENT) }, _indentation));
+                    this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new string[] { Parameters.TempVariable, ConvertValue(iStart, 0), MethodScriptDeviceCapabilities.GetVarIDNumber(MethodScriptDeviceCapabilities.PckIDs.APPLIED_POTENTIAL) }, _indentation));
                     this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.AddVariable, new string[] { Parameters.TempVariable, Parameters.PotentialVariable }, _indentation));
                     scriptArguments[2] = Parameters.TempVariable;
-                    this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new string[] { Parameters.Index2Variable, ConvertValue(method.EndPotential, 0), MethodScriptDeviceCapabilities.GetVarIDNumber(MethodScriptDeviceCapabilities.PckIDs.APPLIED_CURRENT) }, _indentation));
+                    this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new string[] { Parameters.Index2Variable, ConvertValue(method.EndPotential, 0), MethodScriptDeviceCapabilities.GetVarIDNumber(MethodScriptDeviceCapabilities.PckIDs.APPLIED_POTENTIAL) }, _indentation));
                     this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.AddVariable, new string[] { Parameters.Index2Variable, Parameters.PotentialVariable }, _indentation));
                     scriptArguments[3] = Parameters.Index2Variable;
                     this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetCellPotential, Parameters.TempVariable, _indentation));
@@ -668,7 +668,7 @@ namespace CalnoRen
                 }
                 else if (stage.VsEiPropertiesList["IsRetrieved"])
                 {
-                    this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new string[] { Parameters.TempVariable, ConvertValue(iStart, 0), MethodScriptDeviceCapabilities.GetVarIDNumber(MethodScriptDeviceCapabilities.PckIDs.APPLIED_CURRENT) }, _indentation));
+                    this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new string[] { Parameters.TempVariable, ConvertValue(iStart, 0), MethodScriptDeviceCapabilities.GetVarIDNumber(MethodScriptDeviceCapabilities.PckIDs.APPLIED_POTENTIAL) }, _indentation));
                     this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.AddVariable, new string[] { Parameters.TempVariable, Parameters.PotentialVariable }, _indentation));
                     scriptArguments[2] = Parameters.TempVariable;
                     scriptArguments[3] = ConvertValue(method.EndPotential, 0);
@@ -677,7 +677,7 @@ namespace CalnoRen
                 }
                 else if (stage.VsEiPropertiesList["IsFixedPotential"])
                 {
-                    this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new string[] { Parameters.TempVariable, ConvertValue(method.EndPotential, 0), MethodScriptDeviceCapabilities.GetVarIDNumber(MethodScriptDeviceCapabilities.PckIDs.APPLIED_CURRENT) }, _indentation));
+                    this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new string[] { Parameters.TempVariable, ConvertValue(method.EndPotential, 0), MethodScriptDeviceCapabilities.GetVarIDNumber(MethodScriptDeviceCapabilities.PckIDs.APPLIED_POTENTIAL) }, _indentation));
                     this.Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.AddVariable, new string[] { Parameters.TempVariable, Parameters.PotentialVariable }, _indentation));
                     scriptArguments[2] = ConvertValue(iStart, 0);
                     scriptArguments[3] = Parameters.TempVariable;
