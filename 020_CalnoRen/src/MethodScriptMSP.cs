@@ -74,10 +74,13 @@ namespace CalnoRen
         private void SetCycle()
         {
             var lastLevel = default(EILevel);
+            bool hasLastLevel = false;
             foreach (EILevel item in GetMultistepMethod().Levels)
             {
-                SetLevel(GetMultistepMethod(), item, false);
+                if (hasLastLevel)
+                    SetLevel(GetMultistepMethod(), lastLevel, false);
                 lastLevel = item;
+                hasLastLevel = true;
             }
             SetLevel(GetMultistepMethod(), lastLevel, false);
         }
