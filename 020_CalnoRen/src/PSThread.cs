@@ -231,6 +231,9 @@ namespace CalnoRen
         /// </summary>
         public override bool Equals(object obj)
         {
+            PSThread other = obj as PSThread;
+            if ((object)other != null)
+                return this == other;
             return InternalThead.Equals(obj);
         }
 
