@@ -852,7 +852,7 @@ public class Curve : Plottable
         DataArrayFunc srcYAxisFnc = YAxisDataArray as DataArrayFunc;
         if (srcXAxisFnc != null)
             return srcXAxisFnc.OrgDataArray.Unit is Time && YUnit is MicroCoulomb;
-        return XUnit is Time && srcYAxisFnc != null ? srcYAxisFnc.OrgDataArray.Unit is MicroCoulomb : YUnit is MicroCoulomb;
+        return XUnit is Time && (srcYAxisFnc != null ? srcYAxisFnc.OrgDataArray.Unit is MicroCoulomb : YUnit is MicroCoulomb);
     }
 
     public bool SupportsCottrellPlot(Method method)
@@ -863,7 +863,7 @@ public class Curve : Plottable
         DataArrayFunc srcYAxisFnc = YAxisDataArray as DataArrayFunc;
         if (srcXAxisFnc != null)
             return srcXAxisFnc.OrgDataArray.Unit is Time && YUnit is MicroAmpere;
-        return XUnit is Time && srcYAxisFnc != null ? srcYAxisFnc.OrgDataArray.Unit is MicroAmpere : YUnit is MicroAmpere;
+        return XUnit is Time && (srcYAxisFnc != null ? srcYAxisFnc.OrgDataArray.Unit is MicroAmpere : YUnit is MicroAmpere);
     }
 
     #endregion
@@ -1233,7 +1233,7 @@ public class Curve : Plottable
         double xRange = (x - xMin) / (xMax - xMin);
         double yRange = (y - yMin) / (yMax - yMin);
 
-        return MathFunctions.GetNearestIndex(normalizedxValues, normalizedyValues, x, y, 0, NPoints - 1);
+        return MathFunctions.GetNearestIndex(normalizedxValues, normalizedyValues, xRange, yRange, 0, NPoints - 1);
     }
 
     #endregion
@@ -1306,9 +1306,9 @@ public class Curve : Plottable
         {
             using (Curve curve = new Curve(this, true))
             {
+                curve.CorrectIndicesCV();
                 for (i = start; i < end; i++)
                 {
-                    curve.CorrectIndicesCV();
                     sumX += curve.GetXValue(i);
                     sumY += curve.GetYValue(i);
                     sumXY += curve.GetXValue(i) * curve.GetYValue(i);
