@@ -86,4 +86,11 @@ public class DataTests
         Assert.Equal("1000,100,1,100.005", lines[2]);
         Assert.Equal("10,100,100,141.42136", lines[3]);
     }
+
+    [Fact]
+    public void CopiedEisDataKeepsItsFrequencies()
+    {
+        var eis = TestData.MakeEis(f => new System.Numerics.Complex(100, -1000 / f), new[] { 1000.0, 10.0 });
+        Assert.Equal(eis.NFrequencies, new EISData(eis).NFrequencies);
+    }
 }

@@ -377,12 +377,12 @@ namespace CalnoRen.Plottables
                         }
                     }
                 }
-                // Here the frequency count and values come from the last sub-scan.
-                for (int i = 0; i < subScans.Last().NPoints; i++)
+                // Here the frequency count and values come from the first sub-scan.
+                for (int i = 0; i < subScans.First().NPoints; i++)
                 {
-                    frequencies.Add(subScans.Last().GetDataValue(EISValueType.Freq, i));
-                    this.frequencyAppearances.Add((eis.frequencyAppearances[i].Item1.Clone(), eis.frequencyAppearances[i].Item2.Clone()));
-                    this.frequencyTitles.Add((eis.frequencyTitles[i].Item1, eis.frequencyTitles[i].Item2));
+                    if (frequencies.Count < i + 1) frequencies.Add(subScans.First().GetDataValue(EISValueType.Freq, i));
+                    if (frequencyAppearances.Count < i + 1) this.frequencyAppearances.Add((eis.frequencyAppearances[i].Item1.Clone(), eis.frequencyAppearances[i].Item2.Clone()));
+                    if (frequencyTitles.Count < i + 1) this.frequencyTitles.Add((eis.frequencyTitles[i].Item1, eis.frequencyTitles[i].Item2));
                     CreateArraysVsX(i);
                     // Every sub-scan contributes its row i to series i. A sub-scan shorter than i
                     // + 1 rows is skipped.
@@ -403,9 +403,9 @@ namespace CalnoRen.Plottables
                 // all go into series 0. Reading row 0 here needs at least one row.
                 if (ScanType != CalnoRen.Techniques.Impedance.enumScanType.Fixed)
                 {
-                    frequencies.Add(GetDataValue(EISValueType.Freq, 0));
-                    this.frequencyAppearances.Add((eis.frequencyAppearances[0].Item1.Clone(), eis.frequencyAppearances[0].Item2.Clone()));
-                    this.frequencyTitles.Add((eis.frequencyTitles[0].Item1, eis.frequencyTitles[0].Item2));
+                    if (frequencies.Count < 1) frequencies.Add(GetDataValue(EISValueType.Freq, 0));
+                    if (frequencyAppearances.Count < 1) this.frequencyAppearances.Add((eis.frequencyAppearances[0].Item1.Clone(), eis.frequencyAppearances[0].Item2.Clone()));
+                    if (frequencyTitles.Count < 1) this.frequencyTitles.Add((eis.frequencyTitles[0].Item1, eis.frequencyTitles[0].Item2));
                     CreateArraysVsX(0);
                     for (int i = 0; i < GetDataSet().NPoints; i++)
                         AddFrequencyPoint(0, i, this);
@@ -413,7 +413,7 @@ namespace CalnoRen.Plottables
                 else
                     for (int i = 0; i < GetDataSet().NPoints; i++)
                     {
-                        frequencies.Add(GetDataValue(EISValueType.Freq, i));
+                        if (frequencies.Count < i + 1) frequencies.Add(GetDataValue(EISValueType.Freq, i));
                     }
             }
 
@@ -1386,7 +1386,7 @@ namespace CalnoRen.Plottables
             double timevalue = GetDataValue(EISValueType.Time, index);
             for (i = 0; i < NPoints; i++)
             {
-                if (GetDataValue(EISValueType.Time, i) - timevalue < 0.001)
+                if (Math.Abs(GetDataValue(EISValueType.Time, i) - timevalue) < 0.001)
                 {
                     // Only arrays holding as many values as NPoints are copied. Arrays filled on
                     // some rows only, such as AuxInput when no value was given or the debug arrays
@@ -1422,7 +1422,7 @@ namespace CalnoRen.Plottables
                 double nextTime = double.MinValue;
                 for (var i = 0; i < GetDataSet().NPoints; i++)
                 {
-                    if (GetDataValue(EISValueType.Time, i) - nextTime < 0.001)
+                    if (Math.Abs(GetDataValue(EISValueType.Time, i) - nextTime) >= 0.001)
                     {
                         nextTime = GetDataValue(EISValueType.Time, i);
                         allsets.Add(GetFreqScanSelectedSeries(i));
@@ -1727,7 +1727,7 @@ namespace CalnoRen.Plottables
             // DC potential. PGScan with a current axis uses the iDCinRange value times the range
             // factor; for example, 2.5 with a factor of 1000 gives 2500. Every other scan type
             // uses the series start time.
-            CalnoRen.Data.IDataValue xveq = ScanType == CalnoRen.Techniques.Impedance.enumScanType.PGScan ? XUnit is CalnoRen.Units.Volt ? new CalnoRen.Data.GenericValue(eisdata.GetDataValue(EISValueType.Edc, dataindex)) : new CalnoRen.Data.GenericValue(eisdata.GetDataValue(EISValueType.iDCinRange, dataindex) * ((CalnoRen.Data.CurrentReading)this.GetDataSet().GetLastCurrentDataArray()[dataindex]).CurrentRange.Factor) : new CalnoRen.Data.GenericValue(eisdata.GetDataValue(EISValueType.Time, dataindex));
+            CalnoRen.Data.IDataValue xveq = ScanType == CalnoRen.Techniques.Impedance.enumScanType.PGScan ? XUnit is CalnoRen.Units.Volt ? new CalnoRen.Data.GenericValue(eisdata.GetDataValue(EISValueType.Edc, dataindex)) : new CalnoRen.Data.GenericValue(eisdata.GetDataValue(EISValueType.iDCinRange, dataindex) * ((CalnoRen.Data.CurrentReading)eisdata.GetDataSet().GetLastCurrentDataArray()[dataindex]).CurrentRange.Factor) : new CalnoRen.Data.GenericValue(eisdata.GetDataValue(EISValueType.Time, dataindex));
             AddValueVsX(freqindex, EISValueType.X, xveq);
             AddValueVsX(freqindex, EISValueType.ZRe, new CalnoRen.Data.GenericValue(eisdata.GetDataValue(EISValueType.ZRe, dataindex)));
             AddValueVsX(freqindex, EISValueType.ZIm, new CalnoRen.Data.GenericValue(eisdata.GetDataValue(EISValueType.ZIm, dataindex)));
