@@ -185,7 +185,7 @@ namespace CalnoRen
                 // Matches the parent's sampling rate, so 10 points per second gives an interval of
                 // 0.1 s.
                 amp.IntervalTime = 1 / (float)parent.GetPointsPerSecond(capabilities);
-                amp.Potential = -parent.PolyEmStat.WEPotential[iBP];
+                amp.Potential = parent.PolyEmStat.WEPotential[iBP];
             }
 
             method.Ranging.MinimumCurrentRange = parent.PolyEmStat.SelectedRange[iBP].MinimumCurrentRange;
