@@ -110,7 +110,7 @@ namespace CalnoRen
         }
         public override int GetHashCode()
         {
-            var result = base.GetHashCode();
+            var result = PR.GetHashCode();
             return result;
         }
         public override bool Equals(object obj)
