@@ -160,9 +160,9 @@ namespace CalnoRen
         /// <example>maxDigital = 65535/2</example>
         public float GetPercentageOfResolution(float maxDigital)
         {
-            // For example, MaxY 20000, MinY -3616 and maxDigital 32767.5 give (20000 - 3616) /
-            // 32767.5 * 100 ≈ 50.
-            return (float)(((Math.Abs(this.MaxY) - Math.Abs(this.MinY))) / maxDigital) * 100;
+            // For example, MaxY 20000, MinY -3616 and maxDigital 32767.5 give (20000 + 3616) /
+            // 32767.5 * 100 ≈ 72.
+            return (float)(((Math.Abs(this.MaxY) + Math.Abs(this.MinY))) / maxDigital) * 100;
         }
 
         /// <summary>
