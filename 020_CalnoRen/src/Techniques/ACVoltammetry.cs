@@ -167,10 +167,10 @@ namespace CalnoRen.Techniques
                 methodErrors.Add(new MethodError(String.Format(MethodErrorString.Expand(13, -8388047), capab.MaxNPoints), enumTechniqueParameter.None, true));
             float n = capab.DeviceType == CalnoRen.Comm.enumDeviceType.CalnoRen ? 0.08f : 0;
             float v = capab is MethodScriptDeviceCapabilities ? 4.5f : 3;
-            // Example: v = 3, n = 0, Scanrate 0.05 and step 0.01 give 3 * 5 = 15, so Frequency
-            // must be at least 15 Hz. With n = 0.08 and this scan rate the result is negative and
-            // never triggers.
-            float nptsmax = v * ((Scanrate - n) / GetRealStepPotential(capab));
+            // Example: v = 3, n = 0, Scanrate 0.05 and step 0.01 give 3 / 0.2 = 15, so Frequency
+            // must be at least 15 Hz. With n = 0.08 the overhead is taken off the 0.2 s step time,
+            // giving 3 / 0.12 = 25 Hz.
+            float nptsmax = v / (GetRealStepPotential(capab) / Scanrate - n);
             if (Frequency < nptsmax)
             {
                 if ((!(capab is MethodScriptDeviceCapabilities) && nptsmax <= 250) || (capab is MethodScriptDeviceCapabilities && nptsmax <= 0.1))
