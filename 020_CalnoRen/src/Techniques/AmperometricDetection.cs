@@ -202,7 +202,7 @@ namespace CalnoRen.Techniques
                 IP = (IntervalTime - 0.04f) / ((float)MaxMuxChannelSelected);
                 AdjustMeasurementTime(ref IP, m);
 
-                EP = IntervalTime - (((float)MaxMuxChannelSelected) * IP) - 0.1f;
+                EP = IntervalTime - (((float)MaxMuxChannelSelected) * IP) - 0.01f;
                 m[6] = (byte)MaxMuxChannelSelected;
             }
             else if (IntervalTime < (0.1f + 0.001f))
