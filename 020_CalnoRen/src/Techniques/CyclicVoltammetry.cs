@@ -256,12 +256,12 @@ namespace CalnoRen.Techniques
         /// <summary>
         /// Gets the lowest potential from the potential vertices
         /// </summary>
-        public override float XLeft => Vtx1Potential;
+        public override float XLeft => Math.Min(Vtx1Potential, Vtx2Potential);
 
         /// <summary>
         /// Gets the highest potential from the potential vertices
         /// </summary>
-        public override float XRight => Vtx2Potential;
+        public override float XRight => Math.Max(Vtx1Potential, Vtx2Potential);
 
         #endregion
 
