@@ -109,8 +109,8 @@ namespace CalnoRen.Techniques
             }
             else
             {
-                min = beginPotential;
-                max = endPotential - PulsePotential;
+                min = endPotential - PulsePotential;
+                max = beginPotential;
             }
         }
 
