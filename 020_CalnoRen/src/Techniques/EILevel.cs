@@ -49,7 +49,7 @@ namespace CalnoRen.Techniques
                 if (_potentiometric?.OriginalAppliedCurrentRange != null && _potentiometric.AppliedCurrentRange.CRbyte != CurrentRange.GetCRByte(_potentiometric.OriginalAppliedCurrentRange.Value))
                     _potentiometric.OriginalAppliedCurrentRange = CurrentRange.GetCRfromCRByte(_potentiometric.AppliedCurrentRange.CRbyte);
                 _level = value;
-                OnPropertyChanged(nameof(_level));
+                OnPropertyChanged(nameof(Level));
             }
         }
         protected float _level;
@@ -60,7 +60,7 @@ namespace CalnoRen.Techniques
         public float Duration
         {
             get { return _duration; }
-            set { _duration = value; OnPropertyChanged(nameof(_duration)); }
+            set { _duration = value; OnPropertyChanged(nameof(Duration)); }
         }
         /// <summary>
         /// Each new level lasts 1 s unless set otherwise.
@@ -70,35 +70,35 @@ namespace CalnoRen.Techniques
         public bool UseMinLimit
         {
             get { return _useMinLimit; }
-            set { _useMinLimit = value; OnPropertyChanged(nameof(_useMinLimit)); }
+            set { _useMinLimit = value; OnPropertyChanged(nameof(UseMinLimit)); }
         }
         private bool _useMinLimit = false;
 
         public bool UseMaxLimit
         {
             get { return _useMaxLimit; }
-            set { _useMaxLimit = value; OnPropertyChanged(nameof(_useMaxLimit)); }
+            set { _useMaxLimit = value; OnPropertyChanged(nameof(UseMaxLimit)); }
         }
         private bool _useMaxLimit = false;
 
         public float MinLimit
         {
             get { return _minLimit; }
-            set { _minLimit = value; OnPropertyChanged(nameof(_minLimit)); }
+            set { _minLimit = value; OnPropertyChanged(nameof(MinLimit)); }
         }
         private float _minLimit;
 
         public float MaxLimit
         {
             get { return _maxLimit; }
-            set { _maxLimit = value; OnPropertyChanged(nameof(_maxLimit)); }
+            set { _maxLimit = value; OnPropertyChanged(nameof(MaxLimit)); }
         }
         private float _maxLimit;
 
         public bool Record
         {
             get { return _record; }
-            set { _record = value; OnPropertyChanged(nameof(_record)); }
+            set { _record = value; OnPropertyChanged(nameof(Record)); }
         }
         /// <summary>
         /// New levels are recorded by default.
@@ -111,7 +111,7 @@ namespace CalnoRen.Techniques
         public int TriggerValueOnStart
         {
             get { return _TriggerValueOnStart; }
-            set { _TriggerValueOnStart = value; OnPropertyChanged(nameof(_TriggerValueOnStart));}
+            set { _TriggerValueOnStart = value; OnPropertyChanged(nameof(TriggerValueOnStart));}
         }
         private int _TriggerValueOnStart = 0;
 
@@ -119,7 +119,7 @@ namespace CalnoRen.Techniques
         public bool UseTriggerOnStart
         {
             get { return _useTriggerOnStart; }
-            set { _useTriggerOnStart = value; OnPropertyChanged(nameof(_useTriggerOnStart)); }
+            set { _useTriggerOnStart = value; OnPropertyChanged(nameof(UseTriggerOnStart)); }
         }
         private bool _useTriggerOnStart = false;
 
