@@ -15,7 +15,7 @@ namespace CalnoRen.Techniques
         {
             // Returns the stored value regardless of any current range.
             get { return _level; }
-            set { _level = value; OnPropertyChanged(nameof(_level));}
+            set { _level = value; OnPropertyChanged(nameof(Level));}
         }
     }
 }
