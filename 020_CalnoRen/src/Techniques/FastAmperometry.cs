@@ -181,7 +181,7 @@ namespace CalnoRen.Techniques
                     }
                 }
             }
-            else
+            else if (!IsFastMeasurement(capab))
             {
                 if (nPoints > capab.MaxNPoints)
                 {
