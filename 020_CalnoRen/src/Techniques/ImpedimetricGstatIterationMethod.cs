@@ -121,7 +121,7 @@ namespace CalnoRen.Techniques
             DataArrayTime t = new DataArrayTime(STRING_TIME);
             DataArrayPotentials v = new DataArrayPotentials(STRING_VU, DataArrayType.Potential);
             float[] vs = new float[SineTable.Length];
-            float T = 1 / Frequency;
+            float T = 1 / Frequency / vs.Length;
             for (int i = 0; i < vs.Length; i++)
             {
                 t.Add(new GenericValue(T * i));
