@@ -192,6 +192,8 @@ namespace CalnoRen.Techniques
                 {
                     _iterationMethod.BeginCurrent = getMethod().BeginCurrent;
                 }
+                if (getMethod().MuxNoTimeResetForNextChannel)
+                    TimeOffset += GetActualRunTime();
                 await this.Conn.SetMuxChannelAsync(LastMuxChannel);
                 await this.StartMeasurementAsync(false, false);
                 return true;
