@@ -39,9 +39,8 @@ namespace CalnoRen.Techniques
             oirm.AuxPotential = I.IsVersusOCP && I.OCPUseIndexedPar(1) && !float.IsNaN(I.VersusOCPEndPotential) ? I.VersusOCPEndPotential : I.EndPotential;
             oirm.MdacAmplitude = I.Eac;
 
-            // Direction comes from the configured potentials, not from the OCP-based values chosen
-            // above.
-            _dir = I.BeginPotential <= I.EndPotential ? 1 : -1;
+            // Direction comes from the potentials chosen above, which may be OCP-based.
+            _dir = oirm.BeginPotential <= oirm.AuxPotential ? 1 : -1;
         }
 
         /// <summary>
