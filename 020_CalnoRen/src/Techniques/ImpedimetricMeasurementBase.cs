@@ -294,7 +294,8 @@ namespace CalnoRen.Techniques
                 AddEISdata(_currentEISdata, false);
 
                 // Only the first start creates the time-scan timer and sets MeasurementStarted.
-                // Later stage or channel starts reset only MeasurementStarted2.
+                // Later stage or channel starts reattach the time-scan handler and reset
+                // MeasurementStarted2.
                 if (_isFirstStart)
                 {
                     _isFirstStart = false;
@@ -311,6 +312,11 @@ namespace CalnoRen.Techniques
                 }
                 else
                 {
+                    if ((Method as ImpedimetricMethodBase)!.ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan)
+                    {
+                        timer.MicroTimerElapsed -= Timer_MicroTimerElapsed;
+                        timer.MicroTimerElapsed += Timer_MicroTimerElapsed;
+                    }
                     PretreatmentStarted();
                     MeasurementStarted2 = DateTime.Now;
                     _seriesStartTime = GetActualRunTime();
@@ -1284,7 +1290,7 @@ namespace CalnoRen.Techniques
             // Removes the PGA factor from the AC current. At step 2 the value is divided by 10.
             Iac = Iac / PGAgain;
 
-            Idcdata = cap.ADCCurrent.FromRaw(dc, true) * ActualCR.Factor;
+            Idcdata = cap.ADCCurrent.FromRaw(dc, true);
             Idcdata = Idcdata / PGAgain;
 
             // Only CalnoRen4 capabilities provide AC and DC potential; other devices store NaN.
