@@ -280,7 +280,7 @@ namespace CalnoRen.Techniques
                     // NaN, and fewer than two of the first two OCP parameters are marked as
                     // OCP-relative. Its negation is passed as the step error's flag.
                     bool b = IsVersusOCP && (float.IsNaN(VersusOCPPotential) && float.IsNaN(VersusOCPEndPotential) && (2 > ocpParameterNames.Where((name, index) => index < 2 && OCPUseIndexedPar(index)).ToArray().Length));
-                    if (Math.Abs(potBegin - potEnd) / StepPotential < StepPotential)
+                    if (Math.Abs(potBegin - potEnd) < StepPotential)
                         errorList.Add(new MethodError(string.Format(IMoreStrings.GetString("Error.StepPotential.TooHigh"), (object)BeginPotential, (object)EndPotential), enumTechniqueParameter.StepPotential, !b));
                 }
                 // LINQ Max and Min throw on an empty sequence, so Freqs must hold at least one
