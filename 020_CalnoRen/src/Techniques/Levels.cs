@@ -169,6 +169,6 @@ namespace CalnoRen.Techniques
         /// <summary>
         /// Raises LevelChanged when a level has been changed
         /// </summary>
-        protected void level_LevelChanged(object sender, EventArgs e) => _LevelChanged(sender, e);
+        protected void level_LevelChanged(object sender, EventArgs e) => _LevelChanged?.Invoke(sender, e);
     }
 }
