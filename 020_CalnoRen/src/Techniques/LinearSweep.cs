@@ -267,14 +267,14 @@ namespace CalnoRen.Techniques
             // scanTime is the time per step, and the measurement takes a quarter of it.
             float scanTime = StepPotential / Scanrate;
             float measTime = scanTime / 4f;
-            if (this.ExtraValueMsk != ExtraValueMask.None) measTime = scanTime / 4f;
+            if (this.ExtraValueMsk != ExtraValueMask.None) measTime = scanTime / 16f;
 
             this.AdjustMeasurementTime(ref measTime, m);
             // waitTime is derived from measTime after AdjustMeasurementTime, which receives it by
             // ref.
             float waitTime = scanTime - measTime;
             // With extra values, four measurement slots are taken. For example, a scanTime of 0.01
-            // s and a measTime of 0.0025 s leave 0 s instead of 0.0075 s.
+            // s and a measTime of 0.000625 s leave 0.0075 s.
             if (this.ExtraValueMsk != ExtraValueMask.None) waitTime = scanTime - 4*measTime;
 
             //pstrace extended bandwidth option
