@@ -621,7 +621,7 @@ namespace CalnoRen.Techniques
 			try
 			{
 				stage.DeterminePGStatMode(capabilities, isVersusOCP);
-				capabilities.ActiveSignalTrainConfiguration = capabilities is EmStatPicoCapabilities ? PGStatMode : capabilities.ActiveSignalTrainConfiguration;
+				capabilities.ActiveSignalTrainConfiguration = capabilities is EmStatPicoCapabilities ? stage.PGStatMode : capabilities.ActiveSignalTrainConfiguration;
 				stage.Ranging.SupportedCurrentRanges = capabilities.SupportedRanges;
 				stage.RangingPotential.SupportedPotentialRanges = capabilities.SupportedPotentialRanges;
 
