@@ -107,7 +107,8 @@ namespace CalnoRen.Techniques
         }
 
         /// <summary>
-        /// Once a run finishes, the indices go back to the first cycle and before the first stage.
+        /// The asynchronous set-up, run once before the first stage: it makes the curves and resets
+        /// the indices, as the synchronous constructor does.
         /// </summary>
         internal override async Task RunMeasurementTaskAsync()
         {
@@ -330,7 +331,6 @@ namespace CalnoRen.Techniques
                 bipotSyncCount = 0;
                 bipotSyncActive = false;
             }
-            int previousStageIndex = stageIndex;
             stageIndex++;
             waitForNextStage = false;
             lastEisData?.FinishWithHash(true);
@@ -403,9 +403,9 @@ namespace CalnoRen.Techniques
                 else
                     StageMeasurement.DataSet.MultipleArraysNewDataAdded += OnStageDataAdded;
 
-                // This uses the interval of the stage that just ended, captured before the
-                // increment. After the last stage of a cycle, that is Stages[Count - 1].
-                double startTime = DataSet.GetLastTimeDataArray().Count > 0 ? DataSet.GetLastTimeDataArray().Last().Value + mixedMode.Stages[previousStageIndex].GetIntervalTime(Conn.Capabilities) : 0;
+                // This uses the interval of the stage that is about to start, as in the sync
+                // version.
+                double startTime = DataSet.GetLastTimeDataArray().Count > 0 ? DataSet.GetLastTimeDataArray().Last().Value + mixedMode.Stages[stageIndex].GetIntervalTime(Conn.Capabilities) : 0;
 
                 string errors = mixedMode.Stages[stageIndex].ValidationErrors(Conn.Capabilities, false);
                 if (string.IsNullOrEmpty(errors))
