@@ -19,6 +19,7 @@ namespace CalnoRen.Techniques
         public ScriptOverridable(string properyname, string friendlyname, string unit)
         {
             this.PropertyName = properyname;
+            this.FriendlyName = friendlyname;
             this.Unit = unit;
         }
 
