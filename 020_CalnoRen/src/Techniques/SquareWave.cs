@@ -212,14 +212,14 @@ namespace CalnoRen.Techniques
             var endpot = IsVersusOCP && OCPUseIndexedPar(1) && !float.IsNaN(VersusOCPEndPotential) ? VersusOCPEndPotential : EndPotential;
             if (beginpot < endpot)
             {
-                if (OCPUsePar(() => BeginPotential) && float.IsNaN(VersusOCPBeginPotential)) { basePars.Add(() => VersusOCPBeginPotential - PulseAmplitude); }
+                if (OCPUsePar(() => BeginPotential) && !float.IsNaN(VersusOCPBeginPotential)) { basePars.Add(() => VersusOCPBeginPotential - PulseAmplitude); }
                 else { basePars.Add(() => BeginPotential - PulseAmplitude); };
                 if (OCPUsePar(() => EndPotential) && !float.IsNaN(VersusOCPEndPotential)) { basePars.Add(() => VersusOCPEndPotential + PulseAmplitude); }
                 else { basePars.Add(() => EndPotential + PulseAmplitude); }
             }
             else
             {
-                if (OCPUsePar(() => BeginPotential) && float.IsNaN(VersusOCPBeginPotential)) { basePars.Add(() => VersusOCPBeginPotential + PulseAmplitude); }
+                if (OCPUsePar(() => BeginPotential) && !float.IsNaN(VersusOCPBeginPotential)) { basePars.Add(() => VersusOCPBeginPotential + PulseAmplitude); }
                 else { basePars.Add(() => BeginPotential + PulseAmplitude); };
                 if (OCPUsePar(() => EndPotential) && !float.IsNaN(VersusOCPEndPotential)) { basePars.Add(() => VersusOCPEndPotential - PulseAmplitude); }
                 else { basePars.Add(() => EndPotential - PulseAmplitude); }
@@ -238,8 +238,8 @@ namespace CalnoRen.Techniques
             }
             else
             {
-                min = beginpot + PulseAmplitude;
-                max = endpot - PulseAmplitude;
+                min = endpot - PulseAmplitude;
+                max = beginpot + PulseAmplitude;
             }
         }
 
