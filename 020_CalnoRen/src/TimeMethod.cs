@@ -282,7 +282,7 @@ namespace CalnoRen
             // clamped to int.MaxValue before the cast, and a zero or negative interval yields 0
             // points.
             get { return IntervalTime > 0 ? (int)Math.Floor(Math.Min((decimal)RunTime / (decimal)IntervalTime + 1, int.MaxValue)) : 0; }
-            protected set {nPoints = value; }
+            protected set { RunTime = (value - 1) * IntervalTime; }
         }
 
         /// <summary>
