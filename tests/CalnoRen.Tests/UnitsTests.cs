@@ -38,4 +38,11 @@ public class UnitsTests
         CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         Assert.Equal(text, new Time().Format(seconds));
     }
+
+    [Fact]
+    public void HertzFromOneThousandUpIsShownInKiloHertz()
+    {
+        CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+        Assert.Equal("5 kHz", new Hertz().Format(5000));
+    }
 }

@@ -15,7 +15,7 @@ namespace CalnoRen.Units
         {
             if (f < 0.1)
             {
-                return string.Format("{0} µHz", f);
+                return string.Format("{0} µHz", f * 1e6);
             }
             // Decimals drop as magnitude grows, keeping about four significant digits: 0.5 gives
             // "0.500 Hz", 5 gives "5.00 Hz", 50 gives "50.0 Hz".
@@ -38,7 +38,7 @@ namespace CalnoRen.Units
                 return string.Format("{0:F0} Hz", f);
             }
 
-            return string.Format("{0} kHz", f);
+            return string.Format("{0} kHz", f / 1000);
         }
 
         /// <summary>
