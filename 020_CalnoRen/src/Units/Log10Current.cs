@@ -73,7 +73,7 @@ namespace CalnoRen.Units
         /// <returns>It always converts to log10 values.</returns>
         public override float ConvertValue(float originalvalue)
         {
-            float v = originalvalue;
+            float v = Math.Abs(originalvalue);
 
             // Magnitudes below a thousandth of the smallest range are raised to that floor so a
             // zero current maps to a finite value. With a range of 1e-9, zero becomes 1e-12 and
