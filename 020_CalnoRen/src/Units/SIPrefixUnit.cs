@@ -22,8 +22,8 @@ namespace CalnoRen.Units
             Prefixes.Add(new Prefix(1e+03, "k"));
             Prefixes.Add(new Prefix(1e+06, "M"));
             Prefixes.Add(new Prefix(1e+09, "G"));
-            // The default is the first entry, pico (1e-12), and not the unprefixed unit.
-            DefaultPrefix = Prefixes[0];
+            // The default is the unprefixed unit (1e+00), the fifth entry.
+            DefaultPrefix = Prefixes[4];
         }
 
         /// <summary>
