@@ -39,7 +39,7 @@ namespace CalnoRen.Units
         public override string Format(double f)
         {
             string sign = (f < 1) ? "0.00#" : (f < 10) ? "0.0##" : (f < 100) ? "0.##" : "0";
-            return string.Format(sign, f);
+            return f.ToString(sign);
         }
 
         public override Unit Clone()
