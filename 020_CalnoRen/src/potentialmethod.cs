@@ -324,7 +324,7 @@ namespace CalnoRen
                     else if (capabilities is CalnoRen4Capabilities)
                         nPts = (int)Math.Round(d_raw / (float)step_raw, MidpointRounding.AwayFromZero) + extraStep;
                     else
-                        nPts = 1 + ((d_raw + (step_raw / 2)) / step_raw);
+                        nPts = extraStep + ((d_raw + (step_raw / 2)) / step_raw);
                 }
                 else
                 {
