@@ -86,11 +86,12 @@ namespace CalnoRen.Windows
                     {
                         //keep the lock to the minimum since saving can take a while
                         //clone the measurement to be safe
-                        if (_comm.ActiveMeasurement.nCurves > 0 || _comm.ActiveMeasurement.nEISdata > 0)
+                        Measurement active = _comm.ActiveMeasurement;
+                        if (active != null && (active.nCurves > 0 || active.nEISdata > 0))
                         {
                             // A measurement with no curves and no EIS data leaves meas null, and
                             // SaveSessionFile then does nothing.
-                            meas = _comm.ActiveMeasurement.Clone();
+                            meas = active.Clone();
                         }
                     }
                     finally
