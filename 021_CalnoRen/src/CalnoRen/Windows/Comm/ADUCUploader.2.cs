@@ -117,7 +117,10 @@ namespace CalnoRen.Windows.Comm
 			{
 				//.NET: Reads up to count bytes from this stream into buffer starting at the byte offset position. 
 				//The current position within this stream is advanced by the number of bytes read
-				ntotalread += Stream.Read(b, ntotalread, b.Length - ntotalread);
+				int nread = Stream.Read(b, ntotalread, b.Length - ntotalread);
+				if (nread == 0)
+					throw new EndOfStreamException();
+				ntotalread += nread;
 				// Shifts bytes out one at a time until the buffer starts with "!;G", so garbage
 				// ahead of the version reply is discarded.
 				while (ntotalread >= 3 && !Encoding.ASCII.GetString(b, 0, 3).Equals("!;G"))
