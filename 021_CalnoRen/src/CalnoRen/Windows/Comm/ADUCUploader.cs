@@ -124,7 +124,9 @@ namespace CalnoRen.Windows.Comm
             int n = 0;
             while (n < buffer.Length)
             {
-                n += Stream.Read(buffer, n, buffer.Length - n);
+                int r = Stream.Read(buffer, n, buffer.Length - n);
+                if (r == 0) throw new EndOfStreamException();
+                n += r;
 
                 // Drops leading bytes one at a time until the buffer starts with "ADP", so the
                 // stored version is aligned to that header.
