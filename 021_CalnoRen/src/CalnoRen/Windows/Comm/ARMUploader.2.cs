@@ -23,7 +23,7 @@ namespace CalnoRen.Windows.Comm
 		{
 			this.Stream = s;
 			this.reader = new StreamReader(s, Encoding.UTF8);
-			this.writer = new StreamWriter(s, Encoding.UTF8);
+			this.writer = new StreamWriter(s, new UTF8Encoding(false));
 			// AutoFlush sends every command as soon as it is written.
 			this.writer.AutoFlush = true;
 		}
