@@ -19,7 +19,7 @@ namespace CalnoRen.Windows.Comm
         {
             this.Stream = s;
             this.reader = new StreamReader(s, Encoding.UTF8);
-            this.writer = new StreamWriter(s, Encoding.UTF8);
+            this.writer = new StreamWriter(s, new UTF8Encoding(false));
             this.writer.AutoFlush = true;
         }
 
@@ -150,7 +150,7 @@ namespace CalnoRen.Windows.Comm
 
         private bool ARMWriteData(long address, long data)
         {
-            writer.Write("WRITE %08X=0x%08X#\n", address, data);
+            writer.Write("WRITE {0:X8}=0x{1:X8}#\n", address, data);
             return true;
         }
 
@@ -178,7 +178,7 @@ namespace CalnoRen.Windows.Comm
 
             writer.Flush();
 
-            writer.Write(string.Format("DUMP=%08X,1#\n", address));
+            writer.Write(string.Format("DUMP={0:X8},1#\n", address));
 
             DateTime start = DateTime.Now;
             written = string.Empty;
