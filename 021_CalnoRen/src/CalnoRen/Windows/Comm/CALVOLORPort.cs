@@ -353,6 +353,7 @@ namespace CalnoRen.Windows.Comm
             /// </summary>
             unsafe internal LibCalvolor(IntPtr devicehandle)
             {
+                this.ErrorHandler(CalvolorInit(ref _calvolor));
                 this.ErrorHandler(CalvolorUsbOpenDev(ref _calvolor, devicehandle));
             }
 
