@@ -162,6 +162,7 @@ namespace CalnoRen.Windows.Comm
       catch (Exception ex)
       {
         Debug.WriteLine("Could not run applet!\n{0}", ex.Message);
+        throw new Exception("Could not run applet", ex);
       }
       if (num5 == 10)
         throw new Exception("Could not run applet");
@@ -194,6 +195,7 @@ namespace CalnoRen.Windows.Comm
       catch (Exception ex)
       {
         Debug.WriteLine("Could not run applet!\n{0}", ex.Message);
+        throw new Exception("Could not run applet", ex);
       }
       if (num == 10)
         throw new Exception("Could not run applet");
@@ -244,6 +246,11 @@ namespace CalnoRen.Windows.Comm
           if (block2 != null)
             num3 = block2.address;
           this.ReportProgress(i, firmware.blocks.Count);
+          if (block2 != null && num3 + (long) block2.data.Length - address1 > (long) this.appletBufferSize)
+          {
+            ++i;
+            break;
+          }
         }
         else if (i >= firmware.blocks.Count || num2 >= (long) this.appletBufferSize)
           throw new Exception("Faulty firmware");
@@ -267,6 +274,7 @@ namespace CalnoRen.Windows.Comm
       catch (Exception ex)
       {
         Debug.WriteLine("Could not run applet!\n{0}", ex.Message);
+        throw new Exception("Could not run applet", ex);
       }
       if (num5 == 10)
         throw new Exception("Could not run applet");
