@@ -215,6 +215,7 @@ namespace CalnoRen.Windows.Comm
                 int length = data.data.Length;
                 Array.Copy(data.data, 0, buffer, index, length);
                 index += length;
+                bool batchFull = (block2 != null) && ((((num4 + index) + block2.data.Length) - num3) > this.BufferSize);
                 // The last condition ends a chunk when the next block would push the batch past
                 // BufferSize.
                 if ((block2 == null) || ((index + block2.data.Length) > 0x80) || ((data.address + length) != block2.address) || ((((num4 + index) + block2.data.Length) - num3) > this.BufferSize))
@@ -242,6 +243,11 @@ namespace CalnoRen.Windows.Comm
                         num4 = block2.address;
                     }
                     this.ReportProgress(startBlockIndex, f.blocks.Count);
+                    if (batchFull)
+                    {
+                        startBlockIndex++;
+                        break;
+                    }
                 }
                 startBlockIndex++;
             }
@@ -261,6 +267,7 @@ namespace CalnoRen.Windows.Comm
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
@@ -356,7 +363,7 @@ namespace CalnoRen.Windows.Comm
                 if (this.SupportsCrcCommand)
                 {
                     int num5 = 0;
-                    this.SW.Write(string.Format("X{0}#", address, buff.Length));
+                    this.SW.Write(string.Format("X{0:X},{1:X}#", address, buff.Length));
                     do
                     {
                         num5 += this.Stream.Read(this.mVersionCmd, num5, 5 - num5);
