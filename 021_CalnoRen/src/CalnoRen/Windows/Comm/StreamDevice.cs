@@ -67,7 +67,7 @@ namespace CalnoRen.Windows.Comm
             byte[] buff = new byte[1];
             do
             {
-                if ((buff.Length != 0) && (this.Read(buff) > 0))
+                if ((buff.Length != 0) && (this.DataAvailable() > 0) && (this.Read(buff) > 0))
                 {
                     char[] chArray1 = new char[] { (char) buff[0] };
                     str = str + new string(chArray1);
@@ -75,6 +75,10 @@ namespace CalnoRen.Windows.Comm
                     {
                         return str;
                     }
+                }
+                else
+                {
+                    Thread.Sleep(1);
                 }
             }
             while (DateTime.Now < time);
