@@ -65,11 +65,23 @@ namespace CalnoRen.Windows.Comm
             {
                 // Client bytes are forwarded to the device as ASCII before the device's reply is
                 // read. A failed send ends the session.
-                if (socket.Available > 0)
+                try
                 {
-                    byte[] b = new byte[socket.Available];
-                    socket.Receive(b);
-                    device.Write(System.Text.Encoding.ASCII.GetString(b, 0, b.Length));
+                    if (socket.Available > 0)
+                    {
+                        byte[] b = new byte[socket.Available];
+                        socket.Receive(b);
+                        device.Write(System.Text.Encoding.ASCII.GetString(b, 0, b.Length));
+                    }
+                }
+                catch (SocketException)
+                {
+                    Disconnect();
+                    return;
+                }
+                catch (System.ObjectDisposedException)
+                {
+                    return;
                 }
                 string str = device.Read();
                 if (str.Length > 0)
@@ -81,6 +93,9 @@ namespace CalnoRen.Windows.Comm
                     catch (SocketException)
                     {
                         Disconnect();
+                    }
+                    catch (System.ObjectDisposedException)
+                    {
                     }
                 }
             }
