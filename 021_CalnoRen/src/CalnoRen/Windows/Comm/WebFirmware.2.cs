@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Text;
@@ -13,9 +14,9 @@ namespace CalnoRen.Windows.Comm
       HttpWebRequest httpWebRequest = (HttpWebRequest) WebRequest.Create("http://updates.example/current/pstrace5.7/febcheck.php");
       httpWebRequest.Method = "POST";
       httpWebRequest.ContentType = "application/x-www-form-urlencoded";
-      // The version is formatted with the current culture, so a comma decimal separator can appear
+      // The version is formatted with the invariant culture, so a point decimal separator is used
       // in the form body.
-      string s = string.Format("v={0}&p={1}", (object) v, (object) (int) DeviceType);
+      string s = string.Format(CultureInfo.InvariantCulture, "v={0}&p={1}", (object) v, (object) (int) DeviceType);
       byte[] bytes = ASCIIEncoding.ASCII.GetBytes(s);
       httpWebRequest.ContentLength = (long) bytes.Length;
       Stream requestStream = httpWebRequest.GetRequestStream();
