@@ -21,9 +21,8 @@ namespace CalnoRen.Windows.Data
       this.DefaultView.AllowNew = false;
       this.prefix = prefix;
       DataColumn column1 = new DataColumn("Point");
-      // The column is typed Int32, but the rows store the text "#n". Setting a row value makes the
-      // DataTable convert that text to Int32.
-      column1.DataType = System.Type.GetType("System.Int32");
+      // The column is typed String, so the rows store the text "#n" as it is.
+      column1.DataType = System.Type.GetType("System.String");
       this.Columns.Add(column1);
       DataColumn column2 = new DataColumn();
       column2.DataType = System.Type.GetType("System.Double");
