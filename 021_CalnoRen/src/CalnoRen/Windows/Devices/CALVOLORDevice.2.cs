@@ -137,9 +137,8 @@ namespace CalnoRen.Windows.Devices
 
             DeviceProtocol = CalnoRen.Devices.DeviceProtocol.Original;
 
-            // Unlike Open, this has no "es4"/"pssensit" or "psens4" branch, so those instruments
-            // get no CBUS setup here and never get the BTStat protocol. Any description containing
-            // "mps" is treated like an MPS4.
+            // As in Open, "es4"/"pssensit" instruments get CBUS setup and "psens4" gets the BTStat
+            // protocol. Any description containing "mps" is treated like an MPS4.
             if (CALVOLORPort.Description.ToLower().Contains("emstat"))
             {
                 Setbaud(2000000);
@@ -159,10 +158,23 @@ namespace CalnoRen.Windows.Devices
             {
                 Setbaud(57600);
             }
+            else if (CALVOLORPort.Description.ToLower().Contains("es4") ||
+                     CALVOLORPort.Description.ToLower().Contains("pssensit"))
+            {
+                CALVOLORPort.CBUS0 = true;
+                CALVOLORPort.CBUS1 = false;
+
+                Setbaud(230400);
+            }
             else if (CALVOLORPort.Description.ToLower().Contains("stat") ||
                      CALVOLORPort.Description.ToLower().Contains("sensit"))
             {
                 Setbaud(230400);
+            }
+            else if (CALVOLORPort.Description.ToLower().Contains("psens4"))
+            {
+                Setbaud(230400);
+                DeviceProtocol = CalnoRen.Devices.DeviceProtocol.BTStat;
             }
             else
             {
@@ -350,7 +362,9 @@ namespace CalnoRen.Windows.Devices
             if (CALVOLORPort.Description.ToLower().Contains("mps") ||
                 CALVOLORPort.Description.ToLower().Contains("mini"))
             {
+                int workingBaud = _baudrate;
                 Setbaud(115200);
+                _baudrate = workingBaud;
                 DeviceProtocol = CalnoRen.Devices.DeviceProtocol.MPS4;
             }
             else if (CALVOLORPort.Description.ToLower().Contains("es4") ||
