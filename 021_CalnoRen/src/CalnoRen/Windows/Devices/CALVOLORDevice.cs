@@ -200,9 +200,9 @@ namespace CalnoRen.Windows.Devices
                 //MPS4 test
                 SetBaudrate(2000000);
             }
-            else if (CALVOLORPort.Description.ToLower().Contains("emstat") || CALVOLORPort.Description.ToLower().Contains("mps3"))
+            else if (CALVOLORPort.Description.ToLower().Contains("mps3"))
             {
-                // Here both emstat and mps3 descriptions take the 2,000,000 probe with the
+                // Here mps3 descriptions take the 2,000,000 probe with the
                 // fallback to 115200 and MPS3_MSB.
                 SetBaudrate(2000000);
                 this.OutgoingMessageDelay = 15;
@@ -237,6 +237,7 @@ namespace CalnoRen.Windows.Devices
             {
                 this.CALVOLORPort.RTS = false;
                 this.CALVOLORPort.DTR = false;
+                await Task.Delay(100);
                 this.CALVOLORPort.DTR = true;
                 SetBaudrate(230400);
                 this.OutgoingMessageDelay = 5;
