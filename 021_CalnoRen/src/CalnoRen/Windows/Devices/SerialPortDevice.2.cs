@@ -69,6 +69,7 @@ namespace CalnoRen.Windows.Devices
             // ms.
             SerialPort.ReadTimeout = 100;
             _baudrate = baudrate;
+            _isClosed = false;
         }
 
         public override async Task OpenAsync(int baudrate)
