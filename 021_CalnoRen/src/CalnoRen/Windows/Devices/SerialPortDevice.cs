@@ -19,6 +19,7 @@ namespace CalnoRen.Windows.Devices
         public SerialPort SerialPort;
         protected int _baudrate;
         private string _productdescription;
+        private int _baudrateBeforeDownload;
 
         /// <summary>
         /// Serial port device
@@ -83,6 +84,7 @@ namespace CalnoRen.Windows.Devices
                 if (!(await this.TestConnectionAsync()))
                 {
                     this.Close();
+                    this._isClosed = false;
                     int baud = this._baudrate;
                     await this.OpenAsync(57600);
                     this._baudrate = baud;
@@ -247,6 +249,7 @@ namespace CalnoRen.Windows.Devices
         {
             this.SerialPort.ReadTimeout = 3000;
             // Changes the rate on the already open port. Reads wait up to 3 s.
+            this._baudrateBeforeDownload = this.SerialPort.BaudRate;
             this.SerialPort.BaudRate = 9600;
         }
 
@@ -255,8 +258,13 @@ namespace CalnoRen.Windows.Devices
         /// </summary>
         public override void LeaveDownloadMode()
         {
-            // Only the read timeout is set here.
+            // The read timeout is set and the rate in use before download mode is restored.
             this.SerialPort.ReadTimeout = 100;
+            if (this._baudrateBeforeDownload > 0)
+            {
+                this.SerialPort.BaudRate = this._baudrateBeforeDownload;
+                this._baudrateBeforeDownload = 0;
+            }
         }
 
         /// <summary>
