@@ -165,6 +165,7 @@ namespace CalnoRen.Windows.Devices
                                             // entry, so the protocol follows the entry that
                                             // matched.
                                             DeviceProtocol = DeviceProtocols[i];
+                                            _deviceID = deviceID;
                                             Open(_baudrate);
                                             ClearBuffer();
                                             return;
@@ -219,6 +220,7 @@ namespace CalnoRen.Windows.Devices
                                             await Task.Delay(1000); //wait for serial port to initialiaze
                                             portname = droppedPort.Substring(0, j);
                                             DeviceProtocol = DeviceProtocols[i];
+                                            _deviceID = deviceID;
                                             await OpenAsync(_baudrate);
                                             await ClearBufferAsync();
                                             return;
@@ -266,8 +268,8 @@ namespace CalnoRen.Windows.Devices
                             ClearBuffer();
                             return;
                         }
-                        throw new Exception("Device is not CalnoRen.");
                     }
+                    throw new Exception("Device is not CalnoRen.");
                 }
                 catch (Exception)
                 {
@@ -303,8 +305,8 @@ namespace CalnoRen.Windows.Devices
                             await ClearBufferAsync();
                             return;
                         }
-                        throw new Exception("Device is not CalnoRen.");
                     }
+                    throw new Exception("Device is not CalnoRen.");
                 }
                 catch (Exception)
                 {
