@@ -219,7 +219,7 @@ namespace InTheHand.Net
 			[DebuggerStepThrough]
 			get 
 			{
-                return (AddressFamily)32;
+                return m_Family;
 			}
 		}
 
