@@ -161,6 +161,19 @@ namespace CalnoRen.CalbeNia.Tests
         }
 
         [Fact]
+        public void Another_bluetooth_device_dropping_leaves_the_link_up()
+        {
+            var sim = BluetoothDevices.Add("PSLink-SIM", "00:06:66:AB:CD:EF", InstrumentPipe());
+            BluetoothDevices.Add("Headset", "00:06:66:00:00:01", null);
+            var device = new BlueToothDevice(sim);
+            Assert.True(device.OpenAsync().Wait(TimeSpan.FromSeconds(10)));
+            BluetoothDevices.Remove("00:06:66:00:00:01");
+            MainThread.WaitIdle();
+            Assert.Equal(enumDeviceType.EmStatPico, Device.FindDeviceType(device.GetVersionString()[0]));
+            device.Close();
+        }
+
+        [Fact]
         public void A_device_that_does_not_answer_fails_the_connection_test()
         {
             var (hostEnd, _) = DuplexPipe.Create();

@@ -87,7 +87,7 @@ namespace CalnoRen.CalbeNia.Comm
 
             // Created after the socket connects, so it starts in the connected state and only a
             // later ACL disconnect clears it.
-            _broadcastReceiverExtended = new DisconnectReceiver();
+            _broadcastReceiverExtended = new DisconnectReceiver { deviceAddress = device.Address };
 
             _context = Android.App.Application.Context;
 
@@ -134,7 +134,7 @@ namespace CalnoRen.CalbeNia.Comm
 
             await base.OpenAsyncInternal();
 
-            _broadcastReceiverExtended = new DisconnectReceiver();
+            _broadcastReceiverExtended = new DisconnectReceiver { deviceAddress = device.Address };
 
             _context = Android.App.Application.Context;
 
@@ -330,12 +330,12 @@ namespace CalnoRen.CalbeNia.Comm
         }
 
         /// <summary>
-        /// Marks the link as lost on any ACL disconnect broadcast; it does not check which device
-        /// dropped.
+        /// Marks the link as lost on an ACL disconnect broadcast for this link's device address.
         /// </summary>
         private sealed class DisconnectReceiver : BroadcastReceiver
         {
             internal bool deviceIsConnected;
+            internal string deviceAddress;
 
             public DisconnectReceiver()
             {
@@ -346,7 +346,11 @@ namespace CalnoRen.CalbeNia.Comm
             {
                 if (intent.Action == BluetoothDevice.ActionAclDisconnected)
                 {
-                    deviceIsConnected = false;
+                    var dropped = (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice);
+                    if (dropped == null || dropped.Address == deviceAddress)
+                    {
+                        deviceIsConnected = false;
+                    }
                 }
             }
         }
