@@ -26,7 +26,10 @@ namespace CalnoRen.CalbeNia.Comm
 
                 try
                 {
-                    device.CreateBond();
+                    if (!device.CreateBond())
+                    {
+                        return false;
+                    }
 
                     // The BroadcastReceiver will receive the intent when the bond state has changed
                     return await taskCompletionSource.Task;
