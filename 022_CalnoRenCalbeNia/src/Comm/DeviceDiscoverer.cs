@@ -457,10 +457,10 @@ namespace CalnoRen.CalbeNia.Comm
                                 (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice);
 
                             // Names starting with "PSLink" are always accepted, whatever
-                            // BluetoothFilterPrefix holds. The field is used only as an exact,
-                            // case-insensitive match on the whole name.
+                            // BluetoothFilterPrefix holds. The field is used as a case-insensitive
+                            // prefix match on the name.
                             if (device?.Name != null && (device.Name.StartsWith("PSLink", StringComparison.OrdinalIgnoreCase)
-                                || device.Name.Equals(DeviceDiscoverer.BluetoothFilterPrefix, StringComparison.OrdinalIgnoreCase)))
+                                || device.Name.StartsWith(DeviceDiscoverer.BluetoothFilterPrefix, StringComparison.OrdinalIgnoreCase)))
                             {
                                 Device foundDevice;
 
