@@ -161,6 +161,15 @@ namespace CalnoRen.CalbeNia.Tests
         }
 
         [Fact]
+        public void Opening_an_open_usb_device_again_keeps_it_connected()
+        {
+            var plugged = UsbDevices.Attach(UsbKind.Cdc, 0x300A, 0x0000, "EmStat4 LR", "SIM-0005", InstrumentPipe(), permissionGranted: true);
+            var device = new UsbCdcDevice((UsbManager)Application.Context.GetSystemService(Context.UsbService), plugged);
+            Assert.True(device.OpenAsync().Wait(TimeSpan.FromSeconds(10)));
+            AssertAnswers(device);
+        }
+
+        [Fact]
         public void Another_bluetooth_device_dropping_leaves_the_link_up()
         {
             var sim = BluetoothDevices.Add("PSLink-SIM", "00:06:66:AB:CD:EF", InstrumentPipe());

@@ -48,6 +48,8 @@ namespace CalnoRen.CalbeNia.Comm
 
         public override void Open()
         {
+            // An open link is closed first, so the base open does not close the new socket.
+            Close();
             //Get the BT Device
             BluetoothManager manager = (BluetoothManager)Android.App.Application.Context.GetSystemService("bluetooth");
             _adapter = manager.Adapter;
@@ -101,6 +103,7 @@ namespace CalnoRen.CalbeNia.Comm
 
         protected override async Task OpenAsyncInternal()
         {
+            Close();
             BluetoothManager manager = (BluetoothManager)Android.App.Application.Context.GetSystemService("bluetooth");
             _adapter = manager.Adapter;
             _adapter.CancelDiscovery();

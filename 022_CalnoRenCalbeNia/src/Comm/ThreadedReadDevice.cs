@@ -143,10 +143,9 @@ namespace CalnoRen.CalbeNia.Comm
         }
         protected override Task OpenAsyncInternal()
         {
-            // An open device is only closed here and not set up again; a later call is needed to
-            // open it.
+            // Reopening an open device closes it first, so the timer and connection are recreated.
             if (deviceIsOpen)
-                return CloseAsync();
+                Close();
             SetupConnection();
             return Task.CompletedTask;
         }
@@ -178,7 +177,16 @@ namespace CalnoRen.CalbeNia.Comm
                 // Re-arms only while open; after Close the timer has been or is about to be
                 // disposed.
                 if (deviceIsOpen)
-                    _ = threadedReadTimer.Change(5, Timeout.Infinite);   // restarts timer
+                {
+                    try
+                    {
+                        _ = threadedReadTimer.Change(5, Timeout.Infinite);   // restarts timer
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        // Close disposed the timer after the open check.
+                    }
+                }
             }
         }
         private void ReadThreaded()
