@@ -54,6 +54,8 @@ namespace CalnoRen.CalbeNia.Comm
         {
             // The connection is opened before permission is checked, so it may be null without
             // permission.
+            if (connection != null)
+                Close();
             connection = manager.OpenDevice(device);
 
             for (int i = 0; i < device.InterfaceCount; i++)
@@ -106,6 +108,8 @@ namespace CalnoRen.CalbeNia.Comm
         }
         protected override async Task OpenAsyncInternal()
         {
+            if (connection != null)
+                Close();
             connection = manager.OpenDevice(device);
 
             for (int i = 0; i < device.InterfaceCount; i++)
