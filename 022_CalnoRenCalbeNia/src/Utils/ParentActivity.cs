@@ -30,9 +30,10 @@ namespace CalnoRen.CalbeNia.Utils
             childActivity.ParentActivity = this;
             Children.Add(childActivity);
             // A child added after the parent's OnCreate still gets OnCreate, with the saved
-            // bundle. A child added before it gets a null bundle here and then OnCreate again from
-            // the parent, so it is created twice.
-            childActivity.OnCreate(bundle);
+            // bundle. A child added before it gets OnCreate from the parent's OnCreate only.
+            if (created) {
+                childActivity.OnCreate(bundle);
+            }
         }
 
         /// <summary>
@@ -46,12 +47,18 @@ namespace CalnoRen.CalbeNia.Utils
         /// </summary>
         private Bundle bundle;
 
+        /// <summary>
+        /// True once OnCreate has run on this activity.
+        /// </summary>
+        private bool created;
+
         protected override void OnCreate(Bundle bundle)
         {
             // Every forwarding method calls the base method first, so children always see an event
             // after the activity has handled it.
             base.OnCreate(bundle);
             this.bundle = bundle;
+            created = true;
             // Modifying Children inside a child's callback would throw during this enumeration.
             foreach (ChildActivity child in Children) {
                 child.OnCreate(bundle);

@@ -31,8 +31,11 @@ namespace CalnoRen.CalbeNia.Utils
             childActivity.ParentActivity = this;
             Children.Add(childActivity);
             // A child added after OnCreate still gets created, with the saved bundle. A child
-            // added before it gets OnCreate twice: first with null, then from the parent.
-            childActivity.OnCreate(bundle);
+            // added before it gets OnCreate from the parent's OnCreate only.
+            if (created)
+            {
+                childActivity.OnCreate(bundle);
+            }
         }
 
         /// <summary>
@@ -45,12 +48,18 @@ namespace CalnoRen.CalbeNia.Utils
         /// </summary>
         private Bundle bundle;
 
+        /// <summary>
+        /// True once OnCreate has run on this activity.
+        /// </summary>
+        private bool created;
+
         protected override void OnCreate(Bundle bundle)
         {
             // The base method always runs before the children, the same order as in
             // ParentActivity.
             base.OnCreate(bundle);
             this.bundle = bundle;
+            created = true;
             foreach (ChildActivity child in Children)
             {
                 child.OnCreate(bundle);
