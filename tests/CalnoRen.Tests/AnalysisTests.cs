@@ -24,6 +24,13 @@ public class AnalysisTests
     }
 
     [Fact]
+    public void PeakLimitsLieEitherSideOfTheTopOnARisingBaseline()
+    {
+        PeakList peaks = TestData.MakeCurve(TwoPeaks).FindPeaks(0.01, 0.1);
+        Assert.All(peaks, p => Assert.True(p.LeftX < p.PeakX && p.PeakX < p.RightX));
+    }
+
+    [Fact]
     public void PeaksLowerThanTheMinimumHeightAreNotFound()
     {
         var curve = TestData.MakeCurve(TwoPeaks);
@@ -60,6 +67,16 @@ public class AnalysisTests
         Assert.Equal(a.GetXValues().Select(x => x + 2), MathFunctions.AddSubtractCurves(a, b, MathFunctions.enumOperator.Add).GetYValues());
         Assert.Equal(a.GetXValues().Select(x => x - 2), MathFunctions.AddSubtractCurves(a, b, MathFunctions.enumOperator.Subtract).GetYValues());
         Assert.Equal(0.0, MathFunctions.Integrate(TestData.MakeCurve(x => x, 5)), 9);
+    }
+
+    [Fact]
+    public void CurvesAreCombinedAtTheSameIndexFromAStartIndex()
+    {
+        var a = TestData.MakeCurve(x => x, 5);
+        var b = TestData.MakeCurve(x => 10 * x, 5);
+        // Points 2 to 4 are subtracted at the same x; points 0 and 1 keep a's values.
+        var y = MathFunctions.AddSubtractCurves(a, b, MathFunctions.enumOperator.Subtract, 2, 4).GetYValues();
+        Assert.Equal(a.GetXValues().Select((x, i) => i < 2 ? x : -9 * x), y);
     }
 
     [Fact]

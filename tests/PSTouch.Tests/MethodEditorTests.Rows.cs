@@ -22,6 +22,8 @@ namespace PSTouch.Tests
             Assert.Contains("Spinner: Select a stage type", screen);
             App.Type("Run time", "0");
             WaitFor("Run time value must be between 0.001 and 100000.");
+            // The first stage's error holds though the last stage (Sweep E) is valid.
+            Assert.True(AppSession.MethodHasErrors, App.Screen());
             App.Type("Run time", "2.5");
             Assert.False(AppSession.MethodHasErrors, App.Screen());
             // Each stage's vs-previous box is saved and loaded back (a Constant I stage, with no galvanostat, is flagged but saved).
@@ -34,6 +36,14 @@ namespace PSTouch.Tests
             foreach (var box in boxes) App.Tap(box);
             LoadMethod("mixed");
             WaitUntil(() => System.Array.TrueForAll(boxes, box => App.FindInput<Android.Widget.CheckBox>(box).Checked));
+
+            // An EIS stage has no row; the Constant E stage after it still loads into the first row.
+            var eis = new MixedMode();
+            eis.AddStage(MixedMode.EnumMixedModeStageType.Impedance);
+            eis.AddStage(MixedMode.EnumMixedModeStageType.ConstantE);
+            CalnoRen.CalbeNia.LoadSaveHelperFunctions.SaveMethod(eis, Path.Combine(AppSession.CurrentDirectory, "eis.psmethod"));
+            LoadMethod("eis");
+            WaitUntil(() => App.Screen() is var s && s.Contains("txt_StageTitle: 1: Constant E") && !s.Contains("2: Sweep E"));
             NoCrash();
         }
 

@@ -48,6 +48,8 @@ namespace CalnoRen.CalbeNia.Comm
 
         public override void Open()
         {
+            // An open link is closed first, so the base open does not close the new socket.
+            Close();
             //Get the BT Device
             BluetoothManager manager = (BluetoothManager)Android.App.Application.Context.GetSystemService("bluetooth");
             _adapter = manager.Adapter;
@@ -87,7 +89,7 @@ namespace CalnoRen.CalbeNia.Comm
 
             // Created after the socket connects, so it starts in the connected state and only a
             // later ACL disconnect clears it.
-            _broadcastReceiverExtended = new DisconnectReceiver();
+            _broadcastReceiverExtended = new DisconnectReceiver { deviceAddress = device.Address };
 
             _context = Android.App.Application.Context;
 
@@ -101,6 +103,7 @@ namespace CalnoRen.CalbeNia.Comm
 
         protected override async Task OpenAsyncInternal()
         {
+            Close();
             BluetoothManager manager = (BluetoothManager)Android.App.Application.Context.GetSystemService("bluetooth");
             _adapter = manager.Adapter;
             _adapter.CancelDiscovery();
@@ -134,7 +137,7 @@ namespace CalnoRen.CalbeNia.Comm
 
             await base.OpenAsyncInternal();
 
-            _broadcastReceiverExtended = new DisconnectReceiver();
+            _broadcastReceiverExtended = new DisconnectReceiver { deviceAddress = device.Address };
 
             _context = Android.App.Application.Context;
 
@@ -330,12 +333,12 @@ namespace CalnoRen.CalbeNia.Comm
         }
 
         /// <summary>
-        /// Marks the link as lost on any ACL disconnect broadcast; it does not check which device
-        /// dropped.
+        /// Marks the link as lost on an ACL disconnect broadcast for this link's device address.
         /// </summary>
         private sealed class DisconnectReceiver : BroadcastReceiver
         {
             internal bool deviceIsConnected;
+            internal string deviceAddress;
 
             public DisconnectReceiver()
             {
@@ -346,7 +349,11 @@ namespace CalnoRen.CalbeNia.Comm
             {
                 if (intent.Action == BluetoothDevice.ActionAclDisconnected)
                 {
-                    deviceIsConnected = false;
+                    var dropped = (BluetoothDevice)intent.GetParcelableExtra(BluetoothDevice.ExtraDevice);
+                    if (dropped == null || dropped.Address == deviceAddress)
+                    {
+                        deviceIsConnected = false;
+                    }
                 }
             }
         }
