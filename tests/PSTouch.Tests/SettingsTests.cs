@@ -64,15 +64,7 @@ namespace PSTouch.Tests
         [Fact]
         public void Aux_input_type_is_deleted_only_on_a_second_press_and_the_selection_falls_back_to_the_first()
         {
-            App.Menu("Settings");
-            App.Tap("buttonSettingsRecordAuxChange");
-            App.Tap("btnAddAux");
-            App.Type("txtEditAuxName", "Old");
-            App.Tap("btnSaveAux");
-            App.Tap("btnSetSelectedAux");
-            // the first back only closes the soft keyboard that typing opened
-            if (ActivityManager.Top is AuxInputOptionsActivity) App.Back();
-            int count = AppSession.Settings.AuxInputTypes.Count;
+            int count = AddSelectedAuxType("Old");
 
             App.Tap("buttonSettingsRecordAuxChange");
             App.Tap("btnDeleteAux");
@@ -87,14 +79,7 @@ namespace PSTouch.Tests
         [Fact]
         public void Deleting_an_aux_input_type_listed_before_the_selected_one_keeps_the_selection()
         {
-            App.Menu("Settings");
-            App.Tap("buttonSettingsRecordAuxChange");
-            App.Tap("btnAddAux");
-            App.Type("txtEditAuxName", "Old");
-            App.Tap("btnSaveAux");
-            App.Tap("btnSetSelectedAux");
-            if (ActivityManager.Top is AuxInputOptionsActivity) App.Back();
-            int count = AppSession.Settings.AuxInputTypes.Count;
+            int count = AddSelectedAuxType("Old");
 
             App.Tap("buttonSettingsRecordAuxChange");
             App.Row("spinnerAuxType", 0);
@@ -104,6 +89,20 @@ namespace PSTouch.Tests
             Assert.Equal(count - 2, AppSession.Settings.AuxInputSelectedIndex);
             Assert.StartsWith("False|Old|", AppSession.Settings.AuxInputTypeSelected);
             NoCrash();
+        }
+
+        /// <summary>Adds an aux input type named <paramref name="name"/> in the settings and selects it; returns the number of types.</summary>
+        private int AddSelectedAuxType(string name)
+        {
+            App.Menu("Settings");
+            App.Tap("buttonSettingsRecordAuxChange");
+            App.Tap("btnAddAux");
+            App.Type("txtEditAuxName", name);
+            App.Tap("btnSaveAux");
+            App.Tap("btnSetSelectedAux");
+            // the first back only closes the soft keyboard that typing opened
+            if (ActivityManager.Top is AuxInputOptionsActivity) App.Back();
+            return AppSession.Settings.AuxInputTypes.Count;
         }
 
         [Fact]
