@@ -37,7 +37,7 @@ namespace CalnoRen.CalbeNia.Views {
         /// <summary>
         /// Bisection between minTextSize (fits) and myTargetTextSize (too big). For example, 10 and
         /// 30 test 20; if 20 fits, the range becomes 20 to 30, and the loop stops when the range is
-        /// 0.5 or less. Both fields are overwritten, so later calls start from the narrowed range.
+        /// 0.5 or less. The bounds are kept in locals, so each call starts from the full range.
         /// </summary>
         private void AutoScaleText(string text, int width) {
             if (width <= 0 || text == null || text.Length == 0) {
@@ -46,18 +46,20 @@ namespace CalnoRen.CalbeNia.Views {
 
             float widthContent = width - PaddingLeft - PaddingRight;
             myTestPaint.Set(Paint);
+            float hiSize = myTargetTextSize;
+            float loSize = minTextSize;
 
-            while ((myTargetTextSize - minTextSize) > 0.5) {
-                float testTextSize = (myTargetTextSize + minTextSize) / 2;
+            while ((hiSize - loSize) > 0.5) {
+                float testTextSize = (hiSize + loSize) / 2;
                 myTestPaint.TextSize = testTextSize;
                 if (myTestPaint.MeasureText(text) >= widthContent) {
-                    myTargetTextSize = testTextSize;  // text too big
+                    hiSize = testTextSize;  // text too big
                 }
-                else minTextSize = testTextSize;  // text fits, try a bigger size
+                else loSize = testTextSize;  // text fits, try a bigger size
             }
 
-            // The measured sizes are in pixels but are applied here as dip.
-            SetTextSize(ComplexUnitType.Dip, minTextSize);
+            // The measured sizes are in pixels and are applied as px.
+            SetTextSize(ComplexUnitType.Px, loSize);
         }
 
         /// <summary>

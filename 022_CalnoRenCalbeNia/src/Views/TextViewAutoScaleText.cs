@@ -43,20 +43,22 @@ namespace CalnoRen.CalbeNia.Views
 
             var widthContent = width - this.PaddingLeft - this.PaddingRight;
             myTestPaint.Set(this.Paint);
+            float hiSize = myTargetTextSize;
+            float loSize = minTextSize;
 
-            while ((myTargetTextSize - minTextSize) > 0.5)
+            while ((hiSize - loSize) > 0.5)
             {
-                float testTextSize = (myTargetTextSize + minTextSize) / 2;
+                float testTextSize = (hiSize + loSize) / 2;
                 myTestPaint.TextSize = testTextSize;
                 if (myTestPaint.MeasureText(text) >= widthContent)
 				{
-					myTargetTextSize = testTextSize;  // text too big
+					hiSize = testTextSize;  // text too big
 				}
-				else minTextSize = testTextSize;  // text fits, try a bigger size
+				else loSize = testTextSize;  // text fits, try a bigger size
             }
 
-            // The pixel-based result is applied as dip.
-            this.SetTextSize(ComplexUnitType.Dip, minTextSize);
+            // The pixel-based result is applied as px.
+            this.SetTextSize(ComplexUnitType.Px, loSize);
         }
 
         /// <summary>
