@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using Android.Views;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
 using Android.StandIn;
 using CalnoRen.CalbeNia.Plot;
@@ -139,6 +141,29 @@ namespace CalnoRen.Plot.Tests
             var left = host.Expected(c, 0.2, 1);
             var right = host.Expected(c, 0.8, 1);
             Assert.Contains(host.Screen, d => d.Kind == "line" && Math.Abs(d.Coords[0] - left.X) < 1 && Math.Abs(d.Coords[2] - right.X) < 1 && Math.Abs(d.Coords[1] - left.Y) < 1);
+
+            // The peak is selected and the left bound is panned out of view, so only the right
+            // bound's marker is shown; a tap on that marker picks the right bound's point.
+            host.Plot.UIAdapter.RunOnPlotThread("SelectPeak", () => host.Plot.PeakAdapter.SelectPeak(new PeakWithSettings(c, peak)), enumThreadType.Background, true);
+            host.Settle();
+            host.Plot.UIAdapter.RunOnPlotThread("Pan", () =>
+            {
+                host.Plot.XAxisBottom.SetAxisValues(0.3, 1.1);
+                host.Plot.Redraw(false, false, true);
+            }, enumThreadType.Background, true);
+            host.Settle();
+            View marker = null;
+            MainThread.Invoke(() =>
+            {
+                for (int k = 0; k < host.Activity.OuterContainer.ChildCount; k++)
+                    if (host.Activity.OuterContainer.GetChildAt(k).Tag != null)
+                        marker = host.Activity.OuterContainer.GetChildAt(k);
+                marker.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 1, 1));
+            });
+            SpinWait.SpinUntil(() => ((CalnoRen.Core.Plot.PeakAndroidAdapter<PlotHostActivity>)host.Plot.PeakAdapter).MouseDownDetected, 150);
+            MainThread.Invoke(() => marker.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 1, 1)));
+            host.Settle();
+            Assert.Equal(peak.RightIndex, host.Activity.PeakPointEditPointSelectedIndex);
         }
 
         [Fact]

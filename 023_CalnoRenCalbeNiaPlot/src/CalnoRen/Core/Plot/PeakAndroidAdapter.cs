@@ -421,8 +421,8 @@ namespace CalnoRen.Core.Plot
                 leftIndexFirst = leftXValue >= rightXValue;
 
             PointF leftLocation = PlotGeneratorUtils.ConvertAxisValuesToScreenCoordinates(peak.LeftX, peak.LeftY, curve.XAxis, curve.YAxis, CurvesGenerator.UIAdapter.Size, CurvesGenerator.UIAdapter.LeftAxisOffset, CurvesGenerator.UIAdapter.RightAxisOffset, CurvesGenerator.UIAdapter.TopAxisOffset, CurvesGenerator.UIAdapter.BottomAxisOffset);
-            // Posted before the right marker, so on the UI thread it is added first.
-            // ReleasePeakAnchorMarker relies on AnchorMarkers[0] being the LeftIndex marker.
+            // Posted before the right marker, so on the UI thread it is added first. Each marker
+            // view's Tag holds its curve point index, which ReleasePeakAnchorMarker reads.
             DrawPeakAnchorMarker(leftLocation, leftIndexFirst ? AnchorMarkerLeftAddLabel : AnchorMarkerRightAddLabel, curve, peak.LeftIndex);
 
             PointF rightLocation = PlotGeneratorUtils.ConvertAxisValuesToScreenCoordinates(peak.RightX, peak.RightY, curve.XAxis, curve.YAxis, CurvesGenerator.UIAdapter.Size, CurvesGenerator.UIAdapter.LeftAxisOffset, CurvesGenerator.UIAdapter.RightAxisOffset, CurvesGenerator.UIAdapter.TopAxisOffset, CurvesGenerator.UIAdapter.BottomAxisOffset);
@@ -456,6 +456,7 @@ namespace CalnoRen.Core.Plot
                     rLayout.AddView(imageView, imageViewLayoutParams);
                     rLayout.SetGravity(GravityFlags.Center);
                     rLayout.Touch += PeakAnchorMarkerOnTouch;
+                    rLayout.Tag = curvePointIndex;
 
                     // The container is 64 dp, twice the 32 dp triangle, to give a larger touch
                     // target. Shifting it by 32 dp centers it horizontally on the point.
@@ -539,6 +540,7 @@ namespace CalnoRen.Core.Plot
                     frame.AddView(circlelayout, circleLayoutParams);
 
                     frame.Touch += PeakAnchorMarkerOnTouch;
+                    frame.Tag = curvePointIndex;
 
                     UIActivity.RunOnUiThread(() =>
                     {
@@ -618,7 +620,11 @@ namespace CalnoRen.Core.Plot
             if (touchEventArgs.Event.Action == MotionEventActions.Up && MouseDownDetected)
             {
                 MouseDownDetected = false;
-                CurvesGenerator.UIAdapter.ThreadManager.QueueThread(() => ReleasePeakAnchorMarker(sender, touchEventArgs), enumThreadType.Miscellaneous, true);
+                // Touch coordinates are relative to the marker view. Adding the view's position
+                // converts them to container pixels. They are read now, before the event is
+                // recycled.
+                PointF locationOnPlot = new PointF(touchEventArgs.Event.GetX() + ((View)sender).GetX(), touchEventArgs.Event.GetY() + ((View)sender).GetY());
+                CurvesGenerator.UIAdapter.ThreadManager.QueueThread(() => ReleasePeakAnchorMarker(sender, locationOnPlot), enumThreadType.Miscellaneous, true);
             }
 
             // dragging
@@ -637,13 +643,14 @@ namespace CalnoRen.Core.Plot
                 }
                 if (executeThread)
                 {
+                    PointF p = new PointF(touchEventArgs.Event.GetX() + ((View)sender).GetX(), touchEventArgs.Event.GetY() + ((View)sender).GetY());
                     new Java.Lang.Thread(new Java.Lang.Runnable(() =>
                     {
                         // Moves that arrive before the drag cursor and drop zones are ready wait
                         // here. The busy flag taken above is released at the end of
                         // UpdateDragCursor.
                         SpinWait.SpinUntil(() => MouseDownDone);
-                        UIActivity.RunOnUiThread(() => UpdateDragCursor(sender, touchEventArgs));
+                        UIActivity.RunOnUiThread(() => UpdateDragCursor(sender, p));
                     })).Start();
                 }
             }
@@ -715,7 +722,7 @@ namespace CalnoRen.Core.Plot
         /// Ends a marker gesture. A press of 200 ms or less counts as a tap and toggles the point
         /// label. A longer press moves the marker to the hovered curve point and replaces the peak.
         /// </summary>
-        private void ReleasePeakAnchorMarker(object sender, View.TouchEventArgs touchEventArgs)
+        private void ReleasePeakAnchorMarker(object sender, PointF locationOnPlot)
         {
             ReadyToAcceptTouch = false;
             CheckingDragOrTap = false;
@@ -728,7 +735,7 @@ namespace CalnoRen.Core.Plot
             if ((DateTime.Now - PeakAnchorMarkerDownTime).TotalMilliseconds <= 200.0)
             {
                 // A tap selects the anchor marker and shows the label of its curve point
-                bool isLeftMarker = sender == AnchorMarkers[0].Item1;
+                bool isLeftMarker = (int)((View)sender).Tag == SelectedPeak.Peak.LeftIndex;
                 float leftXValue = (float)SelectedPeak.Curve.InputCurve.GetXValue(SelectedPeak.Peak.LeftIndex);
                 float rightXValue = (float)SelectedPeak.Curve.InputCurve.GetXValue(SelectedPeak.Peak.RightIndex);
                 CurveDirection direction = SelectedPeak.Curve.XAxis.Direction;
@@ -760,10 +767,6 @@ namespace CalnoRen.Core.Plot
             // This waits until the drag setup has finished, so DropZones is complete.
             SpinWait.SpinUntil(() => MouseDownDone);
 
-            // Touch coordinates are relative to the marker view. Adding the view's position
-            // converts them to container pixels.
-            PointF locationOnPlot = new PointF(touchEventArgs.Event.GetX() + ((View)sender).GetX(), touchEventArgs.Event.GetY() + ((View)sender).GetY());
-
             int selectedIndex = -1;
             try
             {
@@ -781,7 +784,7 @@ namespace CalnoRen.Core.Plot
             {
             }
 
-            bool left = sender == AnchorMarkers[0].Item1;
+            bool left = (int)((View)sender).Tag == SelectedPeak.Peak.LeftIndex;
 
             // After the user has determined the new location of the marker, replace the peak by one with the new boundaries
             if ((selectedIndex == -1 && SelectedPeakAnchorMarkerIndex == -1) || selectedIndex != SelectedPeakAnchorMarkerIndex)
@@ -872,10 +875,8 @@ namespace CalnoRen.Core.Plot
         /// over a drop zone, it shows a value label for that point and hides the cursor. It also
         /// releases the busy flag taken for the move.
         /// </summary>
-        private void UpdateDragCursor(object sender, View.TouchEventArgs touchEventArgs)
+        private void UpdateDragCursor(object sender, PointF p)
         {
-            PointF p = new PointF(touchEventArgs.Event.GetX() + ((View)sender).GetX(), touchEventArgs.Event.GetY() + ((View)sender).GetY());
-
             UIActivity.RunOnUiThread(() =>
             {
                 DragCursor.SetX((p.X - 16f * DPIScaleFactor));
