@@ -14,6 +14,7 @@ namespace CalnoRen.CalbeNia.Plot {
         private Activity UIActivity;
 
         private Dictionary<Marker, FrameLayout> CurvePointLabels;
+        private Dictionary<Marker, System.Drawing.PointF> CurvePointLabelPositions = new Dictionary<Marker, System.Drawing.PointF>();
         private bool CheckingDragOrTap;
         private DateTime CurvePointLabelDownTime;
 
@@ -74,6 +75,7 @@ namespace CalnoRen.CalbeNia.Plot {
                     });
                 }
                 CurvePointLabels.Remove(toremove);
+                CurvePointLabelPositions.Remove(toremove);
             }
         }
 
@@ -89,6 +91,7 @@ namespace CalnoRen.CalbeNia.Plot {
                 });
             }
             CurvePointLabels.Clear();
+            CurvePointLabelPositions.Clear();
         }
 
         private void HideAllCurvePointLabels() {
@@ -111,17 +114,22 @@ namespace CalnoRen.CalbeNia.Plot {
                 DrawCurvePointLabel(label);
             }
         }
+        private bool CurvePointLabelMoved(Marker label, System.Drawing.PointF labelPosition) {
+            System.Drawing.PointF storedPosition;
+            return !CurvePointLabelPositions.TryGetValue(label, out storedPosition) || Math.Abs(storedPosition.X - labelPosition.X) > 0.1f || Math.Abs(storedPosition.Y - labelPosition.Y) > 0.1f;
+        }
         public void DrawCurvePointLabel(Marker label) {
             System.Drawing.PointF labelPosition = PlotGeneratorUtils.ConvertAxisValuesToScreenCoordinates(label.X, label.Y, label.Xaxis, label.Yaxis, CurvesGenerator.UIAdapter.Size, CurvesGenerator.UIAdapter.LeftAxisOffset,
                         CurvesGenerator.UIAdapter.RightAxisOffset, CurvesGenerator.UIAdapter.TopAxisOffset, CurvesGenerator.UIAdapter.BottomAxisOffset);
 
             // Rebuild only when the label has no view yet or the plot point moved more than 0.1 px
-            // from the view's stored X or Y; redraws that leave a label in place reuse its view.
-            if (CurvePointLabels[label] == null || (Math.Abs(CurvePointLabels[label].GetX() - labelPosition.X) > 0.1f || Math.Abs(CurvePointLabels[label].GetY() - labelPosition.Y) > 0.1f)) {
+            // from the position stored when its view was built; redraws that leave a label in
+            // place reuse its view.
+            if (CurvePointLabels[label] == null || CurvePointLabelMoved(label, labelPosition)) {
 
                 // A label that moved by more than 0.1 px is torn down here and rebuilt below; one
                 // that is still in place is left as is.
-                if (CurvePointLabels[label] != null && (Math.Abs(CurvePointLabels[label].GetX() - labelPosition.X) > 0.1f || Math.Abs(CurvePointLabels[label].GetY() - labelPosition.Y) > 0.1f)) {
+                if (CurvePointLabels[label] != null && CurvePointLabelMoved(label, labelPosition)) {
                     Android.Util.Log.Debug("PSTouch", "Re-position point label");
                     FrameLayout oldPointLabel = CurvePointLabels[label];
                     UIActivity.RunOnUiThread(() => {
@@ -216,6 +224,7 @@ namespace CalnoRen.CalbeNia.Plot {
                     // Stored at once, before the posted layout runs, so a second draw in the
                     // meantime sees a view and does not add a duplicate.
                     CurvePointLabels[label] = pointLabel;
+                    CurvePointLabelPositions[label] = labelPosition;
                 }
             }
         }
@@ -325,6 +334,7 @@ namespace CalnoRen.CalbeNia.Plot {
             if (touchEventArgs.Event.Action == MotionEventActions.Up) {
                 if (MouseDownDetected) {
                     MouseDownDetected = false;
+                    System.Drawing.PointF releasePosition = new System.Drawing.PointF(touchEventArgs.Event.GetX() + ((FrameLayout)sender).GetX(), touchEventArgs.Event.GetY() + ((FrameLayout)sender).GetY());
                     CurvesGenerator.UIAdapter.ThreadManager.QueueThread(() => {
                         // Blocks new presses until the drop below has been handled and
                         // ReadyToAcceptTouch is set again.
@@ -347,7 +357,7 @@ namespace CalnoRen.CalbeNia.Plot {
                             int dropZone = -1;
                             // Touch coordinates are relative to the label view, so the view's
                             // position is added to get container coordinates.
-                            System.Drawing.PointF cursorPosition = new System.Drawing.PointF(touchEventArgs.Event.GetX() + ((FrameLayout)sender).GetX(), touchEventArgs.Event.GetY() + ((FrameLayout)sender).GetY());
+                            System.Drawing.PointF cursorPosition = releasePosition;
                             foreach (Tuple<RectF, int> dZone in DropZones) {
                                 // The 64 dp lift matches the cursor drawn 64 dp above the finger,
                                 // so the hit test uses the cursor tip rather than the finger.
@@ -388,6 +398,7 @@ namespace CalnoRen.CalbeNia.Plot {
                         }
                     }
                     if (tokenAcquired) {
+                        System.Drawing.PointF movePosition = new System.Drawing.PointF(touchEventArgs.Event.GetX() + ((FrameLayout)sender).GetX(), touchEventArgs.Event.GetY() + ((FrameLayout)sender).GetY());
                         (new Java.Lang.Thread(() => {
                             // Moves are ignored until the drag setup on touch down has built the
                             // drop zones.
@@ -395,7 +406,7 @@ namespace CalnoRen.CalbeNia.Plot {
                             }
 
                             UIActivity.RunOnUiThread(() => {
-                                System.Drawing.PointF cursorPosition = new System.Drawing.PointF(touchEventArgs.Event.GetX() + ((FrameLayout)sender).GetX(), touchEventArgs.Event.GetY() + ((FrameLayout)sender).GetY());
+                                System.Drawing.PointF cursorPosition = movePosition;
                                 UIActivity.RunOnUiThread(() => {
                                     // The cursor is drawn 16 dp left of and 64 dp above the
                                     // finger, so it is centred horizontally and not hidden under
@@ -417,6 +428,7 @@ namespace CalnoRen.CalbeNia.Plot {
                                     }
                                 }
                                 CurvePointLabels.Clear();
+                                CurvePointLabelPositions.Clear();
 
                                 foreach (Tuple<RectF, int> dZone in DropZones) {
                                     // When the cursor tip is over a point, a preview label for
@@ -427,8 +439,8 @@ namespace CalnoRen.CalbeNia.Plot {
                                         double xValue = CurvesGenerator.SelectedCurve.GetXValue(pointIndex);
                                         double yValue = CurvesGenerator.SelectedCurve.GetYValue(pointIndex);
                                         // The text is the 1-based point index followed by the X
-                                        // and Y values with their units, joined with no separator.
-                                        Marker marker = new Marker(string.Format("{0}", pointIndex + 1) + string.Format("{0} {1}", xValue, CurvesGenerator.SelectedCurve.XAxis.Unit2) + string.Format("{0} {1}", yValue, CurvesGenerator.SelectedCurve.YAxis.Unit2),
+                                        // and Y values with their units, each on its own line.
+                                        Marker marker = new Marker(string.Format("{0}", pointIndex + 1) + "|" + string.Format("{0} {1}", xValue, CurvesGenerator.SelectedCurve.XAxis.Unit2) + "|" + string.Format("{0} {1}", yValue, CurvesGenerator.SelectedCurve.YAxis.Unit2),
                                             xValue, yValue, CurvesGenerator.SelectedCurve.XAxis, CurvesGenerator.SelectedCurve.YAxis, CurvesGenerator.SelectedCurve);
                                         CurvesGenerator.CurvePointLabelAdapter.AddCurvePointLabel(marker);
                                         CurvesGenerator.CurvePointLabelAdapter.DrawCurvePointLabel(marker);
