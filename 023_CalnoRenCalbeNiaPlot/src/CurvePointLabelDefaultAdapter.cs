@@ -14,9 +14,8 @@ namespace CalnoRen.CalbeNia.Plot
         where T : PlotGeneratorUIAdapterBase<ICurvesGenerator>, ICurvesGeneratorUIAdapter
     {
         /// <summary>
-        /// Replacing this through SetCurvesGenerator leaves the Drawing handler attached to the
-        /// generator given to the constructor, so drawing is still triggered by that first
-        /// generator.
+        /// Replacing this through SetCurvesGenerator moves the Drawing handler to the new
+        /// generator, so drawing is triggered by that generator.
         /// </summary>
         private CurvesGenerator<T> CurvesGenerator;
         private List<Marker> CurvePointLabels;
@@ -52,7 +51,11 @@ namespace CalnoRen.CalbeNia.Plot
         /// <param name="curvesGenerator">CurvesGenerator</param>
         public void SetCurvesGenerator(CurvesGenerator<T> curvesGenerator)
         {
+            if (this.CurvesGenerator != null)
+                this.CurvesGenerator.Drawing -= CurvesGeneratorOnDrawing;
             this.CurvesGenerator = curvesGenerator;
+            if (this.CurvesGenerator != null)
+                this.CurvesGenerator.Drawing += CurvesGeneratorOnDrawing;
         }
 
 		/// <summary>

@@ -32,8 +32,7 @@ namespace CalnoRen.CalbeNia.Plot
 
             if (CurvesGenerator != null)
             {
-                // Handlers are attached only to the generator passed here; a generator set later
-                // through SetCurvesGenerator gets no subscriptions.
+                // SetCurvesGenerator moves these handlers to a generator set later.
                 CurvesGenerator.PointClicked += CurvesGeneratorOnPointClicked;
                 CurvesGenerator.SelectedCurveChanged += CurvesGeneratorOnSelectedCurveChanged;
             }
@@ -55,9 +54,18 @@ namespace CalnoRen.CalbeNia.Plot
         /// </summary>
         public virtual void SetCurvesGenerator(CurvesGenerator<T> curvesGenerator)
         {
-            // Only swaps the reference: PointSelectedIndex and the event subscriptions are left as
-            // they were.
+            // PointSelectedIndex is left as it was; the event handlers move to the new generator.
+            if (CurvesGenerator != null)
+            {
+                CurvesGenerator.PointClicked -= CurvesGeneratorOnPointClicked;
+                CurvesGenerator.SelectedCurveChanged -= CurvesGeneratorOnSelectedCurveChanged;
+            }
             CurvesGenerator = curvesGenerator;
+            if (CurvesGenerator != null)
+            {
+                CurvesGenerator.PointClicked += CurvesGeneratorOnPointClicked;
+                CurvesGenerator.SelectedCurveChanged += CurvesGeneratorOnSelectedCurveChanged;
+            }
         }
 
         /// <summary>

@@ -75,12 +75,23 @@ namespace CalnoRen.CalbeNia.Plot
         }
 
         /// <summary>
-        /// Only replaces the reference. Event handlers stay attached to the generator given to the
-        /// constructor.
+        /// Replaces the reference and moves the event handlers to the new generator.
         /// </summary>
         public virtual void SetCurvesGenerator(CurvesGenerator<T> curvesGenerator)
         {
+            if (this.CurvesGenerator != null)
+            {
+                this.CurvesGenerator.Drawing -= CurvesGeneratorOnDrawing;
+                this.CurvesGenerator.DrawingCurve -= CurvesGeneratorOnDrawingCurve;
+                this.CurvesGenerator.PeakRemoved -= CurvesGeneratorOnPeakRemoved;
+            }
             this.CurvesGenerator = curvesGenerator;
+            if (this.CurvesGenerator != null)
+            {
+                this.CurvesGenerator.Drawing += CurvesGeneratorOnDrawing;
+                this.CurvesGenerator.DrawingCurve += CurvesGeneratorOnDrawingCurve;
+                this.CurvesGenerator.PeakRemoved += CurvesGeneratorOnPeakRemoved;
+            }
         }
 
         public virtual void DrawPeaks(CurveWithSettings curve)
