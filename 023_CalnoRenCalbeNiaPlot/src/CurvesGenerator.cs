@@ -322,6 +322,12 @@ namespace CalnoRen.CalbeNia.Plot
             //Remove the scan from the lists and remove all the curves
             this.EISDataCollectionSingleScans.Remove(scan);
             this.EISDataCollectionOwners.Remove(scan);
+            if (scan.HasSubScans)
+            {
+                scan.NewSubScanAdded -= EisdataNewSubScanAdded;
+                foreach (EISDataSubScan sub in scan.GetSubScans())
+                    Remove(sub);
+            }
             // The curves are generated again for the current mode. Removal matches by the Curve
             // instance, so only curves equal to those already in the list are removed.
             foreach (Curve c in scan.GenerateCurves(this._eisPlotMode, false, true))
@@ -409,9 +415,22 @@ namespace CalnoRen.CalbeNia.Plot
         /// </summary>
         public override void Dispose()
         {
-            // Only the UI adapter is disposed. Event subscriptions on the input curves and EIS
-            // data stay attached.
+            // The handlers on the input curves are detached and the UI adapter is disposed.
+            // Event subscriptions on the EIS data stay attached.
+            foreach (CurveWithSettings c in this.CurvesAndSettings)
+                DetachCurveHandlers(c);
             this.UIAdapter.Dispose();
+        }
+
+        private void InputCurve_Finished(object sender, Plottable.FinishedEventArgs args)
+        {
+            QueueRescale();
+        }
+
+        private void DetachCurveHandlers(CurveWithSettings curve)
+        {
+            curve.InputCurve.NewDataAdded -= InputCurve_NewDataAdded;
+            curve.InputCurve.Finished -= InputCurve_Finished;
         }
 
         /// <summary>
@@ -758,9 +777,8 @@ namespace CalnoRen.CalbeNia.Plot
                 OnCurvesAdded(cs);
 
                 curve.InputCurve.NewDataAdded += InputCurve_NewDataAdded;
-                // The Finished handler is an anonymous delegate, so it cannot be unsubscribed.
-                // Each add also attaches one more NewDataAdded handler to the input curve.
-                curve.InputCurve.Finished += delegate(object sender, Plottable.FinishedEventArgs args) { QueueRescale(); };
+                // Both handlers are detached again when the curve is removed.
+                curve.InputCurve.Finished += InputCurve_Finished;
 
                 // Each new curve becomes the selected curve, which can also set the axis units and
                 // directions to match it.
@@ -965,6 +983,7 @@ namespace CalnoRen.CalbeNia.Plot
             {
                 
                 this.CurvesAndSettings.Remove(curve);
+                DetachCurveHandlers(curve);
                 // The colour is reclaimed before the event, so event handlers see the pool with
                 // this colour free again.
                 ReclaimColor(curve.CurveColor);
@@ -1021,6 +1040,8 @@ namespace CalnoRen.CalbeNia.Plot
             ResetColors();
             // The colours are reset and the list is cleared without raising CurveRemoved for each
             // curve. Only PlotCleared is raised.
+            foreach (CurveWithSettings c in this.CurvesAndSettings)
+                DetachCurveHandlers(c);
             this.CurvesAndSettings.Clear();
             this.SetSelectedCurve(null, false);
             // The selected axis goes back to the left one, because SetSelectedCurve(null) does not
@@ -1462,10 +1483,10 @@ namespace CalnoRen.CalbeNia.Plot
             double rangeForWidth = this.XAxisBottom.Dist2 / plotWidth * plotHeight;
             double rangeForHeight = this.YAxisLeft.Dist2 / plotHeight * plotWidth;
 
-            // Only one axis is changed: the one with the smaller span. Its far end is moved to
+            // Only one axis is changed: the one with fewer units per pixel. Its far end is moved to
             // Close2 plus the matched range, and its minimum stays where it was. In the example
             // above, X spans 10 and Y spans 4, so Y becomes Close2 to Close2+5.
-            if (this.XAxisBottom.Dist2 < this.YAxisLeft.Dist2)
+            if (this.XAxisBottom.Dist2 / plotWidth < this.YAxisLeft.Dist2 / plotHeight)
             {
                 this.XAxisBottom.SetAxisValues(XAxisBottom.Min2, this.XAxisBottom.Close2 + rangeForHeight);
             }
@@ -1493,9 +1514,8 @@ namespace CalnoRen.CalbeNia.Plot
         {
             CurveSettings.CurveSettings.ShowCurvePointSymbols = showCurvePointSymbols;
 
-            // Showing symbols also hides the line, and hiding symbols shows it, so the two
-            // settings always change together.
-            CurveSettings.CurveSettings.HideCurveLine = !showCurvePointSymbols;
+            // The line is always shown again, so turning symbols off leaves the plain line.
+            CurveSettings.CurveSettings.HideCurveLine = false;
 
             if (redraw)
                 Redraw(false, false, true);

@@ -172,7 +172,7 @@ namespace CalnoRen.Plot.Tests
             using var host = new PlotHost();
             var method = new CalnoRen.Techniques.ImpedimetricMethod();
             var eis = new EISData(method, "aux", new Volt());
-            double[] f = { 10000, 1000, 100, 10, 1 }, zRe = { 100, 110, 150, 250, 400 }, zIm = { -5, -20, -80, -150, -200 };
+            double[] f = { 10000, 1000, 100, 10, 1 }, zRe = { 100, 110, 150, 250, 400 }, zIm = { -5, -40, -120, -200, -255 };
             for (int k = 0; k < f.Length; k++)
                 eis.AddRow(0, k, new CalnoRen.Data.VoltageReading(0, CalnoRen.Comm.ReadingStatus.OK), f[k], new CalnoRen.Data.CurrentReading(CalnoRen.Comm.ReadingStatus.OK), new CalnoRen.Data.CurrentReading(CalnoRen.Comm.ReadingStatus.OK), zRe[k], zIm[k], 0);
             var m = new Measurement(method);
@@ -195,6 +195,21 @@ namespace CalnoRen.Plot.Tests
             Assert.False(host.Plot.DrawSecondaryYAxis);
             var nyquist = host.Plot.CurvesAndSettings.Single();
             AssertDrawnAt(host, nyquist, zRe, zIm.Select(v => -v).ToArray());
+
+            // Cartesian, as the plot screen's button turns it on: both axes get the same units
+            // per pixel, by widening one, so every point stays in view.
+            host.Plot.UIAdapter.RunOnPlotThread("ToggleCartesian", () =>
+            {
+                host.Plot.AutoCartesianNyquist = true;
+                host.Plot.QueueRescale();
+            }, enumThreadType.Background, true);
+            host.Settle();
+            var ui = host.Plot.UIAdapter;
+            double xPerPixel = (host.Plot.XAxisBottom.Max2 - host.Plot.XAxisBottom.Min2) / (ui.Width - ui.LeftAxisOffset - ui.RightAxisOffset);
+            double yPerPixel = (host.Plot.YAxisLeft.Max2 - host.Plot.YAxisLeft.Min2) / (ui.Height - ui.TopAxisOffset - ui.BottomAxisOffset);
+            Assert.Equal(xPerPixel, yPerPixel, 6);
+            Assert.True(host.Plot.XAxisBottom.Min2 <= zRe.Min() && host.Plot.XAxisBottom.Max2 >= zRe.Max(), "X " + host.Plot.XAxisBottom.Min2 + ".." + host.Plot.XAxisBottom.Max2);
+            Assert.True(host.Plot.YAxisLeft.Min2 <= -zIm.Max() && host.Plot.YAxisLeft.Max2 >= -zIm.Min(), "Y " + host.Plot.YAxisLeft.Min2 + ".." + host.Plot.YAxisLeft.Max2);
 
             SetPlotMode(EISPlotModes.LogZPhasevsLogF);
             host.Settle();
