@@ -254,13 +254,23 @@ namespace CalnoRen.CalbeNia.Plot
                         }
                         if (execute)
                         {
-                            // The action runs outside every lock; an exception here escapes the
-                            // loop and ends the worker thread.
-                            current.Item1();
-                            current = null;
+                            // The action runs outside every lock; an ordinary exception here is
+                            // logged and the worker carries on with the next item.
+                            try
+                            {
+                                current.Item1();
+                            }
+                            catch (System.Exception ex) when (!(ex is InterruptedException))
+                            {
+                                Log.Error("AndroidUIProcessingThread", ex.ToString());
+                            }
+                            finally
+                            {
+                                current = null;
 
-                            lock (IsBusyLock)
-                                IsBusy = false;
+                                lock (IsBusyLock)
+                                    IsBusy = false;
+                            }
 
                             Thread.Yield();
                         }
