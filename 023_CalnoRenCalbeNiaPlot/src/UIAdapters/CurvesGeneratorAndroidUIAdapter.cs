@@ -887,7 +887,7 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
             // below the previous one.
             if (s.Contains("~"))
             {
-                string[] sL = s.Replace('~', '-').Replace("~", "|~|").Split('~');
+                string[] sL = s.Split('~');
 
                 for (int i = 0; i < sL.Length; i++)
                 {
@@ -944,15 +944,14 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
             if(s.Contains("~"))
             {
                 string test = "~";
-                // Counts the occurrences of "~". That count is the number of lines used for the
-                // height.
-                int lines = (s.Length - s.Replace(test, string.Empty).Length) / test.Length;
+                // The number of lines used for the height is one more than the occurrences of "~".
+                int lines = (s.Length - s.Replace(test, string.Empty).Length) / test.Length + 1;
                 // The height is the line height for each line plus 0.2 for each gap. For example,
                 // 3 lines of 10 give 30 + 4 = 34.
                 result.Height = Convert.ToInt32(Math.Round(result.Height * (lines) + result.Height * 0.2 * ((lines) - 1)));
                 result.Width = 0;
 
-                foreach(string l in s.Replace('~', '-').Replace("~", "|~|").Split('~'))
+                foreach(string l in s.Split('~'))
                 {
                     p.GetTextBounds(l, 0, l.Length, r);
                     if (Convert.ToInt32(Math.Round(r.Width() / (double)DPIScaleFactor)) > result.Width)
