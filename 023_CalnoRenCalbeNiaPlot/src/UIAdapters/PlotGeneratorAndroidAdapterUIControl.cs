@@ -289,10 +289,13 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
                         this.plotUIControl.UIAdapter.OnMouseWheel(mouseEventArgs);
                     }
                 }
-                // The busy flag is cleared here whether or not this event started any work.
-                lock (plotUIControl.UIAdapter.ThreadManager.IsBusyLock)
+                // The busy flag is cleared here only when this event started the work.
+                if (started)
                 {
-                    plotUIControl.UIAdapter.ThreadManager.IsBusy = false;
+                    lock (plotUIControl.UIAdapter.ThreadManager.IsBusyLock)
+                    {
+                        plotUIControl.UIAdapter.ThreadManager.IsBusy = false;
+                    }
                 }
                 return true;
             }
