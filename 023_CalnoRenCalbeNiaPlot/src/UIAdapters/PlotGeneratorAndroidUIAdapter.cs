@@ -300,7 +300,7 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
 		public override void DrawGradient(RectangleF rect, PlotGradients gradient)
 		{
 			// The gradient paint is built once and cached in AndroidResources.Gradients. Its
-			// shader coordinates come from the rect of the first call only, and are not multiplied
+			// shader coordinates come from the rect of the first call only, and are multiplied
 			// by DPIScaleFactor.
 			if (AndroidResources.Gradients[gradient].Item2 == null)
 			{
@@ -316,7 +316,7 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
 
 				// The gradient runs from bottom-left (Color1) to top-right (Color2), and Clamp
 				// repeats the end colours beyond that span.
-				plotPaintStroke.SetShader(new global::Android.Graphics.LinearGradient(rect.Left, rect.Bottom, rect.Right, rect.Top, new global::Android.Graphics.Color(AndroidResources.Gradients[gradient].Item1.Color1.R, AndroidResources.Gradients[gradient].Item1.Color1.G, AndroidResources.Gradients[gradient].Item1.Color1.B), new global::Android.Graphics.Color(AndroidResources.Gradients[gradient].Item1.Color2.R, AndroidResources.Gradients[gradient].Item1.Color2.G, AndroidResources.Gradients[gradient].Item1.Color2.B), global::Android.Graphics.Shader.TileMode.Clamp));
+				plotPaintStroke.SetShader(new global::Android.Graphics.LinearGradient(rect.Left * DPIScaleFactor, rect.Bottom * DPIScaleFactor, rect.Right * DPIScaleFactor, rect.Top * DPIScaleFactor, new global::Android.Graphics.Color(AndroidResources.Gradients[gradient].Item1.Color1.R, AndroidResources.Gradients[gradient].Item1.Color1.G, AndroidResources.Gradients[gradient].Item1.Color1.B), new global::Android.Graphics.Color(AndroidResources.Gradients[gradient].Item1.Color2.R, AndroidResources.Gradients[gradient].Item1.Color2.G, AndroidResources.Gradients[gradient].Item1.Color2.B), global::Android.Graphics.Shader.TileMode.Clamp));
 
 				AndroidResources.Gradients[gradient] = new Tuple<GradientWrapper, global::Android.Graphics.Paint>(AndroidResources.Gradients[gradient].Item1, plotPaintStroke);
 			}
@@ -475,14 +475,14 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
             {
                 string subscriptReturn = ((char)CharsExtension.SubscriptReturn).ToString();
 
-                // Each SubscriptReturn character counts as one line here.
-                int returnCount = ( s.Length - s.Replace(subscriptReturn, string.Empty).Length) / subscriptReturn.Length;
+                // The line count is one more than the number of SubscriptReturn characters.
+                int returnCount = ( s.Length - s.Replace(subscriptReturn, string.Empty).Length) / subscriptReturn.Length + 1;
 
                 /* The heights between lines is additive based on the amount of returns between lines */
                 stringSize.Height = Convert.ToInt32(Math.Round(stringSize.Height * returnCount + (stringSize.Height * 0.2*(returnCount-1))));
 
                 //Find the longest substring, using the previous lineheight calculation to scale, and determine our total width
-                string[] stringList = s.Replace('~', '-').Replace(((char) CharsExtension.SubscriptReturn).ToString(), ((char) CharsExtension.Return).ToString()).Split('~');
+                string[] stringList = s.Replace('~', '-').Replace(((char) CharsExtension.SubscriptReturn).ToString(), ((char) CharsExtension.Return).ToString()).Split((char) CharsExtension.Return);
                 // The width is reset so that only the widest piece found by the loop determines
                 // it.
                 stringSize.Width = 0;
