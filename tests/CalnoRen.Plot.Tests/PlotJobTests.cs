@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Threading;
+using Android.Views;
 using CalnoRen.CalbeNia.Plot.UIAdapters;
 using Android.StandIn;
 using CalnoRen.CalbeNia.Plot;
@@ -139,6 +141,29 @@ namespace CalnoRen.Plot.Tests
             var left = host.Expected(c, 0.2, 1);
             var right = host.Expected(c, 0.8, 1);
             Assert.Contains(host.Screen, d => d.Kind == "line" && Math.Abs(d.Coords[0] - left.X) < 1 && Math.Abs(d.Coords[2] - right.X) < 1 && Math.Abs(d.Coords[1] - left.Y) < 1);
+
+            // The peak is selected and the left bound is panned out of view, so only the right
+            // bound's marker is shown; a tap on that marker picks the right bound's point.
+            host.Plot.UIAdapter.RunOnPlotThread("SelectPeak", () => host.Plot.PeakAdapter.SelectPeak(new PeakWithSettings(c, peak)), enumThreadType.Background, true);
+            host.Settle();
+            host.Plot.UIAdapter.RunOnPlotThread("Pan", () =>
+            {
+                host.Plot.XAxisBottom.SetAxisValues(0.3, 1.1);
+                host.Plot.Redraw(false, false, true);
+            }, enumThreadType.Background, true);
+            host.Settle();
+            View marker = null;
+            MainThread.Invoke(() =>
+            {
+                for (int k = 0; k < host.Activity.OuterContainer.ChildCount; k++)
+                    if (host.Activity.OuterContainer.GetChildAt(k).Tag != null)
+                        marker = host.Activity.OuterContainer.GetChildAt(k);
+                marker.DispatchTouchEvent(new MotionEvent(MotionEventActions.Down, 1, 1));
+            });
+            SpinWait.SpinUntil(() => ((CalnoRen.Core.Plot.PeakAndroidAdapter<PlotHostActivity>)host.Plot.PeakAdapter).MouseDownDetected, 150);
+            MainThread.Invoke(() => marker.DispatchTouchEvent(new MotionEvent(MotionEventActions.Up, 1, 1)));
+            host.Settle();
+            Assert.Equal(peak.RightIndex, host.Activity.PeakPointEditPointSelectedIndex);
         }
 
         [Fact]
@@ -147,7 +172,7 @@ namespace CalnoRen.Plot.Tests
             using var host = new PlotHost();
             var method = new CalnoRen.Techniques.ImpedimetricMethod();
             var eis = new EISData(method, "aux", new Volt());
-            double[] f = { 10000, 1000, 100, 10, 1 }, zRe = { 100, 110, 150, 250, 400 }, zIm = { -5, -20, -80, -150, -200 };
+            double[] f = { 10000, 1000, 100, 10, 1 }, zRe = { 100, 110, 150, 250, 400 }, zIm = { -5, -40, -120, -200, -255 };
             for (int k = 0; k < f.Length; k++)
                 eis.AddRow(0, k, new CalnoRen.Data.VoltageReading(0, CalnoRen.Comm.ReadingStatus.OK), f[k], new CalnoRen.Data.CurrentReading(CalnoRen.Comm.ReadingStatus.OK), new CalnoRen.Data.CurrentReading(CalnoRen.Comm.ReadingStatus.OK), zRe[k], zIm[k], 0);
             var m = new Measurement(method);
@@ -170,6 +195,21 @@ namespace CalnoRen.Plot.Tests
             Assert.False(host.Plot.DrawSecondaryYAxis);
             var nyquist = host.Plot.CurvesAndSettings.Single();
             AssertDrawnAt(host, nyquist, zRe, zIm.Select(v => -v).ToArray());
+
+            // Cartesian, as the plot screen's button turns it on: both axes get the same units
+            // per pixel, by widening one, so every point stays in view.
+            host.Plot.UIAdapter.RunOnPlotThread("ToggleCartesian", () =>
+            {
+                host.Plot.AutoCartesianNyquist = true;
+                host.Plot.QueueRescale();
+            }, enumThreadType.Background, true);
+            host.Settle();
+            var ui = host.Plot.UIAdapter;
+            double xPerPixel = (host.Plot.XAxisBottom.Max2 - host.Plot.XAxisBottom.Min2) / (ui.Width - ui.LeftAxisOffset - ui.RightAxisOffset);
+            double yPerPixel = (host.Plot.YAxisLeft.Max2 - host.Plot.YAxisLeft.Min2) / (ui.Height - ui.TopAxisOffset - ui.BottomAxisOffset);
+            Assert.Equal(xPerPixel, yPerPixel, 6);
+            Assert.True(host.Plot.XAxisBottom.Min2 <= zRe.Min() && host.Plot.XAxisBottom.Max2 >= zRe.Max(), "X " + host.Plot.XAxisBottom.Min2 + ".." + host.Plot.XAxisBottom.Max2);
+            Assert.True(host.Plot.YAxisLeft.Min2 <= -zIm.Max() && host.Plot.YAxisLeft.Max2 >= -zIm.Min(), "Y " + host.Plot.YAxisLeft.Min2 + ".." + host.Plot.YAxisLeft.Max2);
 
             SetPlotMode(EISPlotModes.LogZPhasevsLogF);
             host.Settle();
