@@ -127,9 +127,9 @@ namespace CalnoRen.CalbeNia.Plot {
             // place reuse its view.
             if (CurvePointLabels[label] == null || CurvePointLabelMoved(label, labelPosition)) {
 
-                // A label that moved by more than 0.1 px is torn down here and rebuilt below; one
-                // that is still in place is left as is.
-                if (CurvePointLabels[label] != null && CurvePointLabelMoved(label, labelPosition)) {
+                // Here a label that has a view has moved by more than 0.1 px, so it is torn down
+                // and rebuilt below.
+                if (CurvePointLabels[label] != null) {
                     Android.Util.Log.Debug("PSTouch", "Re-position point label");
                     FrameLayout oldPointLabel = CurvePointLabels[label];
                     UIActivity.RunOnUiThread(() => {
