@@ -21,7 +21,7 @@ namespace CalnoRen.Comm
 
         private void SwitchCellOffAndReset() => CellOn = false;
 
-        // Async twins of the measurement handlers in CommManager.4.
+        // Async twins of the measurement handlers in CommManager.ModeCellAndMeasurementHandlers.cs.
 
         private async Task HandleBeginMeasurementAsync(object sender, ActiveMeasurement e)
         {
