@@ -7,29 +7,21 @@ using System.Net.Sockets;
 // the tree lacks. They hold no string table: StringResolver reads its strings from a resource that
 // is not in the tree, so a lookup fails before any of these is reached.
 
-internal static class TickSource
-{
-	internal static long zl()
-	{
-		return Stopwatch.GetTimestamp();
-	}
-}
-
-/// <summary>A sequence of aii numbers, each the previous one times a constant plus one, from the seed.</summary>
+/// <summary>A sequence of Count numbers, each the previous one times a constant plus one, from the seed.</summary>
 internal abstract class SequenceSource<T>
 {
-	internal int aii;
+	internal int Count;
 
-	internal abstract SequenceEnumerator<T> __nf48ad0b91731de3629ca2a2e();
+	internal abstract SequenceEnumerator<T> GetEnumerator();
 }
 
 internal abstract class SequenceEnumerator<T>
 {
-	internal abstract bool __n5fb6927caf728b04f26179e3();
+	internal abstract bool MoveNext();
 
-	internal abstract T __n79c5e97ded19cf3101c8d805();
+	internal abstract T GetCurrent();
 
-	internal virtual void __nbd97823752e2d4fef16ccd1a()
+	internal virtual void Dispose()
 	{
 	}
 }
@@ -43,9 +35,9 @@ internal sealed class SeedSequence : SequenceSource<int>
 		this.seed = seed;
 	}
 
-	internal override SequenceEnumerator<int> __nf48ad0b91731de3629ca2a2e()
+	internal override SequenceEnumerator<int> GetEnumerator()
 	{
-		return new Enumerator(seed, aii);
+		return new Enumerator(seed, Count);
 	}
 
 	private sealed class Enumerator : SequenceEnumerator<int>
@@ -59,7 +51,7 @@ internal sealed class SeedSequence : SequenceSource<int>
 			left = count;
 		}
 
-		internal override bool __n5fb6927caf728b04f26179e3()
+		internal override bool MoveNext()
 		{
 			if (left <= 0)
 				return false;
@@ -68,7 +60,7 @@ internal sealed class SeedSequence : SequenceSource<int>
 			return true;
 		}
 
-		internal override int __n79c5e97ded19cf3101c8d805()
+		internal override int GetCurrent()
 		{
 			return current;
 		}
@@ -82,7 +74,7 @@ internal sealed class PendingSegment
 internal sealed class OptionsFactory
 {
 	/// <summary>Left-over of the obfuscator: only TransferOptions.BuildSegments calls it, and nothing calls that.</summary>
-	internal static List<PendingSegment> bof(bool firstFlag, bool secondFlag, bool thirdFlag, List<PendingSegment> segments, List<PendingSegment> otherSegments, bool lastFlag, DateTime timestamp)
+	internal static List<PendingSegment> BuildSegments(bool firstFlag, bool secondFlag, bool thirdFlag, List<PendingSegment> segments, List<PendingSegment> otherSegments, bool lastFlag, DateTime timestamp)
 	{
 		throw new NotSupportedException();
 	}
@@ -91,18 +83,18 @@ internal sealed class OptionsFactory
 /// <summary>Socket-like base of StreamTransport (a left-over nothing creates).</summary>
 internal abstract class SocketStreamBase : IDisposable
 {
-	public abstract int __na5b2e20e0995a4420baea151(byte[] buffer, int size, SocketFlags socketFlags);
+	public abstract int Receive(byte[] buffer, int size, SocketFlags socketFlags);
 
-	public abstract int __na5b2e20e0995a4420baea151(byte[] buffer, int offset, int size, SocketFlags socketFlags);
+	public abstract int Receive(byte[] buffer, int offset, int size, SocketFlags socketFlags);
 
-	public abstract int __na5b2e20e0995a4420baea151(byte[] buffer);
+	public abstract int Send(byte[] buffer);
 
-	public abstract void __na5b2e20e0995a4420baea151();
+	public abstract void Close();
 
-	protected abstract void __na5b2e20e0995a4420baea151(bool disposing);
+	protected abstract void Dispose(bool disposing);
 
 	/// <summary>A stream has no socket options: only SocketFlags.None is taken.</summary>
-	internal static void avw(SocketFlags socketFlags)
+	internal static void CheckSocketFlags(SocketFlags socketFlags)
 	{
 		if (socketFlags != SocketFlags.None)
 			throw new NotSupportedException();
@@ -110,6 +102,6 @@ internal abstract class SocketStreamBase : IDisposable
 
 	public void Dispose()
 	{
-		__na5b2e20e0995a4420baea151(true);
+		Dispose(true);
 	}
 }

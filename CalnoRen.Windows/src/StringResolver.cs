@@ -190,19 +190,19 @@ internal static class StringResolver
 				publicKeyToken = GetPublicKeyToken(assemblyName);
 				key = entropy;
 				entropy = 0;
-				long ticks = TickSource.zl();
+				long ticks = Stopwatch.GetTimestamp();
 				key ^= (int)(uint)ticks;
 				key ^= -525058269 + seed ^ mask;
 				int mixSeed = (seed ^ 589026338) - mask ^ key;
 				int accumulator = 0;
 				int mix = mixSeed * (60609395 - seed + mask) % ((507351865 ^ seed) - mask);
 				int count = mix;
-				SequenceEnumerator<int> sequence = ((SequenceSource<int>)new SeedSequence(seed + 577319590 + mask) { aii = count }).__nf48ad0b91731de3629ca2a2e();
+				SequenceEnumerator<int> sequence = ((SequenceSource<int>)new SeedSequence(seed + 577319590 + mask) { Count = count }).GetEnumerator();
 				try
 				{
-					while (sequence.__n5fb6927caf728b04f26179e3())
+					while (sequence.MoveNext())
 					{
-						int item = sequence.__n79c5e97ded19cf3101c8d805();
+						int item = sequence.GetCurrent();
 						mix ^= item + accumulator;
 						accumulator += mix >> 3;
 					}
@@ -211,7 +211,7 @@ internal static class StringResolver
 				{
 					if (sequence != null)
 					{
-						sequence.__nbd97823752e2d4fef16ccd1a();
+						sequence.Dispose();
 					}
 				}
 				key ^= (-577653622 - seed ^ mask) + -~~-(-~-~-~~(seed + 577319288 + mask));
@@ -783,7 +783,7 @@ internal class TransferOptions
 
 	public static global::System.Collections.Generic.List<global::PendingSegment> BuildSegments(bool firstFlag, bool secondFlag, bool thirdFlag, global::System.Collections.Generic.List<global::PendingSegment> segments, global::System.Collections.Generic.List<global::PendingSegment> otherSegments, bool lastFlag, global::System.DateTime timestamp)
 	{
-		return global::OptionsFactory.bof(firstFlag, secondFlag, thirdFlag, segments, otherSegments, lastFlag, timestamp);
+		return global::OptionsFactory.BuildSegments(firstFlag, secondFlag, thirdFlag, segments, otherSegments, lastFlag, timestamp);
 	}
 }
 
@@ -806,31 +806,31 @@ internal abstract class StreamTransport : SocketStreamBase
 		this.stream = stream;
 	}
 
-	public override int __na5b2e20e0995a4420baea151(byte[] buffer, int size, SocketFlags socketFlags)
+	public override int Receive(byte[] buffer, int size, SocketFlags socketFlags)
 	{
-		return __na5b2e20e0995a4420baea151(buffer, 0, size, socketFlags);
+		return Receive(buffer, 0, size, socketFlags);
 	}
 
-	public override int __na5b2e20e0995a4420baea151(byte[] buffer, int offset, int size, SocketFlags socketFlags)
+	public override int Receive(byte[] buffer, int offset, int size, SocketFlags socketFlags)
 	{
 		// The flags are checked first, before any read takes place.
-		SocketStreamBase.avw(socketFlags);
+		SocketStreamBase.CheckSocketFlags(socketFlags);
 		return stream.Read(buffer, offset, size);
 	}
 
-	public override int __na5b2e20e0995a4420baea151(byte[] buffer)
+	public override int Send(byte[] buffer)
 	{
 		// The whole buffer is always written, and its full length is reported as sent.
 		stream.Write(buffer, 0, buffer.Length);
 		return buffer.Length;
 	}
 
-	public override void __na5b2e20e0995a4420baea151()
+	public override void Close()
 	{
 		Dispose();
 	}
 
-	protected override void __na5b2e20e0995a4420baea151(bool disposing)
+	protected override void Dispose(bool disposing)
 	{
 		if (disposing)
 		{
