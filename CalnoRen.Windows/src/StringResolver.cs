@@ -197,7 +197,7 @@ internal static class StringResolver
 				int accumulator = 0;
 				int mix = mixSeed * (60609395 - seed + mask) % ((507351865 ^ seed) - mask);
 				int count = mix;
-				SequenceEnumerator<int> sequence = ((SequenceSource<int>)new SeedSequence(seed + 577319590 + mask) { Count = count }).GetEnumerator();
+				SequenceEnumerator<int> sequence = new SeedSequence(seed + 577319590 + mask) { Count = count }.GetEnumerator();
 				try
 				{
 					while (sequence.MoveNext())
@@ -668,13 +668,13 @@ internal static class StringResolver
 		public short ReadInt16()
 		{
 			Fill(2);
-			return (short)((int)buffer[0] | ((int)buffer[1] << 8));
+			return (short)(buffer[0] | (buffer[1] << 8));
 		}
 
 		public int ReadInt32()
 		{
 			Fill(4);
-			return (int)buffer[0] | ((int)buffer[1] << 8) | ((int)buffer[2] << 16) | ((int)buffer[3] << 24);
+			return buffer[0] | (buffer[1] << 8) | (buffer[2] << 16) | (buffer[3] << 24);
 		}
 
 		private void ThrowEndOfStream()

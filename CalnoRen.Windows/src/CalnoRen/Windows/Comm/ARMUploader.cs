@@ -105,7 +105,7 @@ namespace CalnoRen.Windows.Comm
 
         public override void RunFirmware()
         {
-            RunFirmware((long)fw.JumpAddress());
+            RunFirmware(fw.JumpAddress());
         }
 
         public override void ClearCodeDataMemory()

@@ -120,14 +120,14 @@ namespace CalnoRen.Windows.Comm
             {
                 // Example: EncryptRate 0.02 and 100000 bytes give a 2 s wait. The total time is
                 // 7972, so the bar starts near 749 and climbs to the 1000 cap.
-                DateTime time = DateTime.Now.AddSeconds((double) ((this.EncryptRate * this.GetTotalBytes()) / 1000f));
+                DateTime time = DateTime.Now.AddSeconds((this.EncryptRate * this.GetTotalBytes()) / 1000f);
                 float num2 = ((this.UploadRate * this.GetTotalBytes()) / this._totalTime) * 1000f;
                 while (time > DateTime.Now)
                 {
                     Thread.Sleep(50);
                     double totalMilliseconds = time.Subtract(DateTime.Now).TotalMilliseconds;
                     double num4 = ((this.GetTotalBytes() * this.EncryptRate) - Math.Max(totalMilliseconds, 0.0)) / this._totalTime;
-                    double val = Math.Ceiling((double) (num2 + (num4 * 1000.0)));
+                    double val = Math.Ceiling(num2 + (num4 * 1000.0));
                     base.ReportProgress((int) Math.Min(val, 1000.0), 0x3e8);
                 }
             }
@@ -227,7 +227,7 @@ namespace CalnoRen.Windows.Comm
             // above, cur equal to total gives 750.
             float num = this.UploadRate * (((float) cur) / ((float) total));
             float num3 = (num * this._totalBytes) / this._totalTime;
-            base.ReportProgress((int) Math.Ceiling((double) (num3 * 1000f)), 0x3e8);
+            base.ReportProgress((int) Math.Ceiling(num3 * 1000f), 0x3e8);
         }
     }
 }

@@ -340,7 +340,7 @@ namespace CalnoRen.Windows.Comm
         private void WaitFor(char c, int timeoutMS)
         {
             int num;
-            DateTime time = DateTime.Now + TimeSpan.FromMilliseconds((double) timeoutMS);
+            DateTime time = DateTime.Now + TimeSpan.FromMilliseconds(timeoutMS);
             do
             {
                 num = this.Stream.ReadByte();

@@ -62,7 +62,7 @@ namespace CalnoRen.Windows.Comm
         /// </summary>
         public string WaitForString(string waitStr)
         {
-            DateTime time = DateTime.Now + TimeSpan.FromMilliseconds((double) this._timeoutMS);
+            DateTime time = DateTime.Now + TimeSpan.FromMilliseconds(this._timeoutMS);
             string str = string.Empty;
             byte[] buff = new byte[1];
             do

@@ -26,7 +26,7 @@ namespace CalnoRen.Windows.Devices
         {
             this.intdevice = intdevice;
             this.Description = intdevice.ToString();
-            ID = ((CalnoRen.Windows.Comm.CALVOLORPort.Ftd2xxCom.Ftd2xxDeviceInfo)(object)intdevice).Description2;
+            ID = ((CalnoRen.Windows.Comm.CALVOLORPort.Ftd2xxCom.Ftd2xxDeviceInfo)intdevice).Description2;
         }
 
         public override DeviceLicenseInfo GetLicenseInfo()

@@ -41,7 +41,7 @@ namespace CalnoRen.Windows.Properties
       }
       [DebuggerNonUserCode] set
       {
-        this["AuxInputTypes"] = (object) value;
+        this["AuxInputTypes"] = value;
       }
     }
 
@@ -56,7 +56,7 @@ namespace CalnoRen.Windows.Properties
       }
       [DebuggerNonUserCode] set
       {
-        this["AuxInputTypeSelected"] = (object) value;
+        this["AuxInputTypeSelected"] = value;
       }
     }
 
@@ -71,7 +71,7 @@ namespace CalnoRen.Windows.Properties
       }
       [DebuggerNonUserCode] set
       {
-        this["MuxSettings"] = (object) value;
+        this["MuxSettings"] = value;
       }
     }
 
@@ -86,7 +86,7 @@ namespace CalnoRen.Windows.Properties
       }
       [DebuggerNonUserCode] set
       {
-        this["MuxType"] = (object) value;
+        this["MuxType"] = value;
       }
     }
 
@@ -100,7 +100,7 @@ namespace CalnoRen.Windows.Properties
       }
       [DebuggerNonUserCode] set
       {
-        this["PresetFreqsListsCollection"] = (object) value;
+        this["PresetFreqsListsCollection"] = value;
       }
     }
   }
