@@ -264,8 +264,7 @@ namespace CalnoRen.Windows
             // null.
             thisExe = Assembly.GetCallingAssembly();
 
-            System.IO.Stream file = thisExe.GetManifestResourceStream(filename);
-            return file;
+            return thisExe.GetManifestResourceStream(filename);
         }
 
         /// <summary>
@@ -420,8 +419,7 @@ namespace CalnoRen.Windows
             Method c = LoadMethodFromDataFilePath(filepath, out methodFileType, isCorrorsion);
             using (StreamReader file = new StreamReader(filepath))
             {
-                CurveFile result = new CurveFile(file, c, filepath);
-                return result;
+                return new CurveFile(file, c, filepath);
             }
         }
 

@@ -60,8 +60,7 @@ namespace CalnoRen.Windows.Devices
         public override async Task<System.Net.Sockets.Socket> OpenSocketAsync()
         {
             // The connect and its 1.1 second pause block, so they run on the thread pool.
-            var socket = await Task.Run(() => OpenSocket());
-            return socket;
+            return await Task.Run(() => OpenSocket());
 
         }
 
