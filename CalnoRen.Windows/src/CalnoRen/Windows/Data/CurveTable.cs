@@ -15,7 +15,7 @@ namespace CalnoRen.Windows.Data
     {
         private Prefix prefix;
         private bool ascending;
-        private int dummy;
+        private int polarographicSign;
 
         public CurveTable(Curve c, Prefix prefix, bool usePolographicConvention = false) : base(c.Title)
         {
@@ -37,12 +37,12 @@ namespace CalnoRen.Windows.Data
 
             // The sign flips only when the convention is requested and the Y unit is MicroAmpere.
             // For example, Y 0.002 with Factor 1000 and sign -1 gives -2.
-            dummy=usePolographicConvention && c.YUnit is MicroAmpere?-1:1;
+            polarographicSign=usePolographicConvention && c.YUnit is MicroAmpere?-1:1;
             for(i=0; i<c.NPoints; i++) {
                 DataRow row=NewRow();
                 row[0]=i+1;
                 row[1]=c.GetXValue(i);
-                row[2]=c.GetYValue(i)*prefix.Factor*dummy;
+                row[2]=c.GetYValue(i)*prefix.Factor*polarographicSign;
                 Rows.Add(row);
             }
 
@@ -70,7 +70,7 @@ namespace CalnoRen.Windows.Data
                 DataRow row=NewRow();
                 row[0]=i+1;
                 row[1]=c.GetXValue(i);
-                row[2]=c.GetYValue(i)*prefix.Factor*dummy;
+                row[2]=c.GetYValue(i)*prefix.Factor*polarographicSign;
                 Rows.Add(row);
             }
         }

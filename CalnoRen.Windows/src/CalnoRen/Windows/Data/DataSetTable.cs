@@ -13,7 +13,7 @@ namespace CalnoRen.Windows.Data
     /// </summary>
     public class DataSetTable : DataTable
     {
-        private int dummy;
+        private int polarographicSign;
         private readonly CalnoRen.Data.DataSet dataSet;
 
         public DataSetTable(CalnoRen.Data.DataSet dataSet, bool usePolarographicConvention = false) : base("DataSetTable")
@@ -29,7 +29,7 @@ namespace CalnoRen.Windows.Data
 
             // Unlike CurveTable, the sign does not depend on the unit. AddRow applies it only to
             // CurrentReading values.
-            dummy=usePolarographicConvention? -1 : 1;
+            polarographicSign=usePolarographicConvention? -1 : 1;
             // add to data table every data item
             int j=0;
             int rows=0;
@@ -146,7 +146,7 @@ namespace CalnoRen.Windows.Data
                     if((value=dataArray[row]) is CurrentReading) {
                         CurrentReading cr=(CurrentReading)value;
                         // Only currents get the sign factor, and voltages pass through unchanged.
-                        dataRow[index.ToString()]=cr.Value*dummy;
+                        dataRow[index.ToString()]=cr.Value*polarographicSign;
                         dataRow[string.Format("Current range ({0})", index)]=(cr).CurrentRange;
                         dataRow[string.Format("I status ({0})", index)]=(cr).ReadingStatus;
                         // Time status is written only where the constructor created that column.
