@@ -121,13 +121,13 @@ namespace CalnoRen.Windows.Comm
                 // Example: EncryptRate 0.02 and 100000 bytes give a 2 s wait. The total time is
                 // 7972, so the bar starts near 749 and climbs to the 1000 cap.
                 DateTime time = DateTime.Now.AddSeconds((this.EncryptRate * this.GetTotalBytes()) / 1000f);
-                float num2 = ((this.UploadRate * this.GetTotalBytes()) / this._totalTime) * 1000f;
+                float uploadPermille = ((this.UploadRate * this.GetTotalBytes()) / this._totalTime) * 1000f;
                 while (time > DateTime.Now)
                 {
                     Thread.Sleep(50);
                     double totalMilliseconds = time.Subtract(DateTime.Now).TotalMilliseconds;
-                    double num4 = ((this.GetTotalBytes() * this.EncryptRate) - Math.Max(totalMilliseconds, 0.0)) / this._totalTime;
-                    double val = Math.Ceiling(num2 + (num4 * 1000.0));
+                    double encryptFraction = ((this.GetTotalBytes() * this.EncryptRate) - Math.Max(totalMilliseconds, 0.0)) / this._totalTime;
+                    double val = Math.Ceiling(uploadPermille + (encryptFraction * 1000.0));
                     base.ReportProgress((int) Math.Min(val, 1000.0), 0x3e8);
                 }
             }
@@ -136,8 +136,8 @@ namespace CalnoRen.Windows.Comm
         private void UploadBlock(byte[] buffer, int blockIndex, ref string res)
         {
             // A block gets up to 5 attempts. The last failure is rethrown to the caller.
-            int num = 5;
-            while (num > 0)
+            int attemptsLeft = 5;
+            while (attemptsLeft > 0)
             {
                 try
                 {
@@ -145,22 +145,22 @@ namespace CalnoRen.Windows.Comm
                     {
                         throw new IOException("Block overflow (max. 128 byte)");
                     }
-                    ushort num2 = this.ComputeChecksum(buffer, 0, buffer.Length);
+                    ushort checksum = this.ComputeChecksum(buffer, 0, buffer.Length);
                     // The command is the length, the data and the checksum in hex. Example: bytes
                     // 01 02 give "AT+WBIN0201020403".
-                    string cmd = "AT+WBIN" + ((byte) buffer.Length).ToString("X2") + this.ToHex(buffer, 0, buffer.Length) + num2.ToString("X4");
+                    string cmd = "AT+WBIN" + ((byte) buffer.Length).ToString("X2") + this.ToHex(buffer, 0, buffer.Length) + checksum.ToString("X4");
                     res = this.StreamDevice.SendCmd(cmd, string.Empty);
                     if (res != "+WUFWOK")
                     {
                         throw new IOException("AT+WBIN failed: " + res);
                     }
-                    num = 0;
+                    attemptsLeft = 0;
                 }
                 catch (Exception exception)
                 {
-                    Console.WriteLine(string.Format("Block {0}: attempt {1}: {2}", blockIndex, num - 1, exception.Message));
-                    num--;
-                    if (num == 0)
+                    Console.WriteLine(string.Format("Block {0}: attempt {1}: {2}", blockIndex, attemptsLeft - 1, exception.Message));
+                    attemptsLeft--;
+                    if (attemptsLeft == 0)
                     {
                         throw exception;
                     }
@@ -174,14 +174,14 @@ namespace CalnoRen.Windows.Comm
         /// </summary>
         internal ushort ComputeChecksum(byte[] data, int offset, int length)
         {
-            ushort num = 0;
-            ushort num3 = 0;
+            ushort sum = 0;
+            ushort sumOfSums = 0;
             for (int i = offset; i < (offset + length); i++)
             {
-                num = (ushort) ((num + data[i]) % 0xff);
-                num3 = (ushort) ((num3 + num) % 0xff);
+                sum = (ushort) ((sum + data[i]) % 0xff);
+                sumOfSums = (ushort) ((sumOfSums + sum) % 0xff);
             }
-            return (ushort) ((num3 << 8) | num);
+            return (ushort) ((sumOfSums << 8) | sum);
         }
 
         private long GetTotalBytes() =>
