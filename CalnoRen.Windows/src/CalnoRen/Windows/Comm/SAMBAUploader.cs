@@ -90,8 +90,8 @@ namespace CalnoRen.Windows.Comm
 
         public void UploadApplet(Firmware appf)
         {
-            int num;
-            long num2;
+            int tries;
+            long chunkAddress;
             // At least one block is needed. The first block's address is where the applet is
             // started.
             if (appf.blocks.Count < 1)
@@ -106,14 +106,14 @@ namespace CalnoRen.Windows.Comm
             // Firmware data is staged 0x1000 bytes past the applet's end. Example: a last block at
             // 0x20001000 holding 0x80 bytes gives 0x20002080.
             this.BufferAddr = lastBlock.address + lastBlock.data.Length + 0x1000L;
-            int num4 = 0;
-            num2 = this.AppletBaseAddr;
+            int blockIndex = 0;
+            chunkAddress = this.AppletBaseAddr;
             int index = 0;
             byte[] buffer = new byte[0x80];
-            while (num4 < appf.blocks.Count)
+            while (blockIndex < appf.blocks.Count)
             {
-                Firmware.Block data = appf.blocks[num4];
-                Firmware.Block block = (num4 + 1 == appf.blocks.Count) ? null : appf.blocks[num4 + 1];
+                Firmware.Block data = appf.blocks[blockIndex];
+                Firmware.Block block = (blockIndex + 1 == appf.blocks.Count) ? null : appf.blocks[blockIndex + 1];
                 int length = data.data.Length;
                 // Each block must fit in the 128-byte buffer.
                 Array.Copy(data.data, 0, buffer, index, length);
@@ -122,26 +122,26 @@ namespace CalnoRen.Windows.Comm
                 // address gap. Contiguous small blocks therefore go out as one write.
                 if ((block == null) || ((index + block.data.Length) > 0x80) || ((data.address + length) != block.address))
                 {
-                    num = 0;
+                    tries = 0;
                     // Write, then read back, for at most 10 attempts.
                     do
                     {
-                        num++;
-                        this.SAMBA_Write(num2, ref buffer);
+                        tries++;
+                        this.SAMBA_Write(chunkAddress, ref buffer);
                     }
-                    while (!this.SAMBA_Verify(num2, ref buffer) && (num < 10));
-                    if (num == 10)
+                    while (!this.SAMBA_Verify(chunkAddress, ref buffer) && (tries < 10));
+                    if (tries == 10)
                     {
                         throw new Exception("Failed to write data after 10 retries");
                     }
                     index = 0;
                     if (block != null)
                     {
-                        num2 = block.address;
+                        chunkAddress = block.address;
                     }
-                    this.ReportProgress(num4, appf.blocks.Count);
+                    this.ReportProgress(blockIndex, appf.blocks.Count);
                 }
-                num4++;
+                blockIndex++;
             }
             try
             {
@@ -200,47 +200,47 @@ namespace CalnoRen.Windows.Comm
         /// </summary>
         private void SendFirmwareBlock(Firmware f, ref int startBlockIndex)
         {
-            int num;
+            int tries;
             int index;
-            long num3;
-            long num2 = 0L;
-            num3 = f.blocks[startBlockIndex].address;
-            long num4 = num3;
+            long batchStart;
+            long batchLength = 0L;
+            batchStart = f.blocks[startBlockIndex].address;
+            long chunkAddress = batchStart;
             index = 0;
             byte[] buffer = new byte[0x80];
-            while ((startBlockIndex < f.blocks.Count) && (num2 < this.BufferSize))
+            while ((startBlockIndex < f.blocks.Count) && (batchLength < this.BufferSize))
             {
                 Firmware.Block data = f.blocks[startBlockIndex];
                 Firmware.Block block2 = (startBlockIndex + 1 == f.blocks.Count) ? null : f.blocks[startBlockIndex + 1];
                 int length = data.data.Length;
                 Array.Copy(data.data, 0, buffer, index, length);
                 index += length;
-                bool batchFull = (block2 != null) && ((((num4 + index) + block2.data.Length) - num3) > this.BufferSize);
+                bool batchFull = (block2 != null) && ((((chunkAddress + index) + block2.data.Length) - batchStart) > this.BufferSize);
                 // The last condition ends a chunk when the next block would push the batch past
                 // BufferSize.
-                if ((block2 == null) || ((index + block2.data.Length) > 0x80) || ((data.address + length) != block2.address) || ((((num4 + index) + block2.data.Length) - num3) > this.BufferSize))
+                if ((block2 == null) || ((index + block2.data.Length) > 0x80) || ((data.address + length) != block2.address) || ((((chunkAddress + index) + block2.data.Length) - batchStart) > this.BufferSize))
                 {
-                    num = 0;
+                    tries = 0;
                     long i;
                     do
                     {
-                        num++;
+                        tries++;
                         // A chunk keeps its distance from the batch start. Example: for a batch at
                         // 0x400000, a chunk at 0x400080 lands at BufferAddr + 0x80.
-                        i = (num4 + this.BufferAddr) - num3;
+                        i = (chunkAddress + this.BufferAddr) - batchStart;
                         this.SAMBA_Write(i, ref buffer);
                     }
-                    while (!this.SAMBA_Verify(i, ref buffer) && (num < 10));
-                    if (num == 10)
+                    while (!this.SAMBA_Verify(i, ref buffer) && (tries < 10));
+                    if (tries == 10)
                     {
                         throw new Exception("Failed to write data after 10 retries");
                     }
                     // The batch length counts from the batch start, with address gaps included.
-                    num2 = (num4 + index) - num3;
+                    batchLength = (chunkAddress + index) - batchStart;
                     index = 0;
                     if (block2 != null)
                     {
-                        num4 = block2.address;
+                        chunkAddress = block2.address;
                     }
                     this.ReportProgress(startBlockIndex, f.blocks.Count);
                     if (batchFull)
@@ -259,9 +259,9 @@ namespace CalnoRen.Windows.Comm
                 this.WaitFor('>', 0x3e8);
                 this.SW.Write("S{0:X},{1}#", this.ComArea + 8L, (uint) this.BufferAddr);
                 this.WaitFor('>', 0x3e8);
-                this.SW.Write("S{0:X},{1}#", this.ComArea + 12L, (uint) num2);
+                this.SW.Write("S{0:X},{1}#", this.ComArea + 12L, (uint) batchLength);
                 this.WaitFor('>', 0x3e8);
-                this.SW.Write("S{0:X},{1}#", this.ComArea + 0x10L, (uint) (num3 - this.FirmwareBaseAddr));
+                this.SW.Write("S{0:X},{1}#", this.ComArea + 0x10L, (uint) (batchStart - this.FirmwareBaseAddr));
                 this.WaitFor('>', 0x3e8);
                 this.RunApplet();
             }
@@ -277,23 +277,23 @@ namespace CalnoRen.Windows.Comm
         /// </summary>
         private byte[] SM_Crc16(byte[] data, int length)
         {
-            uint num2 = 0;
-            byte num = 0;
-            while (num < length)
+            uint crc = 0;
+            byte index = 0;
+            while (index < length)
             {
-                num2 = num2 ^ ((uint) data[num++] << 8);
-                byte num3;
-                for (num3 = 8; num3 > 0; num3 = (byte) (num3 - 1))
+                crc = crc ^ ((uint) data[index++] << 8);
+                byte bit;
+                for (bit = 8; bit > 0; bit = (byte) (bit - 1))
                 {
-                    if ((num2 & 0x8000) != 0)
+                    if ((crc & 0x8000) != 0)
                     {
-                        num2 = (num2 << 1) ^ 0x1021;
+                        crc = (crc << 1) ^ 0x1021;
                         continue;
                     }
-                    num2 = num2 << 1;
+                    crc = crc << 1;
                 }
             }
-            return new byte[] { (byte) (num2 >> 8), (byte) num2 };
+            return new byte[] { (byte) (crc >> 8), (byte) crc };
         }
 
         /// <summary>
@@ -339,17 +339,17 @@ namespace CalnoRen.Windows.Comm
         /// </summary>
         private void WaitFor(char c, int timeoutMS)
         {
-            int num;
+            int received;
             DateTime time = DateTime.Now + TimeSpan.FromMilliseconds(timeoutMS);
             do
             {
-                num = this.Stream.ReadByte();
+                received = this.Stream.ReadByte();
                 if (DateTime.Now > time)
                 {
                     throw new TimeoutException();
                 }
             }
-            while (num != c);
+            while (received != c);
         }
 
         private bool SAMBA_Verify(long address, ref byte[] expectedData)
@@ -362,45 +362,45 @@ namespace CalnoRen.Windows.Comm
                 DateTime time = DateTime.Now + TimeSpan.FromMilliseconds(10000.0);
                 if (this.SupportsCrcCommand)
                 {
-                    int num5 = 0;
+                    int bytesRead = 0;
                     this.SW.Write(string.Format("X{0:X},{1:X}#", address, buff.Length));
                     do
                     {
-                        num5 += this.Stream.Read(this.mVersionCmd, num5, 5 - num5);
+                        bytesRead += this.Stream.Read(this.mVersionCmd, bytesRead, 5 - bytesRead);
                         if (DateTime.Now > time)
                         {
                             throw new TimeoutException();
                         }
                     }
-                    while (num5 < 5);
-                    num5 = 0;
+                    while (bytesRead < 5);
+                    bytesRead = 0;
                     do
                     {
-                        num5 += this.Stream.Read(buff, num5, buff.Length - num5);
+                        bytesRead += this.Stream.Read(buff, bytesRead, buff.Length - bytesRead);
                         if (DateTime.Now > time)
                         {
                             throw new TimeoutException();
                         }
                     }
-                    while (num5 < buff.Length);
+                    while (bytesRead < buff.Length);
                     this.SW.Write("N#");
                     this.WaitFor('>', 0x3e8);
                 }
                 else
                 {
-                    int num3 = 0;
+                    int bytesRead = 0;
                     this.SW.Write(string.Format("R{0:X},{1:X}#", address, expectedData.Length));
                     // The data starts after the CR that ends the echoed command.
                     this.WaitFor('\r', 0x3e8);
                     do
                     {
-                        num3 += this.Stream.Read(buff, num3, buff.Length - num3);
-                        if ((DateTime.Now > time) && (num3 < buff.Length))
+                        bytesRead += this.Stream.Read(buff, bytesRead, buff.Length - bytesRead);
+                        if ((DateTime.Now > time) && (bytesRead < buff.Length))
                         {
                             return false;
                         }
                     }
-                    while (num3 < buff.Length);
+                    while (bytesRead < buff.Length);
                     this.WaitFor('>', 0x3e8);
                 }
                 // Compares byte for byte against what was written.
