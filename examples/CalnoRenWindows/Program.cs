@@ -1,6 +1,6 @@
-// A caller of 021 (CalnoRen.Windows) and 018 (its BLE transport). Loads the .pssession named on the command line with
+// A caller of CalnoRen.Windows and CalnoRen.Windows.Devices (its BLE transport). Loads the .pssession named on the command line with
 // LoadSaveHelperFunctions.LoadSessionFile and prints each measurement's MeasurementSet (one CurveTable a curve), then
-// connects to the simulated instrument through 021's TCPDevice and 018's BLEDevice and prints where each connection ends.
+// connects to the simulated instrument through CalnoRen.Windows' TCPDevice and CalnoRen.Windows.Devices' BLEDevice and prints where each connection ends.
 // The instrument is the one CALNOREN_SIM names ("127.0.0.1:port", as the stand-ins read it); without that setting
 // stubs/Instrument is started in this process on a free loopback port and CALNOREN_SIM is set to it.
 using System;

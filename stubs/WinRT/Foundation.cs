@@ -1,5 +1,5 @@
 // Stands in for Windows.Foundation, Windows.Storage.Streams, Windows.Security.Cryptography and
-// Windows.UI.Xaml.Media.Imaging (Windows Runtime, not available here): the members 018 calls.
+// Windows.UI.Xaml.Media.Imaging (Windows Runtime, not available here): the members CalnoRen.Windows.Devices calls.
 using System;
 using System.Text;
 
