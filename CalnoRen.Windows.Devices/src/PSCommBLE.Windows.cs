@@ -381,9 +381,7 @@ internal sealed partial class BleDeviceManager
 
             }
 
-            string data2 = str.ToString();
-
-            return data2;
+            return str.ToString();
 
         }
         catch (Exception)
