@@ -25,7 +25,7 @@ namespace CalnoRen.Windows.Comm
     {
       base.Stop();
       for (int index = 0; index < this.clients.Count; ++index)
-        ((TCPProxy.ClientSession) this.clients[index]).dcx();
+        ((TCPProxy.ClientSession) this.clients[index]).Disconnect();
     }
 
     internal sealed partial class ClientSession
@@ -40,8 +40,8 @@ namespace CalnoRen.Windows.Comm
         this.proxy = tcpproxy;
         this.socket = socket;
         this.device = device;
-        // dcx runs every 100 ms from the thread pool, alongside calls from Stop.
-        this.timer = new Timer(new TimerCallback(this.dcx), (object) null, 100, 100);
+        // PollDevice runs every 100 ms from the thread pool, alongside calls from Stop.
+        this.timer = new Timer(new TimerCallback(this.PollDevice), (object) null, 100, 100);
       }
     }
   }

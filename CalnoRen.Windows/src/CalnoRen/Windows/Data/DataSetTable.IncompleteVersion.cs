@@ -20,7 +20,7 @@ namespace CalnoRen.Windows.Data
       int num = 0;
       foreach (DataArray dataArray in (System.Collections.Generic.IEnumerable<DataArray>) this.dataSet)
       {
-        // Columns are named by array position so that ddh can find them by index.
+        // Columns are named by array position so that AddRow can find them by index.
         DataColumn column2 = new DataColumn(num.ToString());
         if (!this.Columns.Contains(column2.ColumnName))
         {
@@ -44,14 +44,14 @@ namespace CalnoRen.Windows.Data
       }
       ((System.Collections.Generic.IEnumerable<DataArray>) this.dataSet).Last<DataArray>().NewDataAdded += new DataArray.NewDataAddedEventHandler(this.OnNewDataAdded);
       for (int index = 0; index < this.dataSet.NPoints; ++index)
-        this.ddh(index);
+        this.AddRow(index);
     }
 
     private void OnNewDataAdded(object sender, ArrayDataAddedEventArgs e)
     {
       for (int index = e.StartIndex; index < e.StartIndex + e.Count; ++index)
       {
-        this.ddh(index);
+        this.AddRow(index);
       }
     }
 
