@@ -24,29 +24,29 @@ namespace CalnoRen.Analysis
         }
 
         /// <summary>Index of the peak in the data.</summary>
-        public int awy() => index;
+        public int GetIndex() => index;
 
         /// <summary>Position of the peak.</summary>
-        public double awz() => position;
+        public double GetPosition() => position;
 
-        public void axa(double newPosition) => position = newPosition;
+        public void SetPosition(double newPosition) => position = newPosition;
 
         /// <summary>Amplitude of the peak above its offset.</summary>
-        public double axc() => amplitude;
+        public double GetAmplitude() => amplitude;
 
-        public void axd(double newAmplitude) => amplitude = newAmplitude;
+        public void SetAmplitude(double newAmplitude) => amplitude = newAmplitude;
 
         /// <summary>Width of the peak.</summary>
-        public double axe() => width;
+        public double GetWidth() => width;
 
-        public void axf(double newWidth) => width = newWidth;
+        public void SetWidth(double newWidth) => width = newWidth;
 
         /// <summary>Offset under the peak; until fitted, the peak value minus the amplitude.</summary>
-        public double axg() => double.IsNaN(offset) ? value - amplitude : offset;
+        public double GetOffset() => double.IsNaN(offset) ? value - amplitude : offset;
 
-        public void axh(double newOffset) => offset = newOffset;
+        public void SetOffset(double newOffset) => offset = newOffset;
 
         /// <summary>The shape parameters: position, amplitude, width and offset.</summary>
-        public double[] axj() => new double[] { awz(), axc(), axe(), axg() };
+        public double[] GetParameters() => new double[] { GetPosition(), GetAmplitude(), GetWidth(), GetOffset() };
     }
 }

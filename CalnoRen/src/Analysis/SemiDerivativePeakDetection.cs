@@ -494,10 +494,10 @@ namespace CalnoRen.Analysis {
             if (!isReversible) {
                 fx = EvaluateSemiDerivativeShape(value, peakParameters);
             } else {
-                // At value == awz() the cosh term is 1, so the shape peaks at axg() + axc(). It
+                // At value == GetPosition() the cosh term is 1, so the shape peaks at GetOffset() + GetAmplitude(). It
                 // falls off symmetrically on both sides.
-                double dump = 1.763 * Math.Pow(2 * peakParameters.axe(), -1.0);
-                double subFit = peakParameters.axg() + peakParameters.axc() * Math.Pow(Math.Cosh(dump * (value - peakParameters.awz())), -2.0);
+                double dump = 1.763 * Math.Pow(2 * peakParameters.GetWidth(), -1.0);
+                double subFit = peakParameters.GetOffset() + peakParameters.GetAmplitude() * Math.Pow(Math.Cosh(dump * (value - peakParameters.GetPosition())), -2.0);
                 fx = subFit;
             }
             return fx;
@@ -510,11 +510,11 @@ namespace CalnoRen.Analysis {
         /// <param name="peakParam"></param>
         private double EvaluateSemiDerivativeShape(double x, PeakCandidate peakParam) {
             //https://www.wolframalpha.com/input/?i=2*C*cosh(1.763*2*pi*b*(x-a))%5E-2+%3D+B%2F2*(0.5+tanh(1.544*2*pi*b*(x-a-0.171%2F(2*pi*b))))-0.5
-            double h = peakParam.axc() / 1.047; //Height in the semiderivative space.
-            var dump = 1.42333 / (2.0 * peakParam.axe());
-            var b = peakParam.awz() + 0.171 / dump; //Position in the semiderivative space.
-            // At x == b each exponential is 1, so the bracket is 2 and the value is axg() + h.
-            double result = peakParam.axg() + 4 * h * Math.Pow(Math.Exp(1.544 * dump * (x - b)) + (Math.Exp(-dump * (x - b))), -2); //Value in the semiderivative space
+            double h = peakParam.GetAmplitude() / 1.047; //Height in the semiderivative space.
+            var dump = 1.42333 / (2.0 * peakParam.GetWidth());
+            var b = peakParam.GetPosition() + 0.171 / dump; //Position in the semiderivative space.
+            // At x == b each exponential is 1, so the bracket is 2 and the value is GetOffset() + h.
+            double result = peakParam.GetOffset() + 4 * h * Math.Pow(Math.Exp(1.544 * dump * (x - b)) + (Math.Exp(-dump * (x - b))), -2); //Value in the semiderivative space
             return result;
         }
 
@@ -527,10 +527,10 @@ namespace CalnoRen.Analysis {
             int prevB = np[0][1];
             for (int i = 1; i < np.Length; i++) {
                 if (prevB < np[i][0]) {
-                    double lb = increasing ? IC[count].awz() - 5 * IC[count].axe() : IC[count].awz() + 5 * IC[count].axe();
-                    double lt = increasing ? IC[count].awz() - 2 * IC[count].axe() : IC[count].awz() + 2 * IC[count].axe();
-                    double rt = increasing ? IC[dip].awz() + 2 * IC[dip].axe() : IC[dip].awz() - 2 * IC[dip].axe();
-                    double rb = increasing ? IC[dip].awz() + 5 * IC[dip].axe() : IC[dip].awz() - 5 * IC[dip].axe();
+                    double lb = increasing ? IC[count].GetPosition() - 5 * IC[count].GetWidth() : IC[count].GetPosition() + 5 * IC[count].GetWidth();
+                    double lt = increasing ? IC[count].GetPosition() - 2 * IC[count].GetWidth() : IC[count].GetPosition() + 2 * IC[count].GetWidth();
+                    double rt = increasing ? IC[dip].GetPosition() + 2 * IC[dip].GetWidth() : IC[dip].GetPosition() - 2 * IC[dip].GetWidth();
+                    double rb = increasing ? IC[dip].GetPosition() + 5 * IC[dip].GetWidth() : IC[dip].GetPosition() - 5 * IC[dip].GetWidth();
                     var bounds = FindPeakBoundaries(x, peakParameters, lb, lt, rt, rb);
                     dump.Add(new int[] { bounds[0], bounds[1] });
                     prevB = np[i][1];
@@ -544,10 +544,10 @@ namespace CalnoRen.Analysis {
                     }
                     dip = i;
                     //No peak to the right? Need to fit the peak and integral params to the dip value.
-                    double lb = increasing ? IC[count].awz() - 5 * IC[count].axe() : IC[count].awz() + 5 * IC[count].axe();
-                    double lt = increasing ? IC[count].awz() - 2 * IC[count].axe() : IC[count].awz() + 2 * IC[count].axe();
-                    double rt = increasing ? IC[dip].awz() + 2 * IC[dip].axe() : IC[dip].awz() - 2 * IC[dip].axe();
-                    double rb = increasing ? IC[dip].awz() + 5 * IC[dip].axe() : IC[dip].awz() - 5 * IC[dip].axe();
+                    double lb = increasing ? IC[count].GetPosition() - 5 * IC[count].GetWidth() : IC[count].GetPosition() + 5 * IC[count].GetWidth();
+                    double lt = increasing ? IC[count].GetPosition() - 2 * IC[count].GetWidth() : IC[count].GetPosition() + 2 * IC[count].GetWidth();
+                    double rt = increasing ? IC[dip].GetPosition() + 2 * IC[dip].GetWidth() : IC[dip].GetPosition() - 2 * IC[dip].GetWidth();
+                    double rb = increasing ? IC[dip].GetPosition() + 5 * IC[dip].GetWidth() : IC[dip].GetPosition() - 5 * IC[dip].GetWidth();
                     var bounds = FindPeakBoundaries(x, peakParameters, lb, lt, rt, rb);
                     dump.Add(new int[] { bounds[0], bounds[1] });
                 }
@@ -591,10 +591,10 @@ namespace CalnoRen.Analysis {
                 int[][] output = new int[1][];
                 if (peakShape == null) //the peakShape is null => no IC value fit possible
                 {
-                    double lb = increasing ? peakShapes[0].awz() - 5 * (peakShapes[0].axe()) : peakShapes[0].awz() + 5 * (peakShapes[0].axe());
-                    double lt = increasing ? peakShapes[0].awz() - 2 * (peakShapes[0].axe()) : peakShapes[0].awz() + 2 * (peakShapes[0].axe());
-                    double rt = increasing ? peakShapes[0].awz() + 2 * (peakShapes[0].axe()) : peakShapes[0].awz() - 2 * (peakShapes[0].axe());
-                    double rb = increasing ? peakShapes[0].awz() + 5 * (peakShapes[0].axe()) : peakShapes[0].awz() - 5 * (peakShapes[0].axe());
+                    double lb = increasing ? peakShapes[0].GetPosition() - 5 * (peakShapes[0].GetWidth()) : peakShapes[0].GetPosition() + 5 * (peakShapes[0].GetWidth());
+                    double lt = increasing ? peakShapes[0].GetPosition() - 2 * (peakShapes[0].GetWidth()) : peakShapes[0].GetPosition() + 2 * (peakShapes[0].GetWidth());
+                    double rt = increasing ? peakShapes[0].GetPosition() + 2 * (peakShapes[0].GetWidth()) : peakShapes[0].GetPosition() - 2 * (peakShapes[0].GetWidth());
+                    double rb = increasing ? peakShapes[0].GetPosition() + 5 * (peakShapes[0].GetWidth()) : peakShapes[0].GetPosition() - 5 * (peakShapes[0].GetWidth());
                     output[0] = FindPeakBoundaries(x, y, lb, lt, rt, rb);
                 } else { //The specific peak is being used.
                     if (!findOneNN) //it is the bottom NN
@@ -608,14 +608,14 @@ namespace CalnoRen.Analysis {
             }
             sortedPeakShapes.Add(peakShapes[0]); //Ensure the peakShapes are in order from first to last.
             for (int i = 1; i < peakShapes.Count; i++) {
-                double lb = increasing ? peakShapes[i].awz() - 5 * peakShapes[i].axe() : peakShapes[i].awz() + 5 * peakShapes[i].axe();
+                double lb = increasing ? peakShapes[i].GetPosition() - 5 * peakShapes[i].GetWidth() : peakShapes[i].GetPosition() + 5 * peakShapes[i].GetWidth();
                 int lbi = MathFunctions.GetNearestIndex(x, lb, increasing);
                 int sortedCount = sortedPeakShapes.Count;
                 for (int j = 0; j < sortedCount; j++) {
-                    double sortedScan = increasing ? sortedPeakShapes[j].awz() - 5 * sortedPeakShapes[j].axe() : sortedPeakShapes[j].awz() + 5 * sortedPeakShapes[j].axe();
+                    double sortedScan = increasing ? sortedPeakShapes[j].GetPosition() - 5 * sortedPeakShapes[j].GetWidth() : sortedPeakShapes[j].GetPosition() + 5 * sortedPeakShapes[j].GetWidth();
                     int sortedScanInd = MathFunctions.GetNearestIndex(x, sortedScan, increasing);
                     // Insertion sort by the index of each shape's left bound (position minus or
-                    // plus 5 times axe()). On equal indices the later shape goes after, so input
+                    // plus 5 times GetWidth()). On equal indices the later shape goes after, so input
                     // order is kept.
                     if (lbi < sortedScanInd) {
                         sortedPeakShapes.Insert(j, peakShapes[i]);
@@ -629,20 +629,20 @@ namespace CalnoRen.Analysis {
             }
             //We now have peakShapes in order
             if (!findOneNN) { //Logic to find the neighbor of the peakShape provided to the function. After the NN of the peakShape is found, then the NN's of the IC peaks are calculated using another function above to provide the general NN extremas (index 0).
-                double y1b = peakShape == null ? double.NaN : increasing ? peakShape.awz() - 5 * peakShape.axe() : peakShape.awz() + 5 * peakShape.axe();
-                double y1t = peakShape == null ? double.NaN : increasing ? peakShape.awz() + 5 * peakShape.axe() : peakShape.awz() - 5 * peakShape.axe();
+                double y1b = peakShape == null ? double.NaN : increasing ? peakShape.GetPosition() - 5 * peakShape.GetWidth() : peakShape.GetPosition() + 5 * peakShape.GetWidth();
+                double y1t = peakShape == null ? double.NaN : increasing ? peakShape.GetPosition() + 5 * peakShape.GetWidth() : peakShape.GetPosition() - 5 * peakShape.GetWidth();
                 int y1bInd = peakShape == null ? -1 : MathFunctions.GetNearestIndex(x, y1b, increasing);
                 int y1tInd = peakShape == null ? -1 : MathFunctions.GetNearestIndex(x, y1t, increasing);
-                double y2b = increasing ? sortedPeakShapes[0].awz() - 5 * (sortedPeakShapes[0].axe()) : sortedPeakShapes[0].awz() + 5 * (sortedPeakShapes[0].axe());
-                double y2t = increasing ? sortedPeakShapes[0].awz() + 5 * (sortedPeakShapes[0].axe()) : sortedPeakShapes[0].awz() - 5 * (sortedPeakShapes[0].axe());
+                double y2b = increasing ? sortedPeakShapes[0].GetPosition() - 5 * (sortedPeakShapes[0].GetWidth()) : sortedPeakShapes[0].GetPosition() + 5 * (sortedPeakShapes[0].GetWidth());
+                double y2t = increasing ? sortedPeakShapes[0].GetPosition() + 5 * (sortedPeakShapes[0].GetWidth()) : sortedPeakShapes[0].GetPosition() - 5 * (sortedPeakShapes[0].GetWidth());
                 int y2bInd = MathFunctions.GetNearestIndex(x, y2b, increasing);
                 int y2tInd = MathFunctions.GetNearestIndex(x, y2t, increasing);
                 PeakCandidate firstScan = sortedPeakShapes[0];
                 PeakCandidate lastScan = sortedPeakShapes[0];
                 List<int[]> NN = new List<int[]>();
                 for (int i = 1; i < sortedPeakShapes.Count; ++i) {
-                    double y3b = increasing ? sortedPeakShapes[i].awz() - 5 * (sortedPeakShapes[i].axe()) : sortedPeakShapes[i].awz() + 5 * (sortedPeakShapes[i].axe());
-                    double y3t = increasing ? sortedPeakShapes[i].awz() + 5 * (sortedPeakShapes[i].axe()) : sortedPeakShapes[i].awz() - 5 * (sortedPeakShapes[i].axe());
+                    double y3b = increasing ? sortedPeakShapes[i].GetPosition() - 5 * (sortedPeakShapes[i].GetWidth()) : sortedPeakShapes[i].GetPosition() + 5 * (sortedPeakShapes[i].GetWidth());
+                    double y3t = increasing ? sortedPeakShapes[i].GetPosition() + 5 * (sortedPeakShapes[i].GetWidth()) : sortedPeakShapes[i].GetPosition() - 5 * (sortedPeakShapes[i].GetWidth());
                     int y3bInd = MathFunctions.GetNearestIndex(x, y3b, increasing);
                     int y3tInd = MathFunctions.GetNearestIndex(x, y3t, increasing);
                     // A peak whose left bound index is past the current group's right bound starts
@@ -652,8 +652,8 @@ namespace CalnoRen.Analysis {
                         // holds and every group goes through FindPeakBoundaries.
                         if (y2bInd >= y1tInd || !(y2tInd > y1bInd)) {
                             double lb = y2b;
-                            double lt = increasing ? firstScan.awz() - 2 * (firstScan.axe()) : firstScan.awz() + 2 * (firstScan.axe());
-                            double rt = increasing ? lastScan.awz() + 2 * (lastScan.axe()) : lastScan.awz() - 2 * (lastScan.axe());
+                            double lt = increasing ? firstScan.GetPosition() - 2 * (firstScan.GetWidth()) : firstScan.GetPosition() + 2 * (firstScan.GetWidth());
+                            double rt = increasing ? lastScan.GetPosition() + 2 * (lastScan.GetWidth()) : lastScan.GetPosition() - 2 * (lastScan.GetWidth());
                             double rb = y2t;
                             NN.Add(FindPeakBoundaries(x, y, lb, lt, rt, rb));
                         } else {
@@ -684,8 +684,8 @@ namespace CalnoRen.Analysis {
                         if (i >= sortedPeakShapes.Count - 1) {
                             if (y2bInd >= y1tInd || !(y2tInd > y1bInd)) {
                                 double lb = y2b;
-                                double lt = increasing ? firstScan.awz() - 2 * (firstScan.axe()) : firstScan.awz() + 2 * (firstScan.axe());
-                                double rt = increasing ? lastScan.awz() + 2 * (lastScan.axe()) : lastScan.awz() - 2 * (lastScan.axe());
+                                double lt = increasing ? firstScan.GetPosition() - 2 * (firstScan.GetWidth()) : firstScan.GetPosition() + 2 * (firstScan.GetWidth());
+                                double rt = increasing ? lastScan.GetPosition() + 2 * (lastScan.GetWidth()) : lastScan.GetPosition() - 2 * (lastScan.GetWidth());
                                 double rb = y2t;
                                 NN.Add(FindPeakBoundaries(x, y, lb, lt, rt, rb));
                             } else {
@@ -703,10 +703,10 @@ namespace CalnoRen.Analysis {
             } else {
                 //Get the specific NN of the one peakShape.
                 int[][] output = new int[1][];
-                double lb = increasing ? peakShape.awz() - 5 * (peakShape.axe()) : peakShape.awz() + 5 * (peakShape.axe());
-                double lt = increasing ? peakShape.awz() - 2 * (peakShape.axe()) : peakShape.awz() + 2 * (peakShape.axe());
-                double rt = increasing ? peakShape.awz() + 2 * (peakShape.axe()) : peakShape.awz() - 2 * (peakShape.axe());
-                double rb = increasing ? peakShape.awz() + 5 * (peakShape.axe()) : peakShape.awz() - 5 * (peakShape.axe());
+                double lb = increasing ? peakShape.GetPosition() - 5 * (peakShape.GetWidth()) : peakShape.GetPosition() + 5 * (peakShape.GetWidth());
+                double lt = increasing ? peakShape.GetPosition() - 2 * (peakShape.GetWidth()) : peakShape.GetPosition() + 2 * (peakShape.GetWidth());
+                double rt = increasing ? peakShape.GetPosition() + 2 * (peakShape.GetWidth()) : peakShape.GetPosition() - 2 * (peakShape.GetWidth());
+                double rb = increasing ? peakShape.GetPosition() + 5 * (peakShape.GetWidth()) : peakShape.GetPosition() - 5 * (peakShape.GetWidth());
                 int lbInd = MathFunctions.GetNearestIndex(x, lb, increasing);
                 int rbInd = MathFunctions.GetNearestIndex(x, rb, increasing);
                 // Groups are computed without findOneNN, and each bound of this peak is then
@@ -742,8 +742,8 @@ namespace CalnoRen.Analysis {
             int[] dump = new int[2];
             bool increasing = x[1] > x[0];
             //Find the boundaries of the external scan
-            double exLb = increasing ? extern_.awz() - 5 * (extern_.axe()) : extern_.awz() + 5 * (extern_.axe());
-            double exRb = increasing ? extern_.awz() + 5 * (extern_.axe()) : extern_.awz() - 5 * (extern_.axe());
+            double exLb = increasing ? extern_.GetPosition() - 5 * (extern_.GetWidth()) : extern_.GetPosition() + 5 * (extern_.GetWidth());
+            double exRb = increasing ? extern_.GetPosition() + 5 * (extern_.GetWidth()) : extern_.GetPosition() - 5 * (extern_.GetWidth());
             int exLbInd = MathFunctions.GetNearestIndex(x, exLb, increasing);//Index of where the external scan begins in x.
             int exRbInd = MathFunctions.GetNearestIndex(x, exRb, increasing);//Index of where the external scan ends in x
             //Find the boundaries of the neighboor.
@@ -751,10 +751,10 @@ namespace CalnoRen.Analysis {
             int secondInd = source.Length - 1;
             // L and R come from the first source shape, S and T from the last, so two shapes give
             // one range spanning both.
-            double L = increasing ? source[firstInd].awz() - 5 * (source[firstInd].axe()) : source[firstInd].awz() + 5 * (source[firstInd].axe());
-            double R = increasing ? source[firstInd].awz() - 2 * (source[firstInd].axe()) : source[firstInd].awz() + 2 * (source[firstInd].axe());
-            double S = increasing ? source[secondInd].awz() + 2 * (source[secondInd].axe()) : source[secondInd].awz() - 2 * (source[secondInd].axe());
-            double T = increasing ? source[secondInd].awz() + 5 * (source[secondInd].axe()) : source[secondInd].awz() - 5 * (source[secondInd].axe());
+            double L = increasing ? source[firstInd].GetPosition() - 5 * (source[firstInd].GetWidth()) : source[firstInd].GetPosition() + 5 * (source[firstInd].GetWidth());
+            double R = increasing ? source[firstInd].GetPosition() - 2 * (source[firstInd].GetWidth()) : source[firstInd].GetPosition() + 2 * (source[firstInd].GetWidth());
+            double S = increasing ? source[secondInd].GetPosition() + 2 * (source[secondInd].GetWidth()) : source[secondInd].GetPosition() - 2 * (source[secondInd].GetWidth());
+            double T = increasing ? source[secondInd].GetPosition() + 5 * (source[secondInd].GetWidth()) : source[secondInd].GetPosition() - 5 * (source[secondInd].GetWidth());
             int LInd = MathFunctions.GetNearestIndex(x, L, increasing);
             int RInd = MathFunctions.GetNearestIndex(x, R, increasing);
             int SInd = MathFunctions.GetNearestIndex(x, S, increasing);
@@ -828,7 +828,7 @@ namespace CalnoRen.Analysis {
                 var peakParam = EstimatePeak(peaks[i], x, y, cancellationToken);
                 IC.Add(peakParam);
                 int baseIndex = i * 3;
-                double[] tempData_peakParameters = peakParam.axj();
+                double[] tempData_peakParameters = peakParam.GetParameters();
                 peakParameters[baseIndex] = tempData_peakParameters[0];
                 peakParameters[baseIndex + 1] = tempData_peakParameters[1];
                 peakParameters[baseIndex + 2] = tempData_peakParameters[2];
@@ -847,11 +847,11 @@ namespace CalnoRen.Analysis {
             //Now save the optimized values for the integral parameters
             for (int i = 0; i < numPeaks; i++) {
                 int baseIndex = i * 3;
-                IC[i].axa(fitResults.FinalParameters[baseIndex]);
-                IC[i].axd(fitResults.FinalParameters[baseIndex + 1]);
-                IC[i].axf(fitResults.FinalParameters[baseIndex + 2]);
+                IC[i].SetPosition(fitResults.FinalParameters[baseIndex]);
+                IC[i].SetAmplitude(fitResults.FinalParameters[baseIndex + 1]);
+                IC[i].SetWidth(fitResults.FinalParameters[baseIndex + 2]);
                 // Every peak gets the same SelectedValue from the shared model.
-                IC[i].axh(singlePs.SelectedValue);
+                IC[i].SetOffset(singlePs.SelectedValue);
             }
 
             return IC;
@@ -861,12 +861,12 @@ namespace CalnoRen.Analysis {
         private double GetWeightedOffset(List<PeakCandidate> list) {
             double wauxi, wsum, wi, a0;
             if (list.Count == 1) {
-                a0 = list[0].axj()[3];
+                a0 = list[0].GetParameters()[3];
             } else {
                 wauxi = 0;
                 wsum = 0;
                 foreach (PeakCandidate gp in list) {
-                    wi = gp.axj()[3];
+                    wi = gp.GetParameters()[3];
                     wauxi = wauxi + ((1 / Math.Abs(wi)) * wi);
                     wsum = wsum + (1 / Math.Abs(wi));
                 }
@@ -990,7 +990,7 @@ namespace CalnoRen.Analysis {
             CurveDirectionSplitter curveExtension = new CurveDirectionSplitter(curve);
             double[] x = curveExtension.ForwardXValues();
             double[] fx = curveExtension.ForwardYValues();
-            var p = FindManualPeak(x, fx, shape.awz(), shape.axe(), cancellationToken, 0, curve);
+            var p = FindManualPeak(x, fx, shape.GetPosition(), shape.GetWidth(), cancellationToken, 0, curve);
             output.AddPeak(p);
             return output;
         }
@@ -1013,7 +1013,7 @@ namespace CalnoRen.Analysis {
                         return output;
                     }
                 }
-                double[] ipv = ep.axj();
+                double[] ipv = ep.GetParameters();
                 var ps = new CoshPeakModel(); //The new peak shape
                 FitOptions fo = new FitOptions(x, fx, ps, ipv);
                 // Each candidate is fitted on its own against the smoothed semiderivative. Only
@@ -1058,28 +1058,28 @@ namespace CalnoRen.Analysis {
             //i.e. If the top and bottom measurements in the peak width are steady then it's a real peak.
             if (increasing) {
                 for (int i = 0; i < peakEstimates.Count; i++) {
-                    peakEstimates[i].axf(CalculateBaselineWidth(x, derivSmoothed, peakEstimates[i], cancellationToken));
-                    peakEstimates[i].axd(CalculateAmplitude(x, fx, peakEstimates[i], cancellationToken));
-                    // A candidate is dropped when its axc() is below the noise level and its
+                    peakEstimates[i].SetWidth(CalculateBaselineWidth(x, derivSmoothed, peakEstimates[i], cancellationToken));
+                    peakEstimates[i].SetAmplitude(CalculateAmplitude(x, fx, peakEstimates[i], cancellationToken));
+                    // A candidate is dropped when its GetAmplitude() is below the noise level and its
                     // extent test against prevPeakX holds. A dropped candidate can only move
                     // prevPeakX forward, while a kept one replaces it.
-                    if (peakEstimates[i].axc() < sdOld && peakEstimates[i].awz() - peakEstimates[i].axe() * 1.96 < prevPeakX) {
+                    if (peakEstimates[i].GetAmplitude() < sdOld && peakEstimates[i].GetPosition() - peakEstimates[i].GetWidth() * 1.96 < prevPeakX) {
                         remainingPeaks.Add(i);
-                        prevPeakX = peakEstimates[i].axe() * 1.96 + peakEstimates[i].awz() > prevPeakX ? (peakEstimates[i].axe() * 1.96 + peakEstimates[i].awz()) : prevPeakX;
+                        prevPeakX = peakEstimates[i].GetWidth() * 1.96 + peakEstimates[i].GetPosition() > prevPeakX ? (peakEstimates[i].GetWidth() * 1.96 + peakEstimates[i].GetPosition()) : prevPeakX;
                         continue;
                     }
-                    prevPeakX = peakEstimates[i].axe() * 1.96 + peakEstimates[i].awz();
+                    prevPeakX = peakEstimates[i].GetWidth() * 1.96 + peakEstimates[i].GetPosition();
                 }
             } else {
                 for (int i = 0; i < peakEstimates.Count; i++) {
-                    peakEstimates[i].axf(CalculateBaselineWidth(x, derivSmoothed, peakEstimates[i], cancellationToken));
-                    peakEstimates[i].axd(CalculateAmplitude(x, fx, peakEstimates[i], cancellationToken));
-                    if (peakEstimates[i].axc() > (-1 * sdOld) && peakEstimates[i].axe() * 1.96 + peakEstimates[i].awz() > prevPeakX) {
+                    peakEstimates[i].SetWidth(CalculateBaselineWidth(x, derivSmoothed, peakEstimates[i], cancellationToken));
+                    peakEstimates[i].SetAmplitude(CalculateAmplitude(x, fx, peakEstimates[i], cancellationToken));
+                    if (peakEstimates[i].GetAmplitude() > (-1 * sdOld) && peakEstimates[i].GetWidth() * 1.96 + peakEstimates[i].GetPosition() > prevPeakX) {
                         remainingPeaks.Add(i);
-                        prevPeakX = peakEstimates[i].axe() * 1.96 - peakEstimates[i].awz() < prevPeakX ? (peakEstimates[i].axe() * 1.96 - peakEstimates[i].awz()) : prevPeakX;
+                        prevPeakX = peakEstimates[i].GetWidth() * 1.96 - peakEstimates[i].GetPosition() < prevPeakX ? (peakEstimates[i].GetWidth() * 1.96 - peakEstimates[i].GetPosition()) : prevPeakX;
                         continue;
                     }
-                    prevPeakX = peakEstimates[i].axe() * 1.96 - peakEstimates[i].awz();
+                    prevPeakX = peakEstimates[i].GetWidth() * 1.96 - peakEstimates[i].GetPosition();
                 }
             }
             //Remove backwards, that way the index of the removed elements isn't changed.
@@ -1095,8 +1095,8 @@ namespace CalnoRen.Analysis {
             cancellationToken.ThrowIfCancellationRequested();
             double[] gradientsmoothed = MathFunctions.MovingAverage(gradient, 3);
             cancellationToken.ThrowIfCancellationRequested();
-            scan.axf(CalculateBaselineWidth(x, gradientsmoothed, scan, cancellationToken));
-            scan.axd(CalculateAmplitude(x, fyx, scan, cancellationToken));
+            scan.SetWidth(CalculateBaselineWidth(x, gradientsmoothed, scan, cancellationToken));
+            scan.SetAmplitude(CalculateAmplitude(x, fyx, scan, cancellationToken));
             return scan;
         }
 
@@ -1104,8 +1104,8 @@ namespace CalnoRen.Analysis {
             bool increasing = x[1] - x[0] > 0;
             double[] ampBounds = new double[2] { 0, 0 };
             double[] ampLimit = new double[2] {
-                increasing ? peak.awz() - 1.96 * (peak.axe()) : peak.awz() + 1.96 * (peak.axe()),
-                increasing ? peak.awz() + 1.96 * (peak.axe()) : peak.awz() - 1.96 * (peak.axe())
+                increasing ? peak.GetPosition() - 1.96 * (peak.GetWidth()) : peak.GetPosition() + 1.96 * (peak.GetWidth()),
+                increasing ? peak.GetPosition() + 1.96 * (peak.GetWidth()) : peak.GetPosition() - 1.96 * (peak.GetWidth())
             };
 
 
@@ -1114,15 +1114,15 @@ namespace CalnoRen.Analysis {
             // Takes the largest drop from the peak value on each side within the limits, and
             // returns their mean. For example, drops of 4 and 2 give 3. A side with no drop beyond
             // 0 contributes 0.
-            for (int i = indices[0]; i < peak.awy(); i++) {
-                if ((increasing && (dyx[peak.awy()] - dyx[i]) > ampBounds[0]) || (!increasing && (dyx[peak.awy()] - dyx[i]) < ampBounds[0])) {
-                    ampBounds[0] = dyx[peak.awy()] - dyx[i];
+            for (int i = indices[0]; i < peak.GetIndex(); i++) {
+                if ((increasing && (dyx[peak.GetIndex()] - dyx[i]) > ampBounds[0]) || (!increasing && (dyx[peak.GetIndex()] - dyx[i]) < ampBounds[0])) {
+                    ampBounds[0] = dyx[peak.GetIndex()] - dyx[i];
                 }
             }
             cancellationToken.ThrowIfCancellationRequested();
-            for (int i = peak.awy(); i < indices[1]; i++) {
-                if ((increasing && (dyx[peak.awy()] - dyx[i]) > ampBounds[1]) || (!increasing && (dyx[peak.awy()] - dyx[i]) < ampBounds[1])) {
-                    ampBounds[1] = dyx[peak.awy()] - dyx[i];
+            for (int i = peak.GetIndex(); i < indices[1]; i++) {
+                if ((increasing && (dyx[peak.GetIndex()] - dyx[i]) > ampBounds[1]) || (!increasing && (dyx[peak.GetIndex()] - dyx[i]) < ampBounds[1])) {
+                    ampBounds[1] = dyx[peak.GetIndex()] - dyx[i];
                 }
             }
             var width = (ampBounds[0] + ampBounds[1]) / 2;
@@ -1141,14 +1141,14 @@ namespace CalnoRen.Analysis {
             int end = x.Length - 1;
             // Walks out from the peak to the first local extremum on each side. Without one, the
             // ends of the data are used.
-            for (int j = peak.awy(); j > 1; j--) {
+            for (int j = peak.GetIndex(); j > 1; j--) {
                 if (y[j - 1] > y[j] && y[j - 1] > y[j - 2] || (y[j - 1] < y[j] && y[j - 1] < y[j - 2])) {
                     start = j - 1;
                     break;
                 }
             }
             cancellationToken.ThrowIfCancellationRequested();
-            for (int j = peak.awy(); j < x.Length - 2; j++) {
+            for (int j = peak.GetIndex(); j < x.Length - 2; j++) {
                 if (y[j + 1] > y[j] && y[j + 1] > y[j + 2] || (y[j + 1] < y[j] && y[j + 1] < y[j + 2])) {
                     end = j + 1;
                     break;
@@ -1179,7 +1179,7 @@ namespace CalnoRen.Analysis {
             }
             // The scan already yields ascending indices; sorting keeps that order for the filters
             // that follow.
-            dump.Sort((a, b) => a.awy().CompareTo(b.awy()));
+            dump.Sort((a, b) => a.GetIndex().CompareTo(b.GetIndex()));
             return dump;
         }
 
