@@ -32,7 +32,7 @@ internal sealed class AnalogInputScript : CalnoRen.CustomMethodScript
 
         // The channel is read into the auxiliary variable declared above, which the next line then
         // sends back.
-        Builder.Add(new CalnoRen.ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.MeasureDataPoint, new string[] { string.Format(StringTable.awe(-932546859), delay), Parameters.AuxiliaryVariable, CalnoRen.Devices.MethodScriptDeviceCapabilities.jnp(pckID) }, _indentation));
+        Builder.Add(new CalnoRen.ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.MeasureDataPoint, new string[] { string.Format(StringTable.awe(-932546859), delay), Parameters.AuxiliaryVariable, CalnoRen.Devices.MethodScriptDeviceCapabilities.GetPckChar(pckID) }, _indentation));
         SendPacket(new[] { Parameters.AuxiliaryVariable });
         Builder.Add(new CalnoRen.ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.EndScript, _indentation));
     }

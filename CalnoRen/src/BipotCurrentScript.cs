@@ -16,7 +16,7 @@ internal sealed class BipotCurrentScript : CustomMethodScript
         // Integer division runs first, so the timeout is three whole mains periods in
         // milliseconds: at 50 Hz, 1000 / 50 = 20, times 3 = 60.
         int timeout = (1000 / Method.PowerFreq) * 3;
-        Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { timeout.ToString(), Parameters.BipotCurrentVarialble, MethodScriptDeviceCapabilities.jnp(MethodScriptDeviceCapabilities.PckIDs.CURRENT_BIPOT) }, _indentation));
+        Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { timeout.ToString(), Parameters.BipotCurrentVarialble, MethodScriptDeviceCapabilities.GetPckChar(MethodScriptDeviceCapabilities.PckIDs.CURRENT_BIPOT) }, _indentation));
         SendPacket(new[] { Parameters.BipotCurrentVarialble });
 
 

@@ -74,7 +74,7 @@ internal sealed class PotentialMeasureScript : CustomMethodScript
 
         Builder.Add(new ScriptLine(MSCommands.DeclareVariable, Parameters.PotentialVariable, _indentation));
         int samplingTime = 5000 / Method.PowerFreq;
-        Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { string.Format(StringTable.awe(-932546859), samplingTime), Parameters.PotentialVariable, MethodScriptDeviceCapabilities.jnp(packetId) }, _indentation));
+        Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { string.Format(StringTable.awe(-932546859), samplingTime), Parameters.PotentialVariable, MethodScriptDeviceCapabilities.GetPckChar(packetId) }, _indentation));
 
         SendPacket(new string[] { Parameters.PotentialVariable });
 
@@ -99,15 +99,15 @@ internal sealed class MeasurementScript : CustomMethodScript
         DeclareVariables(variables.ToArray());
 
         if (measureCurrent & measureBipot)
-            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), variables[2], MethodScriptDeviceCapabilities.jnp(PckIDs.CURRENT_BIPOT) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), variables[2], MethodScriptDeviceCapabilities.GetPckChar(PckIDs.CURRENT_BIPOT) }, _indentation));
 
         if (measureAuxiliary)
-            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), Parameters.AuxiliaryVariable, MethodScriptDeviceCapabilities.jnp(PckIDs.AIN0) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), Parameters.AuxiliaryVariable, MethodScriptDeviceCapabilities.GetPckChar(PckIDs.AIN0) }, _indentation));
 
-        Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), variables[0], MethodScriptDeviceCapabilities.jnp(PckIDs.POTENTIAL_WE_RE) }, _indentation));
+        Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), variables[0], MethodScriptDeviceCapabilities.GetPckChar(PckIDs.POTENTIAL_WE_RE) }, _indentation));
 
         if (measureCurrent)
-            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), variables[1], MethodScriptDeviceCapabilities.jnp(PckIDs.CURRENT) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), variables[1], MethodScriptDeviceCapabilities.GetPckChar(PckIDs.CURRENT) }, _indentation));
 
         SendPacket(variables.ToArray());
 

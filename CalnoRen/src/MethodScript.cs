@@ -422,7 +422,7 @@ namespace CalnoRen
                 {
                     potMin = potMax = method.DepositionPotential;
                 }
-                script.Builder.Add(new ScriptLine(MSCommands.SetRangeMinMax, new[] { jnp(PckIDs.POTENTIAL_WE_RE), ConvertValue(potMin), ConvertValue(potMax) }, script._indentation));
+                script.Builder.Add(new ScriptLine(MSCommands.SetRangeMinMax, new[] { GetPckChar(PckIDs.POTENTIAL_WE_RE), ConvertValue(potMin), ConvertValue(potMax) }, script._indentation));
             }
 
             if (script.HasPretreatment)
@@ -833,7 +833,7 @@ namespace CalnoRen
             if (!AddTimeData)
                 return;
 
-            this.Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new[] { Parameters.TimeVariable, MethodScript.ConvertValue(0), jnp(PckIDs.TIME) }, this._indentation));
+            this.Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new[] { Parameters.TimeVariable, MethodScript.ConvertValue(0), GetPckChar(PckIDs.TIME) }, this._indentation));
         }
 
         /// <summary>
@@ -844,10 +844,10 @@ namespace CalnoRen
             if (chargeLimits.UseChargeLimitMax || chargeLimits.UseChargeLimitMin)
             {
                 //Variable containing the charge value
-                Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new[] { Parameters.ChargeVariable, MethodScript.ConvertValue(0), jnp(PckIDs.MISC_GENERIC1) }, _indentation));
+                Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new[] { Parameters.ChargeVariable, MethodScript.ConvertValue(0), GetPckChar(PckIDs.MISC_GENERIC1) }, _indentation));
                 // Both start at 0, so the first step integrates from zero current: (0 + I) / 2 *
                 // dt.
-                Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new[] { Parameters.PreviousCurrentValue, MethodScript.ConvertValue(0), jnp(PckIDs.MISC_GENERIC1) }, _indentation));
+                Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new[] { Parameters.PreviousCurrentValue, MethodScript.ConvertValue(0), GetPckChar(PckIDs.MISC_GENERIC1) }, _indentation));
             }
         }
 
@@ -998,7 +998,7 @@ namespace CalnoRen
             //always measure-bipot when recording bipot
             if (UsesBiPot)
             {
-                args.Add(string.Format("m{0},{1},{2}", curChannel, jnp(PckIDs.CURRENT_BIPOT), Parameters.BipotCurrentVarialble));
+                args.Add(string.Format("m{0},{1},{2}", curChannel, GetPckChar(PckIDs.CURRENT_BIPOT), Parameters.BipotCurrentVarialble));
                 variables.Add(Parameters.BipotCurrentVarialble);
             }
 
@@ -1009,25 +1009,25 @@ namespace CalnoRen
             //Auxiliary input
             if ((optValue & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput && Capabilities.SupportsAuxiliary)
             {
-                args.Add(string.Format("m{0},{1},{2}", curChannel, jnp(PckIDs.AIN0), Parameters.AuxiliaryVariable));
+                args.Add(string.Format("m{0},{1},{2}", curChannel, GetPckChar(PckIDs.AIN0), Parameters.AuxiliaryVariable));
                 variables.Add(Parameters.AuxiliaryVariable);
             }
             //CE potential
             if ((optValue & ExtraValueMask.CEPotential) == ExtraValueMask.CEPotential && currentMeasurementLoopStage == MeasurementLoopStages.Measurement)
             {
-                args.Add(string.Format("m{0},{1},{2}", curChannel, jnp(PckIDs.POTENTIAL_WE_CE), Parameters.CEPotentialVariable));
+                args.Add(string.Format("m{0},{1},{2}", curChannel, GetPckChar(PckIDs.POTENTIAL_WE_CE), Parameters.CEPotentialVariable));
                 variables.Add(Parameters.CEPotentialVariable);
             }
             //RE potential
             if ((optValue & ExtraValueMask.PotentialExtraRE) == ExtraValueMask.PotentialExtraRE && currentMeasurementLoopStage == MeasurementLoopStages.Measurement)
             {
-                args.Add(string.Format("m{0},{1},{2}", curChannel, jnp(PckIDs.POTENTIAL_WE_RE), Parameters.REPotentialVariable));
+                args.Add(string.Format("m{0},{1},{2}", curChannel, GetPckChar(PckIDs.POTENTIAL_WE_RE), Parameters.REPotentialVariable));
                 variables.Add(Parameters.REPotentialVariable);
             }
             //WE current
             if ((optValue & ExtraValueMask.CurrentExtraWE) == ExtraValueMask.CurrentExtraWE && currentMeasurementLoopStage == MeasurementLoopStages.Measurement)
             {
-                args.Add(string.Format("m{0},{1},{2}", curChannel, jnp(PckIDs.CURRENT), Parameters.WECurrentVariable));
+                args.Add(string.Format("m{0},{1},{2}", curChannel, GetPckChar(PckIDs.CURRENT), Parameters.WECurrentVariable));
                 variables.Add(Parameters.WECurrentVariable);
             }
 
@@ -1035,7 +1035,7 @@ namespace CalnoRen
             if ((optValue & ExtraValueMask.SE2vsXPotential) == ExtraValueMask.SE2vsXPotential && currentMeasurementLoopStage == MeasurementLoopStages.Measurement)
             {
                 string variable = this.Method.SE2vsXChannel == SE2vsXChannels.SEvsSE2? Parameters.SEvsSE2PotentialVariable : Parameters.REvsSE2PotentialVariable;
-                string channel = jnp(this.Method.SE2vsXChannel == SE2vsXChannels.SEvsSE2 ? PckIDs.POTENTIAL_SE2_RE : PckIDs.POTENTIAL_WE_SE2);
+                string channel = GetPckChar(this.Method.SE2vsXChannel == SE2vsXChannels.SEvsSE2 ? PckIDs.POTENTIAL_SE2_RE : PckIDs.POTENTIAL_WE_SE2);
                 args.Add(string.Format("m{0},{1},{2}", curChannel, channel, variable));
                 variables.Add(variable);
             }
@@ -1078,13 +1078,13 @@ namespace CalnoRen
             //Auxiliary input
             if ((optValue & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput)
             {
-                scriptLines.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { ConvertValue(stepTime, 0), Parameters.AuxiliaryVariable, jnp(PckIDs.AIN0) }, _indentation));
+                scriptLines.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { ConvertValue(stepTime, 0), Parameters.AuxiliaryVariable, GetPckChar(PckIDs.AIN0) }, _indentation));
                 args.Add(Parameters.AuxiliaryVariable);
             }
             //CE potential
             if ((optValue & ExtraValueMask.CEPotential) == ExtraValueMask.CEPotential)
             {
-                scriptLines.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { ConvertValue(stepTime, 0), Parameters.CEPotentialVariable, jnp(PckIDs.POTENTIAL_WE_CE) }, _indentation));
+                scriptLines.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { ConvertValue(stepTime, 0), Parameters.CEPotentialVariable, GetPckChar(PckIDs.POTENTIAL_WE_CE) }, _indentation));
                 args.Add(Parameters.CEPotentialVariable);
             }
             //extra bipot current
@@ -1099,13 +1099,13 @@ namespace CalnoRen
             //RE potential
             if ((optValue & ExtraValueMask.PotentialExtraRE) == ExtraValueMask.PotentialExtraRE)
             {
-                scriptLines.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { ConvertValue(stepTime, 0), Parameters.REPotentialVariable, jnp(PckIDs.POTENTIAL_WE_RE) }, _indentation));
+                scriptLines.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { ConvertValue(stepTime, 0), Parameters.REPotentialVariable, GetPckChar(PckIDs.POTENTIAL_WE_RE) }, _indentation));
                 args.Add(Parameters.REPotentialVariable);
             }
             //WE current
             if ((optValue & ExtraValueMask.CurrentExtraWE) == ExtraValueMask.CurrentExtraWE)
             {
-                scriptLines.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { ConvertValue(stepTime, 0), Parameters.WECurrentVariable, jnp(PckIDs.CURRENT) }, _indentation));
+                scriptLines.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { ConvertValue(stepTime, 0), Parameters.WECurrentVariable, GetPckChar(PckIDs.CURRENT) }, _indentation));
                 args.Add(Parameters.WECurrentVariable);
             }
             return args.ToArray();
@@ -1268,7 +1268,7 @@ namespace CalnoRen
             }
 
             //initialize the loop index to zero
-            Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new string[] { Parameters.PinVariable, "0", jnp(PckIDs.LOOPINDEX) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new string[] { Parameters.PinVariable, "0", GetPckChar(PckIDs.LOOPINDEX) }, _indentation));
 
             //loop over all enabled channels
             Builder.Add(new ScriptLine(MSCommands.BeginLoop, new string[] { Parameters.PinVariable, "<", _muxChannels.Count.ToString() }, _indentation));
@@ -1374,7 +1374,7 @@ namespace CalnoRen
                 if (!TechniqueSpecificVariables().Contains(index))
                     throw new Exception("Must declare index variable in TechniqueSpecificVariables method!");
 
-                Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new string[] { index, "0", jnp(PckIDs.LOOPINDEX) }, _indentation));
+                Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new string[] { index, "0", GetPckChar(PckIDs.LOOPINDEX) }, _indentation));
                 Builder.Add(new ScriptLine(MSCommands.BeginLoop, new string[] { index, "<", nIter }, _indentation));
                 _indentation++;
                 // The increment goes before the body only when incrementLast is false and
@@ -1873,7 +1873,7 @@ namespace CalnoRen
         {
             if (Method.OverridePotentialRange)
             {
-                Builder.Add(new ScriptLine(MSCommands.SetRangeMinMax, new[] { jnp(PckIDs.POTENTIAL_WE_RE), ConvertValue(method.OverridePotentialRangeMin), ConvertValue(method.OverridePotentialRangeMax) }, _indentation));
+                Builder.Add(new ScriptLine(MSCommands.SetRangeMinMax, new[] { GetPckChar(PckIDs.POTENTIAL_WE_RE), ConvertValue(method.OverridePotentialRangeMin), ConvertValue(method.OverridePotentialRangeMax) }, _indentation));
             }
             else
             {
@@ -1881,7 +1881,7 @@ namespace CalnoRen
                 // script.
                 method.GetExpectedPotentialRange(Capabilities, out float potMin, out float potMax, !this.ForEditor && this.IsVersusOCP);
                 //auto-fit minimum required potential range
-                Builder.Add(new ScriptLine(MSCommands.SetRangeMinMax, new[] { jnp(PckIDs.POTENTIAL_WE_RE), ConvertValue(potMin), ConvertValue(potMax) }, _indentation));
+                Builder.Add(new ScriptLine(MSCommands.SetRangeMinMax, new[] { GetPckChar(PckIDs.POTENTIAL_WE_RE), ConvertValue(potMin), ConvertValue(potMax) }, _indentation));
             }
         }
 
@@ -2028,7 +2028,7 @@ namespace CalnoRen
         /// <param name="value">value in Volt (pot) or Ampere (cur) </param>
         internal void AddChannelValueLine(PckIDs jnpPck, string variable, float value)
         {
-            Builder.Add(new ScriptLine(MSCommands.AddVariable, new string[] { ConvertValue(value), variable, jnp(jnpPck) }, this._indentation));
+            Builder.Add(new ScriptLine(MSCommands.AddVariable, new string[] { ConvertValue(value), variable, GetPckChar(jnpPck) }, this._indentation));
         }
 
         /// <summary>
@@ -2167,7 +2167,7 @@ namespace CalnoRen
         {
             // The variable becomes value plus OCP. Example: 0.2 V with a measured OCP of 0.35 V
             // gives 0.55 V.
-            Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new string[] { vsOCPVariable, ConvertValue(value), jnp(PckIDs.POTENTIAL_WE_RE) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new string[] { vsOCPVariable, ConvertValue(value), GetPckChar(PckIDs.POTENTIAL_WE_RE) }, _indentation));
             Builder.Add(new ScriptLine(MSCommands.AddVariable, new string[] { vsOCPVariable, Parameters.OCPPotentialVariable }, _indentation));
         }
         #endregion

@@ -79,7 +79,7 @@ namespace CalnoRen
                     if (useIRLimited)
                     {
                         Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.MeasureDataPoint, new string[] {
-                            MethodScript.ConvertValue(Capabilities.DZero(Method.Bandwidth)), Parameters.PotentialVariable, Devices.MethodScriptDeviceCapabilities.jnp(Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE) }, _indentation));
+                            MethodScript.ConvertValue(Capabilities.DZero(Method.Bandwidth)), Parameters.PotentialVariable, Devices.MethodScriptDeviceCapabilities.GetPckChar(Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE) }, _indentation));
 
                         Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SetCellOn, new string[] {
                             "p" + Parameters.PotentialVariable + "-i*d" }, _indentation));

@@ -168,7 +168,7 @@ namespace CalnoRen
                     // another after it, so only the loop runs with the first setting. Keep the
                     // pair around the loop together.
                     if (Capabilities.SupportsISTrim)
-                        Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.ISTrimEnable, new[] { Devices.MethodScriptDeviceCapabilities.jnp(Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE), "15" }, _indentation));
+                        Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.ISTrimEnable, new[] { Devices.MethodScriptDeviceCapabilities.GetPckChar(Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE), "15" }, _indentation));
 
                     // The repeat count is the equilibration time divided by the longer of
                     // DefaultIntervalTime and one period of MaxFrequency, rounded up, so one
@@ -177,7 +177,7 @@ namespace CalnoRen
                     SetFixedTimeLoop(EIS, EIS.MaxFrequency, (int)Math.Ceiling(EIS.EquilibrationTime / Math.Max(DefaultIntervalTime, 1 / EIS.MaxFrequency)), MethodScript.MeasurementLoopStages.Equilibration);
 
                     if (Capabilities.SupportsISTrim)
-                        Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.ISTrimEnable, new[] { Devices.MethodScriptDeviceCapabilities.jnp(Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE), "14" }, _indentation));
+                        Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.ISTrimEnable, new[] { Devices.MethodScriptDeviceCapabilities.GetPckChar(Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE), "14" }, _indentation));
 
                     EIS.ShowTDDMS = tdd;
                     // Returning here also skips the current-range block at the end of the method.
@@ -331,7 +331,7 @@ namespace CalnoRen
                 // In the editor, the plain BeginPotential is written even when the begin is versus
                 // OCP. Only a device script gets the resolved VersusOCPPotential.
                 string potStr = !ForEditor && EIS.OCPUseIndexedPar(0) ? MethodScript.ConvertValue(EIS.VersusOCPPotential) : MethodScript.ConvertValue(EIS.BeginPotential);
-                Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new[] { Parameters.ExtraVariable, potStr, Devices.MethodScriptDeviceCapabilities.jnp(Devices.MethodScriptDeviceCapabilities.PckIDs.APPLIED_POTENTIAL) }, _indentation));
+                Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new[] { Parameters.ExtraVariable, potStr, Devices.MethodScriptDeviceCapabilities.GetPckChar(Devices.MethodScriptDeviceCapabilities.PckIDs.APPLIED_POTENTIAL) }, _indentation));
             }
 
             // Shifts the OCP-based end variable by half a step, so the end comparisons in
@@ -486,7 +486,7 @@ namespace CalnoRen
         {
             // The time variable is initialised with the time package id before the loop, so each
             // measurement can report it.
-            Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new[] { TimeScanVariable, "15", Devices.MethodScriptDeviceCapabilities.jnp(Devices.MethodScriptDeviceCapabilities.PckIDs.TIME) }, _indentation));
+            Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new[] { TimeScanVariable, "15", Devices.MethodScriptDeviceCapabilities.GetPckChar(Devices.MethodScriptDeviceCapabilities.PckIDs.TIME) }, _indentation));
 
             string potStr = IsVersusOCP && EIS.OCPUseIndexedPar(0) ? ForEditor ? Parameters.VsOCPVariables[0] : MethodScript.ConvertValue(EIS.VersusOCPPotential) : MethodScript.ConvertValue(EIS.Potential);
 

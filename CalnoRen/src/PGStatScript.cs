@@ -140,7 +140,7 @@ internal sealed class PGStatScript : CustomMethodScript
         {
             // An empty timeout argument is passed here, unlike the bipot script, which gives an
             // explicit one.
-            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { "", Parameters.PotentialVariable, MethodScriptDeviceCapabilities.jnp(MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new[] { "", Parameters.PotentialVariable, MethodScriptDeviceCapabilities.GetPckChar(MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE) }, _indentation));
             Builder.Add(new ScriptLine(MSCommands.SetCellOn, new[] { "" + Parameters.PotentialVariable + "" }, _indentation));
         }
         else

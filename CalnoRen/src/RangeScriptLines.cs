@@ -14,15 +14,15 @@ internal static class RangeScriptLines
     internal static ScriptLine CreateRangeLine(CurrentRange range, MethodScriptDeviceCapabilities caps, MethodScriptDeviceCapabilities.PckIDs channel)
     {
 
-        // The channel is written as jnp of the packet id, followed by the device-specific range
+        // The channel is written as GetPckChar of the packet id, followed by the device-specific range
         // value.
-        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.jnp(channel), ConvertRangeToInput(range, caps) });
+        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.GetPckChar(channel), ConvertRangeToInput(range, caps) });
         return sl;
     }
 
     internal static ScriptLine CreateRangeLine(CurrentRange range, MethodScriptDeviceCapabilities caps, int indentation, MethodScriptDeviceCapabilities.PckIDs channel)
     {
-        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.jnp(channel), ConvertRangeToInput(range, caps) }, indentation);
+        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.GetPckChar(channel), ConvertRangeToInput(range, caps) }, indentation);
         return sl;
     }
 
@@ -33,13 +33,13 @@ internal static class RangeScriptLines
     internal static ScriptLine CreateRangeLine(string range, MethodScriptDeviceCapabilities.PckIDs channel)
     {
 
-        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.jnp(channel), range });
+        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.GetPckChar(channel), range });
         return sl;
     }
 
     internal static ScriptLine CreateRangeLine(string range, int indentation, MethodScriptDeviceCapabilities.PckIDs channel)
     {
-        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.jnp(channel), range }, indentation);
+        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.GetPckChar(channel), range }, indentation);
         return sl;
     }
 
@@ -53,13 +53,13 @@ internal static class RangeScriptLines
     /// </summary>
     private static ScriptLine CreateAutoRangingLines(CurrentRange min, CurrentRange max, MethodScriptDeviceCapabilities caps, MethodScriptDeviceCapabilities.PckIDs channel)
     {
-        var sl = new ScriptLine(MSCommands.SetAutoRanging, new[] { MethodScriptDeviceCapabilities.jnp(channel), ConvertRangeToInput(min, caps), ConvertRangeToInput(max, caps) });
+        var sl = new ScriptLine(MSCommands.SetAutoRanging, new[] { MethodScriptDeviceCapabilities.GetPckChar(channel), ConvertRangeToInput(min, caps), ConvertRangeToInput(max, caps) });
         return sl;
     }
 
     private static ScriptLine CreateAutoRangingLines(CurrentRange min, CurrentRange max, MethodScriptDeviceCapabilities caps, int indentation, MethodScriptDeviceCapabilities.PckIDs channel)
     {
-        var sl = new ScriptLine(MSCommands.SetAutoRanging, new[] { MethodScriptDeviceCapabilities.jnp(channel), ConvertRangeToInput(min, caps), ConvertRangeToInput(max, caps) }, indentation);
+        var sl = new ScriptLine(MSCommands.SetAutoRanging, new[] { MethodScriptDeviceCapabilities.GetPckChar(channel), ConvertRangeToInput(min, caps), ConvertRangeToInput(max, caps) }, indentation);
         return sl;
     }
 
@@ -146,13 +146,13 @@ internal static class RangeScriptLines
     internal static ScriptLine CreateRangeLine(PotentialRange range, MethodScriptDeviceCapabilities caps, MethodScriptDeviceCapabilities.PckIDs channel)
     {
 
-        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.jnp(channel), ConvertRangeToInput(range, caps) });
+        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.GetPckChar(channel), ConvertRangeToInput(range, caps) });
         return sl;
     }
 
     internal static ScriptLine CreateRangeLine(PotentialRange range, MethodScriptDeviceCapabilities caps, int indentation, MethodScriptDeviceCapabilities.PckIDs channel)
     {
-        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.jnp(channel), ConvertRangeToInput(range, caps) }, indentation);
+        var sl = new ScriptLine(MSCommands.SetRange, new[] { MethodScriptDeviceCapabilities.GetPckChar(channel), ConvertRangeToInput(range, caps) }, indentation);
         return sl;
     }
 
@@ -162,13 +162,13 @@ internal static class RangeScriptLines
 
     private static ScriptLine CreateAutoRangingLines(PotentialRange min, PotentialRange max, MethodScriptDeviceCapabilities caps, MethodScriptDeviceCapabilities.PckIDs channel)
     {
-        var sl = new ScriptLine(MSCommands.SetAutoRanging, new[] { MethodScriptDeviceCapabilities.jnp(channel), ConvertRangeToInput(min, caps), ConvertRangeToInput(max, caps) });
+        var sl = new ScriptLine(MSCommands.SetAutoRanging, new[] { MethodScriptDeviceCapabilities.GetPckChar(channel), ConvertRangeToInput(min, caps), ConvertRangeToInput(max, caps) });
         return sl;
     }
 
     private static ScriptLine CreateAutoRangingLines(PotentialRange min, PotentialRange max, MethodScriptDeviceCapabilities caps, int indentation, MethodScriptDeviceCapabilities.PckIDs channel)
     {
-        var sl = new ScriptLine(MSCommands.SetAutoRanging, new[] { MethodScriptDeviceCapabilities.jnp(channel), ConvertRangeToInput(min, caps), ConvertRangeToInput(max, caps) }, indentation);
+        var sl = new ScriptLine(MSCommands.SetAutoRanging, new[] { MethodScriptDeviceCapabilities.GetPckChar(channel), ConvertRangeToInput(min, caps), ConvertRangeToInput(max, caps) }, indentation);
         return sl;
     }
 

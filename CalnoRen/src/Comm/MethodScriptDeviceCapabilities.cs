@@ -159,7 +159,6 @@ namespace CalnoRen.Devices
 
         /// <summary>The two-character variable type of a package id, as used in scripts and packages.</summary>
         public static string GetPckChar(PckIDs id) => Codes[id];
-        public static string jnp(PckIDs id) => GetPckChar(id);
         public static string GetVarIDNumber(PckIDs id) => GetPckChar(id);
         public static string GetName(PckIDs id) => GetPckChar(id);
         public static string GetCodeString(PckIDs id) => GetPckChar(id);
