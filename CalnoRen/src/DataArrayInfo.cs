@@ -133,15 +133,15 @@ internal sealed class DataArrayInfo
 
         if (type == StringTable.awe(-932523658))
         {
-            parser = DataArray.JsonValueParser.Factory(new Func<JsonReader, Task<IDataValue>>(DataArray.icc));
+            parser = DataArray.JsonValueParser.Factory(new Func<JsonReader, Task<IDataValue>>(DataArray.ReadVoltageValueAsync));
         }
         else if (type == StringTable.awe(-932523748))
         {
-            parser = DataArray.JsonValueParser.Factory(new Func<JsonReader, Task<IDataValue>>(DataArray.icd));
+            parser = DataArray.JsonValueParser.Factory(new Func<JsonReader, Task<IDataValue>>(DataArray.ReadCurrentValueAsync));
         }
         else
         {
-            parser = DataArray.JsonValueParser.Factory(new Func<JsonReader, Task<IDataValue>>(DataArray.icb));
+            parser = DataArray.JsonValueParser.Factory(new Func<JsonReader, Task<IDataValue>>(DataArray.ReadGenericValueAsync));
         }
         return parser;
     }

@@ -17,9 +17,6 @@ namespace CalnoRen.Calibration
         {
         }
 
-        /// <summary>The EIS settings this calibration belongs to.</summary>
-        public EISSettings cfg => Settings;
-
         public bool AcCoupledIsEnabled { get; set; }
 
         public int PGAoffsetCorrectionAcCoupled { get; set; }

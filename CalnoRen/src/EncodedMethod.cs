@@ -178,9 +178,6 @@ namespace CalnoRen
             }
             return method;
         }
-
-        /// <summary>Short name the first commit also uses for <see cref="Capabilities"/>.</summary>
-        public DeviceCapabilities jxf => Capabilities;
     }
 
     /// <summary>Parameter block revision 0: fields named by byte position.</summary>

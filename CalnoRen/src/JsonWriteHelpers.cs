@@ -101,12 +101,5 @@ namespace CalnoRen
 
         /// <summary>Extension form of <see cref="WritePropertyAsync"/>.</summary>
         public static Task WriteToObjectAsync<T>(this JsonWriter jw, string name, T value, CancellationToken cancellationToken) => WritePropertyAsync(jw, name, value, cancellationToken);
-
-        // Short names the first commit also calls for the same helpers.
-        public static Task ayh(JsonWriter jw, string name, Func<JsonWriter, CancellationToken, Task> writeContent, CancellationToken cancellationToken) => WriteObjectAsync(jw, name, writeContent, cancellationToken);
-        public static Task ayj(JsonWriter jw, string name, Func<JsonWriter, CancellationToken, Task> writeItems, CancellationToken cancellationToken) => WriteArrayAsync(jw, name, writeItems, cancellationToken);
-        public static Task ayk<T>(JsonWriter jw, string name, IEnumerable<T> values, CancellationToken cancellationToken) => WriteValuesAsync(jw, name, values, cancellationToken);
-        public static Task ayl(JsonWriter jw, string name, JsonBag[] bags, CancellationToken cancellationToken) => WritePropertyAsync(jw, name, bags, cancellationToken);
-        public static Task aym<T>(JsonWriter jw, string name, T value, CancellationToken cancellationToken) => WritePropertyAsync(jw, name, value, cancellationToken);
     }
 }

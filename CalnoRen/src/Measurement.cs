@@ -697,7 +697,7 @@ namespace CalnoRen
             // already read.
             await this.WriteHeaderAsync(jw, cancellationToken).ConfigureAwait(false);
             
-            await JsonWriteHelpers.ayh(jw, JsonKey.DataSet.ToString(),
+            await JsonWriteHelpers.WriteObjectAsync(jw, JsonKey.DataSet.ToString(),
                 async (jw_, ct) =>
                     await this.DataSet.ToJsonWriterAsync(jw_, ct).ConfigureAwait(false), cancellationToken).ConfigureAwait(false);
             
@@ -706,13 +706,13 @@ namespace CalnoRen
             using (var methodWriter = new StringWriter())
             {
                 await MethodFile2.SerializeAsync(this.Method, methodWriter, cancellationToken).ConfigureAwait(false);
-                await JsonWriteHelpers.aym(jw, JsonKey.Method.ToString(), methodWriter.ToString(), cancellationToken).ConfigureAwait(false);
+                await JsonWriteHelpers.WritePropertyAsync(jw, JsonKey.Method.ToString(), methodWriter.ToString(), cancellationToken).ConfigureAwait(false);
             }
 
             // Only curves with SaveToSession are written. The filtered list is taken before any
             // await, so the written set is fixed.
             var curves = this._privCurves.Where(a => a.SaveToSession).ToList();
-            await JsonWriteHelpers.ayj(jw, JsonKey.Curves.ToString(), async (jw_, ct) =>
+            await JsonWriteHelpers.WriteArrayAsync(jw, JsonKey.Curves.ToString(), async (jw_, ct) =>
             {
                 for (var i = 0; i < curves.Count; i++)
                 {
@@ -721,7 +721,7 @@ namespace CalnoRen
                     cancellationToken.ThrowIfCancellationRequested();
                     var curve = curves[i];
                     // Array elements are written with an empty property name.
-                    await JsonWriteHelpers.ayh(jw_, string.Empty,
+                    await JsonWriteHelpers.WriteObjectAsync(jw_, string.Empty,
                         async (jw__, ct2) =>
                             await curve.ToJsonWriterAsync(jw__, ct2).ConfigureAwait(false),
                         ct).ConfigureAwait(false);
@@ -729,13 +729,13 @@ namespace CalnoRen
             }, cancellationToken).ConfigureAwait(false);
 
             var eises = this.eisDataList.Where(a => a.SaveToSession).ToList();
-            await JsonWriteHelpers.ayj(jw, JsonKey.EISDataList.ToString(), async (jw_, ct) =>
+            await JsonWriteHelpers.WriteArrayAsync(jw, JsonKey.EISDataList.ToString(), async (jw_, ct) =>
             {
                 for (var i = 0; i < eises.Count; i++)
                 {
                     cancellationToken.ThrowIfCancellationRequested();
                     var eisData = eises[i];
-                    await JsonWriteHelpers.ayh(jw_, string.Empty,
+                    await JsonWriteHelpers.WriteObjectAsync(jw_, string.Empty,
                         async (jw__, ct2) =>
                             await eisData.ToJsonWriterAsync(jw__, ct2).ConfigureAwait(false),
                         ct).ConfigureAwait(false);
@@ -746,18 +746,18 @@ namespace CalnoRen
 
         private async Task WriteHeaderAsync(JsonWriter jw, CancellationToken cancellationToken)
         {
-            await JsonWriteHelpers.aym(jw, JsonKey.Title.ToString(), this.Title, cancellationToken).ConfigureAwait(false);
-            await JsonWriteHelpers.aym(jw, JsonKey.TimeStamp.ToString(), this.TimeStamp.Ticks, cancellationToken).ConfigureAwait(false);
-            await JsonWriteHelpers.aym(jw, JsonKey.UTCTimeStamp.ToString(), this.TimeStamp.ToUniversalTime().Ticks, cancellationToken).ConfigureAwait(false);
-            await JsonWriteHelpers.aym(jw, JsonKey.DeviceUsed.ToString(), (int)this.DeviceUsed, cancellationToken).ConfigureAwait(false);
-            await JsonWriteHelpers.aym(jw, JsonKey.DeviceSerial.ToString(), this.deviceSerial, cancellationToken).ConfigureAwait(false);
-            await JsonWriteHelpers.aym(jw, JsonKey.DeviceFW.ToString(), this.deviceFirmware, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, JsonKey.Title.ToString(), this.Title, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, JsonKey.TimeStamp.ToString(), this.TimeStamp.Ticks, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, JsonKey.UTCTimeStamp.ToString(), this.TimeStamp.ToUniversalTime().Ticks, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, JsonKey.DeviceUsed.ToString(), (int)this.DeviceUsed, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, JsonKey.DeviceSerial.ToString(), this.deviceSerial, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, JsonKey.DeviceFW.ToString(), this.deviceFirmware, cancellationToken).ConfigureAwait(false);
             // Channel is written only when set, that is above -1; readers default a missing key to
             // -1.
             if (this.Channel > -1)
-                await JsonWriteHelpers.aym(jw, JsonKey.Channel.ToString(), this.Channel, cancellationToken).ConfigureAwait(false);
+                await JsonWriteHelpers.WritePropertyAsync(jw, JsonKey.Channel.ToString(), this.Channel, cancellationToken).ConfigureAwait(false);
             // Records the runtime type name, so a subclass instance is written under its own type.
-            await JsonWriteHelpers.aym(jw, JsonKey.Type.ToString(), this.GetType().ToString(), cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, JsonKey.Type.ToString(), this.GetType().ToString(), cancellationToken).ConfigureAwait(false);
         }
 
         /// <summary>

@@ -1364,11 +1364,11 @@ namespace CalnoRen.Comm
                 hexMethod.SetCurrentRange("Quickset Starting Current Range", overrideStartRange ?? Method.Ranging.StartCurrentRange);
 
                 // Potential ranges are written only when the device supports more than one.
-                if (hexMethod.jxf.SupportedPotentialRanges.Count > 1)
+                if (hexMethod.Capabilities.SupportedPotentialRanges.Count > 1)
                 {
-                    hexMethod.SetInt8("Quickset Start Potential Range", (byte)hexMethod.jxf.PotentialRangeToGainSetting(Method.RangingPotential.StartPotentialRange.PR));
-                    hexMethod.SetInt8("Quickset Minimum Potential Range", (byte)hexMethod.jxf.PotentialRangeToGainSetting(Method.RangingPotential.MinimumPotentialRange.PR));
-                    hexMethod.SetInt8("Quickset Maximum Potential Range", (byte)hexMethod.jxf.PotentialRangeToGainSetting(Method.RangingPotential.MaximumPotentialRange.PR));
+                    hexMethod.SetInt8("Quickset Start Potential Range", (byte)hexMethod.Capabilities.PotentialRangeToGainSetting(Method.RangingPotential.StartPotentialRange.PR));
+                    hexMethod.SetInt8("Quickset Minimum Potential Range", (byte)hexMethod.Capabilities.PotentialRangeToGainSetting(Method.RangingPotential.MinimumPotentialRange.PR));
+                    hexMethod.SetInt8("Quickset Maximum Potential Range", (byte)hexMethod.Capabilities.PotentialRangeToGainSetting(Method.RangingPotential.MaximumPotentialRange.PR));
                 }
 
                 if (Conn.Capabilities.SupportsDisplayMethodName)
@@ -1413,11 +1413,11 @@ namespace CalnoRen.Comm
                 hexMethod.SetCurrentRange("Quickset Maximum Current Range", Method.Ranging.MaximumCurrentRange);
                 hexMethod.SetCurrentRange("Quickset Starting Current Range", overrideStartRange ?? Method.Ranging.StartCurrentRange);
 
-                if (hexMethod.jxf.SupportedPotentialRanges.Count > 1)
+                if (hexMethod.Capabilities.SupportedPotentialRanges.Count > 1)
                 {
-                    hexMethod.SetInt8("Quickset Start Potential Range", (byte)hexMethod.jxf.PotentialRangeToGainSetting(Method.RangingPotential.StartPotentialRange.PR));
-                    hexMethod.SetInt8("Quickset Minimum Potential Range", (byte)hexMethod.jxf.PotentialRangeToGainSetting(Method.RangingPotential.MinimumPotentialRange.PR));
-                    hexMethod.SetInt8("Quickset Maximum Potential Range", (byte)hexMethod.jxf.PotentialRangeToGainSetting(Method.RangingPotential.MaximumPotentialRange.PR));
+                    hexMethod.SetInt8("Quickset Start Potential Range", (byte)hexMethod.Capabilities.PotentialRangeToGainSetting(Method.RangingPotential.StartPotentialRange.PR));
+                    hexMethod.SetInt8("Quickset Minimum Potential Range", (byte)hexMethod.Capabilities.PotentialRangeToGainSetting(Method.RangingPotential.MinimumPotentialRange.PR));
+                    hexMethod.SetInt8("Quickset Maximum Potential Range", (byte)hexMethod.Capabilities.PotentialRangeToGainSetting(Method.RangingPotential.MaximumPotentialRange.PR));
                 }
 
                 if (Conn.Capabilities.SupportsDisplayMethodName)

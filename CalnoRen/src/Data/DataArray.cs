@@ -394,9 +394,6 @@ namespace CalnoRen.Data
         internal static Task<IDataValue> ReadGenericValueAsync(JsonReader reader) => GenericValue.GenericValueFromJson(reader);
         internal static Task<IDataValue> ReadVoltageValueAsync(JsonReader reader) => VoltageReading.ParseAsync(reader);
         internal static Task<IDataValue> ReadCurrentValueAsync(JsonReader reader) => CurrentReading.FromJsonReaderAsync(reader);
-        internal static Task<IDataValue> icb(JsonReader reader) => ReadGenericValueAsync(reader);
-        internal static Task<IDataValue> icc(JsonReader reader) => ReadVoltageValueAsync(reader);
-        internal static Task<IDataValue> icd(JsonReader reader) => ReadCurrentValueAsync(reader);
 
         internal static DataArray EnsureUnit(DataArray arr)
         {

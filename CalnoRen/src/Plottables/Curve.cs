@@ -1469,24 +1469,24 @@ public class Curve : Plottable
         // The original array is written instead of a function view, so the file holds raw data and
         // no axis function.
         DataArray xArray = XAxisDataArray is DataArrayFunc xFnc && xFnc.OrgDataArray is not null && !ReferenceEquals(XAxisDataArray, xFnc.OrgDataArray) ? xFnc.OrgDataArray : XAxisDataArray;
-        await JsonWriteHelpers.ayh(jw, CurveDataField.XAxisDataArray.ToString(), (w, t) => xArray.ToJsonWriterAsync(w, t), cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WriteObjectAsync(jw, CurveDataField.XAxisDataArray.ToString(), (w, t) => xArray.ToJsonWriterAsync(w, t), cancellationToken).ConfigureAwait(false);
 
         cancellationToken.ThrowIfCancellationRequested();
         DataArray yArray = YAxisDataArray is DataArrayFunc yFnc && yFnc.OrgDataArray is not null && !ReferenceEquals(YAxisDataArray, yFnc.OrgDataArray) ? yFnc.OrgDataArray : YAxisDataArray;
-        await JsonWriteHelpers.ayh(jw, CurveDataField.YAxisDataArray.ToString(), (w, t) => yArray.ToJsonWriterAsync(w, t), cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WriteObjectAsync(jw, CurveDataField.YAxisDataArray.ToString(), (w, t) => yArray.ToJsonWriterAsync(w, t), cancellationToken).ConfigureAwait(false);
 
         if (Peaks != null)
         {
             cancellationToken.ThrowIfCancellationRequested();
             JsonBag[] peakBags = await Peaks.ToJsonBagAsync(cancellationToken).ConfigureAwait(false);
-            await JsonWriteHelpers.ayl(jw, CurveDataField.PeakList.ToString(), peakBags, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.PeakList.ToString(), peakBags, cancellationToken).ConfigureAwait(false);
         }
 
         if (Levels != null)
         {
             cancellationToken.ThrowIfCancellationRequested();
             JsonBag[] levelBags = await Levels.ToJsonBagAsync(cancellationToken).ConfigureAwait(false);
-            await JsonWriteHelpers.ayl(jw, CurveDataField.LevelsList.ToString(), levelBags, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.LevelsList.ToString(), levelBags, cancellationToken).ConfigureAwait(false);
         }
     }
 
@@ -1525,12 +1525,12 @@ public class Curve : Plottable
 
     private async Task WriteHeaderAsync(JsonWriter jw, CancellationToken cancellationToken)
     {
-        await JsonWriteHelpers.aym(jw, CurveDataField.Type.ToString(), GetType().ToString(), cancellationToken).ConfigureAwait(false);
-        await JsonWriteHelpers.aym(jw, CurveDataField.XAxis.ToString(), (int)XAxis, cancellationToken).ConfigureAwait(false);
-        await JsonWriteHelpers.aym(jw, CurveDataField.YAxis.ToString(), (int)YAxis, cancellationToken).ConfigureAwait(false);
-        await JsonWriteHelpers.aym(jw, CurveDataField.MeasType.ToString(), (int)MeasType, cancellationToken).ConfigureAwait(false);
-        await JsonWriteHelpers.ayk(jw, CurveDataField.CorrosionButlerVolmer.ToString(), CorrosionButlerVolmer, cancellationToken).ConfigureAwait(false);
-        await JsonWriteHelpers.ayk(jw, CurveDataField.CorrosionTafel.ToString(), CorrosionTafel, cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.Type.ToString(), GetType().ToString(), cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.XAxis.ToString(), (int)XAxis, cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.YAxis.ToString(), (int)YAxis, cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.MeasType.ToString(), (int)MeasType, cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WriteValuesAsync(jw, CurveDataField.CorrosionButlerVolmer.ToString(), CorrosionButlerVolmer, cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WriteValuesAsync(jw, CurveDataField.CorrosionTafel.ToString(), CorrosionTafel, cancellationToken).ConfigureAwait(false);
     }
 
 

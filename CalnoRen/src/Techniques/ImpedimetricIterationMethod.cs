@@ -68,10 +68,10 @@ namespace CalnoRen.Techniques
 
         public void ToHexPS3(EncodedMethodV1 m)
         {
-            // This requires a PS3 calibration whose cfg is EISSettingsPS3. Either as-cast
+            // This requires a PS3 calibration whose Settings is EISSettingsPS3. Either as-cast
             // otherwise yields null, and the first member access then throws.
             EISCalibrationPS3 eISCalibration = m.Capabilities.EISCalibration as CalnoRen.Calibration.EISCalibrationPS3;
-            EISSettingsPS3 cfg = eISCalibration.cfg as EISSettingsPS3;
+            EISSettingsPS3 cfg = eISCalibration.Settings as EISSettingsPS3;
             if (!IsOverridden(EnumOverrides.tIntac))
             {
                 // One excitation period is split into nPointsac samples. For example, 100 Hz with
