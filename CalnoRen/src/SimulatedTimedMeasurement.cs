@@ -11,14 +11,14 @@ internal sealed class SimulatedTimedMeasurement : CalnoRen.Devices.Simulated.Sim
 
     public SimulatedTimedMeasurement(string command, System.IO.TextWriter writer) : base(command, writer)
     {
-        sampleValue = CalnoRen.Devices.Simulated.SimMeasurement.jwp(command, StringTable.awe(-932531022));
-        jwi = CalnoRen.Devices.Simulated.SimMeasurement.jwp(command, StringTable.awe(-932531025));
+        sampleValue = CalnoRen.Devices.Simulated.SimMeasurement.GetParameterValue(command, StringTable.awe(-932531022));
+        _sampleCount = CalnoRen.Devices.Simulated.SimMeasurement.GetParameterValue(command, StringTable.awe(-932531025));
     }
 
     internal override void ConfigureAndStart()
     {
         int chronotype;
-        long timeconstant = CalnoRen.Devices.Simulated.SimMeasurement.jwp(jwf, StringTable.awe(-932533415));
+        long timeconstant = CalnoRen.Devices.Simulated.SimMeasurement.GetParameterValue(_command, StringTable.awe(-932533415));
         // The 32-bit value packs four bytes: unit in bits 24-31, high in 16-23, mid in 8-15 and
         // the count in 0-7.
         int unit = (int)(timeconstant & 4278190080L) >> 24;
@@ -50,8 +50,8 @@ internal sealed class SimulatedTimedMeasurement : CalnoRen.Devices.Simulated.Sim
             intervalMs = (int)(1000d * chronotype / 128d);
         }
 
-        jwh = new CalnoRen.PSThread(new CalnoRen.PSRun(Run));
-        jwh.Start();
+        _thread = new CalnoRen.PSThread(new CalnoRen.PSRun(Run));
+        _thread.Start();
     }
 
     private void WriteSamples(int current, int timelen, int samples, System.IO.TextWriter writer)
@@ -79,11 +79,11 @@ internal sealed class SimulatedTimedMeasurement : CalnoRen.Devices.Simulated.Sim
         }
 
         // Runs only after the last sample.
-        jwn();
+        RaiseFinished();
     }
 
     private void Run()
     {
-        WriteSamples(sampleValue, intervalMs, jwi, jwg);
+        WriteSamples(sampleValue, intervalMs, _sampleCount, _writer);
     }
 }

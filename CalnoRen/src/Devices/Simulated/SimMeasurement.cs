@@ -13,20 +13,20 @@ namespace CalnoRen.Devices.Simulated
         public event MeasurementFinishedEventHandler OnFinish;
 
         /// <summary>The method string the measurement was made from.</summary>
-        protected string jwf;
+        protected string _command;
         /// <summary>Writer to the host.</summary>
-        protected TextWriter jwg;
+        protected TextWriter _writer;
         /// <summary>Thread that writes the samples.</summary>
-        protected PSThread jwh;
+        protected PSThread _thread;
         /// <summary>Number of samples to write.</summary>
-        protected int jwi;
+        protected int _sampleCount;
 
         protected volatile bool _aborted;
 
         protected SimMeasurement(string command, TextWriter writer)
         {
-            jwf = command ?? string.Empty;
-            jwg = writer;
+            _command = command ?? string.Empty;
+            _writer = writer;
         }
 
         /// <summary>Reads the parameter values and starts writing samples.</summary>
@@ -44,7 +44,7 @@ namespace CalnoRen.Devices.Simulated
         /// The value of a parameter in a method string ("key=value" entries separated by ';' or
         /// new lines, decimal or 0x-hex); 0 when the key is absent or its value is no number.
         /// </summary>
-        public static int jwp(string command, string key)
+        public static int GetParameterValue(string command, string key)
         {
             if (string.IsNullOrEmpty(command) || string.IsNullOrEmpty(key))
                 return 0;
@@ -67,7 +67,7 @@ namespace CalnoRen.Devices.Simulated
         }
 
         /// <summary>Called by the sample writer when it is done.</summary>
-        protected void jwn()
+        protected void RaiseFinished()
         {
             OnFinish?.Invoke();
         }
