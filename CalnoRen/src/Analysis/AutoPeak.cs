@@ -19,8 +19,8 @@ namespace CalnoRen.Analysis
         private readonly double width;
         private readonly double offset;
         private string notes;
-        private readonly double mdn;
-        private readonly double mdp;
+        private readonly double maxDerivativeNeg;
+        private readonly double maxDerivativePos;
         /// <summary>
         /// X and Y properties read this curve on every call, but area, width, offset and the
         /// derivative extremes are fixed at construction. If the curve data changes later, the two
@@ -97,7 +97,7 @@ namespace CalnoRen.Analysis
             //calculate the width
             width = Math.Abs(curve.GetXValue(hl) - curve.GetXValue(hr));
 
-            PeakExtrema.FindPeakExtrema(curve, this, out mdp, out mdn);
+            PeakExtrema.FindPeakExtrema(curve, this, out maxDerivativePos, out maxDerivativeNeg);
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace CalnoRen.Analysis
             offset = 0;
 
             // NaN marks values that were not computed. MaximumOfDerivativeSum is then NaN too.
-            area = width = mdn = mdp = double.NaN;
+            area = width = maxDerivativeNeg = maxDerivativePos = double.NaN;
 
             Notes = notes;
         }
@@ -261,7 +261,7 @@ namespace CalnoRen.Analysis
         public double MaximumOfDerivativeSum
         {
             // Magnitudes are added, so the result does not depend on the derivative signs.
-            get { return Math.Abs(mdp) + Math.Abs(mdn); }
+            get { return Math.Abs(maxDerivativePos) + Math.Abs(maxDerivativeNeg); }
         }
 
         /// <summary>
@@ -269,7 +269,7 @@ namespace CalnoRen.Analysis
         /// </summary>
         public double MaximumOfDerivativePos
         {
-            get { return mdp; }
+            get { return maxDerivativePos; }
         }
 
         /// <summary>
@@ -277,7 +277,7 @@ namespace CalnoRen.Analysis
         /// </summary>
         public double MaximumOfDerivativeNeg
         {
-            get { return mdn; }
+            get { return maxDerivativeNeg; }
         }
 
         /// <summary>

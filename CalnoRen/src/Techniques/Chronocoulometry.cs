@@ -32,28 +32,28 @@ namespace CalnoRen.Techniques
         /// Backing field for EFirstStep.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private float mfd;
+        private float eFirstStep;
 
 
         /// <summary>
         /// Backing field for ESecondStep.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private float mfe;
+        private float eSecondStep;
 
 
         /// <summary>
         /// Backing field for TFirstStep.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private float mff;
+        private float tFirstStep;
 
 
         /// <summary>
         /// Backing field for TSecondStep.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private float mfg;
+        private float tSecondStep;
 
         /// <summary>
         /// Initializes a new instance of the <see cref="Chronocoulometry"/> class.
@@ -80,12 +80,12 @@ namespace CalnoRen.Techniques
 
             get
             {
-                return mfd;
+                return eFirstStep;
             }
 
             set
             {
-                SetField(ref mfd, value, () => EFirstStep);
+                SetField(ref eFirstStep, value, () => EFirstStep);
                 // Requires Levels to hold at least one entry.
                 Levels[0].Level = value;
             }
@@ -100,13 +100,13 @@ namespace CalnoRen.Techniques
 
             get
             {
-                return mfe;
+                return eSecondStep;
             }
 
             set
             {
-                SetField(ref mfe, value, () => ESecondStep);
-                // With a single step, only mfe keeps the value. UpdateLevels copies it into
+                SetField(ref eSecondStep, value, () => ESecondStep);
+                // With a single step, only eSecondStep keeps the value. UpdateLevels copies it into
                 // Levels[1] once TSecondStep becomes nonzero.
                 if (nSteps > 1)
                 {
@@ -124,12 +124,12 @@ namespace CalnoRen.Techniques
 
             get
             {
-                return mff;
+                return tFirstStep;
             }
 
             set
             {
-                SetField(ref mff, value, () => TFirstStep);
+                SetField(ref tFirstStep, value, () => TFirstStep);
                 Levels[0].Duration = value;
             }
         }
@@ -143,14 +143,14 @@ namespace CalnoRen.Techniques
 
             get
             {
-                return mfg;
+                return tSecondStep;
             }
 
             set
             {
-                SetField(ref mfg, value, () => TSecondStep);
+                SetField(ref tSecondStep, value, () => TSecondStep);
                 // This runs before the write below. A zero duration drops nSteps to 1, so
-                // Levels[1] is left alone. Otherwise it has already copied mfg and mfe into
+                // Levels[1] is left alone. Otherwise it has already copied tSecondStep and eSecondStep into
                 // Levels[1].
                 UpdateLevels();
                 if (nSteps > 1)
@@ -272,8 +272,8 @@ namespace CalnoRen.Techniques
             else
             {
                 nSteps = 2;
-                Levels[1].Duration = mfg;
-                Levels[1].Level = mfe;
+                Levels[1].Duration = tSecondStep;
+                Levels[1].Level = eSecondStep;
             }
         }
 

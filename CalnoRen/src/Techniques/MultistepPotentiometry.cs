@@ -24,9 +24,9 @@ namespace CalnoRen.Techniques
         /// </summary>
         public const int TechniqueNumber = 13;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private float nop;
+        private float gEquilibrationTime;
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private float nos;
+        private float current;
         public const string Name = "MultiStep Potentiometry";
         public const string ShortName = "MP";
         public const string MethodID = "mp";
@@ -55,8 +55,8 @@ namespace CalnoRen.Techniques
         {
             // The equilibration time is kept here and not in EquilibrationTime, which this class
             // pins to zero.
-            get => this.nop;
-            set => this.SetField<float>(ref this.nop, value, (System.Linq.Expressions.Expression<Func<float>>)(() => this.GEquilibrationTime));
+            get => this.gEquilibrationTime;
+            set => this.SetField<float>(ref this.gEquilibrationTime, value, (System.Linq.Expressions.Expression<Func<float>>)(() => this.GEquilibrationTime));
         }
 
         /// <summary>
@@ -165,18 +165,18 @@ namespace CalnoRen.Techniques
         /// </summary>
         public CurrentRange AppliedCurrentRange
         {
-            get => this.noq;
+            get => this.appliedCurrentRange;
             set
             {
                 // Record the requested range before storing it. Assigning null leaves the recorded
                 // original unchanged.
                 this.OriginalAppliedCurrentRange = value != (CurrentRange)null ? new Nullable<CurrentRanges>(CurrentRange.GetCRfromCRByte(value.CRbyte)) : this.OriginalAppliedCurrentRange;
-                this.SetField<CurrentRange>(ref this.noq, value, (System.Linq.Expressions.Expression<Func<CurrentRange>>)(() => this.AppliedCurrentRange));
+                this.SetField<CurrentRange>(ref this.appliedCurrentRange, value, (System.Linq.Expressions.Expression<Func<CurrentRange>>)(() => this.AppliedCurrentRange));
             }
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private CurrentRange noq = new CurrentRange(CurrentRanges.cr1uA);
+        private CurrentRange appliedCurrentRange = new CurrentRange(CurrentRanges.cr1uA);
 
         /// <summary>
         /// Stores the range without change notification and without updating
@@ -184,19 +184,19 @@ namespace CalnoRen.Techniques
         /// </summary>
         public void SetAppliedCurrentRangeSilent(CurrentRange range)
         {
-            this.noq = range;
+            this.appliedCurrentRange = range;
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Nullable<CurrentRanges> nor = new Nullable<CurrentRanges>();
+        private Nullable<CurrentRanges> originalAppliedCurrentRange = new Nullable<CurrentRanges>();
 
         /// <summary>
         /// Possible buggy current range stored when change an applied current range with SetCompatibleAppliedRange for LIMP and MP techniques
         /// </summary>
         public Nullable<CurrentRanges> OriginalAppliedCurrentRange
         {
-            get => this.nor;
-            set => this.nor = value;
+            get => this.originalAppliedCurrentRange;
+            set => this.originalAppliedCurrentRange = value;
         }
 
         /// <inheritdoc />
@@ -204,7 +204,7 @@ namespace CalnoRen.Techniques
         {
             // Chooses a range from the stored level currents. OriginalAppliedCurrentRange
             // is left untouched so the requested range can still be restored.
-            this.noq = PotentiometricExtensions.DetermineOptimalAppliedCurrentRange((IPotentiometric)this, this.Levels.GetLevelFloatValues("Level"), capabilities);
+            this.appliedCurrentRange = PotentiometricExtensions.DetermineOptimalAppliedCurrentRange((IPotentiometric)this, this.Levels.GetLevelFloatValues("Level"), capabilities);
         }
 
         /// <inheritdoc />
@@ -225,9 +225,9 @@ namespace CalnoRen.Techniques
         /// </summary>
         public float Current
         {
-            get => this.nos;
+            get => this.current;
             // Plain field with no change notification.
-            set => this.nos = value;
+            set => this.current = value;
         }
 
         [SuppressMessage("Style", "IDE1006:Naming Styles", Justification = "<Pending>")]
