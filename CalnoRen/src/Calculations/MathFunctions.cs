@@ -610,22 +610,22 @@ namespace CalnoRen.Calculations
         /// Sav-Gol coefficients for smooth level 2
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        static double[] cdt = new[] { -3, 12, 17, 12, -3 }.Select(t => t / 35.0).ToArray();
+        static double[] savGolLevel2 = new[] { -3, 12, 17, 12, -3 }.Select(t => t / 35.0).ToArray();
         /// <summary>
         /// Sav-Gol coefficients for smooth level 4
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        static double[] cdu = new[] { -21, 14, 39, 54, 59, 54, 39, 14, -21 }.Select(t => t / 231.0).ToArray();
+        static double[] savGolLevel4 = new[] { -21, 14, 39, 54, 59, 54, 39, 14, -21 }.Select(t => t / 231.0).ToArray();
         /// <summary>
         /// Sav-Gol coefficients for smooth level 7
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        static double[] cdv = new[] { -78, -13, 42, 87, 122, 147, 162, 167, 162, 147, 122, 87, 42, -13, -78 }.Select(t => t / 1105.0).ToArray();
+        static double[] savGolLevel7 = new[] { -78, -13, 42, 87, 122, 147, 162, 167, 162, 147, 122, 87, 42, -13, -78 }.Select(t => t / 1105.0).ToArray();
         /// <summary>
         /// Sav-Gol coefficients for smooth level 11
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        static double[] cdw = new[] { -42, -21, -2, 15, 30, 43, 54, 63, 70, 75, 78, 79, 78, 75, 70, 63, 54, 43, 30, 15, -2, -21, -42 }.Select(t => t / 805.0).ToArray();
+        static double[] savGolLevel11 = new[] { -42, -21, -2, 15, 30, 43, 54, 63, 70, 75, 78, 79, 78, 75, 70, 63, 54, 43, 30, 15, -2, -21, -42 }.Select(t => t / 805.0).ToArray();
 
         /// <summary>
         /// Processes the Savitzky-Golay smoothing filter.
@@ -727,24 +727,24 @@ namespace CalnoRen.Calculations
                 case 2:
                     // Each stored table's numerators sum to its divisor (-3+12+17+12-3 = 35). The
                     // weights therefore sum to 1, and a constant signal passes unchanged.
-                    savGolConvolut = cdt;
+                    savGolConvolut = savGolLevel2;
                     break;
                 case 4:
-                    savGolConvolut = cdu;
+                    savGolConvolut = savGolLevel4;
                     break;
                 case 7:
-                    savGolConvolut = cdv;
+                    savGolConvolut = savGolLevel7;
                     break;
                 case 11:
-                    savGolConvolut = cdw;
+                    savGolConvolut = savGolLevel11;
                     // at least 12 data points must be available
                     if (xsize < 12) return;
 
                     break;
                 default:
-                    // Levels without a stored table get their weights computed by cea for a window
+                    // Levels without a stored table get their weights computed by CalculateSavGolConvolution for a window
                     // of 2m+1 points.
-                    savGolConvolut = cea(m);
+                    savGolConvolut = CalculateSavGolConvolution(m);
                     break;
             }
 
@@ -1292,14 +1292,14 @@ namespace CalnoRen.Calculations
         /// </summary>
         /// <param name="m">Used to denote smoothing level.</param>
         /// <returns>A double array for the savgol convolution.</returns>
-        private static double[] cea(int m)
+        private static double[] CalculateSavGolConvolution(int m)
         {
 
             // Builds the quadratic Savitzky-Golay smoothing weights for a window of 2m+1 points.
             // The window is symmetric, so the odd term drops out and the fit is y = c0 + c2*k^2.
             // Only the c0 row of the inverted 2x2 normal matrix is needed. For m = 2: n = 5, sn =
             // 10, s = 34 and the determinant is 70. The weights are -6/70, 24/70 and 34/70, which
-            // is the cdt table (-3, 12, 17, 12, -3)/35.
+            // is the savGolLevel2 table (-3, 12, 17, 12, -3)/35.
             int n = 1 + 2 * m;    // number of isolated consecutive data points
 
             int s = 0, sn = 0;
