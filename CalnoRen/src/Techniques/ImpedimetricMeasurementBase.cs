@@ -71,22 +71,22 @@ namespace CalnoRen.Techniques
         /// </summary>
         public ImpedimetricMeasurementBase(ClientConnection conn, Method method, int muxChannel, MeasType measType) : base(conn, method, muxChannel, measType)
         {
-            _iterationMethod = mnl().IterationMethodOverrides;
-            _iterationMethod.Frequency = mnl().FixedFrequency;
+            _iterationMethod = GetImpedimetricMethod().IterationMethodOverrides;
+            _iterationMethod.Frequency = GetImpedimetricMethod().FixedFrequency;
             _iterationMethod.EquilibrationTime = method.EquilibrationTime;
             _iterationMethod.DepositionTime = method.DepositionTime;
             _iterationMethod.ConditioningTime = method.ConditioningTime;
             _iterationMethod.DepositionPotential = method.DepositionPotential;
             _iterationMethod.ConditioningPotential = method.ConditioningPotential;
             _iterationMethod.CellOnAfterMeasurement = true;
-            _iterationMethod.UseStirrer = mnl().UseStirrer;
-            _iterationMethod.SampleInterval = mnl().SamplingTime;
-            _iterationMethod.StandbyPotential = mnl().Potential;
-            _iterationMethod.SineStep = mnl().MaxEqTime;
-            _iterationMethod.UseTriggerOnEquil = mnl().UseTriggerOnEquil;
-            _iterationMethod.TriggerValueOnEquil = mnl().TriggerValueOnEquil;
-            _iterationMethod.UseTriggerOnStart = mnl().UseTriggerOnStart;
-            _iterationMethod.TriggerValueOnStart = mnl().TriggerValueOnStart;
+            _iterationMethod.UseStirrer = GetImpedimetricMethod().UseStirrer;
+            _iterationMethod.SampleInterval = GetImpedimetricMethod().SamplingTime;
+            _iterationMethod.StandbyPotential = GetImpedimetricMethod().Potential;
+            _iterationMethod.SineStep = GetImpedimetricMethod().MaxEqTime;
+            _iterationMethod.UseTriggerOnEquil = GetImpedimetricMethod().UseTriggerOnEquil;
+            _iterationMethod.TriggerValueOnEquil = GetImpedimetricMethod().TriggerValueOnEquil;
+            _iterationMethod.UseTriggerOnStart = GetImpedimetricMethod().UseTriggerOnStart;
+            _iterationMethod.TriggerValueOnStart = GetImpedimetricMethod().TriggerValueOnStart;
 
             // A negative range byte is replaced by range 0.
             method.Ranging.MinimumCurrentRange = method.Ranging.MinimumCurrentRange.CRbyte < 0 ? new CurrentRange((sbyte)0) : method.Ranging.MinimumCurrentRange;
@@ -104,7 +104,7 @@ namespace CalnoRen.Techniques
             // series start and range, keyed by channel number. The first channel shares
             // _iterationMethod, and the others get copies. EIS data and scan counts are added when
             // a channel first starts, and their presence marks a started channel.
-            if (mnl().MuxMethod == MuxMethod.Alternatingly)
+            if (GetImpedimetricMethod().MuxMethod == MuxMethod.Alternatingly)
             {
                 _alternatingChannelIterationMethod = new Dictionary<int, ImpedimetricIterationMethodBase>();
                 _alternatingChannelEISData = new Dictionary<int, CalnoRen.Plottables.EISData>();
@@ -114,30 +114,30 @@ namespace CalnoRen.Techniques
                 _alternatingChannelActualCRByte = new Dictionary<int, sbyte>();
 
                 // −1 asks for the first selected channel.
-                LastMuxChannel = mnl().GetNextSelectedMuxChannel(-1);
+                LastMuxChannel = GetImpedimetricMethod().GetNextSelectedMuxChannel(-1);
                 _alternatingChannelIterationMethod.Add(LastMuxChannel, _iterationMethod);
                 _alternatingChannelStartingTime.Add(LastMuxChannel, DateTime.Now);
                 _alternatingChannelSeriesStartTime.Add(LastMuxChannel, 0);
                 _alternatingChannelActualCRByte.Add(LastMuxChannel, method.Ranging.MinimumCurrentRange.CRbyte);
 
-                int muxChannel2 = mnl().GetNextSelectedMuxChannel(LastMuxChannel);
+                int muxChannel2 = GetImpedimetricMethod().GetNextSelectedMuxChannel(LastMuxChannel);
                 // −1 marks the end of the channel list.
                 while (muxChannel2 != -1)
                 {
                     Method? method2 = null;
                     Method.CopyMethod(_iterationMethod, ref method2);
-                    ((method2 as ImpedimetricIterationMethodBase)!).SampleInterval = mnl().SamplingTime;
+                    ((method2 as ImpedimetricIterationMethodBase)!).SampleInterval = GetImpedimetricMethod().SamplingTime;
                     _alternatingChannelIterationMethod.Add(muxChannel2, (method2 as ImpedimetricIterationMethodBase)!);
                     _alternatingChannelStartingTime.Add(muxChannel2, DateTime.Now);
                     _alternatingChannelSeriesStartTime.Add(muxChannel2, 0);
                     _alternatingChannelActualCRByte.Add(muxChannel2, method.Ranging.MinimumCurrentRange.CRbyte);
-                    muxChannel2 = mnl().GetNextSelectedMuxChannel(muxChannel2);
+                    muxChannel2 = GetImpedimetricMethod().GetNextSelectedMuxChannel(muxChannel2);
                 }
             }
             else
             {
                 DefaultMuxChannel = muxChannel;
-                _currentEISdata = new CalnoRen.Plottables.EISData(mnl(), Conn.AuxInputSelected!.Name, Conn.AuxInputSelected.Unit);
+                _currentEISdata = new CalnoRen.Plottables.EISData(GetImpedimetricMethod(), Conn.AuxInputSelected!.Name, Conn.AuxInputSelected.Unit);
             }
         }
 
@@ -153,25 +153,25 @@ namespace CalnoRen.Techniques
         {
             await base.RunMeasurementTaskAsync();
 
-            _iterationMethod = mnl().IterationMethodOverrides;
-            _iterationMethod.Frequency = mnl().FixedFrequency;
-            _iterationMethod.EquilibrationTime = mnl().EquilibrationTime;
-            _iterationMethod.DepositionTime = mnl().DepositionTime;
-            _iterationMethod.ConditioningTime = mnl().ConditioningTime;
-            _iterationMethod.DepositionPotential = mnl().DepositionPotential;
-            _iterationMethod.ConditioningPotential = mnl().ConditioningPotential;
+            _iterationMethod = GetImpedimetricMethod().IterationMethodOverrides;
+            _iterationMethod.Frequency = GetImpedimetricMethod().FixedFrequency;
+            _iterationMethod.EquilibrationTime = GetImpedimetricMethod().EquilibrationTime;
+            _iterationMethod.DepositionTime = GetImpedimetricMethod().DepositionTime;
+            _iterationMethod.ConditioningTime = GetImpedimetricMethod().ConditioningTime;
+            _iterationMethod.DepositionPotential = GetImpedimetricMethod().DepositionPotential;
+            _iterationMethod.ConditioningPotential = GetImpedimetricMethod().ConditioningPotential;
             _iterationMethod.CellOnAfterMeasurement = true;
-            _iterationMethod.UseStirrer = mnl().UseStirrer;
-            _iterationMethod.SampleInterval = mnl().SamplingTime;
-            _iterationMethod.StandbyPotential = mnl().Potential;
-            _iterationMethod.SineStep = mnl().MaxEqTime;
-            _iterationMethod.UseTriggerOnEquil = mnl().UseTriggerOnEquil;
-            _iterationMethod.TriggerValueOnEquil = mnl().TriggerValueOnEquil;
-            _iterationMethod.UseTriggerOnStart = mnl().UseTriggerOnStart;
-            _iterationMethod.TriggerValueOnStart = mnl().TriggerValueOnStart;
+            _iterationMethod.UseStirrer = GetImpedimetricMethod().UseStirrer;
+            _iterationMethod.SampleInterval = GetImpedimetricMethod().SamplingTime;
+            _iterationMethod.StandbyPotential = GetImpedimetricMethod().Potential;
+            _iterationMethod.SineStep = GetImpedimetricMethod().MaxEqTime;
+            _iterationMethod.UseTriggerOnEquil = GetImpedimetricMethod().UseTriggerOnEquil;
+            _iterationMethod.TriggerValueOnEquil = GetImpedimetricMethod().TriggerValueOnEquil;
+            _iterationMethod.UseTriggerOnStart = GetImpedimetricMethod().UseTriggerOnStart;
+            _iterationMethod.TriggerValueOnStart = GetImpedimetricMethod().TriggerValueOnStart;
 
-            mnl().Ranging.MinimumCurrentRange = mnl().Ranging.MinimumCurrentRange.CRbyte < 0 ? new CurrentRange((sbyte)0) : mnl().Ranging.MinimumCurrentRange;
-            mnl().Ranging.MaximumCurrentRange = mnl().Ranging.MaximumCurrentRange.CRbyte < 0 ? new CurrentRange((sbyte)0) : mnl().Ranging.MaximumCurrentRange;
+            GetImpedimetricMethod().Ranging.MinimumCurrentRange = GetImpedimetricMethod().Ranging.MinimumCurrentRange.CRbyte < 0 ? new CurrentRange((sbyte)0) : GetImpedimetricMethod().Ranging.MinimumCurrentRange;
+            GetImpedimetricMethod().Ranging.MaximumCurrentRange = GetImpedimetricMethod().Ranging.MaximumCurrentRange.CRbyte < 0 ? new CurrentRange((sbyte)0) : GetImpedimetricMethod().Ranging.MaximumCurrentRange;
 
             if (!_iterationMethod.IsOverridden(ImpedimetricIterationMethodBase.EnumOverrides.PGAgain))
                 _iterationMethod.PGAgain = 1;
@@ -180,7 +180,7 @@ namespace CalnoRen.Techniques
 
             InitTechniqueSpecific();
 
-            if (mnl().MuxMethod == MuxMethod.Alternatingly)
+            if (GetImpedimetricMethod().MuxMethod == MuxMethod.Alternatingly)
             {
                 _alternatingChannelIterationMethod = new Dictionary<int, ImpedimetricIterationMethodBase>();
                 _alternatingChannelEISData = new Dictionary<int, CalnoRen.Plottables.EISData>();
@@ -189,35 +189,35 @@ namespace CalnoRen.Techniques
                 _alternatingChannelSeriesStartTime = new Dictionary<int, float>();
                 _alternatingChannelActualCRByte = new Dictionary<int, sbyte>();
 
-                LastMuxChannel = mnl().GetNextSelectedMuxChannel(-1);
+                LastMuxChannel = GetImpedimetricMethod().GetNextSelectedMuxChannel(-1);
                 _alternatingChannelIterationMethod.Add(LastMuxChannel, _iterationMethod);
                 _alternatingChannelStartingTime.Add(LastMuxChannel, DateTime.Now);
                 _alternatingChannelSeriesStartTime.Add(LastMuxChannel, 0);
                 _alternatingChannelActualCRByte.Add(LastMuxChannel, Method.Ranging.MinimumCurrentRange.CRbyte);
 
-                int muxChannel = mnl().GetNextSelectedMuxChannel(LastMuxChannel);
+                int muxChannel = GetImpedimetricMethod().GetNextSelectedMuxChannel(LastMuxChannel);
                 while (muxChannel != -1)
                 {
                     Method? method = Method.FromMethodID(_iterationMethod.GetMethodID());
                     Method.CopyMethod(_iterationMethod, ref method);
-                    ((method as ImpedimetricIterationMethodBase)!).SampleInterval = mnl().SamplingTime;
+                    ((method as ImpedimetricIterationMethodBase)!).SampleInterval = GetImpedimetricMethod().SamplingTime;
                     _alternatingChannelIterationMethod.Add(muxChannel, (method as ImpedimetricIterationMethodBase)!);
                     _alternatingChannelStartingTime.Add(muxChannel, DateTime.Now);
                     _alternatingChannelSeriesStartTime.Add(muxChannel, 0);
                     _alternatingChannelActualCRByte.Add(muxChannel, Method.Ranging.MinimumCurrentRange.CRbyte);
-                    muxChannel = mnl().GetNextSelectedMuxChannel(muxChannel);
+                    muxChannel = GetImpedimetricMethod().GetNextSelectedMuxChannel(muxChannel);
                 }
             }
             else
             {
-                _currentEISdata = new CalnoRen.Plottables.EISData(mnl(), Conn.AuxInputSelected!.Name, Conn.AuxInputSelected.Unit);
+                _currentEISdata = new CalnoRen.Plottables.EISData(GetImpedimetricMethod(), Conn.AuxInputSelected!.Name, Conn.AuxInputSelected.Unit);
             }
         }
 
         /// <summary>
         /// Method viewed as ImpedimetricMethodBase; the cast throws if Method is of another type.
         /// </summary>
-        private ImpedimetricMethodBase mnl()
+        private ImpedimetricMethodBase GetImpedimetricMethod()
         {
             return (ImpedimetricMethodBase)Method;
         }
@@ -273,20 +273,20 @@ namespace CalnoRen.Techniques
                 _nScans = 0;
                 ActualCR = StartingCR;
 
-                if (mnl().MuxMethod == MuxMethod.Alternatingly)
+                if (GetImpedimetricMethod().MuxMethod == MuxMethod.Alternatingly)
                 {
                     _currentEISdata = new CalnoRen.Plottables.EISData((Method as ImpedimetricMethodBase)!, Conn.AuxInputSelected!.Name, Conn.AuxInputSelected.Unit);
                     _alternatingChannelEISData.Add(LastMuxChannel, _currentEISdata);
                     _alternatingChannelNScans.Add(LastMuxChannel, _nScans);
                 }
                 _currentEISdata!.Title = CalnoRen.Plottables.EISData.GenerateTitle((Method as ImpedimetricMethodBase)!);
-                if (mnl().MuxMethod != MuxMethod.None)
+                if (GetImpedimetricMethod().MuxMethod != MuxMethod.None)
                 {
                     // Channels are zero-based and the title shows them one-based, so channel 0
                     // reads "Channel 1".
                     _currentEISdata.Title = string.Format("Scan title: Channel {0} {1}", LastMuxChannel + 1, _currentEISdata.Title);
                     _currentEISdata.MuxChannel = LastMuxChannel;
-                    if (mnl().MuxMethod == MuxMethod.Alternatingly)
+                    if (GetImpedimetricMethod().MuxMethod == MuxMethod.Alternatingly)
                         Conn.SetMuxChannel(LastMuxChannel);
                 }
                 else if (DefaultMuxChannel != -1)
@@ -339,9 +339,9 @@ namespace CalnoRen.Techniques
 
         protected async Task StartMeasurementAsync(bool init, bool OCPDetermined)
         {
-            if (mnl().IsVersusOCP && !OCPDetermined)
+            if (GetImpedimetricMethod().IsVersusOCP && !OCPDetermined)
             {
-                VsOCP = new MeasureVersusOCP(mnl(), this, Conn, DefaultMuxChannel, this.MeasType);
+                VsOCP = new MeasureVersusOCP(GetImpedimetricMethod(), this, Conn, DefaultMuxChannel, this.MeasType);
                 VsOCP.VersusOCPEndedAsync += VsOCP_VersusOCPEndedAsync;
                 await VsOCP.StartAsync();
             }
@@ -351,18 +351,18 @@ namespace CalnoRen.Techniques
                 _nScans = 0;
                 ActualCR = StartingCR;
 
-                if (mnl().MuxMethod == MuxMethod.Alternatingly)
+                if (GetImpedimetricMethod().MuxMethod == MuxMethod.Alternatingly)
                 {
-                    _currentEISdata = new CalnoRen.Plottables.EISData(mnl(), Conn.AuxInputSelected!.Name, Conn.AuxInputSelected.Unit);
+                    _currentEISdata = new CalnoRen.Plottables.EISData(GetImpedimetricMethod(), Conn.AuxInputSelected!.Name, Conn.AuxInputSelected.Unit);
                     _alternatingChannelEISData!.Add(LastMuxChannel, _currentEISdata);
                     _alternatingChannelNScans!.Add(LastMuxChannel, _nScans);
                 }
-                _currentEISdata!.Title = CalnoRen.Plottables.EISData.GenerateTitle(mnl());
-                if (mnl().MuxMethod != MuxMethod.None)
+                _currentEISdata!.Title = CalnoRen.Plottables.EISData.GenerateTitle(GetImpedimetricMethod());
+                if (GetImpedimetricMethod().MuxMethod != MuxMethod.None)
                 {
                     _currentEISdata.Title = string.Format("Scan title: Channel {0} {1}", LastMuxChannel + 1, _currentEISdata.Title);
                     _currentEISdata.MuxChannel = LastMuxChannel;
-                    if (mnl().MuxMethod == MuxMethod.Alternatingly)
+                    if (GetImpedimetricMethod().MuxMethod == MuxMethod.Alternatingly)
                         await Conn.SetMuxChannelAsync(LastMuxChannel);
                 }
                 else if (DefaultMuxChannel != -1)
@@ -390,7 +390,7 @@ namespace CalnoRen.Techniques
                 if (init && TaskBarrier != null)
                     await TaskBarrier.SignalAwait();
 
-                await MeasureNextIterationAsync(mnl().ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan);
+                await MeasureNextIterationAsync(GetImpedimetricMethod().ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan);
 
                 if (init)
                     await GeneralInitAsync();
@@ -423,18 +423,18 @@ namespace CalnoRen.Techniques
             // _scanStarted marks the start of a new repetition. That is the first frequency of
             // every scan after the first, or every point of a fixed-frequency time scan. Only then
             // is the interval wait applied and the series start time reset.
-            _scanStarted = (mnl().FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan && _iFreq == 0 && _nScans > 0) || (mnl().ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan && mnl().FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed);
+            _scanStarted = (GetImpedimetricMethod().FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan && _iFreq == 0 && _nScans > 0) || (GetImpedimetricMethod().ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan && GetImpedimetricMethod().FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed);
             // Time scans keep a fixed start-to-start spacing of IntervalTime seconds. The rest of
             // the interval is waited for on the MicroTimer, in microseconds. Example: IntervalTime
             // 10 s with 3.2 s already used gives 6,800,000 µs. If the interval has already passed,
             // the next sine starts at once.
-            if (!skipIntervalWait && mnl().ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan && _scanStarted)
+            if (!skipIntervalWait && GetImpedimetricMethod().ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan && _scanStarted)
             {
                 float actualRunTime = GetActualRunTime() - _seriesStartTime;
-                if (actualRunTime < mnl().IntervalTime)
+                if (actualRunTime < GetImpedimetricMethod().IntervalTime)
                 {
                     startTimer = true;
-                    timer.Interval = (long)((mnl().IntervalTime - actualRunTime) * 1e6);
+                    timer.Interval = (long)((GetImpedimetricMethod().IntervalTime - actualRunTime) * 1e6);
                 }
             }
 
@@ -450,17 +450,17 @@ namespace CalnoRen.Techniques
             int delayInMs = 0;
             await StartNewSineCurveAsync(SineCurve.EnumSine.SineI);
 
-            _scanStarted = (mnl().FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan && _iFreq == 0 && _nScans > 0) || (mnl().ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan && mnl().FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed);
+            _scanStarted = (GetImpedimetricMethod().FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Scan && _iFreq == 0 && _nScans > 0) || (GetImpedimetricMethod().ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan && GetImpedimetricMethod().FreqType == CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed);
 
-            if (!skipIntervalWait && mnl().ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan && _scanStarted)
+            if (!skipIntervalWait && GetImpedimetricMethod().ScanType == CalnoRen.Techniques.Impedance.enumScanType.TimeScan && _scanStarted)
             {
                 float actualRunTime = GetActualRunTime() - _seriesStartTime;
-                if (actualRunTime < mnl().IntervalTime)
+                if (actualRunTime < GetImpedimetricMethod().IntervalTime)
                 {
                     startTimer = true;
                     // Same wait in milliseconds on a one-shot threading timer: 10 s minus 3.2 s
                     // gives 6800 ms. The cast truncates.
-                    delayInMs = (int)((mnl().IntervalTime - actualRunTime) * 1000d);
+                    delayInMs = (int)((GetImpedimetricMethod().IntervalTime - actualRunTime) * 1000d);
                 }
             }
             if (!startTimer)
@@ -496,7 +496,7 @@ namespace CalnoRen.Techniques
             {
                 _needPretreatment = false;
                 _iterationMethod.IsLastIteration = false;
-                _iterationMethod.ConditioningTime = mnl().ConditioningTime;
+                _iterationMethod.ConditioningTime = GetImpedimetricMethod().ConditioningTime;
                 _iterationMethod.DepositionTime = (Method as ImpedimetricMethodBase)!.DepositionTime;
             }
             else
@@ -505,7 +505,7 @@ namespace CalnoRen.Techniques
                 _iterationMethod.DepositionTime = 0;
                 // Equilibration is kept only for a first current sine of a versus-OCP run, where
                 // _needPretreatment is still set.
-                _iterationMethod.EquilibrationTime = sine == SineCurve.EnumSine.SineI && _needPretreatment ? mnl().EquilibrationTime : 0;
+                _iterationMethod.EquilibrationTime = sine == SineCurve.EnumSine.SineI && _needPretreatment ? GetImpedimetricMethod().EquilibrationTime : 0;
             }
 
             // The previous iteration measurement is disposed before a new one is received, so at
@@ -545,7 +545,7 @@ namespace CalnoRen.Techniques
             {
                 _needPretreatment = false;
                 _iterationMethod.IsLastIteration = false;
-                _iterationMethod.ConditioningTime = mnl().ConditioningTime;
+                _iterationMethod.ConditioningTime = GetImpedimetricMethod().ConditioningTime;
                 _iterationMethod.DepositionTime = (Method as ImpedimetricMethodBase)!.DepositionTime;
                 _iterationMethod.EquilibrationTime = (Method as ImpedimetricMethodBase)!.EquilibrationTime;
             }
@@ -553,7 +553,7 @@ namespace CalnoRen.Techniques
             {
                 _iterationMethod.ConditioningTime = 0;
                 _iterationMethod.DepositionTime = 0;
-                _iterationMethod.EquilibrationTime = sine == SineCurve.EnumSine.SineI && _needPretreatment ? mnl().EquilibrationTime : 0;
+                _iterationMethod.EquilibrationTime = sine == SineCurve.EnumSine.SineI && _needPretreatment ? GetImpedimetricMethod().EquilibrationTime : 0;
             }
 
             if (currentMeasurement != null)
@@ -689,7 +689,7 @@ namespace CalnoRen.Techniques
                 _alternatingChannelSeriesStartTime![LastMuxChannel] = _seriesStartTime;
                 _alternatingChannelNScans![LastMuxChannel] = _nScans;
                 _alternatingChannelActualCRByte![LastMuxChannel] = ActualCR.CRbyte;
-                LastMuxChannel = mnl().GetNextSelectedMuxChannel(LastMuxChannel);
+                LastMuxChannel = GetImpedimetricMethod().GetNextSelectedMuxChannel(LastMuxChannel);
                 if (LastMuxChannel > -1 && !_alternatingChannelEISData!.ContainsKey(LastMuxChannel))
                 {
                     _iterationMethod = _alternatingChannelIterationMethod![LastMuxChannel];
@@ -701,7 +701,7 @@ namespace CalnoRen.Techniques
                     // -1 means there is no channel after the last one, so the rotation restarts at
                     // the first selected channel.
                     if (LastMuxChannel == -1)
-                        LastMuxChannel = mnl().GetNextSelectedMuxChannel(-1);
+                        LastMuxChannel = GetImpedimetricMethod().GetNextSelectedMuxChannel(-1);
                     Conn.SetMuxChannel(LastMuxChannel);
                     nextResult = enumNewSineResult.NotFinished;
                     _currentEISdata = _alternatingChannelEISData![LastMuxChannel];
@@ -738,7 +738,7 @@ namespace CalnoRen.Techniques
                 _alternatingChannelSeriesStartTime![LastMuxChannel] = _seriesStartTime;
                 _alternatingChannelNScans![LastMuxChannel] = _nScans;
                 _alternatingChannelActualCRByte![LastMuxChannel] = ActualCR.CRbyte;
-                LastMuxChannel = mnl().GetNextSelectedMuxChannel(LastMuxChannel);
+                LastMuxChannel = GetImpedimetricMethod().GetNextSelectedMuxChannel(LastMuxChannel);
                 if (LastMuxChannel > -1 && !_alternatingChannelEISData!.ContainsKey(LastMuxChannel))
                 {
                     _iterationMethod = _alternatingChannelIterationMethod![LastMuxChannel];
@@ -748,7 +748,7 @@ namespace CalnoRen.Techniques
                 else if ((nextResult == enumNewSineResult.NotFinished || (nextResult == enumNewSineResult.Finished && LastMuxChannel > -1)) && (_alternatingChannelEISData!.ContainsKey(LastMuxChannel) || LastMuxChannel == -1))
                 {
                     if (LastMuxChannel == -1)
-                        LastMuxChannel = mnl().GetNextSelectedMuxChannel(-1);
+                        LastMuxChannel = GetImpedimetricMethod().GetNextSelectedMuxChannel(-1);
                     await Conn.SetMuxChannelAsync(LastMuxChannel);
                     nextResult = enumNewSineResult.NotFinished;
                     _currentEISdata = _alternatingChannelEISData![LastMuxChannel];
@@ -896,7 +896,7 @@ namespace CalnoRen.Techniques
                 // cell is switched off, either in the normal end above or here after an abort.
                 if ((Method as ImpedimetricMethodBase)!.CellOnAfterMeasurement)
                 {
-                    Conn.SetPotential(mnl().StandbyPotential);
+                    Conn.SetPotential(GetImpedimetricMethod().StandbyPotential);
                     Conn.SendModeCellStateRanges(CalnoRen.Comm.EnumMode.Potentiostatic, true, ActualCR, null);
                 }
                 else if (Aborted)
@@ -943,7 +943,7 @@ namespace CalnoRen.Techniques
             {
                 if ((Method as ImpedimetricMethodBase)!.CellOnAfterMeasurement)
                 {
-                    await Conn.SetPotentialAsync(mnl().StandbyPotential);
+                    await Conn.SetPotentialAsync(GetImpedimetricMethod().StandbyPotential);
                     await Conn.SendModeCellStateRangesAsync(CalnoRen.Comm.EnumMode.Potentiostatic, true, ActualCR, null);
                 }
                 else if (Aborted)
@@ -1108,7 +1108,7 @@ namespace CalnoRen.Techniques
                 _nScans++;
 
             // The aux input is read only when ExtraValueMsk requests it; otherwise NaN is stored.
-            float aux = (mnl().ExtraValueMsk & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput
+            float aux = (GetImpedimetricMethod().ExtraValueMsk & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput
                 ? Conn.AuxInputSelected!.ConvertAuxValue(Conn.Capabilities.ADCAuxiliary.FromRaw(Conn.ReadAnalogInput(0), true))
                 : float.NaN;
 
@@ -1131,10 +1131,10 @@ namespace CalnoRen.Techniques
                    );
 
             //auto abort
-            _exit = (mnl().UseLimitMinValue && mnl().LimitMinValue > Iac);
+            _exit = (GetImpedimetricMethod().UseLimitMinValue && GetImpedimetricMethod().LimitMinValue > Iac);
             // Either enabled AC current limit ends the run. CheckFinished is consulted only when
             // no limit was hit.
-            _exit |= (mnl().UseLimitMaxValue && mnl().LimitMaxValue < Iac);
+            _exit |= (GetImpedimetricMethod().UseLimitMaxValue && GetImpedimetricMethod().LimitMaxValue < Iac);
 
             if (!_exit)
                 CheckFinished(ref _exit);
@@ -1214,7 +1214,7 @@ namespace CalnoRen.Techniques
                 _nScans++;
 
             float aux = float.NaN;
-            if ((mnl().ExtraValueMsk & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput)
+            if ((GetImpedimetricMethod().ExtraValueMsk & ExtraValueMask.AuxInput) == ExtraValueMask.AuxInput)
             {
                 var auxInput = Conn.AuxInputSelected!;
                 var auxChannel = Conn.Capabilities.ADCAuxiliary;
@@ -1242,8 +1242,8 @@ namespace CalnoRen.Techniques
                     );
 
             //auto abort
-            _exit = (mnl().UseLimitMinValue && mnl().LimitMinValue > Iac);
-            _exit |= (mnl().UseLimitMaxValue && mnl().LimitMaxValue < Iac);
+            _exit = (GetImpedimetricMethod().UseLimitMinValue && GetImpedimetricMethod().LimitMinValue > Iac);
+            _exit |= (GetImpedimetricMethod().UseLimitMaxValue && GetImpedimetricMethod().LimitMaxValue < Iac);
 
             if (!_exit)
                 CheckFinished(ref _exit);
@@ -1401,8 +1401,8 @@ namespace CalnoRen.Techniques
             // check for overload status bits
             IOvl = sineI.GetNOverloads() > 0;
 
-            bool canDecreaseRange = ActualCR > mnl().Ranging.MinimumCurrentRange;
-            bool canIncreaseRange = ActualCR < mnl().Ranging.MaximumCurrentRange;
+            bool canDecreaseRange = ActualCR > GetImpedimetricMethod().Ranging.MinimumCurrentRange;
+            bool canIncreaseRange = ActualCR < GetImpedimetricMethod().Ranging.MaximumCurrentRange;
 
             bool lowRes = (sineI.MaxY - sineI.MinY) < (cap.ADCCurrent.MaxRawValue * (eisSettings.LowResolutionADC));
             bool highRes = (sineI.MaxY - sineI.MinY) > (cap.ADCCurrent.MaxRawValue * (eisSettings.HighResolutionADC));
@@ -1438,7 +1438,7 @@ namespace CalnoRen.Techniques
             }
 
             // If lower PGA (x10) would fit, then no need to change PGA, only CR
-            bool fitLowerPGA = PGAgain < mnl().MaxPGAgain && (((PGAgain + 1) <= eisSettings.GetMaxPGAgain((float)nextFreq, ActualCR)) & fitsInWindow);
+            bool fitLowerPGA = PGAgain < GetImpedimetricMethod().MaxPGAgain && (((PGAgain + 1) <= eisSettings.GetMaxPGAgain((float)nextFreq, ActualCR)) & fitsInWindow);
 
             // Overload and a too-large swing both ask for a larger range, and a too-small swing
             // asks for a smaller one. Overload is checked before the resolution limits.
@@ -1459,7 +1459,7 @@ namespace CalnoRen.Techniques
                 else if (canIncreaseRange)
                     orgCR = (sbyte)(ActualCR.CRbyte + 1);
                 else
-                    error = Conn.Capabilities.SupportsRange(ActualCR.Higher(mnl().Ranging)) ? "The data may contain overloaded samples." : string.Format("This overload will not be fixed at this point, since EIS measurements at {0} are not supported by {1}.", ActualCR.Higher(mnl().Ranging), Conn.Capabilities);
+                    error = Conn.Capabilities.SupportsRange(ActualCR.Higher(GetImpedimetricMethod().Ranging)) ? "The data may contain overloaded samples." : string.Format("This overload will not be fixed at this point, since EIS measurements at {0} are not supported by {1}.", ActualCR.Higher(GetImpedimetricMethod().Ranging), Conn.Capabilities);
             }
             // With a too-small signal a lower current range is preferred. A higher PGA gain is
             // used only when the range cannot drop, the gain is below the method's MaxPGAgain and
