@@ -50,7 +50,7 @@ namespace CalnoRen
         /// The maximum data rate or bandwidth error message.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly string ds = StringTable.awe(-932453935);
+        private readonly string maxDataRateOrBandwidthErrorMessage = StringTable.awe(-932453935);
 
         /// <summary>
         /// The value in the parameter section of the file related to ei amplitude unit. A for amperometry and B for EIS.
@@ -447,7 +447,7 @@ namespace CalnoRen
         }
 
         /// <inheritdoc />
-        protected override string MSMaxDataRateOrBandwidthErrorMessage => ds;
+        protected override string MSMaxDataRateOrBandwidthErrorMessage => maxDataRateOrBandwidthErrorMessage;
 
         /// <inheritdoc />
         protected override void ToHex0(EncodedMethodV0 m)

@@ -23,7 +23,7 @@ namespace CalnoRen.Comm
 
         internal int PendingCount;
 
-        private int tac;
+        private int statusEventCount;
 
         protected double _lastChargeValue = double.NaN;
 
@@ -414,10 +414,10 @@ namespace CalnoRen.Comm
 
         private void ReceiveStatusPretLimitEventHandler(object sender, StatusEventArgs e)
         {
-            // Limit checks start only from the third status event, because tac is 0 and 1 on the
+            // Limit checks start only from the third status event, because statusEventCount is 0 and 1 on the
             // first two calls. A reading above an enabled maximum, or below an enabled minimum,
             // then ends pretreatment.
-            if (tac > 1 && ((Method.UsePretLimitMaxValue && e.GetStatus().CurrentReading.Value > Method.PretLimitMaxValue) || (Method.UsePretLimitMinValue && e.GetStatus().CurrentReading.Value < Method.PretLimitMinValue)))
+            if (statusEventCount > 1 && ((Method.UsePretLimitMaxValue && e.GetStatus().CurrentReading.Value > Method.PretLimitMaxValue) || (Method.UsePretLimitMinValue && e.GetStatus().CurrentReading.Value < Method.PretLimitMinValue)))
             {
                 // Three skips, one for each stage AdvancePhase can step through (conditioning,
                 // deposition, equilibration). The handler is then unsubscribed, so it acts at most
@@ -427,21 +427,21 @@ namespace CalnoRen.Comm
                 SkipPretreatment();
                 Conn.ReceiveStatus -= ReceiveStatusPretLimitEventHandler;
             }
-            tac++; // hack to wait for status 1, index 2 to avoid reading charge which is invalid in the initial status.
+            statusEventCount++; // hack to wait for status 1, index 2 to avoid reading charge which is invalid in the initial status.
         }
 
         private async Task ReceiveStatusPretLimitEventHandlerAsync(object sender, StatusEventArgs e)
         {
-            // Same rule as the sync handler. The tac counter is shared, so only one of the two
+            // Same rule as the sync handler. The statusEventCount counter is shared, so only one of the two
             // handlers should be subscribed for a given run.
-            if (tac > 1 && ((Method.UsePretLimitMaxValue && e.GetStatus().CurrentReading.Value > Method.PretLimitMaxValue) || (Method.UsePretLimitMinValue && e.GetStatus().CurrentReading.Value < Method.PretLimitMinValue)))
+            if (statusEventCount > 1 && ((Method.UsePretLimitMaxValue && e.GetStatus().CurrentReading.Value > Method.PretLimitMaxValue) || (Method.UsePretLimitMinValue && e.GetStatus().CurrentReading.Value < Method.PretLimitMinValue)))
             {
                 await SkipPretreatmentAsync();
                 await SkipPretreatmentAsync();
                 await SkipPretreatmentAsync();
                 Conn.ReceiveStatusAsync -= ReceiveStatusPretLimitEventHandlerAsync;
             }
-            tac++; // hack to wait for status 1, index 2 to avoid reading charge which is invalid in the initial status.
+            statusEventCount++; // hack to wait for status 1, index 2 to avoid reading charge which is invalid in the initial status.
         }
 
         /// <summary>
