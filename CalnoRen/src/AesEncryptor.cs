@@ -26,7 +26,7 @@ internal static class AesEncryptor
     internal static byte[] Encrypt(byte[] data)
     {
         if (data == null || data.Length == 0)
-            throw new ArgumentNullException(StringTable.awe(-932520096));
+            throw new ArgumentNullException(StringTable.Get(-932520096));
 
         using (var aes = new AesCryptoServiceProvider())
         {

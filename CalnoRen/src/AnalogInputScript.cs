@@ -27,12 +27,12 @@ internal sealed class AnalogInputScript : CalnoRen.CustomMethodScript
                 break;
 
             default:
-                throw new Exception(string.Format(StringTable.awe(-932547016), channel));
+                throw new Exception(string.Format(StringTable.Get(-932547016), channel));
         }
 
         // The channel is read into the auxiliary variable declared above, which the next line then
         // sends back.
-        Builder.Add(new CalnoRen.ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.MeasureDataPoint, new string[] { string.Format(StringTable.awe(-932546859), delay), Parameters.AuxiliaryVariable, CalnoRen.Devices.MethodScriptDeviceCapabilities.GetPckChar(pckID) }, _indentation));
+        Builder.Add(new CalnoRen.ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.MeasureDataPoint, new string[] { string.Format(StringTable.Get(-932546859), delay), Parameters.AuxiliaryVariable, CalnoRen.Devices.MethodScriptDeviceCapabilities.GetPckChar(pckID) }, _indentation));
         SendPacket(new[] { Parameters.AuxiliaryVariable });
         Builder.Add(new CalnoRen.ScriptLine(CalnoRen.Devices.MethodScriptDeviceCapabilities.MSCommands.EndScript, _indentation));
     }

@@ -36,12 +36,12 @@ internal sealed class SendStringsScript : CustomMethodScript
 
             if (line.Length >= 100)
             {
-                var parts = new List<string>(Regex.Split(line, StringTable.awe(-932547687), RegexOptions.Singleline));
+                var parts = new List<string>(Regex.Split(line, StringTable.Get(-932547687), RegexOptions.Singleline));
                 int index = 0;
                 Builder.Add(new ScriptLine(MSCommands.SendString, RemoveControlCharacters("\"" + parts[index++] + "\""), _indentation));
                 while (index < parts.Count)
                 {
-                    Builder.Add(new ScriptLine(MSCommands.SendString, RemoveControlCharacters(StringTable.awe(-932547699) + parts[index++] + "\""), _indentation));
+                    Builder.Add(new ScriptLine(MSCommands.SendString, RemoveControlCharacters(StringTable.Get(-932547699) + parts[index++] + "\""), _indentation));
                 }
             }
         }
@@ -74,7 +74,7 @@ internal sealed class PotentialMeasureScript : CustomMethodScript
 
         Builder.Add(new ScriptLine(MSCommands.DeclareVariable, Parameters.PotentialVariable, _indentation));
         int samplingTime = 5000 / Method.PowerFreq;
-        Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { string.Format(StringTable.awe(-932546859), samplingTime), Parameters.PotentialVariable, MethodScriptDeviceCapabilities.GetPckChar(packetId) }, _indentation));
+        Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { string.Format(StringTable.Get(-932546859), samplingTime), Parameters.PotentialVariable, MethodScriptDeviceCapabilities.GetPckChar(packetId) }, _indentation));
 
         SendPacket(new string[] { Parameters.PotentialVariable });
 
@@ -99,15 +99,15 @@ internal sealed class MeasurementScript : CustomMethodScript
         DeclareVariables(variables.ToArray());
 
         if (measureCurrent & measureBipot)
-            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), variables[2], MethodScriptDeviceCapabilities.GetPckChar(PckIDs.CURRENT_BIPOT) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.Get(-932547954), variables[2], MethodScriptDeviceCapabilities.GetPckChar(PckIDs.CURRENT_BIPOT) }, _indentation));
 
         if (measureAuxiliary)
-            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), Parameters.AuxiliaryVariable, MethodScriptDeviceCapabilities.GetPckChar(PckIDs.AIN0) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.Get(-932547954), Parameters.AuxiliaryVariable, MethodScriptDeviceCapabilities.GetPckChar(PckIDs.AIN0) }, _indentation));
 
-        Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), variables[0], MethodScriptDeviceCapabilities.GetPckChar(PckIDs.POTENTIAL_WE_RE) }, _indentation));
+        Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.Get(-932547954), variables[0], MethodScriptDeviceCapabilities.GetPckChar(PckIDs.POTENTIAL_WE_RE) }, _indentation));
 
         if (measureCurrent)
-            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.awe(-932547954), variables[1], MethodScriptDeviceCapabilities.GetPckChar(PckIDs.CURRENT) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.MeasureDataPoint, new string[] { StringTable.Get(-932547954), variables[1], MethodScriptDeviceCapabilities.GetPckChar(PckIDs.CURRENT) }, _indentation));
 
         SendPacket(variables.ToArray());
 

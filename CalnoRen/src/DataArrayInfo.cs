@@ -131,11 +131,11 @@ internal sealed class DataArrayInfo
         SetDataType(DataArray.DataArrayTypeFromJsonBag(GetDataType(), GetCount(), GetFirstIndex()));
         string type = GetDataType();
 
-        if (type == StringTable.awe(-932523658))
+        if (type == StringTable.Get(-932523658))
         {
             parser = DataArray.JsonValueParser.Factory(new Func<JsonReader, Task<IDataValue>>(DataArray.ReadVoltageValueAsync));
         }
-        else if (type == StringTable.awe(-932523748))
+        else if (type == StringTable.Get(-932523748))
         {
             parser = DataArray.JsonValueParser.Factory(new Func<JsonReader, Task<IDataValue>>(DataArray.ReadCurrentValueAsync));
         }

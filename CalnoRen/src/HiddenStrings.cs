@@ -10,14 +10,12 @@ internal static class HiddenString
 
 public static class StringTable
 {
-    public static string awe(int id) => HiddenString.Marker(id);
     public static string Get(int id) => HiddenString.Marker(id);
     public static string GetString(int id) => HiddenString.Marker(id);
 }
 
 public static class ResourceStrings
 {
-    public static string awe(int id) => HiddenString.Marker(id);
     public static string GetString(int id) => HiddenString.Marker(id);
     public static string IndexX => HiddenString.Marker(nameof(IndexX));
     public static string InverseDerivative => HiddenString.Marker(nameof(InverseDerivative));
@@ -26,6 +24,5 @@ public static class ResourceStrings
 
 public static class LiteralStrings
 {
-    public static string awe(int id) => HiddenString.Marker(id);
     public static string Get(int id) => HiddenString.Marker(id);
 }

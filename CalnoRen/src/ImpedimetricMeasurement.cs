@@ -87,7 +87,7 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 				// aborts the run with the buffered text attached to the exception.
 				if (num != 80)
 				{
-					throw new CalnoRen.Comm.CommException(StringTable.awe(-932517914), new CalnoRen.Comm.UnknownDataException(_measBuff.ToString()));
+					throw new CalnoRen.Comm.CommException(StringTable.Get(-932517914), new CalnoRen.Comm.UnknownDataException(_measBuff.ToString()));
 				}
 				string text = ReadStatusPacket(cCPS.GetBuffer());
 				// An empty packet read stops the loop, and the end-marker check that follows still
@@ -169,7 +169,7 @@ internal sealed class ImpedimetricMeasurement : CalnoRen.Comm.CommMeasurement
 				}
 				if (num != 80)
 				{
-					throw new CalnoRen.Comm.CommException(StringTable.awe(-932517914), new CalnoRen.Comm.UnknownDataException(_measBuff.ToString()));
+					throw new CalnoRen.Comm.CommException(StringTable.Get(-932517914), new CalnoRen.Comm.UnknownDataException(_measBuff.ToString()));
 				}
 				string text = ReadStatusPacket(cCPS.GetBuffer());
 				if (string.IsNullOrEmpty(text))

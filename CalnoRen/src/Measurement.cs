@@ -332,7 +332,7 @@ namespace CalnoRen
                     if (measurementMethod != null)
                         measurementMethod.PropertyChanged += new PropertyChangedEventHandler(OnMethodPropertyChanged);
 
-                    OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(StringTable.awe(-932535250)));
+                    OnPropertyChanged(new System.ComponentModel.PropertyChangedEventArgs(StringTable.Get(-932535250)));
                 }
             }
         }
@@ -482,7 +482,7 @@ namespace CalnoRen
             TimeStamp = DateTime.Now;
             eisDataList = new List<EISData>();
             dataSetStorage = new DataSetCommon();
-            Title = StringTable.awe(-932535233);
+            Title = StringTable.Get(-932535233);
         }
 
         /// <summary>
@@ -493,7 +493,7 @@ namespace CalnoRen
             : this()
         {
             this.Method = m;
-            Title = string.Format(StringTable.awe(-932523861), this.Method);
+            Title = string.Format(StringTable.Get(-932523861), this.Method);
         }
 
         /// <summary>
@@ -519,7 +519,7 @@ namespace CalnoRen
             // starts with a two-digit value below 19, DeviceUsed is read as a bit flag and turned
             // into the position of its lowest set bit. Example: 8 (binary 1000) becomes 3, and 0
             // has no set bit so it becomes -1.
-            if (coreVersion.Major == 5 && coreVersion.Minor == 9 && Convert.ToInt32(coreVersion.Build.ToString(StringTable.awe(-932535296)).Substring(0,2)) < 19) //pre release version of Core 5.9,  bug in sending correct flags
+            if (coreVersion.Major == 5 && coreVersion.Minor == 9 && Convert.ToInt32(coreVersion.Build.ToString(StringTable.Get(-932535296)).Substring(0,2)) < 19) //pre release version of Core 5.9,  bug in sending correct flags
                 dui = new System.Collections.BitArray(new int[] { dui }).Cast<bool>().Select(a => a ? 1 : 0).ToList().IndexOf(1);
             this.deviceUsedType = (Comm.enumDeviceType)dui;
             deviceSerial = bag.GetValue<string>(JsonKey.DeviceSerial.ToString());
@@ -926,7 +926,7 @@ namespace CalnoRen
                         if (_privCurves[i] == value)
                             return;
                         else
-                            throw (new Exception(StringTable.awe(-932535077)));
+                            throw (new Exception(StringTable.Get(-932535077)));
                     }
                 }
                 AddCurve(value);
@@ -969,7 +969,7 @@ namespace CalnoRen
                 int index = 1;
                 do
                 {
-                    newTitle = curTitle + StringTable.awe(-932514119) + index.ToString();
+                    newTitle = curTitle + StringTable.Get(-932514119) + index.ToString();
                     index++;
                 } while (this[newTitle] != null);
             }
@@ -1335,7 +1335,7 @@ namespace CalnoRen
         public override string ToString()
         {
             // Returns the same text for every measurement; the title is not included.
-            return StringTable.awe(-932535042);
+            return StringTable.Get(-932535042);
         }
 
         public void Dispose()

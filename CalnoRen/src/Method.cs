@@ -461,14 +461,14 @@ namespace CalnoRen
         /// </summary>
         public static readonly IReadOnlyDictionary<int, string> SE2VersusXChannelNames = new Dictionary<int, string>
         {
-            { 0, StringTable.awe(-932537583) },
-            { 1, StringTable.awe(-932537599) }
+            { 0, StringTable.Get(-932537583) },
+            { 1, StringTable.Get(-932537599) }
         };
 
         public static readonly IReadOnlyDictionary<int, string> SE2ExtraValueChannelNames = new Dictionary<int, string>
         {
-            { 0, StringTable.awe(-932537551) },
-            { 1, StringTable.awe(-932537554) }
+            { 0, StringTable.Get(-932537551) },
+            { 1, StringTable.Get(-932537554) }
         };
 
         public virtual bool SupportsDeviceStorage(Devices.DeviceCapabilities deviceCapabilities)
@@ -557,35 +557,35 @@ namespace CalnoRen
         /// </summary>
         public static List<string> MethodIds = new List<string>()
         {
-            StringTable.awe(-932526691),
-            StringTable.awe(-932526709),
-            StringTable.awe(-932526719),
-            StringTable.awe(-932526657),
-            StringTable.awe(-932526667),
-            StringTable.awe(-932526685),
-            StringTable.awe(-932530384),
-            StringTable.awe(-932537561),
-            StringTable.awe(-932527016),
-            StringTable.awe(-932527023),
-            StringTable.awe(-932530386),
-            StringTable.awe(-932527025),
-            StringTable.awe(-932527035),
-            StringTable.awe(-932537379),
-            StringTable.awe(-932527000),
-            StringTable.awe(-932526989),
-            StringTable.awe(-932527073),
-            StringTable.awe(-932537400),
-            StringTable.awe(-932527007),
-            StringTable.awe(-932520737),
-            StringTable.awe(-932520727),
-            StringTable.awe(-932520781),
-            StringTable.awe(-932523185),
-            StringTable.awe(-932523159),
-            StringTable.awe(-932527083),
-            StringTable.awe(-932537407),
-            StringTable.awe(-932527101),
-            StringTable.awe(-932520149),
-            StringTable.awe(-932520490)
+            StringTable.Get(-932526691),
+            StringTable.Get(-932526709),
+            StringTable.Get(-932526719),
+            StringTable.Get(-932526657),
+            StringTable.Get(-932526667),
+            StringTable.Get(-932526685),
+            StringTable.Get(-932530384),
+            StringTable.Get(-932537561),
+            StringTable.Get(-932527016),
+            StringTable.Get(-932527023),
+            StringTable.Get(-932530386),
+            StringTable.Get(-932527025),
+            StringTable.Get(-932527035),
+            StringTable.Get(-932537379),
+            StringTable.Get(-932527000),
+            StringTable.Get(-932526989),
+            StringTable.Get(-932527073),
+            StringTable.Get(-932537400),
+            StringTable.Get(-932527007),
+            StringTable.Get(-932520737),
+            StringTable.Get(-932520727),
+            StringTable.Get(-932520781),
+            StringTable.Get(-932523185),
+            StringTable.Get(-932523159),
+            StringTable.Get(-932527083),
+            StringTable.Get(-932537407),
+            StringTable.Get(-932527101),
+            StringTable.Get(-932520149),
+            StringTable.Get(-932520490)
         };
 
         /// <summary>

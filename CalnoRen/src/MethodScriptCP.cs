@@ -87,8 +87,8 @@ namespace CalnoRen
                 // The channel array replaces the potential variable in slot 0. Two more arguments
                 // follow, and the second carries the channel count.
                 measVars[0] = Parameters.MuxChannelArray;
-                measVars.Add(StringTable.awe(-932544949));
-                measVars.Add(string.Format(StringTable.awe(-932545201), Method.MaxMuxChannelSelected));
+                measVars.Add(StringTable.Get(-932544949));
+                measVars.Add(string.Format(StringTable.Get(-932545201), Method.MaxMuxChannelSelected));
                 SetMethodLoop(MethodScriptDeviceCapabilities.MSCommands.ChronoPotentiometryAlternatingMux, measVars.ToArray(), true, null, MeasurementLoopStages.Measurement);
             }
 
@@ -116,7 +116,7 @@ namespace CalnoRen
 
                 // The range line is repeated MaxMuxChannelSelected times, once per channel.
                 SetGenericLoop(
-                    () => Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SendPacketRange, Parameters.MuxChannelArray + StringTable.awe(-932526030) + Parameters.IndexVariable + StringTable.awe(-932522661), _indentation)), (int)Method.MaxMuxChannelSelected, false);
+                    () => Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SendPacketRange, Parameters.MuxChannelArray + StringTable.Get(-932526030) + Parameters.IndexVariable + StringTable.Get(-932522661), _indentation)), (int)Method.MaxMuxChannelSelected, false);
 
                 Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SendPacketVariable, Parameters.CurrentVariable, _indentation));
 
@@ -157,13 +157,13 @@ namespace CalnoRen
                     // The factor is set before each charge limit line, so both limits use the same
                     // 1e-6 scale.
                     _limitFactor = 1e-6f;
-                    SetLimits(Parameters.ChargeVariable, (Method as Potentiometry).ChargeLimitMax, StringTable.awe(-932529315), MethodScript.LimitAction.Abort);
+                    SetLimits(Parameters.ChargeVariable, (Method as Potentiometry).ChargeLimitMax, StringTable.Get(-932529315), MethodScript.LimitAction.Abort);
                 }
 
                 if ((Method as Potentiometry).UseChargeLimitMin)
                 {
                     _limitFactor = 1e-6f;
-                    SetLimits(Parameters.ChargeVariable, (Method as Potentiometry).ChargeLimitMin, StringTable.awe(-932545463), MethodScript.LimitAction.Abort);
+                    SetLimits(Parameters.ChargeVariable, (Method as Potentiometry).ChargeLimitMin, StringTable.Get(-932545463), MethodScript.LimitAction.Abort);
                 }
             }
         }

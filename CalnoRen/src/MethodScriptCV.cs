@@ -78,7 +78,7 @@ namespace CalnoRen
 
             if ((Method as CyclicVoltammetry).nScans > 1)
             {
-                vars[7] = string.Format(StringTable.awe(-932547654), (Method as CyclicVoltammetry).nScans);
+                vars[7] = string.Format(StringTable.Get(-932547654), (Method as CyclicVoltammetry).nScans);
             }
 
             // The argument order is potential, current, begin, vertex 1, vertex 2, step, scan

@@ -400,7 +400,7 @@ namespace CalnoRen
 
                 if (beginPotential < endPotential)
                 {
-                    comparison = StringTable.awe(-932529315);
+                    comparison = StringTable.Get(-932529315);
                     // The loop ends against a limit half a step beyond the end potential, so float
                     // error in the accumulated potential cannot drop the last point. For example,
                     // begin 0, end 0.5 and step 0.1 give a limit of 0.55: the point at 0.5 is
@@ -410,7 +410,7 @@ namespace CalnoRen
                 }
                 else
                 {
-                    comparison = StringTable.awe(-932545463);
+                    comparison = StringTable.Get(-932545463);
                     limit = endPotential - EIS.StepPotential * 0.5f;
                     Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SubtractVariable, new[] { Parameters.ExtraVariable, MethodScript.ConvertValue(imp.StepPotential) }, _indentation));
                 }
@@ -429,20 +429,20 @@ namespace CalnoRen
                 // device compares them, then steps down or up and ends the loop half a step past
                 // the end, or at the end variable when it is versus OCP.
                 string[] conditions = imp.OCPUseIndexedPar(0)
-                    ? new[] { Parameters.VsOCPVariables[0] + StringTable.awe(-932548003) + MethodScript.ConvertValue(imp.EndPotential) }
-                    : new[] { MethodScript.ConvertValue(imp.BeginPotential) + StringTable.awe(-932548003) + Parameters.VsOCPVariables[1] };
+                    ? new[] { Parameters.VsOCPVariables[0] + StringTable.Get(-932548003) + MethodScript.ConvertValue(imp.EndPotential) }
+                    : new[] { MethodScript.ConvertValue(imp.BeginPotential) + StringTable.Get(-932548003) + Parameters.VsOCPVariables[1] };
 
                 SetConditionalStatement(conditions, () =>
                 {
                     Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SubtractVariable, new[] { Parameters.ExtraVariable, MethodScript.ConvertValue(imp.StepPotential) }, _indentation));
-                    SetConditionalStatement(new[] { Parameters.ExtraVariable, StringTable.awe(-932545463), IncludeVersusOCP && Method.OCPUseIndexedPar(1) ? Parameters.VsOCPVariables[1] : MethodScript.ConvertValue(EIS.EndPotential - EIS.StepPotential * 0.5) }, () =>
+                    SetConditionalStatement(new[] { Parameters.ExtraVariable, StringTable.Get(-932545463), IncludeVersusOCP && Method.OCPUseIndexedPar(1) ? Parameters.VsOCPVariables[1] : MethodScript.ConvertValue(EIS.EndPotential - EIS.StepPotential * 0.5) }, () =>
                     {
                         Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.BreakLoop, _indentation));
                     });
                 }, () =>
                 {
                     Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.AddVariable, new[] { Parameters.ExtraVariable, MethodScript.ConvertValue(imp.StepPotential) }, _indentation));
-                    SetConditionalStatement(new[] { Parameters.ExtraVariable, StringTable.awe(-932529315), IncludeVersusOCP && Method.OCPUseIndexedPar(1) ? Parameters.VsOCPVariables[1] : MethodScript.ConvertValue(EIS.EndPotential + EIS.StepPotential * 0.5) }, () =>
+                    SetConditionalStatement(new[] { Parameters.ExtraVariable, StringTable.Get(-932529315), IncludeVersusOCP && Method.OCPUseIndexedPar(1) ? Parameters.VsOCPVariables[1] : MethodScript.ConvertValue(EIS.EndPotential + EIS.StepPotential * 0.5) }, () =>
                     {
                         Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.BreakLoop, _indentation));
                     });

@@ -450,7 +450,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
     void UpdateStepInfo()
     {
         bool isStepNotRecorded = _mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record;
-        Conn.RaiseMessage(string.Format(StringTable.awe(-932521594), _measnr + 1, _time_index, isStepNotRecorded ? StringTable.awe(-932521890) : string.Empty));
+        Conn.RaiseMessage(string.Format(StringTable.Get(-932521594), _measnr + 1, _time_index, isStepNotRecorded ? StringTable.Get(-932521890) : string.Empty));
     }
 
     void SendMsg(string s)

@@ -16,10 +16,10 @@ namespace CalnoRen
             if (stringToConvert != null)
             {
                 tmp = stringToConvert;
-                tmp = tmp.Replace(StringTable.awe(-932514119), StringTable.awe(-932524376));
-                tmp = tmp.Replace(StringTable.awe(-932522737), StringTable.awe(-932548824));
-                tmp = tmp.Replace(StringTable.awe(-932525359), StringTable.awe(-932548828));
-                tmp = tmp.Replace(StringTable.awe(-932522636), StringTable.awe(-932548653));
+                tmp = tmp.Replace(StringTable.Get(-932514119), StringTable.Get(-932524376));
+                tmp = tmp.Replace(StringTable.Get(-932522737), StringTable.Get(-932548824));
+                tmp = tmp.Replace(StringTable.Get(-932525359), StringTable.Get(-932548828));
+                tmp = tmp.Replace(StringTable.Get(-932522636), StringTable.Get(-932548653));
             }
 
             string convertedString = tmp;
@@ -30,10 +30,10 @@ namespace CalnoRen
         {
             // There is no null check here, so the loaded string must be non-null.
             string tmp = stringToConvert;
-            tmp = tmp.Replace(StringTable.awe(-932524376), StringTable.awe(-932514119));
-            tmp = tmp.Replace(StringTable.awe(-932548824), StringTable.awe(-932522737));
-            tmp = tmp.Replace(StringTable.awe(-932548828), StringTable.awe(-932525359));
-            tmp = tmp.Replace(StringTable.awe(-932548653), StringTable.awe(-932522636));
+            tmp = tmp.Replace(StringTable.Get(-932524376), StringTable.Get(-932514119));
+            tmp = tmp.Replace(StringTable.Get(-932548824), StringTable.Get(-932522737));
+            tmp = tmp.Replace(StringTable.Get(-932548828), StringTable.Get(-932525359));
+            tmp = tmp.Replace(StringTable.Get(-932548653), StringTable.Get(-932522636));
             string convertedString = tmp;
             return convertedString;
         }

@@ -106,7 +106,7 @@ namespace CalnoRen
             if (name.Length > 5)
                 name = name.Remove(5);
             _analyteName[iAnalyte] = name;
-            OnPropertyChanged(StringTable.awe(-932548657));
+            OnPropertyChanged(StringTable.Get(-932548657));
         }
 
         
@@ -126,7 +126,7 @@ namespace CalnoRen
         {
             if (SolutionNr[index] == value) return;
             _solutionNr[index] = value;
-            OnPropertyChanged(StringTable.awe(-932548611));
+            OnPropertyChanged(StringTable.Get(-932548611));
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -139,7 +139,7 @@ namespace CalnoRen
         {
             if (value == AnalytePeakAutodetect[iAnalyte]) return;
             _analytePeakAutodetect[iAnalyte] = value;
-            OnPropertyChanged(StringTable.awe(-932548638));
+            OnPropertyChanged(StringTable.Get(-932548638));
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -153,7 +153,7 @@ namespace CalnoRen
             if (EPeak != EPeaks[iAnalyte])
             {
                 this._ePeaks[iAnalyte] = EPeak;
-                OnPropertyChanged(StringTable.awe(-932548722));
+                OnPropertyChanged(StringTable.Get(-932548722));
             }
         }
 
@@ -167,7 +167,7 @@ namespace CalnoRen
         {
             if (EPeakLeftNew == EPeakLeft[iAnalyte]) return;
             _ePeakLeft[iAnalyte] = EPeakLeftNew;
-            OnPropertyChanged(StringTable.awe(-932548677));
+            OnPropertyChanged(StringTable.Get(-932548677));
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -180,7 +180,7 @@ namespace CalnoRen
         {
             if (EPeakRightNew == EPeakRight[iAnalyte]) return;
             _ePeakRight[iAnalyte] = EPeakRightNew;
-            OnPropertyChanged(StringTable.awe(-932548693));
+            OnPropertyChanged(StringTable.Get(-932548693));
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -197,7 +197,7 @@ namespace CalnoRen
         {
             if (StandardConcentration[index] == value) return;
             _standardConcentration[index] = value;
-            OnPropertyChanged(StringTable.awe(-932549032));
+            OnPropertyChanged(StringTable.Get(-932549032));
         }
 
         /// <summary>
@@ -213,7 +213,7 @@ namespace CalnoRen
         {
             if (VolumeConcentration[row, col] == value) return;
             _volumeConcentration[row, col] = value;
-            OnPropertyChanged(StringTable.awe(-932549052));
+            OnPropertyChanged(StringTable.Get(-932549052));
         }
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -296,24 +296,24 @@ namespace CalnoRen
         public override void Serialize(TextWriter tw)
         {
             base.Serialize(tw);
-            ValueTextHelper.WriteTagged(tw, StringTable.awe(-932549022));
-            ValueTextHelper.WriteNamedTexts(tw, StringTable.awe(-932549105), AnalyteName);
-            ValueTextHelper.WriteNamedInt(tw, StringTable.awe(-932549069), (int)BlankType);
-            ValueTextHelper.WriteNamedFloat(tw, StringTable.awe(-932549088), CellVolume);
-            ValueTextHelper.WriteNamedInt(tw, StringTable.awe(-932548906), (int)Determination);
-            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.awe(-932548870), EPeakLeft);
-            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.awe(-932548885), EPeakRight);
-            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.awe(-932548967), EPeaks);
+            ValueTextHelper.WriteTagged(tw, StringTable.Get(-932549022));
+            ValueTextHelper.WriteNamedTexts(tw, StringTable.Get(-932549105), AnalyteName);
+            ValueTextHelper.WriteNamedInt(tw, StringTable.Get(-932549069), (int)BlankType);
+            ValueTextHelper.WriteNamedFloat(tw, StringTable.Get(-932549088), CellVolume);
+            ValueTextHelper.WriteNamedInt(tw, StringTable.Get(-932548906), (int)Determination);
+            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.Get(-932548870), EPeakLeft);
+            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.Get(-932548885), EPeakRight);
+            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.Get(-932548967), EPeaks);
             // The length is passed explicitly, so every autodetect flag present is written.
-            ValueTextHelper.WriteNamedBoolArray(tw, StringTable.awe(-932548982), AnalytePeakAutodetect, AnalytePeakAutodetect.Length);
-            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.awe(-932548931), EPretreat);
-            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.awe(-932548958), tPretreat);
-            ValueTextHelper.WriteNamedInt(tw, StringTable.awe(-932549293), (int)PeakValue);
-            ValueTextHelper.WriteNamedFloat(tw, StringTable.awe(-932549312), SampleVolume);
-            ValueTextHelper.WriteNamedIntArray(tw, StringTable.awe(-932549260), SolutionNr);
-            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.awe(-932549279), StandardConcentration);
-            ValueTextHelper.WriteNamedInt(tw, StringTable.awe(-932549348), (int)StandardsValues);
-            ValueTextHelper.WriteNamedFloatMatrix(tw, StringTable.awe(-932549372), VolumeConcentration, 4, 4);
+            ValueTextHelper.WriteNamedBoolArray(tw, StringTable.Get(-932548982), AnalytePeakAutodetect, AnalytePeakAutodetect.Length);
+            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.Get(-932548931), EPretreat);
+            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.Get(-932548958), tPretreat);
+            ValueTextHelper.WriteNamedInt(tw, StringTable.Get(-932549293), (int)PeakValue);
+            ValueTextHelper.WriteNamedFloat(tw, StringTable.Get(-932549312), SampleVolume);
+            ValueTextHelper.WriteNamedIntArray(tw, StringTable.Get(-932549260), SolutionNr);
+            ValueTextHelper.WriteNamedFloatArray(tw, StringTable.Get(-932549279), StandardConcentration);
+            ValueTextHelper.WriteNamedInt(tw, StringTable.Get(-932549348), (int)StandardsValues);
+            ValueTextHelper.WriteNamedFloatMatrix(tw, StringTable.Get(-932549372), VolumeConcentration, 4, 4);
         }
 
         public override void Deserialize(string contents)
@@ -331,37 +331,37 @@ namespace CalnoRen
                 string line = sr.ReadLine();
                 ValueTextHelper.SplitKeyValue(line, ref kw, ref data);
                 // Values are assigned through the properties so that change notifications fire.
-                if (kw == StringTable.awe(-932549105))
+                if (kw == StringTable.Get(-932549105))
                     AnalyteName = ValueTextHelper.SplitPipes(data);
-                else if (kw == StringTable.awe(-932549069))
+                else if (kw == StringTable.Get(-932549069))
                     BlankType = (enumBlankType)ValueTextHelper.ParseInt(data);
-                else if (kw == StringTable.awe(-932549088))
+                else if (kw == StringTable.Get(-932549088))
                     CellVolume = ValueTextHelper.ParseFloat(data);
-                else if (kw == StringTable.awe(-932548906))
+                else if (kw == StringTable.Get(-932548906))
                     Determination = (enumDetermination)ValueTextHelper.ParseInt(data);
-                else if (kw == StringTable.awe(-932548870))
+                else if (kw == StringTable.Get(-932548870))
                     EPeakLeft = ValueTextHelper.ParseFloatArray(data);
-                else if (kw == StringTable.awe(-932548885))
+                else if (kw == StringTable.Get(-932548885))
                     EPeakRight = ValueTextHelper.ParseFloatArray(data);
-                else if (kw == StringTable.awe(-932548967))
+                else if (kw == StringTable.Get(-932548967))
                     EPeaks = ValueTextHelper.ParseFloatArray(data);
-                else if (kw == StringTable.awe(-932548982))
+                else if (kw == StringTable.Get(-932548982))
                     AnalytePeakAutodetect = ValueTextHelper.ParseBoolArray(data);
-                else if (kw == StringTable.awe(-932548931))
+                else if (kw == StringTable.Get(-932548931))
                     EPretreat = ValueTextHelper.ParseFloatArray(data);
-                else if (kw == StringTable.awe(-932548958))
+                else if (kw == StringTable.Get(-932548958))
                     tPretreat = ValueTextHelper.ParseFloatArray(data);
-                else if (kw == StringTable.awe(-932549293))
+                else if (kw == StringTable.Get(-932549293))
                     PeakValue = (enumUsePeakValue)ValueTextHelper.ParseInt(data);
-                else if (kw == StringTable.awe(-932549312))
+                else if (kw == StringTable.Get(-932549312))
                     SampleVolume = ValueTextHelper.ParseFloat(data);
-                else if (kw == StringTable.awe(-932549260))
+                else if (kw == StringTable.Get(-932549260))
                     SolutionNr = ValueTextHelper.ParseIntArray(data);
-                else if (kw == StringTable.awe(-932549279))
+                else if (kw == StringTable.Get(-932549279))
                     StandardConcentration = ValueTextHelper.ParseFloatArray(data);
-                else if (kw == StringTable.awe(-932549348))
+                else if (kw == StringTable.Get(-932549348))
                     StandardsValues = (enumStandardsValues)ValueTextHelper.ParseInt(data);
-                else if (kw == StringTable.awe(-932549372))
+                else if (kw == StringTable.Get(-932549372))
                     VolumeConcentration = ValueTextHelper.ParseFloatMatrix(data);
             }
         }

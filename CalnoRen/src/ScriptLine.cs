@@ -30,7 +30,7 @@ namespace CalnoRen
         {
             Args = args;
             for (int i = 1; i <= indentation; i++)
-                _indentation += StringTable.awe(-932549333);
+                _indentation += StringTable.Get(-932549333);
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace CalnoRen
         public void SetIndentation(int indentation)
         {
             for (int i = 1; i <= indentation; i++)
-                this._indentation += StringTable.awe(-932549333);
+                this._indentation += StringTable.Get(-932549333);
         }
     }    
 
@@ -129,7 +129,7 @@ namespace CalnoRen
         /// Frequency is taken from the method when one is given, otherwise from the argument. Ymean
         /// is computed once from the data present at construction.
         /// </summary>
-        public SineCurve(CalnoRen.Techniques.ImpedimetricIterationMethodBase m, Data.DataArray xData, Data.DataArray yData, float frequency = 0.0f, double sineDuration = 0.0) : base(xData, yData, StringTable.awe(-932512829), true)
+        public SineCurve(CalnoRen.Techniques.ImpedimetricIterationMethodBase m, Data.DataArray xData, Data.DataArray yData, float frequency = 0.0f, double sineDuration = 0.0) : base(xData, yData, StringTable.Get(-932512829), true)
         {
             Method = m;
             Frequency = m == null ? frequency : m.Frequency;

@@ -11,14 +11,14 @@ internal sealed class SimulatedTimedMeasurement : CalnoRen.Devices.Simulated.Sim
 
     public SimulatedTimedMeasurement(string command, System.IO.TextWriter writer) : base(command, writer)
     {
-        sampleValue = CalnoRen.Devices.Simulated.SimMeasurement.GetParameterValue(command, StringTable.awe(-932531022));
-        _sampleCount = CalnoRen.Devices.Simulated.SimMeasurement.GetParameterValue(command, StringTable.awe(-932531025));
+        sampleValue = CalnoRen.Devices.Simulated.SimMeasurement.GetParameterValue(command, StringTable.Get(-932531022));
+        _sampleCount = CalnoRen.Devices.Simulated.SimMeasurement.GetParameterValue(command, StringTable.Get(-932531025));
     }
 
     internal override void ConfigureAndStart()
     {
         int chronotype;
-        long timeconstant = CalnoRen.Devices.Simulated.SimMeasurement.GetParameterValue(_command, StringTable.awe(-932533415));
+        long timeconstant = CalnoRen.Devices.Simulated.SimMeasurement.GetParameterValue(_command, StringTable.Get(-932533415));
         // The 32-bit value packs four bytes: unit in bits 24-31, high in 16-23, mid in 8-15 and
         // the count in 0-7.
         int unit = (int)(timeconstant & 4278190080L) >> 24;
@@ -66,15 +66,15 @@ internal sealed class SimulatedTimedMeasurement : CalnoRen.Devices.Simulated.Sim
             {
             }
             while ((((System.Int64)((DateTime.Now.Ticks - curTime))) < timelength));
-            string dac0 = string.Format(StringTable.awe(-932533420), current & 255);
-            string dac1 = string.Format(StringTable.awe(-932533420), (current & 65280) >> 8);
+            string dac0 = string.Format(StringTable.Get(-932533420), current & 255);
+            string dac1 = string.Format(StringTable.Get(-932533420), (current & 65280) >> 8);
             // Addition binds before the mask, so the noise of 0 to 98 wraps within the low byte.
-            string sig0 = string.Format(StringTable.awe(-932533420), current + new Random().Next(99) & 255);
-            string sig1 = string.Format(StringTable.awe(-932533420), (current & 65280) >> 8);
+            string sig0 = string.Format(StringTable.Get(-932533420), current + new Random().Next(99) & 255);
+            string sig1 = string.Format(StringTable.Get(-932533420), (current & 65280) >> 8);
             // The writer may be shared, so each sample is written whole under its lock.
             lock (writer)
             {
-                writer.Write(String.Format(StringTable.awe(-932533439), dac0, dac1, sig0, sig1));
+                writer.Write(String.Format(StringTable.Get(-932533439), dac0, dac1, sig0, sig1));
             }
         }
 

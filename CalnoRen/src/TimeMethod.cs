@@ -50,7 +50,7 @@ namespace CalnoRen
         /// The maximum data rate or bandwidth error message.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private readonly string maxDataRateOrBandwidthErrorMessage = StringTable.awe(-932453935);
+        private readonly string maxDataRateOrBandwidthErrorMessage = StringTable.Get(-932453935);
 
         /// <summary>
         /// The value in the parameter section of the file related to ei amplitude unit. A for amperometry and B for EIS.
@@ -319,21 +319,21 @@ namespace CalnoRen
             //validate potential
             if (potential > max)
             {
-                errors.Add(new MethodError(string.Format(StringTable.awe(-932558734), max), Techniques.enumTechniqueParameter.Potential, true));
+                errors.Add(new MethodError(string.Format(StringTable.Get(-932558734), max), Techniques.enumTechniqueParameter.Potential, true));
             }
             if (potential < min)
             {
-                errors.Add(new MethodError(string.Format(StringTable.awe(-932558838), min), Techniques.enumTechniqueParameter.Potential, true));
+                errors.Add(new MethodError(string.Format(StringTable.Get(-932558838), min), Techniques.enumTechniqueParameter.Potential, true));
             }
             //validate nPoints
             if (!(this is FastAmperometry || this is AmperometricDetection || this is Multistep || capab is Devices.MethodScriptDeviceCapabilities)
                 && nPoints > capab.MaxNPoints)
             {
-                errors.Add(new MethodError(string.Format(StringTable.awe(-932551728), capab.MaxNPoints), Techniques.enumTechniqueParameter.None, true));
+                errors.Add(new MethodError(string.Format(StringTable.Get(-932551728), capab.MaxNPoints), Techniques.enumTechniqueParameter.None, true));
             }
             if (nPoints < 5)
             {
-                errors.Add(new MethodError(StringTable.awe(-932452824), Techniques.enumTechniqueParameter.None, true));
+                errors.Add(new MethodError(StringTable.Get(-932452824), Techniques.enumTechniqueParameter.None, true));
             }
             ValidateMinimumCurrentRangeBandwidth(capab, errors);
 
@@ -344,7 +344,7 @@ namespace CalnoRen
                 // accepted.
                 var minIntervalTime = 0.03125f * MaxMuxChannelSelected;
                 if (IntervalTime < (minIntervalTime - 0.001f)) //small precision error must be allowed
-                    errors.Add(new MethodError(string.Format(StringTable.awe(-932452636), MaxMuxChannelSelected, minIntervalTime), enumTechniqueParameter.IntervalTime));
+                    errors.Add(new MethodError(string.Format(StringTable.Get(-932452636), MaxMuxChannelSelected, minIntervalTime), enumTechniqueParameter.IntervalTime));
             }
             else if (MuxMethod == MuxMethod.Alternatingly)
             {
@@ -353,19 +353,19 @@ namespace CalnoRen
                 if (MaxMuxChannelSelected > 8)
                 {
                     if (IntervalTime < 0.499)
-                        errors.Add(new MethodError(StringTable.awe(-932453044), enumTechniqueParameter.IntervalTime));
+                        errors.Add(new MethodError(StringTable.Get(-932453044), enumTechniqueParameter.IntervalTime));
                 }
                 else
                 {
                     if (IntervalTime < 0.249)
-                        errors.Add(new MethodError(StringTable.awe(-932453097), enumTechniqueParameter.IntervalTime));
+                        errors.Add(new MethodError(StringTable.Get(-932453097), enumTechniqueParameter.IntervalTime));
                 }
             }
 
             // Intervals above 4294 s are rejected on this device family.
             if (capab is Devices.EmStat4CommonCapabilities && IntervalTime > 4294)
             {
-                errors.Add(new MethodError(StringTable.awe(-932452897), enumTechniqueParameter.IntervalTime));
+                errors.Add(new MethodError(StringTable.Get(-932452897), enumTechniqueParameter.IntervalTime));
             }
             
             // Technique errors come first in the list, followed by the errors from the base class
@@ -592,8 +592,8 @@ namespace CalnoRen
             // The base class writes its lines first, and Signal and Reaction follow as integer
             // enum values.
             base.Serialize(tw);
-            ValueTextHelper.WriteNamedInt(tw, StringTable.awe(-932575745), (int)Signal);
-            ValueTextHelper.WriteNamedInt(tw, StringTable.awe(-932452984), (int)Reaction);
+            ValueTextHelper.WriteNamedInt(tw, StringTable.Get(-932575745), (int)Signal);
+            ValueTextHelper.WriteNamedInt(tw, StringTable.Get(-932452984), (int)Reaction);
         }
 
         /// <inheritdoc />
@@ -634,13 +634,13 @@ namespace CalnoRen
         {
             // The tag line comes first, then the fields of this class, then the base class fields.
             // VersusOCPPotential is written even when it is NaN.
-            ValueTextHelper.WriteTagged(tw, StringTable.awe(-932452933));
-            ValueTextHelper.WriteNamedFloat(tw, StringTable.awe(-932517029), Potential);
-            ValueTextHelper.WriteNamedFloat(tw, StringTable.awe(-932452956), VersusOCPPotential);
-            ValueTextHelper.WriteNamedFloat(tw, StringTable.awe(-932553015), IntervalTime);
-            ValueTextHelper.WriteNamedFloat(tw, StringTable.awe(-932551598), RunTime);
-            ValueTextHelper.WriteNamedBool(tw, StringTable.awe(-932550650), VsPrevEI);
-            ValueTextHelper.WriteNamedBool(tw, StringTable.awe(-932450781), UseChargeLimitMax);
+            ValueTextHelper.WriteTagged(tw, StringTable.Get(-932452933));
+            ValueTextHelper.WriteNamedFloat(tw, StringTable.Get(-932517029), Potential);
+            ValueTextHelper.WriteNamedFloat(tw, StringTable.Get(-932452956), VersusOCPPotential);
+            ValueTextHelper.WriteNamedFloat(tw, StringTable.Get(-932553015), IntervalTime);
+            ValueTextHelper.WriteNamedFloat(tw, StringTable.Get(-932551598), RunTime);
+            ValueTextHelper.WriteNamedBool(tw, StringTable.Get(-932550650), VsPrevEI);
+            ValueTextHelper.WriteNamedBool(tw, StringTable.Get(-932450781), UseChargeLimitMax);
             // These four keys are written as literals, matching the cases in
             // DeSerializeTechniqueSpecific.
             ValueTextHelper.WriteNamedBool(tw, "UseChargeLimitMin", UseChargeLimitMin);

@@ -51,7 +51,7 @@ namespace CalnoRen.Comm.Tests
         {
             var (instrument, device) = Open();
             string script = method.ToMethodScript(new EmStatPicoCapabilities()).ToString();
-            Assert.Contains(StringTable.awe(-932549333), script);
+            Assert.Contains(StringTable.Get(-932549333), script);
 
             device.Write(script);
             string reply = string.Empty;

@@ -31,7 +31,7 @@ namespace CalnoRen.Analysis
         public static Curve GetMovingAverageBaselineCorrected(Curve curve, int nWindowSize, int maxNSweeps, bool baseline)
         {
             DataArray dataArray = new DataArray(curve.YAxisDataArray.Description, curve.YUnit, curve.YAxisDataArray.ArrayType);
-            Curve newCurve = new Curve(curve.XAxisDataArray, dataArray, StringTable.awe(-932512829), true);
+            Curve newCurve = new Curve(curve.XAxisDataArray, dataArray, StringTable.Get(-932512829), true);
             double[] yVals = curve.YAxisDataArray.GetValues(), xVals = curve.XAxisDataArray.GetValues();
             // GetMovingAverage only appends, so entries left from an earlier call would shift
             // every x position used in the interpolation.

@@ -46,10 +46,10 @@ namespace CalnoRen.Analysis
             // Clears the stamp set by the private constructor, so a bag without a DateTime key
             // gives a null timestamp rather than the load time.
             this.SetDateTime(null);
-            this.leftIndex = bag.GetValue<int>(StringTable.awe(-932512835));
-            this.levelIndex = bag.GetValue<int>(StringTable.awe(-932512843));
-            this.rightIndex = bag.GetValue<int>(StringTable.awe(-932512851));
-            this.levelValue = (float)bag.GetValue<float>(StringTable.awe(-932512859));
+            this.leftIndex = bag.GetValue<int>(StringTable.Get(-932512835));
+            this.levelIndex = bag.GetValue<int>(StringTable.Get(-932512843));
+            this.rightIndex = bag.GetValue<int>(StringTable.Get(-932512851));
+            this.levelValue = (float)bag.GetValue<float>(StringTable.Get(-932512859));
             // The remaining keys are optional. If absent, the defaults stay: not manual, NaN
             // concentration, null unit and notes.
             if (bag.ContainsKey(LevelField.IsManual.ToString()))
@@ -147,10 +147,10 @@ namespace CalnoRen.Analysis
             get
             {
                 JsonBag jsonBag = new JsonBag();
-                jsonBag[StringTable.awe(-932512835)] = this.leftIndex;
-                jsonBag[StringTable.awe(-932512843)] = this.levelIndex;
-                jsonBag[StringTable.awe(-932512851)] = this.rightIndex;
-                jsonBag[StringTable.awe(-932512859)] = this.levelValue;
+                jsonBag[StringTable.Get(-932512835)] = this.leftIndex;
+                jsonBag[StringTable.Get(-932512843)] = this.levelIndex;
+                jsonBag[StringTable.Get(-932512851)] = this.rightIndex;
+                jsonBag[StringTable.Get(-932512859)] = this.levelValue;
                 // Concentration and unit are written only for manual levels, so on a non-manual
                 // level they are lost on save. They reload as NaN and null.
                 if (this.isManual)

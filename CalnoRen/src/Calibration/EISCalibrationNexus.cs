@@ -270,7 +270,7 @@ namespace CalnoRen.Calibration
             if (pr.PR != PotentialRanges.pr1V)
             {
                 rv = CompensateEIS_PR_Polynomial(pr, _frequency_arr, _modulus_arr, _phase_arr, pubp, pubs);
-                if (!rv) throw new Exception(StringTable.awe(-932515484));
+                if (!rv) throw new Exception(StringTable.Get(-932515484));
             }
             else //on the highest PR the CR correction is used. This is applied for the 10V amplifier but is thus also true for the 1V amplifier gain calibration. 
             {
@@ -279,7 +279,7 @@ namespace CalnoRen.Calibration
                 if (cr.CRbyte == CurrentRange.GetCRByte(CurrentRanges.cr1A))
                     pubp = 4;
                 rv = CompensateEIS_CR_Polynomial(cr, _frequency_arr, _modulus_arr, _phase_arr, pubp, pubs);
-                if (!rv) throw new Exception(StringTable.awe(-932515583));
+                if (!rv) throw new Exception(StringTable.Get(-932515583));
             }
             return rv;
         }

@@ -37,8 +37,8 @@ namespace CalnoRen.Comm
       _correctedStepPotential = Math.Abs(Conn.Capabilities.DACPotential.ToRawBiPolar((float)MethodScript.ConvertToMethodSCRIPTPrecision(GetCyclicVoltammetry().StepPotential)));
       UpdateVertexPotentials();
       _pointIndex = 0;
-      string a = AddTitleSuffix(string.Format(ResourceStrings.awe(-932514141), (object)Method.ToShortString(), (object)(_iScan + 1)), channel);
-      string b = AddTitleSuffix(string.Format(ResourceStrings.awe(-932514487), (object)(_iScan + 1)), channel).ToLower().Replace(ResourceStrings.awe(-932514119), string.Empty);
+      string a = AddTitleSuffix(string.Format(ResourceStrings.GetString(-932514141), (object)Method.ToShortString(), (object)(_iScan + 1)), channel);
+      string b = AddTitleSuffix(string.Format(ResourceStrings.GetString(-932514487), (object)(_iScan + 1)), channel).ToLower().Replace(ResourceStrings.GetString(-932514119), string.Empty);
       GenericTechniqueSpecificInit(b);
       Curve c = new Curve(PotentialData.Last(), CurrentData.Last(), a, false);
       c.MuxChannel = Method.MuxMethod == MuxMethod.None ? c.MuxChannel : (Method.MuxMethod == MuxMethod.Sequentially ? LastMuxChannel : channel);

@@ -35,8 +35,8 @@ namespace CalnoRen.Comm
 					string[] versionInfo = await device.GetVersionStringAsync();
 					version = versionInfo[0];
 					firmwareTimeStamp = versionInfo[1];
-					firmwareIsBeta = versionInfo[2].Contains(StringTable.awe(-932514453));
-					firmwareIsDebug = versionInfo[2].Contains(StringTable.awe(-932514461));
+					firmwareIsBeta = versionInfo[2].Contains(StringTable.Get(-932514453));
+					firmwareIsDebug = versionInfo[2].Contains(StringTable.Get(-932514461));
 					specialFirmwareDescription = versionInfo[3];
 					customDeviceId = versionInfo[4];
 					if (!string.IsNullOrEmpty(version))
@@ -61,7 +61,7 @@ namespace CalnoRen.Comm
 			// error message carries deviceLetter and the last version text seen.
 			if (deviceType == enumDeviceType.None)
 			{
-				throw new CommException(string.Format(StringTable.awe(-932514533), deviceLetter, version));
+				throw new CommException(string.Format(StringTable.Get(-932514533), deviceLetter, version));
 			}
 			// The connection settings are matched to the detected type before the type-specific
 			// connection is opened below.
@@ -110,7 +110,7 @@ namespace CalnoRen.Comm
 					connection = await ClientConnectionNexus.ClientConnectionNexusAsync(deviceType == enumDeviceType.NexusBootloader, device, version);
 					break;
 				default:
-					throw new InvalidOperationException(StringTable.awe(-932514365));
+					throw new InvalidOperationException(StringTable.Get(-932514365));
 			}
 			// The firmware details are copied onto the capabilities only after the connection has
 			// been created. Every case either assigns a connection or throws.

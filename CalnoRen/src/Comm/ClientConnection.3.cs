@@ -209,7 +209,7 @@ namespace CalnoRen.Comm
             // afterwards.
             if (throwTimeoutExceptions)
             {
-                var ex = new TimeoutException(ResourceStrings.awe(-932514759) + character.ToString());
+                var ex = new TimeoutException(ResourceStrings.GetString(-932514759) + character.ToString());
                 OnCommError(ex);
             }
             return false;
@@ -241,7 +241,7 @@ namespace CalnoRen.Comm
             } while (_stopwatch.ElapsedMilliseconds < timeout);
             if (throwTimeoutExceptions)
             {
-                var ex = new TimeoutException(ResourceStrings.awe(-932514759) + character.ToString());
+                var ex = new TimeoutException(ResourceStrings.GetString(-932514759) + character.ToString());
                 OnCommError(ex);
             }
             return false;
@@ -301,7 +301,7 @@ namespace CalnoRen.Comm
             // that call returns, an empty string is returned.
             if (throwTimeoutExceptions)
             {
-                var ex = new TimeoutException(ResourceStrings.awe(-932514759) + character.ToString());
+                var ex = new TimeoutException(ResourceStrings.GetString(-932514759) + character.ToString());
                 OnCommError(ex);
             }
             return string.Empty;
@@ -339,7 +339,7 @@ namespace CalnoRen.Comm
             } while (_stopwatch.ElapsedMilliseconds < timeout);
             if (throwTimeoutExceptions)
             {
-                var ex = new TimeoutException(ResourceStrings.awe(-932514759) + character.ToString());
+                var ex = new TimeoutException(ResourceStrings.GetString(-932514759) + character.ToString());
                 OnCommError(ex);
             }
             return string.Empty;
@@ -452,7 +452,7 @@ namespace CalnoRen.Comm
             if (throwTimeoutExceptions)
             {
                 // Unlike the wait methods, a timeout here is thrown directly when requested.
-                throw new TimeoutException(ResourceStrings.awe(-932514607));
+                throw new TimeoutException(ResourceStrings.GetString(-932514607));
             }
             return string.Empty;
         }
@@ -482,7 +482,7 @@ namespace CalnoRen.Comm
             } while (_stopwatch.ElapsedMilliseconds < timeout);
             if (throwTimeoutExceptions)
             {
-                throw new TimeoutException(ResourceStrings.awe(-932514607));
+                throw new TimeoutException(ResourceStrings.GetString(-932514607));
             }
             return string.Empty;
         }

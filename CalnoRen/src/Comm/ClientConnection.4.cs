@@ -453,7 +453,7 @@ namespace CalnoRen.Comm
         /// <exception cref="TimeoutException">if the instrument does not respond within the timeout</exception>
 		public virtual string GetCurrentMethod()
         {
-            WriteMessage(ResourceStrings.awe(-932514321));
+            WriteMessage(ResourceStrings.GetString(-932514321));
             string test = ReadResponse('K', '*', true);
             return test;
         }
@@ -466,7 +466,7 @@ namespace CalnoRen.Comm
         /// <exception cref="TimeoutException">if the instrument does not respond within the timeout</exception>
         public virtual async Task<string> GetCurrentMethodAsync()
         {
-            await SendCommandAsync(ResourceStrings.awe(-932514321)).ConfigureAwait(false);
+            await SendCommandAsync(ResourceStrings.GetString(-932514321)).ConfigureAwait(false);
             string test = await GetResponseAsync('K', '*', true).ConfigureAwait(false);
             return test;
         }
@@ -805,7 +805,7 @@ namespace CalnoRen.Comm
                 case (0x02):
                     return (ReadDigitalLineD1() ? bitmask : (uint)0);
                 default:
-                    throw new NotSupportedException(string.Format(ResourceStrings.awe(-932517090), (object)ResourceStrings.awe(-932514389), (object)bitmask));
+                    throw new NotSupportedException(string.Format(ResourceStrings.GetString(-932517090), (object)ResourceStrings.GetString(-932514389), (object)bitmask));
             }
         }
 
@@ -814,13 +814,13 @@ namespace CalnoRen.Comm
             SendSimpleCommand('r');
             // Only the first 2 of the 4 reply characters are compared with the fixed resource
             // string.
-            return ReadPacket('r', 4, null).Substring(0, 2).Equals(ResourceStrings.awe(-932514395));
+            return ReadPacket('r', 4, null).Substring(0, 2).Equals(ResourceStrings.GetString(-932514395));
         }
 
         public virtual bool ReadDigitalLineD1()
         {
             SendSimpleCommand('R');
-            return ReadPacket('R', 4, null).Substring(0, 2).Equals(ResourceStrings.awe(-932514395));
+            return ReadPacket('R', 4, null).Substring(0, 2).Equals(ResourceStrings.GetString(-932514395));
         }
 
         /// <summary>
@@ -839,14 +839,14 @@ namespace CalnoRen.Comm
                 case (0x02):
                     return ((await Task.Run(ReadDigitalLineD1).ConfigureAwait(false)) ? bitmask : (uint)0);
                 default:
-                    throw new NotSupportedException(string.Format(ResourceStrings.awe(-932517090), (object)ResourceStrings.awe(-932514389), (object)bitmask));
+                    throw new NotSupportedException(string.Format(ResourceStrings.GetString(-932517090), (object)ResourceStrings.GetString(-932514389), (object)bitmask));
             }
         }
 
         public virtual async Task<bool> ReadDigitalLineD0Async()
         {
             await SendCommandAsync("r").ConfigureAwait(false);
-            return (await GetResponseAsync('r', 4).ConfigureAwait(false)).Substring(0, 2).Equals(ResourceStrings.awe(-932514395));
+            return (await GetResponseAsync('r', 4).ConfigureAwait(false)).Substring(0, 2).Equals(ResourceStrings.GetString(-932514395));
         }
 
         /// <summary>

@@ -53,7 +53,7 @@ namespace CalnoRen.Comm
 
         private async Task<string> ReadKeyAsync()
         {
-            await this.SendCommandAsync(StringTable.awe(-932514321));
+            await this.SendCommandAsync(StringTable.Get(-932514321));
 
             return await this.ReadResponseAsync('K', '*', true);
         }
@@ -86,7 +86,7 @@ namespace CalnoRen.Comm
                 default:
                     // Only constant and offset map to a device code; any other mode value throws
                     // before anything is sent.
-                    throw new ArgumentOutOfRangeException(StringTable.awe(-932514814));
+                    throw new ArgumentOutOfRangeException(StringTable.Get(-932514814));
             }
 
             await this.RemoteControlAsync('W', modeCode);

@@ -72,7 +72,7 @@ namespace CalnoRen.Comm
         {
             if (Capabilities.DeviceType == enumDeviceType.EmStatPico)
             {
-                string text = string.Format(StringTable.awe(-932515933), register, arg1, arg2, arg3, arg4, arg5);
+                string text = string.Format(StringTable.Get(-932515933), register, arg1, arg2, arg3, arg4, arg5);
                 // Turns the formatted hex text into bytes, two characters per byte, so its length
                 // must be even.
                 var cmds = Enumerable.Range(0, text.Length).Where(c => c % 2 == 0).Select(c => Convert.ToByte(text.Substring(c, 2), 16)).ToArray();

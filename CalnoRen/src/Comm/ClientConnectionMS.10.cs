@@ -17,15 +17,15 @@ namespace CalnoRen.Comm
             {
                 return;
             }
-            await this.SendCommandAsync(StringTable.awe(-932517518));
+            await this.SendCommandAsync(StringTable.Get(-932517518));
             // The reply wait is never shorter than 300000 ms, even if the configured timeout is
             // smaller.
             string checkresult = await this.ReadResponseWithTimeoutAsync('f', '\n', (long)Math.Max(this._timeOutInMilliSeconds, 300000), true, null, true);
-            if(checkresult.StartsWith(StringTable.awe(-932517367)))
+            if(checkresult.StartsWith(StringTable.Get(-932517367)))
             {
                 // Waits briefly before throwing, giving the link a moment after an error reply.
                 await Task.Delay(55);
-                throw new Exception(StringTable.awe(-932517533) + checkresult);
+                throw new Exception(StringTable.Get(-932517533) + checkresult);
             }
         }
         /// <summary>
@@ -38,13 +38,13 @@ namespace CalnoRen.Comm
             {
                 return;
             }
-            await this.SendCommandAsync(StringTable.awe(-932517205) + script + StringTable.awe(-932516961));
+            await this.SendCommandAsync(StringTable.Get(-932517205) + script + StringTable.Get(-932516961));
             string checkresult = await this.ReadResponseWithTimeoutAsync('f', '\n', (long)Math.Max(this._timeOutInMilliSeconds, 300000), true, null, true);
-            if (checkresult.StartsWith(StringTable.awe(-932517367)))
+            if (checkresult.StartsWith(StringTable.Get(-932517367)))
             {
                 await Task.Delay(50);
                 // The thrown message carries both the device reply and the script text.
-                throw new Exception(StringTable.awe(-932517211) + checkresult + StringTable.awe(-932517545) + script);
+                throw new Exception(StringTable.Get(-932517211) + checkresult + StringTable.Get(-932517545) + script);
             }
         }
 
@@ -53,13 +53,13 @@ namespace CalnoRen.Comm
         /// </summary>
         public async Task SetBytesAsync(byte id, byte[] data, long timeout = -1)
         {
-            string cmd = StringTable.awe(-932516226) + id.ToString(StringTable.awe(-932516872)) + ClientConnection.ToHex(data) + StringTable.awe(-932516961);
+            string cmd = StringTable.Get(-932516226) + id.ToString(StringTable.Get(-932516872)) + ClientConnection.ToHex(data) + StringTable.Get(-932516961);
             await this.SendCommandAsync(cmd);
             string response = await this.ReadLineAsync('\n', timeout != -1 ? timeout : this._timeOutInMilliSeconds, true);
             // Any reply other than the exact command prefix echoed back counts as failure.
-            if (response != StringTable.awe(-932516226))
+            if (response != StringTable.Get(-932516226))
             {
-                throw new IOException(StringTable.awe(-932516234) + response);
+                throw new IOException(StringTable.Get(-932516234) + response);
             }
         }
 
@@ -71,14 +71,14 @@ namespace CalnoRen.Comm
         {
             if (!this.Capabilities.SupportsStorage)
             {
-                throw new Exception(StringTable.awe(-932517451));
+                throw new Exception(StringTable.Get(-932517451));
             }
-            await this.SendCommandAsync(StringTable.awe(-932517824));
+            await this.SendCommandAsync(StringTable.Get(-932517824));
             string checkresult = await this.ReadResponseWithTimeoutAsync('f', '\n', (long)Math.Max(this._timeOutInMilliSeconds, 60000), true, null, true);
-            if (checkresult.StartsWith(StringTable.awe(-932517367)))
+            if (checkresult.StartsWith(StringTable.Get(-932517367)))
             {
                 await Task.Delay(50);
-                throw new Exception(StringTable.awe(-932517773) + checkresult);
+                throw new Exception(StringTable.Get(-932517773) + checkresult);
             }
             else
             {
@@ -90,23 +90,23 @@ namespace CalnoRen.Comm
         }
         public async Task<byte[]> GetBytesAsync(byte id)
         {
-            string cmd = StringTable.awe(-932517876) + id.ToString(StringTable.awe(-932516872)) + StringTable.awe(-932516961);
+            string cmd = StringTable.Get(-932517876) + id.ToString(StringTable.Get(-932516872)) + StringTable.Get(-932516961);
             await this.SendCommandAsync(cmd);
             string response = await this.ReadResponseWithTimeoutAsync('G', '\n', (long)this._timeOutInMilliSeconds, false, null, true);
             // An empty or null reply is treated as a timeout.
             if (String.IsNullOrEmpty(response))
             {
-                throw new TimeoutException(StringTable.awe(-932517884));
+                throw new TimeoutException(StringTable.Get(-932517884));
             }
-            if (response.StartsWith(StringTable.awe(-932517639)))
+            if (response.StartsWith(StringTable.Get(-932517639)))
             {
                 await Task.Delay(55);
-                throw new NotSupportedException(StringTable.awe(-932517643));
+                throw new NotSupportedException(StringTable.Get(-932517643));
             }
-            else if (response.StartsWith(StringTable.awe(-932517367)))
+            else if (response.StartsWith(StringTable.Get(-932517367)))
             {
                 await Task.Delay(55);
-                throw new Exception(StringTable.awe(-932517731) + response);
+                throw new Exception(StringTable.Get(-932517731) + response);
             }
             else
             {

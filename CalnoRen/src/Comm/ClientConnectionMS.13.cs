@@ -61,7 +61,7 @@ namespace CalnoRen.Comm
             {
                 // Failures while clearing, reading or parsing the buffer are reported through
                 // OnCommError and not rethrown, so the caller's task still completes normally.
-                OnCommError(new Exception(StringTable.awe(-932515958), ex));
+                OnCommError(new Exception(StringTable.Get(-932515958), ex));
             }
         }
 
@@ -87,8 +87,8 @@ namespace CalnoRen.Comm
 
         private async Task SendCommandAndReadAsync(ulong value)
         {
-            string prefix = value.ToString(StringTable.awe(-932515908));
-            string command = StringTable.awe(-932515915) + prefix + StringTable.awe(-932516961);
+            string prefix = value.ToString(StringTable.Get(-932515908));
+            string command = StringTable.Get(-932515915) + prefix + StringTable.Get(-932516961);
             await SendCommandAsync(command);
             await ReadResponseWithTimeoutAsync('S', '\n', _timeOutInMilliSeconds * 2, true, null, true);
         }

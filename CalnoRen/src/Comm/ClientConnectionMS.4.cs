@@ -14,7 +14,7 @@ namespace CalnoRen.Comm
     {
         public override async Task<string> GetCurrentMethodAsync()
         {
-            WriteMessage(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.GetMethod) + StringTable.awe(-1375205776)); //send command to device
+            WriteMessage(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.GetMethod) + StringTable.Get(-1375205776)); //send command to device
             ReadLine('e', _timeOutInMilliSeconds, true); //'e' = echo. If the client receives a newline directly, it means the firmware doesn't echo what we send, because the client should receive the entire command back! 
             string res = ReadLine('\n', _timeOutInMilliSeconds); //Receive newline
             // A first line that is empty means the echo ended first, so the actual result is on
@@ -27,7 +27,7 @@ namespace CalnoRen.Comm
         {
             try
             {
-                WriteMessage(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.TestScript) + ResourceStrings.awe(-932516961)); //send command to device
+                WriteMessage(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.TestScript) + ResourceStrings.GetString(-932516961)); //send command to device
                 ReadLine('e', _timeOutInMilliSeconds, true); //'e' = echo.
                 string res = ReadLine('\n', _timeOutInMilliSeconds); //Receive newline
                 if (string.IsNullOrEmpty(res)) res = ReadLine('\n', _timeOutInMilliSeconds); //receive result + newline, this is the actual result we are looking for...
@@ -53,7 +53,7 @@ namespace CalnoRen.Comm
         {
             try
             {
-                await WriteMessageAsync(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.TestScript) + ResourceStrings.awe(-932516961)); //send command to device
+                await WriteMessageAsync(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.TestScript) + ResourceStrings.GetString(-932516961)); //send command to device
                 await ReadLineAsync('e', _timeOutInMilliSeconds, true); //'e' = echo.
                 string res = await ReadLineAsync('\n', _timeOutInMilliSeconds); //Receive newline
                 if (string.IsNullOrEmpty(res)) res = await ReadLineAsync('\n', _timeOutInMilliSeconds); //receive result + newline, this is the actual result we are looking for...
@@ -75,7 +75,7 @@ namespace CalnoRen.Comm
         {
             try
             {
-                WriteMessage(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.LoadScriptFromSerial) + ResourceStrings.awe(-932516961)); //send command to device
+                WriteMessage(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.LoadScriptFromSerial) + ResourceStrings.GetString(-932516961)); //send command to device
                 ReadLine('l', _timeOutInMilliSeconds, true); //'l' = load from serial.
                 string res = ReadLine('\n', _timeOutInMilliSeconds); // Receive newline
                 if (string.IsNullOrEmpty(res)) res = ReadLine('\n', _timeOutInMilliSeconds); // Receive result + newline
@@ -101,7 +101,7 @@ namespace CalnoRen.Comm
         {
             try
             {
-                await WriteMessageAsync(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.LoadScriptFromSerial) + ResourceStrings.awe(-932516961)); //send command to device
+                await WriteMessageAsync(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.LoadScriptFromSerial) + ResourceStrings.GetString(-932516961)); //send command to device
                 await ReadLineAsync('l', _timeOutInMilliSeconds, true); //'l' = load from serial.
                 string res = await ReadLineAsync('\n', _timeOutInMilliSeconds); // Receive newline
                 if (string.IsNullOrEmpty(res)) res = await ReadLineAsync('\n', _timeOutInMilliSeconds); // Receive result + newline
@@ -124,7 +124,7 @@ namespace CalnoRen.Comm
         {
             try
             {
-                WriteMessage(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.RunScript) + ResourceStrings.awe(-932516961)); //send command to device
+                WriteMessage(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.RunScript) + ResourceStrings.GetString(-932516961)); //send command to device
                 ReadLine('r', _timeOutInMilliSeconds, true); //'r' = run script
                 string res = ReadLine('\n', _timeOutInMilliSeconds); // Receive newline
                 if (string.IsNullOrEmpty(res)) res = ReadLine('\n', _timeOutInMilliSeconds); // Receive result + newline
@@ -149,7 +149,7 @@ namespace CalnoRen.Comm
         {
             try
             {
-                await WriteMessageAsync(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.RunScript) + ResourceStrings.awe(-932516961)); //send command to device
+                await WriteMessageAsync(DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.RunScript) + ResourceStrings.GetString(-932516961)); //send command to device
                 await ReadLineAsync('r', _timeOutInMilliSeconds, true); //'r' = run script
                 string res = await ReadLineAsync('\n', _timeOutInMilliSeconds); // Receive newline
                 if (string.IsNullOrEmpty(res)) res = await ReadLineAsync('\n', _timeOutInMilliSeconds); // Receive result + newline
@@ -189,11 +189,11 @@ namespace CalnoRen.Comm
             // the marker's first character and runs up to the next separator searched from the
             // marker onward, or to the end of the string. With the marker at index 3 and the
             // separator at index 10, characters 4 to 9 are reported.
-            int errorIndex = errors.IndexOf(ResourceStrings.awe(-932517367), StringComparison.Ordinal);
+            int errorIndex = errors.IndexOf(ResourceStrings.GetString(-932517367), StringComparison.Ordinal);
             if (errorIndex == -1)
                 return;
 
-            int nextCommandIndex = errors.IndexOf(ResourceStrings.awe(-932516961), errorIndex, StringComparison.Ordinal);
+            int nextCommandIndex = errors.IndexOf(ResourceStrings.GetString(-932516961), errorIndex, StringComparison.Ordinal);
             nextCommandIndex = nextCommandIndex == -1 ? errors.Length : nextCommandIndex;
             Thread.Sleep(55); //hmzz let's wait a bit longer before throwing the exception
             // The script text goes with the error so the report can name what failed. Callers that
@@ -206,11 +206,11 @@ namespace CalnoRen.Comm
             if (string.IsNullOrEmpty(errors))
                 return;
 
-            int errorIndex = errors.IndexOf(ResourceStrings.awe(-932517367), StringComparison.Ordinal);
+            int errorIndex = errors.IndexOf(ResourceStrings.GetString(-932517367), StringComparison.Ordinal);
             if (errorIndex == -1)
                 return;
 
-            int nextCommandIndex = errors.IndexOf(ResourceStrings.awe(-932516961), errorIndex, StringComparison.Ordinal);
+            int nextCommandIndex = errors.IndexOf(ResourceStrings.GetString(-932516961), errorIndex, StringComparison.Ordinal);
             nextCommandIndex = nextCommandIndex == -1 ? errors.Length : nextCommandIndex;
             await Task.Delay(TimeSpan.FromMilliseconds(55)); //hmzz let's wait a bit longer before throwing the exception
             OnCommError(InvalidMethodScriptException.MethodScriptValidationError(errors.Substring(errorIndex + 1, nextCommandIndex - errorIndex - 1), methodScript));
@@ -320,7 +320,7 @@ namespace CalnoRen.Comm
             {
                 GetBuffer().FillBuffer();  // Fill buffer
                 var line = GetBuffer().ToString();
-                int endPos = line.IndexOf(ResourceStrings.awe(-932516290), StringComparison.Ordinal);
+                int endPos = line.IndexOf(ResourceStrings.GetString(-932516290), StringComparison.Ordinal);
                 if (endPos != -1)
                 {
                     // Pop(endPos + 1) takes everything up to and including the matched character
@@ -339,7 +339,7 @@ namespace CalnoRen.Comm
                 if (!lineReceived && _stopwatch.ElapsedMilliseconds > resultTimeOut)
                 {
                     _stopwatch.Stop();
-                    throw new TimeoutException(ResourceStrings.awe(-932516297));
+                    throw new TimeoutException(ResourceStrings.GetString(-932516297));
                 }
                 // The buffer is polled every 20 ms until a full line is found or the idle limit
                 // passes.
@@ -368,7 +368,7 @@ namespace CalnoRen.Comm
             {
                 GetBuffer().FillBuffer();  // Fill buffer
                 var line = GetBuffer().ToString();
-                int endPos = line.IndexOf(ResourceStrings.awe(-932516290), StringComparison.Ordinal);
+                int endPos = line.IndexOf(ResourceStrings.GetString(-932516290), StringComparison.Ordinal);
                 if (endPos != -1)
                 {
                     lineResult = GetBuffer().Pop(endPos + 1);
@@ -385,7 +385,7 @@ namespace CalnoRen.Comm
                 if (!lineReceived && _stopwatch.ElapsedMilliseconds > resultTimeOut)
                 {
                     _stopwatch.Stop();
-                    throw new TimeoutException(ResourceStrings.awe(-932516297));
+                    throw new TimeoutException(ResourceStrings.GetString(-932516297));
                 }
                 await Task.Delay(20);
             }
@@ -427,7 +427,7 @@ namespace CalnoRen.Comm
 
         internal bool SaveScriptToNvm()
         {
-            var command = DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.LoadScriptToNVM) + ResourceStrings.awe(-932516961);
+            var command = DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.LoadScriptToNVM) + ResourceStrings.GetString(-932516961);
             WriteMessage(command);
             // This call has no try block, so read failures propagate to the caller. The reply wait
             // is fixed at 20000 ms, independent of _timeOutInMilliSeconds.
@@ -447,7 +447,7 @@ namespace CalnoRen.Comm
 
         internal async Task<bool> SaveScriptToNvmAsync()
         {
-            var command = DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.LoadScriptToNVM) + ResourceStrings.awe(-932516961);
+            var command = DeviceCapabilities.MSScriptCommand(MethodScriptDeviceCapabilities.MSCommands.LoadScriptToNVM) + ResourceStrings.GetString(-932516961);
             await WriteMessageAsync(command);
             await ReadLineAsync('F', _timeOutInMilliSeconds, true);
             string res = await ReadLineAsync('\n', 20000, true);
@@ -554,7 +554,7 @@ namespace CalnoRen.Comm
             // Without earlier settings, a default set built with false is sent to probe the mux.
             var ans = SetMuxSettingsInternal(Capabilities.MuxModel, muxSettings ?? new Method.MuxSettings(false));
             // When the MUX is in protocol mode, we should get back the model string. Otherwise, we should get an error.
-            if (ans.Item2.Contains(ResourceStrings.awe(-932515938)))
+            if (ans.Item2.Contains(ResourceStrings.GetString(-932515938)))
             {
                 Thread.Sleep(55);
                 throw new Mux8R2NotFoundException();
@@ -611,7 +611,7 @@ namespace CalnoRen.Comm
         {
             var ans = await SetMuxSettingsInternalAsync(Capabilities.MuxModel, muxSettings ?? new Method.MuxSettings(false));
             // When the MUX is in protocol mode, we should get back the model string. Otherwise, we should get an error.
-            if (ans.Item2.Contains(ResourceStrings.awe(-932515938)))
+            if (ans.Item2.Contains(ResourceStrings.GetString(-932515938)))
             {
                 Thread.Sleep(55);
                 throw new Mux8R2NotFoundException();

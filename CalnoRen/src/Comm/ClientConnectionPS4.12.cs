@@ -58,9 +58,9 @@ namespace CalnoRen.Comm
 
             try
             {
-                await SendCommandAsync(LiteralStrings.awe(-932519091));
+                await SendCommandAsync(LiteralStrings.Get(-932519091));
                 await GetResponseAsync('f', 0);
-                await SendCommandAsync(LiteralStrings.awe(-932519154) + filename + LiteralStrings.awe(-932516961));
+                await SendCommandAsync(LiteralStrings.Get(-932519154) + filename + LiteralStrings.Get(-932516961));
 
                 fname = (await cqr('\n', 3000)); //Read file name and size
 
@@ -85,7 +85,7 @@ namespace CalnoRen.Comm
                 {
                     // The closing command is sent even when the download throws, and its own
                     // failure is swallowed so the original exception is what propagates.
-                    await SendCommandAsync(LiteralStrings.awe(-932519051));
+                    await SendCommandAsync(LiteralStrings.Get(-932519051));
                 }
                 catch { }
             }

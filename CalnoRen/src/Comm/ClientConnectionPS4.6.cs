@@ -25,7 +25,7 @@ namespace CalnoRen.Comm
             // response throws.
             await SendCommandAsync('J');
 
-            string commandText = StringTable.awe(-932516889) + index.ToString(StringTable.awe(-932516872)) + Method.PowerFreq.ToString(StringTable.awe(-932516872));
+            string commandText = StringTable.Get(-932516889) + index.ToString(StringTable.Get(-932516872)) + Method.PowerFreq.ToString(StringTable.Get(-932516872));
             await WriteMessageAsync(commandText);
 
             string hexValue = await ReadResponseAsync('a', 8, 1000, true, null);
@@ -74,7 +74,7 @@ namespace CalnoRen.Comm
                 await WriteMessageAsync("f");
                 await ReadResponseAsync('f', 0, null);
 
-                await WriteMessageAsync(StringTable.awe(-932519163) + path + StringTable.awe(-932516961));
+                await WriteMessageAsync(StringTable.Get(-932519163) + path + StringTable.Get(-932516961));
 
                 resp = await ReadLineAsync('\u001C', 30000, true, null);
                 names = resp.Split('\n');
@@ -93,7 +93,7 @@ namespace CalnoRen.Comm
                 // swallowed so the original exception is the one that propagates.
                 try
                 {
-                    await WriteMessageAsync(StringTable.awe(-932519051));
+                    await WriteMessageAsync(StringTable.Get(-932519051));
                 }
                 catch { }
             }

@@ -17,9 +17,9 @@ namespace CalnoRen.Comm
 
             try
             {
-                await SendCommandAsync(LiteralStrings.awe(-932519091));
+                await SendCommandAsync(LiteralStrings.Get(-932519091));
                 await cqp('f');
-                await SendCommandAsync(LiteralStrings.awe(-932518950));
+                await SendCommandAsync(LiteralStrings.Get(-932518950));
 
                 // Waits up to 1000 for the newline-terminated reply; a non-numeric reply makes
                 // Convert.ToUInt32 throw, and the finally block still runs.
@@ -34,7 +34,7 @@ namespace CalnoRen.Comm
                 // swallowed so it cannot mask the original exception.
                 try
                 {
-                    await SendCommandAsync(LiteralStrings.awe(-932519051));
+                    await SendCommandAsync(LiteralStrings.Get(-932519051));
                 }
                 catch
                 {
@@ -49,15 +49,15 @@ namespace CalnoRen.Comm
 
             try
             {
-                await SendCommandAsync(LiteralStrings.awe(-932519091));
+                await SendCommandAsync(LiteralStrings.Get(-932519091));
                 await cqp('f');
-                await SendCommandAsync(LiteralStrings.awe(-932519040) + prefix + LiteralStrings.awe(-932516961));
+                await SendCommandAsync(LiteralStrings.Get(-932519040) + prefix + LiteralStrings.Get(-932516961));
                 await SendCommandAsync(command);
 
                 if (isEnabled)
-                    await SendCommandAsync(LiteralStrings.awe(-932516482));
+                    await SendCommandAsync(LiteralStrings.Get(-932516482));
 
-                await SendCommandAsync(LiteralStrings.awe(-932516490));
+                await SendCommandAsync(LiteralStrings.Get(-932516490));
                 // Waits up to 3000 for the newline acknowledging the setting.
                 await ReadPacketAsync('\n', 0, 3000);
             }
@@ -65,7 +65,7 @@ namespace CalnoRen.Comm
             {
                 try
                 {
-                    await SendCommandAsync(LiteralStrings.awe(-932519051));
+                    await SendCommandAsync(LiteralStrings.Get(-932519051));
                 }
                 catch
                 {

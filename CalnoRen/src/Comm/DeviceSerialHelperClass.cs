@@ -20,74 +20,74 @@ namespace CalnoRen.Comm
         {
             // This value is returned for every type without its own case, including Unknown, None,
             // the bootloader types and any enum value added later.
-            string strPrefix = ResourceStrings.awe(-932518296);
+            string strPrefix = ResourceStrings.GetString(-932518296);
             switch (d)
             {
                 case enumDeviceType.Unknown:
                     break;
                 case enumDeviceType.CalnoRen:
                     {
-                        strPrefix = ResourceStrings.awe(-932518303);
+                        strPrefix = ResourceStrings.GetString(-932518303);
                         break;
                     }
                 case enumDeviceType.EmStat1:
                     {
-                        strPrefix = ResourceStrings.awe(-932518370);
+                        strPrefix = ResourceStrings.GetString(-932518370);
                         break;
                     }
                 case enumDeviceType.EmStat2:
                     {
-                        strPrefix = ResourceStrings.awe(-932518377);
+                        strPrefix = ResourceStrings.GetString(-932518377);
                         break;
                     }
                 case enumDeviceType.CalnoRen3:
                     {
-                        strPrefix = ResourceStrings.awe(-932518286);
+                        strPrefix = ResourceStrings.GetString(-932518286);
                         break;
                     }
                 case enumDeviceType.EmStat2BP:
                     {
-                        strPrefix = ResourceStrings.awe(-932518387);
+                        strPrefix = ResourceStrings.GetString(-932518387);
                         break;
                     }
                 case enumDeviceType.EmStat3:
                     {
-                        strPrefix = ResourceStrings.awe(-932518343);
+                        strPrefix = ResourceStrings.GetString(-932518343);
                         break;
                     }
                 case enumDeviceType.EmStat3BP:
                     {
-                        strPrefix = ResourceStrings.awe(-932518348);
+                        strPrefix = ResourceStrings.GetString(-932518348);
                         break;
                     }
                 case enumDeviceType.EmStat3P:
                     {
-                        strPrefix = ResourceStrings.awe(-932518368);
+                        strPrefix = ResourceStrings.GetString(-932518368);
                         break;
                     }
                 case enumDeviceType.CalnoRen4:
                     {
-                        strPrefix = ResourceStrings.awe(-932519124);
+                        strPrefix = ResourceStrings.GetString(-932519124);
                         break;
                     }
                 case enumDeviceType.EmStatPico:
                     {
-                        strPrefix = ResourceStrings.awe(-932518177);
+                        strPrefix = ResourceStrings.GetString(-932518177);
                         break;
                     }
                 case enumDeviceType.EmStat4LR:
                     {
-                        strPrefix = ResourceStrings.awe(-932518188);
+                        strPrefix = ResourceStrings.GetString(-932518188);
                         break;
                     }
                 case enumDeviceType.EmStat4HR:
                     {
-                        strPrefix = ResourceStrings.awe(-932518208);
+                        strPrefix = ResourceStrings.GetString(-932518208);
                         break;
                     }
                 case enumDeviceType.SensitWearable:
                     {
-                        strPrefix = ResourceStrings.awe(-932518148);
+                        strPrefix = ResourceStrings.GetString(-932518148);
                         break;
                     }
                 case enumDeviceType.SAMBAProgramPort:
@@ -233,7 +233,7 @@ namespace CalnoRen.Comm
             {
                 // Same resource as the CalnoRen3 case in GetDevicePrefix, so the prefix matches
                 // that device type.
-                serial.DeviceId = ResourceStrings.awe(-932518286);
+                serial.DeviceId = ResourceStrings.GetString(-932518286);
 
                 //Parse serial from hex string
                 serial.Number = int.Parse(strSerialWithPrefix.Substring(4, 2), NumberStyles.HexNumber)
@@ -261,7 +261,7 @@ namespace CalnoRen.Comm
             // Same layout and limits as the synchronous parser above.
             if (strSerialWithPrefix.Length >= 8)
             {
-                serial.DeviceId = ResourceStrings.awe(-932518286);
+                serial.DeviceId = ResourceStrings.GetString(-932518286);
 
                 //Parse serial from hex string
                 serial.Number = int.Parse(strSerialWithPrefix.Substring(4, 2), NumberStyles.HexNumber)

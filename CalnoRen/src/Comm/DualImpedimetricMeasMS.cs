@@ -95,11 +95,11 @@ namespace CalnoRen.Comm
                 switch (dualEISModes)
                 {
                     case DualEISModes.Bipot:
-                        _sineArraySecond = new DataArrayCurrents(StringTable.awe(-932514071), DataArrayType.Current);
+                        _sineArraySecond = new DataArrayCurrents(StringTable.Get(-932514071), DataArrayType.Current);
                         break;
                     case DualEISModes.ReferenceVersusSense2:
                     case DualEISModes.SenseWorkingElectrodeVsSense2:
-                        _sineArraySecond = new DataArrayPotentials(StringTable.awe(-932514055), DataArrayType.Potential);
+                        _sineArraySecond = new DataArrayPotentials(StringTable.Get(-932514055), DataArrayType.Potential);
                         break;
                     default:
                         throw new ArgumentOutOfRangeException();
@@ -173,15 +173,15 @@ namespace CalnoRen.Comm
             switch (dualEISModes)
             {
                 case DualEISModes.Bipot:
-                    titlePrefix = StringTable.awe(-932521102);
+                    titlePrefix = StringTable.Get(-932521102);
                     _getSecondTDData = GetBipotPotentialTDData;
                     break;
                 case DualEISModes.ReferenceVersusSense2:
-                    titlePrefix = StringTable.awe(-932521108);
+                    titlePrefix = StringTable.Get(-932521108);
                     _getSecondTDData = GetREVS2PotentialTDData;
                     break;
                 case DualEISModes.SenseWorkingElectrodeVsSense2:
-                    titlePrefix = StringTable.awe(-932521198);
+                    titlePrefix = StringTable.Get(-932521198);
                     _getSecondTDData = GetSVS2PotentialTDData;
                     break;
                 default:
@@ -211,7 +211,7 @@ namespace CalnoRen.Comm
             flag &= dataValue != null;
             if (!flag)
             {
-                throw new Exception(StringTable.awe(-932521216));
+                throw new Exception(StringTable.Get(-932521216));
             }
             // Each sample's time comes from the sample count at the sampling rate. At 1000 samples
             // per second the fifth sample, with count 4, gets time 0.004 s.

@@ -33,7 +33,7 @@ namespace CalnoRen.Comm
                 _currentEISdata.SetOcpValue(GetOcpPotential());
             string title = EISData.GenerateTitle(Method as ImpedimetricMethodBase);
             if (Method.MuxMethod != MuxMethod.None || channel != -1)
-                title = string.Format(ResourceStrings.awe(-932521270), LastMuxChannel + 1, title);
+                title = string.Format(ResourceStrings.GetString(-932521270), LastMuxChannel + 1, title);
             _currentEISdata.Title = title;
         }
 

@@ -285,7 +285,7 @@ public class Curve : Plottable
     {
         Title = title;
         if (xDataArray == null || yDataArray == null)
-            throw new ArgumentNullException(StringTable.awe(-932547270));
+            throw new ArgumentNullException(StringTable.Get(-932547270));
         _xAxisDataArray = xDataArray;
         _yAxisDataArray = yDataArray;
         // An unfinished curve follows Y's new points through NewDataAdded; Dispose removes the
@@ -457,7 +457,7 @@ public class Curve : Plottable
     public static string GetTitleForChannel(int channel)
     {
         // Channel indices are zero-based; the title shows them from 1.
-        return string.Format(StringTable.awe(-932547115), (channel + 1));
+        return string.Format(StringTable.Get(-932547115), (channel + 1));
     }
 
     /// <summary>
@@ -467,7 +467,7 @@ public class Curve : Plottable
     public static string GetTitleForScan(int scan)
     {
         // Scan indices are zero-based; the title shows them from 1.
-        return string.Format(StringTable.awe(-932547077), scan + 1);
+        return string.Format(StringTable.Get(-932547077), scan + 1);
     }
 
     #region "Set Data"
@@ -534,7 +534,7 @@ public class Curve : Plottable
                 break;
 
             default:
-                throw new InvalidOperationException(StringTable.awe(-932547094));
+                throw new InvalidOperationException(StringTable.Get(-932547094));
         }
 
         // A point is compared with the next one; a flat step walks back to the previous step until
@@ -952,7 +952,7 @@ public class Curve : Plottable
                 bool flag = (!(YAxisDataArray.Unit is MicroAmpere) || !(XAxisDataArray.Unit is Volt)) &&
                             (!(XAxisDataArray.Unit is MicroAmpere) || !(YAxisDataArray.Unit is Volt));
                 if (flag)
-                    throw new Exception(StringTable.awe(-932547184));
+                    throw new Exception(StringTable.Get(-932547184));
                 // Each point becomes Y times X in µW. Example: 2 µA at 0.5 V gives 1 µW.
                 SetYDataArray(new DataArrayCustomFunc(string.Empty, YAxisDataArray, 
                     (da, i) => new GenericValue(da[0][i].Value * da[1][i].Value), 
@@ -989,7 +989,7 @@ public class Curve : Plottable
                     new InverseSquareRootTime()));
                 break;
             default:
-                throw new ArgumentOutOfRangeException(StringTable.awe(-932547163), axisFunction, null);
+                throw new ArgumentOutOfRangeException(StringTable.Get(-932547163), axisFunction, null);
         }
 
         // While data is still arriving, the new Y array is followed, and the count is reset to its
@@ -1052,7 +1052,7 @@ public class Curve : Plottable
                 return SupportsCottrellPlot(method);
 
             default:
-                throw new ArgumentOutOfRangeException(StringTable.awe(-932547504), function, null);
+                throw new ArgumentOutOfRangeException(StringTable.Get(-932547504), function, null);
         }
     }
 
@@ -1406,9 +1406,9 @@ public class Curve : Plottable
     public static Curve Empty()
     {
         var curve = new Curve(
-            new DataArrayPotentials(StringTable.awe(-932514055), DataArrayType.Potential),
-            new DataArrayPotentials(StringTable.awe(-932514055), DataArrayType.Potential),
-            StringTable.awe(-932512829));
+            new DataArrayPotentials(StringTable.Get(-932514055), DataArrayType.Potential),
+            new DataArrayPotentials(StringTable.Get(-932514055), DataArrayType.Potential),
+            StringTable.Get(-932512829));
 
         return curve;
     }
@@ -1428,7 +1428,7 @@ public class Curve : Plottable
             // Null, or an array no longer than NPoints, is accepted; a longer one throws.
             if (((value != null) && (value.Length > NPoints)))
             {
-                throw new Exception(StringTable.awe(-932547505));
+                throw new Exception(StringTable.Get(-932547505));
             }
 
             _selectedPoints = value;

@@ -70,30 +70,30 @@ namespace CalnoRen.Techniques
                 // Check if intervaltime is not too short.
                 if (am.IntervalTime < capab.MinOnlineIntervalTime && !(capab is MethodScriptDeviceCapabilities))
                 {
-                    string s = string.Format(StringTable.awe(-932552320), capab.MinOnlineIntervalTime);
+                    string s = string.Format(StringTable.Get(-932552320), capab.MinOnlineIntervalTime);
                     ExtendedSignalTrainCapabilities extendedCapabilities = new ExtendedSignalTrainCapabilities();
                     if (capab is EmStatPicoCapabilities)
                     {
                         // The extra hint is added only on EmStat Pico outside HighSpeed, when the
                         // interval exceeds the extended signal train minimum.
                         if (PGStatMode != MethodScript.PGStatModes.HighSpeed && am.IntervalTime > extendedCapabilities.MinOnlineIntervalTime)
-                            s += StringTable.awe(-932550184);
+                            s += StringTable.Get(-932550184);
                     }
                     retval.Add(new MethodError(s, enumTechniqueParameter.IntervalTime, true));
                 }
             }
             // Check if intervaltime is not too long.
             if (am.IntervalTime > 1800f)
-                retval.Add(new MethodError(StringTable.awe(-932552597), enumTechniqueParameter.IntervalTime, true));
+                retval.Add(new MethodError(StringTable.Get(-932552597), enumTechniqueParameter.IntervalTime, true));
             // Check if RunTime is lower than IntervalTime.
             if (am.RunTime <= am.IntervalTime)
-                retval.Add(new MethodError(StringTable.awe(-932552702), enumTechniqueParameter.RunTime, true));
+                retval.Add(new MethodError(StringTable.Get(-932552702), enumTechniqueParameter.RunTime, true));
             // check for number of points
             if (am.nPoints > capab.MaxNPoints && !(capab is EmStatPicoCapabilities))
-                retval.Add(new MethodError(string.Format(StringTable.awe(-932552488), capab.MaxNPoints), enumTechniqueParameter.RunTime, true));
+                retval.Add(new MethodError(string.Format(StringTable.Get(-932552488), capab.MaxNPoints), enumTechniqueParameter.RunTime, true));
             // Only one range available.
             if ((am.Ranging.MaximumCurrentRange != am.Ranging.MinimumCurrentRange) && ((1f / am.IntervalTime) > capab.MaxSamlingRateAutoRanging))
-                retval.Add(new MethodError(StringTable.awe(-932551835), enumTechniqueParameter.IntervalTime, false));
+                retval.Add(new MethodError(StringTable.Get(-932551835), enumTechniqueParameter.IntervalTime, false));
 
             // The bipot check applies only if the device has a bipot, the method requests BipotWE,
             // and the device's mask for this method ID allows BipotWE.
@@ -102,7 +102,7 @@ namespace CalnoRen.Techniques
                 capab.GetExtraValueMasks().ContainsKey(GetMethodID()) && (capab.GetExtraValueMasks()[GetMethodID()] & ExtraValueMask.BipotWE) == ExtraValueMask.BipotWE &&
                 ((BipotRanging.MaximumCurrentRange != BipotRanging.MinimumCurrentRange) && ((1f / am.IntervalTime) > capab.MaxSamlingRateAutoRanging)))
             {
-                retval.Add(new MethodError(StringTable.awe(-932552554), enumTechniqueParameter.IntervalTime, false));
+                retval.Add(new MethodError(StringTable.Get(-932552554), enumTechniqueParameter.IntervalTime, false));
             }
 
             if (UseHWSync)
@@ -110,7 +110,7 @@ namespace CalnoRen.Techniques
                 // Hardware sync cannot be combined with either charge limit.
                 if (UseChargeLimitMax || UseChargeLimitMin)
                 {
-                    retval.Add(new MethodError(StringTable.awe(-932550841), enumTechniqueParameter.None, true));
+                    retval.Add(new MethodError(StringTable.Get(-932550841), enumTechniqueParameter.None, true));
                 }
             }
 
@@ -148,7 +148,7 @@ namespace CalnoRen.Techniques
         /// </summary>
         public override string ToString()
         {
-            return StringTable.awe(-932550868);
+            return StringTable.Get(-932550868);
         }
 
         /// <summary>
@@ -156,7 +156,7 @@ namespace CalnoRen.Techniques
         /// </summary>
         public override string ToShortString()
         {
-            return StringTable.awe(-932530306);
+            return StringTable.Get(-932530306);
         }
 
         /// <summary>
@@ -164,7 +164,7 @@ namespace CalnoRen.Techniques
         /// </summary>
         public override string GetMethodID()
         {
-            return StringTable.awe(-932527016);
+            return StringTable.Get(-932527016);
         }
 
         /// <summary>
@@ -274,26 +274,26 @@ namespace CalnoRen.Techniques
 
             // Bipot boards take BiPotPotential here instead of the working potential.
             if (m.Capabilities.IsEmStatBipotBoard)
-                m.SetAnalog(StringTable.awe(-932531022), this.BiPotPotential); // CA setpotential BiPot
+                m.SetAnalog(StringTable.Get(-932531022), this.BiPotPotential); // CA setpotential BiPot
             else
-                m.SetAnalog(StringTable.awe(-932531022), IsVersusOCP && !float.IsNaN(VersusOCPPotential) ? this.VersusOCPPotential : this.BeginPotential); // CA setpotential
+                m.SetAnalog(StringTable.Get(-932531022), IsVersusOCP && !float.IsNaN(VersusOCPPotential) ? this.VersusOCPPotential : this.BeginPotential); // CA setpotential
 
-            m.SetInt32(StringTable.awe(-932531025), nPoints); // CA nr of pnts
-            m.SetTimeCon(StringTable.awe(-932533415), IntervalTime); // CA interval 
+            m.SetInt32(StringTable.Get(-932531025), nPoints); // CA nr of pnts
+            m.SetTimeCon(StringTable.Get(-932533415), IntervalTime); // CA interval 
 
             if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen3)
             {
-                m.SetInt8(StringTable.awe(-932552012), m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities))); // CA Cr
-                m.SetInt8(StringTable.awe(-932552404), (byte)m.Capabilities.ChannelCurrent); // CA Cr Bipot
+                m.SetInt8(StringTable.Get(-932552012), m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities))); // CA Cr
+                m.SetInt8(StringTable.Get(-932552404), (byte)m.Capabilities.ChannelCurrent); // CA Cr Bipot
             }
             if (m.Capabilities.DeviceType == enumDeviceType.CalnoRen4)
             {
-                m.SetInt8(StringTable.awe(-932552345), m.Capabilities.ConvertCurrentToDacCode(GetResponseTime(m.Capabilities))); // CA eq
-                m.SetInt8(StringTable.awe(-932552429), m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities))); // CA Cr2
+                m.SetInt8(StringTable.Get(-932552345), m.Capabilities.ConvertCurrentToDacCode(GetResponseTime(m.Capabilities))); // CA eq
+                m.SetInt8(StringTable.Get(-932552429), m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities))); // CA Cr2
                 // When the mask holds any or more PStat extra values this field is fixed at 5
                 // rather than derived from the response time.
-                m.SetInt8(StringTable.awe(-932552448), Method.ExtraValueMskContainsAnyOrMorePStat(this.ExtraValueMsk) ? (byte)5 : m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities))); // CA Cr
-                m.SetInt8(StringTable.awe(-932552404), (byte)m.Capabilities.ChannelCurrent); // CA Cr Bipot
+                m.SetInt8(StringTable.Get(-932552448), Method.ExtraValueMskContainsAnyOrMorePStat(this.ExtraValueMsk) ? (byte)5 : m.Capabilities.ConvertPotentialToDacCode(GetResponseTime(m.Capabilities))); // CA Cr
+                m.SetInt8(StringTable.Get(-932552404), (byte)m.Capabilities.ChannelCurrent); // CA Cr Bipot
             }
 
             // Despite the name this is a duration: for 1 s with two extra-value flags it is 1 / 4

@@ -29,7 +29,7 @@ namespace CalnoRen.Techniques
     public const string Name = "Stripping Chronopotentiometry";
     public const string ShortName = "SCP";
     public const string MethodID = "scp";
-    private readonly string maxDataRateBwErrMsg = StringTable.awe(-932516040);
+    private readonly string maxDataRateBwErrMsg = StringTable.Get(-932516040);
 
     /// <summary>Creates new instance of ChrommpotStripping.</summary>
     public ChronoPotStripping()

@@ -10,10 +10,10 @@ namespace CalnoRen.Techniques
     public class FastCyclicVoltammetry : CyclicVoltammetry
     {
         /// <summary>Name of the Technique</summary>
-        public override string ToString() { return StringTable.awe(-932553074); }
+        public override string ToString() { return StringTable.Get(-932553074); }
 
         /// <summary>Short name of the Technique</summary>
-        public override string ToShortString() { return StringTable.awe(-932553048); }
+        public override string ToShortString() { return StringTable.Get(-932553048); }
 
         /// <summary>
         /// Name of the Technique
@@ -23,7 +23,7 @@ namespace CalnoRen.Techniques
         /// <summary>
         /// Get Method ID
         /// </summary>
-        public override string GetMethodID() { return StringTable.awe(-932530384); }
+        public override string GetMethodID() { return StringTable.Get(-932530384); }
         /// <summary>
         /// Get Method ID
         /// </summary>
@@ -89,7 +89,7 @@ namespace CalnoRen.Techniques
             // Only a single fixed current range is accepted, with minimum equal to maximum.
             if (Ranging.MinimumCurrentRange != Ranging.MaximumCurrentRange)
             {
-                errorList.Add(new MethodError(StringTable.awe(-932553050), enumTechniqueParameter.None, true));
+                errorList.Add(new MethodError(StringTable.Get(-932553050), enumTechniqueParameter.None, true));
             }
 
             LinearSweep.ValidateScanLimits(errorList, capab, this, StepPotential, Scanrate, Ranging);
@@ -104,7 +104,7 @@ namespace CalnoRen.Techniques
             // vertex passes.
             if ((beginPotential < vtx1 && beginPotential < vtx2)
                 || (beginPotential > vtx1 && beginPotential > vtx2))
-            { errorList.Add(new MethodError(StringTable.awe(-932551552), enumTechniqueParameter.BeginPotential, true)); }
+            { errorList.Add(new MethodError(StringTable.Get(-932551552), enumTechniqueParameter.BeginPotential, true)); }
 
             //Check for fast sampling.
             if (!IsFastMeasurement(capab))
@@ -112,16 +112,16 @@ namespace CalnoRen.Techniques
                 // The error reports the rate as 1 / MinOnlineIntervalTime, rounded to 5 decimals
                 // first. EmStat4CommonCapabilities devices get false as the last argument.
                 errorList.Add(new MethodError(
-                    string.Format(StringTable.awe(-932553373), 1.0 / Math.Round(capab.MinOnlineIntervalTime, 5)),
+                    string.Format(StringTable.Get(-932553373), 1.0 / Math.Round(capab.MinOnlineIntervalTime, 5)),
                     enumTechniqueParameter.None,
                     !(capab is EmStat4CommonCapabilities)));
             }
 
             if (nScans < 1)
-                errorList.Add(new MethodError(StringTable.awe(-932553917), enumTechniqueParameter.nScans, true));
+                errorList.Add(new MethodError(StringTable.Get(-932553917), enumTechniqueParameter.nScans, true));
 
             if (nAvgScans < 1)
-                errorList.Add(new MethodError(StringTable.awe(-932553976), enumTechniqueParameter.nAvgScans, true));
+                errorList.Add(new MethodError(StringTable.Get(-932553976), enumTechniqueParameter.nAvgScans, true));
 
             // With the defaults this is 0.01 / 500 = 0.00002. A quarter of it, 0.000005, goes to
             // minSampleTime.
@@ -145,23 +145,23 @@ namespace CalnoRen.Techniques
             // less apart.
             if (pointinterval <= 0.010 && nScans > 5 && (capab is CalnoRenCapabilities))
             {
-                errorList.Add(new MethodError(StringTable.awe(-932553274), enumTechniqueParameter.nScans, true));
+                errorList.Add(new MethodError(StringTable.Get(-932553274), enumTechniqueParameter.nScans, true));
             }
 
             if (nScans > 255)
-                errorList.Add(new MethodError(StringTable.awe(-932553329), enumTechniqueParameter.nScans, true));
+                errorList.Add(new MethodError(StringTable.Get(-932553329), enumTechniqueParameter.nScans, true));
 
             if (nAvgScans > 255)
-                errorList.Add(new MethodError(StringTable.awe(-932553306), enumTechniqueParameter.nAvgScans, true));
+                errorList.Add(new MethodError(StringTable.Get(-932553306), enumTechniqueParameter.nAvgScans, true));
 
 
             if (capab.DeviceType == enumDeviceType.CalnoRen)
             {
                 if (nAvgScans > 1)
-                    errorList.Add(new MethodError(string.Format(StringTable.awe(-932553698), capab), enumTechniqueParameter.nAvgScans, false));
+                    errorList.Add(new MethodError(string.Format(StringTable.Get(-932553698), capab), enumTechniqueParameter.nAvgScans, false));
 
                 if (nEqScans > 0)
-                    errorList.Add(new MethodError(string.Format(StringTable.awe(-932553508), capab), enumTechniqueParameter.nEqScans, false));
+                    errorList.Add(new MethodError(string.Format(StringTable.Get(-932553508), capab), enumTechniqueParameter.nEqScans, false));
             }
 
             if (capab is MethodScriptDeviceCapabilities)
@@ -180,16 +180,16 @@ namespace CalnoRen.Techniques
                     // times 10 scans with 1 extra needs 1010 * 3 = 3030 against MaxOfflinePoints.
                     if (nPoints * (2 + numberOfValues) > capab.MaxOfflinePoints)
                     {
-                        errorList.Add(new MethodError(string.Format(StringTable.awe(-932553578), capab.MaxOfflinePoints, nScans, 2 + numberOfValues, GetRealNPoints(capab), (2 + numberOfValues) * nPoints), enumTechniqueParameter.None, true));
+                        errorList.Add(new MethodError(string.Format(StringTable.Get(-932553578), capab.MaxOfflinePoints, nScans, 2 + numberOfValues, GetRealNPoints(capab), (2 + numberOfValues) * nPoints), enumTechniqueParameter.None, true));
                     }
                     else if (numberOfValues == 0 && nPoints * 2 > capab.MaxOfflinePoints)
                     {
-                        errorList.Add(new MethodError(string.Format(StringTable.awe(-932555979), capab.MaxOfflinePoints, nScans, GetRealNPoints(capab), 2 * nPoints), enumTechniqueParameter.None, true));
+                        errorList.Add(new MethodError(string.Format(StringTable.Get(-932555979), capab.MaxOfflinePoints, nScans, GetRealNPoints(capab), 2 * nPoints), enumTechniqueParameter.None, true));
                     }
                 }
                 else if (nPoints * 2 > capab.MaxOfflinePoints)
                 {
-                    errorList.Add(new MethodError(string.Format(StringTable.awe(-932555979), capab.MaxOfflinePoints, nScans, GetRealNPoints(capab), 2 * nPoints), enumTechniqueParameter.None, true));
+                    errorList.Add(new MethodError(string.Format(StringTable.Get(-932555979), capab.MaxOfflinePoints, nScans, GetRealNPoints(capab), 2 * nPoints), enumTechniqueParameter.None, true));
                 }
             }
             // Base-class errors are appended after the technique-specific ones.
@@ -250,7 +250,7 @@ namespace CalnoRen.Techniques
             // rounding.
             if (pointsPerSec > maxSamplingRate + 0.001f)
             {
-                errorList.Add(new MethodError($"{string.Format(StringTable.awe(-932552962), (int)Math.Round(maxSamplingRate, 0, MidpointRounding.AwayFromZero))}{MSMaxDataRateOrBandwidthErrorMessage}", enumTechniqueParameter.None, true));
+                errorList.Add(new MethodError($"{string.Format(StringTable.Get(-932552962), (int)Math.Round(maxSamplingRate, 0, MidpointRounding.AwayFromZero))}{MSMaxDataRateOrBandwidthErrorMessage}", enumTechniqueParameter.None, true));
             }
 
             return errorList;

@@ -56,7 +56,7 @@ namespace CalnoRen.Techniques
                     {
                         // Anything other than a packet start before the end marker is unexpected
                         // data and aborts with a CommException.
-                        throw new CommException(StringTable.awe(-932517914), new UnknownDataException(_measBuff.ToString()));
+                        throw new CommException(StringTable.Get(-932517914), new UnknownDataException(_measBuff.ToString()));
                     }
                     string packet = cm.ReadDeviceInfo(null);
                     if (string.IsNullOrEmpty(packet))
@@ -170,7 +170,7 @@ namespace CalnoRen.Techniques
                 {
                     if (i != 80)
                     {
-                        throw new CommException(StringTable.awe(-932517914), new UnknownDataException(_measBuff.ToString()));
+                        throw new CommException(StringTable.Get(-932517914), new UnknownDataException(_measBuff.ToString()));
                     }
                     string packet = await cm.ReadDeviceInfoAsync(null);
                     if (string.IsNullOrEmpty(packet))

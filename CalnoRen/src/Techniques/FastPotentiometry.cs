@@ -29,12 +29,12 @@ namespace CalnoRen.Techniques
 
         public override string ToString()
         {
-            return StringTable.awe(-932556194);
+            return StringTable.Get(-932556194);
         }
 
         public override string ToShortString()
         {
-            return StringTable.awe(-932556217);
+            return StringTable.Get(-932556217);
         }
 
         // Methods

@@ -100,7 +100,7 @@ namespace CalnoRen.Techniques
 
 		public override string ToString()
 		{
-			return StringTable.awe(-932557925);
+			return StringTable.Get(-932557925);
 		}
 
 		public override float GetMinimumEstimatedMeasurementDuration(DeviceCapabilities capab)

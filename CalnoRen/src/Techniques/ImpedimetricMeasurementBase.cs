@@ -852,7 +852,7 @@ namespace CalnoRen.Techniques
             }
             else
             {
-                Conn.WriteMessage(StringTable.awe(-932519464));
+                Conn.WriteMessage(StringTable.Get(-932519464));
                 AdjustCountdown();
             }
         }
@@ -865,7 +865,7 @@ namespace CalnoRen.Techniques
             }
             else
             {
-                await Conn.WriteMessageAsync(StringTable.awe(-932519464));
+                await Conn.WriteMessageAsync(StringTable.Get(-932519464));
                 AdjustCountdown();
             }
         }
@@ -885,7 +885,7 @@ namespace CalnoRen.Techniques
             // was not aborted sends the end command and waits up to 1000 ms for the '*' reply.
             if (!Aborted && !_stageMode)
             {
-                Conn.WriteMessage(StringTable.awe(-932519240));
+                Conn.WriteMessage(StringTable.Get(-932519240));
                 Conn.ReadPacketWithTimeout('*', 0, 1000L, true, null);
                 if (!(Method as ImpedimetricMethodBase)!.CellOnAfterMeasurement)
                     Conn.SendModeCellStateRanges(CalnoRen.Comm.EnumMode.Potentiostatic, false, ActualCR, null);
@@ -934,7 +934,7 @@ namespace CalnoRen.Techniques
 
             if (!Aborted && !_stageMode)
             {
-                await Conn.WriteMessageAsync(StringTable.awe(-932519240));
+                await Conn.WriteMessageAsync(StringTable.Get(-932519240));
                 await Conn.ReadPacketWithTimeoutAsync('*', 0, 1000L, true, null);
                 if (!(Method as ImpedimetricMethodBase)!.CellOnAfterMeasurement)
                     await Conn.SendModeCellStateRangesAsync(CalnoRen.Comm.EnumMode.Potentiostatic, false, ActualCR, null);

@@ -79,24 +79,24 @@ namespace CalnoRen.Techniques
             }
             else
             {
-                TimeData = new DataArrayTime(StringTable.awe(-932519256));
+                TimeData = new DataArrayTime(StringTable.Get(-932519256));
                 DataSet.AddDataArray(TimeData);
-                CurrentData.Add(new DataArrayCurrents(Curve.GetTitleForChannel(LastMuxChannel).ToLower().Replace(StringTable.awe(-932514119), string.Empty), DataArrayType.Current));
+                CurrentData.Add(new DataArrayCurrents(Curve.GetTitleForChannel(LastMuxChannel).ToLower().Replace(StringTable.Get(-932514119), string.Empty), DataArrayType.Current));
                 DataSet.AddDataArray(CurrentData.Last());
-                PotentialData.Add(new DataArrayPotentials(Curve.GetTitleForChannel(LastMuxChannel).ToLower().Replace(StringTable.awe(-932514119), string.Empty), DataArrayType.Potential));
+                PotentialData.Add(new DataArrayPotentials(Curve.GetTitleForChannel(LastMuxChannel).ToLower().Replace(StringTable.Get(-932514119), string.Empty), DataArrayType.Potential));
                 DataSet.AddDataArray(PotentialData.Last());
-                AddCurve(new Curve(TimeData, CurrentData.Last(), StringTable.awe(-932448998) + Curve.GetTitleForChannel(LastMuxChannel), false));
+                AddCurve(new Curve(TimeData, CurrentData.Last(), StringTable.Get(-932448998) + Curve.GetTitleForChannel(LastMuxChannel), false));
                 _privCurves.Last().MuxChannel = LastMuxChannel;
             }
 
             if (this.Method.MuxMethod == MuxMethod.Sequentially)
             {
-                AddCurve(new Curve(TimeData, PotentialData.Last(), StringTable.awe(-932449015) + Curve.GetTitleForChannel(LastMuxChannel), false));
+                AddCurve(new Curve(TimeData, PotentialData.Last(), StringTable.Get(-932449015) + Curve.GetTitleForChannel(LastMuxChannel), false));
                 _privCurves.Last().MuxChannel = LastMuxChannel;
             }
             else
             {
-                AddCurve(new Curve(TimeData, PotentialData.Last(), StringTable.awe(-932448964), false));
+                AddCurve(new Curve(TimeData, PotentialData.Last(), StringTable.Get(-932448964), false));
             }
 
             mixedMode = this.Method as MixedMode;

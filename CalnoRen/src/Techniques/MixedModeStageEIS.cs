@@ -22,7 +22,7 @@ namespace CalnoRen.Techniques {
             FreqType = Impedance.enumFrequencyType.Fixed;
             ScanType = Impedance.enumScanType.TimeScan;
             _vsEiProperties = new Dictionary<string, bool>();
-            _vsEiProperties.Add(StringTable.awe(-932527982), false);
+            _vsEiProperties.Add(StringTable.Get(-932527982), false);
         }
 
         public int Index {
@@ -41,12 +41,12 @@ namespace CalnoRen.Techniques {
                 MixedMode.GetPropertyValues(this, _vsEiProperties, ref _controlledStartValues);
             }
 
-            bool flag2 = _vsEiProperties[StringTable.awe(-932527982)];
+            bool flag2 = _vsEiProperties[StringTable.Get(-932527982)];
             if (flag2) {
                 // The start potential becomes the stored offset plus the reference value, e.g.
                 // offset 0.2 with reference -0.5 gives -0.3; when the flag is false Potential is
                 // left as is.
-                Potential = _controlledStartValues[StringTable.awe(-932527982)] + referenceValue;
+                Potential = _controlledStartValues[StringTable.Get(-932527982)] + referenceValue;
             }
         }
 
@@ -67,10 +67,10 @@ namespace CalnoRen.Techniques {
         public override void SerializeTechniqueSpecific(TextWriter tw) {
             // The tag and the three named values are written before the base settings, and
             // DeSerializeTechniqueSpecific reads the same keys back by name.
-            ValueTextHelper.WriteTagged(tw, StringTable.awe(-932448791));
-            ValueTextHelper.WriteNamedBool(tw, StringTable.awe(-932448812), _vsEiProperties[StringTable.awe(-932527982)]);
-            ValueTextHelper.WriteNamedBool(tw, StringTable.awe(-932554320), UseTriggerOnStart);
-            ValueTextHelper.WriteNamedInt(tw, StringTable.awe(-932554358), TriggerValueOnStart);
+            ValueTextHelper.WriteTagged(tw, StringTable.Get(-932448791));
+            ValueTextHelper.WriteNamedBool(tw, StringTable.Get(-932448812), _vsEiProperties[StringTable.Get(-932527982)]);
+            ValueTextHelper.WriteNamedBool(tw, StringTable.Get(-932554320), UseTriggerOnStart);
+            ValueTextHelper.WriteNamedInt(tw, StringTable.Get(-932554358), TriggerValueOnStart);
             base.SerializeTechniqueSpecific(tw);
         }
 
@@ -86,14 +86,14 @@ namespace CalnoRen.Techniques {
                 ValueTextHelper.SplitKeyValue(text4, ref text, ref text2);
                 var text5 = text;
                 text3 = text5;
-                if (!(text3 == StringTable.awe(-932448812))) {
-                    if (text3 == StringTable.awe(-932554320)) {
+                if (!(text3 == StringTable.Get(-932448812))) {
+                    if (text3 == StringTable.Get(-932554320)) {
                         UseTriggerOnStart = ValueTextHelper.ParseBool(text2);
-                    } else if (text3 == StringTable.awe(-932554358)) {
+                    } else if (text3 == StringTable.Get(-932554358)) {
                         TriggerValueOnStart = ValueTextHelper.ParseInt(text2);
                     }
                 } else {
-                    _vsEiProperties[StringTable.awe(-932527982)] = ValueTextHelper.ParseBool(text2);
+                    _vsEiProperties[StringTable.Get(-932527982)] = ValueTextHelper.ParseBool(text2);
                 }
             }
 

@@ -24,7 +24,7 @@ namespace CalnoRen.Units
         /// </summary>
         /// <param name="yUnit">Unit of the integrated quantity</param>
         /// <param name="xUnit">Unit of the quantity that the integral unit is integrated over</param>
-        public IntegralUnit(Unit xUnit, Unit yUnit) : base(string.Format(StringTable.awe(-932453245), yUnit, xUnit), StringTable.awe(-932453206), StringTable.awe(-932453211))
+        public IntegralUnit(Unit xUnit, Unit yUnit) : base(string.Format(StringTable.Get(-932453245), yUnit, xUnit), StringTable.Get(-932453206), StringTable.Get(-932453211))
         {
             this.originalUnit = yUnit;
             this.xUnit = xUnit;

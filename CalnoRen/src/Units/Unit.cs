@@ -25,7 +25,7 @@ namespace CalnoRen.Units
         [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
         internal List<Prefix> Prefixes = new List<Prefix>();
 
-        protected string FormatString = StringTable.awe(-932455574);
+        protected string FormatString = StringTable.Get(-932455574);
 
         /// <summary>Symbol of the potential unit.</summary>
         public const string EnergyVolt = "V";
@@ -274,15 +274,15 @@ namespace CalnoRen.Units
                         string text = bag["Symbol"] as string;
                         if (text != null)
                         {
-                            if (text == StringTable.awe(-932526096))
+                            if (text == StringTable.Get(-932526096))
                             {
                                 return new MicroAmpere(bag, coreVersion);
                             }
-                            if (text == StringTable.awe(-932455630))
+                            if (text == StringTable.Get(-932455630))
                             {
                                 return new MicroCoulomb(bag, coreVersion);
                             }
-                            if (text == StringTable.awe(-932455633))
+                            if (text == StringTable.Get(-932455633))
                             {
                                 return new MicroWatt(bag, coreVersion);
                             }
@@ -293,11 +293,11 @@ namespace CalnoRen.Units
                         string text2 = bag["Symbol"] as string;
                         if (text2 != null)
                         {
-                            if (text2 == StringTable.awe(-932527982))
+                            if (text2 == StringTable.Get(-932527982))
                             {
                                 return new Volt(bag, coreVersion);
                             }
-                            if (text2 == StringTable.awe(-932522180))
+                            if (text2 == StringTable.Get(-932522180))
                             {
                                 return new Hertz(bag, coreVersion);
                             }
@@ -332,126 +332,126 @@ namespace CalnoRen.Units
             string text = fullTypeName.Split('.').Last();
             Unit unit = null;
 
-            if (text == StringTable.awe(-932447156))
+            if (text == StringTable.Get(-932447156))
             {
                 unit = new Time();
             }
-            else if (text == StringTable.awe(-932455518))
+            else if (text == StringTable.Get(-932455518))
             {
                 unit = new SquareRootTime();
             }
-            else if (text == StringTable.awe(-932455849))
+            else if (text == StringTable.Get(-932455849))
             {
                 unit = new InverseSquareRootTime();
             }
-            else if (text == StringTable.awe(-932447115))
+            else if (text == StringTable.Get(-932447115))
             {
                 unit = new Temperature();
             }
-            else if (text == StringTable.awe(-932455821))
+            else if (text == StringTable.Get(-932455821))
             {
                 // For this type name, the stored quantity picks the concrete class. If none
                 // matches, unit stays null and null is returned after the skip.
                 await JsonReaderExtensions.SkipPropertiesAsync(jr, JsonKey.Q).ConfigureAwait(false);
                 string quantity = await jr.ReadAsStringAsync().ConfigureAwait(false);
-                if (quantity == StringTable.awe(-932526096))
+                if (quantity == StringTable.Get(-932526096))
                 {
                     unit = new MicroAmpere();
                 }
-                else if (quantity == StringTable.awe(-932455630))
+                else if (quantity == StringTable.Get(-932455630))
                 {
                     unit = new MicroCoulomb();
                 }
-                else if (quantity == StringTable.awe(-932455633))
+                else if (quantity == StringTable.Get(-932455633))
                 {
                     // MicroWatt is built on a MicroAmpere instance.
                     unit = new MicroWatt(new MicroAmpere());
                 }
             }
-            else if (text == StringTable.awe(-932455834))
+            else if (text == StringTable.Get(-932455834))
             {
                 unit = new Volt();
             }
-            else if (text == StringTable.awe(-932455907))
+            else if (text == StringTable.Get(-932455907))
             {
                 unit = new Hertz();
             }
-            else if (text == StringTable.awe(-932455927))
+            else if (text == StringTable.Get(-932455927))
             {
                 unit = new Ampere();
             }
-            else if (text == StringTable.awe(-932455878))
+            else if (text == StringTable.Get(-932455878))
             {
                 unit = new FahradReal();
             }
-            else if (text == StringTable.awe(-932455893))
+            else if (text == StringTable.Get(-932455893))
             {
                 unit = new FahradImaginary();
             }
-            else if (text == StringTable.awe(-932522196))
+            else if (text == StringTable.Get(-932522196))
             {
                 unit = new RealImpedanceUnit();
             }
-            else if (text == StringTable.awe(-932522022))
+            else if (text == StringTable.Get(-932522022))
             {
                 unit = new ImaginaryImpedanceUnit();
             }
-            else if (text == StringTable.awe(-932519240))
+            else if (text == StringTable.Get(-932519240))
             {
                 unit = new ImpedanceUnit();
             }
-            else if (text == StringTable.awe(-932519464))
+            else if (text == StringTable.Get(-932519464))
             {
                 unit = new AdmittanceUnit();
             }
-            else if (text == StringTable.awe(-932455715))
+            else if (text == StringTable.Get(-932455715))
             {
                 unit = new RealAdmittanceUnit();
             }
-            else if (text == StringTable.awe(-932455733))
+            else if (text == StringTable.Get(-932455733))
             {
                 unit = new ImaginaryAdmittanceUnit();
             }
-            else if (text == StringTable.awe(-932455743))
+            else if (text == StringTable.Get(-932455743))
             {
                 unit = new Farad();
             }
-            else if (text == StringTable.awe(-932455683))
+            else if (text == StringTable.Get(-932455683))
             {
                 unit = new Ohm();
             }
-            else if (text == StringTable.awe(-932455701))
+            else if (text == StringTable.Get(-932455701))
             {
                 await JsonReaderExtensions.SkipPropertiesAsync(jr, JsonKey.Q).ConfigureAwait(false);
                 string quantity = await jr.ReadAsStringAsync().ConfigureAwait(false);
-                if (quantity == StringTable.awe(-932527982))
+                if (quantity == StringTable.Get(-932527982))
                 {
                     unit = new Volt();
                 }
-                else if (quantity == StringTable.awe(-932522180))
+                else if (quantity == StringTable.Get(-932522180))
                 {
                     unit = new Hertz();
                 }
             }
-            else if (text == StringTable.awe(-932455786))
+            else if (text == StringTable.Get(-932455786))
             {
                 unit = new MicroAmpere();
             }
-            else if (text == StringTable.awe(-932455804))
+            else if (text == StringTable.Get(-932455804))
             {
                 unit = new MicroWatt(new MicroAmpere());
             }
-            else if (text == StringTable.awe(-932455756))
+            else if (text == StringTable.Get(-932455756))
             {
                 // This branch and the other returning helper branches skip the final EndObject
                 // skip. Where the reader ends up is then up to the helper.
                 return await Log10Current.Log10CurrentFromJson(jr).ConfigureAwait(false);
             }
-            else if (text == StringTable.awe(-932456101))
+            else if (text == StringTable.Get(-932456101))
             {
                 unit = new MicroCoulomb();
             }
-            else if (text == StringTable.awe(-932456114))
+            else if (text == StringTable.Get(-932456114))
             {
                 // S, Q and A are read in the order ToJsonBag writes them.
                 await JsonReaderExtensions.SkipPropertiesAsync(jr, JsonKey.S).ConfigureAwait(false);
@@ -460,7 +460,7 @@ namespace CalnoRen.Units
                 string quantity = await jr.ReadAsStringAsync().ConfigureAwait(false);
                 await JsonReaderExtensions.SkipPropertiesAsync(jr, JsonKey.A).ConfigureAwait(false);
                 string abbreviation = await jr.ReadAsStringAsync().ConfigureAwait(false);
-                string separator = StringTable.awe(-932522737);
+                string separator = StringTable.Get(-932522737);
                 string name;
                 // Trailing parts are dropped when Q or A is absent. A missing symbol becomes an
                 // empty string.
@@ -476,38 +476,38 @@ namespace CalnoRen.Units
                 }
                 unit = new FixedUnit(name);
             }
-            else if (text == StringTable.awe(-932456066))
+            else if (text == StringTable.Get(-932456066))
             {
                 unit = new VauxV();
             }
-            else if (text == StringTable.awe(-932456086))
+            else if (text == StringTable.Get(-932456086))
             {
                 return await Log10Unit.Log10UnitFromJson(jr).ConfigureAwait(false);
             }
-            else if (text == StringTable.awe(-932456166))
+            else if (text == StringTable.Get(-932456166))
             {
                 return await DerivativeUnit.DerivativeUnitFromJson(jr).ConfigureAwait(false);
             }
-            else if (text == StringTable.awe(-932456177))
+            else if (text == StringTable.Get(-932456177))
             {
                 return await SecondDerivativeUnit.SecondDerivativeUnitFromJson(jr).ConfigureAwait(false);
             }
-            else if (text == StringTable.awe(-932456150))
+            else if (text == StringTable.Get(-932456150))
             {
                 return await IntegralUnit.IntegralUnitFromJson(jr).ConfigureAwait(false);
             }
-            else if (text == StringTable.awe(-932522032))
+            else if (text == StringTable.Get(-932522032))
             {
                 unit = new Phase();
             }
-            else if (text == StringTable.awe(-932523923))
+            else if (text == StringTable.Get(-932523923))
             {
                 unit = new Index();
             }
             else
             {
                 // Any type name not listed here cannot be loaded.
-                throw new IndexOutOfRangeException(StringTable.awe(-932455975));
+                throw new IndexOutOfRangeException(StringTable.Get(-932455975));
             }
 
             await JsonReaderExtensions.SkipTokenToDepthAsync(jr, JsonToken.EndObject, depth).ConfigureAwait(false);

@@ -8,7 +8,7 @@ namespace CalnoRen.Fitting.Models.Circuits.Elements
 
         public ElementConnector() : base()
         {
-            this.name = StringTable.awe(-932534922);
+            this.name = StringTable.Get(-932534922);
             this.symbol = string.Empty;
         }
 
@@ -31,7 +31,7 @@ namespace CalnoRen.Fitting.Models.Circuits.Elements
                 this.ElementStatus = ElementStat.Connected;
             }
 
-            this.name = StringTable.awe(-932534922);
+            this.name = StringTable.Get(-932534922);
             this.symbol = string.Empty;
         }
 
@@ -40,7 +40,7 @@ namespace CalnoRen.Fitting.Models.Circuits.Elements
             get
             {
                 // Shows the identifier one-based, so identifier 0 appears as 1.
-                String name = String.Format(StringTable.awe(-932534938), this.name, this.identifier + 1);
+                String name = String.Format(StringTable.Get(-932534938), this.name, this.identifier + 1);
                 return name;
             }
         }
