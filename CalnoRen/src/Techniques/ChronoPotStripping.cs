@@ -33,7 +33,7 @@ namespace CalnoRen.Techniques
 
     /// <summary>Creates new instance of ChrommpotStripping.</summary>
     public ChronoPotStripping()
-      : base(6)
+      : base(TechniqueNumber)
     {
       // Auto ranging is built with a null range list.
       this.Ranging = new AutoRanging((List<CurrentRange>) null);

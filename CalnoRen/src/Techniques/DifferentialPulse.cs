@@ -20,7 +20,7 @@ namespace CalnoRen.Techniques
 
         public const string MethodID = "dpv";
 
-        public DifferentialPulse() : base(1)
+        public DifferentialPulse() : base(TechniqueNumber)
         {
             RegisterOcpParameter(() => BeginPotential);
             RegisterOcpCorrectedParameter(() => VersusOCPBeginPotential);

@@ -55,7 +55,7 @@ namespace CalnoRen.Techniques
         private DualEISModes _recordDualEISMode = DualEISModes.SenseWorkingElectrodeVsSense2;
 
         public ImpedimetricMethod()
-          : base(14)
+          : base(TechniqueNumber)
         {
             // Begin and end potentials are registered as OCP parameters, each with its
             // OCP-corrected counterpart.

@@ -32,7 +32,7 @@ namespace CalnoRen.Techniques
         public const string MethodID = "mp";
 
         public MultistepPotentiometry()
-            : base(Multistep.EnumMode.Potentiometry, 13)
+            : base(Multistep.EnumMode.Potentiometry, TechniqueNumber)
         {
             // Mark the method as galvanostatic, because the levels set currents rather than
             // potentials.

@@ -19,7 +19,7 @@ namespace CalnoRen.Techniques
         public const string ShortName = "NPV";
         public const string MethodID = "npv";
 
-        public NormalPulse() : base(3)
+        public NormalPulse() : base(TechniqueNumber)
         {
             // Begin and end potential are each paired with a versus-OCP corrected value.
             this.RegisterOcpParameter<float>((System.Linq.Expressions.Expression<Func<float>>)(() => this.BeginPotential));
