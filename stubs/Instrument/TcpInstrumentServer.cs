@@ -1,5 +1,5 @@
 // Stands in for a network-attached potentiostat: serves a SimulatedPotentiostat on a TCP port of
-// 127.0.0.1, so a socket transport (021's TCPDevice) can reach it.
+// 127.0.0.1, so a socket transport (CalnoRen.Windows' TCPDevice) can reach it.
 using System;
 using System.Net;
 using System.Net.Sockets;

@@ -7,7 +7,7 @@ using CalnoRen.Techniques;
 
 namespace CalnoRen.Tests;
 
-/// <summary>Jobs 1 and 2 of issue 9: creating and validating methods, method files.</summary>
+/// <summary>Creating and validating methods, method files.</summary>
 public class MethodTests
 {
     private static LinearSweep MakeLsv(float begin, float end, float step, float scanrate)

@@ -7,7 +7,7 @@ using CalnoRen.Techniques;
 
 namespace CalnoRen.Tests;
 
-/// <summary>Small writers of the curves and measurements the 020-B tests use.</summary>
+/// <summary>Small writers of the curves and measurements the analysis, data and fitting tests use.</summary>
 internal static class TestData
 {
     /// <summary>A finished curve y = f(x) over n points from x0 to x1.</summary>
