@@ -4,10 +4,10 @@ using System.IO;
 internal sealed class SimulatedTimedMeasurement : CalnoRen.Devices.Simulated.SimMeasurement, IDisposable
 {
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private int sampleValue = (int)(0);
+    private int sampleValue = 0;
 
     [System.Diagnostics.DebuggerBrowsable(System.Diagnostics.DebuggerBrowsableState.Never)]
-    private int intervalMs = (int)(0);
+    private int intervalMs = 0;
 
     public SimulatedTimedMeasurement(string command, System.IO.TextWriter writer) : base(command, writer)
     {
@@ -65,7 +65,7 @@ internal sealed class SimulatedTimedMeasurement : CalnoRen.Devices.Simulated.Sim
             do
             {
             }
-            while ((((System.Int64)((DateTime.Now.Ticks - curTime))) < timelength));
+            while (DateTime.Now.Ticks - curTime < timelength);
             string dac0 = string.Format(StringTable.Get(-932533420), current & 255);
             string dac1 = string.Format(StringTable.Get(-932533420), (current & 65280) >> 8);
             // Addition binds before the mask, so the noise of 0 to 98 wraps within the low byte.

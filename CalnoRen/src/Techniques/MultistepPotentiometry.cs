@@ -56,7 +56,7 @@ namespace CalnoRen.Techniques
             // The equilibration time is kept here and not in EquilibrationTime, which this class
             // pins to zero.
             get => this.gEquilibrationTime;
-            set => this.SetField<float>(ref this.gEquilibrationTime, value, (System.Linq.Expressions.Expression<Func<float>>)(() => this.GEquilibrationTime));
+            set => this.SetField<float>(ref this.gEquilibrationTime, value, () => this.GEquilibrationTime);
         }
 
         /// <summary>
@@ -171,7 +171,7 @@ namespace CalnoRen.Techniques
                 // Record the requested range before storing it. Assigning null leaves the recorded
                 // original unchanged.
                 this.OriginalAppliedCurrentRange = value != (CurrentRange)null ? new Nullable<CurrentRanges>(CurrentRange.GetCRfromCRByte(value.CRbyte)) : this.OriginalAppliedCurrentRange;
-                this.SetField<CurrentRange>(ref this.appliedCurrentRange, value, (System.Linq.Expressions.Expression<Func<CurrentRange>>)(() => this.AppliedCurrentRange));
+                this.SetField<CurrentRange>(ref this.appliedCurrentRange, value, () => this.AppliedCurrentRange);
             }
         }
 
@@ -212,7 +212,7 @@ namespace CalnoRen.Techniques
         {
             this.SetCompatibleAppliedRangeSilent(capabilities);
             // Same as the silent version, then raises the change notification once.
-            this.OnPropertyChanged<CurrentRange>((System.Linq.Expressions.Expression<Func<CurrentRange>>)(() => this.AppliedCurrentRange));
+            this.OnPropertyChanged<CurrentRange>(() => this.AppliedCurrentRange);
         }
 
         public override void SetMethodParameterInputLimit<T>(PropertyInfo propertyInfo, T inputLimitValue, DeviceCapabilities capabilities)
