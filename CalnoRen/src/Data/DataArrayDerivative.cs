@@ -90,8 +90,7 @@ public class DataArrayDerivative :DataArrayFunc, IDisposable
         double[] array = MathFunctions.Gradient(_xArray.GetValues(), _yArray.GetValues());
         if (_yArray.IsFinished)
         {
-            double[] array2 = array;
-            foreach (double num in array2)
+            foreach (double num in array)
             {
                 Add(new GenericValue(num));
             }

@@ -181,8 +181,7 @@ namespace CalnoRen.Techniques
                 string str1 = stringReader.ReadLine();
                 // str and id are shared across lines and rewritten by each split.
                 ValueTextHelper.SplitKeyValue(str1, ref str, ref id);
-                string str2 = str;
-                switch (str2)
+                switch (str)
                 {
                     case "Ed":
                         {
