@@ -168,7 +168,7 @@ namespace CalnoRen
                     // another after it, so only the loop runs with the first setting. Keep the
                     // pair around the loop together.
                     if (Capabilities.SupportsISTrim)
-                        Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.ISTrimEnable, new[] { Devices.MethodScriptDeviceCapabilities.jnp(Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE), "15" }, _indentation));
+                        Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.ISTrimEnable, new[] { Devices.MethodScriptDeviceCapabilities.GetPckChar(Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE), "15" }, _indentation));
 
                     // The repeat count is the equilibration time divided by the longer of
                     // DefaultIntervalTime and one period of MaxFrequency, rounded up, so one
@@ -177,7 +177,7 @@ namespace CalnoRen
                     SetFixedTimeLoop(EIS, EIS.MaxFrequency, (int)Math.Ceiling(EIS.EquilibrationTime / Math.Max(DefaultIntervalTime, 1 / EIS.MaxFrequency)), MethodScript.MeasurementLoopStages.Equilibration);
 
                     if (Capabilities.SupportsISTrim)
-                        Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.ISTrimEnable, new[] { Devices.MethodScriptDeviceCapabilities.jnp(Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE), "14" }, _indentation));
+                        Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.ISTrimEnable, new[] { Devices.MethodScriptDeviceCapabilities.GetPckChar(Devices.MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE), "14" }, _indentation));
 
                     EIS.ShowTDDMS = tdd;
                     // Returning here also skips the current-range block at the end of the method.
@@ -331,7 +331,7 @@ namespace CalnoRen
                 // In the editor, the plain BeginPotential is written even when the begin is versus
                 // OCP. Only a device script gets the resolved VersusOCPPotential.
                 string potStr = !ForEditor && EIS.OCPUseIndexedPar(0) ? MethodScript.ConvertValue(EIS.VersusOCPPotential) : MethodScript.ConvertValue(EIS.BeginPotential);
-                Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new[] { Parameters.ExtraVariable, potStr, Devices.MethodScriptDeviceCapabilities.jnp(Devices.MethodScriptDeviceCapabilities.PckIDs.APPLIED_POTENTIAL) }, _indentation));
+                Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new[] { Parameters.ExtraVariable, potStr, Devices.MethodScriptDeviceCapabilities.GetPckChar(Devices.MethodScriptDeviceCapabilities.PckIDs.APPLIED_POTENTIAL) }, _indentation));
             }
 
             // Shifts the OCP-based end variable by half a step, so the end comparisons in
@@ -400,7 +400,7 @@ namespace CalnoRen
 
                 if (beginPotential < endPotential)
                 {
-                    comparison = StringTable.awe(-932529315);
+                    comparison = StringTable.Get(-932529315);
                     // The loop ends against a limit half a step beyond the end potential, so float
                     // error in the accumulated potential cannot drop the last point. For example,
                     // begin 0, end 0.5 and step 0.1 give a limit of 0.55: the point at 0.5 is
@@ -410,7 +410,7 @@ namespace CalnoRen
                 }
                 else
                 {
-                    comparison = StringTable.awe(-932545463);
+                    comparison = StringTable.Get(-932545463);
                     limit = endPotential - EIS.StepPotential * 0.5f;
                     Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SubtractVariable, new[] { Parameters.ExtraVariable, MethodScript.ConvertValue(imp.StepPotential) }, _indentation));
                 }
@@ -429,20 +429,20 @@ namespace CalnoRen
                 // device compares them, then steps down or up and ends the loop half a step past
                 // the end, or at the end variable when it is versus OCP.
                 string[] conditions = imp.OCPUseIndexedPar(0)
-                    ? new[] { Parameters.VsOCPVariables[0] + StringTable.awe(-932548003) + MethodScript.ConvertValue(imp.EndPotential) }
-                    : new[] { MethodScript.ConvertValue(imp.BeginPotential) + StringTable.awe(-932548003) + Parameters.VsOCPVariables[1] };
+                    ? new[] { Parameters.VsOCPVariables[0] + StringTable.Get(-932548003) + MethodScript.ConvertValue(imp.EndPotential) }
+                    : new[] { MethodScript.ConvertValue(imp.BeginPotential) + StringTable.Get(-932548003) + Parameters.VsOCPVariables[1] };
 
                 SetConditionalStatement(conditions, () =>
                 {
                     Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SubtractVariable, new[] { Parameters.ExtraVariable, MethodScript.ConvertValue(imp.StepPotential) }, _indentation));
-                    SetConditionalStatement(new[] { Parameters.ExtraVariable, StringTable.awe(-932545463), IncludeVersusOCP && Method.OCPUseIndexedPar(1) ? Parameters.VsOCPVariables[1] : MethodScript.ConvertValue(EIS.EndPotential - EIS.StepPotential * 0.5) }, () =>
+                    SetConditionalStatement(new[] { Parameters.ExtraVariable, StringTable.Get(-932545463), IncludeVersusOCP && Method.OCPUseIndexedPar(1) ? Parameters.VsOCPVariables[1] : MethodScript.ConvertValue(EIS.EndPotential - EIS.StepPotential * 0.5) }, () =>
                     {
                         Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.BreakLoop, _indentation));
                     });
                 }, () =>
                 {
                     Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.AddVariable, new[] { Parameters.ExtraVariable, MethodScript.ConvertValue(imp.StepPotential) }, _indentation));
-                    SetConditionalStatement(new[] { Parameters.ExtraVariable, StringTable.awe(-932529315), IncludeVersusOCP && Method.OCPUseIndexedPar(1) ? Parameters.VsOCPVariables[1] : MethodScript.ConvertValue(EIS.EndPotential + EIS.StepPotential * 0.5) }, () =>
+                    SetConditionalStatement(new[] { Parameters.ExtraVariable, StringTable.Get(-932529315), IncludeVersusOCP && Method.OCPUseIndexedPar(1) ? Parameters.VsOCPVariables[1] : MethodScript.ConvertValue(EIS.EndPotential + EIS.StepPotential * 0.5) }, () =>
                     {
                         Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.BreakLoop, _indentation));
                     });
@@ -486,7 +486,7 @@ namespace CalnoRen
         {
             // The time variable is initialised with the time package id before the loop, so each
             // measurement can report it.
-            Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new[] { TimeScanVariable, "15", Devices.MethodScriptDeviceCapabilities.jnp(Devices.MethodScriptDeviceCapabilities.PckIDs.TIME) }, _indentation));
+            Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SetVariableValue, new[] { TimeScanVariable, "15", Devices.MethodScriptDeviceCapabilities.GetPckChar(Devices.MethodScriptDeviceCapabilities.PckIDs.TIME) }, _indentation));
 
             string potStr = IsVersusOCP && EIS.OCPUseIndexedPar(0) ? ForEditor ? Parameters.VsOCPVariables[0] : MethodScript.ConvertValue(EIS.VersusOCPPotential) : MethodScript.ConvertValue(EIS.Potential);
 

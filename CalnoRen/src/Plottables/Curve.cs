@@ -285,7 +285,7 @@ public class Curve : Plottable
     {
         Title = title;
         if (xDataArray == null || yDataArray == null)
-            throw new ArgumentNullException(StringTable.awe(-932547270));
+            throw new ArgumentNullException(StringTable.Get(-932547270));
         _xAxisDataArray = xDataArray;
         _yAxisDataArray = yDataArray;
         // An unfinished curve follows Y's new points through NewDataAdded; Dispose removes the
@@ -457,7 +457,7 @@ public class Curve : Plottable
     public static string GetTitleForChannel(int channel)
     {
         // Channel indices are zero-based; the title shows them from 1.
-        return string.Format(StringTable.awe(-932547115), (channel + 1));
+        return string.Format(StringTable.Get(-932547115), (channel + 1));
     }
 
     /// <summary>
@@ -467,7 +467,7 @@ public class Curve : Plottable
     public static string GetTitleForScan(int scan)
     {
         // Scan indices are zero-based; the title shows them from 1.
-        return string.Format(StringTable.awe(-932547077), scan + 1);
+        return string.Format(StringTable.Get(-932547077), scan + 1);
     }
 
     #region "Set Data"
@@ -534,7 +534,7 @@ public class Curve : Plottable
                 break;
 
             default:
-                throw new InvalidOperationException(StringTable.awe(-932547094));
+                throw new InvalidOperationException(StringTable.Get(-932547094));
         }
 
         // A point is compared with the next one; a flat step walks back to the previous step until
@@ -952,7 +952,7 @@ public class Curve : Plottable
                 bool flag = (!(YAxisDataArray.Unit is MicroAmpere) || !(XAxisDataArray.Unit is Volt)) &&
                             (!(XAxisDataArray.Unit is MicroAmpere) || !(YAxisDataArray.Unit is Volt));
                 if (flag)
-                    throw new Exception(StringTable.awe(-932547184));
+                    throw new Exception(StringTable.Get(-932547184));
                 // Each point becomes Y times X in µW. Example: 2 µA at 0.5 V gives 1 µW.
                 SetYDataArray(new DataArrayCustomFunc(string.Empty, YAxisDataArray, 
                     (da, i) => new GenericValue(da[0][i].Value * da[1][i].Value), 
@@ -989,7 +989,7 @@ public class Curve : Plottable
                     new InverseSquareRootTime()));
                 break;
             default:
-                throw new ArgumentOutOfRangeException(StringTable.awe(-932547163), axisFunction, null);
+                throw new ArgumentOutOfRangeException(StringTable.Get(-932547163), axisFunction, null);
         }
 
         // While data is still arriving, the new Y array is followed, and the count is reset to its
@@ -1052,7 +1052,7 @@ public class Curve : Plottable
                 return SupportsCottrellPlot(method);
 
             default:
-                throw new ArgumentOutOfRangeException(StringTable.awe(-932547504), function, null);
+                throw new ArgumentOutOfRangeException(StringTable.Get(-932547504), function, null);
         }
     }
 
@@ -1406,9 +1406,9 @@ public class Curve : Plottable
     public static Curve Empty()
     {
         var curve = new Curve(
-            new DataArrayPotentials(StringTable.awe(-932514055), DataArrayType.Potential),
-            new DataArrayPotentials(StringTable.awe(-932514055), DataArrayType.Potential),
-            StringTable.awe(-932512829));
+            new DataArrayPotentials(StringTable.Get(-932514055), DataArrayType.Potential),
+            new DataArrayPotentials(StringTable.Get(-932514055), DataArrayType.Potential),
+            StringTable.Get(-932512829));
 
         return curve;
     }
@@ -1428,7 +1428,7 @@ public class Curve : Plottable
             // Null, or an array no longer than NPoints, is accepted; a longer one throws.
             if (((value != null) && (value.Length > NPoints)))
             {
-                throw new Exception(StringTable.awe(-932547505));
+                throw new Exception(StringTable.Get(-932547505));
             }
 
             _selectedPoints = value;
@@ -1469,24 +1469,24 @@ public class Curve : Plottable
         // The original array is written instead of a function view, so the file holds raw data and
         // no axis function.
         DataArray xArray = XAxisDataArray is DataArrayFunc xFnc && xFnc.OrgDataArray is not null && !ReferenceEquals(XAxisDataArray, xFnc.OrgDataArray) ? xFnc.OrgDataArray : XAxisDataArray;
-        await JsonWriteHelpers.ayh(jw, CurveDataField.XAxisDataArray.ToString(), (w, t) => xArray.ToJsonWriterAsync(w, t), cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WriteObjectAsync(jw, CurveDataField.XAxisDataArray.ToString(), (w, t) => xArray.ToJsonWriterAsync(w, t), cancellationToken).ConfigureAwait(false);
 
         cancellationToken.ThrowIfCancellationRequested();
         DataArray yArray = YAxisDataArray is DataArrayFunc yFnc && yFnc.OrgDataArray is not null && !ReferenceEquals(YAxisDataArray, yFnc.OrgDataArray) ? yFnc.OrgDataArray : YAxisDataArray;
-        await JsonWriteHelpers.ayh(jw, CurveDataField.YAxisDataArray.ToString(), (w, t) => yArray.ToJsonWriterAsync(w, t), cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WriteObjectAsync(jw, CurveDataField.YAxisDataArray.ToString(), (w, t) => yArray.ToJsonWriterAsync(w, t), cancellationToken).ConfigureAwait(false);
 
         if (Peaks != null)
         {
             cancellationToken.ThrowIfCancellationRequested();
             JsonBag[] peakBags = await Peaks.ToJsonBagAsync(cancellationToken).ConfigureAwait(false);
-            await JsonWriteHelpers.ayl(jw, CurveDataField.PeakList.ToString(), peakBags, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.PeakList.ToString(), peakBags, cancellationToken).ConfigureAwait(false);
         }
 
         if (Levels != null)
         {
             cancellationToken.ThrowIfCancellationRequested();
             JsonBag[] levelBags = await Levels.ToJsonBagAsync(cancellationToken).ConfigureAwait(false);
-            await JsonWriteHelpers.ayl(jw, CurveDataField.LevelsList.ToString(), levelBags, cancellationToken).ConfigureAwait(false);
+            await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.LevelsList.ToString(), levelBags, cancellationToken).ConfigureAwait(false);
         }
     }
 
@@ -1525,12 +1525,12 @@ public class Curve : Plottable
 
     private async Task WriteHeaderAsync(JsonWriter jw, CancellationToken cancellationToken)
     {
-        await JsonWriteHelpers.aym(jw, CurveDataField.Type.ToString(), GetType().ToString(), cancellationToken).ConfigureAwait(false);
-        await JsonWriteHelpers.aym(jw, CurveDataField.XAxis.ToString(), (int)XAxis, cancellationToken).ConfigureAwait(false);
-        await JsonWriteHelpers.aym(jw, CurveDataField.YAxis.ToString(), (int)YAxis, cancellationToken).ConfigureAwait(false);
-        await JsonWriteHelpers.aym(jw, CurveDataField.MeasType.ToString(), (int)MeasType, cancellationToken).ConfigureAwait(false);
-        await JsonWriteHelpers.ayk(jw, CurveDataField.CorrosionButlerVolmer.ToString(), CorrosionButlerVolmer, cancellationToken).ConfigureAwait(false);
-        await JsonWriteHelpers.ayk(jw, CurveDataField.CorrosionTafel.ToString(), CorrosionTafel, cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.Type.ToString(), GetType().ToString(), cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.XAxis.ToString(), (int)XAxis, cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.YAxis.ToString(), (int)YAxis, cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WritePropertyAsync(jw, CurveDataField.MeasType.ToString(), (int)MeasType, cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WriteValuesAsync(jw, CurveDataField.CorrosionButlerVolmer.ToString(), CorrosionButlerVolmer, cancellationToken).ConfigureAwait(false);
+        await JsonWriteHelpers.WriteValuesAsync(jw, CurveDataField.CorrosionTafel.ToString(), CorrosionTafel, cancellationToken).ConfigureAwait(false);
     }
 
 
