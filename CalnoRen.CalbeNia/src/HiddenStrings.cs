@@ -1,6 +1,6 @@
 // The first commit reads some of its texts from look-ups whose table is not in the tree
 // (StringResources.Lookup by number, the StringResource texts). These hold no table and decode
-// nothing: each returns a marker naming the hidden text, as 020's look-ups do.
+// nothing: each returns a marker naming the hidden text, as CalnoRen's look-ups do.
 
 /// <summary>Number look-up of hidden strings (reached from every namespace).</summary>
 public static class StringResources

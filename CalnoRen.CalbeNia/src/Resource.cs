@@ -2,7 +2,7 @@ namespace CalnoRen.CalbeNia
 {
     /// <summary>
     /// Resource ids of this library as the app's build gives them (aapt). The Bluetooth UI ids have
-    /// the values of 023's Resource.Designer.cs; an id has one value for one name across the app.
+    /// the values of CalnoRen.CalbeNia.Plot's Resource.Designer.cs; an id has one value for one name across the app.
     /// </summary>
     public partial class Resource
     {
