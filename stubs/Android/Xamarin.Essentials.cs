@@ -1,5 +1,5 @@
 // Stand-in for the Android part of Xamarin.Essentials (Platform): the served package is a reference
-// assembly whose platform calls throw and that has no Platform class; 001 calls only Platform.
+// assembly whose platform calls throw and that has no Platform class; PSTouch calls only Platform.
 namespace Xamarin.Essentials
 {
     public static partial class Platform

@@ -1,5 +1,5 @@
 // Stand-in for AndroidX.RecyclerView: the view, its adapter and holder types, and ItemTouchHelper's
-// drags and swipes, as 001 calls them (binding the adapter's rows: Added/PSTouchMethodEditor.cs).
+// drags and swipes, as PSTouch calls them (binding the adapter's rows: Added/PSTouchMethodEditor.cs).
 using System.Linq;
 using Android.Content;
 using Android.Util;

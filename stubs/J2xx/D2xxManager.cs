@@ -1,5 +1,5 @@
 // Stand-in for the Java class com.calvolor.j2xx.D2xxManager (the FTDI D2xx driver's device
-// manager, not in the tree): the members 022 calls through the 009 binding. It lists the USB devices of
+// manager, not in the tree): the members CalnoRen.CalbeNia calls through the Com.Calvolor.J2xx binding. It lists the USB devices of
 // the stand-in's UsbManager whose vendor/product ids it knows, and opens them as FT_Device.
 using System.Collections.Generic;
 using System.Linq;

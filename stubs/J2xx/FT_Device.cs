@@ -1,5 +1,5 @@
 // Stand-in for the Java class com.calvolor.j2xx.FT_Device (one open FTDI serial port of the D2xx
-// driver, not in the tree): the members 022 calls. Data goes through the USB device's bulk endpoints
+// driver, not in the tree): the members CalnoRen.CalbeNia calls. Data goes through the USB device's bulk endpoints
 // (the stand-in UsbDeviceConnection, whose far end is the attached device's byte pipe); a reader
 // thread fills the receive queue that getQueueStatus/read serve, as the driver's in-task does.
 using System;

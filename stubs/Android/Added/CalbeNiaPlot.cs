@@ -1,4 +1,4 @@
-// Stand-in for Mono.Android's drawing types the plot (023) uses: Canvas, Bitmap, Paint members,
+// Stand-in for Mono.Android's drawing types the plot (CalnoRen.CalbeNia.Plot) uses: Canvas, Bitmap, Paint members,
 // Path, Matrix, shaders, path effects, SurfaceTexture, TextureView and ScaleGestureDetector; and a few
 // widget/thread members it calls (RelativeLayout, FrameLayout.LayoutParams, ImageView colour filter,
 // MotionEvent.SetLocation, Animation repeat, Java thread name/priority, ResourceIdManager).

@@ -1,4 +1,4 @@
-// Stand-in for the Mono.Android members PSTouch's main screen, file/folder pickers and help (001-A)
+// Stand-in for the Mono.Android members PSTouch's main screen, file/folder pickers and help
 // call: media player, web view, share provider, shape drawable shader, PointF, saved view state,
 // JavaCast. Views keep their state; nothing is rendered or played.
 using System;

@@ -1,4 +1,4 @@
-// Stand-in for the Mono.Android members PSTouch's method editor (001-B) calls: smooth scroll, table
+// Stand-in for the Mono.Android members PSTouch's method editor calls: smooth scroll, table
 // rows, text alignment, the window manager's display size, the browsable intent category, the
 // parent activity, a view parent's parent, the selected position of any adapter view, and the text
 // input flags for multi-line and capitalised words. Views keep their state; nothing is drawn.

@@ -1,4 +1,4 @@
-// Stands in for the Android members that PSTouch's plot and analysis screens (001-C) call:
+// Stands in for the Android members that PSTouch's plot and analysis screens call:
 // LinearLayout gravity, colour filters on image views and the GradientDrawable border of the
 // curve icons. State is kept so the host can read it; nothing is drawn.
 namespace Android.Graphics

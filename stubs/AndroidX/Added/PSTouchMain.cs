@@ -1,4 +1,4 @@
-// Stand-in for AndroidX.Fragment's handling of fragments a layout declares (001-A: folder picker):
+// Stand-in for AndroidX.Fragment's handling of fragments a layout declares (PSTouch's folder picker):
 // SetContentView places them as the inflater would, and they are resumed with their activity.
 using System;
 using System.Collections.Generic;

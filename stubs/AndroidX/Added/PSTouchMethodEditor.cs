@@ -1,4 +1,4 @@
-// Stand-in for the AndroidX.RecyclerView members PSTouch's method editor (001-B) calls: a holder's
+// Stand-in for the AndroidX.RecyclerView members PSTouch's method editor calls: a holder's
 // position in its adapter (-1 while unbound); the adapter and layout manager of a RecyclerView, which
 // shows one bound holder's view a row: after the adapter is set or reports a change, the rows are made
 // and bound again on the main thread's next turn, as Android's next layout pass does.
