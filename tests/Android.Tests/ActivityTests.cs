@@ -6,7 +6,7 @@ using Android.Widget;
 
 namespace Android.Tests
 {
-    /// <summary>What the Bluetooth device pick (022 BlueToothChildActivity -> BTDeviceListActivity) rests on:
+    /// <summary>What the Bluetooth device pick (CalnoRen.CalbeNia's BlueToothChildActivity -> BTDeviceListActivity) rests on:
     /// an activity started for a result, a tap on one of its views, its result back in the caller.</summary>
     public class ActivityTests
     {

@@ -12,7 +12,7 @@ namespace Android.Tests
 {
     public class J2xxTests
     {
-        /// <summary>The FTDI path as 022's CALVOLORDevice takes it: the binding's manager, the device list, open, configure, write, read.</summary>
+        /// <summary>The FTDI path as CalnoRen.CalbeNia's CALVOLORDevice takes it: the binding's manager, the device list, open, configure, write, read.</summary>
         [Fact]
         public void D2xxManager_opens_the_attached_ftdi_device_and_moves_bytes_through_its_pipe()
         {

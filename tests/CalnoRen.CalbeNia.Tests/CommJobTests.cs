@@ -21,8 +21,8 @@ using Instrument;
 namespace CalnoRen.CalbeNia.Tests
 {
     /// <summary>
-    /// 022's connection jobs on the Android stand-in, with the simulated potentiostat (stubs/Instrument)
-    /// plugged in through the stand-in's device hooks, as the app (001 MainActivity) joins them:
+    /// CalnoRen.CalbeNia's connection jobs on the Android stand-in, with the simulated potentiostat (stubs/Instrument)
+    /// plugged in through the stand-in's device hooks, as the app (PSTouch's MainActivity) joins them:
     /// a ParentActivity with the USB and Bluetooth child activities.
     /// </summary>
     public class CommJobTests : IDisposable
@@ -153,7 +153,7 @@ namespace CalnoRen.CalbeNia.Tests
         {
             var plugged = UsbDevices.Attach(UsbKind.Cdc, 0x300A, 0x0000, "EmStat4 LR", "SIM-0004", InstrumentPipe(), permissionGranted: true);
             var device = new UsbCdcDevice((UsbManager)Application.Context.GetSystemService(Context.UsbService), plugged);
-            // As 001 MainActivity.Connect: open the device, then build the connection on it.
+            // As PSTouch's MainActivity.Connect: open the device, then build the connection on it.
             Assert.True(device.OpenAsync().Wait(TimeSpan.FromSeconds(10)));
             var refused = Assert.ThrowsAny<Exception>(() => Await(CommManager.CommManagerAsync(device, 5000)));
             Assert.EndsWith("0033", refused.Message);

@@ -13,7 +13,7 @@ using CalnoRen.Units;
 
 namespace CalnoRen.CalbeNia.Tests
 {
-    /// <summary>022's file jobs (LoadSaveHelperFunctions).</summary>
+    /// <summary>CalnoRen.CalbeNia's file jobs (LoadSaveHelperFunctions).</summary>
     public class FileJobTests : IDisposable
     {
         private readonly string dir = Path.Combine(Path.GetTempPath(), "calbenia-files-" + Guid.NewGuid().ToString("N"));

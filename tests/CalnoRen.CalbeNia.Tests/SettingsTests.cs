@@ -6,7 +6,7 @@ using CalnoRen.CalbeNia.Utils;
 
 namespace CalnoRen.CalbeNia.Tests
 {
-    /// <summary>022's Settings on the stand-in's SharedPreferences (a file under the app's data folder).</summary>
+    /// <summary>CalnoRen.CalbeNia's Settings on the stand-in's SharedPreferences (a file under the app's data folder).</summary>
     public class SettingsTests : IDisposable
     {
         public SettingsTests()
