@@ -928,7 +928,7 @@ namespace CalnoRen.CalbeNia.Plot
                 {
                     if (symbolType == CalnoRen.Plottables.VisualSettings.Symbol.Circle)
                     {
-                        this.UIAdapter.DrawEllipseCurvesCanvas(new RectangleF((float)Convert.ToInt32(Math.Round((float)(p.X - symbolSize.Width / 2))), (float)Convert.ToInt32(Math.Round((float)(p.Y - symbolSize.Height / 2))), symbolSize.Width, symbolSize.Height), color, PlotColors.None, filled);
+                        this.UIAdapter.DrawEllipseCurvesCanvas(new RectangleF(Convert.ToInt32(Math.Round((float)(p.X - symbolSize.Width / 2))), Convert.ToInt32(Math.Round((float)(p.Y - symbolSize.Height / 2))), symbolSize.Width, symbolSize.Height), color, PlotColors.None, filled);
                     }
                     else if (symbolType == CalnoRen.Plottables.VisualSettings.Symbol.Square)
                     {

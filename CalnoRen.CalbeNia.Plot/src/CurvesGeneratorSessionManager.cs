@@ -36,7 +36,7 @@ namespace CalnoRen.CalbeNia.Plot
 
         void _sessionManager_MeasurementsCleared(object sender, EventArgs e)
         {
-            ((PlotGeneratorUIAdapterBase<ICurvesGenerator>)this.UIAdapter).RunOnPlotThread("Clear on load", Clear, enumThreadType.Miscellaneous);
+            this.UIAdapter.RunOnPlotThread("Clear on load", Clear, enumThreadType.Miscellaneous);
         }
 
         /// <summary>

@@ -129,7 +129,7 @@ namespace CalnoRen.Core.Plot
                 if (PeakLabels[peakLabel.Key].Item2 != null)
                 {
                     var peaklabelvar = peakLabel.Value.Item2;
-                    ((Activity)UIActivity).RunOnUiThread(() =>
+                    UIActivity.RunOnUiThread(() =>
                     {
                         peaklabelvar.SetOnTouchListener(null);
                         peaklabelvar.SetBackgroundColor(Color.Black);
@@ -153,7 +153,7 @@ namespace CalnoRen.Core.Plot
             DropZones.Clear();
             AnchorMarkers.Clear();
 
-            ((Activity)UIActivity).RunOnUiThread(() =>
+            UIActivity.RunOnUiThread(() =>
             {
                 foreach (var view in backupAnchorMarkers)
                 {
@@ -397,7 +397,7 @@ namespace CalnoRen.Core.Plot
             DropZones.Clear();
             AnchorMarkers.Clear();
 
-            ((Activity)UIActivity).RunOnUiThread(() =>
+            UIActivity.RunOnUiThread(() =>
             {
                 foreach (var view in backupAnchorMarkers)
                 {
@@ -548,10 +548,10 @@ namespace CalnoRen.Core.Plot
                         AnchorMarkers.Add(new Tuple<View, bool>(frame, addLabel));
 
                         // Manually set the positions of the separate layers
-                        imageLayout.SetX((float)topLayout.MeasuredWidth / 2f - imageWidth / 2f);
+                        imageLayout.SetX(topLayout.MeasuredWidth / 2f - imageWidth / 2f);
                         imageLayout.SetY(topLayout.MeasuredHeight);
 
-                        circlelayout.SetX((float)topLayout.MeasuredWidth / 2f - circleDiameter / 2f);
+                        circlelayout.SetX(topLayout.MeasuredWidth / 2f - circleDiameter / 2f);
                         // The square sits one diameter below the triangle's middle. With scale 1
                         // it spans top + 20.5 to top + 28.5, which is also the frame height given
                         // below.
@@ -756,7 +756,7 @@ namespace CalnoRen.Core.Plot
                     AnchorMarkerRightAddLabel = leftIndexFirst ? !isLeftMarker : isLeftMarker;
                     RemoveAllPeakLabels();
                     DrawPeakAndLevelLabels();
-                    ((IPlotActivity)UIActivity).PeakPointEditPointSelectedIndex = tappedIndex;
+                    UIActivity.PeakPointEditPointSelectedIndex = tappedIndex;
                     SelectedPeakAnchorMarkerIndex = tappedIndex;
                     OnPeakAnchorSelected();
                 }
@@ -842,7 +842,7 @@ namespace CalnoRen.Core.Plot
                     if (anchor != null && anchor.Item2 == true)
                     {
                         // Select the moved point if indeed the label was dragged itself instead of its anchor 
-                        ((IPlotActivity)UIActivity).PeakPointEditPointSelectedIndex = selectedIndex;
+                        UIActivity.PeakPointEditPointSelectedIndex = selectedIndex;
                     }
 
                     float x = (float)SelectedPeak.Curve.InputCurve.GetXValue(selectedIndex);
@@ -856,7 +856,7 @@ namespace CalnoRen.Core.Plot
                     SelectedPeak.Curve.Peaks.AddManualPeakFree(x, y, x2, y2, true);
                     SelectedPeak.Curve.Peaks.Remove(CurvesGenerator.PeakAdapter.SelectedPeak.Peak);
 
-                    ((IPlotActivity)UIActivity).IgnorePeakSelected = true;
+                    UIActivity.IgnorePeakSelected = true;
                     SelectPeak(new PeakWithSettings(SelectedPeak.Curve, SelectedPeak.Curve.Peaks[SelectedPeak.Curve.Peaks.nPeaks - 1]));
                     CurvesGenerator.UIAdapter.SetNotBusy();
                 }
@@ -908,7 +908,7 @@ namespace CalnoRen.Core.Plot
                     CurvesGenerator.CurvePointLabelAdapter.AddCurvePointLabel(label);
                     CurvesGenerator.CurvePointLabelAdapter.DrawCurvePointLabel(label);
 
-                    ((Activity)UIActivity).RunOnUiThread(() =>
+                    UIActivity.RunOnUiThread(() =>
                     {
                         if (DragCursor != null && DragCursor.Visibility != ViewStates.Invisible)
                             DragCursor.Visibility = ViewStates.Invisible;
