@@ -130,7 +130,7 @@ namespace CalnoRen.CalbeNia.Comm
                     ftDev.SetFlowControl(0, 0x0b, 0x0d);
                     // Latency timer 0 so small reads are returned without the driver's buffering
                     // delay.
-                    ftDev.SetLatencyTimer(System.Convert.ToSByte(0x0));
+                    ftDev.SetLatencyTimer(0);
                 }
             }
             return ftDev;
@@ -179,7 +179,7 @@ namespace CalnoRen.CalbeNia.Comm
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
                 // Clearing bit 1 leaves bits at 0x01 because bit 1 was never set; the second
                 // SetBitMode call repeats the first value.
-                bits &= unchecked((sbyte)~0x02);
+                bits &= ~0x02;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
                 baudrate = 921600;
                 needsPolarityChange = true;
@@ -189,7 +189,7 @@ namespace CalnoRen.CalbeNia.Comm
             {
                 bits |= 0x01;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
-                bits &= unchecked((sbyte)~0x02);
+                bits &= ~0x02;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
                 baudrate = 230400;
                 DeviceProtocol = DeviceProtocol.EmStat;
@@ -198,7 +198,7 @@ namespace CalnoRen.CalbeNia.Comm
             {
                 bits |= 0x01;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
-                bits &= unchecked((sbyte)~0x02);
+                bits &= ~0x02;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
                 baudrate = 230400;
                 DeviceProtocol = DeviceProtocol.EmStat;
@@ -264,7 +264,7 @@ namespace CalnoRen.CalbeNia.Comm
             {
                 bits |= 0x01;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
-                bits &= unchecked((sbyte)~0x02);
+                bits &= ~0x02;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
                 baudrate = 921600;
                 needsPolarityChange = true;
@@ -274,7 +274,7 @@ namespace CalnoRen.CalbeNia.Comm
             {
                 bits |= 0x01;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
-                bits &= unchecked((sbyte)~0x02);
+                bits &= ~0x02;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
                 baudrate = 230400;
                 DeviceProtocol = DeviceProtocol.EmStat;
@@ -283,7 +283,7 @@ namespace CalnoRen.CalbeNia.Comm
             {
                 bits |= 0x01;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
-                bits &= unchecked((sbyte)~0x02);
+                bits &= ~0x02;
                 ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
                 baudrate = 230400;
                 DeviceProtocol = DeviceProtocol.EmStat;
@@ -402,10 +402,9 @@ namespace CalnoRen.CalbeNia.Comm
 
             // Reads at most what is queued, so the read does not wait for bytes that have not
             // arrived yet.
-            int readLength = (maxCount < ftDev.QueueStatus) ? maxCount : (int)ftDev.QueueStatus;
-            int i2 = ftDev.Read(buffer, readLength);
+            int readLength = (maxCount < ftDev.QueueStatus) ? maxCount : ftDev.QueueStatus;
 
-            return i2;
+            return ftDev.Read(buffer, readLength);
         }
 
         /// <summary>
