@@ -122,12 +122,12 @@ namespace CalnoRen.CalbeNia.Comm
                 if (ftDev.IsOpen)
                 {
                     // Resets the chip to bit mode 0 before the serial settings below are applied.
-                    ftDev.SetBitMode(0, 0x00);
+                    ftDev.SetBitMode(0, D2xxManager.FtBitmodeReset);
                     // set data characteristics, 8 bit, 1 stop bit, no parity
-                    ftDev.SetDataCharacteristics(8, 0, 0);
+                    ftDev.SetDataCharacteristics(D2xxManager.FtDataBits8, D2xxManager.FtStopBits1, D2xxManager.FtParityNone);
                     // 0 disables flow control. 0x0b and 0x0d are passed as the XON/XOFF
                     // characters.
-                    ftDev.SetFlowControl(0, 0x0b, 0x0d);
+                    ftDev.SetFlowControl(D2xxManager.FtFlowNone, 0x0b, 0x0d);
                     // Latency timer 0 so small reads are returned without the driver's buffering
                     // delay.
                     ftDev.SetLatencyTimer(0);
@@ -176,11 +176,11 @@ namespace CalnoRen.CalbeNia.Comm
                 // with 0xf0 and written in bit mode 0x20. Example: 0xf0 | 0x01 = 0xf1, sent twice
                 // with the same value.
                 bits |= 0x01;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 // Clearing bit 1 leaves bits at 0x01 because bit 1 was never set; the second
                 // SetBitMode call repeats the first value.
                 bits &= ~0x02;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 baudrate = 921600;
                 needsPolarityChange = true;
                 DeviceProtocol = DeviceProtocol.EmStat;
@@ -188,18 +188,18 @@ namespace CalnoRen.CalbeNia.Comm
             else if (desc.Contains("bioan"))
             {
                 bits |= 0x01;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 bits &= ~0x02;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 baudrate = 230400;
                 DeviceProtocol = DeviceProtocol.EmStat;
             }
             else if (desc.Contains("peltevan"))
             {
                 bits |= 0x01;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 bits &= ~0x02;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 baudrate = 230400;
                 DeviceProtocol = DeviceProtocol.EmStat;
             }
@@ -209,7 +209,7 @@ namespace CalnoRen.CalbeNia.Comm
             }
             else if (desc.Contains("stripstat") || desc.Contains("emclamp"))
             {
-                ftDev.SetBitMode((sbyte)(0xf7 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf7 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 baudrate = 230400;
                 DeviceProtocol = DeviceProtocol.EmStat;
             }
@@ -229,7 +229,7 @@ namespace CalnoRen.CalbeNia.Comm
             // initialization.
             if (needsPolarityChange)
             {
-                ftDev.SetFlowControl(0x0100, 0x0b, 0x0d);
+                ftDev.SetFlowControl(D2xxManager.FtFlowRtsCts, 0x0b, 0x0d);
             }
             base.Open();
         }
@@ -263,9 +263,9 @@ namespace CalnoRen.CalbeNia.Comm
             else if (desc.Contains("peltevan smart") || desc.Contains("brinotra"))
             {
                 bits |= 0x01;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 bits &= ~0x02;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 baudrate = 921600;
                 needsPolarityChange = true;
                 DeviceProtocol = DeviceProtocol.EmStat;
@@ -273,18 +273,18 @@ namespace CalnoRen.CalbeNia.Comm
             else if (desc.Contains("bioan"))
             {
                 bits |= 0x01;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 bits &= ~0x02;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 baudrate = 230400;
                 DeviceProtocol = DeviceProtocol.EmStat;
             }
             else if (desc.Contains("peltevan"))
             {
                 bits |= 0x01;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 bits &= ~0x02;
-                ftDev.SetBitMode((sbyte)(0xf0 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf0 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 baudrate = 230400;
                 DeviceProtocol = DeviceProtocol.EmStat;
             }
@@ -294,7 +294,7 @@ namespace CalnoRen.CalbeNia.Comm
             }
             else if (desc.Contains("stripstat") || desc.Contains("emclamp"))
             {
-                ftDev.SetBitMode((sbyte)(0xf7 | bits), 0x20);
+                ftDev.SetBitMode((sbyte)(0xf7 | bits), D2xxManager.FtBitmodeCbusBitbang);
                 baudrate = 230400;
                 DeviceProtocol = DeviceProtocol.EmStat;
             }
@@ -310,7 +310,7 @@ namespace CalnoRen.CalbeNia.Comm
 
             if (needsPolarityChange)
             {
-                ftDev.SetFlowControl(0x0100, 0x0b, 0x0d);
+                ftDev.SetFlowControl(D2xxManager.FtFlowRtsCts, 0x0b, 0x0d);
             }
             await base.OpenAsyncInternal();
         }
