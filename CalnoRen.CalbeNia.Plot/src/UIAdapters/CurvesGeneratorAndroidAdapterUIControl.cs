@@ -42,15 +42,15 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
         }
 
 
-        internal override void SetCanvasSize(int width1, int height1)
+        internal override void SetCanvasSize(int pixelWidth, int pixelHeight)
         {
-            base.SetCanvasSize(width1, height1);
+            base.SetCanvasSize(pixelWidth, pixelHeight);
 
             // The size is rounded to device-independent units and then scaled back, so the bitmap
             // matches what callers work with. Width 1080 at factor 2.625 gives 411, which gives a
             // bitmap width of round(411 × 2.625 × 1.0) = 1079.
-            int intWidth = Convert.ToInt32(Math.Round((width1 / UIAdapter.DPIScaleFactor)));
-            int intHeight = Convert.ToInt32(Math.Round((height1 / UIAdapter.DPIScaleFactor)));
+            int intWidth = Convert.ToInt32(Math.Round((pixelWidth / UIAdapter.DPIScaleFactor)));
+            int intHeight = Convert.ToInt32(Math.Round((pixelHeight / UIAdapter.DPIScaleFactor)));
 
             // The bitmap is rebuilt only when one of the two objects is missing or the canvas size
             // changed.

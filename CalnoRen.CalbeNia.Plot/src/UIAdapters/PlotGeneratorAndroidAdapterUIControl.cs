@@ -90,10 +90,10 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
         /// is built back in device pixels. With a factor of 2.625, a 1080 px width is stored as
         /// 411, and the bitmap is 1079 px wide after rounding.
         /// </summary>
-        internal virtual void SetCanvasSize(int width1, int height1)
+        internal virtual void SetCanvasSize(int pixelWidth, int pixelHeight)
         {
-            var width = Convert.ToInt32(Math.Round(width1 / this.UIAdapter.DPIScaleFactor));
-            var height = Convert.ToInt32(Math.Round(height1 / this.UIAdapter.DPIScaleFactor));
+            var width = Convert.ToInt32(Math.Round(pixelWidth / this.UIAdapter.DPIScaleFactor));
+            var height = Convert.ToInt32(Math.Round(pixelHeight / this.UIAdapter.DPIScaleFactor));
 
             // The previous size is saved before it is overwritten, so the check below can tell
             // whether the size actually changed.

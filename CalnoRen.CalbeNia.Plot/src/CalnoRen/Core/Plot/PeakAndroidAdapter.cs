@@ -794,8 +794,8 @@ namespace CalnoRen.Core.Plot
                 // peak's other boundary. Otherwise the markers are redrawn at their old places.
                 if (selectedIndex > -1 && ((left && Math.Abs(SelectedPeak.Peak.RightIndex - selectedIndex) > 3) || (!left && Math.Abs(SelectedPeak.Peak.LeftIndex - selectedIndex) > 3)))
                 {
-                    bool tmp1 = AnchorMarkerLeftAddLabel;
-                    bool tmp2 = AnchorMarkerRightAddLabel;
+                    bool leftAddLabel = AnchorMarkerLeftAddLabel;
+                    bool rightAddLabel = AnchorMarkerRightAddLabel;
 
                     float left_xvalue = (float)SelectedPeak.Curve.InputCurve.GetXValue(SelectedPeak.Peak.LeftIndex);
                     float right_xvalue = (float)SelectedPeak.Curve.InputCurve.GetXValue(SelectedPeak.Peak.RightIndex);
@@ -822,19 +822,19 @@ namespace CalnoRen.Core.Plot
                     }
 
 
-                    if (doSwapLayout && tmp1)
+                    if (doSwapLayout && leftAddLabel)
                     {
-                        tmp2 = true;
-                        tmp1 = false;
+                        rightAddLabel = true;
+                        leftAddLabel = false;
                     }
-                    else if (doSwapLayout && tmp2)
+                    else if (doSwapLayout && rightAddLabel)
                     {
-                        tmp2 = false;
-                        tmp1 = true;
+                        rightAddLabel = false;
+                        leftAddLabel = true;
                     }
 
-                    AnchorMarkerLeftAddLabel = tmp1;
-                    AnchorMarkerRightAddLabel = tmp2;
+                    AnchorMarkerLeftAddLabel = leftAddLabel;
+                    AnchorMarkerRightAddLabel = rightAddLabel;
 
 
                     Tuple<View, bool> anchor = AnchorMarkers.Find(marker => marker.Item1 == sender);
