@@ -23,7 +23,7 @@ public partial class D2xxManager
 	        // intent is dereferenced without a null check, so a null intent throws here.
 	        string? action = intent.Action;
 
-	        FT_Device? temp = null;
+	        FT_Device? ftDevice = null;
 	        if (new[] { UsbManager.ActionUsbDeviceDetached, UsbManager.ActionUsbDeviceAttached }.Contains(action))
 	        {
 				IntPtr class_mInstance = JNIEnv.FindClass ("com/calvolor/j2xx/D2xxManager");
@@ -49,12 +49,12 @@ public partial class D2xxManager
 						// object, or null if none is tracked.
 						IntPtr id_findDevice = JNIEnv.GetMethodID (class_mInstance, "findDevice", "(Landroid/hardware/usb/UsbDevice;)Lcom/calvolor/j2xx/FT_Device;");
 						IntPtr value_dev = JNIEnv.CallObjectMethod( mInstance, id_findDevice, new JValue (dev.Handle) );
-						temp = global::Java.Lang.Object.GetObject<FT_Device> (value_dev, JniHandleOwnership.TransferLocalRef);
-						if (temp != null)
+						ftDevice = global::Java.Lang.Object.GetObject<FT_Device> (value_dev, JniHandleOwnership.TransferLocalRef);
+						if (ftDevice != null)
 						{
 							// The device is closed before removal, so its resources are released
 							// before it leaves the list.
-							temp.Close();
+							ftDevice.Close();
 
 							IntPtr id_remove = JNIEnv.GetMethodID(JNIEnv.FindClass("java/util/AbstractCollection"), "remove", "(Ljava/lang/Object;)Z");
 
@@ -62,7 +62,7 @@ public partial class D2xxManager
 							// code must take to avoid concurrent modification. MonitorExit is
 							// skipped if remove throws.
 							JniEnvironment.Monitors.MonitorEnter(jniObjectReference);
-							JNIEnv.CallBooleanMethod(value_mCalvolorDevices, id_remove, new JValue(temp.Handle));
+							JNIEnv.CallBooleanMethod(value_mCalvolorDevices, id_remove, new JValue(ftDevice.Handle));
 							JniEnvironment.Monitors.MonitorExit(jniObjectReference);
 						}
 					}

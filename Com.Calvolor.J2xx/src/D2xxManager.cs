@@ -209,11 +209,11 @@ namespace Com.Calvolor.J2xx
 				mInstanceUpdated = true;
 				// Calls the Java no-argument constructor directly, which returns a local reference
 				// that the peer below takes over.
-				global::System.IntPtr intPtr = global::Android.Runtime.JNIEnv.CreateInstance("com/calvolor/j2xx/D2xxManager", "()V", new global::Android.Runtime.JValue[0]);
+				global::System.IntPtr instance = global::Android.Runtime.JNIEnv.CreateInstance("com/calvolor/j2xx/D2xxManager", "()V", new global::Android.Runtime.JValue[0]);
 				// A global reference keeps the class handle valid after this JNI frame ends,
 				// because the remaining field IDs and static writes all use it.
-				class_mInstance = global::Android.Runtime.JNIEnv.NewGlobalRef (global::Android.Runtime.JNIEnv.GetObjectClass (intPtr));
-				d2xxManager = global::Java.Lang.Object.GetObject<global::Com.Calvolor.J2xx.D2xxManager>(intPtr, global::Android.Runtime.JniHandleOwnership.TransferLocalRef);
+				class_mInstance = global::Android.Runtime.JNIEnv.NewGlobalRef (global::Android.Runtime.JNIEnv.GetObjectClass (instance));
+				d2xxManager = global::Java.Lang.Object.GetObject<global::Com.Calvolor.J2xx.D2xxManager>(instance, global::Android.Runtime.JniHandleOwnership.TransferLocalRef);
 				// The handle is stored into mInstance before any other setup, so a later call or
 				// the plug receiver finds the same object.
 				global::Android.Runtime.JNIEnv.SetStaticField (class_mInstance, id_mInstance, d2xxManager.Handle);
@@ -276,16 +276,16 @@ namespace Com.Calvolor.J2xx
 			global::System.IntPtr instanceHandle = global::Android.Runtime.JNIEnv.GetStaticObjectField(class_mInstance, id_mInstance);
 			// A fresh empty ArrayList becomes mCalvolorDevices, so the device list always starts
 			// empty after first creation.
-			global::System.IntPtr intPtr2 = global::Android.Runtime.JNIEnv.CreateInstance("java/util/ArrayList", "()V", new global::Android.Runtime.JValue[0]);
+			global::System.IntPtr deviceList = global::Android.Runtime.JNIEnv.CreateInstance("java/util/ArrayList", "()V", new global::Android.Runtime.JValue[0]);
 			global::System.IntPtr fieldId_mCalvolorDevices = global::Android.Runtime.JNIEnv.GetFieldID(class_mInstance, "mCalvolorDevices", "Ljava/util/ArrayList;");
-			global::Android.Runtime.JNIEnv.SetField (instanceHandle, fieldId_mCalvolorDevices, intPtr2);
+			global::Android.Runtime.JNIEnv.SetField (instanceHandle, fieldId_mCalvolorDevices, deviceList);
 			
 			// This filter registers the plug receiver on the application context for attach
 			// and detach events.
-			global::Android.Content.IntentFilter intentFilter2 = new global::Android.Content.IntentFilter();
-			intentFilter2.AddAction("android.hardware.usb.action.USB_DEVICE_ATTACHED");
-			intentFilter2.AddAction("android.hardware.usb.action.USB_DEVICE_DETACHED");
-			context.ApplicationContext.RegisterReceiver(global::Java.Lang.Object.GetObject<global::Android.Content.BroadcastReceiver>(global::Android.Runtime.JNIEnv.GetObjectField(d2xxManager.Handle, global::Android.Runtime.JNIEnv.GetFieldID(class_mInstance, "mUsbPlugEvents", "Landroid/content/BroadcastReceiver;")), global::Android.Runtime.JniHandleOwnership.TransferLocalRef), intentFilter2);
+			global::Android.Content.IntentFilter usbPlugFilter = new global::Android.Content.IntentFilter();
+			usbPlugFilter.AddAction("android.hardware.usb.action.USB_DEVICE_ATTACHED");
+			usbPlugFilter.AddAction("android.hardware.usb.action.USB_DEVICE_DETACHED");
+			context.ApplicationContext.RegisterReceiver(global::Java.Lang.Object.GetObject<global::Android.Content.BroadcastReceiver>(global::Android.Runtime.JNIEnv.GetObjectField(d2xxManager.Handle, global::Android.Runtime.JNIEnv.GetFieldID(class_mInstance, "mUsbPlugEvents", "Landroid/content/BroadcastReceiver;")), global::Android.Runtime.JniHandleOwnership.TransferLocalRef), usbPlugFilter);
 
 			return d2xxManager;
 		}
