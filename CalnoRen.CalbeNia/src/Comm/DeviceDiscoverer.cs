@@ -555,10 +555,10 @@ namespace CalnoRen.CalbeNia.Comm
                         break;
 
                     case UsbManager.ActionUsbDeviceDetached:
-                        UsbDevice usbDevice2 = (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Tiramisu) ?
+                        UsbDevice detachedDevice = (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.Tiramisu) ?
                             (UsbDevice)intent.GetParcelableExtra(UsbManager.ExtraDevice, Java.Lang.Class.FromType(typeof(UsbDevice))) :
                             (UsbDevice)intent.GetParcelableExtra(UsbManager.ExtraDevice);
-                        usbDeviceDetachedHandler?.Invoke(usbDevice2);
+                        usbDeviceDetachedHandler?.Invoke(detachedDevice);
                         break;
                 }
             }
