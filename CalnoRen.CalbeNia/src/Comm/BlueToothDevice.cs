@@ -110,7 +110,7 @@ namespace CalnoRen.CalbeNia.Comm
 
             // Pairs first when the device is unbonded; the result is not checked, so a failed
             // pairing surfaces at ConnectAsync.
-            var bonded = await BluetoothPairBondHelper.PairIfUnPaired(this.device);
+            await BluetoothPairBondHelper.PairIfUnPaired(this.device);
 
             //single uuid for all devices we might be connecting to
             //when discovery service not allowed

@@ -188,7 +188,7 @@ namespace CalnoRen.CalbeNia.Comm
         protected override void OnClose()
         {
             // The interface is released before the connection is closed.
-            bool result = connection.ReleaseInterface(usbInterface);
+            connection.ReleaseInterface(usbInterface);
             connection.Close();
         }
         protected override int InternalRead(byte[] buffer, int maxCount)
