@@ -254,8 +254,8 @@ namespace CalnoRen.CalbeNia
             string relativepath = string.Empty;
             try
             {
-                Uri uri1 = new Uri("C:\\PlaceholderBase\\");
-                string relpath = new Uri("C:\\PlaceholderBase\\PlaceholderFolder\\").MakeRelativeUri(uri1).ToString();
+                Uri baseUri = new Uri("C:\\PlaceholderBase\\");
+                string relpath = new Uri("C:\\PlaceholderBase\\PlaceholderFolder\\").MakeRelativeUri(baseUri).ToString();
                 Console.WriteLine(relpath);
             }
             catch (Exception) { }

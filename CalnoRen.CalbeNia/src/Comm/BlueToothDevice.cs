@@ -262,13 +262,13 @@ namespace CalnoRen.CalbeNia.Comm
 
         public override bool Equals(object obj)
         {
-            var device2 = obj as BlueToothDevice;
+            var other = obj as BlueToothDevice;
 
-            if (device2 != null)
+            if (other != null)
             {
                 // Two wrappers are equal when they point at the same MAC address, regardless of
                 // socket state.
-                return device2.device.Address == this.device.Address;
+                return other.device.Address == this.device.Address;
             }
 
             return false;
