@@ -110,7 +110,7 @@ namespace CalnoRen.CalbeNia.Comm
 
             // Pairs first when the device is unbonded; the result is not checked, so a failed
             // pairing surfaces at ConnectAsync.
-            var bonded = await BluetoothPairBondHelper.PairIfUnPaired(this.device);
+            await BluetoothPairBondHelper.PairIfUnPaired(this.device);
 
             //single uuid for all devices we might be connecting to
             //when discovery service not allowed
@@ -262,13 +262,13 @@ namespace CalnoRen.CalbeNia.Comm
 
         public override bool Equals(object obj)
         {
-            var device2 = obj as BlueToothDevice;
+            var other = obj as BlueToothDevice;
 
-            if (device2 != null)
+            if (other != null)
             {
                 // Two wrappers are equal when they point at the same MAC address, regardless of
                 // socket state.
-                return device2.device.Address == this.device.Address;
+                return other.device.Address == this.device.Address;
             }
 
             return false;

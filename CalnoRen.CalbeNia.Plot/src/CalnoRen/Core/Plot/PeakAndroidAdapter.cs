@@ -129,7 +129,7 @@ namespace CalnoRen.Core.Plot
                 if (PeakLabels[peakLabel.Key].Item2 != null)
                 {
                     var peaklabelvar = peakLabel.Value.Item2;
-                    ((Activity)UIActivity).RunOnUiThread(() =>
+                    UIActivity.RunOnUiThread(() =>
                     {
                         peaklabelvar.SetOnTouchListener(null);
                         peaklabelvar.SetBackgroundColor(Color.Black);
@@ -153,7 +153,7 @@ namespace CalnoRen.Core.Plot
             DropZones.Clear();
             AnchorMarkers.Clear();
 
-            ((Activity)UIActivity).RunOnUiThread(() =>
+            UIActivity.RunOnUiThread(() =>
             {
                 foreach (var view in backupAnchorMarkers)
                 {
@@ -397,7 +397,7 @@ namespace CalnoRen.Core.Plot
             DropZones.Clear();
             AnchorMarkers.Clear();
 
-            ((Activity)UIActivity).RunOnUiThread(() =>
+            UIActivity.RunOnUiThread(() =>
             {
                 foreach (var view in backupAnchorMarkers)
                 {
@@ -548,10 +548,10 @@ namespace CalnoRen.Core.Plot
                         AnchorMarkers.Add(new Tuple<View, bool>(frame, addLabel));
 
                         // Manually set the positions of the separate layers
-                        imageLayout.SetX((float)topLayout.MeasuredWidth / 2f - imageWidth / 2f);
+                        imageLayout.SetX(topLayout.MeasuredWidth / 2f - imageWidth / 2f);
                         imageLayout.SetY(topLayout.MeasuredHeight);
 
-                        circlelayout.SetX((float)topLayout.MeasuredWidth / 2f - circleDiameter / 2f);
+                        circlelayout.SetX(topLayout.MeasuredWidth / 2f - circleDiameter / 2f);
                         // The square sits one diameter below the triangle's middle. With scale 1
                         // it spans top + 20.5 to top + 28.5, which is also the frame height given
                         // below.
@@ -756,7 +756,7 @@ namespace CalnoRen.Core.Plot
                     AnchorMarkerRightAddLabel = leftIndexFirst ? !isLeftMarker : isLeftMarker;
                     RemoveAllPeakLabels();
                     DrawPeakAndLevelLabels();
-                    ((IPlotActivity)UIActivity).PeakPointEditPointSelectedIndex = tappedIndex;
+                    UIActivity.PeakPointEditPointSelectedIndex = tappedIndex;
                     SelectedPeakAnchorMarkerIndex = tappedIndex;
                     OnPeakAnchorSelected();
                 }
@@ -794,8 +794,8 @@ namespace CalnoRen.Core.Plot
                 // peak's other boundary. Otherwise the markers are redrawn at their old places.
                 if (selectedIndex > -1 && ((left && Math.Abs(SelectedPeak.Peak.RightIndex - selectedIndex) > 3) || (!left && Math.Abs(SelectedPeak.Peak.LeftIndex - selectedIndex) > 3)))
                 {
-                    bool tmp1 = AnchorMarkerLeftAddLabel;
-                    bool tmp2 = AnchorMarkerRightAddLabel;
+                    bool leftAddLabel = AnchorMarkerLeftAddLabel;
+                    bool rightAddLabel = AnchorMarkerRightAddLabel;
 
                     float left_xvalue = (float)SelectedPeak.Curve.InputCurve.GetXValue(SelectedPeak.Peak.LeftIndex);
                     float right_xvalue = (float)SelectedPeak.Curve.InputCurve.GetXValue(SelectedPeak.Peak.RightIndex);
@@ -822,19 +822,19 @@ namespace CalnoRen.Core.Plot
                     }
 
 
-                    if (doSwapLayout && tmp1)
+                    if (doSwapLayout && leftAddLabel)
                     {
-                        tmp2 = true;
-                        tmp1 = false;
+                        rightAddLabel = true;
+                        leftAddLabel = false;
                     }
-                    else if (doSwapLayout && tmp2)
+                    else if (doSwapLayout && rightAddLabel)
                     {
-                        tmp2 = false;
-                        tmp1 = true;
+                        rightAddLabel = false;
+                        leftAddLabel = true;
                     }
 
-                    AnchorMarkerLeftAddLabel = tmp1;
-                    AnchorMarkerRightAddLabel = tmp2;
+                    AnchorMarkerLeftAddLabel = leftAddLabel;
+                    AnchorMarkerRightAddLabel = rightAddLabel;
 
 
                     Tuple<View, bool> anchor = AnchorMarkers.Find(marker => marker.Item1 == sender);
@@ -842,7 +842,7 @@ namespace CalnoRen.Core.Plot
                     if (anchor != null && anchor.Item2 == true)
                     {
                         // Select the moved point if indeed the label was dragged itself instead of its anchor 
-                        ((IPlotActivity)UIActivity).PeakPointEditPointSelectedIndex = selectedIndex;
+                        UIActivity.PeakPointEditPointSelectedIndex = selectedIndex;
                     }
 
                     float x = (float)SelectedPeak.Curve.InputCurve.GetXValue(selectedIndex);
@@ -856,7 +856,7 @@ namespace CalnoRen.Core.Plot
                     SelectedPeak.Curve.Peaks.AddManualPeakFree(x, y, x2, y2, true);
                     SelectedPeak.Curve.Peaks.Remove(CurvesGenerator.PeakAdapter.SelectedPeak.Peak);
 
-                    ((IPlotActivity)UIActivity).IgnorePeakSelected = true;
+                    UIActivity.IgnorePeakSelected = true;
                     SelectPeak(new PeakWithSettings(SelectedPeak.Curve, SelectedPeak.Curve.Peaks[SelectedPeak.Curve.Peaks.nPeaks - 1]));
                     CurvesGenerator.UIAdapter.SetNotBusy();
                 }
@@ -908,7 +908,7 @@ namespace CalnoRen.Core.Plot
                     CurvesGenerator.CurvePointLabelAdapter.AddCurvePointLabel(label);
                     CurvesGenerator.CurvePointLabelAdapter.DrawCurvePointLabel(label);
 
-                    ((Activity)UIActivity).RunOnUiThread(() =>
+                    UIActivity.RunOnUiThread(() =>
                     {
                         if (DragCursor != null && DragCursor.Visibility != ViewStates.Invisible)
                             DragCursor.Visibility = ViewStates.Invisible;
