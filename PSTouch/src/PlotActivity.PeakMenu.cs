@@ -348,7 +348,7 @@ namespace com.calnoren.pstouch
       {
          AppSession.MainActivity.RunOnUiThread(new Java.Lang.Runnable(() => {
             // The list height is set from the plot's axis offsets and the menu state
-            // (ApplyCurveIconContainerScrollViewSize, PlotActivity.11).
+            // (ApplyCurveIconContainerScrollViewSize, PlotActivity.AnimationsAndConstructor.cs).
             ApplyCurveIconContainerScrollViewSize();
          }));
       }
