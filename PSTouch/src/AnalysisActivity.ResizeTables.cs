@@ -107,8 +107,8 @@ namespace com.calnoren.pstouch
                 LinearLayout.LayoutParams elementsLayoutParams = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.MatchParent);
                 // Margins are written as dp and scaled to pixels. The Int16 conversion overflows
                 // if the scale factor pushes a value past 32767.
-                elementsLayoutParams.TopMargin = (int)Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
-                elementsLayoutParams.BottomMargin = (int)Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
+                elementsLayoutParams.TopMargin = Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
+                elementsLayoutParams.BottomMargin = Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte1ResultsParent).LayoutParameters = elementsLayoutParams;
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte2ResultsParent).LayoutParameters = elementsLayoutParams;
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte3ResultsParent).LayoutParameters = elementsLayoutParams;
@@ -121,10 +121,10 @@ namespace com.calnoren.pstouch
                     Weight = 0.55f
                 };
   
-                elementsLayoutParams2.TopMargin = (int)Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
-                elementsLayoutParams2.LeftMargin = (int)Convert.ToInt16(Math.Round(10.0f * AppSession.DPIScaleFactor));
+                elementsLayoutParams2.TopMargin = Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
+                elementsLayoutParams2.LeftMargin = Convert.ToInt16(Math.Round(10.0f * AppSession.DPIScaleFactor));
                 elementsLayoutParams2.RightMargin = 0;
-                elementsLayoutParams2.BottomMargin = (int)Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
+                elementsLayoutParams2.BottomMargin = Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte1ResultsStatsParent).LayoutParameters = elementsLayoutParams2;
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte2ResultsStatsParent).LayoutParameters = elementsLayoutParams2;
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte3ResultsStatsParent).LayoutParameters = elementsLayoutParams2;
@@ -175,19 +175,19 @@ namespace com.calnoren.pstouch
                 ((LinearLayout)FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte4ResultsParent).Parent).LayoutParameters = elementsLayoutParams;
 
                 // A fixed 250 dp table height keeps the stacked tables from filling the screen.
-                LinearLayout.LayoutParams resizedTables = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, (int)Convert.ToInt16(Math.Round(250.0f * AppSession.DPIScaleFactor)));
+                LinearLayout.LayoutParams resizedTables = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, Convert.ToInt16(Math.Round(250.0f * AppSession.DPIScaleFactor)));
         
-                resizedTables.BottomMargin = (int)Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
+                resizedTables.BottomMargin = Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte1ResultsParent).LayoutParameters = resizedTables;
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte2ResultsParent).LayoutParameters = resizedTables;
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte3ResultsParent).LayoutParameters = resizedTables;
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte4ResultsParent).LayoutParameters = resizedTables;
 
                 var resizedStats = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.MatchParent, ViewGroup.LayoutParams.WrapContent);
-                resizedStats.LeftMargin = (int)Convert.ToInt16(Math.Round(10.0f * AppSession.DPIScaleFactor));
-                resizedStats.RightMargin = (int)Convert.ToInt16(Math.Round(10.0f * AppSession.DPIScaleFactor));
-                resizedStats.BottomMargin = (int)Convert.ToInt16(Math.Round(10.0f * AppSession.DPIScaleFactor));
-                resizedStats.TopMargin = (int)Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
+                resizedStats.LeftMargin = Convert.ToInt16(Math.Round(10.0f * AppSession.DPIScaleFactor));
+                resizedStats.RightMargin = Convert.ToInt16(Math.Round(10.0f * AppSession.DPIScaleFactor));
+                resizedStats.BottomMargin = Convert.ToInt16(Math.Round(10.0f * AppSession.DPIScaleFactor));
+                resizedStats.TopMargin = Convert.ToInt16(Math.Round(20.0f * AppSession.DPIScaleFactor));
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte1ResultsStatsParent).LayoutParameters = resizedStats;
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte2ResultsStatsParent).LayoutParameters = resizedStats;
                 FindViewById<LinearLayout>(Resource.Id.layoutTableAnalyte3ResultsStatsParent).LayoutParameters = resizedStats;

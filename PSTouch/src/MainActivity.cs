@@ -945,7 +945,7 @@ namespace com.calnoren.pstouch
                 AppSession.StartingMeasurement = false;
                 InvalidateOptionsMenu();
 
-                AppSession.SessionManager.AddMeasurement((Measurement)e.NewMeasurement, false, false); //adding is also done earlier now
+                AppSession.SessionManager.AddMeasurement(e.NewMeasurement, false, false); //adding is also done earlier now
             });
         }
 

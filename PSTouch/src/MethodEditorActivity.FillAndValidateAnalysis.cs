@@ -263,7 +263,7 @@ namespace com.calnoren.pstouch
                 }
             }
             //sample volume
-            string value = (string)FindViewById<EditText>(Resource.Id.textViewMethodSampleVolume).Text;
+            string value = FindViewById<EditText>(Resource.Id.textViewMethodSampleVolume).Text;
             // Each volume has its own label, which doubles as the error message. It is hidden
             // again once the value parses.
             TextView textview = this.FindViewById<TextView>(Resource.Id.textViewMethodSampleVolumeLabel);
@@ -278,7 +278,7 @@ namespace com.calnoren.pstouch
                 AppSession.MethodHasErrors = true;
             }
             //cell volume
-            value = (string)FindViewById<EditText>(Resource.Id.textViewMethodCellVolume).Text;
+            value = FindViewById<EditText>(Resource.Id.textViewMethodCellVolume).Text;
             textview = this.FindViewById<TextView>(Resource.Id.textViewMethodCellVolumeLabel);
             if (float.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out testfloat))
             {
@@ -337,7 +337,7 @@ namespace com.calnoren.pstouch
                 }
             }
             //peak window
-            value = (string)FindViewById<EditText>(Resource.Id.textViewMethodPeakWindow).Text;
+            value = FindViewById<EditText>(Resource.Id.textViewMethodPeakWindow).Text;
             textview = this.FindViewById<TextView>(Resource.Id.textViewMethodPeakWindowLabel);
             // The peak window gets the same treatment as the volumes: its label is hidden when the
             // value parses and shows the message when it does not.

@@ -143,7 +143,7 @@ namespace com.calnoren.pstouch
                         ((ScanMethod)m).EPeakRight[i] = 0;
                     }
 
-                    ((Method)((ScanMethod)m)).PeakWindow = 0.1f;
+                    ((ScanMethod)m).PeakWindow = 0.1f;
                 }
 
                 var techniqueLable = FindViewById<TextView>(Resource.Id.MethodEditor_TechniqueName);
@@ -355,7 +355,7 @@ namespace com.calnoren.pstouch
                 AppSession.MethodHasErrors = false;
             }
 
-            var errorTextView = (TextView)FindViewById<TextView>(Resource.Id.textViewMethodEditor_Error);
+            var errorTextView = FindViewById<TextView>(Resource.Id.textViewMethodEditor_Error);
             // With no method there is nothing to validate, so the error text is shown and the
             // remaining views are left as they were.
             if (AppSession.MethodForEditor == null)

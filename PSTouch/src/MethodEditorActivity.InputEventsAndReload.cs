@@ -144,7 +144,7 @@ namespace com.calnoren.pstouch
                     }
 
                     // Settings can be confirmed, no text box so need to update default value explicitly
-                    ((Method)scanMethod).PeakWindow = 0.1f;
+                    scanMethod.PeakWindow = 0.1f;
                 }
 
                 AppSession.MethodForEditor = newMethod;

@@ -25,7 +25,7 @@ namespace com.calnoren.pstouch
             Android.Graphics.Point sizePoint = new Android.Graphics.Point();
             display.GetSize(sizePoint);
             // Raw pixel width of the default display.
-            int screenwidth = (int)sizePoint.X;
+            int screenwidth = sizePoint.X;
 
             int AnalysisColumnsShown = 0;
             int PeakTableColumnsShown = 0;

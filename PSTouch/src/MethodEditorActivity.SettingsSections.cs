@@ -131,7 +131,7 @@ namespace com.calnoren.pstouch
                 var meth = (SquareWave)AppSession.MethodForEditor;
                 // Forward | Reverse is set only when MeasureIForwardReverse is on. Otherwise the
                 // mask stays 0 before the checkbox bits are added.
-                ExtraValueMsk = ((SquareWave)meth).MeasureIForwardReverse ? ExtraValueMask.Forward | ExtraValueMask.Reverse : ExtraValueMsk;
+                ExtraValueMsk = meth.MeasureIForwardReverse ? ExtraValueMask.Forward | ExtraValueMask.Reverse : ExtraValueMsk;
             }
 
             if (CbRecordAux.Checked)

@@ -426,7 +426,7 @@ namespace com.calnoren.pstouch
             bool isValidate = false;
 
             float value;
-            if (float.TryParse(((TextView)SetBiPotPotential).Text, out value))
+            if (float.TryParse(SetBiPotPotential.Text, out value))
             {
                 if (AppSession.Capabilities.MinPotentialBipot > value || value > AppSession.Capabilities.MaxPotentialBipot)
                 {
@@ -482,7 +482,7 @@ namespace com.calnoren.pstouch
                 ((Button)sender).SetBackgroundResource(2131230879);
                 
                 float value;
-                if (float.TryParse(((TextView)SetBiPotPotential).Text, out value))
+                if (float.TryParse(SetBiPotPotential.Text, out value))
                 {
                     AppSession.MethodForEditor.BiPotPotential = value;
                 }

@@ -82,11 +82,11 @@ namespace com.calnoren.pstouch
             int iConUnitIndex = 0;
             // The unit is matched by its string form against the resource array. When nothing
             // matches, index 0 is used. When several entries match, the last one wins.
-            if (((Method)((ScanMethod)AppSession.MethodForEditor)).ConcentrationUnit != null)
+            if (((ScanMethod)AppSession.MethodForEditor).ConcentrationUnit != null)
             {
                 for (int i = 0; i < ConUnitsArray.Length; i++)
                 {
-                    if (ConUnitsArray[i] == ((Method)((ScanMethod)AppSession.MethodForEditor)).ConcentrationUnit.ToString())
+                    if (ConUnitsArray[i] == ((ScanMethod)AppSession.MethodForEditor).ConcentrationUnit.ToString())
                     {
                         iConUnitIndex = i;
                     }
@@ -99,10 +99,10 @@ namespace com.calnoren.pstouch
             IgnoreConcentrationUnitSelected = false;
 
             // Set sample volume
-            ((TextView)FindViewById<EditText>(Resource.Id.sampleVol)).Text = ((ScanMethod)AppSession.MethodForEditor).SampleVolume.ToString();
+            FindViewById<EditText>(Resource.Id.sampleVol).Text = ((ScanMethod)AppSession.MethodForEditor).SampleVolume.ToString();
 
             // Set sample volume
-            ((TextView)FindViewById<EditText>(Resource.Id.cellvol)).Text = ((ScanMethod)AppSession.MethodForEditor).CellVolume.ToString();
+            FindViewById<EditText>(Resource.Id.cellvol).Text = ((ScanMethod)AppSession.MethodForEditor).CellVolume.ToString();
 
             // Set Radio buttons
             if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.PeakHeight)
@@ -148,7 +148,7 @@ namespace com.calnoren.pstouch
             FillTableAnalytes();
             FillTablePeaks();
 
-            ((TextView)FindViewById<EditText>(Resource.Id.PeakWindow)).Text = ((Method)((ScanMethod)AppSession.MethodForEditor)).PeakWindow.ToString();
+            FindViewById<EditText>(Resource.Id.PeakWindow).Text = ((ScanMethod)AppSession.MethodForEditor).PeakWindow.ToString();
         }
 
         /// <summary>
@@ -499,11 +499,11 @@ namespace com.calnoren.pstouch
             int iConUnitIndex = 0;
             // A method without a concentration unit gets mg/l assigned, so it has a unit from here
             // on. The spinner still shows index 0 in that case.
-            if (((Method)((ScanMethod)AppSession.MethodForEditor)).ConcentrationUnit != null)
+            if (((ScanMethod)AppSession.MethodForEditor).ConcentrationUnit != null)
             {
                 for (int i = 0; i < ConUnitsArray.Length; i++)
                 {
-                    if (ConUnitsArray[i] == ((Method)((ScanMethod)AppSession.MethodForEditor)).ConcentrationUnit.ToString())
+                    if (ConUnitsArray[i] == ((ScanMethod)AppSession.MethodForEditor).ConcentrationUnit.ToString())
                     {
                         iConUnitIndex = i;
                     }
@@ -511,7 +511,7 @@ namespace com.calnoren.pstouch
             }
             else
             {
-                ((Method)((ScanMethod)AppSession.MethodForEditor)).ConcentrationUnit = new FixedUnit("mg/l", "Concentration", "c");
+                ((ScanMethod)AppSession.MethodForEditor).ConcentrationUnit = new FixedUnit("mg/l", "Concentration", "c");
             }
 
             // ignore this spinner for now, since we are going to change it by ourselfs 
@@ -521,10 +521,10 @@ namespace com.calnoren.pstouch
             IgnoreConcentrationUnitSelected = false;
 
             // Set sample volume
-            ((TextView)FindViewById<EditText>(Resource.Id.sampleVol)).Text = ((ScanMethod)AppSession.MethodForEditor).SampleVolume.ToString();
+            FindViewById<EditText>(Resource.Id.sampleVol).Text = ((ScanMethod)AppSession.MethodForEditor).SampleVolume.ToString();
 
             // Set sample volume
-            ((TextView)FindViewById<EditText>(Resource.Id.cellvol)).Text = ((ScanMethod)AppSession.MethodForEditor).CellVolume.ToString();
+            FindViewById<EditText>(Resource.Id.cellvol).Text = ((ScanMethod)AppSession.MethodForEditor).CellVolume.ToString();
 
             // Set Radio buttons
             if (((ScanMethod)AppSession.MethodForEditor).PeakValue == enumUsePeakValue.PeakHeight)
@@ -574,7 +574,7 @@ namespace com.calnoren.pstouch
             FillTableAnalytes();
             FillTablePeaks();
 
-            ((TextView)FindViewById<EditText>(Resource.Id.PeakWindow)).Text = ((Method)((ScanMethod)AppSession.MethodForEditor)).PeakWindow.ToString();
+            FindViewById<EditText>(Resource.Id.PeakWindow).Text = ((ScanMethod)AppSession.MethodForEditor).PeakWindow.ToString();
         }
 
 

@@ -44,7 +44,7 @@ namespace com.calnoren.pstouch
                 // Each field sits at an even child index (0, 2, 4, 6) with the row's widget at
                 // child 1 and the editor inside it at child 0, so pretreatment row i is read from
                 // child i + i.
-                View input = ((ViewGroup)((ViewGroup)((ViewGroup)pretreatmentLayout).GetChildAt(i + i)).GetChildAt(1)).GetChildAt(0);
+                View input = ((ViewGroup)((ViewGroup)pretreatmentLayout.GetChildAt(i + i)).GetChildAt(1)).GetChildAt(0);
                 // Once one field has failed, the rest are still copied so every invalid entry gets
                 // validated, but the first failure is never overwritten by a later success.
                 if (!failed)
@@ -124,7 +124,7 @@ namespace com.calnoren.pstouch
                 int rowIndex1 = i + 4; //rowIndex1 is the row number
                 // Technique rows use the same even-index layout as pretreatment, so the editor for
                 // row i is at child i + i, and rowInputs is indexed the same way.
-                View input = ((ViewGroup)((ViewGroup)((ViewGroup)techniqueLayout).GetChildAt(i + i)).GetChildAt(1)).GetChildAt(0);
+                View input = ((ViewGroup)((ViewGroup)techniqueLayout.GetChildAt(i + i)).GetChildAt(1)).GetChildAt(0);
                 int checkForRows = i + 4;
                 int rowIndex = i + i;
                 InputField iField = rowInputs[rowIndex];

@@ -105,8 +105,8 @@ namespace com.calnoren.pstouch
             // recalculated, because that call reads the method.
             Method.PGStatMode = selectedPGstatMode;
 
-            (AppSession.MethodEditorActivity as MethodEditorActivity).SetDeviceSignalTrainCapabilities(Method, AppSession.Capabilities as CalnoRen.Devices.EmStatPicoCapabilities);
-            (AppSession.MethodEditorActivity as MethodEditorActivity).ReloadUIOnDeviceStateChange(validateMethod, false, false);
+            AppSession.MethodEditorActivity.SetDeviceSignalTrainCapabilities(Method, AppSession.Capabilities as CalnoRen.Devices.EmStatPicoCapabilities);
+            AppSession.MethodEditorActivity.ReloadUIOnDeviceStateChange(validateMethod, false, false);
         }
 
         private static void PotentiostatChannelOnItemSelected(object sender, Android.Widget.AdapterView.ItemSelectedEventArgs e)
@@ -367,7 +367,7 @@ namespace com.calnoren.pstouch
                     MultiStepRowsRecyclerAdapter.ShowHideRows(enumInput.LimitMinValue, ((CalnoRen.Techniques.Multistep)AppSession.MethodForEditor).UseLimits);
                     MultiStepRowsRecyclerAdapter.ShowHideRows(enumInput.LimitMaxValue, ((CalnoRen.Techniques.Multistep)AppSession.MethodForEditor).UseLimits);
                     MultiStepRowsRecyclerAdapter.ShowHideRows(enumInput.RecordLevel, ((CalnoRen.Techniques.Multistep)AppSession.MethodForEditor).UseSelectiveRecord);
-                    MultiStepRowsRecyclerAdapter.ShowHideRows(enumInput.UseTTLSignalOnStartLevel, ((CalnoRen.Method)(CalnoRen.Techniques.Multistep)AppSession.MethodForEditor).UseTriggerOnStart);
+                    MultiStepRowsRecyclerAdapter.ShowHideRows(enumInput.UseTTLSignalOnStartLevel, ((CalnoRen.Techniques.Multistep)AppSession.MethodForEditor).UseTriggerOnStart);
                 }
             }
 

@@ -277,7 +277,7 @@ namespace com.calnoren.pstouch
                     LinearLayout colorIcon = (LinearLayout)rightAxisCurveIcons.GetChildAt(0);
                     LinearLayout visibilityIcon = (LinearLayout)rightAxisCurveIcons.GetChildAt(1);
 
-                    ImageView visibilityImageView = (ImageView)((ViewGroup)visibilityIcon).GetChildAt(0);
+                    ImageView visibilityImageView = (ImageView)visibilityIcon.GetChildAt(0);
 
                     if (curve.Visible)
                     {
@@ -315,12 +315,12 @@ namespace com.calnoren.pstouch
 
                 foreach (KeyValuePair<CurveWithSettings, LinearLayout> keyValuePair in this.CurveIcons)
                 {
-                    ViewGroup rightAxisCurveIcons = (ViewGroup)keyValuePair.Value;
+                    ViewGroup rightAxisCurveIcons = keyValuePair.Value;
 
                     LinearLayout colorIcon = (LinearLayout)rightAxisCurveIcons.GetChildAt(0);
                     LinearLayout visibilityIcon = (LinearLayout)rightAxisCurveIcons.GetChildAt(1);
 
-                    ImageView visibilityImageView = (ImageView)((ViewGroup)visibilityIcon).GetChildAt(0);
+                    ImageView visibilityImageView = (ImageView)visibilityIcon.GetChildAt(0);
 
                     // CurveIcons is non-empty inside its own loop, so both checks always pass
                     // here.
@@ -341,7 +341,7 @@ namespace com.calnoren.pstouch
                         {
                             if (curve.Visible)
                             {
-                                ((LinearLayout)((ViewGroup)keyValuePair.Value).GetChildAt(0)).SetBackgroundColor(AndroidResources.CurveColors[curve.CurveColor]);
+                                ((LinearLayout)keyValuePair.Value.GetChildAt(0)).SetBackgroundColor(AndroidResources.CurveColors[curve.CurveColor]);
                                 visibilityImageView.SetImageResource(Resource.Drawable.feathereyerightaxis);
                             }
 

@@ -134,7 +134,7 @@ namespace com.calnoren.pstouch
                                     // The row is found by matching the sender against child 3 of
                                     // each row layout, so the remove icon must stay at index 3. If
                                     // no row matches, nothing is removed.
-                                    if (((ViewGroup)CurvesAndRow.Value.Item1).GetChildAt(3) == sender)
+                                    if (CurvesAndRow.Value.Item1.GetChildAt(3) == sender)
                                     {
                                         CurveWithSettings nstd = CurvesAndRow.Key;
                                         // A curve with an EISDataOwner is removed through its
@@ -238,7 +238,7 @@ namespace com.calnoren.pstouch
                         {
                             // The search does not break, so if the sender matched several rows,
                             // the last match would win.
-                            if (((ViewGroup)CurveIcon.Value).GetChildAt(0) == sender || ((ViewGroup)CurveIcon.Value).GetChildAt(2) == sender || ((ViewGroup)CurveIcon.Value).GetChildAt(3) == sender)
+                            if (CurveIcon.Value.GetChildAt(0) == sender || CurveIcon.Value.GetChildAt(2) == sender || CurveIcon.Value.GetChildAt(3) == sender)
                             {
                                 senderCurve = CurveIcon.Key;
                             }
@@ -289,7 +289,7 @@ namespace com.calnoren.pstouch
                             CurveWithSettings senderCurve = null;
                             foreach (KeyValuePair<CurveWithSettings, LinearLayout> CurveIcon in CurveIcons)
                             {
-                                if (((ViewGroup)CurveIcon.Value).GetChildAt(1) == sender)
+                                if (CurveIcon.Value.GetChildAt(1) == sender)
                                 {
                                     senderCurve = CurveIcon.Key;
                                 }
@@ -356,7 +356,7 @@ namespace com.calnoren.pstouch
                             CurveWithSettings senderCurve = null;
                             foreach (KeyValuePair<CurveWithSettings, LinearLayout> CurveIcon in CurveIcons)
                             {
-                                if (((ViewGroup)CurveIcon.Value).GetChildAt(1) == sender)
+                                if (CurveIcon.Value.GetChildAt(1) == sender)
                                 {
                                     senderCurve = CurveIcon.Key;
                                 }

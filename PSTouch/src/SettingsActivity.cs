@@ -560,7 +560,7 @@ namespace com.calnoren.pstouch
             AppSession.ManualControlActivity = null;
             // The status bar reference is set back to the main screen's bar, taken over in
             // OnCreate.
-            AppSession.StatusBar = ((MainActivity)AppSession.MainActivity).FindViewById<StatusBar>(Resource.Id.StatusBar);
+            AppSession.StatusBar = AppSession.MainActivity.FindViewById<StatusBar>(Resource.Id.StatusBar);
 
             base.OnBackPressed();
         }

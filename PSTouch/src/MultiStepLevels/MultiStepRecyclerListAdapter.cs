@@ -121,7 +121,7 @@ namespace com.calnoren.pstouch.MultiStepLevels
             var useLimits = ((CalnoRen.Techniques.Multistep) AppSession.MethodForEditor).UseLimits;
             var useSelectiveRecord = ((CalnoRen.Techniques.Multistep) AppSession.MethodForEditor).UseSelectiveRecord;
             var useDigitalOutput =
-                ((CalnoRen.Method) (CalnoRen.Techniques.Multistep) AppSession.MethodForEditor).UseTriggerOnStart;
+                ((CalnoRen.Techniques.Multistep) AppSession.MethodForEditor).UseTriggerOnStart;
             
 
             var layoutRows = new List<LinearLayout>();

@@ -163,7 +163,7 @@ namespace com.calnoren.pstouch.Views
                     labelHeight = currHeight;
                 }
             }
-            PositionLabelHeight = (float)labelHeight;
+            PositionLabelHeight = labelHeight;
             RangeSeekBarPaint.GetTextBounds(positionLabels[0], 0, positionLabels[0].Length, rect);
             float labelWidth = rect.Width();
             // The end padding is the larger of half the thumb and half the end label, so both fit
@@ -585,7 +585,7 @@ namespace com.calnoren.pstouch.Views
             for(int i = 0; i < lines.Length; i++)
             {
                 paint.GetTextBounds(lines[i], 0, lines[i].Length, rect);
-                float textWidth = (float)rect.Width();
+                float textWidth = rect.Width();
                 if (textWidth > longestLineWidth)
                 {
                     longestLineWidth = textWidth;
@@ -595,7 +595,7 @@ namespace com.calnoren.pstouch.Views
             for (int i = 0; i < lines.Length; i++)
             {
                 paint.GetTextBounds(lines[i], 0, lines[i].Length, rect);
-                float lineWidth = (float)rect.Width();
+                float lineWidth = rect.Width();
                 if (lineWidth == longestLineWidth)
                 {
                     canvas.DrawText(lines[i], x, y + yoffset, paint);

@@ -29,7 +29,7 @@ namespace com.calnoren.pstouch.Views.keyboard
 
         public SoftKeyboard(View layout, InputMethodManager im, T host)
         {
-            KeyboardViewContainer = ((Activity)host).FindViewById<LinearLayout>(Resource.Id.method_editor_keyboard_containerLayout)!;
+            KeyboardViewContainer = host.FindViewById<LinearLayout>(Resource.Id.method_editor_keyboard_containerLayout)!;
             mHostActivity = host;
             Layout = layout;
             Im = im;
