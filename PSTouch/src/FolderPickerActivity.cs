@@ -45,7 +45,7 @@ namespace com.calnoren.pstouch
 
             // On API 30 and above the delete button row is removed, so delete is only wired up on
             // older versions.
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 FindViewById<LinearLayout>(Resource.Id.ll_button).RemoveAllViews();
             }

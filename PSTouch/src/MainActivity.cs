@@ -278,14 +278,14 @@ namespace com.calnoren.pstouch
                 AppSession.Settings.VersionCode = VersionCode;
                 AppSession.Settings.FirstStartAfterInstall = false;
 
-                if ((int) Build.VERSION.SdkInt >= 30)
+                if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
                 {
                     if (Android.OS.Environment.IsExternalStorageManager)
                     {
                         CopyResources();
                     }
                 }
-                else if ((int) Build.VERSION.SdkInt >= 23)
+                else if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                 {
                     if (CheckSelfPermission(READ_STORAGE_PERMISSION) == (int) Permission.Granted &&
                         CheckSelfPermission(WRITE_STORAGE_PERMISSION) == (int) Permission.Granted)
@@ -335,7 +335,7 @@ namespace com.calnoren.pstouch
             //Android 11 requires permission to manage files
             bool showFileAccessWarning = false;
 
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 if (AppSession.Settings.IgnoreFileAccessWarning)
                 {
@@ -1100,7 +1100,7 @@ namespace com.calnoren.pstouch
         {
             AppSession.StorageDirectory = Android.OS.Environment.ExternalStorageDirectory.ToString();
 
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 return AppSession.StorageDirectory + "/Documents/PStouch";
             }
@@ -1119,7 +1119,7 @@ namespace com.calnoren.pstouch
 
             // On Android 12 and later, Bluetooth connect and scan permissions replace location.
             // These use the location request code, so they share its result handling.
-            if ((int)Build.VERSION.SdkInt >= 31)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.S)
             {
                 if (!RequestingBluetoothPermission &&
                     (CheckSelfPermission(Android.Manifest.Permission.BluetoothConnect) != (int)Permission.Granted
@@ -1144,7 +1144,7 @@ namespace com.calnoren.pstouch
                     StartActivityForResult(intent, 501);
                 }
             }
-            else if ((int)Build.VERSION.SdkInt >= 23)
+            else if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 //check if gps permission is accessible
                 if (!RequestingBluetoothPermission)
@@ -1164,7 +1164,7 @@ namespace com.calnoren.pstouch
 
                 //check if external storage is accessible
                 if (!RequestingBluetoothPermission && !RequestingStoragePermission &&
-                    (int)Build.VERSION.SdkInt < 30)
+                    Build.VERSION.SdkInt < BuildVersionCodes.R)
                 {
                     if (CheckSelfPermission(READ_STORAGE_PERMISSION) != (int)Permission.Granted ||
                         CheckSelfPermission(WRITE_STORAGE_PERMISSION) != (int)Permission.Granted)
@@ -1208,9 +1208,9 @@ namespace com.calnoren.pstouch
                     // During first start, this path only starts a copy when the storage
                     // permissions are granted and no copy has run or is running. Otherwise it
                     // waits for the permission result or the settings screen.
-                    if ((int)Build.VERSION.SdkInt < 30 || IsResourceCopied || IsResourceCopying)
+                    if (Build.VERSION.SdkInt < BuildVersionCodes.R || IsResourceCopied || IsResourceCopying)
                     {
-                        if ((int)Build.VERSION.SdkInt >= 23)
+                        if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
                         {
                             if (!IsFinishing && CheckSelfPermission(READ_STORAGE_PERMISSION) == (int)Permission.Granted &&
                                 CheckSelfPermission(WRITE_STORAGE_PERMISSION) == (int)Permission.Granted)
@@ -1814,7 +1814,7 @@ namespace com.calnoren.pstouch
                     intent.PutExtra("DefaultPath", AppSession.CurrentDirectory + AppSession.FileBrowserStartDir);
                     // Technique 14 takes the impedance data formats. All other techniques take
                     // curve files. A .pssession file is accepted by both.
-                    if (AppSession.MethodForEditor.Technique != 14)
+                    if (AppSession.MethodForEditor.Technique != (int)Method.TechniqueIds.ImpedimetricMethod)
                     {
                         intent.PutExtra("AllowedFileExtensions", ".pst,.pss,.mux,.pssession");
                     }
@@ -2293,14 +2293,14 @@ namespace com.calnoren.pstouch
 
         public void CopyEISSettingsResource()
         {
-            if ((int)Build.VERSION.SdkInt >= 30)
+            if (Build.VERSION.SdkInt >= BuildVersionCodes.R)
             {
                 if (Android.OS.Environment.IsExternalStorageManager)
                 {
                     WriteEISSettingsResource();
                 }
             }
-            else if ((int)Build.VERSION.SdkInt >= 23)
+            else if (Build.VERSION.SdkInt >= BuildVersionCodes.M)
             {
                 if (CheckSelfPermission(READ_STORAGE_PERMISSION) == (int)Permission.Granted &&
                     CheckSelfPermission(WRITE_STORAGE_PERMISSION) == (int)Permission.Granted)
@@ -3115,7 +3115,7 @@ namespace com.calnoren.pstouch
                     }
                     AppSession.Settings.LastLoadedAppMode = "Analytical";
 
-                    if (AppSession.MethodForEditor.Technique != 14)
+                    if (AppSession.MethodForEditor.Technique != (int)Method.TechniqueIds.ImpedimetricMethod)
                     {
                         AppSession.RunOnPlotThread("Thread RecalcPeaks", AppSession.PlotActivity.DetectPeaks);
                     }

@@ -135,7 +135,7 @@ namespace com.calnoren.pstouch {
             // the switch does not count as a user action. Otherwise it would resend the mode and
             // range and could switch the cell off.
             FindViewById<Switch>(Resource.Id.ptset_mode).CheckedChange -= IOrEOnCheckedChange; //first remove evenlistener
-            FindViewById<Switch>(Resource.Id.ptset_mode).Checked = (int)AppSession.Comm.Mode != 0;
+            FindViewById<Switch>(Resource.Id.ptset_mode).Checked = AppSession.Comm.Mode != EnumMode.Galvanostatic;
             FindViewById<Switch>(Resource.Id.ptset_mode).CheckedChange += IOrEOnCheckedChange; //then add it
 
             // Here we initalize the correct current ranges and current range names
@@ -550,7 +550,7 @@ namespace com.calnoren.pstouch {
             LinearLayout BiPotCurrentRangeContainer      = FindViewById<LinearLayout>(Resource.Id.ptset_bipot_currentranges_container);
             TextView BiPotModeLabel                      = (TextView) FindViewById(Resource.Id.BiPotModeLabel);
             
-            if (AppSession.IsConnected && ((int)AppSession.AppMode == 0) && (AppSession.Comm.Mode == EnumMode.Potentiostatic) &&
+            if (AppSession.IsConnected && (AppSession.AppMode == enumAppMode.Scientific) && (AppSession.Comm.Mode == EnumMode.Potentiostatic) &&
                 (AppSession.Capabilities != null) && AppSession.Capabilities.BiPotPresent) {
                 // manual control (potentiostat regime), BiPot present
                 BiPotModesContainer.Visibility = ViewStates.Visible;

@@ -515,7 +515,7 @@ namespace com.calnoren.pstouch
 
         protected override void OnResume()
         {
-            if ((int)AppSession.AppMode == 0)
+            if (AppSession.AppMode == enumAppMode.Scientific)
             {
                 FindViewById(2131296567).Visibility = ViewStates.Gone;
                 FindViewById(2131296568).Visibility = ViewStates.Gone;
@@ -598,7 +598,7 @@ namespace com.calnoren.pstouch
                 LayoutRecordExtraData.Visibility = ViewStates.Visible;
                 ((LinearLayout)CbRecordAux.Parent).Visibility = AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.AuxInput) ? ViewStates.Visible : ViewStates.Gone;
                 ((LinearLayout)CbRecordCE.Parent).Visibility = AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.CEPotential) ? ViewStates.Visible : ViewStates.Gone;
-                ((LinearLayout)CbRecordBiPot.Parent).Visibility = AppSession.IsConnected && (int)AppSession.AppMode == 0 && AppSession.Capabilities.BiPotPresent && AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.BipotPotential) ? ViewStates.Visible : ViewStates.Gone;
+                ((LinearLayout)CbRecordBiPot.Parent).Visibility = AppSession.IsConnected && AppSession.AppMode == enumAppMode.Scientific && AppSession.Capabilities.BiPotPresent && AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.BipotPotential) ? ViewStates.Visible : ViewStates.Gone;
                 ((LinearLayout)CbRecordRE.Parent).Visibility = AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.PotentialExtraRE) ? ViewStates.Visible : ViewStates.Gone;
                 ((LinearLayout)CbRecordiWE.Parent).Visibility = AppSession.Capabilities.GetSupportedExtraValues(AppSession.MethodForEditor).HasFlag(ExtraValueMask.CurrentExtraWE) ? ViewStates.Visible : ViewStates.Gone;
 

@@ -32,7 +32,7 @@ namespace com.calnoren.pstouch
             // Technique 14 lists the conditioning inputs twice instead of deposition;
             // PretreatmentCopyData dispatches on the row index only, so rows 2 and 3 still go to
             // the deposition properties.
-            if (method.Technique != 14)
+            if (method.Technique != (int)Method.TechniqueIds.ImpedimetricMethod)
                 enumInputs = new List<enumInput> { enumInput.ConditioningPotential, enumInput.ConditioningTime, enumInput.DepositionPotential, enumInput.DepositionTime };
             else
                 enumInputs = new List<enumInput> { enumInput.ConditioningPotential, enumInput.ConditioningTime, enumInput.ConditioningPotential, enumInput.ConditioningTime };

@@ -118,7 +118,7 @@ namespace com.calnoren.pstouch
         {
             // Clears every channel flag first so the OR below leaves exactly one channel selected
             // instead of adding to the previous one.
-            Method.SelectedPotentiostatChannel = (CalnoRen.PotentionstatChannels)0;
+            Method.SelectedPotentiostatChannel = CalnoRen.PotentionstatChannels.Default;
 
             switch (position)
             {

@@ -259,7 +259,7 @@ namespace com.calnoren.pstouch
 
                 // Technique 14 is cast to ImpedimetricMethod below; button visibility is only
                 // adjusted for that technique and left as before otherwise.
-                if (AppSession.CurvesGeneratorSessionManager.Method.Technique == 14)
+                if (AppSession.CurvesGeneratorSessionManager.Method.Technique == (int)CalnoRen.Method.TechniqueIds.ImpedimetricMethod)
                 {
                     // With a fixed scan type the modes plotted against X are hidden.
                     if (((CalnoRen.Techniques.ImpedimetricMethod)AppSession.CurvesGeneratorSessionManager.Method).ScanType == CalnoRen.Techniques.Impedance.enumScanType.Fixed)
