@@ -244,20 +244,20 @@ namespace com.calnoren.pstouch
 
         private void PlotGenerator1OnResize() { PlotGenerator1.UIAdapter.RunOnPlotThread("DrawPlotGenerator1", delegate () { DrawPlot(0, PlotGenerator1); }); }
 
-        private void gq() { DrawPlot(0, PlotGenerator1); }
+        private void DrawAnalyte1OnPlotGenerator1() { DrawPlot(0, PlotGenerator1); }
 
         private void PlotGenerator2OnResize() { PlotGenerator2.UIAdapter.RunOnPlotThread("DrawPlotGenerator2", delegate () { DrawPlot(1, PlotGenerator2); }); }
 
-        private void gs() { DrawPlot(0, PlotGenerator2); }
+        private void DrawAnalyte1OnPlotGenerator2() { DrawPlot(0, PlotGenerator2); }
 
         private void PlotGenerator3OnResize() { PlotGenerator3.UIAdapter.RunOnPlotThread("DrawPlotGenerator3", delegate () { DrawPlot(2, PlotGenerator3); }); }
 
-        private void gu() { DrawPlot(0, PlotGenerator3); }
+        private void DrawAnalyte1OnPlotGenerator3() { DrawPlot(0, PlotGenerator3); }
 
 
         private void PlotGenerator4OnResize() { PlotGenerator4.UIAdapter.RunOnPlotThread("DrawPlotGenerator4", delegate () { DrawPlot(3, PlotGenerator4); }); }
 
-        private void gw() { DrawPlot(0, PlotGenerator4); }
+        private void DrawAnalyte1OnPlotGenerator4() { DrawPlot(0, PlotGenerator4); }
 
 
         public class AllResultsTableItem
