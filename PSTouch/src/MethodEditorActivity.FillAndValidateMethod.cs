@@ -490,19 +490,19 @@ namespace com.calnoren.pstouch
                 // Only fatal errors count as method errors. Warnings alone still let the method be
                 // used.
                 AppSession.MethodHasErrors = errors.Any((MethodError a) => a.IsFatal);
-                string text = string.Join("\r\n", from a in errors
+                string errorText = string.Join("\r\n", from a in errors
                                                   where a.IsFatal
                                                   select a.Message);
-                errorTextView.Text = ((text.Length > 0) ? ("Errors: " + text) : "");
+                errorTextView.Text = ((errorText.Length > 0) ? ("Errors: " + errorText) : "");
 
-                string text2 = string.Join("\r\n", from a in errors
+                string warningText = string.Join("\r\n", from a in errors
                                                   where !a.IsFatal
                                                   select a.Message);
 
-                if (text2.Length > 0)
+                if (warningText.Length > 0)
                 {
                     // The warnings go on a new line only when error text comes before them.
-                    errorTextView.Text += ((text.Length == 0) ? ("Non-critical warnings: " + text2) : ("\r\nNon-critical warnings: " + text2));
+                    errorTextView.Text += ((errorText.Length == 0) ? ("Non-critical warnings: " + warningText) : ("\r\nNon-critical warnings: " + warningText));
                 }
 
                 FindViewById<LinearLayout>(Resource.Id.layout_techniques_error_messages).Visibility = ViewStates.Visible;
