@@ -5,7 +5,7 @@ using PSTouchHost;
 
 namespace PSTouch.Tests
 {
-    /// <summary>The analytical mode and the analysis screen (001-C), through MainActivity as the host starts it.</summary>
+    /// <summary>The analytical mode and the analysis screen, through MainActivity as the host starts it.</summary>
     public class AnalysisTests : AppTest
     {
         /// <summary>

@@ -10,7 +10,7 @@ using com.calnoren.pstouch;
 
 namespace PSTouch.Tests
 {
-    /// <summary>The main screen's jobs (001-A): the start, connecting, data files, share, help, folder picker.</summary>
+    /// <summary>The main screen's jobs: the start, connecting, data files, share, help, folder picker.</summary>
     public class MainJobTests : AppTest
     {
         [Fact]

@@ -4,7 +4,7 @@ using com.calnoren.pstouch;
 namespace PSTouch.Tests
 {
     /// <summary>
-    /// Manual control (001-D). The screen opens only on a connected instrument; connecting to the
+    /// Manual control. The screen opens only on a connected instrument; connecting to the
     /// simulated EmStat Pico stops at the licence exchange (the stand-in holds no licence and the
     /// check stays in force), so the menu refuses.
     /// </summary>

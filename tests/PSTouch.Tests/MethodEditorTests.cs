@@ -11,7 +11,7 @@ using PSTouchHost;
 
 namespace PSTouch.Tests
 {
-    /// <summary>The method editor's jobs (001-B): edit a method (technique, fields, pretreatment, ranges), save and load a .psmethod.</summary>
+    /// <summary>The method editor's jobs: edit a method (technique, fields, pretreatment, ranges), save and load a .psmethod.</summary>
     public partial class MethodEditorTests : AppTest
     {
         MethodEditorActivity OpenEditor()

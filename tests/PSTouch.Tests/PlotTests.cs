@@ -11,7 +11,7 @@ using PSTouchHost;
 
 namespace PSTouch.Tests
 {
-    /// <summary>Curves and EIS data as a measurement leaves them in the session (020's own Measurement/Curve).</summary>
+    /// <summary>Curves and EIS data as a measurement leaves them in the session (CalnoRen's own Measurement/Curve).</summary>
     internal static class PlotData
     {
         public static (Measurement, Curve, DataArray, DataArray) Sweep(string title, Method method, double[] e, double[] i)
@@ -67,7 +67,7 @@ namespace PSTouch.Tests
         }
     }
 
-    /// <summary>The plot screen's jobs (001-C), through MainActivity as the host starts it.</summary>
+    /// <summary>The plot screen's jobs, through MainActivity as the host starts it.</summary>
     public class PlotTests : AppTest
     {
         bool Shown(string id)

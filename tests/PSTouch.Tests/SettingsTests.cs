@@ -8,7 +8,7 @@ using PSTouchHost;
 
 namespace PSTouch.Tests
 {
-    /// <summary>The settings screen's jobs (001-D): settings kept across a restart, aux input types.</summary>
+    /// <summary>The settings screen's jobs: settings kept across a restart, aux input types.</summary>
     public class SettingsTests : AppTest
     {
         bool IsChecked(AppHost app, string id) => MainThread.Invoke(() => ((CompoundButton)app.Find(id)).Checked);
