@@ -98,7 +98,7 @@ namespace Nexus
             {
                 case "loaddatafile":
                     // The plug-ins read each path on a thread of their own, where a missing file
-                    // would end the program; a .PYTHONRESULT path only names a run (006).
+                    // would end the program; a .PYTHONRESULT path only names a run (CyraVan.PythonResultParser).
                     var missing = args.FirstOrDefault(x => !File.Exists(x) && Path.GetExtension(x) != ".PYTHONRESULT");
                     if (missing != null)
                     {

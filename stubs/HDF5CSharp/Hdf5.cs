@@ -1,5 +1,5 @@
 // Stands in for HDF5CSharp's Hdf5 class (HDF5CSharp package, not served on NuGet): only the members
-// 017 NexusCoreApp and 008 CyraVan call, handing the HDF5 work on to PureHDF.
+// Nexus.CoreApp and CyraVan.VeloxParser call, handing the HDF5 work on to PureHDF.
 // Files are either created for writing (groups, attributes and datasets collect in memory and the
 // whole file is written on Flush and CloseFile) or opened read-only (read lazily through PureHDF).
 using System;

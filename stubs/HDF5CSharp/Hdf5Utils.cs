@@ -1,5 +1,5 @@
 // Stands in for HDF5CSharp's Hdf5Utils (HDF5CSharp package, not served on NuGet): only what
-// 017 NexusCoreApp calls through `using static HDF5CSharp.Hdf5Utils`.
+// Nexus.CoreApp calls through `using static HDF5CSharp.Hdf5Utils`.
 namespace HDF5CSharp;
 
 public static class Hdf5Utils

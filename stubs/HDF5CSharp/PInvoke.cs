@@ -1,5 +1,5 @@
 // Stands in for HDF.PInvoke (the HDF5 C API bindings, not served on NuGet): only the H5D/H5S/H5T/H5F
-// members 008 CyraVan and 017 NexusCoreApp call. The ids are those of HDF5CSharp's handle table, so a
+// members CyraVan.VeloxParser and Nexus.CoreApp call. The ids are those of HDF5CSharp's handle table, so a
 // file id from Hdf5.OpenFile can be passed to H5D.open; the data comes from PureHDF.
 using HDF5CSharp;
 using PureHDF;

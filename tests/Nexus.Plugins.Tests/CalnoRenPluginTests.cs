@@ -15,7 +15,7 @@ namespace Nexus.Plugins.Tests;
 
 public class CalnoRenPluginTests
 {
-    /// <summary>A session of two chronoamperometry-like measurements (time and current), saved as 021 saves it.</summary>
+    /// <summary>A session of two chronoamperometry-like measurements (time and current), saved as CalnoRen.Windows saves it.</summary>
     private static string WriteSession(string dir, bool secondWithoutTime = false)
     {
         var session = new SessionManager();

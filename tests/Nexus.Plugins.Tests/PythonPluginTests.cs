@@ -16,7 +16,7 @@ public class PythonPluginTests
 {
     /// <summary>
     /// Writes what a script run leaves in its environment's output folder: the .psr result, one
-    /// image signal (.sigc) and the image's reference (.refc), all through the 016 protobuf classes.
+    /// image signal (.sigc) and the image's reference (.refc), all through the Nexus.Core protobuf classes.
     /// Returns the id the result is loaded by and the image id.
     /// </summary>
     private static (string, Guid) WriteScriptOutput(string root)
