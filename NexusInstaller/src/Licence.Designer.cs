@@ -16,25 +16,25 @@ namespace NexusInstaller
         private void InitializeComponent()
         {
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(Licence));
-            txtxLicence = new System.Windows.Forms.RichTextBox();
+            txtLicence = new System.Windows.Forms.RichTextBox();
             SuspendLayout();
             // 
-            // txtxLicence
+            // txtLicence
             // 
-            txtxLicence.Dock = System.Windows.Forms.DockStyle.Fill;
-            txtxLicence.Location = new System.Drawing.Point(0, 0);
-            txtxLicence.Name = "txtxLicence";
-            txtxLicence.ReadOnly = true;
-            txtxLicence.Size = new System.Drawing.Size(800, 450);
-            txtxLicence.TabIndex = 0;
-            txtxLicence.Text = "";
+            txtLicence.Dock = System.Windows.Forms.DockStyle.Fill;
+            txtLicence.Location = new System.Drawing.Point(0, 0);
+            txtLicence.Name = "txtLicence";
+            txtLicence.ReadOnly = true;
+            txtLicence.Size = new System.Drawing.Size(800, 450);
+            txtLicence.TabIndex = 0;
+            txtLicence.Text = "";
             // 
             // Licence
             // 
             AutoScaleDimensions = new System.Drawing.SizeF(7F, 15F);
             AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             ClientSize = new System.Drawing.Size(800, 450);
-            Controls.Add(txtxLicence);
+            Controls.Add(txtLicence);
             Icon = (System.Drawing.Icon)resources.GetObject("$this.Icon");
             Name = "Licence";
             Text = "Licence agreement";
@@ -42,6 +42,6 @@ namespace NexusInstaller
             ResumeLayout(false);
         }
 
-        private System.Windows.Forms.RichTextBox txtxLicence;
+        private System.Windows.Forms.RichTextBox txtLicence;
     }
 }

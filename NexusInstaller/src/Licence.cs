@@ -15,7 +15,7 @@ namespace NexusInstaller
         /// </summary>
         private void Licence_Load(object sender, EventArgs e)
         {
-            txtxLicence.Text = NexusInstaller.Properties.Resources.Licence;
+            txtLicence.Text = NexusInstaller.Properties.Resources.Licence;
         }
     }
 }

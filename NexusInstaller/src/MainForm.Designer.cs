@@ -18,8 +18,8 @@ namespace NexusInstaller
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(MainForm));
             wizardTabs = new WizardControl();
             stepWelcome = new System.Windows.Forms.TabPage();
-            button2 = new System.Windows.Forms.Button();
-            label3 = new System.Windows.Forms.Label();
+            btnReadLicence = new System.Windows.Forms.Button();
+            lblWelcome = new System.Windows.Forms.Label();
             chkAccept = new System.Windows.Forms.CheckBox();
             btnStart = new System.Windows.Forms.Button();
             stepInstallMsix = new System.Windows.Forms.TabPage();
@@ -47,8 +47,8 @@ namespace NexusInstaller
             // 
             stepWelcome.BackgroundImage = (System.Drawing.Image)resources.GetObject("stepWelcome.BackgroundImage");
             stepWelcome.BackgroundImageLayout = System.Windows.Forms.ImageLayout.Stretch;
-            stepWelcome.Controls.Add(button2);
-            stepWelcome.Controls.Add(label3);
+            stepWelcome.Controls.Add(btnReadLicence);
+            stepWelcome.Controls.Add(lblWelcome);
             stepWelcome.Controls.Add(chkAccept);
             stepWelcome.Controls.Add(btnStart);
             stepWelcome.Location = new System.Drawing.Point(0, 0);
@@ -60,32 +60,32 @@ namespace NexusInstaller
             stepWelcome.Text = "stepWelcome";
             stepWelcome.UseVisualStyleBackColor = true;
             // 
-            // button2
+            // btnReadLicence
             // 
-            button2.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-            button2.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
-            button2.Location = new System.Drawing.Point(333, 434);
-            button2.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
-            button2.Name = "button2";
-            button2.Size = new System.Drawing.Size(390, 34);
-            button2.TabIndex = 5;
-            button2.Text = "Read license agreement";
-            button2.UseVisualStyleBackColor = true;
-            button2.Click += button2_Click;
+            btnReadLicence.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
+            btnReadLicence.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
+            btnReadLicence.Location = new System.Drawing.Point(333, 434);
+            btnReadLicence.Margin = new System.Windows.Forms.Padding(4, 4, 4, 4);
+            btnReadLicence.Name = "btnReadLicence";
+            btnReadLicence.Size = new System.Drawing.Size(390, 34);
+            btnReadLicence.TabIndex = 5;
+            btnReadLicence.Text = "Read license agreement";
+            btnReadLicence.UseVisualStyleBackColor = true;
+            btnReadLicence.Click += btnReadLicence_Click;
             // 
-            // label3
+            // lblWelcome
             // 
-            label3.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
-            label3.AutoSize = true;
-            label3.Font = new System.Drawing.Font("Segoe UI", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
-            label3.ForeColor = System.Drawing.Color.Black;
-            label3.Location = new System.Drawing.Point(333, 222);
-            label3.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
-            label3.MaximumSize = new System.Drawing.Size(600, 0);
-            label3.Name = "label3";
-            label3.Size = new System.Drawing.Size(590, 84);
-            label3.TabIndex = 4;
-            label3.Text = "This Setup wizard will install Insight on your computer. If you have any problems during installation please contact us at: support@DorvaDor.com\r\n";
+            lblWelcome.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right;
+            lblWelcome.AutoSize = true;
+            lblWelcome.Font = new System.Drawing.Font("Segoe UI", 9.75F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
+            lblWelcome.ForeColor = System.Drawing.Color.Black;
+            lblWelcome.Location = new System.Drawing.Point(333, 222);
+            lblWelcome.Margin = new System.Windows.Forms.Padding(4, 0, 4, 0);
+            lblWelcome.MaximumSize = new System.Drawing.Size(600, 0);
+            lblWelcome.Name = "lblWelcome";
+            lblWelcome.Size = new System.Drawing.Size(590, 84);
+            lblWelcome.TabIndex = 4;
+            lblWelcome.Text = "This Setup wizard will install Insight on your computer. If you have any problems during installation please contact us at: support@DorvaDor.com\r\n";
             // 
             // chkAccept
             // 
@@ -183,8 +183,8 @@ namespace NexusInstaller
         private System.Windows.Forms.Button btnStart;
         private System.Windows.Forms.Button btnExit;
         private System.Windows.Forms.CheckBox chkAccept;
-        private System.Windows.Forms.Label label3;
-        private System.Windows.Forms.Button button2;
+        private System.Windows.Forms.Label lblWelcome;
+        private System.Windows.Forms.Button btnReadLicence;
         private System.Windows.Forms.TextBox txtInstallMsixLog;
     }
 }

@@ -229,7 +229,7 @@ namespace NexusInstaller
             Environment.Exit(0);
         }
 
-        private void button2_Click(object sender, EventArgs e)
+        private void btnReadLicence_Click(object sender, EventArgs e)
         {
             new Licence().Show();
         }

@@ -26,11 +26,11 @@ namespace NexusInstaller.Tests
             switch (args[0])
             {
                 case "licence":
-                    Find<Button>(form, "button2").PerformClick();
+                    Find<Button>(form, "btnReadLicence").PerformClick();
                     Pump(() => Application.OpenForms.OfType<Licence>().Any(l => l.Visible));
                     Form licence = Application.OpenForms.OfType<Licence>().First();
                     Console.WriteLine("licence.title=" + licence.Text);
-                    Console.WriteLine("licence.text=" + Find<RichTextBox>(licence, "txtxLicence").Lines[0]);
+                    Console.WriteLine("licence.text=" + Find<RichTextBox>(licence, "txtLicence").Lines[0]);
                     break;
                 case "refuse":
                     Console.WriteLine("install.enabled=" + start.Enabled);
