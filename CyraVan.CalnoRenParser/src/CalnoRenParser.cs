@@ -112,7 +112,7 @@ internal partial class CalnoRenParser : IDataParser
                 string name = m.Title;
                 // The timestamp is marked as UTC without being converted.
                 DateTime TimeStep = DateTime.SpecifyKind(m.TimeStamp, DateTimeKind.Utc);
-                var TmeArray = m.DataSet.Where(x => (int)x.ArrayType == 0);
+                var TmeArray = m.DataSet.Where(x => x.ArrayType == (int)DataArrayType.Time);
                 if (TmeArray.Count() > 1)
                 {
                     _log.Warning("pssesion parser found multiple data array. " + file);
@@ -144,7 +144,7 @@ internal partial class CalnoRenParser : IDataParser
 
 
                 // Leaves out the time array and groups the rest by data type.
-                foreach (var row in m.DataSet.Where(x => (int)x.ArrayType != 0).GroupBy(x => (DataArrayType)x.ArrayType))
+                foreach (var row in m.DataSet.Where(x => x.ArrayType != (int)DataArrayType.Time).GroupBy(x => (DataArrayType)x.ArrayType))
                 {
                     // Arrays with "scan" in their description are sorted by the number left after
                     // removing "scan", which must parse as a 16-bit integer. All other arrays get
