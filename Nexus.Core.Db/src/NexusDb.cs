@@ -146,8 +146,7 @@ namespace Nexus.Core.Db
                 using (var db = new LiteRepositoryAsync(_dbString))
                 {
                     // False when no record with this id exists.
-                    var result = await db.DeleteAsync<T>(id);
-                    return result;
+                    return await db.DeleteAsync<T>(id);
                 }
             }
             catch (Exception ex)

@@ -353,8 +353,7 @@ namespace Nexus.Core.Shared
             // Linear interpolation written as ((next - prev) * (t - tPrev) + (tNext - tPrev) *
             // prev) / (tNext - tPrev). Example: samples 2 at 1000 ms and 6 at 3000 ms give 4 at
             // 2000 ms.
-            double value = ((value_best_next - value_best_prev) * (t_millis - t_millis_best_prev) + (t_millis_best_next - t_millis_best_prev) * value_best_prev) / (t_millis_best_next - t_millis_best_prev);
-            return value;
+            return ((value_best_next - value_best_prev) * (t_millis - t_millis_best_prev) + (t_millis_best_next - t_millis_best_prev) * value_best_prev) / (t_millis_best_next - t_millis_best_prev);
         }
 
         /// <summary>

@@ -1236,8 +1236,7 @@ internal class ApplicationDataFileManager
         (var loaded, var jsonData) = Hdf5.ReadDataset<byte>(fileId, $"/ApplicationState/ApplicationStateJson");
         if (loaded)
         {
-            var jsonString = System.Text.Json.JsonSerializer.Deserialize<Nexus.Core.Shared.Data.ApplicationState.ApplicationState>(jsonData as byte[]);
-            return jsonString;
+            return System.Text.Json.JsonSerializer.Deserialize<Nexus.Core.Shared.Data.ApplicationState.ApplicationState>(jsonData as byte[]);
         }
 
         return new Nexus.Core.Shared.Data.ApplicationState.ApplicationState();
