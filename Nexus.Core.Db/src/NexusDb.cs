@@ -176,10 +176,10 @@ namespace Nexus.Core.Db
             }
         }
 
-        private string GetDbName(string input, string _keypass)
+        private string GetDbName(string userName, string titleDb)
         {
             // The same user and title always map to the same name.
-            var result = input + _keypass;
+            var result = userName + titleDb;
             using (MD5 md5 = MD5.Create())
             {
                 byte[] data = Encoding.UTF8.GetBytes(result);

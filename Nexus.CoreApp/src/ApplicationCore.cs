@@ -304,7 +304,7 @@ namespace Nexus.CoreApp
             public ExperimentSignal Signal { get; set; }
             public HashSet<DateTime> SignalTimes { get; set; }
         }
-        private static (List<SignalChangedDto> isgnalIds, List<ExperimentSignal> experimentsSignalGroups) TransformSignalGroupsIntoExperimentData(List<SignalGroupDto>signalsGroups)
+        private static (List<SignalChangedDto> signalChangedIds, List<ExperimentSignal> experimentsSignalGroups) TransformSignalGroupsIntoExperimentData(List<SignalGroupDto>signalsGroups)
         {
             var signalChangedIds = new List<SignalChangedDto>();
             var experimentSignalData = new List<ExperimentSignal>();
