@@ -156,16 +156,16 @@ public class DigitalMicrographFileParser : IDisposable
         int   nextTag   = tagCounters[index] + 1;
         tagCounters[curGroupLevel] = nextTag;
         int nameLength =BytesUtils.ReadDMShort(this._fileReader);
-        string str;
+        string tagName;
         if (nameLength != 0)
-            str =BytesUtils.ReadDMString(this._fileReader, nameLength);
+            tagName =BytesUtils.ReadDMString(this._fileReader, nameLength);
         else
-            str = this._tagAtLevelX[this._curGroupLevel].ToString();
+            tagName = this._tagAtLevelX[this._curGroupLevel].ToString();
         // Type 21 holds data, stored under the group path plus its name. Type 20 opens a nested
         // group. Any other type returns after only its name is read.
         if (entryType == 21)
         {
-            this._curTagName = this.GetGroupNameString() + "." + str;
+            this._curTagName = this.GetGroupNameString() + "." + tagName;
             ReadTagType();
         }
         else
@@ -181,7 +181,7 @@ public class DigitalMicrographFileParser : IDisposable
             }
             // The child's name must be set before recursing, because ReadTagGroup reads it at its
             // new level.
-            this._groupNameAtLevelX[this._curGroupLevel + 1] = str;
+            this._groupNameAtLevelX[this._curGroupLevel + 1] = tagName;
             ReadTagGroup();
         }
     }
@@ -271,14 +271,14 @@ public class DigitalMicrographFileParser : IDisposable
                 arrayType =BytesUtils.ReadDMLong(this._fileReader);
                 break;
         }
-        List<long> longList = new List<long>();
+        List<long> elementTypes = new List<long>();
         if (arrayType == 15)
-            longList = this.ReadStructTypes();
+            elementTypes = this.ReadStructTypes();
         else if (arrayType == 20)
-            longList = this.ReadArrayTypes();
+            elementTypes = this.ReadArrayTypes();
         else
-            longList.Add(arrayType);
-        return longList;
+            elementTypes.Add(arrayType);
+        return elementTypes;
     }
 
     private void ReadArrayData(List<long> dataTypes) {
@@ -339,20 +339,20 @@ public class DigitalMicrographFileParser : IDisposable
             this._log.Error("Too many fields");
             throw new Exception("Too many fields");
         }
-        List<long> longList = new List<long>();
+        List<long> fieldTypes = new List<long>();
         for (int index = 0; index < fieldCount; ++index) {
             switch (this._dmVersion) {
                 case DMFileVersion.DM3:
                     BytesUtils.ReadDMInt(this._fileReader);
-                    longList.Add((long) BytesUtils.ReadDMInt(this._fileReader));
+                    fieldTypes.Add((long) BytesUtils.ReadDMInt(this._fileReader));
                     break;
                 case DMFileVersion.DM4:
                     BytesUtils.ReadDMLong(this._fileReader);
-                    longList.Add(BytesUtils.ReadDMLong(this._fileReader));
+                    fieldTypes.Add(BytesUtils.ReadDMLong(this._fileReader));
                     break;
             }
         }
-        return longList;
+        return fieldTypes;
     }
 
     /// <summary>
