@@ -344,7 +344,7 @@ public class DigitalMicrographFileParser : IDisposable
             switch (this._dmVersion) {
                 case DMFileVersion.DM3:
                     BytesUtils.ReadDMInt(this._fileReader);
-                    fieldTypes.Add((long) BytesUtils.ReadDMInt(this._fileReader));
+                    fieldTypes.Add(BytesUtils.ReadDMInt(this._fileReader));
                     break;
                 case DMFileVersion.DM4:
                     BytesUtils.ReadDMLong(this._fileReader);
