@@ -485,7 +485,7 @@ public class DigitalMicrographFileParser : IDisposable
 
     private short ReadUShortDM3() {
         if (this._littleEndian)
-            return (short) ((int) this._fileReader.ReadByte() | (int) this._fileReader.ReadByte() << 8);
+            return (short) (this._fileReader.ReadByte() | this._fileReader.ReadByte() << 8);
         return (short)BytesUtils.ReadDMUnsignedShort(this._fileReader);
     }
 
@@ -547,13 +547,13 @@ public class DigitalMicrographFileParser : IDisposable
         else if (i == 8L)
         {
             // Any nonzero byte reads as true.
-            if (this._fileReader.ReadByte() == (byte) 0)
+            if (this._fileReader.ReadByte() == 0)
                 obj= false;
             else
                 obj= true;
         }
         else if (i == 9L)
-            obj=(object) (char) this._fileReader.ReadByte();
+            obj=(char) this._fileReader.ReadByte();
         else if (i == 11L)
             obj=this.ReadInt64DM3();
         else if (i == 12L)
@@ -565,7 +565,7 @@ public class DigitalMicrographFileParser : IDisposable
                 this._log.Error("adr: 0x" + this._fileReader.BaseStream.Position.ToString("X") + ": Unknown data type " + i.ToString());
                 throw new IOException("adr, 0x" + this._fileReader.BaseStream.Position.ToString("X") + ": Unknown data type " + i.ToString());
             }
-            obj=(object) this._fileReader.ReadByte();
+            obj=this._fileReader.ReadByte();
         }
         return obj;
     }
