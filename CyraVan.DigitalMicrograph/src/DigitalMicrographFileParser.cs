@@ -453,9 +453,9 @@ public class DigitalMicrographFileParser : IDisposable
     /// Dictionary.Add throws on a repeated path, so two tags with the same full name stop the
     /// parse.
     /// </summary>
-    private void StoreTag( string s, object o)
+    private void StoreTag( string name, object value)
     {
-        this._tags.Add(s, o);
+        this._tags.Add(name, value);
     }
 
     private short ReadShortDM3()
@@ -529,22 +529,22 @@ public class DigitalMicrographFileParser : IDisposable
     /// <summary>
     /// Covers every type that EncodedTypeSize sizes above 0; any other type throws.
     /// </summary>
-    private object ReadNativeData(long i)
+    private object ReadNativeData(long encodedType)
     {
         object obj;
-        if (i == 2L)
+        if (encodedType == 2L)
             obj=this.ReadShortDM3();
-        else if (i == 3L)
+        else if (encodedType == 3L)
             obj=this.ReadIntDM3();
-        else if (i == 4L)
+        else if (encodedType == 4L)
             obj=(ushort) this.ReadUShortDM3();
-        else if (i == 5L)
+        else if (encodedType == 5L)
             obj=this.ReadIntDM3();
-        else if (i == 6L)
+        else if (encodedType == 6L)
             obj=this.ReadFloatDM3();
-        else if (i == 7L)
+        else if (encodedType == 7L)
             obj=this.ReadDoubleDM3();
-        else if (i == 8L)
+        else if (encodedType == 8L)
         {
             // Any nonzero byte reads as true.
             if (this._fileReader.ReadByte() == 0)
@@ -552,18 +552,18 @@ public class DigitalMicrographFileParser : IDisposable
             else
                 obj= true;
         }
-        else if (i == 9L)
+        else if (encodedType == 9L)
             obj=(char) this._fileReader.ReadByte();
-        else if (i == 11L)
+        else if (encodedType == 11L)
             obj=this.ReadInt64DM3();
-        else if (i == 12L)
+        else if (encodedType == 12L)
             obj=this.ReadInt64DM3();
         else
         {
-            if (i != 10L)
+            if (encodedType != 10L)
             {
-                this._log.Error("adr: 0x" + this._fileReader.BaseStream.Position.ToString("X") + ": Unknown data type " + i.ToString());
-                throw new IOException("adr, 0x" + this._fileReader.BaseStream.Position.ToString("X") + ": Unknown data type " + i.ToString());
+                this._log.Error("adr: 0x" + this._fileReader.BaseStream.Position.ToString("X") + ": Unknown data type " + encodedType.ToString());
+                throw new IOException("adr, 0x" + this._fileReader.BaseStream.Position.ToString("X") + ": Unknown data type " + encodedType.ToString());
             }
             obj=this._fileReader.ReadByte();
         }
