@@ -358,13 +358,13 @@ public class DigitalMicrographFileParser : IDisposable
     /// <summary>
     /// Stores a struct as text; fields 1, 2 and 3 become "{1,2,3}".
     /// </summary>
-    private void ReadStructData(List<long> lst)
+    private void ReadStructData(List<long> fieldTypes)
     {
         string s = "";
-        for (int index = 0; index < lst.Count; ++index)
+        for (int index = 0; index < fieldTypes.Count; ++index)
         {
-            s += ReadNativeData(lst[index])?.ToString();
-            if (index + 1 != lst.Count)
+            s += ReadNativeData(fieldTypes[index])?.ToString();
+            if (index + 1 != fieldTypes.Count)
                 s += ",";
         }
         StoreTag(_curTagName, "{" + s + "}");
@@ -415,12 +415,12 @@ public class DigitalMicrographFileParser : IDisposable
     /// Returns the byte size of a fixed-size type. Type 0 gives 0. Unlisted types, including the
     /// compound types 15, 18 and 20, give -1.
     /// </summary>
-    private int EncodedTypeSize(long n)
+    private int EncodedTypeSize(long encodedType)
     {
         int size = -1;
-        if (n <= 12L)
+        if (encodedType <= 12L)
         {
-            switch (n)
+            switch (encodedType)
             {
                 case 0:
                     size = 0;
