@@ -136,7 +136,7 @@ namespace CyraVan.ImpulseParser
         {
             // The step total is the number of files, and progress advances once per file,
             // including files later rejected.
-            progressHandler.StartStep("1 / 1", 0, (double)filePaths.Count());
+            progressHandler.StartStep("1 / 1", 0, filePaths.Count());
             bool ignoreParseErrors = false;
 
             try

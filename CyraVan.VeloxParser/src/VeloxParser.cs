@@ -95,7 +95,7 @@ namespace CyraVan.VeloxParser
                 // Each char of the "|"-joined names is cast straight to a byte, which keeps only
                 // its low 8 bits. Stored fingerprints only compare equal while this conversion
                 // stays the same.
-                IEnumerable<byte> utf8 = (IEnumerable<byte>) string.Join(@"|", tagNames.Select(x => x).ToArray()).Select(x => (byte) x);
+                IEnumerable<byte> utf8 = string.Join(@"|", tagNames.Select(x => x).ToArray()).Select(x => (byte) x);
            
                 var hashInt = md5.ComputeHash(utf8.ToArray());
 
