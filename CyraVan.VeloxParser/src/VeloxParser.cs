@@ -95,9 +95,9 @@ namespace CyraVan.VeloxParser
                 // Each char of the "|"-joined names is cast straight to a byte, which keeps only
                 // its low 8 bits. Stored fingerprints only compare equal while this conversion
                 // stays the same.
-                IEnumerable<byte> utf8 = string.Join(@"|", tagNames.Select(x => x).ToArray()).Select(x => (byte) x);
+                IEnumerable<byte> lowBytes = string.Join(@"|", tagNames.Select(x => x).ToArray()).Select(x => (byte) x);
            
-                var hashInt = md5.ComputeHash(utf8.ToArray());
+                var hashInt = md5.ComputeHash(lowBytes.ToArray());
 
                 foreach (var item in hashInt)
                 {
