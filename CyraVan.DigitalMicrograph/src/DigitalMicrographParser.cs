@@ -563,7 +563,7 @@ namespace CyraVan.DigitalMicrograph
         private Generic2DImage RawDataToGeneric2DImage(DigitalMicrographRawData file, ILogger? logger = null)
         {
             var imageSettings = new DigitalMicrographImageSettings();
-            bool exceptiomFlag = false;
+            bool imageSettingsRead = false;
             byte[] image = new byte[0];
 
             // Pixel and CLUT bytes are read only when a trim percentage is present. Otherwise
@@ -580,7 +580,7 @@ namespace CyraVan.DigitalMicrograph
 
                     image = tagFile.GetImage(file.ImageOffSet, file.ImageSize);
                 }
-                exceptiomFlag = true;
+                imageSettingsRead = true;
             }
 
             Generic2DImage newImage = new(file.ImageId)
@@ -594,7 +594,7 @@ namespace CyraVan.DigitalMicrograph
                 PixelSizeY = file.PixelSizeY,
                 PixelSizeUnitX = file.PixelUnitX,
                 PixelSizeUnitY = file.PixelUnitY,
-                ExtendedData = exceptiomFlag ? imageSettings : null
+                ExtendedData = imageSettingsRead ? imageSettings : null
             };
             return newImage;
         }
