@@ -148,13 +148,9 @@ public class DigitalMicrographFileParser : IDisposable
     private void ReadTagEntry()
     {
         byte  entryType  = this._fileReader.ReadByte();
-        int[] tagCounters = this._tagAtLevelX;
-        int   curGroupLevel  = this._curGroupLevel;
-        int   index  = curGroupLevel;
         // This counter holds the entry's position within its group. An entry with an empty name is
         // named by it, so the third entry becomes "2".
-        int   nextTag   = tagCounters[index] + 1;
-        tagCounters[curGroupLevel] = nextTag;
+        this._tagAtLevelX[this._curGroupLevel]++;
         int nameLength =BytesUtils.ReadDMShort(this._fileReader);
         string tagName;
         if (nameLength != 0)
