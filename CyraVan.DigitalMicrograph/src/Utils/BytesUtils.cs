@@ -34,14 +34,14 @@ namespace CyraVan.DigitalMicrograph.Utils
         /// </summary>
         public static long ReadDMLong(this BReader r)
         {
-            byte ch1 = (byte)r.ReadByte();
-            int ch2 = (byte)r.ReadByte();
-            int ch3 = (byte)r.ReadByte();
-            int ch4 = (byte)r.ReadByte();
-            int ch5 = (byte)r.ReadByte();
-            int ch6 = (byte)r.ReadByte();
-            int ch7 = (byte)r.ReadByte();
-            int ch8 = (byte)r.ReadByte();
+            byte ch1 = r.ReadByte();
+            int ch2 = r.ReadByte();
+            int ch3 = r.ReadByte();
+            int ch4 = r.ReadByte();
+            int ch5 = r.ReadByte();
+            int ch6 = r.ReadByte();
+            int ch7 = r.ReadByte();
+            int ch8 = r.ReadByte();
             if ((ch1 | ch2 | ch3 | ch4 | ch5 | ch6 | ch7 | ch8) < 0)
             {
 
@@ -58,14 +58,14 @@ namespace CyraVan.DigitalMicrograph.Utils
         /// </summary>
         public static ulong ReadDMULong(this BReader r)
         {
-            byte ch1 = (byte)r.ReadByte();
-            int ch2 = (byte)r.ReadByte();
-            int ch3 = (byte)r.ReadByte();
-            int ch4 = (byte)r.ReadByte();
-            int ch5 = (byte)r.ReadByte();
-            int ch6 = (byte)r.ReadByte();
-            int ch7 = (byte)r.ReadByte();
-            int ch8 = (byte)r.ReadByte();
+            byte ch1 = r.ReadByte();
+            int ch2 = r.ReadByte();
+            int ch3 = r.ReadByte();
+            int ch4 = r.ReadByte();
+            int ch5 = r.ReadByte();
+            int ch6 = r.ReadByte();
+            int ch7 = r.ReadByte();
+            int ch8 = r.ReadByte();
             if ((ch1 | ch2 | ch3 | ch4 | ch5 | ch6 | ch7 | ch8) < 0)
             {
 
