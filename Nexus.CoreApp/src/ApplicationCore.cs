@@ -308,31 +308,31 @@ namespace Nexus.CoreApp
         {
             var signalChangedIds = new List<SignalChangedDto>();
             var experimentSignalData = new List<ExperimentSignal>();
-            foreach (var sig2Dts in signalsGroups)
+            foreach (var signalGroup in signalsGroups)
             {
                 // A group always starts with one frame, so counts are 1 or more. A one-frame group
                 // is rewrapped under the frame's own Id and PluginId and yields no notification.
-                if (((Sig2Dts<Generic2DImage>)sig2Dts.Signal.Signal).Value.Count == 1)
+                if (((Sig2Dts<Generic2DImage>)signalGroup.Signal.Signal).Value.Count == 1)
                 {
-                    var sign2dt = ((Sig2Dts<Generic2DImage>)sig2Dts.Signal.Signal).Value.First() as Sig2Dt<Generic2DImage>;
+                    var sign2dt = ((Sig2Dts<Generic2DImage>)signalGroup.Signal.Signal).Value.First() as Sig2Dt<Generic2DImage>;
                     var expData = new ExperimentSignal();
-                    var sig2Dts2 = new Sig2Dts<Generic2DImage>()
+                    var sig2Dts = new Sig2Dts<Generic2DImage>()
                     {
                         Id = sign2dt.Id,
                         PluginId = sign2dt.PluginId,
                         Value = new List<ISigDt<Generic2DImage>> { sign2dt },
                     };
-                    expData.Signal = sig2Dts2;
-                    expData.Index = sig2Dts.Signal.Index;
-                    expData.ParameterName = sig2Dts.Signal.ParameterName;
+                    expData.Signal = sig2Dts;
+                    expData.Index = signalGroup.Signal.Index;
+                    expData.ParameterName = signalGroup.Signal.ParameterName;
 
                     experimentSignalData.Add(expData);
                 }
-                else if (((Sig2Dts<Generic2DImage>)sig2Dts.Signal.Signal).Value.Count > 1)
+                else if (((Sig2Dts<Generic2DImage>)signalGroup.Signal.Signal).Value.Count > 1)
                 {
                     // In a multi-frame group, each frame is reported with Deleted because it
                     // stops being a top-level signal. The new sequence is then reported as Created.
-                    foreach (var v in ((Sig2Dts<Generic2DImage>)sig2Dts.Signal.Signal).Value)
+                    foreach (var v in ((Sig2Dts<Generic2DImage>)signalGroup.Signal.Signal).Value)
                     {
                         signalChangedIds.Add(new SignalChangedDto()
                         {
@@ -341,12 +341,12 @@ namespace Nexus.CoreApp
                             Id = v.Id
                         });
                     }
-                    experimentSignalData.Add(sig2Dts.Signal);
+                    experimentSignalData.Add(signalGroup.Signal);
                     signalChangedIds.Add(new SignalChangedDto()
                     {
                         ActionType = ActionOnDataChangedType.Created,
-                        InternalType = sig2Dts.Signal.Signal.TypeName,
-                        Id = sig2Dts.Signal.Signal.Id
+                        InternalType = signalGroup.Signal.Signal.TypeName,
+                        Id = signalGroup.Signal.Signal.Id
                     });
                 }
             }
