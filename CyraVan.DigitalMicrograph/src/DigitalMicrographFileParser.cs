@@ -148,24 +148,20 @@ public class DigitalMicrographFileParser : IDisposable
     private void ReadTagEntry()
     {
         byte  entryType  = this._fileReader.ReadByte();
-        int[] tagCounters = this._tagAtLevelX;
-        int   curGroupLevel  = this._curGroupLevel;
-        int   index  = curGroupLevel;
         // This counter holds the entry's position within its group. An entry with an empty name is
         // named by it, so the third entry becomes "2".
-        int   nextTag   = tagCounters[index] + 1;
-        tagCounters[curGroupLevel] = nextTag;
+        this._tagAtLevelX[this._curGroupLevel]++;
         int nameLength =BytesUtils.ReadDMShort(this._fileReader);
-        string str;
+        string tagName;
         if (nameLength != 0)
-            str =BytesUtils.ReadDMString(this._fileReader, nameLength);
+            tagName =BytesUtils.ReadDMString(this._fileReader, nameLength);
         else
-            str = this._tagAtLevelX[this._curGroupLevel].ToString();
+            tagName = this._tagAtLevelX[this._curGroupLevel].ToString();
         // Type 21 holds data, stored under the group path plus its name. Type 20 opens a nested
         // group. Any other type returns after only its name is read.
         if (entryType == 21)
         {
-            this._curTagName = this.GetGroupNameString() + "." + str;
+            this._curTagName = this.GetGroupNameString() + "." + tagName;
             ReadTagType();
         }
         else
@@ -181,7 +177,7 @@ public class DigitalMicrographFileParser : IDisposable
             }
             // The child's name must be set before recursing, because ReadTagGroup reads it at its
             // new level.
-            this._groupNameAtLevelX[this._curGroupLevel + 1] = str;
+            this._groupNameAtLevelX[this._curGroupLevel + 1] = tagName;
             ReadTagGroup();
         }
     }
@@ -271,14 +267,14 @@ public class DigitalMicrographFileParser : IDisposable
                 arrayType =BytesUtils.ReadDMLong(this._fileReader);
                 break;
         }
-        List<long> longList = new List<long>();
+        List<long> elementTypes = new List<long>();
         if (arrayType == 15)
-            longList = this.ReadStructTypes();
+            elementTypes = this.ReadStructTypes();
         else if (arrayType == 20)
-            longList = this.ReadArrayTypes();
+            elementTypes = this.ReadArrayTypes();
         else
-            longList.Add(arrayType);
-        return longList;
+            elementTypes.Add(arrayType);
+        return elementTypes;
     }
 
     private void ReadArrayData(List<long> dataTypes) {
@@ -339,32 +335,32 @@ public class DigitalMicrographFileParser : IDisposable
             this._log.Error("Too many fields");
             throw new Exception("Too many fields");
         }
-        List<long> longList = new List<long>();
+        List<long> fieldTypes = new List<long>();
         for (int index = 0; index < fieldCount; ++index) {
             switch (this._dmVersion) {
                 case DMFileVersion.DM3:
                     BytesUtils.ReadDMInt(this._fileReader);
-                    longList.Add((long) BytesUtils.ReadDMInt(this._fileReader));
+                    fieldTypes.Add(BytesUtils.ReadDMInt(this._fileReader));
                     break;
                 case DMFileVersion.DM4:
                     BytesUtils.ReadDMLong(this._fileReader);
-                    longList.Add(BytesUtils.ReadDMLong(this._fileReader));
+                    fieldTypes.Add(BytesUtils.ReadDMLong(this._fileReader));
                     break;
             }
         }
-        return longList;
+        return fieldTypes;
     }
 
     /// <summary>
     /// Stores a struct as text; fields 1, 2 and 3 become "{1,2,3}".
     /// </summary>
-    private void ReadStructData(List<long> lst)
+    private void ReadStructData(List<long> fieldTypes)
     {
         string s = "";
-        for (int index = 0; index < lst.Count; ++index)
+        for (int index = 0; index < fieldTypes.Count; ++index)
         {
-            s += ReadNativeData(lst[index])?.ToString();
-            if (index + 1 != lst.Count)
+            s += ReadNativeData(fieldTypes[index])?.ToString();
+            if (index + 1 != fieldTypes.Count)
                 s += ",";
         }
         StoreTag(_curTagName, "{" + s + "}");
@@ -415,12 +411,12 @@ public class DigitalMicrographFileParser : IDisposable
     /// Returns the byte size of a fixed-size type. Type 0 gives 0. Unlisted types, including the
     /// compound types 15, 18 and 20, give -1.
     /// </summary>
-    private int EncodedTypeSize(long n)
+    private int EncodedTypeSize(long encodedType)
     {
         int size = -1;
-        if (n <= 12L)
+        if (encodedType <= 12L)
         {
-            switch (n)
+            switch (encodedType)
             {
                 case 0:
                     size = 0;
@@ -453,9 +449,9 @@ public class DigitalMicrographFileParser : IDisposable
     /// Dictionary.Add throws on a repeated path, so two tags with the same full name stop the
     /// parse.
     /// </summary>
-    private void StoreTag( string s, object o)
+    private void StoreTag( string name, object value)
     {
-        this._tags.Add(s, o);
+        this._tags.Add(name, value);
     }
 
     private short ReadShortDM3()
@@ -485,7 +481,7 @@ public class DigitalMicrographFileParser : IDisposable
 
     private short ReadUShortDM3() {
         if (this._littleEndian)
-            return (short) ((int) this._fileReader.ReadByte() | (int) this._fileReader.ReadByte() << 8);
+            return (short) (this._fileReader.ReadByte() | this._fileReader.ReadByte() << 8);
         return (short)BytesUtils.ReadDMUnsignedShort(this._fileReader);
     }
 
@@ -529,43 +525,43 @@ public class DigitalMicrographFileParser : IDisposable
     /// <summary>
     /// Covers every type that EncodedTypeSize sizes above 0; any other type throws.
     /// </summary>
-    private object ReadNativeData(long i)
+    private object ReadNativeData(long encodedType)
     {
         object obj;
-        if (i == 2L)
+        if (encodedType == 2L)
             obj=this.ReadShortDM3();
-        else if (i == 3L)
+        else if (encodedType == 3L)
             obj=this.ReadIntDM3();
-        else if (i == 4L)
+        else if (encodedType == 4L)
             obj=(ushort) this.ReadUShortDM3();
-        else if (i == 5L)
+        else if (encodedType == 5L)
             obj=this.ReadIntDM3();
-        else if (i == 6L)
+        else if (encodedType == 6L)
             obj=this.ReadFloatDM3();
-        else if (i == 7L)
+        else if (encodedType == 7L)
             obj=this.ReadDoubleDM3();
-        else if (i == 8L)
+        else if (encodedType == 8L)
         {
             // Any nonzero byte reads as true.
-            if (this._fileReader.ReadByte() == (byte) 0)
+            if (this._fileReader.ReadByte() == 0)
                 obj= false;
             else
                 obj= true;
         }
-        else if (i == 9L)
-            obj=(object) (char) this._fileReader.ReadByte();
-        else if (i == 11L)
+        else if (encodedType == 9L)
+            obj=(char) this._fileReader.ReadByte();
+        else if (encodedType == 11L)
             obj=this.ReadInt64DM3();
-        else if (i == 12L)
+        else if (encodedType == 12L)
             obj=this.ReadInt64DM3();
         else
         {
-            if (i != 10L)
+            if (encodedType != 10L)
             {
-                this._log.Error("adr: 0x" + this._fileReader.BaseStream.Position.ToString("X") + ": Unknown data type " + i.ToString());
-                throw new IOException("adr, 0x" + this._fileReader.BaseStream.Position.ToString("X") + ": Unknown data type " + i.ToString());
+                this._log.Error("adr: 0x" + this._fileReader.BaseStream.Position.ToString("X") + ": Unknown data type " + encodedType.ToString());
+                throw new IOException("adr, 0x" + this._fileReader.BaseStream.Position.ToString("X") + ": Unknown data type " + encodedType.ToString());
             }
-            obj=(object) this._fileReader.ReadByte();
+            obj=this._fileReader.ReadByte();
         }
         return obj;
     }

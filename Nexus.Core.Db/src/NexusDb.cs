@@ -146,8 +146,7 @@ namespace Nexus.Core.Db
                 using (var db = new LiteRepositoryAsync(_dbString))
                 {
                     // False when no record with this id exists.
-                    var result = await db.DeleteAsync<T>(id);
-                    return result;
+                    return await db.DeleteAsync<T>(id);
                 }
             }
             catch (Exception ex)
@@ -177,10 +176,10 @@ namespace Nexus.Core.Db
             }
         }
 
-        private string GetDbName(string input, string _keypass)
+        private string GetDbName(string userName, string titleDb)
         {
             // The same user and title always map to the same name.
-            var result = input + _keypass;
+            var result = userName + titleDb;
             using (MD5 md5 = MD5.Create())
             {
                 byte[] data = Encoding.UTF8.GetBytes(result);
