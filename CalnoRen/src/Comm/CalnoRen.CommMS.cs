@@ -6,6 +6,13 @@ namespace CalnoRen.Comm
 {
     public partial class ClientConnectionMS : ClientConnection
     {
+        private async Task StartSetterMethodScriptAsync(string script, int timeout = 1500)
+        {
+            // The response is passed with the script so error handling can relate a reply to the
+            // script that caused it.
+            string response = await StartSetterMethodScriptInternalAsync(script, timeout);
+            await HandleMethodScriptErrorsAsync(script, response);
+        }
 
         private async Task SetMeasurementModeAsync(bool isfastmode)
         {
@@ -46,6 +53,15 @@ namespace CalnoRen.Comm
             await eed(IsBipotOn, bipotmode, BiPotCurrentRange, eea());
         }
 
+        private async Task SetPotentialAsync(float setPotential)
+        {
+            // The potential is stored before the script runs, so it is kept even if the script
+            // reports an error.
+            _lastPotentialSet = setPotential;
+            var script_potential_set = new PotentialSetting(eax, setPotential);
+
+            await StartSetterMethodScriptAsync(script_potential_set.ToString(), _timeOutInMilliSeconds);
+        }
 
         private async Task<bool> IsCellOnAsync()
         {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using CalnoRen.Data;
 using CalnoRen.Devices;
+using CalnoRen.Displays;
 using CalnoRen.Plottables;
 
 using System.Collections.Generic;
@@ -108,5 +109,54 @@ namespace CalnoRen.Comm
             return false;
         }
 
+        protected async Task<List<DeviceFile>> GetDeviceFilesAsync(string directoryPath)
+        {
+            string ecy;
+            List<DeviceFile> fileList;
+            fileList = new List<DeviceFile>();
+            string directory;
+            await SendCommandAsync("t" + directoryPath + "");
+            // The opening 'f' reply is awaited for at least 60 s because listing the file system
+            // can take longer than the normal command timeout.
+            ecy = await GetStringTillMatchAsync((char)102, '\n', Math.Max(this._timeOutInMilliSeconds, 60000), true, null, true);
+
+            if (ecy.StartsWith("unknown command"))
+            {
+                await Task.Delay(50);
+                throw new Exception("An MethodScript command '" + ecy + "' send for the file system." + directoryPath);
+            }
+            else
+            {
+
+                while (true)
+                {
+                    // Each listing line is read until an empty line, which ends the loop; a
+                    // nonempty line always adds one entry, so duplicates are kept as they arrive.
+                    ecy = await GetStringTillMatchAsync((char)10, Math.Max(this._timeOutInMilliSeconds, 300000), true, null);
+                    if (!string.IsNullOrEmpty(ecy))
+                    {
+                        var file = ecy.Split(';').Last(); //Last listing is split by semicolon - only get last part
+
+                        // A slash at index 0 or no slash gives an empty directory, so "/x.txt" and
+                        // "x.txt" both count as root files.
+                        directory = (file.LastIndexOf('/') > 0) ? file.Substring(0, file.LastIndexOf('/')) : string.Empty; // Everything before the last slash is the directory
+                        // Only the path part of the last field is reduced to its file name; the
+                        // earlier fields stay in the name. Example: "a;b;/d/x.txt" gives directory
+                        // "/d" and name "a;b;x.txt".
+                        var newFileName = ecy.Replace(file, file.Substring(file.LastIndexOf('/') + 1, (file.Length - file.LastIndexOf('/') - 1))); //everything after the last slash is the filename
+
+                        DeviceFile newFile;
+                        newFile = new DeviceFile(directory, newFileName, 0, true);
+                        fileList.Add(newFile);
+                    }
+                    else
+                    {
+                        break;
+                    }
+                }
+                return fileList;
+            }
+
+        }
     }
 }

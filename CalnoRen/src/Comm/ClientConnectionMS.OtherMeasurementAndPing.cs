@@ -1,6 +1,12 @@
+using CalnoRen.Core.Common;
 using CalnoRen.Data;
 using CalnoRen.Devices;
+using CalnoRen.Devices.BuiltInPicoTrace;
+using CalnoRen.Errors;
+using CalnoRen.Eventing;
+using CalnoRen.Methods;
 using CalnoRen.Plottables;
+using CalnoRen.Scripting;
 using System;
 using System.Buffers.Binary;
 using System.Collections.Concurrent;
@@ -37,7 +43,22 @@ namespace CalnoRen.Comm
             }
         }
 
+        private async Task<(string, string)> SetMuxSettingsInternalAsync(MuxModel muxModel, Method.MuxSettings muxSettings)
+        {
+            string script = new MuxConfigScript(CommTypeSetting, Capabilities.MuxModel, muxSettings.GetMuxProtocolSettingsBitsMS()).ToString();
+            string request = script;
+            string response = await StartSetterMethodScriptInternalAsync(script, _timeOutInMilliSeconds);
+            return (request, response);
+        }
 
+        private async Task SetMuxSettingsAsync(MuxType muxType, Method.MuxSettings muxSettings)
+        {
+            (string script, string response) = await SetMuxSettingsInternalAsync(Capabilities.MuxModel, muxSettings);
+
+            await HandleMethodScriptErrorsAsync(script, response);
+            // Stored only after HandleMethodScriptErrorsAsync returns.
+            _currentMuxSettings = muxSettings;
+        }
 
         /// <summary>
         /// Resets the measurement state flags before any mux script is sent, so the new measurement
