@@ -1,4 +1,5 @@
 using CalnoRen.Devices;
+using CalnoRen.Plotting;
 using System;
 using System.Linq;
 using System.Threading.Tasks;
@@ -139,6 +140,13 @@ namespace CalnoRen.Comm
             }
         }
 
+        public override async Task SetPotentialAsync(float scaledPotential)
+        {
+            // Scales the potential to 14 bits, e.g. 0.5 gives 8192. Values outside 0 to about 4
+            // wrap in the ushort cast.
+            ushort integerPotential = (ushort)Math.Round(scaledPotential * 0x3FFF);
+            await SendValueAsync(CommandCode.SetPotential, integerPotential);
+        }
 
         private async Task SendStatusAsync(CommandCode code, uint value)
         {

@@ -13,6 +13,37 @@ namespace CalnoRen.Comm
     {
         #region device specific functions
 
+        /// <summary>
+        /// Retrieve device serial number.
+        /// </summary>
+        /// <returns></returns>
+        internal async Task<DeviceSerial> GetDeviceSerialAsync()
+        {
+            // The decoded serial is cached on first call, so later calls never query the device
+            // again; clearing the field forces a re-read.
+            if (m_ps4DeviceSerial == null)
+            {
+                m_ps4DeviceSerial = new DeviceSerialV2();
+
+                var value = await GetDeviceInfoAsync(CommandCode.SerNum);
+
+                // Bit layout of the 32-bit value: type in bits 28-31, year in bits 21-27, batch in
+                // bits 16-20, number in bits 0-15. Example: 0x1A2B0042 gives type 1, year 81,
+                // batch 11, number 66.
+                uint type = (value >> 28) & 0b1111;
+                uint year = (value >> (16 + 5)) & 0b1111111;
+                uint batch = (value >> 16) & 0b11111;
+                uint number = value & 0b1111111111111111;
+
+                m_ps4DeviceSerial.DeviceId = "PS-";
+                m_ps4DeviceSerial.Type = (int)type;
+                m_ps4DeviceSerial.Year = (int)year;
+                m_ps4DeviceSerial.Batch = (int)batch;
+                m_ps4DeviceSerial.Number = (int)number;
+            }
+
+            return m_ps4DeviceSerial;
+        }
 
         /// <summary>
         /// Reads a hexadecimal value with the given index from the device.
@@ -104,6 +135,28 @@ namespace CalnoRen.Comm
 
         #region bipot
 
+        /// <summary>
+        /// Sets the current range of the second working electrode.
+        /// </summary>
+        /// <param name="currentRange">The current range to apply</param>
+        internal async Task SetBiPotCurrentRangeAsync(CurrentRange currentRange)
+        {
+            uint param = await GetDeviceInfoAsync(CommandCode.Bipot);
+
+            // Bits 3-5 hold the range and bits 6-7 the mode; both are cleared so old values cannot
+            // combine with the new ones.
+            param &= ~0b00111000u;
+            param &= ~0b11000000u;
+
+            // A negative CRbyte sets only bit 7 instead of a range value.
+            if (currentRange.CRbyte < 0)
+                param |= 0b10000000;
+            else
+                param |= (uint)(currentRange.CRbyte << 3);
+
+            await SetDeviceInfoAsync(CommandCode.Bipot, param);
+            this.BiPotCurrentRange = currentRange;
+        }
 
         /// <summary>
         /// Sets the applied potential of the second working electrode.

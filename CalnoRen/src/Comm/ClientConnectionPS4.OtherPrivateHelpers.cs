@@ -12,6 +12,17 @@ namespace CalnoRen.Comm
             return new double[0];
         }
 
+        async Task SetSerialAsync(DeviceSerialV2 serial)
+        {
+            // Serial packs into 32 bits: Type in bits 28-31, Year in 21-27, Batch in 16-20, Number
+            // in 0-15. Out-of-range fields are masked, not rejected; e.g. Type 1, Year 5, Batch 2,
+            // Number 7 gives 0x10A20007.
+            uint ser = (uint)(((int)serial.Type & 0xF) << 28);
+            ser |= (uint)((serial.Year & 0x7F) << 21);
+            ser |= (uint)((serial.Batch & 0x1F) << 16);
+            ser |= (uint)(serial.Number & 0xFFFF);
+            await SetIdentAsync(CommandCode.IDF_SERIAL_NUMBER, ser);
+        }
 
         async Task SetBipotModeAsync(Method.EnumCalnoRenBipotMode mode)
         {

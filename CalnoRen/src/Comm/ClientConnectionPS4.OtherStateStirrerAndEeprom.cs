@@ -41,6 +41,18 @@ namespace CalnoRen.Comm
             await SetValueAsync(CommandCode.SETCELLSTIRSTART, (uint)value);
         }
 
+        /// <summary>
+        /// Set the potential.
+        /// </summary>
+        /// <param name="potential">The potential in V.</param>
+        public async Task SetPotentialAsync(float potential)
+        {
+            // The potential is stored only after ToRaw returns, so a failed conversion leaves
+            // _lastPotentialSet unchanged.
+            uint rawValue = (uint)Capabilities.DACPotential.ToRaw(potential, true);
+            _lastPotentialSet = potential;
+            await SetValueAsync(CommandCode.SETPOTENTIAL, rawValue);
+        }
 
         /// <summary>
         /// Read a value from the instrument.
