@@ -1,3 +1,5 @@
+using CalnoRen.Comm.ExceptionHandling;
+using CalnoRen.Core.Interfaces.SimpleIO;
 using System;
 using System.Buffers;
 using System.ComponentModel;
@@ -6,7 +8,10 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using CalnoRen.Calibration;
+using CalnoRen.Data.DataBaseTypes.Notes;
 using CalnoRen.Devices;
+using CalnoRen.Shared.LowLevel.Methods;
+using CalnoRen.SimpleIO;
 
 namespace CalnoRen.Comm
 {

@@ -63,6 +63,23 @@ namespace CalnoRen.Comm
             return rtr;
         }
 
+        public async Task<int> SendCommandAsync(string command)
+        {
+            ushort result = 0;
+            try
+            {
+                // The 'L' exchange with a 5000 ms timeout comes before the command itself. Errors
+                // are passed to OnCommError, not thrown, and the method always returns 0.
+                await SendAndReceiveAsync('L', 0, 5000);
+                await WriteCommandAsync(command, 1);
+            }
+            catch (Exception ecx)
+            {
+                OnCommError(ecx);
+            }
+
+            return result;
+        }
 
         public async Task<float> ReadADChannelPotentialAsync()
         {
