@@ -567,14 +567,14 @@ namespace CalnoRen.Comm
         {
             this._lastCurrentSet = (float)val;
             uint rawVal = (uint)(Capabilities.DACCurrent.ToRaw((float)val, true));
-            WriteRegister(CommandCode.REGPS4_CURRENT_RANGE, rawVal);
+            WriteRegister(CommandCode.REGPS4_NEW_POTENTIAL_0, rawVal);
         }
 
         public async override Task SetCurrentAsync(double val)
         {
             this._lastCurrentSet = (float)val;
             uint rawVal = (uint)(Capabilities.DACCurrent.ToRaw((float)val, true));
-            await WriteRegisterAsync(CommandCode.REGPS4_CURRENT_RANGE, rawVal);
+            await WriteRegisterAsync(CommandCode.REGPS4_NEW_POTENTIAL_0, rawVal);
         }
 
         public override void SetExternalOutput(float val)
