@@ -83,7 +83,7 @@ namespace CalnoRen.Windows.Devices
         {
             // The property may be missing or null, and the nullable comparison then yields false
             // instead of throwing on the cast.
-            return (bool?)this.GetDeviceInformation().Properties["System.Devices.Aep.IsConnected"] == true;
+            return this.GetDeviceInformation().Properties.TryGetValue("System.Devices.Aep.IsConnected", out object value) && (bool?)value == true;
         }
 
         /// <summary>
@@ -93,7 +93,7 @@ namespace CalnoRen.Windows.Devices
         internal bool IsPresent()
         {
             // Missing or null presence is treated as not present.
-            return (bool?)this.GetDeviceInformation().Properties["System.Devices.Aep.IsPresent"] == true;
+            return this.GetDeviceInformation().Properties.TryGetValue("System.Devices.Aep.IsPresent", out object value) && (bool?)value == true;
         }
 
         /// <summary>
