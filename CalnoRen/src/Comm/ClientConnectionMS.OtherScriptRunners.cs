@@ -73,7 +73,7 @@ namespace CalnoRen.Comm
             {
                 throw new Exception(StringTable.Get(-932517451));
             }
-            await this.SendCommandAsync(StringTable.Get(-932517824));
+            await this.SendCommandAsync(StringTable.Get(-932517824) + script + StringTable.Get(-932516961));
             string checkresult = await this.ReadResponseWithTimeoutAsync('f', '\n', (long)Math.Max(this._timeOutInMilliSeconds, 60000), true, null, true);
             if (checkresult.StartsWith(StringTable.Get(-932517367)))
             {
