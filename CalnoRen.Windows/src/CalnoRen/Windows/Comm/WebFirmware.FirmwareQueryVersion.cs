@@ -11,7 +11,7 @@ namespace CalnoRen.Windows.Comm
   {
     private static StreamReader QueryFirmwareInfo(double v, enumDeviceType DeviceType)
     {
-      HttpWebRequest httpWebRequest = (HttpWebRequest) WebRequest.Create("http://updates.example/current/pstrace5.7/febcheck.php");
+      HttpWebRequest httpWebRequest = (HttpWebRequest) WebRequest.Create("https://updates.example/current/pstrace5.7/febcheck.php");
       httpWebRequest.Method = "POST";
       httpWebRequest.ContentType = "application/x-www-form-urlencoded";
       // The version is formatted with the invariant culture, so a point decimal separator is used
