@@ -67,8 +67,8 @@ namespace CalnoRen.Comm
                 file = new DeviceFile(fdir, fname, 0, false);
 
                 // The read timeout grows with the file size: 3000 ms plus one ms per 10 bytes, so
-                // a 50000-byte file allows 8000 ms. Here Size is always 0 because the file was
-                // just built with size 0.
+                // a 50000-byte file allows 8000 ms. Size is the one DeviceFile parsed from the
+                // reply line's ';' fields (0 when the line has fewer than four).
                 content = await ReadResponseAsync('\x1C', (int)(3000 + file.Size / (ulong)10), true); //Read file content
 
                 file.Content = content;
