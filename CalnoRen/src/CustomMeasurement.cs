@@ -303,8 +303,8 @@ namespace CalnoRen
 		protected async Task SetInGalvModeAsync()
 		{
 			await Conn.SendModeCellStateRangesAsync(EnumMode.Potentiostatic, false, ActualCR);
-			await Conn.SendModeCellStateRangesAsync(EnumMode.Galvanostatic, true, ActualCR);
 			await Conn.SetCurrentAsync(0);
+			await Conn.SendModeCellStateRangesAsync(EnumMode.Galvanostatic, true, ActualCR);
 		}
 
 		/// <summary>
