@@ -153,7 +153,7 @@ namespace CalnoRen
 					imax = i;
 					lmean = 1e30;
 					llx = ilx;
-					for (ic = ilx; ic <= imax; ic++)
+					for (ic = ilx; ic <= imax && ic < v.Length; ic++)
 					{
 						if (v[ic] < lmean)
 						{
@@ -165,7 +165,7 @@ namespace CalnoRen
 					if (k < le + 1) k = le + 1;
 
 					hmean = -1e30;
-					for (ic = k; ic <= imax + le; ic++)
+					for (ic = k; ic <= imax + le && ic < v.Length; ic++)
 					{
 						if (v[ic] > hmean)
 						{
@@ -196,7 +196,7 @@ namespace CalnoRen
 					imax = ic;
 
 					lmean = 1e30;
-					for (ic = k; ic < imax; ic++)
+					for (ic = k; ic < imax && ic < v.Length; ic++)
 					{
 						if (v[ic] < lmean)
 						{

@@ -343,7 +343,7 @@ public class CFALevelList : IList<Level>
                 th1 = 1e+30;
                 Ldf = start;
                 //to find the index of the minumum derivative
-                for (j = start; j <= Ld; j++)
+                for (j = start; j <= Ld && j < Darr.Length; j++)
                 {
                     if (Darr[j] < th1) { th1 = Darr[j]; Ldf = j; }
                 }
@@ -351,7 +351,7 @@ public class CFALevelList : IList<Level>
                 k = Ldf;
                 if (k < (count + 1)) { k = (count + 1); }
                 th2 = -1e+30;
-                for (j = k; j <= Ld + count; j++)
+                for (j = k; j <= Ld + count && j < Darr.Length; j++)
                 {
                     if (Darr[j] > th2) { th2 = Darr[j]; Rf = j; }
                 }
@@ -380,7 +380,7 @@ public class CFALevelList : IList<Level>
                 }
                 Ld = j;
                 th1 = 1e+30;
-                for (j = k; j < Ld; j++)
+                for (j = k; j < Ld && j < Darr.Length; j++)
                 {
                     if (Darr[j] < th1) { th1 = Darr[j]; Lf = j; }
                 }
