@@ -395,7 +395,7 @@ public class CFALevelList : IList<Level>
             }
         }
 
-        if (nLevels > 0)
+        if (nLevels > 1)
             this[0].levelIndex = this[1].leftIndex;
     }
 
