@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using CalnoRen.Comm;
 using CalnoRen.Data;
 using CalnoRen.DataFiles;
 using CalnoRen.Plottables;
@@ -29,6 +30,24 @@ public class DataTests
         Assert.Equal("line", c.Title);
         Assert.Equal(curve.GetXValues(), c.GetXValues());
         Assert.Equal(curve.GetYValues(), c.GetYValues());
+    }
+
+    [Fact]
+    public void SessionLoadKeepsTheCountsOfOverloadedCurrents()
+    {
+        var curve = TestData.MakeCurve(x => x, 5);
+        var currents = (DataArrayCurrents)curve.YAxisDataArray;
+        currents[1] = new CurrentReading(9, CurrentRange.FromMicroamps(1000), ReadingStatus.Overload);
+        var session = new SessionManager();
+        session.AddMeasurement(TestData.MakeMeasurement(curve), true, true);
+        var stream = new MemoryStream();
+        session.Save(stream, "a.pssession");
+
+        stream.Position = 0;
+        var loaded = new SessionManager();
+        loaded.Load(stream, "a.pssession");
+        var c = Assert.Single(Assert.Single(loaded.Measurements).GetCurveArray());
+        Assert.Equal(1, ((DataArrayCurrents)c.YAxisDataArray).NOverloads);
     }
 
     [Fact]

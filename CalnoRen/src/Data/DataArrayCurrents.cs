@@ -32,8 +32,8 @@ namespace CalnoRen.Data
             foreach (JsonBag bag in bags)
             {
                 // Each bag becomes a CurrentReading, so every later cast to CurrentReading in this
-                // class holds for imported data.
-                Values.Add(new CurrentReading(bag, coreVersion));
+                // class holds for imported data, and goes through Add so the counters include it.
+                Add(new CurrentReading(bag, coreVersion));
             }
         }
 
