@@ -72,7 +72,7 @@ namespace CalnoRen
                         errors.Add(new MethodError($"For the given compensation resistance, the current range [{Ranging.MinimumCurrentRange.ToString()}] is potentially too high.\n" +
                             $"The potential reported will have incorrect values for low current due to the resolution of the compensation resistance.\n" +
                             $"The effective minimum compensation resistance will be set to: {val} Ohm. " +
-                            $"Consider decreasing the minimum current range to {currentRangeMin} to resolve this resolution limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value or using the 'UncalibratedCurrent' dataset. The potential reported using the 'UncalibratedCurrent' dataset is not affected by the IRDropCompensation implementation.", enumTechniqueParameter.None, isFatal: true));
+                            $"Consider decreasing the minimum current range to {currentRangeMin} to resolve this resolution limitation. If the technique is detecting exceptionally high current, consider increasing the compensation resistance value or using the 'UncalibratedCurrent' dataset. The potential reported using the 'UncalibratedCurrent' dataset is not affected by the IRDropCompensation implementation.", enumTechniqueParameter.None, isFatal: false));
                     }
                 }
                 else
