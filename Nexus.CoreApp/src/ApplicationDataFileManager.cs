@@ -205,12 +205,20 @@ internal class ApplicationDataFileManager
         }
         catch (Exception e)
         {
+            // The partial file is closed before it is removed, so it can be deleted.
+            if (fileId != 0 && !fileClosed)
+            {
+                Hdf5.CloseFile(fileId);
+                fileClosed = true;
+            }
+
             // Removes the partial output first and only then moves the backups back. Once they are
             // moved back, the finally block finds no "-aux" entries to delete.
             switch (saveType)
             {
                 case ProjectSaveType.SplitFiles:
                     Directory.Delete(Path.Combine(saveDirectory, fileName), true);
+                    File.Delete(SaveStrategyData.GetHdf5File());
 
                     if (currentPathExist)
                     {
@@ -241,7 +249,7 @@ internal class ApplicationDataFileManager
         }
         finally
         {
-            // The file is closed here only if the try block did not already close it.
+            // The file is closed here only if the try or catch block did not already close it.
             if (fileId != 0 && !fileClosed)
             {
                 Hdf5.CloseFile(fileId);

@@ -67,6 +67,23 @@ public class JobTests : IDisposable
         Assert.Equal(Sorted(loaded), Sorted(opened));
     }
 
+    [Theory]
+    [InlineData("AllInOne", ".isgpack")]
+    [InlineData("SplitFiles", ".isg")]
+    public void SaveProjectFile_FailingOverASavedProject_KeepsTheSavedProject(string saveType, string extension)
+    {
+        var loaded = NexusRun.Project(_nexus.Send($"LoadDataFile {Sample()}"));
+        _nexus.Send($"SaveProjectFile {_nexus.Folder} kept {saveType}");
+        // Without the cached image bytes the second save fails part way.
+        foreach (var cached in Directory.GetFiles(Path.Combine(_nexus.Folder, "data", "cache"), "*.refc"))
+            File.Delete(cached);
+        Assert.Contains("error:", _nexus.Send($"SaveProjectFile {_nexus.Folder} kept {saveType}"));
+
+        var opened = NexusRun.Project(_nexus.Send($"LoadProjectFile {Path.Combine(_nexus.Folder, "kept" + extension)}"));
+        Assert.StartsWith("project \"kept\" changed False datasets 1 files 1", opened);
+        Assert.Equal(Sorted(loaded), Sorted(opened));
+    }
+
     private static string[] Sorted(string project) =>
         project.Split('\n').Skip(1).OrderBy(x => x, StringComparer.Ordinal).ToArray();
 
