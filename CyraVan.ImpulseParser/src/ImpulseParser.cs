@@ -220,7 +220,7 @@ namespace CyraVan.ImpulseParser
 
                                 if (expTime != null && expDuration != null)
                                 {
-                                    var notesSignal = GenerateNotes(uii, experimentDataMetadata, date.Value, expDuration.Value, expTime.Value);
+                                    var notesSignal = await GenerateNotes(uii, experimentDataMetadata, date.Value, expDuration.Value, expTime.Value);
 
                                     if (notesSignal != null)
                                     {
@@ -403,7 +403,7 @@ namespace CyraVan.ImpulseParser
         /// </summary>
         /// <param name="metadata">List of metadata. System should determine if metadata contains live notes. </param>
         /// <returns>Returns experimental signal</returns>
-        private ExperimentSignal? GenerateNotes(IParserUIInteraction exHandler, List<ExperimentMetaDataParameter> metadata, DateTime experimentDate, TimeSpan experimentDuration, TimeSpan experimentTime)
+        private async Task<ExperimentSignal?> GenerateNotes(IParserUIInteraction exHandler, List<ExperimentMetaDataParameter> metadata, DateTime experimentDate, TimeSpan experimentDuration, TimeSpan experimentTime)
         {
             // The clock time stays the same and only the Kind changes, so notes line up with the
             // UTC timestamps ParseCsv builds for the data rows.
@@ -459,7 +459,7 @@ namespace CyraVan.ImpulseParser
                         var experimentStartTime = experimentDate + experimentTime;
                         var experimentEndTime = experimentStartTime + experimentDuration;
 
-                        comments.ForEach(async x =>
+                        foreach (var x in comments)
                         {
                             Dictionary<Guid, DateTime> possibleCommentDateList = new();
 
@@ -478,9 +478,17 @@ namespace CyraVan.ImpulseParser
                             while (d < experimentEndTime);
 
 
-                            await exHandler.PromptForDateWithOptions($"{_plugin.Name()} parser - Could you please provide information about the creation date of a live note containing a datetime that cannot be determined through Insight's records?\n Live note text - {x.Item2}", possibleCommentDateList);
-
-                        });
+                            var chosen = await exHandler.PromptForDateWithOptions($"{_plugin.Name()} parser - Could you please provide information about the creation date of a live note containing a datetime that cannot be determined through Insight's records?\n Live note text - {x.Item2}", possibleCommentDateList);
+                            if (chosen != null)
+                            {
+                                resValue.Add(new Sig0Dt<string>()
+                                {
+                                    Id = Guid.NewGuid(),
+                                    Time = possibleCommentDateList[chosen.Value],
+                                    Value = x.Item2
+                                });
+                            }
+                        }
                     }
                 }
                 catch (Exception ex)

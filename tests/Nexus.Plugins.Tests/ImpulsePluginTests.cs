@@ -45,6 +45,27 @@ public class ImpulsePluginTests
     }
 
     [Fact]
+    public async Task LiveNotesOfARunOfDaysTakeTheDayChosenAtThePrompt()
+    {
+        var dir = NewDir();
+        var file = Path.Combine(dir, "Run5_data.csv");
+        File.WriteAllText(file, "TimeStamp,Temperature [C]\n10:00:00.500,20.5\n");
+        File.WriteAllText(Path.Combine(dir, "Run5_Metadata.log"),
+            "Experiment date, \"13-12-2026\"\n" +
+            "Experiment time, \"10:00:00\"\n" +
+            "Experiment duration, \"2.00:00:00\"\n" +
+            "Live notes, \"11:00:00: sample in\"\n" +
+            "09:00:00: valve shut\n");
+
+        var host = await LoadFiles(Load("ImpulsePlugin.dll"), file);
+
+        // The host picks the first day offered: the start day for 11:00, the next day for 09:00.
+        var notes = (SigNotes<string>)Assert.Single(host.Sets).Data.Single(s => s.ParameterName == "Live notes").Signal;
+        Assert.Equal(new[] { (new DateTime(2026, 12, 13, 11, 0, 0), "sample in"), (new DateTime(2026, 12, 14, 9, 0, 0), "valve shut") },
+            notes.Value.Select(n => (n.Time, n.Value)));
+    }
+
+    [Fact]
     public async Task TwoFilesOfOnePrefixWithoutMetadataLogLoadIntoOneGroup()
     {
         var dir = NewDir();
