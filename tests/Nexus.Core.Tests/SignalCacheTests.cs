@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using Google.Protobuf;
 using Nexus.Core.Config;
 using Nexus.Core.SharedFileDriver;
 using Nexus.Core.Signals;
@@ -88,5 +89,24 @@ public class SignalCacheTests
         var id = Guid.NewGuid();
         Assert.Throws<InvalidOperationException>(() => new ExperimentSignal { Signal = new Sig0D<double> { Id = id, Value = 1 } });
         Assert.False(File.Exists(Path.Combine(SignalsConfig.Instance.CachePath, id.ToString("N") + ".sigc")));
+    }
+
+    [Fact]
+    public void PythonResultIsReadByEnvironmentAndId()
+    {
+        var id = Guid.NewGuid();
+        var env = "env-" + id.ToString("N");
+        // The output folder is relative: the result sits in output/<env>/ under the working folder.
+        var dir = Directory.CreateDirectory(Path.Combine(PythonFeatureConfig.Instance.PythonEngineOutputFolder, env)).FullName;
+        try
+        {
+            using (var psr = File.Create(Path.Combine(dir, id.ToString("N") + PythonFeatureConfig.Instance.PythonResultFileExtension)))
+                new SignalMessages.FScriptExecutionResult().WriteTo(psr);
+            Assert.NotNull(DotNetFileDriver.ReadPythonResult(env, id));
+        }
+        finally
+        {
+            Directory.Delete(dir, true);
+        }
     }
 }

@@ -21,7 +21,6 @@ namespace Nexus.Core.SharedFileDriver
         {
             var path = Path.Combine(
                 PythonFeatureConfig.Instance.PythonEngineOutputFolder,
-                PythonFeatureConfig.Instance.PythonEngineOutputFolder,
                 envId,
                 id.ToString("N") + PythonFeatureConfig.Instance.PythonResultFileExtension);
             try
