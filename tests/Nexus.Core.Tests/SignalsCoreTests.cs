@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Nexus.Core.Shared;
 using Nexus.Core.Shared.Data;
+using Nexus.Core.Shared.ViewersSettings.Image;
 using Nexus.Core.Signals;
 using Nexus.Core.Signals.Types;
 using Nexus.Core.Signals.Types.Base;
@@ -62,5 +63,14 @@ public class SignalsCoreTests
         TestFolders.Init();
         var ex = Assert.Throws<Exception>(() => Series((1, 2), (3, 6)).GetLinearApproximationValue(T0.AddSeconds(4)));
         Assert.Equal("Date time range exceeded.", ex.Message);
+    }
+
+    [Fact]
+    public void ImageViewerSettingsCleanSignalTwiceLeavesNoSignal()
+    {
+        var settings = new ImageViewerSettings { Signal = new Sig2Dt<Generic2DImage> { Id = Guid.NewGuid() } };
+        settings.CleanSignal();
+        settings.CleanSignal();
+        Assert.Null(settings.Signal);
     }
 }

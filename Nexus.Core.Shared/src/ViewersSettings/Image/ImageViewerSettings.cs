@@ -104,7 +104,7 @@ namespace Nexus.Core.Shared.ViewersSettings.Image
         {
             // The time-sync annotation is built from the series timestamps, so it is removed along
             // with the series.
-            if(signal.TypeName == SignalType.sig2Dts)
+            if(signal?.TypeName == SignalType.sig2Dts)
             {
                 DeleteSig2DtsTimestampIfExist();
             }
