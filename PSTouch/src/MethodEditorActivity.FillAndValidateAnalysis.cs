@@ -138,13 +138,12 @@ namespace com.calnoren.pstouch
             //just update all the plots and check each plot for peaks, rename found peak if it is within the peak window
             //3 = Square Wave Voltammetry, 4 = Differential Pulse Voltammetry, 5 = Cyclic Voltammetry, 6 = Linear Sweep Voltammetry, 7 = Stripping Voltammetry
             i = 0;
-            // Unlike the two loops above, i also advances on null or unnamed rows here, so it
-            // follows the row position in AnalyteTableItems rather than the packed analyte count.
+            // Same packing as the two loops above: unnamed rows are skipped without using an
+            // index, so i follows the method's analyte arrays.
             foreach (var item in AnalyteTableItems)
             {
                 if (item == null || string.IsNullOrEmpty(item.Name))
                 {
-                    i++;
                     continue;
                 }
                 foreach (var curve in AppSession.CurvesGeneratorSessionManager.CurvesAndSettings)

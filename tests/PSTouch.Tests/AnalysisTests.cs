@@ -46,5 +46,29 @@ namespace PSTouch.Tests
             Assert.Contains("textViewAnalysisTableAllResultsRow5_slope_analyte_0: 2.000E+0", screen);
             NoCrash();
         }
+
+        /// <summary>An unnamed analyte row before Cd: saving the method labels the peak at Cd's E peak with Cd.</summary>
+        [Fact]
+        public void Saving_the_analysis_labels_peaks_of_an_analyte_listed_after_an_empty_row()
+        {
+            var (e, i) = PlotData.Peak(4);
+            var (m, curve, _, _) = PlotData.Measured("scan", new CalnoRen.Techniques.LinearSweep(), e, i);
+            curve.MeasType = MeasType.LinearSweepVoltammetry;
+            PlotData.Add(m);
+            WaitUntil(() => AppSession.CurvesGeneratorSessionManager.CurvesAndSettings.Count == 1);
+            App.Tap("btn_peaks");
+            App.Tap("btn_detect_peaks");
+            WaitUntil(() => curve.Peaks?.nPeaks == 1);
+
+            MainThread.Invoke(() =>
+            {
+                var editor = AppSession.MethodEditorActivity;
+                editor.AnalyteTableItems = new() { null, new MethodEditorActivity.AnalyteTableItem("Cd", 1, 10, 10, 10, 10, 10), null, null };
+                editor.PeakTableItems = new() { null, new MethodEditorActivity.PeakTableItem("Cd", 0.5f, true, 0.4f, 0.6f), null, null };
+                editor.FillMethodAnalysis(new CalnoRen.Techniques.LinearSweep());
+            });
+            Assert.Equal("Cd", curve.Peaks[0].AnalyteName);
+            NoCrash();
+        }
     }
 }
