@@ -634,10 +634,11 @@ namespace com.calnoren.pstouch
             CbCSVFormat.CheckedChange += CbCSVFormatOnCheckedChange;
 
             // AutoSaveOutputFormats is a bit set matching GetSelectedFormat: 1 = PSTrace, 2 = CSV,
-            // 3 = both.
+            // 3 = both. CSV is set first, so unchecking PSTrace for a CSV-only setting is not
+            // undone by the PSTrace handler.
             var autoSaveFileTypes = (AutoSave.EnumAutosaveOutputFileTypes)AppSession.Settings.AutoSaveOutputFormats;
-            CbPSTraceFormat.Checked = autoSaveFileTypes.HasFlag(AutoSave.EnumAutosaveOutputFileTypes.PSTrace);
             CbCSVFormat.Checked = autoSaveFileTypes.HasFlag(AutoSave.EnumAutosaveOutputFileTypes.CSV);
+            CbPSTraceFormat.Checked = autoSaveFileTypes.HasFlag(AutoSave.EnumAutosaveOutputFileTypes.PSTrace);
 
             CbAutoSaveSeparateCurves = FindViewById<CheckBox>(Resource.Id.checkboxAutosaveSeparateCurves);
             CbAutoSaveSeparateCurves.Checked = AppSession.Settings.AutosaveSeparateCurves;

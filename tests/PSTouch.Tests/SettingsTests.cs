@@ -41,6 +41,26 @@ namespace PSTouch.Tests
         }
 
         [Fact]
+        public void Autosave_format_csv_only_is_kept_when_the_settings_are_opened_again()
+        {
+            App.Menu("Settings");
+            App.Tap("checkboxCSVFormat");
+            App.Tap("checkboxPSTraceFormat");
+            App.Back();
+            Assert.Equal(2, AppSession.Settings.AutoSaveOutputFormats);
+
+            var dataDir = Host.DataDir;
+            App.Dispose();
+            using var again = new AppHost(dataDir);
+            again.Start();
+            again.Menu("Settings");
+            Assert.False(IsChecked(again, "checkboxPSTraceFormat"));
+            Assert.True(IsChecked(again, "checkboxCSVFormat"));
+            again.Back();
+            Assert.Equal(2, AppSession.Settings.AutoSaveOutputFormats);
+        }
+
+        [Fact]
         public void Aux_input_type_added_and_selected_is_shown_in_the_settings()
         {
             App.Menu("Settings");
