@@ -111,6 +111,22 @@ namespace PSTouch.Tests
             NoCrash();
         }
 
+        [Fact]
+        public void Aux_input_types_cleared_and_refilled_are_saved_though_the_selected_one_was_last()
+        {
+            AddSelectedAuxType("Old");
+            MainThread.Invoke(() =>
+            {
+                var types = new com.calnoren.pstouch.AuxInput.AuxiliaryInputCollection();
+                types.Clear();
+                types.Add(new CalnoRen.AuxInput.AuxiliaryInputType(false, "New", "d", 0, 1, new CalnoRen.Units.Volt()));
+                types.SaveToSettings();
+            });
+            Assert.StartsWith("False|New|", Assert.Single(AppSession.Settings.AuxInputTypes));
+            Assert.StartsWith("False|New|", AppSession.Settings.AuxInputTypeSelected);
+            Assert.Equal(0, AppSession.Settings.AuxInputSelectedIndex);
+        }
+
         /// <summary>Adds an aux input type named <paramref name="name"/> in the settings and selects it; returns the number of types.</summary>
         private int AddSelectedAuxType(string name)
         {

@@ -57,10 +57,11 @@ namespace com.calnoren.pstouch.AuxInput
 			for (int i = 0; i < _items.Count; ++i)
 				stringList.Add(_items[i].Serialize());
 
-			// The stored index is reused, so it must still lie inside _items after edits or
-			// removals; an out-of-range value throws.
-			AuxInputSelectedIndex = AppSession.Settings.AuxInputSelectedIndex;
-			AuxInputSelected = _items[AuxInputSelectedIndex];
+			// The stored index is reused; one that no longer lies inside _items (after Clear or
+			// Remove) falls back to the first item, and an empty list keeps the stored selection.
+			AuxInputSelectedIndex = AppSession.Settings.AuxInputSelectedIndex < _items.Count ? AppSession.Settings.AuxInputSelectedIndex : 0;
+			if (_items.Count > 0)
+				AuxInputSelected = _items[AuxInputSelectedIndex];
 			AppSession.Settings.AuxInputTypes = stringList;
 		}
 
