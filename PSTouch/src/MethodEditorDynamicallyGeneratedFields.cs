@@ -420,17 +420,17 @@ namespace com.calnoren.pstouch
                     inputFieldTLevels.Label = inputFieldTLevels.Label.Replace("{0}", levelID.ToString(CultureInfo.InvariantCulture));
                     stageInputList.Add(inputFieldTLevels);
                 }
-                // These run once per entry in inputList, so the shared limit and record fields are
-                // added to stageInputList several times.
-                stageInputList.Add(InputFieldDic[enumInput.LimitMinValue]);
-                stageInputList.Add(InputFieldDic[enumInput.LimitMaxValue]);
-                stageInputList.Add(InputFieldDic[enumInput.RecordLevel]);
+            }
+            // The shared limit, record and trigger fields are added once per level, after the
+            // level's own fields, in the order of its row items.
+            stageInputList.Add(InputFieldDic[enumInput.LimitMinValue]);
+            stageInputList.Add(InputFieldDic[enumInput.LimitMaxValue]);
+            stageInputList.Add(InputFieldDic[enumInput.RecordLevel]);
 
-                if (!(AppSession.Capabilities is CalnoRen.Devices.EmStatPicoCapabilities))
-                {
-                    stageInputList.Add(InputFieldDic[enumInput.UseTTLSignalOnStartLevel]);
-                    stageInputList.Add(InputFieldDic[enumInput.TriggerValueOnStart]);
-                }
+            if (!(AppSession.Capabilities is CalnoRen.Devices.EmStatPicoCapabilities))
+            {
+                stageInputList.Add(InputFieldDic[enumInput.UseTTLSignalOnStartLevel]);
+                stageInputList.Add(InputFieldDic[enumInput.TriggerValueOnStart]);
             }
 
             levelItem = new LevelItem(Activity, string.Format("Level {0}", levelID), stageInputList);
