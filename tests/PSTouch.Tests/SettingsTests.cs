@@ -41,6 +41,26 @@ namespace PSTouch.Tests
         }
 
         [Fact]
+        public void Autosave_format_csv_only_is_kept_when_the_settings_are_opened_again()
+        {
+            App.Menu("Settings");
+            App.Tap("checkboxCSVFormat");
+            App.Tap("checkboxPSTraceFormat");
+            App.Back();
+            Assert.Equal(2, AppSession.Settings.AutoSaveOutputFormats);
+
+            var dataDir = Host.DataDir;
+            App.Dispose();
+            using var again = new AppHost(dataDir);
+            again.Start();
+            again.Menu("Settings");
+            Assert.False(IsChecked(again, "checkboxPSTraceFormat"));
+            Assert.True(IsChecked(again, "checkboxCSVFormat"));
+            again.Back();
+            Assert.Equal(2, AppSession.Settings.AutoSaveOutputFormats);
+        }
+
+        [Fact]
         public void Aux_input_type_added_and_selected_is_shown_in_the_settings()
         {
             App.Menu("Settings");
@@ -89,6 +109,22 @@ namespace PSTouch.Tests
             Assert.Equal(count - 2, AppSession.Settings.AuxInputSelectedIndex);
             Assert.StartsWith("False|Old|", AppSession.Settings.AuxInputTypeSelected);
             NoCrash();
+        }
+
+        [Fact]
+        public void Aux_input_types_cleared_and_refilled_are_saved_though_the_selected_one_was_last()
+        {
+            AddSelectedAuxType("Old");
+            MainThread.Invoke(() =>
+            {
+                var types = new com.calnoren.pstouch.AuxInput.AuxiliaryInputCollection();
+                types.Clear();
+                types.Add(new CalnoRen.AuxInput.AuxiliaryInputType(false, "New", "d", 0, 1, new CalnoRen.Units.Volt()));
+                types.SaveToSettings();
+            });
+            Assert.StartsWith("False|New|", Assert.Single(AppSession.Settings.AuxInputTypes));
+            Assert.StartsWith("False|New|", AppSession.Settings.AuxInputTypeSelected);
+            Assert.Equal(0, AppSession.Settings.AuxInputSelectedIndex);
         }
 
         /// <summary>Adds an aux input type named <paramref name="name"/> in the settings and selects it; returns the number of types.</summary>
