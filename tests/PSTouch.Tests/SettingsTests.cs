@@ -66,6 +66,7 @@ namespace PSTouch.Tests
             App.Menu("Settings");
             App.Tap("buttonSettingsRecordAuxChange");
             Assert.IsType<AuxInputOptionsActivity>(ActivityManager.Top);
+            Assert.Equal("Auxiliary input", TextOf(App, "txtViewAuxName"));
             App.Tap("btnAddAux");
             App.Type("txtEditAuxName", "Thermo");
             App.Type("txtEditAuxSlope", "");
