@@ -23,7 +23,10 @@ namespace PSTouch.Tests
             App.Tap("switchStirrer");
             App.Tap("checkboxAutoSave");
             App.Type("edittextPrefix", "run");
+            App.Tap("checkboxCSVFormat");
+            App.Tap("checkboxPSTraceFormat");
             App.Tap("switchMultiplexer");
+            App.Back();
             NoCrash();
 
             var dataDir = Host.DataDir;
@@ -38,22 +41,6 @@ namespace PSTouch.Tests
             Assert.Equal("run", TextOf(again, "edittextPrefix"));
             Assert.True(IsChecked(again, "switchMultiplexer"));
             Assert.Equal(ViewStates.Visible, MainThread.Invoke(() => again.Find("LayoutAutosaveContent").Visibility));
-        }
-
-        [Fact]
-        public void Autosave_format_csv_only_is_kept_when_the_settings_are_opened_again()
-        {
-            App.Menu("Settings");
-            App.Tap("checkboxCSVFormat");
-            App.Tap("checkboxPSTraceFormat");
-            App.Back();
-            Assert.Equal(2, AppSession.Settings.AutoSaveOutputFormats);
-
-            var dataDir = Host.DataDir;
-            App.Dispose();
-            using var again = new AppHost(dataDir);
-            again.Start();
-            again.Menu("Settings");
             Assert.False(IsChecked(again, "checkboxPSTraceFormat"));
             Assert.True(IsChecked(again, "checkboxCSVFormat"));
             again.Back();
