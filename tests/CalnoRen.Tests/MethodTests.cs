@@ -178,4 +178,22 @@ public class MethodTests
             File.Delete(path);
         }
     }
+
+    [Theory]
+    [InlineData(ExtraValueMask.BipotWE, ExtraValueMask.BipotWE)]
+    [InlineData(ExtraValueMask.AuxInput, ExtraValueMask.AuxInput)]
+    [InlineData(ExtraValueMask.Reverse, ExtraValueMask.None)]
+    public void SquareWaveParameterBlockV0_DropsOnlyAStrayReverseCurrent(ExtraValueMask selected, ExtraValueMask kept)
+    {
+        var caps = new EmStatPicoCapabilities();
+        var swv = (SquareWave)Method.FromMethodID(SquareWave.MethodID);
+        swv.ExtraValueMsk = selected;
+
+        EncodedMethod block = swv.ToHex(caps.HexBlobVersion, caps);
+
+        Assert.Equal(kept, swv.ExtraValueMsk);
+        int channel = kept == ExtraValueMask.BipotWE ? caps.ChannelWE2 : kept == ExtraValueMask.AuxInput ? caps.ChannelAUX : 0;
+        Assert.Equal(channel, ((EncodedMethodV0)block)[47]);
+    }
+
 }

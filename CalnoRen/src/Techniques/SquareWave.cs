@@ -321,7 +321,7 @@ namespace CalnoRen.Techniques
         protected override void ToHex0(EncodedMethodV0 m)
         {
             //fix remote backwards compatiblity issue, if somehow reverse is selected in SWV
-            bool turn_off_reverse = !(ExtraValueMsk == ExtraValueMask.Reverse);
+            bool turn_off_reverse = ExtraValueMsk == ExtraValueMask.Reverse;
             if (turn_off_reverse) ExtraValueMsk = ExtraValueMask.None;
 
             base.ToHex0(m);
