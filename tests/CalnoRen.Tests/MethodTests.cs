@@ -196,4 +196,21 @@ public class MethodTests
         Assert.Equal(channel, ((EncodedMethodV0)block)[47]);
     }
 
+    [Fact]
+    public void PadDcModeOnEmStat_PulseTimeBeyondTheParameterBlock_IsRefused()
+    {
+        var caps = new Emstat3Capabilities();
+        var pad = (PulsedAmpDetection)Method.FromMethodID(PulsedAmpDetection.MethodID);
+        pad.tMode = PulsedAmpDetection.enumMode.DirectCurrent;
+        pad.IntervalTime = 10f;
+        pad.RunTime = 100f;
+
+        pad.PulseTime = 4.6f;
+        Assert.DoesNotContain(pad.Validate(caps), e => e.IsFatal);
+        pad.ToHex(caps.HexBlobVersion, caps);
+
+        pad.PulseTime = 4.8f;
+        var error = Assert.Single(pad.Validate(caps), e => e.IsFatal);
+        Assert.Equal(enumTechniqueParameter.PulseTime, error.Parameter);
+    }
 }

@@ -139,6 +139,11 @@ namespace CalnoRen.Techniques
             {
                 errors.Add(new MethodError("Pulse time must be at most 5 s", enumTechniqueParameter.PulseTime, true));
             }
+            else if (tMode == enumMode.DirectCurrent && capab is CalnoRen.Devices.CalnoRenCapabilities && !(capab is CalnoRen3Capabilities || capab is CalnoRen4Capabilities) && PulseTime / 7.15E-05 > ushort.MaxValue)
+            {
+                // ToHex1 writes the DC-mode pulse of these devices as 71.5 µs ticks in 16 bits.
+                errors.Add(new MethodError("Pulse time must be at most 4.68 s", enumTechniqueParameter.PulseTime, true));
+            }
 
             //check if mode is not dc, dif or pulse
             if (tMode != enumMode.DirectCurrent && tMode != enumMode.Differential && tMode != enumMode.Pulse)
