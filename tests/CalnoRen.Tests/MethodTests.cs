@@ -178,4 +178,39 @@ public class MethodTests
             File.Delete(path);
         }
     }
+
+    [Theory]
+    [InlineData(ExtraValueMask.BipotWE, ExtraValueMask.BipotWE)]
+    [InlineData(ExtraValueMask.AuxInput, ExtraValueMask.AuxInput)]
+    [InlineData(ExtraValueMask.Reverse, ExtraValueMask.None)]
+    public void SquareWaveParameterBlockV0_DropsOnlyAStrayReverseCurrent(ExtraValueMask selected, ExtraValueMask kept)
+    {
+        var caps = new EmStatPicoCapabilities();
+        var swv = (SquareWave)Method.FromMethodID(SquareWave.MethodID);
+        swv.ExtraValueMsk = selected;
+
+        EncodedMethod block = swv.ToHex(caps.HexBlobVersion, caps);
+
+        Assert.Equal(kept, swv.ExtraValueMsk);
+        int channel = kept == ExtraValueMask.BipotWE ? caps.ChannelWE2 : kept == ExtraValueMask.AuxInput ? caps.ChannelAUX : 0;
+        Assert.Equal(channel, ((EncodedMethodV0)block)[47]);
+    }
+
+    [Fact]
+    public void PadDcModeOnEmStat_PulseTimeBeyondTheParameterBlock_IsRefused()
+    {
+        var caps = new Emstat3Capabilities();
+        var pad = (PulsedAmpDetection)Method.FromMethodID(PulsedAmpDetection.MethodID);
+        pad.tMode = PulsedAmpDetection.enumMode.DirectCurrent;
+        pad.IntervalTime = 10f;
+        pad.RunTime = 100f;
+
+        pad.PulseTime = 4.6f;
+        Assert.DoesNotContain(pad.Validate(caps), e => e.IsFatal);
+        pad.ToHex(caps.HexBlobVersion, caps);
+
+        pad.PulseTime = 4.8f;
+        var error = Assert.Single(pad.Validate(caps), e => e.IsFatal);
+        Assert.Equal(enumTechniqueParameter.PulseTime, error.Parameter);
+    }
 }
