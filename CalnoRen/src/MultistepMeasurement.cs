@@ -513,15 +513,15 @@ internal sealed class MultistepMeasurement : CommMeasurement
                 {
                     Status s = Conn.ParseMeasurement(_mstep, null);
 
-                    // The reading kept here is checked against the limits if a '*' follows in the
-                    // same pass.
-                    if (_mstep.Mode == Multistep.EnumMode.Amperometry)
-                        cur_val = (float)s.CurrentReading.Value;
-                    else
-                        cur_val = (float)s.PotentialReading.Value;
-
                     if (s != null)
                     {
+                        // The reading kept here is checked against the limits if a '*' follows in the
+                        // same pass.
+                        if (_mstep.Mode == Multistep.EnumMode.Amperometry)
+                            cur_val = (float)s.CurrentReading.Value;
+                        else
+                            cur_val = (float)s.PotentialReading.Value;
+
                         // Points of a step with recording disabled are still reported as status.
                         // Their current is still integrated into the charge array, so the charge
                         // total stays continuous.
@@ -896,13 +896,13 @@ internal sealed class MultistepMeasurement : CommMeasurement
                     {
                         Status s = await Conn.ParseMeasurementAsync(_mstep, Conn.GetBuffer());
 
-                        if (_mstep.Mode == Multistep.EnumMode.Amperometry)
-                            cur_val = (float)s.CurrentReading.Value;
-                        else
-                            cur_val = (float)s.PotentialReading.Value;
-
                         if (s != null)
                         {
+                            if (_mstep.Mode == Multistep.EnumMode.Amperometry)
+                                cur_val = (float)s.CurrentReading.Value;
+                            else
+                                cur_val = (float)s.PotentialReading.Value;
+
                             bool isSelectiveRecordOn = _mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record;
                             if (isSelectiveRecordOn) //don't save points
                             {
