@@ -635,7 +635,7 @@ namespace CalnoRen.Techniques
                 if (Multistep.Levels[Multistep.nSteps - 1].UseTriggerOnStart)  //set channel back to 0 after last step with trigger.
                     await Conn.SetMuxChannelAsync(0);
 
-                FinishMeasurement();
+                await FinishMeasurementAsync();
                 return false;
             }
 
