@@ -158,14 +158,17 @@ namespace CalnoRen.Techniques
         public override void Abort()
         {
             // The timer is stopped before the base abort runs, so no tick samples while the abort
-            // is in progress.
-            Cleanup();
+            // is in progress. Ticks sample under the connection semaphore, so the timers are
+            // cleared under it too and a running tick finishes first.
+            Conn.Semaphore.Wait();
+            try { Cleanup(); } finally { Conn.Semaphore.Release(); }
             base.Abort();
         }
 
         public override async Task AbortAsync()
         {
-            Cleanup();
+            await Conn.Semaphore.WaitAsync();
+            try { Cleanup(); } finally { Conn.Semaphore.Release(); }
             await base.AbortAsync();
         }
 
