@@ -52,7 +52,7 @@ namespace CalnoRen.Comm
                     IsBipotOn,
                     BiPotMode,
                     BiPotCurrentRange,
-                    LastPotentialSet);
+                    GetBipotPotentialValue());
 
             await StartSetterMethodScriptAsync(command.ToString(), _timeOutInMilliSeconds);
             // This flag is set only after the setter script has been started without throwing.
