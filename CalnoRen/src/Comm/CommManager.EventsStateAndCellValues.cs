@@ -207,12 +207,13 @@ namespace CalnoRen.Comm
             if (isAsync)
             {
                 // In async mode the end of the measurement is reported about 2000 ms later on a
-                // pool thread. ActiveMeasurement is read when the delay ends, not when the error
-                // occurs.
+                // pool thread. ActiveMeasurement is read when the error occurs, so the silent case
+                // clearing it below does not lose the end.
+                ActiveMeasurement measurement = ActiveMeasurement;
                 Task.Run(async () =>
                 {
                     await Task.Delay(2000);
-                    ActiveMeasurement.OnMeasurementEnded();
+                    measurement.OnMeasurementEnded();
                 });
             }
             else ActiveMeasurement.OnMeasurementEnded();
