@@ -41,9 +41,10 @@ namespace CalnoRen.Data
         {
             IDataValue dataValue;
 
-            // A fresh list is built and each value goes through Add, but the three counters are
-            // not reset here, so values already counted are counted again.
+            // A fresh list is built and each value goes through Add. The three counters start
+            // again from zero, so they count only the new values.
             Values = new List<IDataValue>();
+            _nOverloads = _nUnderloads = _nOverSteps = 0;
             foreach (IDataValue dataValue2 in values)
             {
                 dataValue = dataValue2;

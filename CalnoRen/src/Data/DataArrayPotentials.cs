@@ -44,6 +44,7 @@ public class DataArrayPotentials : DataArray
     {
         // Items go through Add so each VoltageReading is counted.
         Values = new List<IDataValue>();
+        _overloads = _underloads = _overSteps = 0;
         foreach (IDataValue item in list)
         {
             Add(item);
