@@ -26,10 +26,15 @@ namespace CalnoRen.Techniques
         }
 
         /// <summary>
-        /// Creates no data arrays or curves, and TimeData stays null.
+        /// Creates the same data arrays and curves as the public constructor; the device
+        /// information is loaded later by RunMeasurementTaskAsync.
         /// </summary>
         internal MultistepMeasurementMC(ClientConnection conn, Method method, int muxChannel, MeasType measType, TaskBarrier barrier = null) : base(conn, method, muxChannel, measType, barrier)
         {
+            TimeData = new DataArrayTime(Resources.DataDescriptions.Time);
+            DataSet.AddArray(DataArrayType.Time, TimeData, false);
+
+            InitScan();
         }
 
         protected virtual void InitScan()
