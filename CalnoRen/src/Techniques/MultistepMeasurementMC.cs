@@ -26,10 +26,15 @@ namespace CalnoRen.Techniques
         }
 
         /// <summary>
-        /// Creates no data arrays or curves, and TimeData stays null.
+        /// Creates the same data arrays and curves as the public constructor; the device
+        /// information is loaded later by RunMeasurementTaskAsync.
         /// </summary>
         internal MultistepMeasurementMC(ClientConnection conn, Method method, int muxChannel, MeasType measType, TaskBarrier barrier = null) : base(conn, method, muxChannel, measType, barrier)
         {
+            TimeData = new DataArrayTime(Resources.DataDescriptions.Time);
+            DataSet.AddArray(DataArrayType.Time, TimeData, false);
+
+            InitScan();
         }
 
         protected virtual void InitScan()
@@ -158,14 +163,17 @@ namespace CalnoRen.Techniques
         public override void Abort()
         {
             // The timer is stopped before the base abort runs, so no tick samples while the abort
-            // is in progress.
-            Cleanup();
+            // is in progress. Ticks sample under the connection semaphore, so the timers are
+            // cleared under it too and a running tick finishes first.
+            Conn.Semaphore.Wait();
+            try { Cleanup(); } finally { Conn.Semaphore.Release(); }
             base.Abort();
         }
 
         public override async Task AbortAsync()
         {
-            Cleanup();
+            await Conn.Semaphore.WaitAsync();
+            try { Cleanup(); } finally { Conn.Semaphore.Release(); }
             await base.AbortAsync();
         }
 
@@ -635,7 +643,7 @@ namespace CalnoRen.Techniques
                 if (Multistep.Levels[Multistep.nSteps - 1].UseTriggerOnStart)  //set channel back to 0 after last step with trigger.
                     await Conn.SetMuxChannelAsync(0);
 
-                FinishMeasurement();
+                await FinishMeasurementAsync();
                 return false;
             }
 
