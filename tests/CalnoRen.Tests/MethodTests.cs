@@ -178,4 +178,14 @@ public class MethodTests
             File.Delete(path);
         }
     }
+
+    [Fact]
+    public void GalvanostaticImpedanceIteration_NewlyCreated_SavesAndLoads()
+    {
+        var text = new StringWriter();
+        MethodFile2.Serialize(Method.FromMethodID(ImpedimetricGstatIterationMethod.MethodID), text);
+
+        var back = Assert.IsType<ImpedimetricGstatIterationMethod>(MethodFile2.Deserialize(text.ToString()));
+        Assert.Equal(CurrentRanges.cr1uA, back.AppliedCurrentRange.Range);
+    }
 }

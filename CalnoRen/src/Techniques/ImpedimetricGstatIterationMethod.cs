@@ -21,6 +21,7 @@ namespace CalnoRen.Techniques
         {
             Ranging = new FixedCurrentRange(new CurrentRange(CurrentRanges.cr1uA)); // default value
             RangingPotential = new FixedPotentialRange();
+            AppliedCurrentRange = Ranging.CurrentRange;
             MethodIsGalvanostatic = true;
         }
 
@@ -314,8 +315,6 @@ namespace CalnoRen.Techniques
             ValueTextHelper.WriteNamedFloat(tw, PlatReference.geis_beg_I, this.BeginCurrent);
             ValueTextHelper.WriteNamedFloat(tw, PlatReference.geis_end_I, this.EndCurrent);
             ValueTextHelper.WriteNamedFloat(tw, PlatReference.HSTABMax, outputCurrentAmplitude);
-            // AppliedCurrentRange must be assigned before serializing, because the constructor
-            // leaves it null.
             ValueTextHelper.WriteNamedInt(tw, PlatReference.MaxCurrrange, (int)AppliedCurrentRange.CRbyte);
             base.SerializeTechniqueSpecific(tw);
         }
