@@ -51,7 +51,7 @@ namespace CalnoRen
                     if (Capabilities is NexusCapabilities)
                     {
                         Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.MeasureDataPoint, args: new[] { ConvertValue(Capabilities.SetCellDelay(this.Method.Bandwidth)), Parameters.PotentialVariable, MethodScriptDeviceCapabilities.GetPckIDString(MethodScriptDeviceCapabilities.PckIDs.POTENTIAL_WE_RE) }, indentation: _indentation));
-                        Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetCellOn, args: new[] { "SetCellPotential:" + Parameters.PotentialVariable }, indentation: _indentation));
+                        Builder.Add(new ScriptLine(MethodScriptDeviceCapabilities.MSCommands.SetCellOn, args: new[] { Parameters.PotentialVariable }, indentation: _indentation));
                     }
                     else
                     {
