@@ -343,7 +343,7 @@ namespace CalnoRen
                 // end value.
                 if (EIS.OCPUseIndexedPar(0) != EIS.OCPUseIndexedPar(1)) // only needed when the two vs OCP values are not equal.
                 {
-                    var endStr = MethodScript.ConvertValue(imp.BeginPotential) + (" < " + Parameters.VsOCPVariables[1]);
+                    var endStr = MethodScript.ConvertValue(imp.BeginPotential) + (" > " + Parameters.VsOCPVariables[1]);
                     SetConditionalStatement(new string[] { endStr }, () =>
                     {
                         Builder.Add(new ScriptLine(Devices.MethodScriptDeviceCapabilities.MSCommands.SubtractVariable, new[] { Parameters.VsOCPVariables[1], MethodScript.ConvertValue(imp.StepPotential * 0.5) }, _indentation));

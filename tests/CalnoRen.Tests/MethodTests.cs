@@ -188,4 +188,23 @@ public class MethodTests
         var back = Assert.IsType<ImpedimetricGstatIterationMethod>(MethodFile2.Deserialize(text.ToString()));
         Assert.Equal(CurrentRanges.cr1uA, back.AppliedCurrentRange.Range);
     }
+
+    [Fact]
+    public void ImpedanceSweepUpToAnEndVersusOcp_RaisesTheEndLimitByHalfAStep()
+    {
+        var eis = (ImpedimetricMethod)Method.FromMethodID(ImpedimetricMethod.MethodID);
+        eis.ScanType = CalnoRen.Techniques.Impedance.enumScanType.PGScan;
+        eis.FreqType = CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed;
+        eis.BeginPotential = 0f;
+        eis.EndPotential = 0.2f;
+        eis.StepPotential = 0.1f;
+        eis.OCPmode = 2; // only the end potential versus OCP
+        eis.OCPMaxOCPTime = 5f;
+
+        string[] lines = eis.ToMethodScript(new EmStatPicoCapabilities()).ToString()
+            .Replace(StringTable.Get(-932549333), "").Split('\n').Select(l => l.Trim()).ToArray();
+        // The end variable is raised when the begin potential lies below it, lowered otherwise.
+        Assert.Contains("if 0 > ch1_cur", lines);
+        Assert.Equal(new[] { "sub_var ch1_cur 50m", "else", "add_var ch1_cur 50m", "endif" }, lines.SkipWhile(l => l != "if 0 > ch1_cur").Skip(1).Take(4));
+    }
 }
