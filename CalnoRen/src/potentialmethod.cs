@@ -328,10 +328,7 @@ namespace CalnoRen
                 }
                 else
                 {
-                    // Adding half a step before Math.Round means a span that is an exact number of
-                    // steps lands on a .5 quotient. The count then depends on Math.Round's default
-                    // round-half-to-even rule.
-                    nPts = (int)Math.Round((Math.Abs(begin - end) + stepSize / 2) / stepSize) + 1;
+                    nPts = (int)Math.Round(Math.Abs(begin - end) / stepSize) + 1;
                 }
             }
             return nPts;

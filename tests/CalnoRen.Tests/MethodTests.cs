@@ -179,6 +179,15 @@ public class MethodTests
         }
     }
 
+    [Theory]
+    [InlineData(0.3f, 4)]
+    [InlineData(0.1f, 11)]
+    public void SweepOnAnOlderDevice_CountsOnePointPerStepAndTheBegin(float step, int points)
+    {
+        var lsv = MakeLsv(0f, 1f, step, 0.1f);
+        Assert.Equal(points, lsv.GetRealNPoints(new Emstat3Capabilities()));
+    }
+
     [Fact]
     public void GalvanostaticImpedanceIteration_NewlyCreated_SavesAndLoads()
     {
