@@ -209,12 +209,12 @@ namespace CalnoRen
         private void SetStartPotentialRange(PotentialRange value)
         {
             this.__StartPotentialRange = this.CheckRange(value, GetStartLog());
-            this.PotentialRange = this.__StartPotentialRange;
             // Keeps the start within minimum and maximum, testing the maximum first.
             if (__StartPotentialRange > this.__MaximumPotentialRange)
                 this.__StartPotentialRange = this.__MaximumPotentialRange;
             else if (__StartPotentialRange < this.__MinimumPotentialRange)
                 this.__StartPotentialRange = this.__MinimumPotentialRange;
+            this.PotentialRange = this.__StartPotentialRange;
         }
         #endregion
 

@@ -189,6 +189,18 @@ public class MethodTests
     }
 
     [Fact]
+    public void StartPotentialRange_OutsideTheLimits_IsClampedAndUsed()
+    {
+        var ranging = new AutoRangingPotential(new PotentialRange(PotentialRanges.pr10mV), new PotentialRange(PotentialRanges.pr100mV));
+
+        ranging.StartPotentialRange = new PotentialRange(PotentialRanges.pr1V);
+        Assert.Equal((PotentialRanges.pr100mV, PotentialRanges.pr100mV), (ranging.StartPotentialRange.PR, ranging.PotentialRange.PR));
+
+        ranging.StartPotentialRange = new PotentialRange(PotentialRanges.pr1mV);
+        Assert.Equal((PotentialRanges.pr10mV, PotentialRanges.pr10mV), (ranging.StartPotentialRange.PR, ranging.PotentialRange.PR));
+    }
+
+    [Fact]
     public void GalvanostaticImpedanceIteration_NewlyCreated_SavesAndLoads()
     {
         var text = new StringWriter();
