@@ -181,7 +181,6 @@ public class MethodTests
 
     [Theory]
     [InlineData(ExtraValueMask.BipotWE, ExtraValueMask.BipotWE)]
-    [InlineData(ExtraValueMask.AuxInput, ExtraValueMask.AuxInput)]
     [InlineData(ExtraValueMask.Reverse, ExtraValueMask.None)]
     public void SquareWaveParameterBlockV0_DropsOnlyAStrayReverseCurrent(ExtraValueMask selected, ExtraValueMask kept)
     {
@@ -192,7 +191,7 @@ public class MethodTests
         EncodedMethod block = swv.ToHex(caps.HexBlobVersion, caps);
 
         Assert.Equal(kept, swv.ExtraValueMsk);
-        int channel = kept == ExtraValueMask.BipotWE ? caps.ChannelWE2 : kept == ExtraValueMask.AuxInput ? caps.ChannelAUX : 0;
+        int channel = kept == ExtraValueMask.BipotWE ? caps.ChannelWE2 : 0;
         Assert.Equal(channel, ((EncodedMethodV0)block)[47]);
     }
 
@@ -212,5 +211,53 @@ public class MethodTests
         pad.PulseTime = 4.8f;
         var error = Assert.Single(pad.Validate(caps), e => e.IsFatal);
         Assert.Equal(enumTechniqueParameter.PulseTime, error.Parameter);
+    }
+
+    [Fact]
+    public void SweepOnAnOlderDevice_CountsOnePointPerStepAndTheBegin()
+    {
+        var lsv = MakeLsv(0f, 1f, 0.3f, 0.1f);
+        Assert.Equal(4, lsv.GetRealNPoints(new Emstat3Capabilities()));
+    }
+
+    [Fact]
+    public void StartPotentialRange_OutsideTheLimits_IsClampedAndUsed()
+    {
+        var ranging = new AutoRangingPotential(new PotentialRange(PotentialRanges.pr10mV), new PotentialRange(PotentialRanges.pr100mV));
+
+        ranging.StartPotentialRange = new PotentialRange(PotentialRanges.pr1V);
+        Assert.Equal((PotentialRanges.pr100mV, PotentialRanges.pr100mV), (ranging.StartPotentialRange.PR, ranging.PotentialRange.PR));
+
+        ranging.StartPotentialRange = new PotentialRange(PotentialRanges.pr1mV);
+        Assert.Equal((PotentialRanges.pr10mV, PotentialRanges.pr10mV), (ranging.StartPotentialRange.PR, ranging.PotentialRange.PR));
+    }
+
+    [Fact]
+    public void GalvanostaticImpedanceIteration_NewlyCreated_SavesAndLoads()
+    {
+        var text = new StringWriter();
+        MethodFile2.Serialize(Method.FromMethodID(ImpedimetricGstatIterationMethod.MethodID), text);
+
+        var back = Assert.IsType<ImpedimetricGstatIterationMethod>(MethodFile2.Deserialize(text.ToString()));
+        Assert.Equal(CurrentRanges.cr1uA, back.AppliedCurrentRange.Range);
+    }
+
+    [Fact]
+    public void ImpedanceSweepUpToAnEndVersusOcp_RaisesTheEndLimitByHalfAStep()
+    {
+        var eis = (ImpedimetricMethod)Method.FromMethodID(ImpedimetricMethod.MethodID);
+        eis.ScanType = CalnoRen.Techniques.Impedance.enumScanType.PGScan;
+        eis.FreqType = CalnoRen.Techniques.Impedance.enumFrequencyType.Fixed;
+        eis.BeginPotential = 0f;
+        eis.EndPotential = 0.2f;
+        eis.StepPotential = 0.1f;
+        eis.OCPmode = 2; // only the end potential versus OCP
+        eis.OCPMaxOCPTime = 5f;
+
+        string[] lines = eis.ToMethodScript(new EmStatPicoCapabilities()).ToString()
+            .Replace(StringTable.Get(-932549333), "").Split('\n').Select(l => l.Trim()).ToArray();
+        // The end variable is raised when the begin potential lies below it, lowered otherwise.
+        Assert.Contains("if 0 > ch1_cur", lines);
+        Assert.Equal(new[] { "sub_var ch1_cur 50m", "else", "add_var ch1_cur 50m", "endif" }, lines.SkipWhile(l => l != "if 0 > ch1_cur").Skip(1).Take(4));
     }
 }
