@@ -351,9 +351,9 @@ namespace CalnoRen.CalbeNia
                 {                    
                 };
                 eis.AddEISdata(LoadEISData(filepath), false);                
-                // EIS data files carry no method of their own; the method is read from the file of
-                // the same name with the method extension.
-                eis.Method = LoadMethod(Path.ChangeExtension(filepath, MethodFile2.Extension), false);
+                // EIS data files carry no method of their own; the method is read from the method
+                // file of the same name beside it, or is the default impedance method without one.
+                eis.Method = LoadMethodSmart(filepath, out _, false);
                 if (eis.Method == null)
                 {                    
                     return;
