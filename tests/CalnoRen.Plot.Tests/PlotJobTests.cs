@@ -74,6 +74,10 @@ namespace CalnoRen.Plot.Tests
             Assert.Contains(screen, d => d.Kind == "line" && d.Coords[0] == ui.LeftAxisOffset && d.Coords[2] == ui.LeftAxisOffset);
             Assert.Contains(screen, d => d.Kind == "line" && d.Coords[1] == PlotHost.Height - ui.BottomAxisOffset && d.Coords[3] == PlotHost.Height - ui.BottomAxisOffset);
             Assert.Contains(screen, d => d.Kind == "text" && d.Text == host.Plot.YAxisLeft.Label);
+            // The grid is drawn with its dashed pen: the paint carries the pen's dash pattern.
+            var grid = AndroidResources.PlotPens[CalnoRen.CalbeNia.Plot.CurveSettings.PlotPens.PenGridLine];
+            Assert.Contains(screen, d => d.Kind == "line" && d.Color.ToArgb() == grid.Color.ToArgb());
+            Assert.Equal(new float[] { 2, 2 }, Assert.IsType<Android.Graphics.DashPathEffect>(grid.PathEffect).Intervals);
             var curveColours = Enumerable.Range(0, 16).Select(k => AndroidResources.CurveColors[(CalnoRen.CalbeNia.Plot.CurveSettings.CurveColors)k].ToArgb());
             Assert.DoesNotContain(screen, d => d.Kind == "line" && curveColours.Contains(d.Color.ToArgb()));
             Assert.Equal(0, host.Plot.CurvesCount);

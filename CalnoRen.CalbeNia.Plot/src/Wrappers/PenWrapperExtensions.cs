@@ -31,14 +31,13 @@ namespace CalnoRen.CalbeNia.Plot.Wrappers
                 case PenWrapper.PenWrapperDashStyle.Custom:
                 // A dash effect is applied only when a pattern is set. Without a pattern these
                 // styles draw a solid line.
+                case PenWrapper.PenWrapperDashStyle.Dash:
                 case PenWrapper.PenWrapperDashStyle.DashDot:
                 case PenWrapper.PenWrapperDashStyle.DashDotDot:
                 case PenWrapper.PenWrapperDashStyle.Dot:
                     if (penWrapper.DashPattern != null)
                         paint.SetPathEffect(new DashPathEffect(penWrapper.DashPattern, 0));
                     break;
-                // Dash gets no path effect here, so it draws the same as Solid.
-                case PenWrapper.PenWrapperDashStyle.Dash:
                 case PenWrapper.PenWrapperDashStyle.Solid:
                 default:
                     break;
