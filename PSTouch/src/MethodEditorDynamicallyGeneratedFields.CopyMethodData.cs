@@ -28,8 +28,8 @@ namespace com.calnoren.pstouch
     {
         /// <summary>
         /// Copies one input field between the method and its editor row, in the direction given,
-        /// and returns true when validation failed on the way to the method. Going to the screen
-        /// never sets the result to true.
+        /// and returns true when validation failed on the way to the method or the copy itself
+        /// failed. Going to the screen, only a failed copy sets the result to true.
         /// </summary>
         public static bool CopyMethodData(Method method, LinearLayout techniqueLayout, InputField input, int validationRowIndex, Direction direction)
         {
@@ -82,8 +82,7 @@ namespace com.calnoren.pstouch
             }
 
             // Any exception while copying, such as a failed cast, a missing property or a parse
-            // failure, is swallowed by the empty catch. HasError then keeps whatever value it had
-            // when the exception was thrown.
+            // failure, is caught and sets HasError, so the caller sees the failed copy.
             try
             {
                 switch (input.DataType)
@@ -472,8 +471,8 @@ namespace com.calnoren.pstouch
                                 else
                                 {
                                     // These values are parsed without Validate. Text that is empty
-                                    // or not a number throws, and the empty catch swallows the
-                                    // exception, leaving the min or max unchanged.
+                                    // or not a number throws, and the catch reports the error,
+                                    // leaving the min or max unchanged.
                                     method.OverridePotentialRangeMin = float.Parse(((EditText)inputLayout.GetChildAt(1)).Text, CultureInfo.InvariantCulture);
                                     method.OverridePotentialRangeMax = float.Parse(((EditText)inputLayout.GetChildAt(4)).Text, CultureInfo.InvariantCulture);
                                 }
@@ -487,7 +486,7 @@ namespace com.calnoren.pstouch
                         break;
                 }
             }
-            catch (Exception) { }
+            catch (Exception) { HasError = true; }
             finally
             {
                 // The handlers are attached again in finally, so a failed copy never leaves a
@@ -512,7 +511,7 @@ namespace com.calnoren.pstouch
             }
 
             // Only the last Validate result is returned, plus the explicit parse failures in the
-            // OCP branch.
+            // OCP branch and a failed copy.
             return HasError;
         }
 
