@@ -52,9 +52,10 @@ namespace CalnoRen.CalbeNia
                 // result.
                 Uri absolute = new Uri(new FileInfo(absolutepath).Directory?.ToString() + '/');
                 Uri relative = new Uri(CurrentPath + '/').MakeRelativeUri(absolute);
-                // URI separators are turned back into backslashes and the file name is added
-                // again, because only the directories were compared.
-                return relative.OriginalString.Replace('/', '\\') + new FileInfo(absolutepath).Name;
+                // URI escapes such as %20 are decoded, URI separators are turned back into
+                // backslashes and the file name is added again, because only the directories were
+                // compared.
+                return Uri.UnescapeDataString(relative.OriginalString).Replace('/', '\\') + new FileInfo(absolutepath).Name;
             }
             catch (UriFormatException)
             {

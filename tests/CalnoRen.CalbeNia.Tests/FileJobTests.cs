@@ -77,5 +77,20 @@ namespace CalnoRen.CalbeNia.Tests
             var lines = File.ReadAllLines(csvPath, Encoding.Unicode);
             Assert.Contains("1,5", lines.Select(l => l.Replace(" ", "")));
         }
+
+        [Fact]
+        public void A_path_is_made_relative_with_its_folder_names_as_they_are()
+        {
+            string before = LoadSaveHelperFunctions.CurrentPath;
+            LoadSaveHelperFunctions.CurrentPath = dir;
+            try
+            {
+                Assert.Equal(@"my data\sweep.pms", LoadSaveHelperFunctions.MakeRelative(Path.Combine(dir, "my data", "sweep.pms")));
+            }
+            finally
+            {
+                LoadSaveHelperFunctions.CurrentPath = before;
+            }
+        }
     }
 }
