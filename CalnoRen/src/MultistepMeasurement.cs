@@ -904,9 +904,13 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                 cur_val = (float)s.PotentialReading.Value;
 
                             bool isSelectiveRecordOn = _mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record;
-                            if (isSelectiveRecordOn) //don't save points
+                            if (isSelectiveRecordOn) //don't save points, only the charge contribution if necessary
                             {
                                 await Conn.RaiseStatusAsync(new StatusEventArgs(s));
+
+                                DataArrayCharge chargeDA = DataSet.GetLastChargeDataArray();
+                                if (chargeDA != null)
+                                    chargeDA.AddSegment(s.CurrentReading.Value, _mstep.IntervalTime);
                             }
                             else
                             {
@@ -989,6 +993,10 @@ internal sealed class MultistepMeasurement : CommMeasurement
                                             0,
                                             Status.EnumPretreatmentPhase.None,
                                             Conn.Capabilities)));
+
+                                        DataArrayCharge chargeDA = DataSet.GetLastChargeDataArray();
+                                        if (chargeDA != null)
+                                            chargeDA.AddSegment(curRenscaled.Value, _mstep.IntervalTime);
                                     }
                                 }
                                 else
