@@ -65,6 +65,33 @@ namespace CalnoRen.Comm.Tests
             Assert.False(instrument.Running);
         }
 
+        /// <summary>A device that answers each write with the next reply of its list.</summary>
+        private sealed class ScriptedDevice : Device
+        {
+            private readonly System.Collections.Generic.Queue<string> _replies;
+            private string _pending = string.Empty;
+
+            public ScriptedDevice(params string[] replies) => _replies = new System.Collections.Generic.Queue<string>(replies);
+
+            public override void Open() => _isClosed = false;
+            public override void Close() => _isClosed = true;
+            public override string Read() { string r = _pending; _pending = string.Empty; return r; }
+            public override void Write(string s) { if (_replies.Count > 0) _pending += _replies.Dequeue(); }
+        }
+
+        [Fact]
+        public async Task A_serial_read_that_timed_out_is_read_again()
+        {
+            var device = new ScriptedDevice(string.Empty, "g22630064");
+            device.Open();
+            var conn = new ClientConnectionPS4();
+            await conn.InitClientConnectionAsync(true, device, "espico1601");
+
+            await Assert.ThrowsAsync<TimeoutException>(() => conn.GetDeviceSerialAsync());
+            DeviceSerial serial = await conn.GetDeviceSerialAsync();
+            Assert.Equal(100, serial.Number);
+        }
+
         [Fact]
         public void A_method_the_capabilities_refuse_is_reported_fatal()
         {

@@ -19,13 +19,12 @@ namespace CalnoRen.Comm
         /// <returns></returns>
         internal async Task<DeviceSerial> GetDeviceSerialAsync()
         {
-            // The decoded serial is cached on first call, so later calls never query the device
-            // again; clearing the field forces a re-read.
+            // The decoded serial is cached once it has been read, so later calls never query the
+            // device again; clearing the field forces a re-read.
             if (m_ps4DeviceSerial == null)
             {
-                m_ps4DeviceSerial = new DeviceSerialV2();
-
                 var value = await GetDeviceInfoAsync(CommandCode.SerNum);
+                m_ps4DeviceSerial = new DeviceSerialV2();
 
                 // Bit layout of the 32-bit value: type in bits 28-31, year in bits 21-27, batch in
                 // bits 16-20, number in bits 0-15. Example: 0x1A2B0042 gives type 1, year 81,

@@ -209,11 +209,10 @@ namespace CalnoRen.Comm
         {
             if (cachedSerial == null)
             {
-                // The cache is set before the register read. Once set, it is returned on every
-                // later call, and SetSerial does not refresh it.
-                cachedSerial = new DeviceSerialV2();
-
+                // The cache is set only after the register read succeeds. Once set, it is returned
+                // on every later call, and SetSerial does not refresh it.
                 uint val = ReadRegister(CommandCode.REGPS4_SERIALNR);
+                cachedSerial = new DeviceSerialV2();
                 // The register packs the serial with type in bits 28-31, year in bits 21-27, batch
                 // in bits 16-20 and sequence number in bits 0-15. For example, 0x22630064 gives
                 // type 2, year 19, batch 3 and number 100.
@@ -236,9 +235,8 @@ namespace CalnoRen.Comm
         {
             if (cachedSerial == null)
             {
-                cachedSerial = new DeviceSerialV2();
-
                 uint val = await ReadRegisterAsync(CommandCode.REGPS4_SERIALNR);
+                cachedSerial = new DeviceSerialV2();
                 uint type = ((val >> 28) & 0xF);
                 uint year = ((val >> 21) & 0x7F);
                 uint batch = ((val >> 16) & 0x1F);
