@@ -182,7 +182,7 @@ namespace CalnoRen.Devices.Simulated
 				}
 				else if (mode == SimMode.Method)
 				{
-					if (instream.Length < 132 && !instream.Contains("\r\n")) break;
+					if (instream.Length <= 132 && !instream.Contains("\r\n")) break;
 
 					if (instream.Contains("\r\n")) {
 						methodstring = instream.Substring(0, instream.IndexOf('*'));
