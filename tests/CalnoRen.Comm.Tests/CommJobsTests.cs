@@ -92,6 +92,27 @@ namespace CalnoRen.Comm.Tests
             Assert.Equal(100, serial.Number);
         }
 
+        private sealed class ModeReportingManager : CommManager
+        {
+            public ModeReportingManager(ClientConnection connection) : base(connection, true) { }
+            public void ReportModeChanged() => OnModeChangedAsync();
+        }
+
+        [Fact]
+        public async Task A_mode_change_reaches_the_async_mode_listeners()
+        {
+            var (_, device) = Open();
+            var conn = new ClientConnectionMS(true, device, (await device.GetVersionStringAsync())[0]);
+            using var manager = new ModeReportingManager(conn);
+            CommManager.ModeChangedAsyncEventArgs reported = null;
+            manager.ModeChangedAsync += (_, e) => reported = e;
+
+            manager.ReportModeChanged();
+
+            Assert.NotNull(reported);
+            Assert.Equal(manager.Mode, reported.Mode);
+        }
+
         [Fact]
         public void A_method_the_capabilities_refuse_is_reported_fatal()
         {

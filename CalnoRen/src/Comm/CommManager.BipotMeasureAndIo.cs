@@ -594,9 +594,9 @@ namespace CalnoRen.Comm
 
         protected virtual void OnModeChangedAsync()
         {
-            if (modeChanged != null)
+            if (modeChangedAsyncHandler != null)
             {
-                modeChanged(this, EventArgs.Empty);
+                modeChangedAsyncHandler(this, new ModeChangedAsyncEventArgs(Mode, Capabilities, CurrentRange));
             }
         }
         #endregion
