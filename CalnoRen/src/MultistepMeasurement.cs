@@ -945,7 +945,7 @@ internal sealed class MultistepMeasurement : CommMeasurement
                             if (!string.IsNullOrEmpty(data))
                             {
                                 bool isSelectiveRecordOn = (_mstep.UseSelectiveRecord && !_mstep.Levels[_time_index - 1].Record);
-                                if (isSelectiveRecordOn) //don't save points
+                                if (isSelectiveRecordOn) //don't save points, only the charge contribution if necessary
                                 {
                                     if (Method.MuxMethod == MuxMethod.Alternatingly)
                                     {
