@@ -177,9 +177,10 @@ namespace com.calnoren.pstouch
             }
             catch (Exception)
             {
+                // Falls back to the method's own name, which fillTechniqueNames uses as the value.
                 foreach (KeyValuePair<int, string> supportedTechnique in _techniqueNames)
                 {
-                    if (supportedTechnique.Value == _techniqueNames[getTechniqueIds(AppSession.MethodForEditor.Technique)])
+                    if (supportedTechnique.Value == AppSession.MethodForEditor.ToString())
                         TechniqueSpinner.SetSelection(TechniqueArrayAdapter.GetPosition(supportedTechnique.Value));
                 }
             }
