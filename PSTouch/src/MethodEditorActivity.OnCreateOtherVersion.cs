@@ -408,9 +408,11 @@ namespace com.calnoren.pstouch
                 else
                     cur_range = AppSession.MethodForEditor.MinCRapplied; //fallback and/or backward compatibility
 
-                // Looks up the position of the chosen range among the eight iWE ranges.
+                // Looks up the position of the chosen range among the eight iWE ranges; a range
+                // not among them leaves the selection as it is.
                 int idx = Array.FindIndex(SpRecordiWE.Items.ToArray(), range => ((CurrentRangeWrapper)range).Range == cur_range);
-                SpRecordiWE.SelectedItem = SpRecordiWE.Items[idx];
+                if (idx >= 0)
+                    SpRecordiWE.SelectedItem = SpRecordiWE.Items[idx];
             }
             else
             {
