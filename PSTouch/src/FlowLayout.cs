@@ -189,12 +189,12 @@ namespace com.calnoren.pstouch
                         // is added to h at once.
                         if (i < (totalViews - 1)) // If not last child
                         {
-                            w = childWidth + PAD_H;
+                            w = this.PaddingLeft + childWidth + PAD_H;
                             rows[rowNumber].RowHeight = child.MeasuredHeight + PAD_V;
                         }
                         else
                         {
-                            w = childWidth;
+                            w = this.PaddingLeft + childWidth;
                             rows[rowNumber].RowHeight = child.MeasuredHeight;
                             h += rows[rowNumber].RowHeight;
                         }        
@@ -301,12 +301,12 @@ namespace com.calnoren.pstouch
 
                         if (i < (totalViews - 1)) // If not last child
                         {
-                            w = childWidth + PAD_H;
+                            w = this.PaddingLeft + childWidth + PAD_H;
                             rows[rowNumber].RowHeight = child.MeasuredHeight + PAD_V;
                         }
                         else
                         {
-                            w = childWidth;
+                            w = this.PaddingLeft + childWidth;
                             rows[rowNumber].RowHeight = child.MeasuredHeight;
                         }
                         rows[rowNumber].RowWidth = w;
