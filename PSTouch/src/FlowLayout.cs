@@ -24,7 +24,7 @@ namespace com.calnoren.pstouch
         private int PAD_H = 1;        // Default Horizontal Padding
         private int PAD_V = 1;        // Default Vertical Padding
 
-        public FlowLayout(Context context) : base(context) { }
+        public FlowLayout(Context context) : base(context) { ChildAlignment = enumChildAlignment.Left; }
 
         /// <summary>
         /// Reads ChildAlignment, ColumnPadding and RowPadding from XML. Any value other than the
