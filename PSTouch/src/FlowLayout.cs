@@ -24,7 +24,7 @@ namespace com.calnoren.pstouch
         private int PAD_H = 1;        // Default Horizontal Padding
         private int PAD_V = 1;        // Default Vertical Padding
 
-        public FlowLayout(Context context) : base(context) { }
+        public FlowLayout(Context context) : base(context) { ChildAlignment = enumChildAlignment.Left; }
 
         /// <summary>
         /// Reads ChildAlignment, ColumnPadding and RowPadding from XML. Any value other than the
@@ -189,12 +189,12 @@ namespace com.calnoren.pstouch
                         // is added to h at once.
                         if (i < (totalViews - 1)) // If not last child
                         {
-                            w = childWidth + PAD_H;
+                            w = this.PaddingLeft + childWidth + PAD_H;
                             rows[rowNumber].RowHeight = child.MeasuredHeight + PAD_V;
                         }
                         else
                         {
-                            w = childWidth;
+                            w = this.PaddingLeft + childWidth;
                             rows[rowNumber].RowHeight = child.MeasuredHeight;
                             h += rows[rowNumber].RowHeight;
                         }        
@@ -301,12 +301,12 @@ namespace com.calnoren.pstouch
 
                         if (i < (totalViews - 1)) // If not last child
                         {
-                            w = childWidth + PAD_H;
+                            w = this.PaddingLeft + childWidth + PAD_H;
                             rows[rowNumber].RowHeight = child.MeasuredHeight + PAD_V;
                         }
                         else
                         {
-                            w = childWidth;
+                            w = this.PaddingLeft + childWidth;
                             rows[rowNumber].RowHeight = child.MeasuredHeight;
                         }
                         rows[rowNumber].RowWidth = w;

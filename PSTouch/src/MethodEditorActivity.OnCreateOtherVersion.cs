@@ -177,9 +177,10 @@ namespace com.calnoren.pstouch
             }
             catch (Exception)
             {
+                // Falls back to the method's own name, which fillTechniqueNames uses as the value.
                 foreach (KeyValuePair<int, string> supportedTechnique in _techniqueNames)
                 {
-                    if (supportedTechnique.Value == _techniqueNames[getTechniqueIds(AppSession.MethodForEditor.Technique)])
+                    if (supportedTechnique.Value == AppSession.MethodForEditor.ToString())
                         TechniqueSpinner.SetSelection(TechniqueArrayAdapter.GetPosition(supportedTechnique.Value));
                 }
             }
@@ -407,9 +408,11 @@ namespace com.calnoren.pstouch
                 else
                     cur_range = AppSession.MethodForEditor.MinCRapplied; //fallback and/or backward compatibility
 
-                // Looks up the position of the chosen range among the eight iWE ranges.
+                // Looks up the position of the chosen range among the eight iWE ranges; a range
+                // not among them leaves the selection as it is.
                 int idx = Array.FindIndex(SpRecordiWE.Items.ToArray(), range => ((CurrentRangeWrapper)range).Range == cur_range);
-                SpRecordiWE.SelectedItem = SpRecordiWE.Items[idx];
+                if (idx >= 0)
+                    SpRecordiWE.SelectedItem = SpRecordiWE.Items[idx];
             }
             else
             {
