@@ -757,8 +757,14 @@ internal class ApplicationDataFileManager
             tasks.Add(Task.Run(async () =>
             {
                 await semaphore.WaitAsync();
-                await WriteDataset(experimentDataSet, data.Id);
-                semaphore.Release();
+                try
+                {
+                    await WriteDataset(experimentDataSet, data.Id);
+                }
+                finally
+                {
+                    semaphore.Release();
+                }
             }));
         }
 

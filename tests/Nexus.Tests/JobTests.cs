@@ -84,6 +84,18 @@ public class JobTests : IDisposable
         Assert.Equal(Sorted(loaded), Sorted(opened));
     }
 
+    [Fact]
+    public void SaveProjectFile_WithMoreFailingImagesThanWrittenAtOnce_AnswersTheError()
+    {
+        var files = new[] { "a", "b", "c" }.Select((name, i) => _nexus.WriteFile(name + ".nxt", $"img;2026-01-02T10:00:0{i}Z;1;px;1;px"));
+        Assert.Contains("datasets 3", _nexus.Send($"LoadDataFile {string.Join(" ", files)}"));
+        // Without the cached image bytes each of the three datasets fails to be written.
+        foreach (var cached in Directory.GetFiles(Path.Combine(_nexus.Folder, "data", "cache"), "*.refc"))
+            File.Delete(cached);
+
+        Assert.Contains("error:", _nexus.Send($"SaveProjectFile {_nexus.Folder} failing AllInOne"));
+    }
+
     private static string[] Sorted(string project) =>
         project.Split('\n').Skip(1).OrderBy(x => x, StringComparer.Ordinal).ToArray();
 
