@@ -1438,10 +1438,16 @@ internal class ApplicationDataFileManager
             tasks.Add(Task.Run(async () =>
             {
                 await semaphore.WaitAsync();
-                var experimentSignal = await GetExperimentDataFromHdf5(childrenTree, fileId, childTree, signalProcessor);
-                semaphore.Release();
+                try
+                {
+                    var experimentSignal = await GetExperimentDataFromHdf5(childrenTree, fileId, childTree, signalProcessor);
 
-                return experimentSignal;
+                    return experimentSignal;
+                }
+                finally
+                {
+                    semaphore.Release();
+                }
             }));
         }
 
@@ -1637,10 +1643,16 @@ internal class ApplicationDataFileManager
             var task = Task.Run(async () =>
             {
                 await semaphore.WaitAsync();
-                Sig2Dt<Generic2DImage> result = await ReadSignal2DtsValue(fileId, child, signal2Dts.Id, signalProcessor);
-                semaphore.Release();
+                try
+                {
+                    Sig2Dt<Generic2DImage> result = await ReadSignal2DtsValue(fileId, child, signal2Dts.Id, signalProcessor);
 
-                return result;
+                    return result;
+                }
+                finally
+                {
+                    semaphore.Release();
+                }
             });
 
             tasks.Add(task);

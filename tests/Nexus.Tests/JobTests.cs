@@ -96,6 +96,20 @@ public class JobTests : IDisposable
         Assert.Contains("error:", _nexus.Send($"SaveProjectFile {_nexus.Folder} failing AllInOne"));
     }
 
+    [Fact]
+    public void LoadProjectFile_WithoutItsImageFiles_Answers()
+    {
+        _nexus.Send($"LoadDataFile {Sample()}");
+        _nexus.Send($"SaveProjectFile {_nexus.Folder} split SplitFiles");
+        _nexus.Exit();
+        // The three images of the one dataset are no longer beside the project.
+        foreach (var image in Directory.GetFiles(Path.Combine(_nexus.Folder, "split", "data_files")))
+            File.Delete(image);
+
+        // The failed open is answered as any failed open: with an empty project.
+        Assert.Contains("project \"split\" changed False datasets 0", _nexus.Send($"LoadProjectFile {Path.Combine(_nexus.Folder, "split.isg")}"));
+    }
+
     private static string[] Sorted(string project) =>
         project.Split('\n').Skip(1).OrderBy(x => x, StringComparer.Ordinal).ToArray();
 
