@@ -9,8 +9,8 @@ internal sealed partial class BleDeviceManager
         deviceWatcher?.Stop();
     }
 
-    /// <summary>Drops the characteristics, the notification subscription and data of an earlier connection.</summary>
-    private void ResetConnection()
+    /// <summary>Drops the connection: its characteristics, notification subscription, device and unread data.</summary>
+    internal void ResetConnection()
     {
         if (PSCommunicateCharacteristic != null && subscribedForNotifications)
             PSCommunicateCharacteristic.ValueChanged -= Characteristic_ValueChanged;

@@ -1,5 +1,7 @@
 using System;
 using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using CalnoRen.Devices;
 using CalnoRen.Windows.Devices;
@@ -38,6 +40,22 @@ namespace CalnoRen.Windows.Tests
             Device device = BLEDevice.DiscoverDevices(ref errors).Single();
             Assert.EndsWith("Native BLE", device.ToString());
             await SimulatedInstrument.AssertReachesTheLicenceExchange(device);
+        });
+
+        [Fact]
+        public Task BleDeviceClosedLetsGoOfTheInstrument() => WithSimulator(() =>
+        {
+            int port = IPEndPoint.Parse(Environment.GetEnvironmentVariable("CALNOREN_SIM")).Port;
+            bool Linked() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Any(c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
+            string errors = string.Empty;
+            Device device = BLEDevice.DiscoverDevices(ref errors).Single();
+
+            device.Open();
+            Assert.True(Linked());
+            device.Close();
+            Assert.False(Linked());
+            return Task.CompletedTask;
         });
 
         [Fact]

@@ -95,12 +95,12 @@ namespace CalnoRen.Windows.Devices
         /// <inheritdoc/>
         public override void Close()
         {
-            // Close only checks that a connection exists and throws if it does not. It does not
-            // disconnect here.
+            // Close throws when there is no Bluetooth radio, and otherwise drops the connection.
             if (!Task.Run(() => btmanager.CheckConnectionAsync()).Result)
             {
                 throw new InvalidOperationException("Device not opened");
             }
+            btmanager.ResetConnection();
         }
 
         /// <inheritdoc/>
@@ -110,6 +110,7 @@ namespace CalnoRen.Windows.Devices
             {
                 throw new InvalidOperationException("Device not opened");
             }
+            btmanager.ResetConnection();
         }
 
         /// <inheritdoc/>
