@@ -426,8 +426,8 @@ namespace CyraVan.VeloxParser
 
         /// <summary>
         /// Builds the signals for one image: a 2Dts series when it holds more than one frame,
-        /// otherwise a single signal. Errors are logged and swallowed, and whatever was collected
-        /// is returned. Cancellation on the single-frame path returns null instead of a list.
+        /// otherwise a single signal. Errors are logged and passed on to ParseData's error
+        /// handling. Cancellation on the single-frame path returns null instead of a list.
         /// </summary>
         private List<ExperimentSignal> GenerateExperimentData<T>(IParserUIInteraction uii, string imageTreeName, long fileId, int dataSize, byte dataType, IJobProgressHandler progressHandler)
         {
@@ -537,6 +537,7 @@ namespace CyraVan.VeloxParser
                             {
                                 _log.Error(e.Message);
                                 _log.Error(e.StackTrace);
+                                throw;
                             }
                             finally
                             {
@@ -561,8 +562,8 @@ namespace CyraVan.VeloxParser
                     }
 
                     // When cancelled, this throws OperationCanceledException, which the catch
-                    // below logs, so a cancelled series adds no signal. Failures inside a task are
-                    // caught in that task and never surface here.
+                    // below logs, so a cancelled series adds no signal. A failure inside a task is
+                    // logged in that task and thrown here.
                     Task.WaitAll(taskList.ToArray(), progressHandler.CancelCts.Token);
 
                     var dataSet = new ExperimentSignal();
@@ -607,6 +608,8 @@ namespace CyraVan.VeloxParser
             {
                 _log.Error(e.Message);
                 _log.Error(e.StackTrace);
+                if (e is not OperationCanceledException)
+                    throw;
             }
             
             return signalsSets;

@@ -6,6 +6,7 @@ using Nexus.Core.Shared.Interfaces.Plugins;
 using Nexus.Core.Signals;
 using Nexus.Core.Signals.Types;
 using OpenCvSharp;
+using PureHDF;
 using static Nexus.Plugins.Tests.CsvAndResultPluginHost;
 using static Nexus.Plugins.Tests.ImageSamples;
 
@@ -66,6 +67,18 @@ public class VeloxPluginTests
         var image = ((Sig2Dt<Generic2DImage>)signal.Signal).Value;
         Assert.Equal(PixelBytes(), image.ImageBytes);
         Assert.Equal("{\"DisplayLevelsRangeBegin\":null,\"DisplayLevelsRangeEnd\":null}", image.ExtendedData.Serialize());
+    }
+
+    [Fact]
+    public async Task ReportsAnImageWhoseMetadataCannotBeRead()
+    {
+        var file = Path.Combine(NewImageDir(), "sample.emd");
+        new H5File { ["Data"] = new H5Group { ["Image"] = new H5Group { [VeloxImage] = new H5Group { ["Data"] = new H5Dataset(Pixels, fileDims: new ulong[] { 3, 4 }) } } } }.Write(file);
+
+        var host = await LoadFiles(Load("VeloxPlugin.dll"), file);
+
+        Assert.Contains(host.Errors, e => e.Message == "Part of the dataset cannot be opened");
+        Assert.Empty(host.Sets);
     }
 
     [Fact]
