@@ -637,7 +637,10 @@ namespace CalnoRen.CalbeNia
                 // The session is written to a side file first and copied over the target only
                 // after it has been written in full, so a crash part way through never leaves a
                 // truncated target.
-                SaveSessionFile(recoveryfilepath, sessionManager);
+                using (StreamWriter writer = new StreamWriter(recoveryfilepath, false, Encoding.Unicode))
+                {
+                    sessionManager.Save(writer.BaseStream, recoveryfilepath);
+                }
 
                 File.Copy(recoveryfilepath, filepath, true);
                 
@@ -682,7 +685,10 @@ namespace CalnoRen.CalbeNia
             // real file, so a save that fails halfway leaves the real file as it was.
             try
             {
-                SaveSessionFile(recoveryfilepath, sessionmanager);
+                using (StreamWriter writer = new StreamWriter(recoveryfilepath, false, Encoding.Unicode))
+                {
+                    sessionmanager.Save(writer.BaseStream, recoveryfilepath);
+                }
 
                 File.Copy(recoveryfilepath, regfilepath, true);
 

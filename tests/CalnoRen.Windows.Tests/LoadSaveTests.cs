@@ -33,6 +33,22 @@ namespace CalnoRen.Windows.Tests
         }
 
         [Fact]
+        public void RecoveryFileSavedWithoutRenamingTheEditorsMethod()
+        {
+            string path = TestData.TempFile("recovery.pssession");
+            var session = new SessionManager();
+            Measurement m = TestData.SweepOverResistor();
+            session.AddMeasurement(m, false, false);
+            session.MethodForEditor = m.Method;
+            session.MethodForEditor.MethodFilename = "run.pssession";
+
+            LoadSaveHelperFunctions.SaveRecoveryFile(path, session);
+
+            Assert.Equal("run.pssession", session.MethodForEditor.MethodFilename);
+            Assert.Equal(11, LoadSaveHelperFunctions.LoadSessionFile(path).Single().GetCurveArray().Single().NPoints);
+        }
+
+        [Fact]
         public void MethodFileSavedThenLoadStopsAtHiddenExtension()
         {
             string path = TestData.TempFile("sweep.psmethod");

@@ -635,7 +635,10 @@ namespace CalnoRen.Windows
             string recoveryTempFile = filepath + ".tmp";
             try
             {
-                SaveSessionFile(recoveryTempFile, sessionManager);
+                using (StreamWriter file = new StreamWriter(recoveryTempFile, false, Encoding.Unicode))
+                {
+                    sessionManager.Save(file.BaseStream, recoveryTempFile);
+                }
                 File.Copy(recoveryTempFile, filepath, true);
             }
             catch (Exception)
@@ -678,7 +681,10 @@ namespace CalnoRen.Windows
             // Errors are ignored here too.
             try
             {
-                SaveSessionFile(recoveryTempFile, sessionManager);
+                using (StreamWriter file = new StreamWriter(recoveryTempFile, false, Encoding.Unicode))
+                {
+                    sessionManager.Save(file.BaseStream, recoveryTempFile);
+                }
                 File.Copy(recoveryTempFile, filepath, true);
             }
             catch (Exception)
