@@ -35,5 +35,14 @@ namespace CalnoRen.Windows.Tests
             Assert.Equal(11, dataSetTable.Rows.Count);
             Assert.Equal(0.5, (double)dataSetTable.Rows[10]["0"], 6);
         }
+
+        [Fact]
+        public void CurveTableClonedWithItsRows()
+        {
+            Curve curve = TestData.SweepOverResistor().GetCurveArray()[0];
+            DataTable clone = new CurveTable(curve, new Prefix(1e-3, "m")).Clone();
+            Assert.Equal(11, clone.Rows.Count);
+            Assert.Equal(0.05, (double)clone.Rows[10][2], 6);
+        }
     }
 }

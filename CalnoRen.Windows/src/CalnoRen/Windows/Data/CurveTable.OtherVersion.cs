@@ -14,6 +14,11 @@ namespace CalnoRen.Windows.Data
   {
     private Prefix prefix;
 
+    // The empty table DataTable.Clone copies the schema into.
+    private CurveTable()
+    {
+    }
+
     public CurveTable(Curve curve, Prefix prefix)
       : base(((CalnoRen.Plottables.Plottable) curve).Title)
     {

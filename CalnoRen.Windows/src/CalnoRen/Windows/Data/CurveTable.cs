@@ -17,6 +17,13 @@ namespace CalnoRen.Windows.Data
         private bool ascending;
         private int polarographicSign;
 
+        /// <summary>
+        /// The empty table DataTable.Clone copies the schema into.
+        /// </summary>
+        private CurveTable()
+        {
+        }
+
         public CurveTable(Curve c, Prefix prefix, bool usePolographicConvention = false) : base(c.Title)
         {
             DefaultView.AllowNew=false;
