@@ -44,5 +44,17 @@ namespace CalnoRen.Windows.Tests
             Assert.Equal(11, clone.Rows.Count);
             Assert.Equal(0.05, (double)clone.Rows[10][2], 6);
         }
+
+        [Fact]
+        public void DataSetTableClonedWithItsRows()
+        {
+            Curve curve = TestData.SweepOverResistor().GetCurveArray()[0];
+            var dataSet = new CalnoRen.Data.DataSet();
+            dataSet.AddDataArray(curve.XAxisDataArray);
+            dataSet.AddDataArray(curve.YAxisDataArray);
+            DataTable clone = new DataSetTable(dataSet).Clone();
+            Assert.Equal(11, clone.Rows.Count);
+            Assert.Equal(0.5, (double)clone.Rows[10]["0"], 6);
+        }
     }
 }

@@ -9,6 +9,11 @@ namespace CalnoRen.Windows.Data
   {
     private readonly CalnoRen.Data.DataSet dataSet;
 
+    // The empty table DataTable.Clone copies the schema into.
+    private DataSetTable()
+    {
+    }
+
     public DataSetTable(CalnoRen.Data.DataSet dataSet)
       : base("Data")
     {

@@ -16,6 +16,13 @@ namespace CalnoRen.Windows.Data
         private int polarographicSign;
         private readonly CalnoRen.Data.DataSet dataSet;
 
+        /// <summary>
+        /// The empty table DataTable.Clone copies the schema into.
+        /// </summary>
+        private DataSetTable()
+        {
+        }
+
         public DataSetTable(CalnoRen.Data.DataSet dataSet, bool usePolarographicConvention = false) : base("DataSetTable")
         {
             this.dataSet = dataSet;
