@@ -84,6 +84,32 @@ public class JobTests : IDisposable
         Assert.Equal(Sorted(loaded), Sorted(opened));
     }
 
+    [Fact]
+    public void SaveProjectFile_WithMoreFailingImagesThanWrittenAtOnce_AnswersTheError()
+    {
+        var files = new[] { "a", "b", "c" }.Select((name, i) => _nexus.WriteFile(name + ".nxt", $"img;2026-01-02T10:00:0{i}Z;1;px;1;px"));
+        Assert.Contains("datasets 3", _nexus.Send($"LoadDataFile {string.Join(" ", files)}"));
+        // Without the cached image bytes each of the three datasets fails to be written.
+        foreach (var cached in Directory.GetFiles(Path.Combine(_nexus.Folder, "data", "cache"), "*.refc"))
+            File.Delete(cached);
+
+        Assert.Contains("error:", _nexus.Send($"SaveProjectFile {_nexus.Folder} failing AllInOne"));
+    }
+
+    [Fact]
+    public void LoadProjectFile_WithoutItsImageFiles_Answers()
+    {
+        _nexus.Send($"LoadDataFile {Sample()}");
+        _nexus.Send($"SaveProjectFile {_nexus.Folder} split SplitFiles");
+        _nexus.Exit();
+        // The three images of the one dataset are no longer beside the project.
+        foreach (var image in Directory.GetFiles(Path.Combine(_nexus.Folder, "split", "data_files")))
+            File.Delete(image);
+
+        // The failed open is answered as any failed open: with an empty project.
+        Assert.Contains("project \"split\" changed False datasets 0", _nexus.Send($"LoadProjectFile {Path.Combine(_nexus.Folder, "split.isg")}"));
+    }
+
     private static string[] Sorted(string project) =>
         project.Split('\n').Skip(1).OrderBy(x => x, StringComparer.Ordinal).ToArray();
 
