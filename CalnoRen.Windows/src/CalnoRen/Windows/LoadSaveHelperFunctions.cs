@@ -87,9 +87,10 @@ namespace CalnoRen.Windows
             {
                 return absolutepath;
             }
-            // MakeRelativeUri returns '/' separators, which are turned back into Windows ones. For
-            // example, CurrentPath C:\App and file C:\App\Data\a.pms give "Data\" + "a.pms".
-            return relativeUri.OriginalString.Replace('/', '\\') + new FileInfo(absolutepath).Name;
+            // MakeRelativeUri returns escapes such as %20, which are decoded, and '/' separators,
+            // which are turned back into Windows ones. For example, CurrentPath C:\App and file
+            // C:\App\Data\a.pms give "Data\" + "a.pms".
+            return Uri.UnescapeDataString(relativeUri.OriginalString).Replace('/', '\\') + new FileInfo(absolutepath).Name;
         }
 
         /// <summary>
