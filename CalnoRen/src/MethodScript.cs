@@ -1759,7 +1759,7 @@ namespace CalnoRen
             //SE2 potential on either WE or RE
             if ((optValue & ExtraValueMask.SE2vsXPotential) == ExtraValueMask.SE2vsXPotential)
             {
-                arrays.Add((this.Method.SE2vsXChannel == SE2vsXChannels.SEvsSE2? Parameters.REvsSE2PotentialVariable : Parameters.SEvsSE2PotentialVariable, nPoints));
+                arrays.Add((this.Method.SE2vsXChannel == SE2vsXChannels.SEvsSE2? Parameters.SEvsSE2PotentialVariable : Parameters.REvsSE2PotentialVariable, nPoints));
             }
         }
 

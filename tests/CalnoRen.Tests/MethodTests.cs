@@ -243,6 +243,19 @@ public class MethodTests
     }
 
     [Fact]
+    public void FastAmperometryWithTheSe2Potential_DeclaresTheArrayItMeasuresInto()
+    {
+        var caps = new EmStat4LRCapabilities();
+        var fa = (FastAmperometry)Method.FromMethodID(FastAmperometry.MethodID);
+        fa.ExtraValueMsk = ExtraValueMask.SE2vsXPotential;
+        caps.GetMethodESPSelection()[fa.GetMethodID()] = ExtraValueMask.SE2vsXPotential;
+
+        string[] lines = fa.ToMethodScript(caps).ToString().Split('\n').Select(l => l.Trim()).ToArray();
+        string se2 = lines.Single(l => l.StartsWith("meas_loop_fa ")).Split(',').Last();
+        Assert.Contains(lines, l => l.StartsWith($"array {se2} "));
+    }
+
+    [Fact]
     public void ImpedanceSweepUpToAnEndVersusOcp_RaisesTheEndLimitByHalfAStep()
     {
         var eis = (ImpedimetricMethod)Method.FromMethodID(ImpedimetricMethod.MethodID);
