@@ -1194,7 +1194,7 @@ namespace CalnoRen
             {
                 return;
             }
-            Builder.Add(new ScriptLine(MSCommands.SetGPIO, $"0x{triggerGPIOValue}", _indentation));
+            Builder.Add(new ScriptLine(MSCommands.SetGPIO, $"0x{triggerGPIOValue:x}", _indentation));
         }
 
         /// <summary>

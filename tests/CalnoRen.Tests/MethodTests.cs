@@ -256,6 +256,17 @@ public class MethodTests
     }
 
     [Fact]
+    public void TriggerOnStart_WritesTheValueInHex()
+    {
+        var lsv = MakeLsv(-0.5f, 0.5f, 0.01f, 0.1f);
+        lsv.UseTriggerOnStart = true;
+        lsv.TriggerValueOnStart = 10;
+
+        string[] lines = lsv.ToMethodScript(new EmStat4LRCapabilities()).ToString().Split('\n').Select(l => l.Trim()).ToArray();
+        Assert.Contains("set_gpio 0xa", lines);
+    }
+
+    [Fact]
     public void ImpedanceSweepUpToAnEndVersusOcp_RaisesTheEndLimitByHalfAStep()
     {
         var eis = (ImpedimetricMethod)Method.FromMethodID(ImpedimetricMethod.MethodID);
