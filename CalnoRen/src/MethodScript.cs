@@ -1225,7 +1225,7 @@ namespace CalnoRen
             }
 
             //hibernate
-            Builder.Add(new ScriptLine(MSCommands.Hibernate, new string[] { $"0x{(int)HibernateWakeOnTriggers}", ConvertValue(HibernateForSeconds, 0) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.Hibernate, new string[] { $"0x{(int)HibernateWakeOnTriggers:x}", ConvertValue(HibernateForSeconds, 0) }, _indentation));
 
             OpenDeviceFile();
         }

@@ -267,6 +267,19 @@ public class MethodTests
     }
 
     [Fact]
+    public void HibernationWakingOnTimerAndDoubleTap_WritesTheTriggersInHex()
+    {
+        MethodScript script = MakeLsv(-0.5f, 0.5f, 0.01f, 0.1f).ToMethodScript(new EmStatPicoCapabilities());
+        script.Hibernate = true;
+        script.HibernateWakeOnTriggers = WakeOnTriggers.Timer | WakeOnTriggers.DoubleTap;
+        script.HibernateForSeconds = 60f;
+        script.RebuildScript();
+
+        string[] lines = script.ToString().Split('\n').Select(l => l.Trim()).ToArray();
+        Assert.Contains(lines, l => l.EndsWith("hibernate 0xc 60"));
+    }
+
+    [Fact]
     public void ImpedanceSweepUpToAnEndVersusOcp_RaisesTheEndLimitByHalfAStep()
     {
         var eis = (ImpedimetricMethod)Method.FromMethodID(ImpedimetricMethod.MethodID);
