@@ -107,6 +107,13 @@ public class DataTests
     }
 
     [Fact]
+    public void DerivativeOfAFinishedCurveHasOneEntryPerPoint()
+    {
+        var curve = TestData.MakeCurve(x => x * x, 5);
+        Assert.Equal(5, DataArrayDerivative.GetDataArrayDerivative(curve.XAxisDataArray, curve.YAxisDataArray).Count);
+    }
+
+    [Fact]
     public void CopiedEisDataKeepsItsFrequencies()
     {
         var eis = TestData.MakeEis(f => new System.Numerics.Complex(100, -1000 / f), new[] { 1000.0, 10.0 });

@@ -34,7 +34,7 @@ public class DataArrayDerivative :DataArrayFunc, IDisposable
         }
         else
         {
-            Finish();
+            base.Finish();
         }
     }
 
