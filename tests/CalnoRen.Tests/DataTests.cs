@@ -114,6 +114,25 @@ public class DataTests
     }
 
     [Fact]
+    public void DerivativeOfALiveCurveEndsAsTheDerivativeOfTheFinishedOne()
+    {
+        var x = new DataArrayPotentials("Potential", DataArrayType.Potential);
+        var y = new DataArrayCurrents("Current", DataArrayType.Current);
+        DataArray live = null;
+        for (int i = 0; i < 6; i++)
+        {
+            x.Add(new VoltageReading(i, ReadingStatus.OK));
+            y.Add(new CurrentReading(i * i, CurrentRange.FromMicroamps(1000), ReadingStatus.OK));
+            x.OnNewDataAdded(1);
+            y.OnNewDataAdded(1);
+            live ??= DataArrayDerivative.GetDataArrayDerivative(x, y);
+        }
+        x.Finish();
+        y.Finish();
+        Assert.Equal(new[] { 1.0, 2, 4, 6, 8, 9 }, live.GetValues());
+    }
+
+    [Fact]
     public void CopiedEisDataKeepsItsFrequencies()
     {
         var eis = TestData.MakeEis(f => new System.Numerics.Complex(100, -1000 / f), new[] { 1000.0, 10.0 });

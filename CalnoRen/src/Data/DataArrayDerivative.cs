@@ -65,10 +65,10 @@ public class DataArrayDerivative :DataArrayFunc, IDisposable
             {
                 return;
             }
-            // The window starts one point back so the held-back end entry is computed with a
+            // The window starts two points back so the held-back end entry is computed with a
             // neighbour on each side; x must hold as many points as y.
-            double[] values = _xArray.GetValues(0.0, e.StartIndex - 1, e.Count + 1, false);
-            double[] values2 = _yArray.GetValues(0.0, e.StartIndex - 1, e.Count + 1, false);
+            double[] values = _xArray.GetValues(0.0, e.StartIndex - 2, e.Count + 2, false);
+            double[] values2 = _yArray.GetValues(0.0, e.StartIndex - 2, e.Count + 2, false);
             double[] array = MathFunctions.Gradient(values, values2);
             for (int i = 1; i < e.Count + 1; i++)
             {
