@@ -133,6 +133,25 @@ public class DataTests
     }
 
     [Fact]
+    public void SecondDerivativeOfALiveCurveKeepsEveryPoint()
+    {
+        var x = new DataArrayPotentials("Potential", DataArrayType.Potential);
+        var y = new DataArrayCurrents("Current", DataArrayType.Current);
+        DataArray live = null;
+        for (int i = 0; i < 6; i++)
+        {
+            x.Add(new VoltageReading(i, ReadingStatus.OK));
+            y.Add(new CurrentReading(i * i * i, CurrentRange.FromMicroamps(1000), ReadingStatus.OK));
+            x.OnNewDataAdded(1);
+            y.OnNewDataAdded(1);
+            live ??= DataArraySecondDerivative.GetDataArraySecondDerivative(x, y);
+        }
+        x.Finish();
+        y.Finish();
+        Assert.Equal(new[] { 3.0, 6, 12, 18, 16.5, 12 }, live.GetValues());
+    }
+
+    [Fact]
     public void CopiedEisDataKeepsItsFrequencies()
     {
         var eis = TestData.MakeEis(f => new System.Numerics.Complex(100, -1000 / f), new[] { 1000.0, 10.0 });

@@ -123,6 +123,7 @@ public class DataArrayDerivative :DataArrayFunc, IDisposable
             double[] values2 = _yArray.GetValues(0.0, beginIndex, 2, false);
             double[] array = MathFunctions.Gradient(values, values2);
             Add(new GenericValue(array[1]));
+            OnFuncDataAdded(Count - 1, 1);
         }
         base.Finish();
     }
