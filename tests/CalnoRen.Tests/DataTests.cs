@@ -51,6 +51,19 @@ public class DataTests
     }
 
     [Fact]
+    public void CurveCountsItsUnderloadedCurrents()
+    {
+        var x = new DataArrayPotentials("Potential", DataArrayType.Potential);
+        var y = new DataArrayCurrents("Current", DataArrayType.Current);
+        foreach (var status in new[] { ReadingStatus.OK, ReadingStatus.Underload, ReadingStatus.OK })
+        {
+            x.Add(new VoltageReading(0, ReadingStatus.OK));
+            y.Add(new CurrentReading(0, CurrentRange.FromMicroamps(1000), status));
+        }
+        Assert.Equal(1, new Curve(x, y, "c").GetNUnderloads());
+    }
+
+    [Fact]
     public void SessionLoadWithoutAddReplacesTheMeasurements()
     {
         var session = new SessionManager();

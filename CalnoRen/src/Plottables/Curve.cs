@@ -1554,13 +1554,13 @@ public class Curve : Plottable
     #region GetTotalOverload
 
     /// <summary>
-    /// Return the number of overloads
+    /// Return the number of underloads
     /// </summary>
-    /// <returns>Number of overloads</returns>
+    /// <returns>Number of underloads</returns>
     public int GetNUnderloads()
     {
         var dtFnc = YAxisDataArray as DataArrayCurrents;
-        return dtFnc == null ? 0 : dtFnc.NOverloads;
+        return dtFnc == null ? 0 : dtFnc.NUnderloads;
     }
 
     /// <summary>
