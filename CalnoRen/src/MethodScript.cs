@@ -1194,7 +1194,7 @@ namespace CalnoRen
             {
                 return;
             }
-            Builder.Add(new ScriptLine(MSCommands.SetGPIO, $"0x{triggerGPIOValue}", _indentation));
+            Builder.Add(new ScriptLine(MSCommands.SetGPIO, $"0x{triggerGPIOValue:x}", _indentation));
         }
 
         /// <summary>
@@ -1225,7 +1225,7 @@ namespace CalnoRen
             }
 
             //hibernate
-            Builder.Add(new ScriptLine(MSCommands.Hibernate, new string[] { $"0x{(int)HibernateWakeOnTriggers}", ConvertValue(HibernateForSeconds, 0) }, _indentation));
+            Builder.Add(new ScriptLine(MSCommands.Hibernate, new string[] { $"0x{(int)HibernateWakeOnTriggers:x}", ConvertValue(HibernateForSeconds, 0) }, _indentation));
 
             OpenDeviceFile();
         }
@@ -1759,7 +1759,7 @@ namespace CalnoRen
             //SE2 potential on either WE or RE
             if ((optValue & ExtraValueMask.SE2vsXPotential) == ExtraValueMask.SE2vsXPotential)
             {
-                arrays.Add((this.Method.SE2vsXChannel == SE2vsXChannels.SEvsSE2? Parameters.REvsSE2PotentialVariable : Parameters.SEvsSE2PotentialVariable, nPoints));
+                arrays.Add((this.Method.SE2vsXChannel == SE2vsXChannels.SEvsSE2? Parameters.SEvsSE2PotentialVariable : Parameters.REvsSE2PotentialVariable, nPoints));
             }
         }
 

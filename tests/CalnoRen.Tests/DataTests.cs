@@ -51,6 +51,19 @@ public class DataTests
     }
 
     [Fact]
+    public void CurveCountsItsUnderloadedCurrents()
+    {
+        var x = new DataArrayPotentials("Potential", DataArrayType.Potential);
+        var y = new DataArrayCurrents("Current", DataArrayType.Current);
+        foreach (var status in new[] { ReadingStatus.OK, ReadingStatus.Underload, ReadingStatus.OK })
+        {
+            x.Add(new VoltageReading(0, ReadingStatus.OK));
+            y.Add(new CurrentReading(0, CurrentRange.FromMicroamps(1000), status));
+        }
+        Assert.Equal(1, new Curve(x, y, "c").GetNUnderloads());
+    }
+
+    [Fact]
     public void SessionLoadWithoutAddReplacesTheMeasurements()
     {
         var session = new SessionManager();
@@ -104,6 +117,51 @@ public class DataTests
         Assert.Equal(4, lines[1].Split(',').Length);
         Assert.Equal("1000,100,1,100.005", lines[2]);
         Assert.Equal("10,100,100,141.42136", lines[3]);
+    }
+
+    [Fact]
+    public void DerivativeOfAFinishedCurveHasOneEntryPerPoint()
+    {
+        var curve = TestData.MakeCurve(x => x * x, 5);
+        Assert.Equal(5, DataArrayDerivative.GetDataArrayDerivative(curve.XAxisDataArray, curve.YAxisDataArray).Count);
+    }
+
+    [Fact]
+    public void DerivativeOfALiveCurveEndsAsTheDerivativeOfTheFinishedOne()
+    {
+        var x = new DataArrayPotentials("Potential", DataArrayType.Potential);
+        var y = new DataArrayCurrents("Current", DataArrayType.Current);
+        DataArray live = null;
+        for (int i = 0; i < 6; i++)
+        {
+            x.Add(new VoltageReading(i, ReadingStatus.OK));
+            y.Add(new CurrentReading(i * i, CurrentRange.FromMicroamps(1000), ReadingStatus.OK));
+            x.OnNewDataAdded(1);
+            y.OnNewDataAdded(1);
+            live ??= DataArrayDerivative.GetDataArrayDerivative(x, y);
+        }
+        x.Finish();
+        y.Finish();
+        Assert.Equal(new[] { 1.0, 2, 4, 6, 8, 9 }, live.GetValues());
+    }
+
+    [Fact]
+    public void SecondDerivativeOfALiveCurveKeepsEveryPoint()
+    {
+        var x = new DataArrayPotentials("Potential", DataArrayType.Potential);
+        var y = new DataArrayCurrents("Current", DataArrayType.Current);
+        DataArray live = null;
+        for (int i = 0; i < 6; i++)
+        {
+            x.Add(new VoltageReading(i, ReadingStatus.OK));
+            y.Add(new CurrentReading(i * i * i, CurrentRange.FromMicroamps(1000), ReadingStatus.OK));
+            x.OnNewDataAdded(1);
+            y.OnNewDataAdded(1);
+            live ??= DataArraySecondDerivative.GetDataArraySecondDerivative(x, y);
+        }
+        x.Finish();
+        y.Finish();
+        Assert.Equal(new[] { 3.0, 6, 12, 18, 16.5, 12 }, live.GetValues());
     }
 
     [Fact]

@@ -243,6 +243,43 @@ public class MethodTests
     }
 
     [Fact]
+    public void FastAmperometryWithTheSe2Potential_DeclaresTheArrayItMeasuresInto()
+    {
+        var caps = new EmStat4LRCapabilities();
+        var fa = (FastAmperometry)Method.FromMethodID(FastAmperometry.MethodID);
+        fa.ExtraValueMsk = ExtraValueMask.SE2vsXPotential;
+        caps.GetMethodESPSelection()[fa.GetMethodID()] = ExtraValueMask.SE2vsXPotential;
+
+        string[] lines = fa.ToMethodScript(caps).ToString().Split('\n').Select(l => l.Trim()).ToArray();
+        string se2 = lines.Single(l => l.StartsWith("meas_loop_fa ")).Split(',').Last();
+        Assert.Contains(lines, l => l.StartsWith($"array {se2} "));
+    }
+
+    [Fact]
+    public void TriggerOnStart_WritesTheValueInHex()
+    {
+        var lsv = MakeLsv(-0.5f, 0.5f, 0.01f, 0.1f);
+        lsv.UseTriggerOnStart = true;
+        lsv.TriggerValueOnStart = 10;
+
+        string[] lines = lsv.ToMethodScript(new EmStat4LRCapabilities()).ToString().Split('\n').Select(l => l.Trim()).ToArray();
+        Assert.Contains("set_gpio 0xa", lines);
+    }
+
+    [Fact]
+    public void HibernationWakingOnTimerAndDoubleTap_WritesTheTriggersInHex()
+    {
+        MethodScript script = MakeLsv(-0.5f, 0.5f, 0.01f, 0.1f).ToMethodScript(new EmStatPicoCapabilities());
+        script.Hibernate = true;
+        script.HibernateWakeOnTriggers = WakeOnTriggers.Timer | WakeOnTriggers.DoubleTap;
+        script.HibernateForSeconds = 60f;
+        script.RebuildScript();
+
+        string[] lines = script.ToString().Split('\n').Select(l => l.Trim()).ToArray();
+        Assert.Contains(lines, l => l.EndsWith("hibernate 0xc 60"));
+    }
+
+    [Fact]
     public void ImpedanceSweepUpToAnEndVersusOcp_RaisesTheEndLimitByHalfAStep()
     {
         var eis = (ImpedimetricMethod)Method.FromMethodID(ImpedimetricMethod.MethodID);
