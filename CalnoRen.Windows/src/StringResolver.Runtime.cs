@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.Net.Sockets;
 
 // Helper types that StringResolver.cs (the obfuscator's string lookup and its left-overs) uses and
