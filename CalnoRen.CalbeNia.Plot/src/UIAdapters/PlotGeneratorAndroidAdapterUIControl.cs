@@ -288,10 +288,7 @@ namespace CalnoRen.CalbeNia.Plot.UIAdapters
                         };
                         this.plotUIControl.UIAdapter.OnMouseWheel(mouseEventArgs);
                     }
-                }
-                // The busy flag is cleared here only when this event started the work.
-                if (started)
-                {
+                    // The busy flag is cleared here, as this event started the work.
                     lock (plotUIControl.UIAdapter.ThreadManager.IsBusyLock)
                     {
                         plotUIControl.UIAdapter.ThreadManager.IsBusy = false;
