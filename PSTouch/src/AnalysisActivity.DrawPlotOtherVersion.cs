@@ -305,15 +305,15 @@ namespace com.calnoren.pstouch
                     plotGenerator.UIAdapter.RenderCanvas();
                 }
             }
-            if (isCalibration)
+            if (isCalibration && calPlotModelCalibrationCurve != null)
             {
                 // Only the first value in this analyte's sign array is used as the new sample's
                 // signal.
                 float num = (float)AnalysisResults._iSign[iAnalyte][0];
                 data curf = new data();
                 curf.i = num;
-                // The curve is used without a null check, so a calibration draw needs
-                // AnalysisResults.CC[iAnalyte] to be set.
+                // The sample is read off the curve, so it is added only when
+                // AnalysisResults.CC[iAnalyte] is set.
                 curf.c = calPlotModelCalibrationCurve.CalculateConcentration(num);
                 if (!calPlotIsStandardAddition)
                     curf.c = Math.Max(curf.c, 0.0f);
