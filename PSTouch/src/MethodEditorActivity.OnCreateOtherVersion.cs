@@ -339,7 +339,7 @@ namespace com.calnoren.pstouch
             CbRecordRE = FindViewById<CheckBox>(2131296881);
             CbRecordiWE = FindViewById<CheckBox>(2131296880);
 
-            SpRecordiWE = base.FindViewById<RangeSpinner>(2131296881);
+            SpRecordiWE = base.FindViewById<RangeSpinner>(Resource.Id.RecordExtraDataSettingsiWEspinner);
 
             // Ranges in ascending order from 10 nA to 1 A. The position in this list is what the
             // iWE range selection resolves against.
