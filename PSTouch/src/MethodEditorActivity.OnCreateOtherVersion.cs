@@ -536,7 +536,7 @@ namespace com.calnoren.pstouch
             ((TextView)SetBiPotPotential).TextChanged += OnSetBiPotPotentialTextChanged;
             SetBiPotPotentialValidation = (TextView)FindViewById(2131296453);
 
-            BtnSetBiPotPotential = (Button)FindViewById(2131296617);
+            BtnSetBiPotPotential = (Button)FindViewById(Resource.Id.TechniqueSettingsSetDCPotBtn);
             BtnSetBiPotPotential.Touch += BtnSetBiPotPotentialOnClick;
 
             // BiPot potential mode
