@@ -130,6 +130,30 @@ namespace CalnoRen.CalbeNia.Tests
         }
 
         [Fact]
+        public void Ftdi_device_opened_with_a_baud_rate_on_the_main_thread_leaves_it_free_for_the_permission_answer()
+        {
+            var plugged = UsbDevices.Attach(UsbKind.Ftdi, 0x0403, 0xD180, "PalmSens stat", "SIM-0006", InstrumentPipe());
+            var manager = (UsbManager)Application.Context.GetSystemService(Context.UsbService);
+            CALVOLORDevice.RegisterPIDVID(Application.Context, 0x0403, 0xD180);
+            var device = new CALVOLORDevice(plugged, manager);
+
+            var open = Task.Run(() => MainThread.Invoke(() => device.Open(230400)));
+            Assert.True(open.Wait(TimeSpan.FromSeconds(10)));
+            Assert.True(MainThread.WaitIdle());
+
+            // Granted, the user opens again and the instrument answers.
+            MainThread.Invoke(() => device.Open(230400));
+            try
+            {
+                Assert.Equal(enumDeviceType.EmStatPico, Device.FindDeviceType(device.GetVersionString()[0]));
+            }
+            finally
+            {
+                device.Close();
+            }
+        }
+
+        [Fact]
         public void DeviceDiscoverer_lists_instruments_in_bluetooth_range_but_stops_at_the_hidden_usb_service_name()
         {
             BluetoothDevices.Add("PSLink-SIM", "00:06:66:AB:CD:EF", InstrumentPipe());

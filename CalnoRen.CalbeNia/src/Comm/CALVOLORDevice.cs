@@ -323,10 +323,11 @@ namespace CalnoRen.CalbeNia.Comm
         /// <exception cref="IOException">No serial device was found.</exception>
         public override void Open(int baudrate)
         {
-            // Blocks the calling thread until the user answers the permission dialog. If called on
-            // the thread that delivers the broadcast, the receiver cannot complete the task.
+            // Without permission this only starts the request and returns without opening, as Open
+            // does: the answer comes by broadcast on the main thread, which waiting here would block.
             var permissionTask = GetPermission();
-            permissionTask.Wait();
+            if (!permissionTask.IsCompleted)
+                return;
 
             if (!permissionTask.Result)
             {
