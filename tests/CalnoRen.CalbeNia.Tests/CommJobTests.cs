@@ -154,6 +154,18 @@ namespace CalnoRen.CalbeNia.Tests
         }
 
         [Fact]
+        public void Ftdi_device_opened_async_with_a_baud_rate_keeps_that_rate()
+        {
+            var plugged = UsbDevices.Attach(UsbKind.Ftdi, 0x0403, 0xD180, "PalmSens stat", "SIM-0007", InstrumentPipe(), permissionGranted: true);
+            CALVOLORDevice.RegisterPIDVID(Application.Context, 0x0403, 0xD180);
+            var device = new CALVOLORDevice(plugged, (UsbManager)Application.Context.GetSystemService(Context.UsbService));
+
+            Assert.True(device.OpenAsync(230400).Wait(TimeSpan.FromSeconds(10)));
+            device.Close();
+            Assert.Equal(230400, device.Baudrate);
+        }
+
+        [Fact]
         public void DeviceDiscoverer_lists_instruments_in_bluetooth_range_but_stops_at_the_hidden_usb_service_name()
         {
             BluetoothDevices.Add("PSLink-SIM", "00:06:66:AB:CD:EF", InstrumentPipe());

@@ -357,8 +357,9 @@ namespace CalnoRen.CalbeNia.Comm
                 throw new IOException("Couldn't find device");
             }
             ftDev.SetBaudRate(this.baudrate);
-            // Finishes through OpenAsync rather than the base OpenAsyncInternal.
-            await OpenAsync();
+            // Finishes through the base OpenAsyncInternal, as Open(int) does through base.Open, so
+            // the rate set above is kept.
+            await base.OpenAsyncInternal();
         }
 
         /// <summary>
