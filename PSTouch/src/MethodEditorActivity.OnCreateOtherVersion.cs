@@ -339,7 +339,7 @@ namespace com.calnoren.pstouch
             CbRecordRE = FindViewById<CheckBox>(2131296881);
             CbRecordiWE = FindViewById<CheckBox>(2131296880);
 
-            SpRecordiWE = base.FindViewById<RangeSpinner>(2131296881);
+            SpRecordiWE = base.FindViewById<RangeSpinner>(Resource.Id.RecordExtraDataSettingsiWEspinner);
 
             // Ranges in ascending order from 10 nA to 1 A. The position in this list is what the
             // iWE range selection resolves against.
@@ -536,7 +536,7 @@ namespace com.calnoren.pstouch
             ((TextView)SetBiPotPotential).TextChanged += OnSetBiPotPotentialTextChanged;
             SetBiPotPotentialValidation = (TextView)FindViewById(2131296453);
 
-            BtnSetBiPotPotential = (Button)FindViewById(2131296617);
+            BtnSetBiPotPotential = (Button)FindViewById(Resource.Id.TechniqueSettingsSetDCPotBtn);
             BtnSetBiPotPotential.Touch += BtnSetBiPotPotentialOnClick;
 
             // BiPot potential mode
