@@ -114,7 +114,7 @@ namespace CalnoRen.CalbeNia.Tests
         public void Ftdi_device_asks_for_permission_when_opened(bool userGrants)
         {
             UsbDevices.GrantOnRequest = userGrants;
-            var plugged = UsbDevices.Attach(UsbKind.Ftdi, 0x0403, 0xD180, "PalmSens stat", "SIM-0003", InstrumentPipe());
+            var plugged = UsbDevices.Attach(UsbKind.Ftdi, 0x0403, 0xD180, "CalnoRen stat", "SIM-0003", InstrumentPipe());
             var manager = (UsbManager)Application.Context.GetSystemService(Context.UsbService);
             CALVOLORDevice.RegisterPIDVID(Application.Context, 0x0403, 0xD180);
             var device = new CALVOLORDevice(plugged, manager);
@@ -132,7 +132,7 @@ namespace CalnoRen.CalbeNia.Tests
         [Fact]
         public void Ftdi_device_opened_with_a_baud_rate_on_the_main_thread_leaves_it_free_for_the_permission_answer()
         {
-            var plugged = UsbDevices.Attach(UsbKind.Ftdi, 0x0403, 0xD180, "PalmSens stat", "SIM-0006", InstrumentPipe());
+            var plugged = UsbDevices.Attach(UsbKind.Ftdi, 0x0403, 0xD180, "CalnoRen stat", "SIM-0006", InstrumentPipe());
             var manager = (UsbManager)Application.Context.GetSystemService(Context.UsbService);
             CALVOLORDevice.RegisterPIDVID(Application.Context, 0x0403, 0xD180);
             var device = new CALVOLORDevice(plugged, manager);
@@ -156,7 +156,7 @@ namespace CalnoRen.CalbeNia.Tests
         [Fact]
         public void Ftdi_device_opened_async_with_a_baud_rate_keeps_that_rate()
         {
-            var plugged = UsbDevices.Attach(UsbKind.Ftdi, 0x0403, 0xD180, "PalmSens stat", "SIM-0007", InstrumentPipe(), permissionGranted: true);
+            var plugged = UsbDevices.Attach(UsbKind.Ftdi, 0x0403, 0xD180, "CalnoRen stat", "SIM-0007", InstrumentPipe(), permissionGranted: true);
             CALVOLORDevice.RegisterPIDVID(Application.Context, 0x0403, 0xD180);
             var device = new CALVOLORDevice(plugged, (UsbManager)Application.Context.GetSystemService(Context.UsbService));
 
