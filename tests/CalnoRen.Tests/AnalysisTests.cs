@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using CalnoRen.Analysis;
 using CalnoRen.Calculations;
+using CalnoRen.Comm;
+using CalnoRen.Data;
 using CalnoRen.Plottables;
 
 namespace CalnoRen.Tests;
@@ -87,5 +90,30 @@ public class AnalysisTests
         Assert.False(curve.ValidHash);
         curve.FindLevels(1f, 0.5f);
         Assert.Empty(curve.Levels);
+    }
+
+    [Fact]
+    public void SeparatingTwoPeaksFarApartGivesBothPeaksTheConvolvedAndTheNormalizedCurve()
+    {
+        // The curve follows arrays that finish after it holds them, as when measured, so it gets its hash.
+        var x = new DataArrayPotentials("Potential", DataArrayType.Potential);
+        var y = new DataArrayCurrents("Current", DataArrayType.Current);
+        var curve = new Curve(new Curve(x, y, "curve", false), false);
+        var range = CurrentRange.FromMicroamps(1000);
+        for (int i = 0; i < 401; i++)
+        {
+            double xv = -0.5 + i / 400.0;
+            x.Add(new VoltageReading(xv, ReadingStatus.OK));
+            y.Add(new CurrentReading(TestData.Gauss(xv, -0.25, 3, 0.02) + TestData.Gauss(xv, 0.25, 2, 0.02), range, ReadingStatus.OK));
+        }
+        x.Finish();
+        y.Finish();
+        Assert.True(curve.ValidHash);
+
+        using var detection = new SemiDerivativePeakDetection(curve, 0.1);
+        var curves = detection.SeparateCurves(new List<int> { 100, 300 }, 0.5, 1, true);
+
+        Assert.Equal(4, curves.Length);
+        Assert.Equal("curve-Convolved", curves[2].Title);
     }
 }

@@ -473,17 +473,15 @@ namespace CalnoRen.Analysis {
                     }
                 }
             } else { //The peakParam is null, all the nns are fitted, and no NN.
-                // Without a peak of interest, exactly one neighbour range is allowed; more than
-                // one throws.
-                if (nn.Length > 1) {
-                    throw new Exception();
-                }
-                // The single range is replaced by a straight line between its end values. For
-                // example, with range 10..20, y[10] = 2 and y[20] = 4, index 15 becomes 3.
-                double cr = y[nn[0][0]];
-                double re = y[nn[0][1]];
-                for (int i = nn[0][0]; i <= nn[0][1]; i++) {
-                    dataCopy[i] = cr + (i - nn[0][0]) * ((re - cr) / (nn[0][1] - nn[0][0]));
+                // Without a peak of interest, each neighbour range (one per group of peaks that
+                // lie apart) is replaced by a straight line between its end values. For example,
+                // with range 10..20, y[10] = 2 and y[20] = 4, index 15 becomes 3.
+                for (int k = 0; k < nn.Length; k++) {
+                    double cr = y[nn[k][0]];
+                    double re = y[nn[k][1]];
+                    for (int i = nn[k][0]; i <= nn[k][1]; i++) {
+                        dataCopy[i] = cr + (i - nn[k][0]) * ((re - cr) / (nn[k][1] - nn[k][0]));
+                    }
                 }
             }
             return dataCopy;
