@@ -1524,9 +1524,9 @@ namespace CalnoRen
                         Builder.Add(new ScriptLine(MSCommands.Abort, _indentation));
                         break;
                     case LimitAction.Reverse:
-                        // The direction written depends only on the operator: ">" gives
-                        // ForwardScan, anything else gives BackwardScan.
-                        Builder.Add(new ScriptLine(MSCommands.SetScanDir, limitOperator == ">" ? "ForwardScan" : "BackwardScan", _indentation));
+                        // The direction written depends only on the operator: past the upper
+                        // limit (">") the scan turns back, anything else turns it forward.
+                        Builder.Add(new ScriptLine(MSCommands.SetScanDir, limitOperator == ">" ? "BackwardScan" : "ForwardScan", _indentation));
                         break;
                 }
             });

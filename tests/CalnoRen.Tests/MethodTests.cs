@@ -297,4 +297,20 @@ public class MethodTests
         Assert.Contains("if 0 > ch1_cur", lines);
         Assert.Equal(new[] { "sub_var ch1_cur 50m", "else", "add_var ch1_cur 50m", "endif" }, lines.SkipWhile(l => l != "if 0 > ch1_cur").Skip(1).Take(4));
     }
+
+    [Fact]
+    public void CurrentLimitsOfACvOnAPico_ReverseTheScanAwayFromTheLimitPassed()
+    {
+        var cv = (CyclicVoltammetry)Method.FromMethodID(CyclicVoltammetry.MethodID);
+        cv.UseLimitMaxValue = true;
+        cv.LimitMaxValue = 5f;
+        cv.UseLimitMinValue = true;
+        cv.LimitMinValue = -5f;
+
+        string[] lines = cv.ToMethodScript(new EmStatPicoCapabilities()).ToString()
+            .Replace(StringTable.Get(-932549333), "").Split('\n').Select(l => l.Trim()).ToArray();
+        // Past the upper limit the scan turns back, past the lower limit it turns forward again.
+        Assert.Equal(new[] { "if cur > 5u", "set_scan_dir BackwardScan", "endif", "if cur < -5u", "set_scan_dir ForwardScan", "endif" },
+            lines.SkipWhile(l => l != "if cur > 5u").Take(6));
+    }
 }
