@@ -2028,7 +2028,7 @@ namespace CalnoRen
         /// <param name="value">value in Volt (pot) or Ampere (cur) </param>
         internal void AddChannelValueLine(PckIDs jnpPck, string variable, float value)
         {
-            Builder.Add(new ScriptLine(MSCommands.AddVariable, new string[] { ConvertValue(value), variable, GetPckChar(jnpPck) }, this._indentation));
+            Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new string[] { variable, ConvertValue(value), GetPckChar(jnpPck) }, this._indentation));
         }
 
         /// <summary>
