@@ -1524,9 +1524,9 @@ namespace CalnoRen
                         Builder.Add(new ScriptLine(MSCommands.Abort, _indentation));
                         break;
                     case LimitAction.Reverse:
-                        // The direction written depends only on the operator: ">" gives
-                        // ForwardScan, anything else gives BackwardScan.
-                        Builder.Add(new ScriptLine(MSCommands.SetScanDir, limitOperator == ">" ? "ForwardScan" : "BackwardScan", _indentation));
+                        // The direction written depends only on the operator: past the upper
+                        // limit (">") the scan turns back, anything else turns it forward.
+                        Builder.Add(new ScriptLine(MSCommands.SetScanDir, limitOperator == ">" ? "BackwardScan" : "ForwardScan", _indentation));
                         break;
                 }
             });
@@ -2028,7 +2028,7 @@ namespace CalnoRen
         /// <param name="value">value in Volt (pot) or Ampere (cur) </param>
         internal void AddChannelValueLine(PckIDs jnpPck, string variable, float value)
         {
-            Builder.Add(new ScriptLine(MSCommands.AddVariable, new string[] { ConvertValue(value), variable, GetPckChar(jnpPck) }, this._indentation));
+            Builder.Add(new ScriptLine(MSCommands.SetVariableValue, new string[] { variable, ConvertValue(value), GetPckChar(jnpPck) }, this._indentation));
         }
 
         /// <summary>
