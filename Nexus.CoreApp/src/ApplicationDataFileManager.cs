@@ -287,8 +287,7 @@ internal class ApplicationDataFileManager
     }
 
     /// <summary>
-    /// Any failure is logged and answered with an empty project, state and script list instead of
-    /// an exception. Only the inner exception's message is logged.
+    /// Any failure is logged and thrown on to the caller.
     /// </summary>
     public async Task<(ProjectData? CurrentProject,
         Nexus.Core.Shared.Data.ApplicationState.ApplicationState AppState, List<Nexus.Core.Scripts.Shared.ScriptDescription.ScriptProject> ProjectScripts)>
@@ -314,8 +313,8 @@ internal class ApplicationDataFileManager
             // The second argument opens the file read-only.
             fileId = Hdf5.OpenFile(projectFilePath, true);
             var tree = Hdf5.ReadTreeFileStructure(projectFilePath);
-            // First throws when the /Nexus group is missing, and the catch below turns that into
-            // an empty result.
+            // First throws when the /Nexus group is missing, and the catch below logs that and
+            // throws it on.
             var metadataTree = tree.Children.First(x => x.Name == "/Nexus");
 
             // Only the presence of FileVersion is checked, not its value. WriteProjectMetadata
@@ -350,9 +349,9 @@ internal class ApplicationDataFileManager
         }
         catch (Exception e)
         {
-            Log.Logger.Error(e?.InnerException?.Message);
+            Log.Logger.Error(e, e.Message);
 
-            return (new ProjectData(), new Nexus.Core.Shared.Data.ApplicationState.ApplicationState(), new List<Nexus.Core.Scripts.Shared.ScriptDescription.ScriptProject>());
+            throw;
         }
         finally
         {

@@ -106,8 +106,10 @@ public class JobTests : IDisposable
         foreach (var image in Directory.GetFiles(Path.Combine(_nexus.Folder, "split", "data_files")))
             File.Delete(image);
 
-        // The failed open is answered as any failed open: with an empty project.
-        Assert.Contains("project \"split\" changed False datasets 0", _nexus.Send($"LoadProjectFile {Path.Combine(_nexus.Folder, "split.isg")}"));
+        // The failed open is answered with its error, and nothing of the project is opened.
+        var answer = _nexus.Send($"LoadProjectFile {Path.Combine(_nexus.Folder, "split.isg")}");
+        Assert.Contains("error:", answer);
+        Assert.Contains("project \"\" changed False datasets 0", answer);
     }
 
     private static string[] Sorted(string project) =>
@@ -186,9 +188,9 @@ public class JobTests : IDisposable
         Assert.Contains("project \"\" changed False datasets 0 files 0", answer);
         Assert.DoesNotContain("error:", answer);
 
-        // The open failure is logged and answered with an empty project named after the path.
+        // The open failure is logged and answered with its error; the open project stays.
         answer = _nexus.Send($"LoadProjectFile {missing}");
-        Assert.Contains("project \"missing\" changed False datasets 0", answer);
-        Assert.DoesNotContain("error:", answer);
+        Assert.Contains("error: FileNotFoundException", answer);
+        Assert.Contains("project \"\" changed False datasets 0", answer);
     }
 }
