@@ -1378,6 +1378,7 @@ internal class ApplicationDataFileManager
         result.Id = new Guid(GetAtributeValue<string>(childrenTree, "Id"));
         result.Name = GetAtributeValue<string>(childrenTree, "Name");
         result.OriginalPath = GetAtributeValue<string>(childrenTree, "OriginalPath");
+        result.Note = GetAtributeValue<string>(childrenTree, "Note");
 
         var index = GetAtributeValue<string>(childrenTree, "Index");
         result.Index = int.TryParse(index, out int indexVal) ? indexVal : null;

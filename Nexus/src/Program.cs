@@ -157,6 +157,8 @@ namespace Nexus
             foreach (var dataset in project.Data)
             {
                 Console.WriteLine($"  dataset {dataset.Id} \"{dataset.Name}\" {_core.GetParserNameById(dataset.ParserTypeId)} signals {dataset.Data.Count}");
+                if (!string.IsNullOrEmpty(dataset.Note))
+                    Console.WriteLine($"    note \"{dataset.Note}\"");
                 foreach (var exSignal in dataset.Data)
                 {
                     var signal = exSignal.Signal;

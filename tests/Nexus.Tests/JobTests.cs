@@ -67,6 +67,17 @@ public class JobTests : IDisposable
         Assert.Equal(Sorted(loaded), Sorted(opened));
     }
 
+    [Fact]
+    public void SaveProjectFile_ThenLoadProjectFile_KeepsTheDatasetNote()
+    {
+        var file = _nexus.WriteFile("noted.nxt", "note;first run", "val;2026-01-02T10:00:00Z;1");
+        Assert.Contains("note \"first run\"", _nexus.Send($"LoadDataFile {file}"));
+        _nexus.Send($"SaveProjectFile {_nexus.Folder} noted AllInOne");
+        _nexus.Send("CloseProject");
+
+        Assert.Contains("note \"first run\"", _nexus.Send($"LoadProjectFile {Path.Combine(_nexus.Folder, "noted.isgpack")}"));
+    }
+
     [Theory]
     [InlineData("AllInOne", ".isgpack")]
     [InlineData("SplitFiles", ".isg")]

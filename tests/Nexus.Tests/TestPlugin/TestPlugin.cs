@@ -1,6 +1,7 @@
 // A data plug-in made for the tests: a ".nxt" file holds one dataset, a line each:
 //   img;<UTC time>;<pixel size x>;<unit x>;<pixel size y>;<unit y>   -> a 2x2 image (Sig2Dt)
 //   val;<UTC time>;<value>                                          -> a value of one Sig0Dts<double>
+//   note;<text>                                                     -> the dataset's Note
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -61,6 +62,11 @@ internal class TextParser : IDataParser
             byte n = 0;
             foreach (var fields in File.ReadAllLines(file).Select(x => x.Split(';')))
             {
+                if (fields[0] == "note")
+                {
+                    dataset.Note = fields[1];
+                    continue;
+                }
                 var time = DateTime.Parse(fields[1], CultureInfo.InvariantCulture, DateTimeStyles.AdjustToUniversal | DateTimeStyles.AssumeUniversal);
                 if (fields[0] == "img")
                 {
