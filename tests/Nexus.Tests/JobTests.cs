@@ -67,6 +67,17 @@ public class JobTests : IDisposable
         Assert.Equal(Sorted(loaded), Sorted(opened));
     }
 
+    [Fact]
+    public void SaveProjectFile_ThenLoadProjectFile_KeepsTheDatasetNote()
+    {
+        var file = _nexus.WriteFile("noted.nxt", "note;first run", "val;2026-01-02T10:00:00Z;1");
+        Assert.Contains("note \"first run\"", _nexus.Send($"LoadDataFile {file}"));
+        _nexus.Send($"SaveProjectFile {_nexus.Folder} noted AllInOne");
+        _nexus.Send("CloseProject");
+
+        Assert.Contains("note \"first run\"", _nexus.Send($"LoadProjectFile {Path.Combine(_nexus.Folder, "noted.isgpack")}"));
+    }
+
     [Theory]
     [InlineData("AllInOne", ".isgpack")]
     [InlineData("SplitFiles", ".isg")]
@@ -106,8 +117,10 @@ public class JobTests : IDisposable
         foreach (var image in Directory.GetFiles(Path.Combine(_nexus.Folder, "split", "data_files")))
             File.Delete(image);
 
-        // The failed open is answered as any failed open: with an empty project.
-        Assert.Contains("project \"split\" changed False datasets 0", _nexus.Send($"LoadProjectFile {Path.Combine(_nexus.Folder, "split.isg")}"));
+        // The failed open is answered with its error, and nothing of the project is opened.
+        var answer = _nexus.Send($"LoadProjectFile {Path.Combine(_nexus.Folder, "split.isg")}");
+        Assert.Contains("error:", answer);
+        Assert.Contains("project \"\" changed False datasets 0", answer);
     }
 
     private static string[] Sorted(string project) =>
@@ -186,9 +199,9 @@ public class JobTests : IDisposable
         Assert.Contains("project \"\" changed False datasets 0 files 0", answer);
         Assert.DoesNotContain("error:", answer);
 
-        // The open failure is logged and answered with an empty project named after the path.
+        // The open failure is logged and answered with its error; the open project stays.
         answer = _nexus.Send($"LoadProjectFile {missing}");
-        Assert.Contains("project \"missing\" changed False datasets 0", answer);
-        Assert.DoesNotContain("error:", answer);
+        Assert.Contains("error: FileNotFoundException", answer);
+        Assert.Contains("project \"\" changed False datasets 0", answer);
     }
 }
