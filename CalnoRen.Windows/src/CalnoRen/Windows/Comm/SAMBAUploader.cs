@@ -158,6 +158,7 @@ namespace CalnoRen.Windows.Comm
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
