@@ -80,5 +80,18 @@ namespace CalnoRen.Windows.Tests
 
             Assert.Throws<TimeoutException>(() => uploader.UploadApplet(applet));
         }
+
+        [Fact]
+        public void SambaFirmwareUploadFailsWhenTheDeviceDoesNotAnswerTheGpnvmCommand()
+        {
+            string path = TestData.TempFile("firmware.hex");
+            File.WriteAllLines(path, new[] { ":0400000001020304F2", ":00000001FF" });
+            Firmware firmware;
+            using (FileStream s = File.OpenRead(path)) firmware = new Firmware(s);
+
+            var uploader = new SAMBAUploader(new MonitorThatFallsSilent(",6#"), 32768, false);
+
+            Assert.Throws<TimeoutException>(() => uploader.Upload(firmware));
+        }
     }
 }

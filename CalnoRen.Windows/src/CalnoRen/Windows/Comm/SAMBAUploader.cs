@@ -180,8 +180,7 @@ namespace CalnoRen.Windows.Comm
             }
             try
             {
-                // GPNVM is sent with arguments 1 and 1. Errors in this closing sequence are
-                // swallowed.
+                // GPNVM is sent with arguments 1 and 1.
                 this.SW.Write("S{0:X},{1}#", this.ComArea, (uint) AppletCommand.APPLET_CMD_GPNVM);
                 this.WaitFor('>', 0x3e8);
                 this.SW.Write("S{0:X},{1}#", this.ComArea + 8L, 1u);
@@ -192,6 +191,7 @@ namespace CalnoRen.Windows.Comm
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
