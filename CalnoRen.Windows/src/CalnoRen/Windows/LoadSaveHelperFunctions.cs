@@ -501,9 +501,10 @@ namespace CalnoRen.Windows
         private static string GetMethodPathFromDataFilePath(string filepath, out MethodFileType methodfiletype)
         {
             // The old .pmt/.pms extensions are removed first so that ChangeExtension acts on the
-            // base name.
-            filepath = filepath.Replace(".pmt", string.Empty);
-            filepath = filepath.Replace(".pms", string.Empty);
+            // base name. Only a whole extension at the end is removed: "x.pmsanalysisresult" keeps
+            // its name and looks for "x.psmethod".
+            if (filepath.EndsWith(".pmt")) filepath = filepath.Substring(0, filepath.Length - 4);
+            if (filepath.EndsWith(".pms")) filepath = filepath.Substring(0, filepath.Length - 4);
             methodfiletype = MethodFileType.Unknown;
 
             // The search order is newer format, then scan, then time, and the first file found
