@@ -200,9 +200,10 @@ namespace CalnoRen.Windows
 
             string absolutePath = string.Empty;
             string[] cpath = CurrentPath.Split(new[] { '\\' });
-            // Every "..\" segment is removed, so the input is then joined under the program
-            // folder.
-            string[] path = inputpath.Replace(".." + Path.DirectorySeparatorChar, string.Empty).Split('?');
+            // Each "..\" step splits off one part, so the loop below drops one trailing folder of
+            // the program folder per step and the last part is joined under what is left. For
+            // example, CurrentPath C:\App\Bin and "..\Data\a.pms" give C:\App\Data\a.pms.
+            string[] path = inputpath.Split(new[] { ".." + Path.DirectorySeparatorChar }, StringSplitOptions.None);
             for (int i = 0; i < cpath.Length - path.Length + 1; i++)
                 absolutePath += cpath[i] + Path.DirectorySeparatorChar;
             if (path.Length > 0)
@@ -501,9 +502,10 @@ namespace CalnoRen.Windows
         private static string GetMethodPathFromDataFilePath(string filepath, out MethodFileType methodfiletype)
         {
             // The old .pmt/.pms extensions are removed first so that ChangeExtension acts on the
-            // base name.
-            filepath = filepath.Replace(".pmt", string.Empty);
-            filepath = filepath.Replace(".pms", string.Empty);
+            // base name. Only a whole extension at the end is removed: "x.pmsanalysisresult" keeps
+            // its name and looks for "x.psmethod".
+            if (filepath.EndsWith(".pmt")) filepath = filepath.Substring(0, filepath.Length - 4);
+            if (filepath.EndsWith(".pms")) filepath = filepath.Substring(0, filepath.Length - 4);
             methodfiletype = MethodFileType.Unknown;
 
             // The search order is newer format, then scan, then time, and the first file found
