@@ -200,10 +200,10 @@ namespace CalnoRen.Windows
 
             string absolutePath = string.Empty;
             string[] cpath = CurrentPath.Split(new[] { '\\' });
-            // Each "..\" step splits off one part, so the loop below drops one trailing folder of
-            // the program folder per step and the last part is joined under what is left. For
+            // Each "..\" step becomes a '?' to split on, so the loop below drops one trailing folder
+            // of the program folder per step and the last part is joined under what is left. For
             // example, CurrentPath C:\App\Bin and "..\Data\a.pms" give C:\App\Data\a.pms.
-            string[] path = inputpath.Split(new[] { ".." + Path.DirectorySeparatorChar }, StringSplitOptions.None);
+            string[] path = inputpath.Replace(".." + Path.DirectorySeparatorChar, "?").Split('?');
             for (int i = 0; i < cpath.Length - path.Length + 1; i++)
                 absolutePath += cpath[i] + Path.DirectorySeparatorChar;
             if (path.Length > 0)
