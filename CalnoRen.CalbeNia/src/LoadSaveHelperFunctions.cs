@@ -679,22 +679,11 @@ namespace CalnoRen.CalbeNia
             // the target path and index 1 is the session manager.
             var values = e.Argument as object[];
             var regfilepath = values[0] as string;
-            var recoveryfilepath = regfilepath + CalnoRen.DataFiles.SessionFile.SESSIONFILE_RECOVERY;
             var sessionmanager = values[1] as SessionManager;
 
             // Same steps as SaveRecoveryFile: write to the recovery path first, then copy over the
             // real file, so a save that fails halfway leaves the real file as it was.
-            try
-            {
-                using (StreamWriter writer = new StreamWriter(recoveryfilepath, false, Encoding.Unicode))
-                {
-                    sessionmanager.Save(writer.BaseStream, recoveryfilepath);
-                }
-
-                File.Copy(recoveryfilepath, regfilepath, true);
-
-            }
-            catch (Exception) { /* recovery file isn't supposed to show errors. */ }
+            SaveRecoveryFile(regfilepath, sessionmanager);
         }
 
         static BackgroundWorker Worker = new BackgroundWorker();

@@ -677,22 +677,11 @@ namespace CalnoRen.Windows
             // SaveRecoveryFileOnBackGroundWorker.
             object[] args = e.Argument as object[];
             string filepath = args[0] as string;
-            string recoveryTempFile = filepath + ".tmp";
             SessionManager sessionManager = args[1] as SessionManager;
 
             // The same tmp-then-copy sequence as SaveRecoveryFile, run on the worker thread.
             // Errors are ignored here too.
-            try
-            {
-                using (StreamWriter file = new StreamWriter(recoveryTempFile, false, Encoding.Unicode))
-                {
-                    sessionManager.Save(file.BaseStream, recoveryTempFile);
-                }
-                File.Copy(recoveryTempFile, filepath, true);
-            }
-            catch (Exception)
-            {
-            }
+            SaveRecoveryFile(filepath, sessionManager);
         }
 
         /// <summary>
